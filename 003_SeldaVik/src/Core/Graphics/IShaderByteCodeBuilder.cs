@@ -1,0 +1,10 @@
+namespace SeldaVik.Core.Graphics
+{
+    /// <summary>
+    /// Turns one descriptor, including its macros, into compiled code.
+    /// </summary>
+    public interface IShaderByteCodeBuilder
+    {
+        ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor);
+    }
+}

@@ -1,0 +1,11 @@
+namespace SeldaVik.Graphics
+{
+  public enum VertexLayoutPacking
+  {
+    /// <summary>
+    /// Default is Array, the 0 value.
+    /// </summary>
+    Array,
+    Packed
+  }
+}

@@ -1,0 +1,12 @@
+namespace SeldaVik.Core
+{
+    /// <summary>
+    /// Callers should check CanExecute before calling Execute.
+    /// </summary>
+    public interface ICommand
+    {
+        void Execute();
+
+        bool CanExecute { get; }
+    }
+}

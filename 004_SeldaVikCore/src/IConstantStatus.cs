@@ -1,0 +1,12 @@
+namespace SeldaVik.Core
+{
+
+    /// <summary>
+    /// Reports whether the value stays fixed.
+    /// </summary>
+    public interface IConstantStatus
+    {
+        bool IsConstant { get; }
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace SeldaVik.Core
+{
+    using System;
+
+    /// <summary>
+    /// The content object is typed by SerializedContentType.
+    /// </summary>
+    public interface ISerializableContent
+    {
+        Type SerializedContentType { get; }
+        object SerializedContentObject { get; set; }
+    }
+}

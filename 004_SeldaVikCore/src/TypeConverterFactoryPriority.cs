@@ -1,0 +1,12 @@
+namespace SeldaVik.Core
+{
+    /// <summary>
+    /// Priority levels for converter factories, from High down to Low.
+    /// </summary>
+    public enum TypeConverterFactoryPriority
+    {
+        High,
+        Default,
+        Low
+    }
+}

@@ -1,0 +1,10 @@
+namespace SeldaVik.API.DX11
+{
+    /// <summary>
+    /// Entry point that renders the whole scene.
+    /// </summary>
+    public interface ISceneGraphRootNode
+    {
+        void Render();
+    }
+}

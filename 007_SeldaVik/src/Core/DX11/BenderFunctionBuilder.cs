@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+using SeldaVik.API.DX11;
+
+using SharpDX;
+using SharpDX.D3DCompiler;
+
+using SeldaVik.Core.DX11.Library;
+
+namespace SeldaVik.Core.DX11
+{
+    /// <summary>
+    /// Bender inputs are read from the function's first constant buffer.
+    /// </summary>
+    public class BenderFunctionBuilder : LibraryCodeBuilder 
+    {
+
+        public BenderFunctionBuilder(IEnumerable<IOptionalHandler> optionalhandlers) : base(optionalhandlers)
+        {
+        }
+
+        protected override bool UseCBuffer => true;
+    }
+}

@@ -1,0 +1,18 @@
+using SeldaVik.Core.DX11.Library;
+using System.Collections.Generic;
+
+namespace SeldaVik.Core.DX11
+{
+    /// <summary>
+    /// Builder for force field library functions. It uses a constant buffer.
+    /// </summary>
+    public class ForceFieldFunctionBuilder : LibraryCodeBuilder
+    {
+        public ForceFieldFunctionBuilder(IEnumerable<IOptionalHandler> optionalhandlers) : base(optionalhandlers) { }
+
+        protected override bool UseCBuffer
+        {
+            get { return true; }
+        }
+    }  
+}

@@ -1,0 +1,7 @@
+namespace SeldaVik.Core.DX11.Interfaces
+{
+    public interface ISceneExplorerFactory
+    {
+        ISceneExplorer Create();
+    }
+}

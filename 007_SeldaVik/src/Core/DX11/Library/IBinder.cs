@@ -1,0 +1,7 @@
+namespace SeldaVik.Core.DX11.Library
+{
+    public interface IBinder
+    {
+        void Bind();
+    }
+}

@@ -1,0 +1,12 @@
+using SeldaVik.Core.DX11.Rendering;
+
+namespace SeldaVik.Core.DX11.Rendering
+{
+    /// <summary>
+    /// Supplies a color palette.
+    /// </summary>
+    public interface IColorPaletteFactory
+    {
+        ColorPalette Palette { get; }
+    }
+}

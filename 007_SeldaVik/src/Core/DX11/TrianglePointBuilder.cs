@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+using SeldaVik.API.DX11;
+
+using SharpDX;
+using SharpDX.D3DCompiler;
+
+using SeldaVik.Core.DX11.Library;
+
+namespace SeldaVik.Core.DX11
+{
+    /// <summary>
+    /// Triangle point inputs come from the function parameters, not a constant buffer.
+    /// </summary>
+    public class TrianglePointBuilder : LibraryCodeBuilder 
+    {
+        public TrianglePointBuilder(IEnumerable<IOptionalHandler> optionalhandlers) : base(optionalhandlers)
+        {
+        }
+
+        protected override bool UseCBuffer => false;
+
+
+    }
+}

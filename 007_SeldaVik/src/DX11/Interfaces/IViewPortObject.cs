@@ -1,0 +1,16 @@
+using SharpDX;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using FeralTic.DX11;
+using FeralTic.DX11.Utils;
+
+namespace SeldaVik.DX11.Interfaces
+{
+    /// <summary>
+    /// Supplies the viewport used for rendering beneath it.
+    /// </summary>
+    public interface IViewPortObject
+    {
+        Viewport Viewport { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using EvveTo.PostProcessing.Lights;
+using System;
+
+namespace SeldaVik.DX11.Interfaces.Lights
+{
+    /// <summary>
+    /// One directional light with a shadow-casting flag.
+    /// </summary>
+    public interface IDirectionalLightObject
+    {
+        DirectionalLight Light { get; }
+        Boolean CastShadow { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using EvveTo.PostProcessing.Lights;
+using System;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// Directional light entry with a shadow-casting flag.
+    /// </summary>
+    public interface IDirectionalLightArrayObject
+    {
+        DirectionalLight Light { get; }
+        Boolean CastShadow { get; }
+    }
+}

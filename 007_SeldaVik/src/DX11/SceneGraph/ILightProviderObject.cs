@@ -1,0 +1,16 @@
+using EvveTo.PostProcessing.Lights;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// Collects all point, directional and spot lights from one provider.
+    /// </summary>
+    public interface ILightProviderObject
+    {
+        PointLight[] PointLights { get; }
+
+        DirectionalLight[] DirectionalLighet { get; }
+
+        SpotLight[] SpotLights { get; }
+    }
+}

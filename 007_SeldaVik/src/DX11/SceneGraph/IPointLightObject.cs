@@ -1,0 +1,15 @@
+using EvveTo.PostProcessing.Lights;
+using FeralTic.DX11;
+using System;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// One point light with a shadow-casting flag.
+    /// </summary>
+    public interface IPointLightObject
+    {
+        PointLight Light { get; }
+        Boolean CastShadow { get; }
+    }
+}

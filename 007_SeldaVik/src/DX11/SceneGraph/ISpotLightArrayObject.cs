@@ -1,0 +1,14 @@
+using EvveTo.PostProcessing.Lights;
+using System;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// Array of spot lights sharing one shadow flag.
+    /// </summary>
+    public interface ISpotLightArrayObject
+    {
+        SpotLight[] Light { get; }
+        Boolean CastShadow { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using EvveTo.PostProcessing.Lights;
+using System;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// One spot light with a shadow-casting flag.
+    /// </summary>
+    public interface ISpotLightObject
+    {
+        SpotLight Light { get; }
+        Boolean CastShadow { get; }
+    }
+}

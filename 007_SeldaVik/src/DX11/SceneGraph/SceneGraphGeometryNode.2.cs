@@ -1,0 +1,61 @@
+using FeralTic.DX11;
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.Core.Graphics.Geometry;
+using SeldaVik.DX11.Interfaces;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Graph.Internal;
+using SharpDX.Direct3D;
+using System;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    public class SceneGraphGeometryNode<TBuilder,TPrim> : SceneGraphGeometryNode where TBuilder: IGeometryBuilder<TPrim>,new() where TPrim: PrimitiveDescriptorBase,new()
+    {
+        TBuilder builder;
+        TPrim descriptor;
+
+        bool invalidate = false;
+        protected override void Update()
+        {
+            // Captured locally because the load task runs later and reassigns it.
+            var geom = Geometry;
+            if(geom==null || invalidate)
+            {
+                if (geom != null)
+                {
+                    // The old geometry is disposed at once, while its replacement is only built
+                    // when the load task runs.
+                    geom.Dispose();
+                }
+                resourceloader.AddLoadTask((device) =>
+                {
+                    geom = device.Primitives.FromBuilder<TBuilder, TPrim>(descriptor, false);
+                    Geometry = geom;
+                });
+            }
+            // Cleared right after queuing, so changes made before the task runs are folded into
+            // that same rebuild.
+            invalidate = false;
+
+        }
+
+        protected override void Initialized()
+        {
+            descriptor = new TPrim();
+            builder = new TBuilder();
+            
+                // Exposes the descriptor's properties as node parameters; their changes arrive
+                // through PropertyChanged.
+                Container.RegisterProperties<TPrim>(descriptor);
+            descriptor.PropertyChanged += ValueChanged;
+        }
+
+        void ValueChanged(object sender, EventArgs e)
+        {
+            invalidate = true;
+        }
+    }
+
+}

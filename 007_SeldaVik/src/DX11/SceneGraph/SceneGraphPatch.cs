@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using SeldaVik.API.DX11;
+using SeldaVik.API.Graph;
+using SeldaVik.Core.DX11.Renderer;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model;
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using SeldaVik.API;
+using SeldaVik.Nodes.DX11;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    public class SceneGraphPatch : AbstractPatch
+    {
+        private ISceneManager manager;
+        private Func<ISceneManager, SceneGraphNodeContainer> cntFac;
+
+        /// <summary>
+        /// This must run before any node is created or the patch evaluates, because CreateNode,
+        /// CreateProxyNode and Evaluate all use these fields.
+        /// </summary>
+        internal void AttachManager(ISceneManager manager, Func<ISceneManager, SceneGraphNodeContainer> cntFac)
+        {
+            this.manager = manager;
+            this.cntFac = cntFac;
+        }
+
+
+
+        public override bool ShowPinNames
+        {
+            get { return false; }
+        }
+
+        List<ISceneGraphRootNode> rootnodes = new List<ISceneGraphRootNode>();
+
+        public SceneGraphPatch()
+            : base()
+        {
+
+        }
+
+        public override void Evaluate()
+        {
+            // The frame begins on the child processor before any root node renders. Root nodes
+            // then render in the order they were created.
+            this.manager.ChildProcessor.BeginFrame();
+            foreach (ISceneGraphRootNode rn in this.rootnodes)
+            {
+                rn.Render();
+            }
+        }
+
+        public void CreateProxy(Node node)
+        {
+            Node nw = new Node(node.Name, (int)node.PositionX, (int)node.PositionY);
+            this.CreateProxyNode(nw, node);
+        }
+
+        public void CreateProxyNode(Node proxy, Node parentnode)
+        {
+            proxy.IsProxy = true;
+            proxy.ProxyParent = parentnode;
+
+            var container = this.cntFac(manager);
+            container.SetTitle(parentnode.Name);
+
+            proxy.Initialize(container, container.Instance, this, parentnode.Metadata);
+            proxy.InvalidatePins();
+
+            this.AddNode(proxy);
+        }
+
+        protected override void CreateNode(Node node, INodeMetadata metadata)
+        {
+            var container = this.cntFac(manager);
+            container.SetTitle(metadata.Name);
+            container.Initialize(node, this.Context, metadata);
+
+            node.Initialize(container, container.Instance, this, metadata);
+
+            if (node.NodeInstance is IInletNode)
+            {
+                IInletNode inlet = (IInletNode)node.NodeInstance;
+                // This assumes the parent container implements IRootNodeContainer, since inlets
+                // take their sub pin factory from it.
+                IRootNodeContainer rootcn = (IRootNodeContainer)this.ParentContainer;
+                inlet.SetSubPinFactory(rootcn.PinFactory);
+            }
+
+            if (node.NodeInstance is ISceneGraphRootNode)
+            {
+                ISceneGraphRootNode srn = (ISceneGraphRootNode)node.NodeInstance;
+                this.rootnodes.Add(srn);
+            }
+            
+            node.InvalidatePins();
+            // A nested patch is initialized only after its node is set up and its pins are
+            // invalidated.
+            if (node.IsPatch)
+            {
+                node.AsPatch.Initialize();
+            }
+        }
+
+
+        /// <summary>
+        /// Exposes base.AddNode to SceneGraphNodeInstance for state nodes it has already
+        /// initialized itself.
+        /// </summary>
+        internal void AddAssembledNode(Node n)
+        {
+            base.AddNode(n);
+        }
+    }
+
+
+}

@@ -1,0 +1,141 @@
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.API.Graph;
+using SeldaVik.Core.Model;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Graph.Model;
+using SeldaVik.Graph.Runtime;
+using SeldaVik.Runtime.Plugin;
+
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// Lays out the fixed scene-graph pins: sub-object pins centred on the top and bottom edges,
+    /// render-object pins centred on the left and right edges.
+    /// </summary>
+    public class SceneGraphPinFactory : DynamicPinFactory, ISceneGraphPinFactory
+    {
+        EventPin eventpin;
+
+        RenderObjectSourcePin rosource;
+        RenderObjectSinkPin rosink;
+
+        SubObjectSinkPin ossink;
+        ISubObjectSourcePin ossource;
+
+        private IEventMultiSinkPin statepin;
+
+        public void SetStatePin(IEventMultiSinkPin pin)
+        {
+            this.statepin = pin;
+            if (this.eventpin == null)
+            {
+                // Created once, on the first call; later calls only replace the state pin it reads
+                // visibility from.
+                eventpin = new EventPin("EventSource", this.Node, 5, 8, (IEventPinInstance)pin, false, true);
+                this.Node.AddPin(eventpin);
+            }            
+        }
+
+        /// <summary>
+        /// Adds the fixed pins that already exist to the current list, alongside whatever the base
+        /// class puts there.
+        /// </summary>
+        public override void BeginBulkUpdate()
+        {
+            base.BeginBulkUpdate();
+            var osource = this.FindPin("SubObjectSource");
+            if (osource != null)
+                currentlist.Add(osource);
+
+            var osink = this.FindPin("SubObjectSink");
+            if (osink != null)
+                currentlist.Add(osink);
+
+            var rosourcep = this.FindPin("RenderObjectSource");
+            if (rosourcep != null)
+                currentlist.Add(rosourcep);
+
+            var rosinkp = this.FindPin("RenderObjectSink");
+            if (rosinkp != null)
+                currentlist.Add(rosinkp);
+        }
+
+        /// <summary>
+        /// The sub-object source pin is created once; a later call with a different T casts the
+        /// existing pin and throws InvalidCastException.
+        /// </summary>
+        public SubObjectSourcePin<T> BindInterface<T>()
+        {
+            if (this.ossource == null)
+                this.ossource = this.CreatePin<SubObjectSourcePin<T>>("SubObjectSource", ePinDirection.Output, false);
+
+            return (SubObjectSourcePin<T>)this.ossource;
+        }
+
+        public SubObjectSinkPin CreateSubSink()
+        {
+            if (this.ossink == null)
+                this.ossink = this.CreatePin<SubObjectSinkPin>("SubObjectSink", ePinDirection.Input, false);
+
+            return this.ossink;
+        }
+
+        public RenderObjectSourcePin CreateRenderObjectSource()
+        {
+            if (this.rosource == null)
+                this.rosource = this.CreatePin<RenderObjectSourcePin>("RenderObjectSource", ePinDirection.Output, true);
+
+            return this.rosource;
+        }
+
+        public RenderObjectSinkPin CreateRenderObjectSink()
+        {
+            if (this.rosink == null)
+                this.rosink = this.CreatePin<RenderObjectSinkPin>("RenderObjectSink", ePinDirection.Input, true);
+
+            return this.rosink;
+        }
+
+        /// <summary>
+        /// Positions are offsets from the node's graphical size, so this must run again after the
+        /// node is resized.
+        /// </summary>
+        public override void ReorderPins()
+        {
+            var osource = this.FindPin("SubObjectSource");
+
+            if (osource != null)
+                osource.Move(this.Node.GWidth()/2, 3);
+
+            var osink = this.FindPin("SubObjectSink");
+
+            if (osink != null)
+            {
+                osink.Move(this.Node.GWidth()/2, this.Node.GHeight() - 3);
+
+                // With no sink created through CreateSubSink, a pin found by name stays hidden;
+                // otherwise it shows only while it has an allowed object.
+                if (ossink == null)
+                    osink.IsVisible = false;
+                else
+                    osink.IsVisible = ossink.HasAllowedObject;
+            }
+
+            var rosourcep = this.FindPin("RenderObjectSource");
+            if (rosourcep != null)
+                rosourcep.Move(3, this.Node.GHeight()/2);
+
+            var rosinkp = this.FindPin("RenderObjectSink");
+            if (rosinkp != null)
+                rosinkp.Move(this.Node.GWidth() - 3, this.Node.GHeight() / 2);
+
+            // The event pin only exists after SetStatePin, so statepin is set whenever this runs.
+            if (this.eventpin != null)
+                this.eventpin.IsVisible = this.statepin.HasAllowedTypes;
+
+            this.Node.InvalidatePins();
+        }
+
+    }
+}

@@ -1,0 +1,107 @@
+namespace SeldaVik.DX11.SceneGraph
+{
+    /// <summary>
+    /// Holds directional shadow lights alongside their view and projection matrices; the arrays are
+    /// stored as given and not checked for matching lengths.
+    /// </summary>
+    public class ShadowDirectionalLights
+    {
+        EvveTo.PostProcessing.Lights.DirectionalLight[] lights;
+        SharpDX.Matrix[] views;
+        SharpDX.Matrix[] projections;
+
+        public EvveTo.PostProcessing.Lights.DirectionalLight[] Lights
+        {
+            get
+            {
+                return lights;
+            }
+            set
+            {
+                lights = value;
+            }
+        }
+
+
+        public SharpDX.Matrix[] Views
+        {
+            get
+            {
+                return views;
+            }
+            set
+            {
+                views = value;
+            }
+        }
+
+
+        public SharpDX.Matrix[] Projections
+        {
+            get
+            {
+                return projections;
+            }
+            set
+            {
+                projections = value;
+            }
+        }
+
+
+    }
+
+
+
+    /// <summary>
+    /// Holds spot shadow lights alongside their view and projection matrices; the arrays are stored
+    /// as given and not checked for matching lengths.
+    /// </summary>
+    public class ShadowSpotLights
+    {
+        EvveTo.PostProcessing.Lights.SpotLight[] lights;
+        SharpDX.Matrix[] views;
+        SharpDX.Matrix[] projections;
+
+        public EvveTo.PostProcessing.Lights.SpotLight[] Lights
+        {
+            get
+            {
+                return lights;
+            }
+            set
+            {
+                lights = value;
+            }
+        }
+
+
+        public SharpDX.Matrix[] Views
+        {
+            get
+            {
+                return views;
+            }
+            set
+            {
+                views = value;
+            }
+        }
+
+
+        public SharpDX.Matrix[] Projections
+        {
+            get
+            {
+                return projections;
+            }
+            set
+            {
+                projections = value;
+            }
+        }
+
+
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace SeldaVik.DX11
+{
+    /// <summary>
+    /// Where shader source is stored: loose files on disk or embedded resources.
+    /// </summary>
+    public enum eShaderStore
+    {
+        Folder = 0,
+        Resource = 1
+    }
+}

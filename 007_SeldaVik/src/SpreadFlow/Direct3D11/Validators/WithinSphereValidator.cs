@@ -1,0 +1,45 @@
+using SeldaVik.SpreadFlow.Direct3D11;
+using SharpDX;
+using System;
+using System.Linq;
+
+namespace SeldaVik.SpreadFlow.Direct3D11.Validators
+{
+    /// <summary>
+    /// Passes objects whose transformed box lies inside or overlaps BoundingSphere.
+    /// </summary>
+    public class WithinSphereValidator : IDX11ObjectValidator
+    {
+        DX11RenderSettings settings;
+
+        public bool Enabled
+        {
+            get;
+            set;
+        }
+
+        public BoundingSphere BoundingSphere;
+
+        public void SetGlobalSettings(DX11RenderSettings settings)
+        {
+            this.settings = settings;
+        }
+
+        public bool Validate(DX11ObjectRenderSettings obj)
+        {
+            var tr = obj.WorldTransform;
+
+            var box = obj.Geometry.BoundingBox;
+            box.Maximum = Vector3.TransformCoordinate(box.Maximum, tr);
+            box.Minimum = Vector3.TransformCoordinate(box.Minimum, tr);
+
+            // Any value above Disjoint, that is containment or intersection, counts as a pass.
+            return BoundingSphere.Contains(ref box) > 0;
+        }
+
+        public void Reset()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using SeldaVik.Core.Assets;
+
+namespace SeldaVik.Core.Graphics.Geometry.Builders.Splines
+{
+    /// <summary>
+    /// Has no members yet.
+    /// </summary>
+    public class MeshSplineBuilder
+    {
+    }
+}

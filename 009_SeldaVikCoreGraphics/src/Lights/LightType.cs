@@ -1,0 +1,12 @@
+namespace SeldaVik.Core.Graphics.Lights
+{
+    /// <summary>
+    /// The light types supported.
+    /// </summary>
+    public enum LightType
+    {
+        Directional,
+        Point,
+        Spot
+    }
+}

@@ -1,0 +1,6 @@
+using SeldaVik.Core;
+using SeldaVik.Core.Attributes;
+
+namespace SeldaVik.Core.Graphics.Lights
+{
+}

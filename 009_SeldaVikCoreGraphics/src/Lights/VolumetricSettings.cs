@@ -1,0 +1,5 @@
+using SeldaVik.Core.Attributes;
+
+namespace SeldaVik.Core.Graphics.Lights
+{    
+}

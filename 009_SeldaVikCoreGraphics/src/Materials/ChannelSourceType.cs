@@ -1,0 +1,10 @@
+namespace SeldaVik.Core.Graphics.Materials
+{
+    public enum ChannelSourceType
+    {
+        /// <summary>
+        /// Says where a material channel gets its value.
+        /// </summary>
+        Vertex, Texture, Constant, Composite
+    }
+}

@@ -1,0 +1,3 @@
+namespace SeldaVik.Core.Graphics.Materials
+{
+}

@@ -1,0 +1,10 @@
+namespace SeldaVik.Core.Maths
+{
+    /// <summary>
+    /// Picks one of the three coordinate axes X, Y or Z.
+    /// </summary>
+    public enum Axis
+    {
+        X, Y, Z
+    }
+}

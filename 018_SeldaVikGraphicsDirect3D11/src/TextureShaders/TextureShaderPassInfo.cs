@@ -1,0 +1,77 @@
+using SeldaVik.Graphics.Direct3D11.Effects;
+using SharpDX;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using System;
+
+namespace SeldaVik.Graphics.Direct3D11.TextureShaders
+{
+    /// <summary>
+    /// Reads the annotations of one 2D texture pass, including whether it is a compute pass and its
+    /// thread-group size.
+    /// </summary>
+    public sealed class TextureShaderPassInfo
+    {
+        public readonly EffectPass effectPass;
+        public readonly bool ApplyMips;
+        public readonly Format TextureFormat;
+        public readonly Vector2? TextureScale;
+        public readonly int RepeatCount;
+        public readonly int RepeatNext;
+        public bool SizeAsInitial;
+
+        public Size2 groupSize;
+
+        public bool IsCompute;
+        public TextureShaderPassInfo(EffectPass effectPass)
+        {
+            this.effectPass = effectPass;
+
+            if (this.effectPass.IsCompute)
+            {
+                IsCompute = true;
+            }
+
+            // This assignment is redundant, since an out argument must be assigned by the call
+            // anyway.
+            ApplyMips = false;
+            this.effectPass.TryGetBoolAnnotationByName("mips", out ApplyMips);
+            string textureFormat = "";
+            // A missing or unparsable format becomes Unknown; the parse ignores case.
+            if (this.effectPass.TryGetStringAnnotationByName("format", out textureFormat))
+            {
+                if (!Enum.TryParse<SharpDX.DXGI.Format>(textureFormat, true, out TextureFormat))
+                {
+                    TextureFormat = Format.Unknown;
+                }
+            }
+            else
+            {
+                TextureFormat = Format.Unknown;
+            }
+            Vector2 textureScale = Vector2.Zero;
+            // TextureScale is a 2D scale and stays null when the annotation is absent.
+            if (this.effectPass.TryGetVector2AnnotationByName("scale", out textureScale))
+            {
+                TextureScale = textureScale;
+            }
+            this.effectPass.TryGetBoolAnnotationByName("initial", out SizeAsInitial);
+            // An absent repeat annotation leaves 0.
+            this.effectPass.TryGetIntAnnotationByName("repeat", out RepeatCount);
+            
+
+            this.effectPass.TryGetIntAnnotationByName("repeatnext", out RepeatNext);
+            // tx and ty fill groupSize; an absent annotation leaves that dimension as the call
+            // sets it.
+            this.effectPass.TryGetIntAnnotationByName("tx", out groupSize.Width);
+            this.effectPass.TryGetIntAnnotationByName("ty", out groupSize.Height);
+        }
+
+        
+        public void Apply(Direct3D11GraphicsContext graphicsContext)
+        {
+            effectPass.Apply(graphicsContext);
+        }
+
+    }
+}

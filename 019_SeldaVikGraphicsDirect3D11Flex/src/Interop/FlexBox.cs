@@ -1,0 +1,5 @@
+using SharpDX;
+
+namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
+{
+}

@@ -1,0 +1,3 @@
+namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
+{
+}

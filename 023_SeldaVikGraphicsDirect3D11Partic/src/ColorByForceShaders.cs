@@ -1,0 +1,77 @@
+using System;
+using SharpDX;
+using SharpDX.Direct3D11;
+
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core;
+using SeldaVik.Graphics.Direct3D11.Algorithms;
+
+namespace SeldaVik.Graphics.Direct3D11.Particles
+{
+    /// <summary>
+    /// Compute shader variants for the color-by-force step, one per write mode and per selection
+    /// use.
+    /// </summary>
+    [ShaderCollection(
+       name: "Particles : color by force",
+       storage: SchaderCollectionStorage.Assembly)]
+    public class ColorByForceShaders : IDisposable
+    {
+        public enum ColorWriteMode
+        {
+            Rgb,
+            Rgba,
+            Alpha
+        }
+
+        [ShaderDescriptor(
+            path: "/fx/particles/behaviours/preintegrate//ColorByForce.fx",
+            entryPoint: "CS_Curve",
+            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+        [ShaderEnumMacroRange("COLOR_WRITE_MODE", typeof(ColorWriteMode))]
+        private ComputeShaderResource[] cs_curve;
+
+        [ShaderDescriptor(
+            path: "/fx/particles/behaviours/preintegrate//ColorByForce.fx",
+            entryPoint: "CS_CurveArray",
+            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+        [ShaderEnumMacroRange("COLOR_WRITE_MODE", typeof(ColorWriteMode))]
+        private ComputeShaderResource[] cs_curveArray;
+
+        /// <summary>
+        /// Index is write mode times two plus one with a selection, so Alpha without a selection
+        /// gives 2 * 2 = 4. The selection flag must vary fastest in the variant array.
+        /// </summary>
+        public ComputeShaderResource GetCurveShader(ColorWriteMode write_mode, bool useSelection)
+        {
+            // A write mode outside the enum range gives an index past the array end and throws.
+            var index = (int)write_mode * 2;
+            if (useSelection)
+                index++;
+
+            return cs_curve[index];
+        }
+
+        public ComputeShaderResource GetCurveArrayShader(ColorWriteMode write_mode, bool useSelection)
+        {
+            var index = (int)write_mode * 2;
+            if (useSelection)
+                index++;
+
+            return cs_curveArray[index];
+        }
+
+        /// <summary>
+        /// Both variant arrays are owned here and are released together.
+        /// </summary>
+        public void Dispose()
+        {
+            Utilities.SafeDisposeAll(cs_curve);
+            Utilities.SafeDisposeAll(cs_curveArray);
+        }
+    }
+
+
+}

@@ -1,0 +1,32 @@
+using System;
+using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Maths;
+
+namespace SeldaVik.Graphics.Direct3D11.Particles
+{
+    /// <summary>
+    /// Gravity field compute shader, compiled with and without PARTICLE_USE_SELECTION.
+    /// </summary>
+    [ShaderCollection("Particles : gravity field", SchaderCollectionStorage.SharedWithContext)]
+    public class GravityFieldForceShaders : IDisposable
+    {
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+        [ShaderDescriptor("/fx/particles/behaviours/force//GravityFieldForce.fx", "CS", ShaderByteCodeType.CS5)]
+        private ComputeShaderResource[] csPosition;
+
+        /// <summary>
+        /// Maps false to variant 0 (all particles) and true to variant 1 (selection only).
+        /// </summary>
+        public ComputeShaderResource GetPositionShader(bool useSelection)
+        {
+            int mode = useSelection ? 1 : 0;
+            return csPosition[mode];
+        }
+
+        public void Dispose()
+        {
+            Utilities.SafeDisposeAll(csPosition);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using SharpDX;
+using SharpDX.Direct3D11;
+
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core;
+using SeldaVik.Graphics.Direct3D11.Algorithms;
+
+namespace SeldaVik.Graphics.Direct3D11.Particles
+{
+    /// <summary>
+    /// Compute shader variants for the morph origin step, with and without a selection.
+    /// </summary>
+    [ShaderCollection(
+       name: "Particles : morph origin",
+       storage: SchaderCollectionStorage.Assembly)]
+    public class MorphOriginShaders : IDisposable
+    {
+        [ShaderDescriptor(
+            path: "/fx/particles/behaviours/postintegrate//MorphOrigin.fx",
+            entryPoint: "CS",
+            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+        private ComputeShaderResource[] cs;
+
+        /// <summary>
+        /// Index 0 is the variant without a selection and index 1 is the variant with one.
+        /// </summary>
+        public ComputeShaderResource GetShader(bool useSelection)
+        {
+            var index = useSelection ? 1 : 0;
+            return cs[index];
+        }
+
+        public void Dispose()
+        {
+            Utilities.SafeDisposeAll(cs);
+        }
+    }
+
+
+}

@@ -1,0 +1,90 @@
+using System;
+using SharpDX;
+using SharpDX.Direct3D11;
+
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core;
+using SeldaVik.Graphics.Direct3D11.Algorithms;
+
+namespace SeldaVik.Graphics.Direct3D11.Particles
+{
+    /// <summary>
+    /// Compute shader variants for reset force, with and without a selection.
+    /// </summary>
+    [ShaderCollection(
+       name: "Particles : reset force",
+       storage: SchaderCollectionStorage.Assembly)]
+    public class ResetForceShaders : IDisposable
+    {
+        [ShaderDescriptor(
+            path: "/fx/particles/behaviours/preintegrate/ResetForce.fx",
+            entryPoint: "CS",
+            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+        private ComputeShaderResource[] cs;
+
+        /// <summary>
+        /// Index 0 is the variant without a selection and index 1 is the variant with one.
+        /// </summary>
+        public ComputeShaderResource GetShader(bool useSelection)
+        {
+            var index = useSelection ? 1 : 0;
+            return cs[index];
+        }
+
+        public void Dispose()
+        {
+            Utilities.SafeDisposeAll(cs);
+        }
+    }
+
+
+    /// <summary>
+    /// Pre-integrate step that writes force and reads no other attribute.
+    /// </summary>
+    public class ResetForce : IParticleBehaviour, IDisposable
+    {
+
+        private readonly Direct3D11GraphicsDevice graphicsDevice;
+        private ResetForceShaders shaders;
+
+        public ParticleBehaviourKind Kind => ParticleBehaviourKind.PreIntegrate;
+        public bool Enabled { get; set; }
+        public string Name => "Reset Force";
+
+        public BindingRequirements? BindingRequirements
+        {
+            get
+            {
+                return new BindingRequirements(
+                    ParticleAttribute.None,
+                    ParticleAttribute.Force,
+                    true);
+            }
+        }
+
+        public ResetForce(Direct3D11GraphicsDevice graphicsDevice)
+        {
+            this.graphicsDevice = graphicsDevice;
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ResetForceShaders>(SchaderCollectionStorage.GraphicsDevice);
+
+        }
+
+        public void Dispose()
+        {
+            this.graphicsDevice.ShaderCollectionFactory.Release(shaders);
+        }
+        /// <summary>
+        /// The shader uses only the bindings the context provides, so setting the state and
+        /// dispatching is all that is needed.
+        /// </summary>
+        public void Apply(Direct3D11GraphicsContext graphicsContext, IParticleBehaviourContext behaviourContext)
+        {
+            graphicsContext.SetComputeState(shaders.GetShader(behaviourContext.ApplyOnSelection));
+
+            behaviourContext.DispatchAll(graphicsContext);
+
+        }
+    }
+
+}

@@ -1,0 +1,49 @@
+using System;
+using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+
+namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
+{
+    [ShaderCollection("Face geometry vertex fetch", SchaderCollectionStorage.FromResource)]
+    public class FaceGeometryVertexFetchShaders : IDisposable
+    {
+        protected Direct3D11GraphicsDevice graphicsDevice;
+
+        /// <summary>
+        /// Sixteen variants, with the first macro as the high bit: material 8, texcoord 4, tangents
+        /// 2, object id 1.
+        /// </summary>
+        [ShaderDescriptor("/fx/scene/vertexfetch/FaceGeometryFetch.fx", "VS", ShaderByteCodeType.ShaderModel4Input)]
+        [ShaderBoolMacro("FACE_MATERIAL", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderBoolMacro("ENABLE_TANGENTS", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        protected VertexShaderResource[] vs;
+
+        public VertexShaderResource GetVertexfetcher(GeometryRendererOptions rendererOptions)
+        {
+            int shaderIndex = 0;
+
+            if (rendererOptions.MaterialIdEnabled)
+                shaderIndex += 8;
+
+            if(rendererOptions.TexturingEnabled)
+                shaderIndex += 4;
+
+            // Normal mapping selects the ENABLE_TANGENTS bit. Example: material and texturing with
+            // object id gives 8 + 4 + 1 = 13.
+            if (rendererOptions.NormalMappingEnabled)
+                shaderIndex += 2;
+            
+            if (rendererOptions.ObjectIdEnabled)
+                shaderIndex += 1;
+
+            return vs[shaderIndex];
+        }
+
+        public void Dispose()
+        {
+            vs.SafeDisposeAll();
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.SceneRenderer;
+
+namespace SeldaVik.Library.Graphics.Direct3D11.RenderScene
+{
+    /// <summary>
+    /// A render command for <see cref="Direct3D11StandardSceneRenderer"/>.
+    /// </summary>
+    public sealed class DirectionalRenderCommand : IGraphicsCommand
+    {
+        #region Fields
+
+        private PipelineState pipelineState;
+        private DefferedRenderState state;
+
+        #endregion // Fields
+
+        #region Constructor
+
+        /// <summary>
+        /// Creates a new instance of <see cref="DirectionalRenderCommand"/>.
+        /// </summary>
+        /// <param name="pipelineState"> The directional light pipeline state. </param>
+        /// <param name="state"> The deferred render state. </param>
+        public DirectionalRenderCommand(PipelineState pipelineState, DefferedRenderState state)
+        {
+            this.pipelineState = pipelineState;
+            this.state = state;
+        }
+
+        #endregion // Constructor
+
+        #region Public
+
+        /// <inheritdoc/>
+        public string Name => "Directional Lights";
+
+        /// <inheritdoc/>
+        public void Execute(Direct3D11GraphicsContext graphicsContext)
+        {
+            // Apply and Restore bracket the draw so the deferred state is undone even when the
+            // next command does not reset it.
+            state.Apply(graphicsContext);
+            graphicsContext.SetPipelineState(pipelineState);
+            // Three points with no vertex buffer, so the shader generates a full screen triangle
+            // from the vertex index.
+            graphicsContext.DrawPoints(3, 0);
+            state.Restore(graphicsContext);
+        }
+
+        #endregion // Public
+    }
+
+}

@@ -1,0 +1,70 @@
+using System;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Maths;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Graphics.Direct3D11.SceneRenderer;
+using SeldaVik.Graphics.Direct3D11.LayerRenderer;
+
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Attributes;
+using SeldaVik.Core.Attributes;
+
+namespace SeldaVik.Library.Graphics.Direct3D11
+{
+    /// <summary>
+    /// Invert unit; Apply stores the mode and returns Call, which enqueues parents and then this
+    /// one.
+    /// </summary>
+    [ServiceImporter]
+    public class InvertUnit : IDisposable
+    {
+        private InvertEffectUnit effect;
+        private Spread<EffectLayerDelegate> parentEffects;
+        private bool enabled;
+
+        public InvertUnit(Direct3D11GraphicsDevice graphicsDevice)
+        {
+            if (graphicsDevice == null)
+                throw new ArgumentNullException("graphicsDevice");
+
+            effect = new InvertEffectUnit(graphicsDevice);
+        }
+
+        [Metadata("flt.library.graphics.direct3d11.compositing.invertunit", "Invert", "Direct3D11", SubCategory = "EffectUnit", Author = "daldetro", HeaderKey = "layers")]
+        [Operator(false)]
+        public EffectLayerDelegate Apply(
+            Spread<EffectLayerDelegate> parentEffects,
+            [Default(true)]bool enabled,
+            InvertShaders.Mode mode,
+            EffectUnitMaskProperties maskProperties)
+        {
+            // Stored for Call, which runs when the stack is applied.
+            this.enabled = enabled;
+            this.parentEffects = parentEffects;
+
+            effect.EffectProperties.Mode = mode;
+            // A null mask is replaced by the shared default.
+            effect.EffectProperties.MaskProperties = maskProperties != null ? maskProperties : EffectUnitMaskProperties.Default;
+            
+            return Call;
+        }
+
+        public void Call(IEffectLayerContext context)
+        {
+            //enqueue parent effects
+            if (parentEffects != null)
+                parentEffects.ApplyAll(context);
+
+            //register effect unit
+            if (enabled)
+                context.Register(effect);
+        }
+
+        public void Dispose()
+        {
+            effect.Dispose();
+        }
+    }
+}

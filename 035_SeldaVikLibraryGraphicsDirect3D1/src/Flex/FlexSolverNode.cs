@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using SharpDX;
+using SeldaVik.Runtime.Attributes;
+using SeldaVik.Core.Attributes;
+using SeldaVik.Core.Collections;
+using SeldaVik.Graphics.Direct3D11;
+using System.Runtime.InteropServices;
+using SeldaVik.Core;
+using SeldaVik.Graphics.Direct3D11.Flex;
+using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+
+namespace SeldaVik.Library.Graphics.Direct3D11.Flex
+{
+    /// <summary>
+    /// QuadPatchCloth node: each group of four points in initial becomes a subdivided spring grid
+    /// patch of cloth.
+    /// </summary>
+    [ServiceImporter]
+    public class FlexSolverNode : IDisposable
+    {
+        private Direct3D11GraphicsDevice graphicsDevice;
+        private SeldaVik.Graphics.Direct3D11.Flex.Solver solver;
+        private CollisionObjectsHostContainer collisionObjectsContainer;
+        private FlexEnvironmentD3D environmentD3d;
+        private FlexEnvironmentHost environmentHost = new FlexEnvironmentHost(512*1024, 512*1024, 512*1024);
+
+        public FlexSolverNode(Direct3D11GraphicsDevice graphicsDevice)
+        {
+            this.graphicsDevice = graphicsDevice;
+        }
+
+        [Metadata("flt.library.graphics.direct3d11.particles.flex.quadpath", "QuadPatchCloth", "Flex", SubCategory ="Direct3D11", Author = "daldetro", Help = "")]
+        [Operator(false)]
+        public StructuredBufferReadView This(
+            FlexLibrary flexLibrary,
+            [Default(new float[] { 0.0f, -9.8f, 0.0f })]
+            Vector3 gravity,
+            Spread<Vector3> initial,
+            [Default(6)]
+            int subdivisionLevel,
+            Spread<Vector3> velocity,
+            ClothSimulationSettings clothSettings,
+            [DataCollector]
+            IReadOnlyList<Plane> collisionPlanes,
+            [DataCollector]
+            IReadOnlyList<CollisionObject> colliders,
+            [Default(0.16f)]
+            float timeStep,
+            bool pinCorners,
+            bool reset,
+            out Geometry geom,
+            out StructuredBufferReadView texCoords,
+            int maxCount = 64 * 1024,
+            float radius = 0.2f,
+            bool enabled = true
+            )
+        {
+            
+            if(flexLibrary == null)
+            {
+                geom = null;
+                texCoords = null;
+                return null;
+            }
+            // Reset drops the solver and GPU environment so they are rebuilt below on this call.
+            if (reset)
+            {
+                SeldaVik.Core.Utilities.SafeDispose(ref this.solver);
+                SeldaVik.Core.Utilities.SafeDispose(ref this.environmentD3d);
+            }
+            // This runs only on the first call or after a reset. Patch corners, subdivision,
+            // velocity and pinning are read only here.
+            if (this.solver == null)
+            {
+                this.solver = new SeldaVik.Graphics.Direct3D11.Flex.Solver(flexLibrary, maxCount, 0, 96, 6);
+                this.collisionObjectsContainer = new CollisionObjectsHostContainer(flexLibrary, 32);
+
+                this.environmentHost.Reset();
+
+                // Integer division drops trailing points. For example, 10 points give 2 patches,
+                // and the last 2 points are ignored.
+                for(int i=0; i<initial.SliceCount/4; i++)
+                {
+                    var a = initial[i * 4 + 0];
+                    var b = initial[i * 4 + 1];
+                    var c = initial[i * 4 + 2];
+                    var d = initial[i * 4 + 3];
+                    Generators.CreateSpringGridFromPatch(
+                        this.environmentHost,
+                        a,
+                        b,
+                        c,
+                        d,
+                        subdivisionLevel,
+                        subdivisionLevel,
+                        0,
+                        0.9f,
+                        0.8f,
+                        0.5f,
+                        velocity[i],
+                        1.0f,
+                        pinCorners,
+                        false
+                        );
+                }
+
+                var environmentD3DInitOptions = new FlexEnvironmentInitOptions
+                {
+                    InitAllAsActive = true,
+                    SelfCollide = true,
+                    SelfCollideFilter = true,
+                };
+                this.environmentHost.Apply(solver, environmentD3DInitOptions);
+
+                var environmentD3DOptions = new FlexEnvironmentD3DOptions()
+                {
+                    enableTextureCoordinates = true,
+                    enableTriangleIndices = true
+                };
+                this.environmentD3d = new FlexEnvironmentD3D(flexLibrary, this.solver, environmentHost, this.graphicsDevice, environmentD3DOptions);
+            }
+
+            // All fields below are hard-coded every frame. Only gravity, radius and the cloth
+            // drag, lift and wind come from inputs.
+            var par = this.solver.SolverParameters;
+            int size = Marshal.SizeOf<FlexParams>(par);
+
+            // This value is overwritten later by numIterations = 8. The last assignment is the one
+            // the solver receives.
+            par.numIterations = 4;
+            par.gravity = gravity;
+            // The radius is padded by 5%. For example, a radius of 0.2 gives 0.21.
+            par.radius = radius * 1.05f;
+            par.solidRestDistance = 0.05f;
+            par.fluidRestDistance = 0.0f;
+            par.staticFriction = 0.0f;
+            par.particleFriction = 0.0025f;
+            par.restitution = 0.0f;
+            par.adhesion = 0.0f;
+            par.sleepThreshold = 0.0f;
+            par.maxSpeed = float.MaxValue;
+            par.maxAcceleration = 100.0f;    // approximately 10x gravity
+            par.shockPropagation = 0.0f;
+            par.dissipation = 0.0f;
+            par.damping = 0.0f;
+            par.cohesion = 0.025f;
+            par.surfaceTension = 0.0f;
+            par.viscosity = 0.0f;
+            par.vorticityConfinement = 0.0f;
+            par.anisotropyScale = 1.0f;
+            par.anisotropyMin = 0.01f;
+            par.anisotropyMax = 2.0f;
+            par.smoothing = 1.0f;
+            par.solidPressure = 1.0f;
+            par.freeSurfaceDrag = 0.0f;
+            par.buoyancy = 1.0f;
+            par.diffuseThreshold = 100.0f;
+            par.diffuseBuoyancy = 1.0f;
+            par.diffuseDrag = 0.8f;
+            par.diffuseBallistic = 16;
+            par.diffuseLifetime = 2.0f;
+            par.collisionDistance = 0.05f;
+            par.particleCollisionMargin = 0.0f;
+            par.shapeCollisionMargin = 0.0125f;
+            par.radius = radius * 1.05f;
+            par.dynamicFriction = 0.25f;
+            par.dissipation = 0.0f;
+            par.numIterations = 8;
+            par.drag = clothSettings.Drag;
+            par.lift = clothSettings.Lift;
+            par.viscosity = 0.0f;
+            par.collisionDistance = 0.05f;
+            par.relaxationMode = RelaxationMode.Global;
+            par.relaxationFactor = 0.25f;
+            par.wind = clothSettings.Wind;
+
+            this.solver.SolverParameters = par;
+
+            this.solver.SetCollisionPlanes(collisionPlanes);
+
+            this.collisionObjectsContainer.Clear();
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                this.collisionObjectsContainer.AddCollisionObject(colliders[i]);
+            }
+            this.collisionObjectsContainer.SendToSolver(solver, true);
+            this.solver.UpdateParameters();
+
+            if (enabled)
+            {
+                // Substeps are fixed at 2 here, unlike the Inflatable node, where they are an
+                // input.
+                solver.Update(timeStep, 2);
+            }
+
+            // Only positions and velocities are read back. Geometry and texture coordinate outputs
+            // come from buffers the environment built once at creation.
+            this.environmentD3d.ReadPositionVelocity(solver);
+
+            geom = this.environmentD3d.geometry;
+            texCoords = this.environmentD3d.texcoordView;
+
+            return this.environmentD3d.PositionBuffer.ReadView;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

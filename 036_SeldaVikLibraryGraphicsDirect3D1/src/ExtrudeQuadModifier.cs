@@ -1,0 +1,75 @@
+using System;
+using SeldaVik.Core;
+using SeldaVik.Core.Attributes;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.GpuGeometry;
+using SeldaVik.Runtime.Attributes;
+using SharpDX;
+
+namespace SeldaVik.Library.Graphics.Direct3D11 {
+    /// <summary>
+    /// Node operator that extrudes quads. It has no extra constant buffer; everything travels in
+    /// the host Settings.
+    /// </summary>
+    [ServiceImporter]
+    public class ExtrudeQuadModifier: IDisposable {
+        private FaceModifierHostWithParents modifierInstance;
+
+        [DataSink]
+        public QuadPredicateFunction PredicateFunction {
+            set {
+                modifierInstance.Predicate = value.GetPredicate();
+            }
+        }
+
+        [DataSink]
+        public DisplaceFunction DisplaceFunction {
+            set {
+                modifierInstance.DisplaceFunction = value;
+            }
+        }
+
+        [DataSink]
+        public OperatorFunction OperatorFunction {
+            set {
+                modifierInstance.OperatorFunction = value;
+            }
+        }
+        
+        public ExtrudeQuadModifier(Direct3D11GraphicsDevice graphicsDevice, IShaderPartsAssembler partsAssembler, IUniqueIdProvider uniqueIdProvider) {
+            if(graphicsDevice == null) {
+                throw new ArgumentNullException(nameof(graphicsDevice));
+            }
+            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/Extrude.fx", debug: false);
+        }
+
+        [Operator(false)]
+        [Metadata("flt.library.graphics.direct3d11.gpugeometry.quads.extrude", "Extrude", "Direct3D11", SubCategory = "Modifiers.Quad", Author = "jdoe", Help = "")]
+        public GeometryModifierDelegate This([Title()]string title,
+            [Default(true)]bool enabled,
+            [Default(1f)]Vector3 strength,
+            GeometryModifierContext.ModifierSettings generationSettings,
+            Spread<GeometryModifierDelegate> parentModifiers
+            
+        ) {
+
+            modifierInstance.Title = title;
+            modifierInstance.Enabled = enabled;
+            modifierInstance.parentModifiers = parentModifiers;
+            // Strength overrides whatever displacement came in with generationSettings, and the
+            // result then replaces the host Settings as a whole.
+            generationSettings.FixedDisplacementStrength = strength;
+            modifierInstance.Settings = generationSettings;
+
+            // The same host Apply delegate is returned on every call.
+            return modifierInstance.Apply;
+        }
+
+
+        public void Dispose() {
+            Utilities.SafeDispose(ref modifierInstance);
+        }
+    }
+}

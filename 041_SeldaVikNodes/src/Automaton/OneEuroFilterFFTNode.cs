@@ -1,0 +1,94 @@
+using SharpDX;
+using SeldaVik.Core.Maths;
+using SeldaVik.Core.States;
+using SeldaVik.API.Model;
+using SeldaVik.Graph.Model;
+using SeldaVik.API.Interface;
+using SeldaVik.Graph.Interface;
+using System.Xml.Serialization;
+using SeldaVik.Common.Converters;
+using System.ComponentModel;
+using SeldaVik.Core.Presets;
+
+namespace SeldaVik.Nodes.Automaton
+{
+	[AutomatonNode(Name = "OneEuro", Category = "FFT", SystemName = "flt.automaton.oneeurofilterfft")]
+	public class OneEuroFilterFFTNode : IAutomatonNodeInstance
+	{
+		IAutomatonNodeContainer container;
+
+        GenericDataSinkPin<bool> reset;
+        GenericDataSinkPin<float> rate;
+        OneEuroFilterParameters filterParams;
+
+        GenericDataSinkPin<FFTState> input;
+        GenericDataSourcePin<FFTState> output;
+
+        private OneEuroFilter[] filter = null;
+        private float lasttime = 0;
+
+		public void AssignContainer(IAutomatonNodeContainer container)
+		{
+			this.container = container;
+            input = container.CreateSink<FFTState>("Input");
+            reset = container.CreateSink<bool>("Reset");
+            filterParams = new OneEuroFilterParameters(container);
+            rate = container.CreateSink<float>("Rate",1.0f);
+
+            output = container.CreateSource<FFTState>("Output");
+		}
+
+		public void Evaluate()
+		{
+            if (!input.IsConnected)
+                return;
+
+            float currentTime = container.Context.CurrentTime;
+
+            float timedelta = currentTime - lasttime;
+            // Reciprocal of the frame gap, used as the filter's sample rate; a zero gap gives
+            // infinity.
+            float count = 1.0f / timedelta;
+
+            try
+            {
+                // Filters are rebuilt on the first run or on Reset, one per band of the current
+                // input length.
+                if (filter == null || reset.Value)
+                {
+
+                    // The output array is sized only once, so a later wider input overruns it and
+                    // the catch swallows the frame.
+                    if (output.Value == null)
+                    {
+                        output.Value = new FFTState();
+                        output.Value.Data = new float[input.Value.Data.Length];
+                    }
+
+                    filter = new OneEuroFilter[input.Value.Data.Length];
+
+                    for (int i = 0; i < input.Value.Data.Length; ++i)
+                        filter[i] = new OneEuroFilter(filterParams.Properties);
+                }
+
+                var inputdata = input.Value.Data;
+                var outputdata = output.Value.Data;
+                for (int i = 0; i < input.Value.Data.Length; ++i)
+                {
+                    // Rate scales the effective sample rate; 2.0 makes each band respond as if
+                    // frames came twice as often.
+                    outputdata[i] = filter[i].Filter(inputdata[i], count * rate.Value);
+                }
+                // Only advanced after a frame that completes, so a failed frame leaves the next
+                // gap measured from the last good one.
+                lasttime = container.Context.CurrentTime;
+            }
+            catch { }
+        }
+
+        public void Dispose()
+        {
+
+        }
+    }
+}

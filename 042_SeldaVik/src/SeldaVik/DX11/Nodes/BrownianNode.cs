@@ -1,0 +1,21 @@
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.DX11.Nodes;
+using SeldaVik.DX11.Resources;
+using SharpDX;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using SeldaVik.DX11.SceneGraph;
+using EvveTo.Particles;
+using FeralTic.DX11;
+
+namespace SeldaVik.DX11.Nodes
+{
+    /// <summary>
+    /// Adds no members; the generic base does all setup for Brownian and its BrownianProperties.
+    /// </summary>
+    [SceneGraphNode(Name = "Brownian", Category = "Particles", SubCategory = "Behaviours", SystemName = "flt.dx11.sg.particles.fx.brownian")]
+    public class BrownianNode : ParticleBehaviourNode<Brownian, Brownian.BrownianProperties>
+    {
+    }
+}

@@ -1,0 +1,47 @@
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.Core.DX11;
+using SeldaVik.DX11.Interfaces;
+using SeldaVik.DX11.SceneGraph;
+
+namespace SeldaVik.Nodes.DX11
+{
+    [SceneGraphNode(Name = "AlphaOnly", Category = "RenderObjects", SubCategory = "", SystemName = "flt.dx11.sg.alphaonly")]
+    public class AlphaOnlyNode : ISceneGraphNodeInstance
+    {
+        #region members
+
+        private SubObjectHandler renderObjectHandler;
+
+        #endregion
+
+        public void AssignContainer(ISceneGraphNodeContainer container)
+        {
+            this.renderObjectHandler = new SubObjectHandler(container);
+        }
+
+        public void Dispose()
+        {
+            this.renderObjectHandler.Dispose();
+        }
+
+        private class SubObjectHandler : RenderObjectHandler
+        {
+            public SubObjectHandler(ISceneGraphNodeContainer container)
+                : base(container)
+            {
+            }
+
+            /// <summary>
+            /// Because of the brackets, the editor pass is allowed even when the base handler
+            /// reports it as disabled.
+            /// </summary>
+            public override bool IsEnabled(SceneGraphSettings settings)
+            {
+                return (base.IsEnabled(settings)
+                    && (settings.RenderHint == eRenderHint.Transparent)) ||
+                    (settings.RenderHint == eRenderHint.Editor);
+            }
+        }
+    }
+}

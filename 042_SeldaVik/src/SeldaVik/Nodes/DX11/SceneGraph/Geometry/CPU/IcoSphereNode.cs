@@ -1,0 +1,18 @@
+using FeralTic.DX11;
+using SharpDX.Direct3D11;
+using SeldaVik.DX11.SceneGraph;
+using FeralTic.DX11.Geometry;
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.API.Graph;
+
+namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.CPU
+{
+  /// <summary>
+  /// IcoSphere primitive; the generic base class supplies all of its behaviour.
+  /// </summary>
+  [SceneGraphNode(Name = "IcoSphere", Category = "Geometry", SubCategory = "Standard", SystemName = "flt.dx11.sg.stdgeom.IcoSphere")]
+  public class IcoSphereNode : SceneGraphGeometryNode<IcoSphere>
+  {
+  }
+}

@@ -1,0 +1,18 @@
+using FeralTic.DX11;
+using SharpDX.Direct3D11;
+using SeldaVik.DX11.SceneGraph;
+using FeralTic.DX11.Geometry;
+using SeldaVik.API.DX11;
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+
+namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.CPU
+{
+  /// <summary>
+  /// Segment primitive; the generic base class does all the work.
+  /// </summary>
+  [SceneGraphNode(Name = "Segment", Category = "Geometry", SubCategory = "Standard", SystemName = "flt.dx11.sg.stdgeom.Segment")]
+  public class SegmentNode : SceneGraphGeometryNode<Segment>
+  {
+  }
+}

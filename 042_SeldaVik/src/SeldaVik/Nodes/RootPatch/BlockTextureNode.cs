@@ -1,0 +1,62 @@
+using SeldaVik.API;
+using SeldaVik.Graph.Interface;
+using FeralTic.DX11;
+
+namespace SeldaVik.Nodes.RootPatch
+{
+    [RootPatchNode("Block", "Routing", Unique = false,AlwaysRun=false,SystemName="flt.root.dx11.block")]
+    public class BlockTextureNode : IRootNodeInstance
+    {
+        IRootNodeContainer container;
+        INodeParameter<bool> enabled;
+        
+        GenericDataSinkPin<IDxTexture2D> tinput;
+        GenericDataSourcePin<IDxTexture2D> touput;
+
+        IPinInstance selectedpin;
+
+        public void AssignContainer(IRootNodeContainer container)
+        {
+            this.container = container;
+            enabled = container.CreateParameter<bool>("Enabled", true);
+            tinput = container.PinFactory.CreateDataSink<IDxTexture2D>("Input");
+            touput = container.PinFactory.CreateDataSource<IDxTexture2D>("Output");
+        }
+
+        public void Evaluate()
+        {
+            if (this.enabled.Value)
+            {
+                this.touput.Value = this.tinput.Value;
+            }
+            else
+            {
+                // A null output means downstream gets no texture while the node is disabled,
+                // rather than a stale one.
+                this.touput.Value = null;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+
+     public void PreEvaluate()
+        {
+    
+        }
+
+        public bool IsLazy(IPinInstance pin)
+        {
+            return true;
+        }
+
+        public bool NeedSync(IPinInstance pin)
+        {
+            // When disabled the input is not synced, so the upstream branch is not evaluated at
+            // all.
+            return enabled.Value;
+        }
+    }
+
+}

@@ -1,0 +1,76 @@
+using System;
+using SeldaVik.API;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Patches.DX11.Rendering.Scene;
+using System.IO;
+
+namespace SeldaVik.Patches.DX11.RootPatch
+{
+    [RootPatchNode("SceneLayout", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.scenelayout")]
+    public class SceneLayoutNode : IRootNodeInstance
+    {
+
+        INodeParameter<string> folder;
+        INodeParameter<bool> reload;
+
+        GenericDataSourcePin<DX11SceneLayoutCollection> layouts = new GenericDataSourcePin<DX11SceneLayoutCollection>();
+
+
+        public void Evaluate()
+        {
+
+        }
+        public void AssignContainer(IRootNodeContainer container)
+        {
+            folder = container.CreateParameter<string>("Folder","").SetStringType(eStringType.Directory);
+            folder.ValueChanged +=folder_ValueChanged;
+
+            reload = container.CreateParameter<bool>("Reload", false).SetBoolBehaviour(eBoolType.Trigger);
+            reload.ValueChanged += folder_ValueChanged;
+
+            layouts = container.PinFactory.CreateDataSource<DX11SceneLayoutCollection>("Layouts");
+            // The collection instance is created once and then cleared and refilled in place, so
+            // downstream keeps the same reference.
+            layouts.Value = new DX11SceneLayoutCollection();
+        }
+
+        void folder_ValueChanged(object sender, EventArgs e)
+        {
+            // The list is cleared before loading, so a bad or missing folder leaves it empty
+            // rather than stale.
+            this.layouts.Value.Scenes.Clear();
+            try
+            {
+                // If the directory cannot be listed, the outer catch swallows the error and the
+                // list stays empty.
+                var files = Directory.GetFiles(this.folder.Value);
+                foreach (var f in files)
+                {
+                    // Files that fail to read or parse are skipped individually, so the rest still
+                    // load.
+                    try
+                    {
+                        var text = File.ReadAllText(f);
+                        var layout = new DX11SceneLayout();
+                        layout.Initialize(text);
+                        this.layouts.Value.Scenes.Add(layout);
+                    }
+                    catch
+                    {
+                        
+                    }
+
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using SDX=SharpDX;
+using SD11 = SharpDX.Direct3D11;
+
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using FeralTic.Resources;
+using FeralTic.DX11.Geometry;
+
+using SeldaVik.Core.DX11.Interfaces;
+
+using EvveTo.Particles;
+using EvveTo;
+using SeldaVik.Core.Attributes;
+
+
+
+namespace SeldaVik.DX11.Nodes
+{
+    /// <summary>
+    /// Emitter for animated skinned meshes; the node supplies the geometry, an optional texture and
+    /// a transform.
+    /// </summary>
+    public class SkinnedGeometryEmitter : AbstractParticleEmitter<SkinnedGeometryEmitter.Props>
+    {
+        public class Props : ParticleEmitterProperties
+        {
+
+            public float VelocityScale { get; set; }
+
+            [Name("Emit Color")]
+            public SharpDX.Color4 Emitcolor { get; set; }
+
+            [Ignore]
+            public IDxShaderResource Modeltexture { get; set; }
+
+            [Ignore]
+            public SDX.Matrix Transform { get; set; }
+
+            /// <summary>
+            /// Transform defaults to identity so the mesh stays in place when no transform is
+            /// connected.
+            /// </summary>
+            public Props()
+            {
+                this.VelocityScale = 1.0f;
+                this.Transform = SDX.Matrix.Identity;
+
+            }
+        }
+
+        SD11.InputLayout layout;
+
+
+
+        public IAnimatedSkinnedGeometry Geometry { get; set; }
+
+        protected override string ShaderName
+        {
+            get { return "SkinnedGeometryEmitter"; }
+        }
+
+        public SkinnedGeometryEmitter()
+        {
+            this.Properties = new Props();
+ 
+        }
+
+        protected override void OnInitialize()
+        {
+  
+        }       
+    }
+}

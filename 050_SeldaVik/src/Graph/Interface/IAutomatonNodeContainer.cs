@@ -1,0 +1,26 @@
+using SeldaVik.API;
+using SeldaVik.Core;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
+
+namespace SeldaVik.Graph.Interface
+{
+    public interface IAutomatonNodeContainer : INodeContainer<IAutomatonPinFactory>
+    {
+        /// <summary>
+        /// order sets the pin's position among the node's pins, 0 by default.
+        /// </summary>
+        IDataSource<T> CreateSource<T>(string name, int order = 0);
+
+        /// <summary>
+        /// defaultvalue is what the sink holds until something connected supplies a value.
+        /// </summary>
+        IDataSink<T> CreateSink<T>(string name, T defaultvalue, int order = 0);
+
+        IDataSink<T> CreateSink<T>(string name, int order = 0);
+
+        IBoolBehaviour GetBoolBehaviour(string name);
+
+        IStringType GetStringBehaviour(string name);
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace SeldaVik.Runtime.Attributes
+{
+    /// <summary>
+    /// Marker with no members, allowed once per class.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public class StatefulAttribute : Attribute
+    {
+        public StatefulAttribute()
+        {
+        }
+    }
+}

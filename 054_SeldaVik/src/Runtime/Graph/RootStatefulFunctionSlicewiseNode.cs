@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+
+using SeldaVik.API;
+using SeldaVik.Runtime.Reflection;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Core;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Formatting;
+using SeldaVik.Runtime.Properties;
+using SeldaVik.Runtime.Extensions.DataStructures;
+using SeldaVik.Core.Attributes;
+using SeldaVik.Core.Runtime.Attributes;
+using SeldaVik.Core.Reflection;
+using SeldaVik.Core.Diagnostics;
+
+namespace SeldaVik.Runtime.Graph
+{
+    public partial class RootStatefulFunctionSlicewiseNode<TState> : IRootNodeInstance, IDisposable, IMethodAssigner where TState : new()
+    {
+        MethodLoopGenerator.MethodLoopBuildResult buildResult;
+        /// <summary>
+        /// The state spread starts with zero slices.
+        /// </summary>
+        Spread<TState> stateArray = new Spread<TState>(0);
+
+        protected IRootNodeContainer container;
+
+        Action evaluateAction;
+
+        System.Reflection.MethodInfo methodInfo;
+
+        System.IDisposable disposeTask;
+
+        public void SetMethod(object objectInstance, System.Reflection.MethodInfo methodInfo)
+        {
+            this.methodInfo = methodInfo;
+        }
+
+        public System.Reflection.MethodInfo MethodInfo
+        {
+            get { return methodInfo; }
+        }
+
+        public void Evaluate()
+        {
+            evaluateAction();
+        }
+
+        public void AssignContainer(IRootNodeContainer container)
+        {
+            this.container = container;
+
+            if (methodInfo != null)
+            {
+                this.AssignMethod(methodInfo);
+            }
+        }
+
+        /// <summary>
+        /// Same rule as the import variant: the maximum slice count, 0 if any input is null or
+        /// empty, and 1 when there are no inputs.
+        /// </summary>
+        int CalculateSpreadMax()
+        {
+            var currentMaxCount = 1;
+            for (var i = 0; i < buildResult.InputPins.Length; i++)
+            {
+                // Every input's RawValue must implement ISliceCount, or this cast throws.
+                var val = (ISliceCount)buildResult.InputPins[i].RawValue;
+                if (val == null || val.SliceCount == 0) return 0;
+
+                currentMaxCount = Math.Max(currentMaxCount, val.SliceCount);
+            }
+            return currentMaxCount;
+        }
+
+
+
+        public void Dispose()
+        {
+            if (disposeTask != null)
+            {
+                disposeTask.Dispose();
+            }
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+
+namespace SeldaVik.Runtime.Timeliner
+{
+    /// <summary>
+    /// Layout state of a track's details area.
+    /// </summary>
+    public sealed class TrackDetails
+    {
+        bool showDetails;
+        int detailsHeight;
+
+        public event EventHandler DetailsLayoutChanged;
+
+        public bool ShowDetails
+        {
+            get { return showDetails; }
+            set
+            {
+                // ShowDetails raises no event. Only DetailsHeight raises DetailsLayoutChanged.
+                if (showDetails != value)
+                {
+                    showDetails = value;
+                }
+            }
+        }
+
+        public int DetailsHeight
+        {
+            get { return detailsHeight; }
+            set
+            {
+                if (detailsHeight != value)
+                {
+                    detailsHeight = value;
+                    RaiseDetailsLayoutChanged();
+                }
+            }
+        }
+
+        void RaiseDetailsLayoutChanged()
+        {
+            if (DetailsLayoutChanged != null) DetailsLayoutChanged(this, new EventArgs());
+        }
+
+    }
+}

@@ -1,0 +1,142 @@
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.API.Graph;
+using SeldaVik.Core;
+using SeldaVik.Core.Engine;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Attributes;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace SeldaVik.App.Bootstrapper
+{
+    /// <summary>
+    /// Builds node instances and their metadata from TypeRegistry entries by system name.
+    /// </summary>
+    public class AppNodeLister: IGlobalNodeLister, INodeBuilder
+    {
+        private INodeInstanceProvider provider;
+        private readonly TypeRegistry typeRegistry;
+        Dictionary<string, TypeRegistry.NodeInfo> methodCallData = new Dictionary<string, TypeRegistry.NodeInfo>();
+        public AppNodeLister(TypeRegistry typeRegistry, INodeInstanceProvider provider)
+        {
+            this.provider = provider;
+            this.typeRegistry = typeRegistry;
+        }
+
+        public object CreateNode(NodeInstanceCreationArguments args)
+        {
+            try
+            {
+            var type = typeRegistry.GetType(args.Metadata.SystemName);
+            var info = typeRegistry.GetInfo(args.Metadata.SystemName);
+
+            // An open generic type is closed with the registry's methodType when it has one,
+            // otherwise with the type arguments from the creation request.
+            if (type.IsGenericTypeDefinition)
+            {
+                if (info.methodType != (typeof(void)))
+                {
+                    type = type.MakeGenericType(info.methodType);
+                }
+                else
+                {
+                    type = type.MakeGenericType(args.TypeArguments);
+                }
+            }
+
+            var instance = provider.GetInstance(type);
+
+            if (instance is IMethodAssigner a)
+            {
+                // A methodType of void here would make GetMethod search System.Void.
+                var method = info.methodType.GetMethod(info.methodInfo);
+
+                // Only a method type marked ServiceImporter gets an instance target from the
+                // container; otherwise the method is bound with a null target, as for a static
+                // method.
+                if (info.methodType != (typeof(void)) && info.methodType.GetCustomAttribute<ServiceImporterAttribute>() != null)
+                {
+                    var methodtarget = provider.GetInstance(info.methodType);
+
+                    a.SetMethod(methodtarget, method);
+                }
+                else
+                {
+                    a.SetMethod(null, method);
+                }
+
+            }
+            
+            return instance;
+
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Any name the registry knows returns true; the last branch gives it placeholder
+        /// scene-graph metadata. Unknown names return false and null.
+        /// </summary>
+        public bool TryFindBySystemName(string systemname, out INodeMetadata metadata)
+        {
+            if (typeRegistry.Contains(systemname))
+            {
+                var type = typeRegistry.GetType(systemname);
+
+                // A type must carry exactly one attribute to match; duplicates or none fall
+                // through to the next check.
+                var att = type.GetCustomAttributes(typeof(RootPatchNodeAttribute), false);
+
+                if (att.Length == 1)
+                {
+                    metadata = new NodeMetadata((NodeAttribute)att[0], typeof(RootPatch), this, new IGenericConstraint[0]);
+
+                    return true;
+                }
+                else
+                {
+                    att = type.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false);
+
+                    if (att.Length == 1)
+                    {
+                        var meta = new SceneGraphNodeMetadata();
+                        meta.Initialize(this, (SceneGraphNodeAttribute)att[0]);
+                        metadata = meta;
+                        return true;
+                    }
+                    else
+                    {
+                        //try to create node from scene graph factory
+                        var att2 = new SceneGraphNodeAttribute()
+                        {
+                            Category = "Hello",
+                            Name = "Hello",
+                            SystemName = systemname
+                        };
+
+                        var meta = new SceneGraphNodeMetadata();
+                        meta.Initialize(this, att2);
+                        metadata = meta;
+                        return true;
+
+                    }
+                }
+                
+            }
+            else
+            {
+                metadata = null;
+                return false;
+            }
+        }
+    }
+}
