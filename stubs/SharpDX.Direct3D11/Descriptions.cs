@@ -1,0 +1,147 @@
+// Stand-in for SharpDX.Direct3D11 (see README.md): the descriptions that resources, views,
+// states and queries are made from and keep.
+using SharpDX.Direct3D;
+using SharpDX.DXGI;
+using SharpDX.Mathematics.Interop;
+
+namespace SharpDX.Direct3D11
+{
+    public struct BufferDescription
+    {
+        public int SizeInBytes;
+        public ResourceUsage Usage;
+        public BindFlags BindFlags;
+        public CpuAccessFlags CpuAccessFlags;
+        public ResourceOptionFlags OptionFlags;
+        public int StructureByteStride;
+    }
+
+    public struct Texture1DDescription
+    {
+        public int Width;
+        public int MipLevels;
+        public int ArraySize;
+        public Format Format;
+        public ResourceUsage Usage;
+        public BindFlags BindFlags;
+        public CpuAccessFlags CpuAccessFlags;
+        public ResourceOptionFlags OptionFlags;
+    }
+
+    public struct Texture2DDescription
+    {
+        public int Width;
+        public int Height;
+        public int MipLevels;
+        public int ArraySize;
+        public Format Format;
+        public SampleDescription SampleDescription;
+        public ResourceUsage Usage;
+        public BindFlags BindFlags;
+        public CpuAccessFlags CpuAccessFlags;
+        public ResourceOptionFlags OptionFlags;
+    }
+
+    public struct Texture3DDescription
+    {
+        public int Width;
+        public int Height;
+        public int Depth;
+        public int MipLevels;
+        public Format Format;
+        public ResourceUsage Usage;
+        public BindFlags BindFlags;
+        public CpuAccessFlags CpuAccessFlags;
+        public ResourceOptionFlags OptionFlags;
+    }
+
+    public struct ShaderResourceViewDescription
+    {
+        public struct Texture2DResource { public int MostDetailedMip; public int MipLevels; }
+        public struct Texture2DArrayResource { public int MostDetailedMip; public int MipLevels; public int FirstArraySlice; public int ArraySize; }
+        public struct Texture2DMultisampledArrayResource { public int FirstArraySlice; public int ArraySize; }
+
+        public Format Format;
+        public ShaderResourceViewDimension Dimension;
+        public Texture2DResource Texture2D;
+        public Texture2DArrayResource Texture2DArray;
+        public Texture2DMultisampledArrayResource Texture2DMSArray;
+    }
+
+    public struct UnorderedAccessViewDescription
+    {
+        public struct Texture2DResource { public int MipSlice; }
+
+        public Format Format;
+        public UnorderedAccessViewDimension Dimension;
+        public Texture2DResource Texture2D;
+    }
+
+    public struct InputElement
+    {
+        public string SemanticName;
+        public int SemanticIndex;
+        public Format Format;
+        public int AlignedByteOffset;
+        public int Slot;
+        public InputClassification Classification;
+        public int InstanceDataStepRate;
+    }
+
+    public struct QueryDescription
+    {
+        public QueryType Type;
+        public QueryFlags Flags;
+    }
+
+    public struct QueryDataTimestampDisjoint
+    {
+        public long Frequency;
+        public RawBool Disjoint;
+    }
+
+    public struct QueryDataPipelineStatistics
+    {
+        public long IAVerticeCount, IAPrimitiveCount, VSInvocationCount, GSInvocationCount, GSPrimitiveCount,
+            CInvocationCount, CPrimitiveCount, PSInvocationCount, HSInvocationCount, DSInvocationCount, CSInvocationCount;
+    }
+
+    public struct StreamOutputStatistics
+    {
+        public long NumPrimitivesWritten;
+        public long PrimitivesStorageNeeded;
+    }
+
+    public struct SamplerStateDescription
+    {
+        public TextureAddressMode AddressU;
+        public TextureAddressMode AddressV;
+        public TextureAddressMode AddressW;
+        public RawColor4 BorderColor;
+    }
+
+    public struct RenderTargetBlendDescription { }
+
+    public struct RenderTargetBlendDescription1 { }
+
+    public struct BlendStateDescription
+    {
+        private RenderTargetBlendDescription[] renderTarget;
+
+        /// <summary>The eight targets' blends; copies of a description share the array.</summary>
+        public RenderTargetBlendDescription[] RenderTarget
+        {
+            get { return renderTarget ?? (renderTarget = new RenderTargetBlendDescription[8]); }
+        }
+    }
+
+    public struct BlendStateDescription1
+    {
+        private RenderTargetBlendDescription1[] renderTarget;
+
+        public RenderTargetBlendDescription1[] RenderTarget
+        {
+            get { return renderTarget ?? (renderTarget = new RenderTargetBlendDescription1[8]); }
+        }
+    }
+}
