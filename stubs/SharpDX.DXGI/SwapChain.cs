@@ -48,15 +48,18 @@ namespace SharpDX.DXGI
         public SwapChainFlags Flags;
     }
 
-    public class Factory : ComObject
+    public class Factory : StandInObject
     {
+        public Factory() { }
+        public Factory(IntPtr nativePointer) : base(nativePointer) { }
     }
 
-    public class Surface : ComObject
+    public class Surface : StandInObject
     {
+        public Surface(IntPtr nativePointer) : base(nativePointer) { }
     }
 
-    public class SwapChain : ComObject
+    public class SwapChain : StandInObject
     {
         private SwapChainDescription description;
 

@@ -37,7 +37,7 @@ namespace SharpDX.Direct2D1
         public BitmapOptions BitmapOptions;
     }
 
-    public class Image : ComObject { }
+    public class Image : StandInObject { }
 
     public class Bitmap : Image { }
 
@@ -54,7 +54,7 @@ namespace SharpDX.Direct2D1
         public BitmapProperties1 Properties { get; private set; }
     }
 
-    public class RenderTarget : ComObject
+    public class RenderTarget : StandInObject
     {
         public RawMatrix3x2 Transform { get; set; }
     }
@@ -64,7 +64,7 @@ namespace SharpDX.Direct2D1
         public Image Target { get; set; }
     }
 
-    public class Brush : ComObject { }
+    public class Brush : StandInObject { }
 
     public class SolidColorBrush : Brush
     {

@@ -57,12 +57,49 @@ namespace SharpDX.Direct3D11
 
     public struct ShaderResourceViewDescription
     {
+        public struct Texture1DResource { public int MostDetailedMip; public int MipLevels; }
+        public struct Texture1DArrayResource { public int MostDetailedMip; public int MipLevels; public int FirstArraySlice; public int ArraySize; }
         public struct Texture2DResource { public int MostDetailedMip; public int MipLevels; }
         public struct Texture2DArrayResource { public int MostDetailedMip; public int MipLevels; public int FirstArraySlice; public int ArraySize; }
         public struct Texture2DMultisampledArrayResource { public int FirstArraySlice; public int ArraySize; }
+        public struct Texture3DResource { public int MostDetailedMip; public int MipLevels; }
+        public struct ExtendedBufferResource { public int FirstElement; public int ElementCount; public ShaderResourceViewExtendedBufferFlags Flags; }
 
         public Format Format;
         public ShaderResourceViewDimension Dimension;
+        public Texture1DResource Texture1D;
+        public Texture1DArrayResource Texture1DArray;
+        public Texture2DResource Texture2D;
+        public Texture2DArrayResource Texture2DArray;
+        public Texture2DMultisampledArrayResource Texture2DMSArray;
+        public Texture3DResource Texture3D;
+        public ExtendedBufferResource BufferEx;
+    }
+
+    public struct RenderTargetViewDescription
+    {
+        public struct Texture2DResource { public int MipSlice; }
+        public struct Texture2DArrayResource { public int MipSlice; public int FirstArraySlice; public int ArraySize; }
+        public struct Texture2DMultisampledArrayResource { public int FirstArraySlice; public int ArraySize; }
+        public struct Texture3DResource { public int MipSlice; public int FirstDepthSlice; public int DepthSliceCount; }
+
+        public Format Format;
+        public RenderTargetViewDimension Dimension;
+        public Texture2DResource Texture2D;
+        public Texture2DArrayResource Texture2DArray;
+        public Texture2DMultisampledArrayResource Texture2DMSArray;
+        public Texture3DResource Texture3D;
+    }
+
+    public struct DepthStencilViewDescription
+    {
+        public struct Texture2DResource { public int MipSlice; }
+        public struct Texture2DArrayResource { public int MipSlice; public int FirstArraySlice; public int ArraySize; }
+        public struct Texture2DMultisampledArrayResource { public int FirstArraySlice; public int ArraySize; }
+
+        public Format Format;
+        public DepthStencilViewDimension Dimension;
+        public DepthStencilViewFlags Flags;
         public Texture2DResource Texture2D;
         public Texture2DArrayResource Texture2DArray;
         public Texture2DMultisampledArrayResource Texture2DMSArray;
@@ -70,11 +107,15 @@ namespace SharpDX.Direct3D11
 
     public struct UnorderedAccessViewDescription
     {
+        public struct BufferResource { public int FirstElement; public int ElementCount; public UnorderedAccessViewBufferFlags Flags; }
         public struct Texture2DResource { public int MipSlice; }
+        public struct Texture3DResource { public int MipSlice; public int FirstWSlice; public int WSize; }
 
         public Format Format;
         public UnorderedAccessViewDimension Dimension;
+        public BufferResource Buffer;
         public Texture2DResource Texture2D;
+        public Texture3DResource Texture3D;
     }
 
     public struct InputElement
@@ -118,30 +159,5 @@ namespace SharpDX.Direct3D11
         public TextureAddressMode AddressV;
         public TextureAddressMode AddressW;
         public RawColor4 BorderColor;
-    }
-
-    public struct RenderTargetBlendDescription { }
-
-    public struct RenderTargetBlendDescription1 { }
-
-    public struct BlendStateDescription
-    {
-        private RenderTargetBlendDescription[] renderTarget;
-
-        /// <summary>The eight targets' blends; copies of a description share the array.</summary>
-        public RenderTargetBlendDescription[] RenderTarget
-        {
-            get { return renderTarget ?? (renderTarget = new RenderTargetBlendDescription[8]); }
-        }
-    }
-
-    public struct BlendStateDescription1
-    {
-        private RenderTargetBlendDescription1[] renderTarget;
-
-        public RenderTargetBlendDescription1[] RenderTarget
-        {
-            get { return renderTarget ?? (renderTarget = new RenderTargetBlendDescription1[8]); }
-        }
     }
 }

@@ -34,9 +34,18 @@ namespace SharpDX.Direct3D11
 
     public class DeviceContext : DeviceChild
     {
-        private readonly Dictionary<Tuple<Resource, int>, GCHandle> mapped = new Dictionary<Tuple<Resource, int>, GCHandle>();
+        private readonly Dictionary<Tuple<Resource, int>, GCHandle> mapped;
 
-        internal DeviceContext(Device device) : base(device) { }
+        internal DeviceContext(Device device) : base(device)
+        {
+            mapped = new Dictionary<Tuple<Resource, int>, GCHandle>();
+        }
+
+        /// <summary>Wraps the context a pointer stands for: both share what is mapped.</summary>
+        public DeviceContext(IntPtr nativePointer) : base(nativePointer)
+        {
+            mapped = Original<DeviceContext>().mapped;
+        }
 
         public VertexShaderStage VertexShader { get; } = new VertexShaderStage();
         public HullShaderStage HullShader { get; } = new HullShaderStage();
@@ -101,5 +110,10 @@ namespace SharpDX.Direct3D11
                 mapped.Remove(key);
             }
         }
+    }
+
+    public class DeviceContext1 : DeviceContext
+    {
+        public DeviceContext1(IntPtr nativePointer) : base(nativePointer) { }
     }
 }

@@ -16,4 +16,10 @@ namespace SharpDX.Direct3D11
     [Flags] public enum QueryFlags { None = 0, PredicateHint = 1 }
     public enum TextureAddressMode { Wrap = 1, Mirror = 2, Clamp = 3, Border = 4, MirrorOnce = 5 }
     public enum UnorderedAccessViewDimension { Unknown = 0, Buffer = 1, Texture1D = 2, Texture1DArray = 3, Texture2D = 4, Texture2DArray = 5, Texture3D = 8 }
+    [Flags] public enum UnorderedAccessViewBufferFlags { None = 0, Raw = 1, Append = 2, Counter = 4 }
+    [Flags] public enum ShaderResourceViewExtendedBufferFlags { None = 0, Raw = 1 }
+    public enum RenderTargetViewDimension { Unknown = 0, Buffer = 1, Texture1D = 2, Texture1DArray = 3, Texture2D = 4, Texture2DArray = 5, Texture2DMultisampled = 6, Texture2DMultisampledArray = 7, Texture3D = 8 }
+    public enum DepthStencilViewDimension { Unknown = 0, Texture1D = 1, Texture1DArray = 2, Texture2D = 3, Texture2DArray = 4, Texture2DMultisampled = 5, Texture2DMultisampledArray = 6 }
+    [Flags] public enum DepthStencilViewFlags { None = 0, ReadOnlyDepth = 1, ReadOnlyStencil = 2 }
+    [Flags] public enum DepthStencilClearFlags { Depth = 1, Stencil = 2 }
 }

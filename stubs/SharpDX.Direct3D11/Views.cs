@@ -26,11 +26,25 @@ namespace SharpDX.Direct3D11
     public class RenderTargetView : ResourceView
     {
         public RenderTargetView(Device device, Resource resource) : base(device, resource) { }
+
+        public RenderTargetView(Device device, Resource resource, RenderTargetViewDescription description) : base(device, resource)
+        {
+            Description = description;
+        }
+
+        public RenderTargetViewDescription Description { get; private set; }
     }
 
     public class DepthStencilView : ResourceView
     {
         public DepthStencilView(Device device, Resource resource) : base(device, resource) { }
+
+        public DepthStencilView(Device device, Resource resource, DepthStencilViewDescription description) : base(device, resource)
+        {
+            Description = description;
+        }
+
+        public DepthStencilViewDescription Description { get; private set; }
     }
 
     public class UnorderedAccessView : ResourceView
@@ -60,6 +74,7 @@ namespace SharpDX.Direct3D11
     public class DomainShader : DeviceChild { public DomainShader(Device device) : base(device) { } }
     public class GeometryShader : DeviceChild { public GeometryShader(Device device) : base(device) { } }
     public class PixelShader : DeviceChild { public PixelShader(Device device) : base(device) { } }
+    public class ComputeShader : DeviceChild { public ComputeShader(Device device) : base(device) { } }
 
     public abstract class Asynchronous : DeviceChild
     {
