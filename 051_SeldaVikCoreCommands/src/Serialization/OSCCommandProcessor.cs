@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Commands.Common;
-using SeldaVik.Core.IO;
 using SeldaVik.Runtime;
 
 namespace SeldaVik.Core.Commands.Serialization

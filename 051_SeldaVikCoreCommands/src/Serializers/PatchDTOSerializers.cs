@@ -1,4 +1,3 @@
-using SeldaVik.Core.IO;
 using SeldaVik.Core.Commands.DTO;
 
 namespace SeldaVik.Core.Commands.Serializers

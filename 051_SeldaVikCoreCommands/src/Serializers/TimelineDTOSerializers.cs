@@ -1,6 +1,5 @@
 using SeldaVik.Core.Collections;
 using static SeldaVik.Core.Commands.DTO.TimelineDescriptorDTOs;
-using SeldaVik.Core.IO;
 
 namespace SeldaVik.Core.Commands.Serializers
 {
