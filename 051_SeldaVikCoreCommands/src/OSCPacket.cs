@@ -74,7 +74,8 @@ namespace SeldaVik
             byte[] bytes = TextEncoding.GetBytes(value);
             if (Array.IndexOf(bytes, (byte)0) >= 0) throw new ArgumentException("An OSC string can not hold a null character");
             stream.Write(bytes, 0, bytes.Length);
-            // at least one null terminates the string, then nulls up to a multiple of 4
+            // one null terminates the string, then nulls up to a multiple of 4
+            stream.WriteByte(0);
             WritePadding(stream, bytes.Length + 1);
         }
 
