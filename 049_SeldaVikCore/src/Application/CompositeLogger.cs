@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SeldaVik.Runtime.Configuration;
 
 namespace SeldaVik.Core.Application
 {

@@ -2,7 +2,6 @@ using System;
 using SeldaVik.API;
 using SeldaVik.Core.Collections;
 using SeldaVik.Runtime;
-using SeldaVik.Runtime.Configuration;
 
 namespace SeldaVik.Core.Application
 {
@@ -27,7 +26,7 @@ namespace SeldaVik.Core.Application
 
         public bool IsTimeExternallyControlled { get; set; }
 
-        public FlareApplicationContext(ILogger logger, AppMode mode = AppMode.Editor)
+        public FlareApplicationContext(ILogger logger, AppMode mode = AppMode.Standalone)
         {
             if (logger == null)
                 throw new ArgumentNullException("logger");
@@ -78,6 +77,8 @@ namespace SeldaVik.Core.Application
         public TimeSpan Elapsed => currentTime - lastTime;
 
         public AppMode AppMode { get; private set; }
+
+        public UIQuality Quality { get; set; }
 
         public TimeSpan EvaluationTime { get; set; }
 

@@ -1,11 +1,6 @@
 using System;
-using SeldaVik.Runtime.Configuration;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Plugin;
-using SeldaVik.Runtime.Registry;
 using SeldaVik.Runtime.Serialization;
-using SeldaVik.Runtime.System;
-using SeldaVik.Runtime.Transform;
 using Zio;
 
 namespace SeldaVik.Core.Application
@@ -15,7 +10,7 @@ namespace SeldaVik.Core.Application
     /// </summary>
     public enum LoadTaskOrder
     {
-        Begin,
+        Initial,
         End
     }
 

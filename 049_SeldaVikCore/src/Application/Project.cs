@@ -3,9 +3,6 @@ using SeldaVik.API;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.ControlLayout;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Logging;
-using SeldaVik.Runtime.Registry;
-using SeldaVik.Runtime.System.Primitive;
 using SeldaVik.Runtime.Timeliner;
 
 namespace SeldaVik.Core.Application
@@ -32,6 +29,7 @@ namespace SeldaVik.Core.Application
         public ClipManagerBase Clips { get { return clips; } }
 
         private string currentProjectPath = "";
+        public string CurrentProjectPath { get { return currentProjectPath; } }
         private string projectpath = "";
 
         /// <summary>
@@ -76,8 +74,15 @@ namespace SeldaVik.Core.Application
             // so none see this first change.
             ProjectPath = System.IO.Path.GetTempPath();
 
-            // The graph is created once here. The getter has no setter, so it can't be replaced
-            // from outside.
+            // The graph is created here; only CreatePatch replaces it.
+            mainGraph = mainGraphFactory.Create();
+        }
+
+        /// <summary>
+        /// Replaces the main graph with a fresh one, for a host that sets shared services first.
+        /// </summary>
+        public void CreatePatch()
+        {
             mainGraph = mainGraphFactory.Create();
         }
     }

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.IO;
-using SeldaVik.Runtime.Exceptions;
 using Zio;
 using Zio.FileSystems;
+using IFileSystem = Zio.IFileSystem;
 
 namespace SeldaVik.Core.Application
 {

@@ -51,7 +51,7 @@ namespace SeldaVik.Core.Engine
         /// order is: clips before patches, layout and timeline after, because they reference loaded
         /// nodes.
         /// </summary>
-        public void Load(IFileSystem fileSytem, string path, string rootPath,string mergedAssemblyName)
+        public void Load(IFileSystem fileSytem, string path, string rootPath = null,string mergedAssemblyName = null)
         {
             project.ProjectPath = rootPath;
             var dto = LoadPatch(fileSytem, path);
