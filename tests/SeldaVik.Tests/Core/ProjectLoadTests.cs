@@ -18,10 +18,11 @@ namespace SeldaVik.Tests.Core
         [Fact]
         public void RootPatchIsReadFromEmbeddedProjectAndVersionDefaults()
         {
-            var fs = AppFiles();
-            Assert.True(fs.Exists("root.flt"));
+            // ProjectLoader reads through Zio: the root patch, then the optional files if present.
+            Zio.IFileSystem fs = AppFiles();
+            Assert.False(fs.FileExists("/clips.json"));
 
-            var dto = PatchDTO.LoadFromString(fs.LoadText("root.flt"));
+            var dto = PatchDTO.LoadFromString(Zio.FileSystemExtensions.ReadAllText(fs, "/root.flt"));
 
             Assert.Equal("0.5", dto.Version);
             Assert.Equal("Root", dto.PatchType);
@@ -40,6 +41,7 @@ namespace SeldaVik.Tests.Core
             Assert.Equal(11, fs.LoadBytes("state\\abc.txt").Length);
             Assert.False(fs.Exists("/clips.json"));
             Assert.Throws<FileNotFoundException>(() => fs.LoadText("/timeline.json"));
+            Assert.Throws<NotSupportedException>(() => Zio.FileSystemExtensions.WriteAllText(fs, "/root.flt", "{}"));
         }
 
         [Fact]

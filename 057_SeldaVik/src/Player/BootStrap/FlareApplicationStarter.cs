@@ -33,7 +33,7 @@ namespace SeldaVik.Player.BootStrap
 
             // Project files come from this assembly's embedded resources under rootNamespace +
             // ".app", so "SeldaVik.Player" reads from "SeldaVik.Player.app".
-            IFileSystem embeddedFileSystem = new EmbeddedFileSystem(Assembly.GetExecutingAssembly(), rootNamespace + ".app");
+            var embeddedFileSystem = new EmbeddedFileSystem(Assembly.GetExecutingAssembly(), rootNamespace + ".app");
 
             project = compositionRoot.RootContainer.Resolve<Project>();
             var applicationContext = compositionRoot.RootContainer.Resolve<FlareApplicationContext>();
