@@ -5,7 +5,6 @@ using SeldaVik.Core.Model;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Model;
 using SeldaVik.Graph.Runtime;
-using SeldaVik.Runtime.Plugin;
 
 namespace SeldaVik.DX11.SceneGraph
 {

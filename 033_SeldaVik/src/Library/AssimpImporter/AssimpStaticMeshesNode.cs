@@ -12,6 +12,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Zio;
+using IFileSystem = Zio.IFileSystem;
 
 namespace SeldaVik.Library.AssimpImporter
 {

@@ -14,6 +14,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Zio;
+using IFileSystem = Zio.IFileSystem;
 
 namespace SeldaVik.Library.AssimpImporter
 {

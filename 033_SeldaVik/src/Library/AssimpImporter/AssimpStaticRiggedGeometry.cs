@@ -13,6 +13,7 @@ using SeldaVik.Runtime.Graph;
 using System;
 using System.IO;
 using Zio;
+using IFileSystem = Zio.IFileSystem;
 
 namespace SeldaVik.Library.AssimpImporter
 {

@@ -9,7 +9,6 @@ using SeldaVik.DX11.Interfaces;
 using SeldaVik.Nodes.DX11.SceneGraph.Base;
 using SeldaVik.Nodes.DX11.SceneGraph.Resources;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Configuration;
 using SeldaVik.Runtime.Timeliner;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
