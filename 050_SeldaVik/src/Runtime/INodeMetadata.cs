@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Calculations;
 using System;
 
 namespace SeldaVik.Runtime

@@ -40,27 +40,50 @@ namespace SeldaVik.Graph.Model
             this.CompileCode();
         }
 
+        /// <summary>
+        /// Without an editor (client mode, the default) the code lives in clientcode.
+        /// </summary>
+        public void SetAsClient(bool client)
+        {
+            this.haseditor = !client;
+        }
+
+        public void SetCode(string code)
+        {
+            if (this.haseditor)
+            {
+                this.Editor.SetCode(code);
+            }
+            else
+            {
+                this.clientcode = code;
+            }
+        }
+
         public string Code
         {
             get
             {
-                return this.Editor.Code;
+                return this.haseditor ? this.Editor.Code : this.clientcode;
             }
             set
             {
-                // Code reads back from the editor, so the new code must be in the editor before
-                // CompileCode reads this.Code.
-                this.Editor.SetCode(value);
+                // Code reads back from the editor or clientcode, so the new code must be there
+                // before CompileCode reads this.Code.
+                this.SetCode(value);
                 this.CompileCode();
             }
         }
+
+        private bool haseditor = false;
+        private string clientcode;
 
         protected abstract void CompileCode();
     }
 
     public delegate void ScriptEventDelegate<TInstance>(TInstance tinstance);
 
-    public class CSharpScriptContainer<TInstance> : AbstractScriptContainer
+    public class ScriptContainer<TInstance> : AbstractScriptContainer
     {
         /// <summary>
         /// If compilation succeeded this property returns a valid instance
@@ -73,7 +96,7 @@ namespace SeldaVik.Graph.Model
 
         public ScriptEventDelegate<TInstance> InitializeScript;
 
-        public CSharpScriptContainer(IExtendedScriptEditor editor) : base(editor)
+        public ScriptContainer(IExtendedScriptEditor editor) : base(editor)
         {
             this.Editor.SetHighlighter("CSharpDark");
             this.extEditor = editor;

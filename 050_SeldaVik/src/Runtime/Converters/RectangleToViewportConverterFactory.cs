@@ -1,5 +1,4 @@
 using SeldaVik.Core;
-using SeldaVik.Core.Graph;
 using SharpDX;
 using System;
 using System.Linq;

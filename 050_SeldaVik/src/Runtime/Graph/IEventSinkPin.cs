@@ -1,5 +1,12 @@
 namespace SeldaVik.Runtime.Graph
 {
+    /// <summary>
+    /// Non generic version of the event sink pin, so sinks of any state type can be held together.
+    /// </summary>
+    public interface IEventSinkPin : IEventPinInstance, IPinInstance
+    {
+    }
+
     public interface IEventSinkPin<T> : IEventSinkPin
     {
         /// <summary>
