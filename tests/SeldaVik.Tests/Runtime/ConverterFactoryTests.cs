@@ -1,0 +1,71 @@
+using System;
+using SeldaVik.Core;
+using SeldaVik.Core.Attributes;
+using SeldaVik.Core.Collections;
+using SeldaVik.Runtime.Converters;
+using SeldaVik.Runtime.Converters.Spreads;
+using SharpDX;
+using Xunit;
+
+namespace SeldaVik.Tests.Runtime
+{
+    public class ConverterFactoryTests
+    {
+        private static object Convert(ITypeConverterFactory factory, Type from, Type to, object value)
+        {
+            Assert.True(factory.CanConvert(from, to));
+            return factory.CreateConverter(from, to).Convert(value);
+        }
+
+        [Fact]
+        public void WideningFactoriesConvertAndMatchOnlyTheirExactPair()
+        {
+            Assert.Equal(3f, Convert(new IntToFloatConverterFactory(), typeof(int), typeof(float), 3));
+            Assert.Equal(0.5d, Convert(new FloatToDoubleConverterFactory(), typeof(float), typeof(double), 0.5f));
+            Assert.False(new IntToDoubleConverterFactory().CanConvert(typeof(short), typeof(double)));
+        }
+
+        [Fact]
+        public void ScalarRulesTruncateAndThresholdAtOneHalf()
+        {
+            Assert.Equal(-2, Convert(new DoubleToIntConverterFactory(), typeof(double), typeof(int), -2.9));
+            Assert.Equal(true, Convert(new FloatToBoolConverterFactory(), typeof(float), typeof(bool), 0.5f));
+            Assert.Equal(false, Convert(new IntToBoolConverterFactory(), typeof(int), typeof(bool), 0));
+            Assert.True(new FloatToIntConverterFactory().CreateConverter(typeof(float), typeof(int)).Warning);
+        }
+
+        [Fact]
+        public void SpreadOfFloatsPacksIntoVectorsWrappingThePartialLastGroup()
+        {
+            var floats = new Spread<float>(new[] { 1f, 2f, 3f, 4f }, 4);
+            var vectors = (Spread<Vector3>)Convert(new SpreadFloatToVector3ConverterFactory(),
+                typeof(Spread<float>), typeof(Spread<Vector3>), floats);
+
+            Assert.Equal(2, vectors.SliceCount);
+            Assert.Equal(new Vector3(4f, 1f, 2f), vectors[1]);
+        }
+
+        [Fact]
+        public void SpreadAndScalarConvertBothWays()
+        {
+            var spread = (Spread<int>)Convert(new ScalarToSpreadConverterFactory(), typeof(int), typeof(Spread<int>), 7);
+            Assert.Equal(new[] { 7 }, spread);
+            Assert.Equal(0, Convert(new SpreadToScalarConverterFactory(), typeof(Spread<int>), typeof(int), new Spread<int>()));
+            Assert.Equal(TimeSpan.FromSeconds(90), Convert(new SecondsToTimeSpanConverterFactory(), typeof(int), typeof(TimeSpan), 90));
+        }
+
+        [Fact]
+        public void InnerTypeCastIsWeakAndOnlyWidensReferenceElements()
+        {
+            var factory = new SpreadInnerTypeAssignConverterFactory();
+            var priority = (ConverterFactoryPriorityAttribute)Attribute.GetCustomAttribute(factory.GetType(), typeof(ConverterFactoryPriorityAttribute));
+            Assert.True(priority.Priority.CompareTo(TypeConverterFactoryPriority.Default) > 0);
+            Assert.False(factory.CanConvert(typeof(Spread<int>), typeof(Spread<object>)));
+            Assert.False(factory.CanConvert(typeof(Spread<object>), typeof(Spread<string>)));
+
+            var items = new Spread<string>(new[] { "a", "b" }, 2);
+            var objects = (Spread<object>)Convert(factory, typeof(Spread<string>), typeof(Spread<object>), items);
+            Assert.Equal(new object[] { "a", "b" }, objects);
+        }
+    }
+}
