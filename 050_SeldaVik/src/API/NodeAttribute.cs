@@ -99,13 +99,13 @@ namespace SeldaVik.API
         {
             // The selector must be a member access such as () => obj.Prop.
             var member = ExpressionSelector.SelectMember(propertySelector);            
-            container.AttachProperty(instance, member, name);
+            container.AttachProperty<TProperty>(instance, member, name);
         }
 
         public static void RegisterProperty<TProperty>(this INodeContainer container, object instance, Expression<Func<TProperty>> propertySelector)
         {
             var member = ExpressionSelector.SelectMember(propertySelector);
-            container.AttachProperty(instance, member, member.Name);
+            container.AttachProperty<TProperty>(instance, member, member.Name);
         }
 
         public static void RegisterProperties<TType>(this INodeContainer container, TType instance, Predicate<MemberInfo> predicate = null, Func<MemberInfo, string> namereplacer = null)

@@ -1,3 +1,5 @@
+using SeldaVik.API;
+
 namespace SeldaVik.Runtime
 {
     /// <summary>
