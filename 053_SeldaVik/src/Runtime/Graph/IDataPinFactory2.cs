@@ -1,4 +1,3 @@
-using SeldaVik.Runtime.Graph.Natives;
 
 using SeldaVik.Core;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Model.Graph;
-using SeldaVik.Runtime.Graph.Natives;
 
 namespace SeldaVik.Runtime.Graph
 {

@@ -177,7 +177,7 @@ namespace SeldaVik.Runtime.Graph
                 foreach (var p in node.Pins)
                 {
                     // Only data input pins are followed; event pins do not count as dependencies.
-                    if (p.Direction == PinDirection.Input && p.PinType == PinType.Data)
+                    if (p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                     {
                         foreach (var node2 in p.ConnectedPins)
                         {
@@ -202,7 +202,7 @@ namespace SeldaVik.Runtime.Graph
                 foreach (var p in node.Pins)
                 {
                     // Only data output pins are followed; event pins do not count as dependencies.
-                    if (p.Direction == PinDirection.Output && p.PinType == PinType.Data)
+                    if (p.Direction == PinDirection.Source && p.PinType == PinType.Data)
                     {
                         foreach (var node2 in p.ConnectedPins)
                         {
@@ -222,7 +222,7 @@ namespace SeldaVik.Runtime.Graph
 
             foreach (var p in node.Pins)
             {
-                if (p.Direction == PinDirection.Input && p.PinType == PinType.Data)
+                if (p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                 {
                     foreach (var node2 in p.ConnectedPins)
                     {

@@ -12,7 +12,7 @@ namespace SeldaVik.Runtime.Graph
         {
             // If pin1 is an input, pin2's node would feed pin1's node. A loop results if pin2's
             // node already sits downstream of pin1's node.
-            if (pin1.Direction == PinDirection.Input)
+            if (pin1.Direction == PinDirection.Sink)
             {
                 // Because a node counts as downstream of itself, pins on the same node also fail
                 // here.

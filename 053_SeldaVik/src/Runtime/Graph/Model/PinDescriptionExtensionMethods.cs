@@ -1,6 +1,4 @@
-using SeldaVik.API.Intrinsics;
 using SeldaVik.Core;
-using SeldaVik.Core.IO;
 
 namespace SeldaVik.Runtime.Graph.Model
 {

@@ -147,10 +147,8 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
 
 
 
-            // Reversing before keeping first occurrences changes which copy of a repeated node
-            // decides its position.
-            foundcaches.Reverse();
-            // the nodes with the most dependencies will be added first
+            // The first occurrence of a repeated node decides its position, so every node comes
+            // after its parents.
             List<NodeCache> noduplicates = new List<NodeCache>();
             foreach (var item in foundcaches)
             {
@@ -325,7 +323,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
             {
                 var pin = node.Node.Pins[i];
 
-                if (pin.Direction == PinDirection.In && pin.PinType == PinType.Data && pin.IsConnected)
+                if (pin.Direction == PinDirection.Sink && pin.PinType == PinType.Data && pin.IsConnected)
                 {
 
                     for (int j=0;j<pin.ConnectedPins.Count;j++)
@@ -340,6 +338,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                 }
             }
 
+            node.ParentNodes = caches.ToArray();
             node.RefreshSync();
         }
 

@@ -165,7 +165,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
             for (int i = 0; i < pins.Count; i++)
             {
                 var p = pins[i];
-                if (p.Direction == PinDirection.In && p.PinType == PinType.Data)
+                if (p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                 {
 
                     if (p.IsConnected)
@@ -231,7 +231,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                         for (int i = 0; i < pins.Count; i++)
                         {
                             var p = pins[i];
-                            if (p != hashSwitch && p.Direction == PinDirection.In && p.PinType == PinType.Data)
+                            if (p != hashSwitch && p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                             {
 
                                 if (p.IsConnected)
@@ -266,7 +266,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                     for (int i=0;i<pins.Count;i++)
                     {
                         var p = pins[i];
-                        if (p.Direction == PinDirection.In && p.PinType == PinType.Data)
+                        if (p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                         {
                             // Eager inputs are pulled and synced before PreEvaluate, so
                             // PreEvaluate can read them when deciding which lazy inputs need
@@ -292,7 +292,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                     for (int i = 0; i < pins.Count; i++)
                     {
                         var p = pins[i];
-                        if (p.Direction == PinDirection.In && p.PinType == PinType.Data)
+                        if (p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                         {
                             if (lazy.NeedsUpdate(p.RawInstance))
                             {
@@ -315,7 +315,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                 for (int i=0;i<pins.Count;i++)
                 {
                     var p = pins[i];
-                    if (p.Direction == PinDirection.In && p.PinType == PinType.Data)
+                    if (p.Direction == PinDirection.Sink && p.PinType == PinType.Data)
                     {
                         if (p.IsConnected)
                         {
