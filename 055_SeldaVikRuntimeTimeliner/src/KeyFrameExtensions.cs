@@ -78,6 +78,33 @@ namespace SeldaVik.Runtime.Timeliner
         }
 
         /// <summary>
+        /// Float Bezier handles are offsets from their key, so mirroring negates the offset.
+        /// </summary>
+        public static void MirrorLeftToRightTangent(this FloatBezierKeyframe keyFrame)
+        {
+            keyFrame.RightHandle = -(Vector2)keyFrame.LeftHandle;
+        }
+
+        public static void MirrorRightToLeftTangent(this FloatBezierKeyframe keyFrame)
+        {
+            keyFrame.LeftHandle = -(Vector2)keyFrame.RightHandle;
+        }
+
+        /// <summary>
+        /// Points the left handle a third of the way towards the other key, so the segment
+        /// between them runs straight.
+        /// </summary>
+        public static void EaseInLinear(this FloatBezierKeyframe keyFrame, FloatBezierKeyframe other)
+        {
+            keyFrame.LeftHandle = (other.Vector - keyFrame.Vector) / 3.0f;
+        }
+
+        public static void EaseOutLinear(this FloatBezierKeyframe keyFrame, FloatBezierKeyframe other)
+        {
+            keyFrame.RightHandle = (other.Vector - keyFrame.Vector) / 3.0f;
+        }
+
+        /// <summary>
         /// An alias stores an offset from its parent, so parent 3 and alias 0.5 give 3.5. Only one
         /// level is added: a parent's own parent is ignored.
         /// </summary>

@@ -36,6 +36,9 @@ namespace SeldaVik.Runtime.Timeliner
         // Smoothstep
         SmoothStep,
 
-        SmootherStep
+        SmootherStep,
+
+        // Holds the previous key's value (added last, so the saved numbers of the others stay).
+        PreviousValue
     }
 }

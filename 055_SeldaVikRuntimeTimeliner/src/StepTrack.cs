@@ -1,4 +1,5 @@
 using SeldaVik.Core.Maths.Animation;
+using SeldaVik.Core.Maths.Animation.Curves;
 using System;
 using System.Linq;
 

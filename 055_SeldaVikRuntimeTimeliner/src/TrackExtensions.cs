@@ -87,6 +87,32 @@ namespace SeldaVik.Runtime.Timeliner
             return track.RawKeyFrames.Count > 0 ? track.RawKeyFrames[track.RawKeyFrames.Count - 1].Time : 0;
         }
 
+        /// <summary>
+        /// Maps a time onto the track's keyed range by play mode. Once leaves it as it is; Loop
+        /// wraps it into [first key, last key); PingPong runs it forth and back. For example, keys
+        /// at 0 and 2 with time 3 give 1 in Loop and 1 in PingPong, and time 5 gives 1 and 1.
+        /// </summary>
+        public static float GetSamplingTime(this ITrack track, float time, PlayMode playMode)
+        {
+            var min = track.MinTime();
+            var length = track.MaxTime() - min;
+            if (playMode == PlayMode.Once || length <= 0)
+                return time;
+
+            var t = (time - min) % length;
+            if (t < 0)
+                t += length;
+
+            if (playMode == PlayMode.PingPong)
+            {
+                var t2 = (time - min) % (2 * length);
+                if (t2 < 0)
+                    t2 += 2 * length;
+                t = t2 > length ? 2 * length - t2 : t2;
+            }
+            return min + t;
+        }
+
         public static IEnumerable<ITrack> GetTracks<T>(this TrackGroup group)
         {
             // Matches the exact DataType only, so tracks of derived types are not returned.
