@@ -7,7 +7,7 @@ namespace SeldaVik.Runtime.Timeliner.Evaluators
     /// <summary>
     /// Samples a FloatBezierTrack and writes the float into the bound property.
     /// </summary>
-    public class FloatBezierTrackEvaluator : ITrackEvaluator<float>
+    public class FloatBezierTrackEvaluator : ITrackEvaluator, ITrackEvaluator<float>
     {
         private readonly NodeProperty nodeProperty;
         private readonly FloatBezierTrack track;
@@ -23,6 +23,10 @@ namespace SeldaVik.Runtime.Timeliner.Evaluators
         {
             get { return nodeProperty; }
         }
+
+        public SeldaVik.Runtime.Graph.INode Node => nodeProperty.Node;
+
+        public SeldaVik.API.INodeParameter Parameter => nodeProperty.Parameter;
 
         public FloatBezierTrackEvaluator(FloatBezierTrack track, NodeProperty nodeProperty, Action<float> setValueAction, Action disposeAction)
         {

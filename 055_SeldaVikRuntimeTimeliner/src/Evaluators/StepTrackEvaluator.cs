@@ -6,7 +6,7 @@ namespace SeldaVik.Runtime.Timeliner.Evaluators
     /// <summary>
     /// Samples a StepTrack. Each key's value holds until the next key.
     /// </summary>
-    public class StepTrackEvaluator<TValue> : ITrackEvaluator<TValue>
+    public class StepTrackEvaluator<TValue> : ITrackEvaluator, ITrackEvaluator<TValue>
     {
         private readonly NodeProperty nodeProperty;
         private TValue defaultValue;
@@ -23,6 +23,10 @@ namespace SeldaVik.Runtime.Timeliner.Evaluators
         {
             get { return nodeProperty; }
         }
+
+        public SeldaVik.Runtime.Graph.INode Node => nodeProperty.Node;
+
+        public SeldaVik.API.INodeParameter Parameter => nodeProperty.Parameter;
 
         public StepTrackEvaluator(StepTrack<TValue> track, NodeProperty nodeProperty, Action<TValue> setValueAction, TValue defaultValue, Action disposeAction)
         {
