@@ -53,9 +53,9 @@ namespace SeldaVik.Runtime.Timeliner
             }
         }
 
-        public ITrack AddTrack<T>(TrackGroup group, Func<Guid> trackIdFunc, Func<string> nameFunc)
+        public ITrack AddTrack(TrackGroup group, Type dataType, Func<Guid> trackIdFunc, Func<string> nameFunc)
         {
-            var evaluator = TrackFactory.AddTrack(group, typeof(T), () => group.GroupId, trackIdFunc, nameFunc);
+            var evaluator = TrackFactory.AddTrack(group, dataType, () => group.GroupId, trackIdFunc, nameFunc);
             if (evaluator != null)
             {
                 this.evaluators.Add(evaluator);

@@ -112,7 +112,7 @@ namespace SeldaVik.Runtime.Timeliner
                 return existing;
             }
             var group = GetGroup(hierarchy[0].UniqueId, hierarchy[0].NameGetter);
-            return Add(node, parameter, TrackFactory.AddBezierTrackWithFallback(group, NodeProperty.AsParameter(node, parameter), () => group.GroupId, () => node.Id, new DefaultTrackNameFactory().GetName(node)), true);
+            return Add(node, parameter, TrackFactory.AddTrack(group, NodeProperty.AsParameter(node, parameter), () => group.GroupId, () => node.Id, new DefaultTrackNameFactory().GetName(node)), true);
         }
 
         public ITrack RegisterTrack(HierarchyItem[] hierarchy, INode node, IDataSinkPinInstance pin)
@@ -123,7 +123,7 @@ namespace SeldaVik.Runtime.Timeliner
                 return existing.Track;
             }
             var group = GetGroup(hierarchy[0].UniqueId, hierarchy[0].NameGetter);
-            return Add(node, null, TrackFactory.AddBezierTrackWithFallback(group, NodeProperty.AsPin(node, pin), () => group.GroupId, () => node.Id, new DefaultTrackNameFactory().GetName(node)), true);
+            return Add(node, null, TrackFactory.AddTrack(group, NodeProperty.AsPin(node, pin), () => group.GroupId, () => node.Id, new DefaultTrackNameFactory().GetName(node)), true);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace SeldaVik.Runtime.Timeliner
             ITrackEvaluator evaluator;
             if (preferBezier)
             {
-                evaluator = TrackFactory.AddBezierTrackWithFallback(group, NodeProperty.AsParameter(node, parameter), () => group.GroupId, () => node.Id, name);
+                evaluator = TrackFactory.AddTrack(group, NodeProperty.AsParameter(node, parameter), () => group.GroupId, () => node.Id, name);
             }
             else
             {

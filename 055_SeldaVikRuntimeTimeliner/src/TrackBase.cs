@@ -125,12 +125,17 @@ namespace SeldaVik.Runtime.Timeliner
         /// <summary> 
         /// if true, this track shows a details section 
         /// </summary>
-        public bool ShowDetails { get; set; }
+        public bool ShowDetails { get => Details.ShowDetails; set => Details.ShowDetails = value; }
 
         /// <summary> 
         /// defines the height the details section of this track gets, if it is visible.
         /// </summary>
-        public int DetailsHeight { get; set; }
+        public int DetailsHeight { get => Details.DetailsHeight; set => Details.DetailsHeight = value; }
+
+        /// <summary>
+        /// Holds ShowDetails and DetailsHeight.
+        /// </summary>
+        public TrackDetails Details { get; } = new TrackDetails();
 
         /// <summary>
         /// Keyframes whose type is not TKeyFrame are skipped without error. Each added keyframe
