@@ -48,8 +48,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         /// </summary>
         [Metadata("flt.library.graphics.direct2d.strokestyle", "StrokeStyle", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         [IfAnyChanged]
         [Disposable]
         public SharpDX.Direct2D1.StrokeStyle StrokeStyle( 
@@ -146,8 +146,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.matrix3x2.translate", "Translate", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static SharpDX.Matrix3x2 Translate( 
             SharpDX.Vector2 origin )
         {
@@ -156,8 +156,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
     
         [Metadata("flt.library.graphics.direct2d.matrix3x2.scale", "Scaling", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static SharpDX.Matrix3x2 Scaling( 
             SharpDX.Vector2 scaling )
         {
@@ -166,8 +166,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.matrix3x2.rotate", "Rotation", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static SharpDX.Matrix3x2 Rotation(
             float angle )
         {
@@ -182,8 +182,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         /// </summary>
         [Metadata("flt.library.graphics.direct2d.matrix3x2.multiply", "*", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Output")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static SharpDX.Matrix3x2 Multiply(
             SharpDX.Matrix3x2 input1,
             SharpDX.Matrix3x2 input2
@@ -207,8 +207,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.pathitem.line", "LineTo", "Direct2D", SubCategory = "PathItem", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Output", Description="Plate of path elements")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static PathItemDelegate Line(
             SharpDX.Vector2 endPoint
         ){
@@ -224,8 +224,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.pathitem.quadraticbezier", "QuadraticBezier", "Direct2D", SubCategory = "PathItem", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Output", Description="Plate of path elements")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static PathItemDelegate QuadraticBezier(
             SharpDX.Vector2 control,
             SharpDX.Vector2 endPoint
@@ -246,8 +246,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.pathitem.cubicbezier", "CubicBezier", "Direct2D", SubCategory = "PathItem", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Output", Description="Plate of path elements")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static PathItemDelegate CubicBezier(
             SharpDX.Vector2 control1,
             SharpDX.Vector2 control2,
@@ -289,7 +289,7 @@ namespace SeldaVik.Library.Graphics.Direct2D
         /// </summary>
         [Metadata("flt.library.graphics.direct2d.renderitem.group", "Group", "Direct2D", SubCategory = "RenderItem", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Output")]
-        [Operator(dontDispatch:false)]
+        [Operator(false)]
         public static RenderDelegate Group(
             [Default(true)] bool enabled,
             params RenderDelegate[] input )
@@ -394,7 +394,7 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.renderitem.transform", "Transform", "Direct2D", SubCategory = "RenderItem", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Output")]
-        [Operator(dontDispatch: false)]
+        [Operator(false)]
         public static RenderDelegate Apply(
             Spread<RenderDelegate> input, 
             Spread<SharpDX.Matrix3x2> transform,
@@ -428,7 +428,7 @@ namespace SeldaVik.Library.Graphics.Direct2D
         
         [Metadata("flt.library.graphics.direct2d.renderitem.selftransform", "SelfTransform", "Direct2D", SubCategory = "RenderItem", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Output")]
-        [Operator(dontDispatch: false)]
+        [Operator(false)]
         public static RenderDelegate SelfTransform(
             Spread<RenderDelegate> input,
             Spread<SharpDX.Matrix3x2> transform,
@@ -498,8 +498,8 @@ namespace SeldaVik.Library.Graphics.Direct2D
         /// </summary>
         [Metadata("flt.library.graphics.direct2d.solidcolorbrush", "SolidColorBrush", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         [IfAnyChanged]
         [Disposable]
         public static BrushFactoryDelegate MakeSolid( 

@@ -1,5 +1,7 @@
 // Stand-in for SharpDX.Direct2D1 (the Direct2D side of the Direct3D 11 device stand-in, see
-// README.md): targets, bitmaps and brushes keep what they were made from; drawing paints nothing.
+// README.md): the factory, device, targets, bitmaps and brushes keep what they were made from;
+// BeginDraw/EndDraw, Draw* and Fill* paint nothing, as there is no renderer. The target's
+// Transform holds what was set, so callers read back what they composed.
 using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
 using System;
@@ -37,6 +39,34 @@ namespace SharpDX.Direct2D1
         public BitmapOptions BitmapOptions;
     }
 
+    public enum DeviceContextOptions { None = 0, EnableMultithreadedOptimizations = 1 }
+
+    public class Factory : StandInObject { }
+
+    public class Device : StandInObject
+    {
+        public Device(SharpDX.DXGI.Device device)
+        {
+            DxgiDevice = device;
+        }
+
+        public SharpDX.DXGI.Device DxgiDevice { get; private set; }
+    }
+
+    public struct Ellipse
+    {
+        public RawVector2 Point;
+        public float RadiusX;
+        public float RadiusY;
+
+        public Ellipse(RawVector2 center, float radiusX, float radiusY)
+        {
+            Point = center;
+            RadiusX = radiusX;
+            RadiusY = radiusY;
+        }
+    }
+
     public class Image : StandInObject { }
 
     public class Bitmap : Image { }
@@ -57,10 +87,48 @@ namespace SharpDX.Direct2D1
     public class RenderTarget : StandInObject
     {
         public RawMatrix3x2 Transform { get; set; }
+
+        public void BeginDraw() { }
+
+        public void EndDraw() { }
+
+        public void DrawRectangle(RawRectangleF rect, Brush brush, float strokeWidth) { }
+
+        public void DrawRectangle(RawRectangleF rect, Brush brush, float strokeWidth, StrokeStyle strokeStyle) { }
+
+        public void DrawLine(RawVector2 point0, RawVector2 point1, Brush brush, float strokeWidth) { }
+
+        public void DrawLine(RawVector2 point0, RawVector2 point1, Brush brush, float strokeWidth, StrokeStyle strokeStyle) { }
+
+        public void DrawEllipse(Ellipse ellipse, Brush brush, float strokeWidth) { }
+
+        public void DrawEllipse(Ellipse ellipse, Brush brush, float strokeWidth, StrokeStyle strokeStyle) { }
+
+        public void DrawGeometry(Geometry geometry, Brush brush, float strokeWidth) { }
+
+        public void DrawGeometry(Geometry geometry, Brush brush, float strokeWidth, StrokeStyle strokeStyle) { }
+
+        public void DrawTextLayout(RawVector2 origin, SharpDX.DirectWrite.TextLayout textLayout, Brush defaultForegroundBrush) { }
+
+        public void FillRectangle(RawRectangleF rect, Brush brush) { }
+
+        public void FillEllipse(Ellipse ellipse, Brush brush) { }
+
+        public void FillRoundedRectangle(ref RoundedRectangle roundedRect, Brush brush) { }
     }
 
     public class DeviceContext : RenderTarget
     {
+        public DeviceContext(Device device, DeviceContextOptions options)
+        {
+            Device = device;
+            Options = options;
+        }
+
+        public Device Device { get; private set; }
+
+        public DeviceContextOptions Options { get; private set; }
+
         public Image Target { get; set; }
     }
 
@@ -70,8 +138,11 @@ namespace SharpDX.Direct2D1
     {
         public SolidColorBrush(RenderTarget renderTarget, RawColor4 color)
         {
+            RenderTarget = renderTarget;
             Color = color;
         }
+
+        public RenderTarget RenderTarget { get; private set; }
 
         public RawColor4 Color { get; set; }
     }

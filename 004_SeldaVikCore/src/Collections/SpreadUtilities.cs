@@ -185,7 +185,7 @@ namespace SeldaVik.Core.Collections
         /// <summary>
         /// An empty list gives 1, while any zero count makes the whole result 0.
         /// </summary>
-        public static int SpreadMax(ISliceCount[] readers)
+        public static int SpreadMax(this ISliceCount[] readers)
         {
             if (readers.Length == 0)
                 return 1;

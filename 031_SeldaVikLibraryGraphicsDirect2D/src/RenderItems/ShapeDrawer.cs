@@ -2,18 +2,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Base;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
 
-using SeldaVik.Runtime.NobaGraph.EventLogging;
-using SeldaVik.Runtime.NobaGraph.Serialization;
 
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces.Nodes;
-using SeldaVik.Runtime.Nodes;
-using SeldaVik.Runtime.GraphData;
-using SeldaVik.Runtime.Log;
 
 using SeldaVik.Graphics.Direct2D;
 
@@ -37,8 +30,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.draw.rectangle", "DrawRectangle", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate DrawRectangle(
             [Default(true)] bool enabled,
             SharpDX.RectangleF rectangle,
@@ -80,8 +73,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.draw.line", "DrawLine", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate DrawLine(
             [Default(true)] bool enabled,
             SharpDX.Vector2 from,
@@ -116,8 +109,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.draw.textlayout", "DrawTextLayout", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate DrawTextLayout(
             SharpDX.DirectWrite.TextLayout textLayout, 
             SharpDX.Vector2 origin, 
@@ -143,8 +136,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.draw.ellipse", "DrawEllipse", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate DrawEllipse(
             SharpDX.Direct2D1.Ellipse ellipse, 
             [Default(1f)] float strokeWidth,
@@ -174,8 +167,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.draw.geometry", "DrawGeometry", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate DrawGeometry(
             SharpDX.Direct2D1.Geometry geometry, 
             [Default(1f)] float strokeWidth,
@@ -210,8 +203,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.fill.rectangle", "FillRectangle", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate FillRectangle(
             [Default(true)] bool enabled,
             SharpDX.RectangleF rectangle,
@@ -236,8 +229,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
         
         [Metadata("flt.library.graphics.direct2d.fill.ellipse", "FillEllipse", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName="Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate FillEllipse(
             SharpDX.Direct2D1.Ellipse ellipse,
             BrushFactoryDelegate brushFactory
@@ -259,8 +252,8 @@ namespace SeldaVik.Library.Graphics.Direct2D.RenderItems
 
         [Metadata("flt.library.graphics.direct2d.fill.roundedrectangle", "FillRoundRectangle", "Direct2D", SubCategory = "", Author = "daldetro", HeaderKey = "")]
         [return: Metadata(DisplayName = "Out")]
-        [Operator(dontDispatch: false)]
-        [Slicewise(slicewise: false)]
+        [Operator(false)]
+        [Slicewise(false)]
         public static RenderDelegate FillRoundedRectangle(
             SharpDX.Direct2D1.RoundedRectangle roundedRectangle,
             BrushFactoryDelegate brushFactory

@@ -88,6 +88,17 @@ namespace SeldaVik.Runtime.Attributes
         }
 
 
+        /// <summary>
+        /// Names a return value (a node's output pin) rather than a node.
+        /// </summary>
+        public String DisplayName { get; set; }
+
+        public String Description { get; set; }
+
+        public MetadataAttribute()
+        {
+        }
+
         public MetadataAttribute(String systemName, String name, String category)
         {
             if (name == null)
