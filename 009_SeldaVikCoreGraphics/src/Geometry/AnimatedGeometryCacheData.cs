@@ -1,5 +1,4 @@
 using SharpDX;
-using SharpDX.Mathematics;
 using System;
 using System.Linq;
 

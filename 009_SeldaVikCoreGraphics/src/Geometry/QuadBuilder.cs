@@ -163,13 +163,13 @@ namespace SeldaVik.Core.Graphics.Geometry
         /// </summary>
         private void Append(Axis axis, Vector3 position, Vector3 normal, Vector2 uv, Action<Vector3, Vector3, Vector2> appendVertex)
         {
-            if (axis == Axis.xy)
+            if (axis == Axis.Y)
                 appendVertex(new Vector3(position.X, position.Y, position.Z), new Vector3(normal.X, normal.Y, normal.Z), uv);
 
-            if (axis == Axis.yz)
+            if (axis == Axis.Z)
                 appendVertex(new Vector3(position.X, position.Z, position.Y), new Vector3(normal.X, normal.Z, normal.Y), uv);
 
-            if (axis == Axis.zx)
+            if (axis == Axis.X)
                 appendVertex(new Vector3(position.Y, position.X, position.Z), new Vector3(normal.Y, normal.X, normal.Z), uv);
         }
     }

@@ -35,7 +35,7 @@ public static class SplineAttributeExtensionMethods
         {
             case SplineAttributeFrequency.PerSpline:
                 return description.SplineCount;
-            case SplineAttributeFrequency.PerControlPoint:
+            case SplineAttributeFrequency.PerPoint:
                 return description.SplineCount * description.ControlPointPerSpline;
             default:
                 throw new InvalidOperationException("invalid spline attribute");
@@ -53,7 +53,7 @@ public static class SplineAttributeExtensionMethods
         {
             case SplineAttributeFrequency.PerSpline:
                 return sizeof_elem * description.SplineCount;
-            case SplineAttributeFrequency.PerControlPoint:
+            case SplineAttributeFrequency.PerPoint:
                 return sizeof_elem * description.SplineCount * description.ControlPointPerSpline;
             default:
                 throw new InvalidOperationException("invalid spline attribute");

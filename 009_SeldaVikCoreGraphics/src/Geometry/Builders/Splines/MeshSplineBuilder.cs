@@ -1,4 +1,3 @@
-using SeldaVik.Core.Assets;
 
 namespace SeldaVik.Core.Graphics.Geometry.Builders.Splines
 {
