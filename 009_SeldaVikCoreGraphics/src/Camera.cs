@@ -1,0 +1,6 @@
+namespace SeldaVik.Core.Graphics
+{
+    public class Camera
+    {
+    }
+}

@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Geometry;
+using SharpDX;
+using Xunit;
+
+namespace SeldaVik.Tests.Graphics
+{
+    public class GeometryBuilderTests
+    {
+        [Fact]
+        public void SphereHasOneRowMoreAndOneColumnMoreThanItsResolutionAllOnTheRadius()
+        {
+            var sphere = new Sphere { Radius = 2, ResolutionX = 8, ResolutionY = 4 };
+            var positions = new List<Vector3>();
+            var quads = new List<Int4>();
+
+            new SphereQuadBuilder().Construct(sphere, (p, n, uv) => positions.Add(p), quads.Add);
+
+            Assert.Equal(9 * 5, positions.Count);
+            Assert.Equal(4 * 9, quads.Count);
+            Assert.All(positions, p => Assert.Equal(2f, p.Length(), 4));
+            Assert.All(quads, q => Assert.InRange(q.W, 0, positions.Count - 1));
+        }
+
+        [Fact]
+        public void GridBuiltThroughTheTriangleAppenderSplitsEachCellInTwo()
+        {
+            var grid = new Grid { Size = new Vector2(2, 4), ResolutionX = 3, ResolutionY = 5 };
+            var builder = new GridBuilder();
+            var appender = new TriangleGeometryAppender();
+
+            builder.Construct(grid, appender.AppendVertex, appender.AppendTriangle);
+            var info = builder.GetPrimitiveInfo(grid);
+
+            Assert.Equal(15, appender.TotalVertexCount);
+            Assert.Equal(2 * 4 * 2, appender.TotalFaceCount);
+            Assert.Equal(info.VerticesCount, appender.TotalVertexCount);
+            Assert.Equal(new Vector3(-1, -2, 0), appender.Positions[0]);
+            Assert.Equal(new Vector3(1, 2, 0), appender.Positions[14]);
+        }
+
+        [Theory]
+        [InlineData(PlaneAxis.XZ, 1f, 0f)]
+        [InlineData(PlaneAxis.YZ, 0f, 1f)]
+        public void GridInAnotherPlaneKeepsTheUnusedAxisAtZero(PlaneAxis axis, float maxX, float maxY)
+        {
+            var grid = new Grid { Size = new Vector2(2, 2), ResolutionX = 2, ResolutionY = 2, PlaneAxis = axis };
+            var appender = new TriangleGeometryAppender();
+
+            new GridBuilder().Construct(grid, appender.AppendVertex, appender.AppendTriangle);
+
+            Assert.Equal(new Vector3(maxX, maxY, 1), appender.Positions[3]);
+        }
+
+        [Fact]
+        public void CylinderAlongZRunsItsLengthOnZ()
+        {
+            var cylinder = new Cylinder { Axis = Axis.Z, Length = 3, ResolutionX = 6, ResolutionY = 2 };
+            var positions = new List<Vector3>();
+            var quads = new List<Int4>();
+
+            new CylinderQuadBuilder().Construct(cylinder, (p, n, uv) => positions.Add(p), quads.Add);
+
+            Assert.Equal(6 * 3, positions.Count);
+            Assert.Equal(6 * 2, quads.Count);
+            Assert.Equal(-1.5f, positions[0].Z, 5);
+            Assert.Equal(1.5f, positions[positions.Count - 1].Z, 5);
+        }
+
+        [Fact]
+        public void BezierPatchWithZeroOffsetsIsTheFlatUnitSquare()
+        {
+            var patch = new BezierPatch2d { ResolutionX = 3, ResolutionY = 3 };
+            var appender = new TriangleGeometryAppender();
+
+            new BezierPatch2dBuilder().Construct(patch, appender.AppendVertex, appender.AppendTriangle);
+
+            Assert.Equal(9, appender.TotalVertexCount);
+            Assert.Equal(8, appender.TotalFaceCount);
+            Assert.Equal(0f, appender.Positions[4].Length(), 5);
+        }
+    }
+}
