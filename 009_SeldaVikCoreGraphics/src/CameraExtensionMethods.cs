@@ -37,13 +37,13 @@ namespace SeldaVik.Core.Graphics
 
         public static void FitBoundingBox(this Camera camera, BoundingBox boundingBox)
         {
-            var center = boundingBox.Center;
+            var center = boundingBox.Center();
 
             // Radius of the sphere through the corners, so the whole box stays inside the cone
             // from any view direction.
             var r = boundingBox
                 .GetCorners()
-                .Select(x => Vector3.Distance(x, boundingBox.Center))
+                .Select(x => Vector3.Distance(x, boundingBox.Center()))
                 .Max();
 
             var fov = new AngleSingle(camera.FieldOfView, AngleType.Degree);
@@ -54,7 +54,7 @@ namespace SeldaVik.Core.Graphics
 
             var dir = camera.Direction;
 
-            var pos = boundingBox.Center;
+            var pos = boundingBox.Center();
             // Backs off against the view direction so the box center ends up straight ahead.
             pos -= dir * (float)d;
 
