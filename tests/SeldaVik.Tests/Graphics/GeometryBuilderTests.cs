@@ -12,15 +12,16 @@ namespace SeldaVik.Tests.Graphics
         public void SphereHasOneRowMoreAndOneColumnMoreThanItsResolutionAllOnTheRadius()
         {
             var sphere = new Sphere { Radius = 2, ResolutionX = 8, ResolutionY = 4 };
-            var positions = new List<Vector3>();
-            var quads = new List<Int4>();
+            var appender = new QuadGeometryAppender();
 
-            new SphereQuadBuilder().Construct(sphere, (p, n, uv) => positions.Add(p), quads.Add);
+            new SphereQuadBuilder().Construct(sphere, appender.AppendVertex, appender.AppendFace);
 
-            Assert.Equal(9 * 5, positions.Count);
-            Assert.Equal(4 * 9, quads.Count);
-            Assert.All(positions, p => Assert.Equal(2f, p.Length(), 4));
-            Assert.All(quads, q => Assert.InRange(q.W, 0, positions.Count - 1));
+            Assert.Equal(9 * 5, appender.TotalVertexCount);
+            Assert.Equal(4 * 9, appender.TotalFaceCount);
+            for (int i = 0; i < appender.TotalVertexCount; i++)
+                Assert.Equal(2f, appender.Positions[i].Length(), 4);
+            // The last quad of the top band wraps its seam back to column 0.
+            Assert.Equal(new Int4(35, 27, 36, 44), appender.Indices[appender.TotalFaceCount - 1]);
         }
 
         [Fact]
