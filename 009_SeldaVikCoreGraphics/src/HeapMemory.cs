@@ -15,13 +15,13 @@ namespace SeldaVik.Core.Graphics
         {
             if (sizeInBytes < 0)
                 throw new ArgumentOutOfRangeException(nameof(sizeInBytes));
-            SizeInBytes = sizeInBytes;
+            Capacity = sizeInBytes;
             // A zero size still gets a valid block, so DataPointer is never zero before Dispose.
             dataPointer = Marshal.AllocHGlobal(Math.Max(sizeInBytes, 1));
             SharpDX.Utilities.ClearMemory(dataPointer, 0, Math.Max(sizeInBytes, 1));
         }
 
-        public int SizeInBytes { get; }
+        public int Capacity { get; }
 
         public IntPtr DataPointer => dataPointer;
 
