@@ -153,7 +153,7 @@ namespace SeldaVik.Core.Graphics.Geometry
 				}
 				// The last quad of a band closes back to the first vertex of the ring, because no
 				// seam vertex was duplicated.
-				appendFace(new Int4(offset + i4, offset + resX + i4, offset, offset + i4 + resX));
+				appendFace(new Int4(offset + i4, offset + resX + i4, offset, offset + resX));
 			}
 		}
 

@@ -81,5 +81,24 @@ namespace SeldaVik.Tests.Graphics
             Assert.Equal(8, appender.TotalFaceCount);
             Assert.Equal(0f, appender.Positions[4].Length(), 5);
         }
+
+        [Fact]
+        public void CappedCylinderTrianglesAllFaceAlongTheirNormals()
+        {
+            var cylinder = new Cylinder { ResolutionX = 8, ResolutionY = 2, Caps = true };
+            var appender = new TriangleGeometryAppender();
+
+            new CylinderBuilder().Construct(cylinder, appender.AppendVertex, appender.AppendTriangle);
+
+            Assert.Equal(8 * 3 + 2 * 9, appender.TotalVertexCount);
+            Assert.Equal(8 * 2 * 2 + 2 * 8, appender.TotalFaceCount);
+            for (int i = 0; i < appender.TotalFaceCount; i++)
+            {
+                var t = appender.Indices[i];
+                var p = appender.Positions;
+                var faceNormal = Vector3.Cross(p[t.Y] - p[t.X], p[t.Z] - p[t.X]);
+                Assert.True(Vector3.Dot(faceNormal, appender.Normals[t.X] + appender.Normals[t.Y] + appender.Normals[t.Z]) > 0, "triangle " + i);
+            }
+        }
     }
 }

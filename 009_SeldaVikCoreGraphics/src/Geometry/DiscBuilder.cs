@@ -1,0 +1,59 @@
+using SharpDX;
+using System;
+
+namespace SeldaVik.Core.Graphics.Geometry
+{
+    /// <summary>
+    /// A flat ring in the XY plane facing -Z: Resolution+1 points on the inner and on the outer
+    /// circle, from Phase around Cycles turns, joined by two triangles per step. With Flat the
+    /// texture is laid over the disc as a square; otherwise u runs around and v across the ring.
+    /// </summary>
+    public class DiscBuilder : IGeometryBuilder<Disc>
+    {
+        public PrimitiveInfo GetPrimitiveInfo(Disc descriptor)
+        {
+            int resolution = descriptor.Resolution;
+            var extent = new Vector3(descriptor.OuterRadius, descriptor.OuterRadius, 0);
+            return new PrimitiveInfo((resolution + 1) * 2, resolution * 6, new BoundingBox(-extent, extent));
+        }
+
+        public void Construct(Disc descriptor, Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
+        {
+            int resolution = descriptor.Resolution;
+            float inner = descriptor.InnerRadius;
+            float outer = descriptor.OuterRadius;
+            Vector3 normal = new Vector3(0, 0, -1);
+
+            for (int i = 0; i <= resolution; i++)
+            {
+                float t = (float)i / resolution;
+                // Phase and Cycles are in turns, so a phase of 0.25 starts a quarter turn round.
+                double angle = 2 * Math.PI * (descriptor.Phase + t * descriptor.Cycles);
+                float x = (float)Math.Cos(angle);
+                float y = (float)Math.Sin(angle);
+
+                Vector3 pInner = new Vector3(x * inner, y * inner, 0);
+                Vector3 pOuter = new Vector3(x * outer, y * outer, 0);
+
+                if (descriptor.Flat)
+                {
+                    // The square texture covers the outer circle, v pointing down.
+                    appendVertex(pInner, normal, new Vector2(0.5f + pInner.X / (2 * outer), 0.5f - pInner.Y / (2 * outer)));
+                    appendVertex(pOuter, normal, new Vector2(0.5f + pOuter.X / (2 * outer), 0.5f - pOuter.Y / (2 * outer)));
+                }
+                else
+                {
+                    appendVertex(pInner, normal, new Vector2(t, 0));
+                    appendVertex(pOuter, normal, new Vector2(t, 1));
+                }
+            }
+
+            for (int i = 0; i < resolution; i++)
+            {
+                int a = i * 2;
+                appendTriangle(new Int3(a, a + 1, a + 3));
+                appendTriangle(new Int3(a, a + 3, a + 2));
+            }
+        }
+    }
+}
