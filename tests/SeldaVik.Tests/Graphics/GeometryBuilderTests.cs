@@ -100,5 +100,25 @@ namespace SeldaVik.Tests.Graphics
                 Assert.True(Vector3.Dot(faceNormal, appender.Normals[t.X] + appender.Normals[t.Y] + appender.Normals[t.Z]) > 0, "triangle " + i);
             }
         }
+
+        [Theory]
+        [InlineData(0, 12, 20)]
+        [InlineData(2, 162, 320)]
+        public void IcoSphereSharesEdgeMidpointsAndMatchesItsReportedCounts(int subdivisions, int vertices, int faces)
+        {
+            var sphere = new IcoSphere { Radius = 3, Subdivisions = subdivisions };
+            var builder = new IcoSphereBuilder();
+            var appender = new TriangleGeometryAppender();
+
+            builder.Construct(sphere, appender.AppendVertex, appender.AppendTriangle);
+            var info = builder.GetPrimitiveInfo(sphere);
+
+            Assert.Equal(vertices, appender.TotalVertexCount);
+            Assert.Equal(faces, appender.TotalFaceCount);
+            Assert.Equal(info.VerticesCount, appender.TotalVertexCount);
+            Assert.Equal(info.IndicesCount, appender.TotalIndexCount);
+            for (int i = 0; i < vertices; i++)
+                Assert.Equal(3f, appender.Positions[i].Length(), 4);
+        }
     }
 }
