@@ -153,7 +153,7 @@ namespace SeldaVik.Core.Graphics.Geometry
 				}
 				// The last quad of a band closes back to the first vertex of the ring, because no
 				// seam vertex was duplicated.
-				appendFace(new Int4(offset + i4, offset + resX + i4, offset, offset + i4 + resX));
+				appendFace(new Int4(offset + i4, offset + resX + i4, offset, offset + resX));
 			}
 		}
 
@@ -163,13 +163,13 @@ namespace SeldaVik.Core.Graphics.Geometry
         /// </summary>
         private void Append(Axis axis, Vector3 position, Vector3 normal, Vector2 uv, Action<Vector3, Vector3, Vector2> appendVertex)
         {
-            if (axis == Axis.xy)
+            if (axis == Axis.Y)
                 appendVertex(new Vector3(position.X, position.Y, position.Z), new Vector3(normal.X, normal.Y, normal.Z), uv);
 
-            if (axis == Axis.yz)
+            if (axis == Axis.Z)
                 appendVertex(new Vector3(position.X, position.Z, position.Y), new Vector3(normal.X, normal.Z, normal.Y), uv);
 
-            if (axis == Axis.zx)
+            if (axis == Axis.X)
                 appendVertex(new Vector3(position.Y, position.X, position.Z), new Vector3(normal.Y, normal.X, normal.Z), uv);
         }
     }
