@@ -4,12 +4,9 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graph.Interface.Compilation;
-using SeldaVik.Graph.Interface.Serialization.v1;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Reflection;
-using SeldaVik.Graph.Interface.Serialization;
 using SeldaVik.Core;
 using SeldaVik.Runtime.Attributes;
 

@@ -4,6 +4,7 @@ namespace SeldaVik.Graph.Interface
 {
     using API;
     using Runtime;
+    using Runtime.Graph;
 
     /// <summary>
     /// Base for node parameters; never reports itself as connected to a pin.
@@ -11,6 +12,13 @@ namespace SeldaVik.Graph.Interface
     public abstract class AbstractParameter : INodeParameter
     {
         public bool MarkedAsConnected => false;
+
+        private PropertyMetadata metadata;
+
+        /// <summary>
+        /// Made from Name on first read, so limits and attributes set on it stay with the parameter.
+        /// </summary>
+        public PropertyMetadata Metadata => metadata ?? (metadata = new PropertyMetadata(Name, 0));
 
         public string Category { get; set; }
 

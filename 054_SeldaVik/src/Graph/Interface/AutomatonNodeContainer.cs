@@ -88,9 +88,9 @@ namespace SeldaVik.Graph.Interface
             instance.AssignContainer(this);
         }
 
-        protected override INodeInstance CreateNodeInstance(Runtime.NodeInstanceCreationArguments args)
+        protected override INodeInstance CreateNodeInstance(System.Guid id, Runtime.NodeInstanceCreationArguments args)
         {
-            var newinstance = (IAutomatonNodeInstance)args.Metadata.NodeBuilder.CreateNode(args);
+            var newinstance = (IAutomatonNodeInstance)args.Metadata.NodeBuilder.CreateNode(id, args);
             newinstance.AssignContainer(this);
             return newinstance;
         }

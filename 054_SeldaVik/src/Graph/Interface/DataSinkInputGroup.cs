@@ -1,6 +1,6 @@
 using SeldaVik.API;
+using SeldaVik.Core;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Colors;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System;

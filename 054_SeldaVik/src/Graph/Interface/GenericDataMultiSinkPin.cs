@@ -13,7 +13,7 @@ namespace SeldaVik.Graph.Interface
             return otherpin is GenericDataSourcePin<T>;
         }
 
-        public override string TypeName
+        public string TypeName
         {
             get
             {

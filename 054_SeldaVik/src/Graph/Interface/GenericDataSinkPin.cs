@@ -3,7 +3,6 @@ using SeldaVik.Runtime;
 using SeldaVik.Core;
 using System.Linq.Expressions;
 using SeldaVik.Runtime.Serialization;
-using SeldaVik.Core.Extension;
 using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface
@@ -25,7 +24,7 @@ namespace SeldaVik.Graph.Interface
             return canConvert;
         }
 
-        public override string TypeName
+        public string TypeName
         {
             get
             {

@@ -22,7 +22,7 @@ namespace SeldaVik.Graph.Interface
 
         }
 
-        public override string TypeName
+        public string TypeName
         {
             get
             {

@@ -1,3 +1,4 @@
+using SeldaVik.API;
 using SeldaVik.Runtime.Serialization;
 using System;
 

@@ -1,7 +1,5 @@
 using System;
 using SeldaVik.API;
-using SeldaVik.API.Components;
-using SeldaVik.Core.Base.Events;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;

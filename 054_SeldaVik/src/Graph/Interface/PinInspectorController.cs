@@ -1,6 +1,7 @@
 using System;
 using SeldaVik.API;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Serialization;
 using SeldaVik.Graph.Interface;
 
@@ -94,6 +95,13 @@ namespace SeldaVik.Graph.Interface
         public string Category { get { return "Pin"; } set { } }
 
         public string Name { get { return pin.Name; } }
+
+        private PropertyMetadata metadata;
+
+        /// <summary>
+        /// Made from the pin's name on first read, so limits and attributes set on it stay.
+        /// </summary>
+        public PropertyMetadata Metadata => metadata ?? (metadata = new PropertyMetadata(pin.Name, 0));
 
         protected void RaiseValueChanged()
         {

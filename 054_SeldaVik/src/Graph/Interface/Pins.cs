@@ -1,8 +1,6 @@
 using SeldaVik.API;
-using SeldaVik.API.XML;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Colors;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Graph.Model.Graph;
 
 namespace SeldaVik.Runtime.Graph
 {

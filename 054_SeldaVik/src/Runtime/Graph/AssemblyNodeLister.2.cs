@@ -6,7 +6,6 @@ using SeldaVik.API;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Graph.Attributes;
 
 namespace SeldaVik.Runtime.Graph
 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-using SeldaVik.Api.Native.Windows;
 using SeldaVik.API;
-using SeldaVik.Core.Debugging;
-using SeldaVik.Core.Native.Windows;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Runtime;
 
@@ -16,7 +13,7 @@ namespace SeldaVik.Runtime.Graph
     /// Lists every exported, concrete, non-generic type that implements N and carries A, keyed by
     /// the attribute's system name.
     /// </summary>
-    public abstract class AssemblyNodeLister<N, A> : INodeLister<N>
+    public abstract class AssemblyNodeLister<N, A> : INodeLister
         where N : INodeInstance
         where A : NodeAttribute
     {

@@ -1,6 +1,5 @@
 using System;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Runtime.Graph.Model.Graph;
 
 namespace SeldaVik.Runtime.Graph
 {

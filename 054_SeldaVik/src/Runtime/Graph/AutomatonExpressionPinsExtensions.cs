@@ -7,7 +7,6 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime.Reflection;
-using SeldaVik.Runtime.Graph.Automata.States;
 
 namespace SeldaVik.Runtime.Graph
 {

@@ -9,9 +9,7 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core;
-using SeldaVik.Runtime.Graph.Automata;
 using SeldaVik.Runtime.Reflection;
-using SeldaVik.Runtime.Graph.Automata.States;
 
 namespace SeldaVik.Runtime.Graph
 {
@@ -25,7 +23,7 @@ namespace SeldaVik.Runtime.Graph
 
         private MethodInfo methodInfo;
 
-        public void SetMethod(MethodInfo methodInfo)
+        public void SetMethod(object objectInstance, MethodInfo methodInfo)
         {
             this.methodInfo = methodInfo;
         }

@@ -11,7 +11,6 @@ using SeldaVik.Core.Reflection;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Runtime.Reflection;
-using SeldaVik.Core.Utils;
 using System.Reflection.Emit;
 
 namespace SeldaVik.Runtime.Graph
@@ -37,6 +36,12 @@ namespace SeldaVik.Runtime.Graph
         public void SetMethod(MethodInfo methodInfo)
         {
             this.methodInfo = methodInfo;
+        }
+
+        public void SetMethod(object objectInstance, MethodInfo methodInfo)
+        {
+            this.methodInfo = methodInfo;
+            this.serviceInstance = objectInstance;
         }
 
         public MethodInfo MethodInfo =>methodInfo;

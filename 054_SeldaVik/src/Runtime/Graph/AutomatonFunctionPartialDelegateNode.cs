@@ -10,9 +10,7 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core;
-using SeldaVik.Runtime.Graph.Automata;
 using SeldaVik.Runtime.Reflection;
-using SeldaVik.Runtime.Graph.Automata.States;
 
 namespace SeldaVik.Runtime.Graph
 {

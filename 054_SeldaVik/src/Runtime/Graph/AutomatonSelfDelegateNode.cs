@@ -17,7 +17,7 @@ namespace SeldaVik.Runtime.Graph
 		protected IAutomatonNodeContainer container;
 		private MethodInfo methodInfo;
 
-		public void SetMethod(System.Reflection.MethodInfo methodInfo)
+		public void SetMethod(object objectInstance, System.Reflection.MethodInfo methodInfo)
 		{
 			this.methodInfo = methodInfo;
 		}

@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Core.Meta;
 using SeldaVik.Runtime.Attributes;
 using System;
 using System.Linq.Expressions;

@@ -1,3 +1,4 @@
+using SeldaVik.API;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Serialization;
 using System;
@@ -30,7 +31,7 @@ namespace SeldaVik.Runtime.Graph
             deserialize(value);
         }
 
-        public T Value => getValueAction();
+        public T Value { get => getValueAction(); set => setValueAction(value); }
 
         public event EventHandler ValueChanged;
 

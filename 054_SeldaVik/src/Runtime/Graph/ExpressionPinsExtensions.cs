@@ -8,13 +8,8 @@ using SeldaVik.Runtime.Reflection;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Formatting;
-using SeldaVik.Runtime.Properties;
-using SeldaVik.Runtime.Extensions.DataStructures;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Runtime.Attributes;
 using SeldaVik.Core.Reflection;
-using SeldaVik.Core.Diagnostics;
 
 #pragma warning disable CS0168 // Variable is declared but never used
 

@@ -1,7 +1,6 @@
 using SeldaVik.API;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Runtime;
-using SeldaVik.Runtime.Graph.External;
 using System;
 
 namespace SeldaVik.Runtime.Graph

@@ -1,12 +1,8 @@
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Graph.Attributes;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graph.Serialization;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Base.Serialization;
-using SeldaVik.Runtime.Graph.Serialization;
 using SeldaVik.Runtime.Reflection;
 using System;
 using System.Collections.Generic;

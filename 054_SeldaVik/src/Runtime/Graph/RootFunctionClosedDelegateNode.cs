@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using SeldaVik.API;
-using SeldaVik.Runtime.Properties;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core.Reflection;

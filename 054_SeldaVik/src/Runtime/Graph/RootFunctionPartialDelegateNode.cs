@@ -11,12 +11,9 @@ using SeldaVik.Runtime.Reflection;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
-using SeldaVik.Runtime.Properties;
-using SeldaVik.Runtime.Extensions.DataStructures;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Reflection;
-using SeldaVik.Core.Diagnostics;
 
 namespace SeldaVik.Runtime.Graph
 {

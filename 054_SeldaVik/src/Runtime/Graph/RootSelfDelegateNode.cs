@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 
 using SeldaVik.Graph.Interface;
 using SeldaVik.API;
-using SeldaVik.Core.Native.Windows;
 
 namespace SeldaVik.Runtime.Graph
 {

@@ -404,6 +404,8 @@ namespace SeldaVik.Core.Model.Graph
 
         public virtual bool PreventDependentLink { get { return true; } }
 
+        public virtual bool AllowAutomaton { get { return true; } }
+
         public virtual bool ShowInputPinsInInspector { get { return false; } }
 
         public virtual bool ShowOutputPinsInInspector { get { return false; } }

@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.API;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Graph.Model;

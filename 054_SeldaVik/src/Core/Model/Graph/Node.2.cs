@@ -1,9 +1,6 @@
 using SeldaVik.API;
-using SeldaVik.Core.Base.Events;
-using SeldaVik.Core.Model.Serialization;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Services;
 using SharpDX;
 
 namespace SeldaVik.Core.Model.Graph

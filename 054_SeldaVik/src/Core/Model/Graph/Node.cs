@@ -12,7 +12,7 @@ namespace SeldaVik.Core.Model.Graph
     /// Model of one node: id, position, size, pins and folding state, with runtime data supplied
     /// later by Initialize.
     /// </summary>
-    public class Node : INode, IInspectable
+    public class Node : INode, SeldaVik.Runtime.IInspectable
     {
         #region fields & pins
         private IContent innerContent;

@@ -8,7 +8,7 @@ using System.Text;
 namespace SeldaVik.Core.Nodes.Automaton
 {
     using API;
-    using Graph.Interface;
+    using SeldaVik.Graph.Interface;
     using Runtime.Graph;
 
     /// <summary>
@@ -27,7 +27,7 @@ namespace SeldaVik.Core.Nodes.Automaton
 
         MethodInfo methodInfo;
 
-        public void SetMethod(MethodInfo methodInfo)
+        public void SetMethod(object objectInstance, MethodInfo methodInfo)
         {
             this.methodInfo = methodInfo;
         }

@@ -1,6 +1,5 @@
 using SeldaVik.API;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Graph.Model.Graph;
 
 namespace SeldaVik.Graph.Model.Root
 {
