@@ -47,7 +47,7 @@ namespace SeldaVik.Graph.Interface
             source = null;
         }
 
-        public PinDirection Direction => PinDirection.Input;
+        public PinDirection Direction => PinDirection.Sink;
 
         public bool IsConnected
         {
@@ -86,7 +86,7 @@ namespace SeldaVik.Graph.Interface
 
         public bool CanConnect(IEventPinInstance otherpin, bool replace)
         {
-            if (otherpin.Direction == PinDirection.Input) return false;
+            if (otherpin.Direction == PinDirection.Sink) return false;
             return !sources.Contains(otherpin);
         }
 
@@ -104,7 +104,7 @@ namespace SeldaVik.Graph.Interface
             OnDisconnect?.Invoke(otherpin);
         }
 
-        public PinDirection Direction => PinDirection.Input;
+        public PinDirection Direction => PinDirection.Sink;
 
         public bool IsConnected => sources.Count > 0;
 
@@ -169,7 +169,7 @@ namespace SeldaVik.Graph.Interface
             connectioncount--;
         }
 
-        public PinDirection Direction => PinDirection.Output;
+        public PinDirection Direction => PinDirection.Source;
 
         public bool IsConnected
         {

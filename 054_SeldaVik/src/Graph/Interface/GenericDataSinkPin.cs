@@ -15,7 +15,7 @@ namespace SeldaVik.Graph.Interface
             if (this.source != null && !replace) return false;
 
             var othersourcepin = otherpin as GenericDataSourcePin<T>;
-            if (otherpin.Direction == PinDirection.Input) return false;
+            if (otherpin.Direction == PinDirection.Sink) return false;
             if (othersourcepin != null) return true;
             
             // Sources of another type connect when a registered converter maps their type to T.

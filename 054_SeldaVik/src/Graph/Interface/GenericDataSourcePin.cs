@@ -14,7 +14,7 @@ namespace SeldaVik.Graph.Interface
             // check.
             if (otherpin is GenericDataSinkPin<T> || otherpin is GenericDataMultiSinkPin<T> || otherpin is GenericSinkCollectorPin<T> ) return true;
 
-            if (otherpin.Direction == PinDirection.Output) return false;
+            if (otherpin.Direction == PinDirection.Source) return false;
 
             // Conversion runs from this pin's type to the other pin's type.
             bool canConvert = TypeConverterRegistry.Registry.CanConvert(typeof(T), otherpin.DataType);

@@ -31,7 +31,7 @@ namespace SeldaVik.Graph.Interface
             // A source may be connected only once, since the dictionaries are keyed by pin.
             if (sources.Contains(otherpin)) return false;
             var pin = otherpin as DataSourcePin<T>;
-            if (otherpin.Direction == PinDirection.Input) return false;
+            if (otherpin.Direction == PinDirection.Sink) return false;
 
             if (pin != null)
             {
@@ -92,7 +92,7 @@ namespace SeldaVik.Graph.Interface
             }
         }
 
-        public PinDirection Direction => PinDirection.Input;
+        public PinDirection Direction => PinDirection.Sink;
 
         public IReadOnlyList<T> Value
         {

@@ -35,7 +35,7 @@ namespace SeldaVik.Graph.Interface
 
         public PinInspectorController(StringParameterConverter stringConverter, GenericDataSinkPin<T> pin)
         {
-            StringType = StringType.Normal;
+            StringType = StringType.String;
             Behaviour = BoolBehaviour.Bang;
             this.pin = pin;
             this.stringConverter = stringConverter;

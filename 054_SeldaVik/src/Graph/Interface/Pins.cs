@@ -151,7 +151,7 @@ namespace SeldaVik.Graph.Interface
             Disconnected?.Invoke(this, new EventArgs());
         }
 
-        public PinDirection Direction => PinDirection.Input;
+        public PinDirection Direction => PinDirection.Sink;
 
         public virtual T Value
         {
@@ -335,7 +335,7 @@ namespace SeldaVik.Graph.Interface
             connectioncount--;
         }
 
-        public PinDirection Direction => PinDirection.Output;
+        public PinDirection Direction => PinDirection.Source;
 
         public T Value { get; set; }
 

@@ -16,7 +16,7 @@ namespace SeldaVik.Graph.Interface
                 return false;
             }
             var pin = otherpin as IDataSource<T>;
-            if (otherpin.Direction == PinDirection.Input) return false;
+            if (otherpin.Direction == PinDirection.Sink) return false;
 
             // An exact type match skips the converter lookup.
             if (pin != null)
@@ -38,7 +38,7 @@ namespace SeldaVik.Graph.Interface
             {
                 return true;
             }
-            if (otherpin.Direction == PinDirection.Output) return false;
+            if (otherpin.Direction == PinDirection.Source) return false;
             return TypeConverterRegistry.Registry.CanConvert(typeof(T), otherpin.DataType);
         }
     }

@@ -25,7 +25,7 @@ namespace SeldaVik.Graph.Interface
         public bool CanConnect(IEventPinInstance otherpin, bool replace)
         {
 
-            if (otherpin.Direction == PinDirection.Input) return false;
+            if (otherpin.Direction == PinDirection.Sink) return false;
             // Casts without a check; an output that is not an IEventSourcePin throws here instead
             // of being refused.
             var source = ((IEventSourcePin)otherpin);
@@ -59,7 +59,7 @@ namespace SeldaVik.Graph.Interface
             StateDisconnected?.Invoke(otherpin);
         }
 
-        public PinDirection Direction => PinDirection.Input;
+        public PinDirection Direction => PinDirection.Sink;
 
         public bool IsConnected => sources.Count > 0;
 

@@ -9,7 +9,7 @@ namespace SeldaVik.Graph.Interface
     {
         public StringParameter(StringParameterConverter sp) : base(sp)
         {            
-            this.StringType = StringType.Normal;
+            this.StringType = StringType.String;
         }
 
         public StringType StringType { get; private set; }

@@ -11,17 +11,17 @@ namespace SeldaVik.Graph.Model
 
 		public IDataSource<T> CreateSource<T>(string name, int defaultOrder = 0)
 		{
-			return CreatePin<Graph.Interface.GenericDataSourcePin<T>>(name, PinDirection.Output, defaultOrder, true);
+			return CreatePin<Graph.Interface.GenericDataSourcePin<T>>(name, PinDirection.Source, defaultOrder, true);
 		}
 
 		public IDataSink<T> CreateSink<T>(string name, int defaultOrder = 0)
 		{
-			return CreatePin<Graph.Interface.GenericDataSinkPin<T>>(name, PinDirection.Input, defaultOrder, true);
+			return CreatePin<Graph.Interface.GenericDataSinkPin<T>>(name, PinDirection.Sink, defaultOrder, true);
 		}
 
 		public IDataCollector<T> CreateSinkCollector<T>(string name, int defaultOrder = 0)
 		{
-			return CreatePin<Graph.Interface.GenericSinkCollectorPin<T>>(name, PinDirection.Input, defaultOrder, true);
+			return CreatePin<Graph.Interface.GenericSinkCollectorPin<T>>(name, PinDirection.Sink, defaultOrder, true);
 		}
 
 		public IDataSourcePinInstance CreateDataSource(System.Type type, string name, int defaultOrder = 0)

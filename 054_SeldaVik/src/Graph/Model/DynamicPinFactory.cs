@@ -134,13 +134,13 @@ namespace SeldaVik.Graph.Model
 
         protected IDataSource<TInstance> CreateDataSource<TInstance>(string name, int order)
         {
-            return CreatePin<DataSourcePin<TInstance>>(name, PinDirection.Out, order);
+            return CreatePin<DataSourcePin<TInstance>>(name, PinDirection.Source, order);
             
         }
 
         protected IDataSink<TInstance> CreateDataSink<TInstance>(string name, int order)
         {
-            return CreatePin<DataSinkPin<TInstance>>(name, PinDirection.In, order);
+            return CreatePin<DataSinkPin<TInstance>>(name, PinDirection.Sink, order);
 
         }
 
@@ -164,7 +164,7 @@ namespace SeldaVik.Graph.Model
                 p.OrderChanged += OnOrderChanged;
 
                 // The list is chosen by the instance's own Direction, not by dir.
-                if (pin.Direction == PinDirection.In)
+                if (pin.Direction == PinDirection.Sink)
                 {
                     inputs.Add(p);
                 }

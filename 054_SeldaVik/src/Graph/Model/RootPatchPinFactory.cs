@@ -178,7 +178,7 @@ namespace SeldaVik.Graph.Model
         {
             // Reuse is looked up by metadata.Name, while a newly created pin may carry a suffixed
             // name.
-            var pin = UpdatePin<DataSourcePin<T>>(metadata.Name, PinDirection.Out);
+            var pin = UpdatePin<DataSourcePin<T>>(metadata.Name, PinDirection.Source);
             if (pin == null)
             {
                 var dataPin = new DataSourcePin<T>();
@@ -207,7 +207,7 @@ namespace SeldaVik.Graph.Model
         }
         public IDataSink<T> CreateDataSink<T>(PropertyMetadata metadata)
         {
-            var pin = UpdatePin<DataSinkPin<T>>(metadata.Name, PinDirection.In);
+            var pin = UpdatePin<DataSinkPin<T>>(metadata.Name, PinDirection.Sink);
             if (pin == null)
             {
                 var dataPin = new DataSinkPin<T>();
@@ -224,7 +224,7 @@ namespace SeldaVik.Graph.Model
         }
         public IDataSink<T> CreateDataSinkWithDefault<T>(PropertyMetadata metadata, T defaultValue)
         {
-            var pin = UpdatePin<DataSinkPin<T>>(metadata.Name, PinDirection.In);
+            var pin = UpdatePin<DataSinkPin<T>>(metadata.Name, PinDirection.Sink);
             if (pin == null)
             {
                 var dataPin = new DataSinkPin<T>();

@@ -66,7 +66,7 @@ namespace SeldaVik.Core.Model.Graph
         public void Initialize(IFlareContext context)
         {
             Context = context;
-            if (context.AppMode == AppMode.Runtime) IsReadOnly = true;
+            if (context.AppMode == AppMode.Embedded) IsReadOnly = true;
             Initialized();
         }
 

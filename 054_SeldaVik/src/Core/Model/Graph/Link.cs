@@ -69,9 +69,9 @@ namespace SeldaVik.Core.Model.Graph
         {
             // Each end is chosen by one pin's direction alone, so two pins of the same direction
             // would give source and sink the same pin.
-            source = pin1.Direction == PinDirection.Output ? pin1 : pin2;
-            sink = pin1.Direction == PinDirection.Input ? pin1 : pin2;
-            linkStyle = LinkStyle.BezierCurve;
+            source = pin1.Direction == PinDirection.Source ? pin1 : pin2;
+            sink = pin1.Direction == PinDirection.Sink ? pin1 : pin2;
+            linkStyle = LinkStyle.Bezier;
             var sinkInstance = sink.RawInstance;
             // A converter exists only when the sink instance can convert from the source instance;
             // otherwise Converter stays null.
