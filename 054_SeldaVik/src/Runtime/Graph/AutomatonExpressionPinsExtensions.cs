@@ -25,7 +25,7 @@ namespace SeldaVik.Runtime.Graph
         {
             Expression tmpExp;
             // we don't want to create pin for state time parameter
-            if (container.TryGetTimeExpression(parameterInfo, out tmpExp))
+            if (container.Context.TryGetTimeExpression(parameterInfo, out tmpExp))
             {
                 pin = null;
                 return tmpExp;

@@ -110,7 +110,7 @@ namespace SeldaVik.Runtime.Graph
                         bool hasDefault = param.TryGetDefault(pt, out defaultValue);
 
                         var reg = (INodeContainer)pinFactory;
-                        var metapin = new PropertyMetadata(param.ParameterName(), param.ParameterOrder());
+                        var metapin = new PropertyMetadata(param.ParameterName(), param.ParameterOrder(0));
                         // This depends on the declaration order of IDataPinFactory methods;
                         // reordering that interface changes which method is invoked here.
                         var m = typeof(IDataPinFactory).GetMethods()[3].MakeGenericMethod(pt);

@@ -88,7 +88,7 @@ namespace SeldaVik.Runtime.Graph
             // this lookup.
             var spreadMaxMtd = typeof(RootStatelessFunctionSlicewiseNode).GetMethod("CalculateSpreadMax", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { }, null);
             var spreadMaxCall = Expression.Call(nodeExpression, spreadMaxMtd);
-            var spreadMaxLambda = Expression.Lambda(spreadMaxCall);
+            var spreadMaxLambda = Expression.Lambda<Action>(spreadMaxCall);
             // Wraps the call in a lambda so the generator can call this instance's spread max each
             // time it evaluates.
             buildInfo.spreadMaxCall = ExpressionSelector.SelectMethod(spreadMaxLambda);
