@@ -59,7 +59,7 @@ namespace SeldaVik.Nodes.Root.Generic
         private void OnRename(object sender, EventArgs e)
         {
             // The outer pin follows the node's title.
-            input.Name = container.Title.Value;
+            ((AbstractGenericSinkPin<T>)input).Name = container.Title.Value;
         }
 
         public void Dispose()
@@ -69,7 +69,7 @@ namespace SeldaVik.Nodes.Root.Generic
             container.Renamed -= OnRename;
             if (subPinFactory != null)
             {
-                subPinFactory.DeletePin(input);
+                subPinFactory.DeletePin((IPinInstance)input);
             }
         }
     }
@@ -104,7 +104,7 @@ namespace SeldaVik.Nodes.Root.Generic
         private void OnRename(object sender, EventArgs e)
         {   
             // output is null until SetSubPinFactory runs, so a rename before that throws.
-            output.Name = container.Title.Value;
+            ((AbstractGenericSourcePin<T>)output).Name = container.Title.Value;
         }
 
         private void OrderChanged(object sender, EventArgs e)
@@ -129,7 +129,7 @@ namespace SeldaVik.Nodes.Root.Generic
             container.Renamed -= OnRename;
             if (subPinFactory != null)
             {
-                subPinFactory.DeletePin(output);
+                subPinFactory.DeletePin((IPinInstance)output);
             }
         }
     }
