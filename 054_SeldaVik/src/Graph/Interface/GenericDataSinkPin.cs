@@ -3,7 +3,6 @@ using SeldaVik.Runtime;
 using SeldaVik.Core;
 using System.Linq.Expressions;
 using SeldaVik.Runtime.Serialization;
-using SeldaVik.Core.Extension;
 using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface
@@ -16,7 +15,7 @@ namespace SeldaVik.Graph.Interface
             if (this.source != null && !replace) return false;
 
             var othersourcepin = otherpin as GenericDataSourcePin<T>;
-            if (otherpin.Direction == PinDirection.Input) return false;
+            if (otherpin.Direction == PinDirection.Sink) return false;
             if (othersourcepin != null) return true;
             
             // Sources of another type connect when a registered converter maps their type to T.
@@ -25,7 +24,7 @@ namespace SeldaVik.Graph.Interface
             return canConvert;
         }
 
-        public override string TypeName
+        public string TypeName
         {
             get
             {

@@ -1,6 +1,7 @@
 using System;
 using SeldaVik.API;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Serialization;
 using SeldaVik.Graph.Interface;
 
@@ -34,7 +35,7 @@ namespace SeldaVik.Graph.Interface
 
         public PinInspectorController(StringParameterConverter stringConverter, GenericDataSinkPin<T> pin)
         {
-            StringType = StringType.Normal;
+            StringType = StringType.String;
             Behaviour = BoolBehaviour.Bang;
             this.pin = pin;
             this.stringConverter = stringConverter;
@@ -94,6 +95,13 @@ namespace SeldaVik.Graph.Interface
         public string Category { get { return "Pin"; } set { } }
 
         public string Name { get { return pin.Name; } }
+
+        private PropertyMetadata metadata;
+
+        /// <summary>
+        /// Made from the pin's name on first read, so limits and attributes set on it stay.
+        /// </summary>
+        public PropertyMetadata Metadata => metadata ?? (metadata = new PropertyMetadata(pin.Name, 0));
 
         protected void RaiseValueChanged()
         {

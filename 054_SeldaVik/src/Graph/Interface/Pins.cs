@@ -1,8 +1,6 @@
 using SeldaVik.API;
-using SeldaVik.API.XML;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Colors;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
@@ -153,7 +151,7 @@ namespace SeldaVik.Graph.Interface
             Disconnected?.Invoke(this, new EventArgs());
         }
 
-        public PinDirection Direction => PinDirection.Input;
+        public PinDirection Direction => PinDirection.Sink;
 
         public virtual T Value
         {
@@ -337,7 +335,7 @@ namespace SeldaVik.Graph.Interface
             connectioncount--;
         }
 
-        public PinDirection Direction => PinDirection.Output;
+        public PinDirection Direction => PinDirection.Source;
 
         public T Value { get; set; }
 

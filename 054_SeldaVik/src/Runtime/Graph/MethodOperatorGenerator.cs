@@ -1,12 +1,8 @@
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Graph.Attributes;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graph.Serialization;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Base.Serialization;
-using SeldaVik.Runtime.Graph.Serialization;
 using SeldaVik.Runtime.Reflection;
 using System;
 using System.Collections.Generic;
@@ -114,7 +110,7 @@ namespace SeldaVik.Runtime.Graph
                         bool hasDefault = param.TryGetDefault(pt, out defaultValue);
 
                         var reg = (INodeContainer)pinFactory;
-                        var metapin = new PropertyMetadata(param.ParameterName(), param.ParameterOrder());
+                        var metapin = new PropertyMetadata(param.ParameterName(), param.ParameterOrder(0));
                         // This depends on the declaration order of IDataPinFactory methods;
                         // reordering that interface changes which method is invoked here.
                         var m = typeof(IDataPinFactory).GetMethods()[3].MakeGenericMethod(pt);

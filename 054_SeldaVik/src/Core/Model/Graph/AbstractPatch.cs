@@ -66,7 +66,7 @@ namespace SeldaVik.Core.Model.Graph
         public void Initialize(IFlareContext context)
         {
             Context = context;
-            if (context.AppMode == AppMode.Runtime) IsReadOnly = true;
+            if (context.AppMode == AppMode.Embedded) IsReadOnly = true;
             Initialized();
         }
 
@@ -403,6 +403,8 @@ namespace SeldaVik.Core.Model.Graph
         public virtual bool ShowPinNames { get { return true; } }
 
         public virtual bool PreventDependentLink { get { return true; } }
+
+        public virtual bool AllowAutomaton { get { return true; } }
 
         public virtual bool ShowInputPinsInInspector { get { return false; } }
 

@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+using SeldaVik.Core.Application;
+using SeldaVik.Core;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
+using Xunit;
+
+namespace SeldaVik.Tests.Engine
+{
+    public class ConstantNode : IRootNodeInstance
+    {
+        public static float Next = 3f;
+        IDataSource<float> output;
+        public void AssignContainer(IRootNodeContainer container) { output = container.CreateDataSource<float>("Output"); }
+        public void Evaluate() { output.Value = Next; }
+    }
+
+    public class DoubleNode : IRootNodeInstance
+    {
+        public static float Last;
+        public static int Runs;
+        IDataSink<float> input;
+        public void AssignContainer(IRootNodeContainer container) { input = container.CreateDataSink<float>("Input", 1f); }
+        public void Evaluate() { Runs++; Last = input.Value * 2; }
+    }
+
+    public class IntNode : IRootNodeInstance
+    {
+        IDataSource<int> output;
+        public void AssignContainer(IRootNodeContainer container) { output = container.CreateDataSource<int>("Output"); }
+        public void Evaluate() { output.Value = 4; }
+    }
+
+    public class ParamNode : IRootNodeInstance
+    {
+        public static IRootNodeContainer Container;
+        public void AssignContainer(IRootNodeContainer container) { Container = container; container.CreateParameter("A", 1); container.CreateParameter("B", 2); }
+        public void Evaluate() { }
+    }
+
+    public class AutoSource : IAutomatonNodeInstance
+    {
+        IDataSource<float> output;
+        public void AssignContainer(IAutomatonNodeContainer container) { output = container.CreateSource<float>("Output"); }
+        public void Evaluate() { output.Value = 2.5f; }
+    }
+
+    public class AutoSink : IAutomatonNodeInstance
+    {
+        public static float Last;
+        IDataSink<float> input;
+        public void AssignContainer(IAutomatonNodeContainer container) { input = container.CreateSink<float>("Input", 1f); }
+        public void Evaluate() { Last = input.Value + 1; }
+    }
+
+    public class GraphEvaluationTests
+    {
+        class Provider : INodeInstanceProvider
+        {
+            public object GetInstance(Guid id, Type t) => Activator.CreateInstance(t);
+            public object GetInstance(Guid id, Type t, Type s) => Activator.CreateInstance(t);
+        }
+
+        static INode Add(IInternalPatch patch, Type type, string systemName, bool alwaysRun)
+        {
+            var attribute = new RootPatchNodeAttribute { Name = type.Name, SystemName = systemName, AlwaysRun = alwaysRun };
+            var meta = new NodeMetadata(attribute, typeof(RootPatch), new AssemblyTypeNodeBuilder(new Provider(), type));
+            return patch.CreateNode(null, new NodeCreationArgs(type.Name, 0, 0), new NodeInstanceCreationArguments(meta));
+        }
+
+        [Fact]
+        public void MainGraphEvaluatesLinkedRootNodes()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var context = new FlareApplicationContext(logger, AppMode.Embedded);
+            var graph = new MainGraphFactory(context, new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            var patch = (IInternalPatch)graph.RootPatch;
+
+            var source = Add(patch, typeof(ConstantNode), "test.const", false);
+            var sink = Add(patch, typeof(DoubleNode), "test.double", true);
+            patch.AddLink(null, source.Pins.Single(p => p.Name == "Output"), sink.Pins.Single(p => p.Name == "Input"));
+
+            ConstantNode.Next = 3f;
+            graph.Evaluate();
+            Assert.Equal(6f, DoubleNode.Last);
+
+            ConstantNode.Next = 5f;
+            graph.Evaluate();
+            Assert.Equal(10f, DoubleNode.Last);
+        }
+    
+        [Fact]
+        public void LinkConvertsIntSourceIntoFloatSink()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            TypeConverterRegistry.Registry = new TypeConverterRegistry(new ITypeConverterFactory[] { new SeldaVik.Runtime.Converters.IntToFloatConverterFactory() }, logger);
+            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            var patch = (IInternalPatch)graph.RootPatch;
+            var source = Add(patch, typeof(IntNode), "test.int", false);
+            var sink = Add(patch, typeof(DoubleNode), "test.double", true);
+            patch.AddLink(null, source.Pins.Single(p => p.Name == "Output"), sink.Pins.Single(p => p.Name == "Input"));
+            graph.Evaluate();
+            Assert.Equal(8f, DoubleNode.Last);
+        }
+
+        [Fact]
+        public void BulkUpdateDropsParametersNotRequestedAgain()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            Add((IInternalPatch)graph.RootPatch, typeof(ParamNode), "test.param", false);
+            var c = ParamNode.Container;
+            c.Parameters.Single(p => p.Name == "A").SetValueAsString("7");
+            c.BeginBulkUpdate();
+            var a = c.CreateParameter("A", 1);
+            c.EndBulkUpdate();
+            Assert.Equal(new[] { "A" }, c.Parameters.Select(p => p.Name).ToArray());
+            Assert.Equal(7, a.Value);
+        }
+    
+        [Fact]
+        public void AutomatonPatchEvaluatesLinkedAutomatonNodes()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var patch = new SeldaVik.Graph.Model.AutomatonPatch(new GlobalNodeLister(logger, new INodeLister[0]));
+            patch.Initialize(new FlareApplicationContext(logger, AppMode.Embedded));
+            INode Make(Type t, bool always) => patch.CreateNode(null, new NodeCreationArgs(t.Name, 0, 0), new NodeInstanceCreationArguments(
+                new NodeMetadata(new AutomatonNodeAttribute { Name = t.Name, SystemName = "test." + t.Name, AlwaysRun = always }, typeof(SeldaVik.Graph.Model.AutomatonPatch), new AssemblyTypeNodeBuilder(new Provider(), t))));
+            var source = Make(typeof(AutoSource), false);
+            var sink = Make(typeof(AutoSink), true);
+            patch.AddLink(null, source.Pins.Single(p => p.Name == "Output"), sink.Pins.Single(p => p.Name == "Input"));
+            patch.Evaluate();
+            Assert.Equal(3.5f, AutoSink.Last);
+        }
+    }
+}
