@@ -5,6 +5,8 @@ using SeldaVik.Core.Serialization;
 
 using SharpDX.D3DCompiler;
 
+using Zio;
+
 namespace SeldaVik.Core.D3DCompiler
 {
     public class ShaderPartsAssembler : IShaderPartsAssembler

@@ -65,19 +65,19 @@ namespace SeldaVik.Core.D3DCompiler
         {
             switch (shaderByteCodeType)
             {
-                case ShaderByteCodeType.Vertex:
+                case ShaderByteCodeType.VertexShader:
                     return "vs_5_0";
 
-                case ShaderByteCodeType.Domain:
+                case ShaderByteCodeType.DomainShader:
                     return "ds_5_0";
 
-                case ShaderByteCodeType.Hull:
+                case ShaderByteCodeType.HullShader:
                     return "hs_5_0";
 
-                case ShaderByteCodeType.Geometry:
+                case ShaderByteCodeType.GeometryShader:
                     return "gs_5_0";
 
-                case ShaderByteCodeType.Pixel:
+                case ShaderByteCodeType.PixelShader:
                     return "ps_5_0";
 
                 case ShaderByteCodeType.Effect:
@@ -86,7 +86,7 @@ namespace SeldaVik.Core.D3DCompiler
                 case ShaderByteCodeType.Library:
                     return "lib_5_0";
 
-                case ShaderByteCodeType.Compute:
+                case ShaderByteCodeType.ComputeShader:
                     return "cs_5_0";
 
                 default:

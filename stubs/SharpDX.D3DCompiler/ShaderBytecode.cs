@@ -1,14 +1,171 @@
-// Stand-in for SharpDX.D3DCompiler (not served here; see README.md): there is no HLSL compiler,
-// so bytecode is the bytes it was made from.
+// Stand-in for SharpDX.D3DCompiler.ShaderBytecode (not served here; see README.md). There is no HLSL
+// compiler: a compile runs the #include lines through the include handler, puts the defines in
+// front as #define lines, and keeps that source with its entry point and profile as the bytecode.
+using System;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using SharpDX.Direct3D;
+
 namespace SharpDX.D3DCompiler
 {
-    public class ShaderBytecode
+    public class ShaderBytecode : DisposeBase
     {
+        const string Magic = "SDXHLSL1";
+
         public ShaderBytecode(byte[] buffer)
         {
             Data = buffer;
         }
 
         public byte[] Data { get; private set; }
+
+        public static implicit operator byte[](ShaderBytecode bytecode)
+        {
+            return bytecode?.Data;
+        }
+
+        public static CompilationResult Compile(string shaderSource, string profile, ShaderFlags shaderFlags = ShaderFlags.None, EffectFlags effectFlags = EffectFlags.None, ShaderMacro[] defines = null, Include include = null, string sourceFileName = "unknown")
+        {
+            return Compile(shaderSource, null, profile, shaderFlags, effectFlags, defines, include, sourceFileName);
+        }
+
+        public static CompilationResult Compile(string shaderSource, string entryPoint, string profile, ShaderFlags shaderFlags = ShaderFlags.None, EffectFlags effectFlags = EffectFlags.None, ShaderMacro[] defines = null, Include include = null, string sourceFileName = "unknown")
+        {
+            var text = new StringBuilder();
+            if (defines != null)
+                foreach (var define in defines)
+                    text.Append("#define ").Append(define.Name).Append(' ').AppendLine(define.Definition);
+            try
+            {
+                Preprocess(shaderSource, sourceFileName, include, null, text, 0);
+            }
+            catch (CompilationException e)
+            {
+                return new CompilationResult(null, Result.Fail, e.Message);
+            }
+            return new CompilationResult(new ShaderBytecode(Encode(text.ToString(), entryPoint ?? "", profile)), Result.Ok, "");
+        }
+
+        static readonly Regex IncludeLine = new Regex(@"^\s*#\s*include\s*([""<])([^"">]+)[>""]", RegexOptions.Compiled);
+
+        static void Preprocess(string source, string fileName, Include include, Stream parentStream, StringBuilder output, int depth)
+        {
+            var lines = source.Replace("\r\n", "\n").Split('\n');
+            for (int i = 0; i < lines.Length; i++)
+            {
+                var match = IncludeLine.Match(lines[i]);
+                if (!match.Success)
+                {
+                    output.AppendLine(lines[i]);
+                    continue;
+                }
+                var name = match.Groups[2].Value;
+                var stream = include?.Open(match.Groups[1].Value == "<" ? IncludeType.System : IncludeType.Local, name, parentStream);
+                if (stream == null || depth > 32)
+                    throw new CompilationException(string.Format("{0}({1},10-{2}): error X1507: failed to open source file: '{3}'", fileName, i + 1, 10 + match.Length, name));
+                try
+                {
+                    var reader = new StreamReader(stream, Encoding.UTF8, true, 1024, true);
+                    Preprocess(reader.ReadToEnd(), name, include, stream, output, depth + 1);
+                }
+                finally
+                {
+                    include.Close(stream);
+                }
+            }
+        }
+
+        static byte[] Encode(string source, string entryPoint, string profile)
+        {
+            using (var memory = new MemoryStream())
+            using (var writer = new BinaryWriter(memory, Encoding.UTF8))
+            {
+                writer.Write(Magic);
+                writer.Write(profile ?? "");
+                writer.Write(entryPoint);
+                writer.Write(source);
+                writer.Flush();
+                return memory.ToArray();
+            }
+        }
+
+        /// <summary>Reads back what a compile kept; throws as D3DReflect does for bytes that aren't stand-in bytecode.</summary>
+        internal static void Decode(byte[] data, out string source, out string entryPoint, out string profile)
+        {
+            try
+            {
+                using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
+                {
+                    if (reader.ReadString() != Magic)
+                        throw new InvalidDataException();
+                    profile = reader.ReadString();
+                    entryPoint = reader.ReadString();
+                    source = reader.ReadString();
+                }
+            }
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is ArgumentNullException)
+            {
+                throw new SharpDXException(Result.Fail, "Not a shader bytecode");
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+        }
+    }
+
+    public class CompilationResult
+    {
+        public CompilationResult(ShaderBytecode bytecode, Result resultCode, string message)
+        {
+            Bytecode = bytecode;
+            ResultCode = resultCode;
+            Message = message;
+        }
+
+        public ShaderBytecode Bytecode { get; private set; }
+
+        public Result ResultCode { get; private set; }
+
+        public bool HasErrors => ResultCode.Failure;
+
+        public string Message { get; private set; }
+
+        public static implicit operator byte[](CompilationResult result)
+        {
+            return result?.Bytecode?.Data;
+        }
+    }
+
+    public class CompilationException : Exception
+    {
+        public CompilationException(string message) : base(message) { }
+    }
+
+    public interface Include : ICallbackable
+    {
+        Stream Open(IncludeType type, string fileName, Stream parentStream);
+
+        void Close(Stream stream);
+    }
+
+    public enum IncludeType
+    {
+        Local = 0,
+        System = 1
+    }
+
+    [Flags]
+    public enum ShaderFlags
+    {
+        None = 0,
+        PackMatrixRowMajor = 8
+    }
+
+    [Flags]
+    public enum EffectFlags
+    {
+        None = 0
     }
 }

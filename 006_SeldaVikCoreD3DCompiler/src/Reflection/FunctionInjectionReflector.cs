@@ -12,17 +12,17 @@ namespace SeldaVik.Core.D3DCompiler.Reflection
             // reported; samplers, constant buffers and every other binding type or dimension
             // return false.
             if(var.Type == ShaderInputType.Structured)
-                    result = new ShaderResource(var.Name, ShaderResourceKind.StructuredBuffer);
+                    result = new ShaderResource(var.Name, ShaderResourceKind.StructuredBuffer, var.BindPoint, ShaderResourceMode.Read, var.NumSamples);
             else if(var.Type == ShaderInputType.ByteAddress)
-                result = new ShaderResource(var.Name, ShaderResourceKind.ByteAddressBuffer);
+                result = new ShaderResource(var.Name, ShaderResourceKind.ByteAddressBuffer, var.BindPoint, ShaderResourceMode.Read, var.NumSamples);
             else if(var.Type == ShaderInputType.Texture)
             {
                 if(var.Dimension == ShaderResourceViewDimension.Texture1D)
-                    result = new ShaderResource(var.Name, ShaderResourceKind.Texture1D);
+                    result = new ShaderResource(var.Name, ShaderResourceKind.Texture1D, var.BindPoint, ShaderResourceMode.Read, var.NumSamples);
                 else if(var.Dimension == ShaderResourceViewDimension.Texture2D)
-                    result = new ShaderResource(var.Name, ShaderResourceKind.Texture2D);
+                    result = new ShaderResource(var.Name, ShaderResourceKind.Texture2D, var.BindPoint, ShaderResourceMode.Read, var.NumSamples);
                 else if(var.Dimension == ShaderResourceViewDimension.Texture3D)
-                    result = new ShaderResource(var.Name, ShaderResourceKind.Texture3D);
+                    result = new ShaderResource(var.Name, ShaderResourceKind.Texture3D, var.BindPoint, ShaderResourceMode.Read, var.NumSamples);
                 else
                 {
                     result = null;

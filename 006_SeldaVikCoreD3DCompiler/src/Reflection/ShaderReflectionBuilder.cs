@@ -1,4 +1,3 @@
-using SeldaVik.Core.IO;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using System;
