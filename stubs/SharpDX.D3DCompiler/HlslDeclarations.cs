@@ -347,7 +347,7 @@ namespace SharpDX.D3DCompiler
         {
             if (string.IsNullOrWhiteSpace(variable.Default) || variable.Type.Members != null)
                 return null;
-            var values = Regex.Matches(variable.Default, @"true|false|[-+]?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?").Cast<Match>().Select(m => m.Value).ToList();
+            var values = Regex.Matches(Regex.Replace(variable.Default, @"[A-Za-z_]\w*(?=\s*\()", ""), @"true|false|[-+]?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?").Cast<Match>().Select(m => m.Value).ToList();
             if (values.Count == 0)
                 return null;
             var count = variable.Type.Rows * variable.Type.Columns * Math.Max(1, variable.Elements);
