@@ -181,7 +181,7 @@ namespace SharpDX.D3DCompiler
         void Fail(string message)
         {
             LastErrorString = message;
-            throw new SharpDXException(Result.Fail, message);
+            throw ShaderBytecode.Failure(Result.Fail, message);
         }
 
         internal IEnumerable<LinkingNode> Calls => nodes.Where(n => n.Function != null);
@@ -268,11 +268,11 @@ namespace SharpDX.D3DCompiler
         {
             foreach (var call in entry.Graph.Calls)
                 if (!libraries.Any(l => l.Module == call.Module && l.Namespace == call.Namespace))
-                    throw new SharpDXException(Result.Fail, "error X9206: no library instance resolves " + call.Function.Name);
+                    throw ShaderBytecode.Failure(Result.Fail, "error X9206: no library instance resolves " + call.Function.Name);
             var source = string.Concat(libraries.Select(l => l.BoundSource() + "\n")) + entry.Graph.GenerateSource(entryName);
             var result = ShaderBytecode.Compile(source, entryName, targetName);
             if (result.HasErrors)
-                throw new SharpDXException(Result.Fail, result.Message);
+                throw ShaderBytecode.Failure(Result.Fail, result.Message);
             return result.Bytecode;
         }
 

@@ -80,7 +80,7 @@ namespace SharpDX.D3DCompiler
             foreach (var binding in ResourceBindings)
                 if (binding.Name == name)
                     return binding;
-            throw new SharpDXException(Result.InvalidArg, "No binding named " + name);
+            throw ShaderBytecode.Failure(Result.InvalidArg, "No binding named " + name);
         }
     }
 

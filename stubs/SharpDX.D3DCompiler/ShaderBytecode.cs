@@ -106,8 +106,14 @@ namespace SharpDX.D3DCompiler
             }
             catch (Exception e) when (e is IOException || e is InvalidDataException || e is ArgumentNullException)
             {
-                throw new SharpDXException(Result.Fail, "Not a shader bytecode");
+                throw ShaderBytecode.Failure(Result.Fail, "Not a shader bytecode");
             }
+        }
+
+        /// <summary>An error that carries its own text: SharpDX looks texts up in Windows' message table otherwise.</summary>
+        internal static SharpDXException Failure(Result result, string message)
+        {
+            return new SharpDXException(new ResultDescriptor(result, "D3DCompiler", "0x" + result.Code.ToString("X8"), result == Result.InvalidArg ? "InvalidArg" : "Fail", message));
         }
 
         protected override void Dispose(bool disposing)
