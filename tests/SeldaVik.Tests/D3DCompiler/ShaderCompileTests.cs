@@ -76,7 +76,23 @@ namespace SeldaVik.Tests.D3DCompiler
         }
 
         [Fact]
-        public void DefinesAndEntryPointMakeDistinctCacheEntries()
+        public void PartsAssemblerServesAngleIncludesFromPartsBeforeSystemFilesAndKeepsTheBytes()
+        {
+            shaders.WriteAllText("/fx/host.fx", "#include <displace.fxh>\nfloat4 VS(float4 p : POSITION) : SV_POSITION { return p; }\n");
+            system.WriteAllText("/displace.fxh", "cbuffer cbSystem { float systemValue; };\n");
+            var serialization = new SeldaVik.Core.Application.SerializationService();
+            var assembler = new ShaderPartsAssembler(new ShaderDataStore(shaders), new ShaderPartsIncludeHandler(system), serialization);
+            var id = System.Guid.NewGuid();
+
+            var byteCode = assembler.Assemble(id, new ShaderDescriptor("/fx/host.fx", ShaderByteCodeType.VertexShader, "VS"),
+                new StringShaderPart("displace.fxh", "cbuffer cbPart { float partValue; };\n"));
+
+            Assert.Equal("cbPart", Assert.Single(ShaderReflectionBuilder.ReflectShaderBytecode(byteCode.Data).ConstantsBuffers).Name);
+            Assert.Same(byteCode.Data, serialization.binarySerializers[id].BinaryData);
+        }
+
+        [Fact]
+        public void DefinesMakeDistinctCacheEntries()
         {
             var cached = new MemoryCachedShaderBuilder(CreateBuilder());
             var plain = cached.GetByteCode(descriptor);
