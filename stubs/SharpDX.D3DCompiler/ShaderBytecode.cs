@@ -1,6 +1,7 @@
 // Stand-in for SharpDX.D3DCompiler.ShaderBytecode (not served here; see README.md). There is no HLSL
-// compiler: a compile runs the #include lines through the include handler, puts the defines in
-// front as #define lines, and keeps that source with its entry point and profile as the bytecode.
+// compiler: a compile preprocesses the source (see Preprocessor: defines, conditionals, #include
+// lines through the include handler) and keeps that source with its entry point and profile as
+// the bytecode.
 using System;
 using System.IO;
 using System.Text;
@@ -32,48 +33,16 @@ namespace SharpDX.D3DCompiler
 
         public static CompilationResult Compile(string shaderSource, string entryPoint, string profile, ShaderFlags shaderFlags = ShaderFlags.None, EffectFlags effectFlags = EffectFlags.None, ShaderMacro[] defines = null, Include include = null, string sourceFileName = "unknown")
         {
-            var text = new StringBuilder();
-            if (defines != null)
-                foreach (var define in defines)
-                    text.Append("#define ").Append(define.Name).Append(' ').AppendLine(define.Definition);
+            string source;
             try
             {
-                Preprocess(shaderSource, sourceFileName, include, null, text, 0);
+                source = Preprocessor.Run(shaderSource, sourceFileName, defines, include);
             }
             catch (CompilationException e)
             {
                 return new CompilationResult(null, Result.Fail, e.Message);
             }
-            return new CompilationResult(new ShaderBytecode(Encode(text.ToString(), entryPoint ?? "", profile)), Result.Ok, "");
-        }
-
-        static readonly Regex IncludeLine = new Regex(@"^\s*#\s*include\s*([""<])([^"">]+)[>""]", RegexOptions.Compiled);
-
-        static void Preprocess(string source, string fileName, Include include, Stream parentStream, StringBuilder output, int depth)
-        {
-            var lines = source.Replace("\r\n", "\n").Split('\n');
-            for (int i = 0; i < lines.Length; i++)
-            {
-                var match = IncludeLine.Match(lines[i]);
-                if (!match.Success)
-                {
-                    output.AppendLine(lines[i]);
-                    continue;
-                }
-                var name = match.Groups[2].Value;
-                var stream = include?.Open(match.Groups[1].Value == "<" ? IncludeType.System : IncludeType.Local, name, parentStream);
-                if (stream == null || depth > 32)
-                    throw new CompilationException(string.Format("{0}({1},10-{2}): error X1507: failed to open source file: '{3}'", fileName, i + 1, 10 + match.Length, name));
-                try
-                {
-                    var reader = new StreamReader(stream, Encoding.UTF8, true, 1024, true);
-                    Preprocess(reader.ReadToEnd(), name, include, stream, output, depth + 1);
-                }
-                finally
-                {
-                    include.Close(stream);
-                }
-            }
+            return new CompilationResult(new ShaderBytecode(Encode(source, entryPoint ?? "", profile)), Result.Ok, "");
         }
 
         static byte[] Encode(string source, string entryPoint, string profile)

@@ -92,14 +92,15 @@ namespace SeldaVik.Tests.D3DCompiler
         }
 
         [Fact]
-        public void DefinesMakeDistinctCacheEntries()
+        public void DefinesChooseWhichIncludesAreOpenedAndAreCachedApart()
         {
+            shaders.WriteAllText("/fx/quality.fx", "#ifdef HIGH\n#include \"high.fxh\"\n#else\n#include \"tintparams.fxh\"\n#endif\nfloat4 PS() : SV_Target { return tint; }\n");
+            var quality = new ShaderDescriptor("/fx/quality.fx", ShaderByteCodeType.PixelShader, "PS");
             var cached = new MemoryCachedShaderBuilder(CreateBuilder());
-            var plain = cached.GetByteCode(descriptor);
-            var defined = cached.GetByteCode(descriptor.WithMacros(new SharpDX.Direct3D.ShaderMacro("HIGH", "1")));
 
-            Assert.NotSame(plain, defined);
-            Assert.NotEqual(plain.Data, defined.Data);
+            Assert.NotNull(cached.GetByteCode(quality));
+            var error = Assert.Throws<ShaderCompilationException>(() => cached.GetByteCode(quality.WithMacros(new SharpDX.Direct3D.ShaderMacro("HIGH", "1"))));
+            Assert.Contains("high.fxh", error.Message);
         }
 
         [Fact]
