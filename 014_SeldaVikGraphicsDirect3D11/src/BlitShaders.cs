@@ -2,7 +2,6 @@ using System;
 using SharpDX.DXGI;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.ShaderApi;
 using SD11 = SharpDX.Direct3D11;
 
 namespace SeldaVik.Graphics.Direct3D11 {

@@ -12,13 +12,10 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.IO;
 
-using SeldaVik.Core.Base;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Texture;
 using SeldaVik.Core.Maths;
 
 using SeldaVik.Graphics.Direct3D11.Texture;
-using SeldaVik.Graphics.Direct3D11.Device;
 
 using SeldaVik.Graphics.Direct3D11.LowLevel;
 

@@ -26,12 +26,12 @@ namespace SeldaVik.Graphics.Direct3D11 {
     /// </summary>
     /// <typeparam name="T">Type of the shader</typeparam>
     /// <param name="collectionContructor">Constructor</param>
-    /// <param name="collectionStorage">Specifies how a shader collection should be stored. If this parameter is SchaderCollectionStorage.None, the value will be attempted to retrieve from the ShaderCollectionAttribute</param>
+    /// <param name="collectionStorage">Specifies how a shader collection should be stored. If this parameter is SchaderCollectionStorage.Default, the value will be attempted to retrieve from the ShaderCollectionAttribute</param>
     /// <returns></returns>
-    public T CreateShaderCollection<T>(Func<T> collectionContructor, SchaderCollectionStorage collectionStorage = SchaderCollectionStorage.None) {
+    public T CreateShaderCollection<T>(Func<T> collectionContructor, SchaderCollectionStorage collectionStorage = SchaderCollectionStorage.Default) {
       // An explicit storage argument takes priority over the ShaderCollectionAttribute; only None
       // falls back to the attribute, and only the first attribute found is used.
-      if (collectionStorage == SchaderCollectionStorage.None) {
+      if (collectionStorage == SchaderCollectionStorage.Default) {
         //Try to resolve the collection storage from the Attribute
         object[] customAttributes = typeof(T).GetCustomAttributes(typeof(ShaderCollectionAttribute), false);
 
@@ -45,16 +45,16 @@ namespace SeldaVik.Graphics.Direct3D11 {
       bool shared = false;
 
       // The factory-wide storage decides the default, and a collection can only override it. With
-      // DefaultShared a collection is shared only when it asks for ForceShared. With
-      // DefaultIndependent it is shared unless it asks for ForceIndependent.
-      if (storage == ShaderCollectionFactoryStorage.AlwaysShared) {
+      // Isolated a collection is shared only when it asks for PreferShared. With
+      // Shared it is shared unless it asks for PreferIsolated.
+      if (storage == ShaderCollectionFactoryStorage.ForceShared) {
         shared = true;
       }
-      else if (storage == ShaderCollectionFactoryStorage.DefaultShared) {
-        shared = collectionStorage == SchaderCollectionStorage.ForceShared;
+      else if (storage == ShaderCollectionFactoryStorage.Isolated) {
+        shared = collectionStorage == SchaderCollectionStorage.PreferShared;
       }
-      else if (storage == ShaderCollectionFactoryStorage.DefaultIndependent) {
-        shared = collectionStorage != SchaderCollectionStorage.ForceIndependent;
+      else if (storage == ShaderCollectionFactoryStorage.Shared) {
+        shared = collectionStorage != SchaderCollectionStorage.PreferIsolated;
       }
 
       //Create the shader
@@ -70,7 +70,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
       return GetCollectionOrCreateAndRegister(collectionContructor);
     }
 
-    public T CreateShaderCollection<T>(SchaderCollectionStorage collectionStorage = SchaderCollectionStorage.None)
+    public T CreateShaderCollection<T>(SchaderCollectionStorage collectionStorage = SchaderCollectionStorage.Default)
       where T : new() {
       return CreateShaderCollection<T>(() => new T(), collectionStorage);
     }

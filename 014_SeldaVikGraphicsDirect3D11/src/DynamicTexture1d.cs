@@ -8,6 +8,7 @@ using System.Diagnostics.Contracts;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

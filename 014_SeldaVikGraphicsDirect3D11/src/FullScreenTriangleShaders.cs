@@ -3,7 +3,6 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.ShaderApi;
 
 namespace SeldaVik.Graphics.Direct3D11 {
 	/// <summary>

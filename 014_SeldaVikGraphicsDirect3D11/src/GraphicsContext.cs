@@ -1,6 +1,5 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.IO;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11.LowLevel;
 using SharpDX;

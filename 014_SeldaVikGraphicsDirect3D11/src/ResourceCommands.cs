@@ -1,8 +1,6 @@
 using SeldaVik.Core.Graphics;
 using System;
 using System.Runtime.InteropServices;
-using UniformSamplerDescription = SeldaVik.Core.Graphics.SamplerDescription;
-using UnifformDeptbStencilValue = SeldaVik.Core.Graphics.DepthStencilValue;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -53,11 +53,11 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <param name="collectionContructor">The default constructor to be used.</param>
         /// <param name="collectionStorage">How should this shader collection be stored. @see Shader collection attribute</param>
         /// <returns></returns>
-        public T CreateShaderCollection<T>(Func<T> collectionContructor, SchaderCollectionStorage collectionStorage = SchaderCollectionStorage.None)
+        public T CreateShaderCollection<T>(Func<T> collectionContructor, SchaderCollectionStorage collectionStorage = SchaderCollectionStorage.Default)
         {
             // An explicit storage argument wins; only None falls back to the type's
-            // ShaderCollectionAttribute, and without the attribute it stays None.
-            if (collectionStorage == SchaderCollectionStorage.None)
+            // ShaderCollectionAttribute, and without the attribute it stays Default.
+            if (collectionStorage == SchaderCollectionStorage.Default)
             {
                 var attr = typeof(T).GetCustomAttributes(typeof(ShaderCollectionAttribute), false);
                 if (attr.Length > 0)
@@ -69,21 +69,21 @@ namespace SeldaVik.Graphics.Direct3D11
             // Decides whether one shared instance is returned. Any factory storage value not
             // listed below leaves this false, so every call builds a new collection.
             bool staticResources = false;
-            if (storage == ShaderCollectionFactoryStorage.GlobalSingle)
+            if (storage == ShaderCollectionFactoryStorage.ForceShared)
             {
                 staticResources = true;
             }
-            else if (storage == ShaderCollectionFactoryStorage.Automatic)
+            else if (storage == ShaderCollectionFactoryStorage.Isolated)
             {
-                // Automatic shares only collections marked StaticSingle; None and AttachedAndOwned
+                // Isolated shares only collections marked PreferShared; Default and PreferIsolated
                 // get their own copy.
-                staticResources = collectionStorage == SchaderCollectionStorage.StaticSingle;
+                staticResources = collectionStorage == SchaderCollectionStorage.PreferShared;
             }
-            else if (storage == ShaderCollectionFactoryStorage.Ownership)
+            else if (storage == ShaderCollectionFactoryStorage.Shared)
             {
-                // Ownership shares everything except AttachedAndOwned, so a collection with no
+                // Shared shares everything except PreferIsolated, so a collection with no
                 // attribute is shared here.
-                staticResources = collectionStorage != SchaderCollectionStorage.AttachedAndOwned;
+                staticResources = collectionStorage != SchaderCollectionStorage.PreferIsolated;
             }
 
             if (!staticResources)

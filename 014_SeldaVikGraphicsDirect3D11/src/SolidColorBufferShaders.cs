@@ -2,7 +2,6 @@ using System;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.ShaderApi;
 
 namespace SeldaVik.Graphics.Direct3D11 {
 

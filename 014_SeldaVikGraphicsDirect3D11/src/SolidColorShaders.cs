@@ -6,7 +6,6 @@ using SD11 = SharpDX.Direct3D11;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.ShaderApi;
 
 namespace SeldaVik.Graphics.Direct3D11 {
 	[ShaderCollection("Default Shaders", SchaderCollectionStorage.Local)]

@@ -1,7 +1,6 @@
 using System;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using SeldaVik.Model;
 using SharpDX.Mathematics.Interop;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;

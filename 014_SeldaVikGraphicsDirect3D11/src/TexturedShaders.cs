@@ -4,7 +4,6 @@ using SharpDX.Direct3D11;
 using Device = SharpDX.Direct3D11.Device;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Model;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -2,9 +2,6 @@ using SeldaVik.Core.Graphics;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SDXDepthFormat = SharpDX.DXGI.Format;
-using UniDepthFormat = SeldaVik.Core.Graphics.DepthFormat;
-using SDX_HCS_Flag = SharpDX.Direct3D11.ClearOptions;
-using UNI_HCS_Flag = SeldaVik.Core.Graphics.ClearOptions;
 using Format = SharpDX.DXGI.Format;
 
 namespace SeldaVik.Graphics.Direct3D11

@@ -1,6 +1,5 @@
 using System;
 using SeldaVik.Core;
-using SeldaVik.Model;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

@@ -7,6 +7,8 @@ namespace SharpDX.DXGI
     {
         public Device(IntPtr nativePointer) : base(nativePointer) { }
 
+        public Adapter Adapter { get { return GetParent<Adapter>(); } }
+
         /// <summary>The adapter of a device, the factory of an adapter.</summary>
         public T GetParent<T>() where T : ComObject
         {
@@ -23,4 +25,11 @@ namespace SharpDX.DXGI
             return (T)Activator.CreateInstance(typeof(T), NativePointer);
         }
     }
+}
+
+namespace SharpDX.DXGI
+{
+    public class Device1 : Device { public Device1(IntPtr nativePointer) : base(nativePointer) { } }
+    public class Device2 : Device1 { public Device2(IntPtr nativePointer) : base(nativePointer) { } }
+    public class Device3 : Device2 { public Device3(IntPtr nativePointer) : base(nativePointer) { } }
 }

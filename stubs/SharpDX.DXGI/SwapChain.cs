@@ -54,6 +54,49 @@ namespace SharpDX.DXGI
         public Factory(IntPtr nativePointer) : base(nativePointer) { }
     }
 
+    public class Factory1 : Factory { public Factory1(IntPtr nativePointer) : base(nativePointer) { } }
+    public class Factory2 : Factory1 { public Factory2(IntPtr nativePointer) : base(nativePointer) { } }
+    public class Factory3 : Factory2 { public Factory3(IntPtr nativePointer) : base(nativePointer) { } }
+
+    public enum AlphaMode { Unspecified = 0, Premultiplied = 1, Straight = 2, Ignore = 3 }
+    public enum Scaling { Stretch = 0, None = 1, AspectRatioStretch = 2 }
+
+    public struct SwapChainDescription1
+    {
+        public int Width;
+        public int Height;
+        public Format Format;
+        public RawBool Stereo;
+        public SampleDescription SampleDescription;
+        public Usage Usage;
+        public int BufferCount;
+        public Scaling Scaling;
+        public SwapEffect SwapEffect;
+        public AlphaMode AlphaMode;
+        public SwapChainFlags Flags;
+    }
+
+    /// <summary>A swap chain made from a flip-model description, for a window or for composition.</summary>
+    public class SwapChain1 : SwapChain
+    {
+        public SwapChain1(Factory2 factory, ComObject device, ref SwapChainDescription1 description)
+            : base(factory, device, new SwapChainDescription
+            {
+                ModeDescription = new ModeDescription(description.Width, description.Height, new Rational(60, 1), description.Format),
+                SampleDescription = description.SampleDescription,
+                Usage = description.Usage,
+                BufferCount = description.BufferCount,
+                IsWindowed = true,
+                SwapEffect = description.SwapEffect,
+                Flags = description.Flags
+            })
+        {
+            Description1 = description;
+        }
+
+        public SwapChainDescription1 Description1 { get; private set; }
+    }
+
     public class Surface : StandInObject
     {
         public Surface(IntPtr nativePointer) : base(nativePointer) { }
@@ -79,6 +122,14 @@ namespace SharpDX.DXGI
 
         /// <summary>Raised when the buffers change size, so that a back buffer made from them can follow.</summary>
         public event EventHandler BuffersResized;
+
+        /// <summary>The back buffer as a Direct3D 11 texture: the texture type's own
+        /// FromSwapChain (Resource.FromSwapChain) makes it, this assembly knowing no textures.</summary>
+        public T GetBackBuffer<T>(int index) where T : ComObject
+        {
+            var fromSwapChain = typeof(T).GetMethod("FromSwapChain", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy);
+            return (T)fromSwapChain.MakeGenericMethod(typeof(T)).Invoke(null, new object[] { this, index });
+        }
 
         public Result Present(int syncInterval, PresentFlags flags)
         {

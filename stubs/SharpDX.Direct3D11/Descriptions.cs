@@ -74,6 +74,8 @@ namespace SharpDX.Direct3D11
         public Texture2DMultisampledArrayResource Texture2DMSArray;
         public Texture3DResource Texture3D;
         public ExtendedBufferResource BufferEx;
+        public struct BufferResource { public int FirstElement; public int ElementCount; public int ElementOffset; public int ElementWidth; }
+        public BufferResource Buffer;
     }
 
     public struct RenderTargetViewDescription
@@ -118,8 +120,11 @@ namespace SharpDX.Direct3D11
         public Texture3DResource Texture3D;
     }
 
-    public struct InputElement
+    public struct InputElement : System.IEquatable<InputElement>
     {
+        /// <summary>An offset that follows the previous element of the slot.</summary>
+        public const int AppendAligned = -1;
+
         public string SemanticName;
         public int SemanticIndex;
         public Format Format;
@@ -127,6 +132,21 @@ namespace SharpDX.Direct3D11
         public int Slot;
         public InputClassification Classification;
         public int InstanceDataStepRate;
+
+        public bool Equals(InputElement other)
+        {
+            return SemanticName == other.SemanticName && SemanticIndex == other.SemanticIndex && Format == other.Format
+                && AlignedByteOffset == other.AlignedByteOffset && Slot == other.Slot && Classification == other.Classification
+                && InstanceDataStepRate == other.InstanceDataStepRate;
+        }
+
+        public override bool Equals(object obj) { return obj is InputElement && Equals((InputElement)obj); }
+
+        public override int GetHashCode() { return (SemanticName ?? "").GetHashCode() ^ SemanticIndex ^ (int)Format ^ AlignedByteOffset ^ (Slot << 8); }
+
+        public static bool operator ==(InputElement left, InputElement right) { return left.Equals(right); }
+
+        public static bool operator !=(InputElement left, InputElement right) { return !left.Equals(right); }
     }
 
     public struct QueryDescription
@@ -155,6 +175,12 @@ namespace SharpDX.Direct3D11
 
     public struct SamplerStateDescription
     {
+        public Filter Filter;
+        public float MipLodBias;
+        public int MaximumAnisotropy;
+        public Comparison ComparisonFunction;
+        public float MinimumLod;
+        public float MaximumLod;
         public TextureAddressMode AddressU;
         public TextureAddressMode AddressV;
         public TextureAddressMode AddressW;

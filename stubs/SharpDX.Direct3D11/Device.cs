@@ -29,6 +29,12 @@ namespace SharpDX.Direct3D11
 
         public DeviceCreationFlags CreationFlags { get; private set; }
 
+        /// <summary>The resource a shared handle stands for: here the handle is the resource's own pointer.</summary>
+        public T OpenSharedResource<T>(IntPtr resourceHandle) where T : ComObject
+        {
+            return Resolve<T>(resourceHandle);
+        }
+
         public DeviceContext ImmediateContext
         {
             get { return immediateContext ?? (immediateContext = new DeviceContext(this)); }

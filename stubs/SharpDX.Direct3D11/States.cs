@@ -151,6 +151,12 @@ namespace SharpDX.Direct3D11
             Elements = elements;
         }
 
+        /// <summary>Wraps the layout a pointer stands for.</summary>
+        public InputLayout(IntPtr nativePointer) : base(nativePointer)
+        {
+            Elements = Original<InputLayout>()?.Elements;
+        }
+
         public InputElement[] Elements { get; private set; }
     }
 }

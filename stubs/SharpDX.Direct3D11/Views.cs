@@ -1,4 +1,6 @@
 // Stand-in for SharpDX.Direct3D11 (see README.md): views and states keep what they were made from.
+using System;
+
 namespace SharpDX.Direct3D11
 {
     public abstract class ResourceView : DeviceChild
@@ -8,12 +10,25 @@ namespace SharpDX.Direct3D11
             Resource = resource;
         }
 
+        protected ResourceView(IntPtr nativePointer) : base(nativePointer)
+        {
+            Resource = Original<ResourceView>()?.Resource;
+        }
+
         public Resource Resource { get; private set; }
+
+        public T ResourceAs<T>() where T : Resource
+        {
+            return (T)Resource;
+        }
     }
 
     public class ShaderResourceView : ResourceView
     {
         public ShaderResourceView(Device device, Resource resource) : base(device, resource) { }
+
+        /// <summary>Wraps the view a pointer stands for; a zero pointer is an empty binding slot.</summary>
+        public ShaderResourceView(IntPtr nativePointer) : base(nativePointer) { }
 
         public ShaderResourceView(Device device, Resource resource, ShaderResourceViewDescription description) : base(device, resource)
         {
@@ -57,6 +72,9 @@ namespace SharpDX.Direct3D11
         }
 
         public UnorderedAccessViewDescription Description { get; private set; }
+
+        /// <summary>The hidden counter of an append or counter view.</summary>
+        internal int Counter;
     }
 
     public class SamplerState : DeviceChild
@@ -69,12 +87,42 @@ namespace SharpDX.Direct3D11
         public SamplerStateDescription Description { get; private set; }
     }
 
-    public class VertexShader : DeviceChild { public VertexShader(Device device) : base(device) { } }
-    public class HullShader : DeviceChild { public HullShader(Device device) : base(device) { } }
-    public class DomainShader : DeviceChild { public DomainShader(Device device) : base(device) { } }
-    public class GeometryShader : DeviceChild { public GeometryShader(Device device) : base(device) { } }
-    public class PixelShader : DeviceChild { public PixelShader(Device device) : base(device) { } }
-    public class ComputeShader : DeviceChild { public ComputeShader(Device device) : base(device) { } }
+    public class VertexShader : DeviceChild
+    {
+        public VertexShader(Device device) : base(device) { }
+        public VertexShader(Device device, byte[] shaderBytecode) : base(device) { Bytecode = shaderBytecode; }
+        public byte[] Bytecode { get; private set; }
+    }
+    public class HullShader : DeviceChild
+    {
+        public HullShader(Device device) : base(device) { }
+        public HullShader(Device device, byte[] shaderBytecode) : base(device) { Bytecode = shaderBytecode; }
+        public byte[] Bytecode { get; private set; }
+    }
+    public class DomainShader : DeviceChild
+    {
+        public DomainShader(Device device) : base(device) { }
+        public DomainShader(Device device, byte[] shaderBytecode) : base(device) { Bytecode = shaderBytecode; }
+        public byte[] Bytecode { get; private set; }
+    }
+    public class GeometryShader : DeviceChild
+    {
+        public GeometryShader(Device device) : base(device) { }
+        public GeometryShader(Device device, byte[] shaderBytecode) : base(device) { Bytecode = shaderBytecode; }
+        public byte[] Bytecode { get; private set; }
+    }
+    public class PixelShader : DeviceChild
+    {
+        public PixelShader(Device device) : base(device) { }
+        public PixelShader(Device device, byte[] shaderBytecode) : base(device) { Bytecode = shaderBytecode; }
+        public byte[] Bytecode { get; private set; }
+    }
+    public class ComputeShader : DeviceChild
+    {
+        public ComputeShader(Device device) : base(device) { }
+        public ComputeShader(Device device, byte[] shaderBytecode) : base(device) { Bytecode = shaderBytecode; }
+        public byte[] Bytecode { get; private set; }
+    }
 
     public abstract class Asynchronous : DeviceChild
     {
