@@ -29,7 +29,5 @@ namespace SharpDX.DXGI
 
 namespace SharpDX.DXGI
 {
-    public class Device1 : Device { public Device1(IntPtr nativePointer) : base(nativePointer) { } }
-    public class Device2 : Device1 { public Device2(IntPtr nativePointer) : base(nativePointer) { } }
-    public class Device3 : Device2 { public Device3(IntPtr nativePointer) : base(nativePointer) { } }
+    public class Device3 : Device { public Device3(IntPtr nativePointer) : base(nativePointer) { } }
 }

@@ -54,9 +54,7 @@ namespace SharpDX.DXGI
         public Factory(IntPtr nativePointer) : base(nativePointer) { }
     }
 
-    public class Factory1 : Factory { public Factory1(IntPtr nativePointer) : base(nativePointer) { } }
-    public class Factory2 : Factory1 { public Factory2(IntPtr nativePointer) : base(nativePointer) { } }
-    public class Factory3 : Factory2 { public Factory3(IntPtr nativePointer) : base(nativePointer) { } }
+    public class Factory3 : Factory { public Factory3(IntPtr nativePointer) : base(nativePointer) { } }
 
     public enum AlphaMode { Unspecified = 0, Premultiplied = 1, Straight = 2, Ignore = 3 }
     public enum Scaling { Stretch = 0, None = 1, AspectRatioStretch = 2 }
@@ -79,7 +77,7 @@ namespace SharpDX.DXGI
     /// <summary>A swap chain made from a flip-model description, for a window or for composition.</summary>
     public class SwapChain1 : SwapChain
     {
-        public SwapChain1(Factory2 factory, ComObject device, ref SwapChainDescription1 description)
+        public SwapChain1(Factory3 factory, ComObject device, ref SwapChainDescription1 description)
             : base(factory, device, new SwapChainDescription
             {
                 ModeDescription = new ModeDescription(description.Width, description.Height, new Rational(60, 1), description.Format),
