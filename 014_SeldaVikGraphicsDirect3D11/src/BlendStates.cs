@@ -52,20 +52,20 @@ namespace SeldaVik.Graphics.Direct3D11
             // The description is value-copied per state, so each later step starts from the last
             // one and only the fields changed since it differ.
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.OpaqueWriteAll] = new BlendState(device, description);     // 0
+            defaultStates[(int)BlendStatePreset.NoBlending] = new BlendState(device, description);     // 0
 
             // Alpha is left out of the mask, so this state writes colour only and keeps the target
             // alpha.
             renderTargetDescription.RenderTargetWriteMask = ColorWriteMaskFlags.Red | ColorWriteMaskFlags.Green | ColorWriteMaskFlags.Blue;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.WriteRGBA] = new BlendState(device, description);     // 10
+            defaultStates[(int)BlendStatePreset.ReplaceColorKeepAlpha] = new BlendState(device, description);     // 10
 
             renderTargetDescription.RenderTargetWriteMask = ColorWriteMaskFlags.All;
             renderTargetDescription.IsBlendEnabled = true;
             renderTargetDescription.SourceBlend = BlendOption.SourceAlpha;
             renderTargetDescription.DestinationBlend = BlendOption.InverseSourceAlpha;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.AlphaBlend] = new BlendState(device, description);      // 1
+            defaultStates[(int)BlendStatePreset.Normal] = new BlendState(device, description);      // 1
 
             renderTargetDescription.RenderTargetWriteMask = ColorWriteMaskFlags.Red | ColorWriteMaskFlags.Green | ColorWriteMaskFlags.Blue;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
@@ -83,17 +83,17 @@ namespace SeldaVik.Graphics.Direct3D11
             renderTargetDescription.DestinationBlend = BlendOption.InverseSourceAlpha;
 
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.Transparent] = new BlendState(device, description);      // 3
+            defaultStates[(int)BlendStatePreset.PremultipliedAlpha] = new BlendState(device, description);      // 3
 
             renderTargetDescription.SourceBlend = BlendOption.SourceAlpha;
             renderTargetDescription.DestinationBlend = BlendOption.One;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.Multiply] = new BlendState(device, description);        // 4
+            defaultStates[(int)BlendStatePreset.AdditiveAlpha] = new BlendState(device, description);        // 4
 
             renderTargetDescription.SourceBlend = BlendOption.DestinationColor;
             renderTargetDescription.DestinationBlend = BlendOption.Zero;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.MultiplyInverted] = new BlendState(device, description);        // 5
+            defaultStates[(int)BlendStatePreset.Multiply] = new BlendState(device, description);        // 5
 
             // The alpha factors changed here carry on to the next state unless reset.
             renderTargetDescription.SourceAlphaBlend = BlendOption.DestinationAlpha;
@@ -110,19 +110,19 @@ namespace SeldaVik.Graphics.Direct3D11
             renderTargetDescription.SourceBlend = BlendOption.DestinationAlpha;
             renderTargetDescription.DestinationBlend = BlendOption.InverseDestinationAlpha;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.MultiplyTransparent] = new BlendState(device, description);      // 6
+            defaultStates[(int)BlendStatePreset.TargetAlphaBlend] = new BlendState(device, description);      // 6
 
             renderTargetDescription.SourceBlend = BlendOption.BlendFactor;
             renderTargetDescription.DestinationBlend = BlendOption.InverseBlendFactor;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.InterpolateBetweenSourceAndDestinationByBlendFactor] = new BlendState(device, description);      // 7
+            defaultStates[(int)BlendStatePreset.ConstantAlphaBlend] = new BlendState(device, description);      // 7
 
             // Only the alpha channel is written, with destination kept and source discarded.
             renderTargetDescription.SourceBlend = BlendOption.Zero;
             renderTargetDescription.DestinationBlend = BlendOption.One;
             renderTargetDescription.RenderTargetWriteMask = ColorWriteMaskFlags.Alpha;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.WriteBlueOnly] = new BlendState(device, description);      // 8
+            defaultStates[(int)BlendStatePreset.ReplaceAlpha] = new BlendState(device, description);      // 8
 
             // With a write mask of None nothing reaches the target whatever the factors are.
             renderTargetDescription.SourceBlend = BlendOption.Zero;
@@ -131,7 +131,7 @@ namespace SeldaVik.Graphics.Direct3D11
             renderTargetDescription.DestinationAlphaBlend = BlendOption.One;
             renderTargetDescription.RenderTargetWriteMask = ColorWriteMaskFlags.None;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
-            defaultStates[(int)BlendStatePreset.Disable] = new BlendState(device, description);      // 9
+            defaultStates[(int)BlendStatePreset.Keep] = new BlendState(device, description);      // 9
         }
 
         /// <summary>

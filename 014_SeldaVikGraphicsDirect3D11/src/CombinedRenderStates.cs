@@ -44,57 +44,56 @@ namespace SeldaVik.Graphics.Direct3D11
             // must outlive it.
             defaultStates = new RenderState[7];
 
-            defaultStates[(int)RenderStatePreset.Default /* 0 */] = new RenderState()
+            defaultStates[(int)RenderStatePreset.Default3d /* 0 */] = new RenderState()
             {
-                Blend = blendStates.GetState(BlendStatePreset.OpaqueWriteAll),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.Default),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.Default)
+                Blend = blendStates.GetState(BlendStatePreset.NoBlending),
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.BackCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.LessEqualReadWrite)
             };
 
             defaultStates[(int)RenderStatePreset.NoCulling /* 6 */] = new RenderState()
             {
-                Blend = blendStates.GetState(BlendStatePreset.OpaqueWriteAll),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCulling),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.Default)
+                Blend = blendStates.GetState(BlendStatePreset.NoBlending),
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.LessEqualReadWrite)
             };
 
             // Alpha blending with no culling and depth testing off entirely.
-            defaultStates[(int)RenderStatePreset.TransparencyNoCulling /* 2 */] = new RenderState()
+            defaultStates[(int)RenderStatePreset.Default2d /* 2 */] = new RenderState()
             {
-                Blend = blendStates.GetState(BlendStatePreset.AlphaBlend),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCulling),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.None)
+                Blend = blendStates.GetState(BlendStatePreset.Normal),
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.Disabled)
             };
 
             // Transparency tests depth but does not write it, so later transparent draws are not
             // hidden by earlier ones.
-            defaultStates[(int)RenderStatePreset.Transparency /* 1 */] = new RenderState()
+            defaultStates[(int)RenderStatePreset.Transparent3d /* 1 */] = new RenderState()
             {
-                Blend = blendStates.GetState(BlendStatePreset.AlphaBlend),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.Default),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.DefaultReadOnly)
+                Blend = blendStates.GetState(BlendStatePreset.Normal),
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.BackCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.LessEqualReadOnly)
             };
 
-            defaultStates[(int)RenderStatePreset.OpaqueNoCulling /* 3 */] = new RenderState()
+            defaultStates[(int)RenderStatePreset.Solid2d /* 3 */] = new RenderState()
             {
-                Blend = blendStates.GetState(BlendStatePreset.OpaqueWriteAll),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCulling),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.None)
+                Blend = blendStates.GetState(BlendStatePreset.NoBlending),
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.Disabled)
             };
 
-            defaultStates[(int)RenderStatePreset.Additive /* 4 */] = new RenderState()
+            defaultStates[(int)RenderStatePreset.AddAll /* 4 */] = new RenderState()
             {
                 Blend = blendStates.GetState(BlendStatePreset.Additive),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCulling),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.None)
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.NoCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.Disabled)
             };
 
-            // This preset uses the opaque blend state and default rasterizer despite its name.
-            defaultStates[(int)RenderStatePreset.TransparencyCullFront /* 5 */] = new RenderState()
+            defaultStates[(int)RenderStatePreset.Default3dReadonly /* 5 */] = new RenderState()
             {
-                Blend = blendStates.GetState(BlendStatePreset.OpaqueWriteAll),
-                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.Default),
-                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.DefaultReadOnly)
+                Blend = blendStates.GetState(BlendStatePreset.NoBlending),
+                Rasterizer = rasterizerStates.GetState(RasterizerStatePreset.BackCull),
+                DepthStencil = depthStencilStates.GetState(DepthStencilStatePreset.LessEqualReadOnly)
             };
         }
 

@@ -19,58 +19,58 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Fields marked ShaderDescriptor start as null and are filled by InjectShaders from the
         /// file, entry point and stage given; until then every getter returns null.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/FullScreenTriangle.fx", "VS_Position", ShaderByteCodeType.VS)]
-        VertexShader fullScreenTriangle_Position_VS = null;
-        public VertexShader VS_FullScreenTriangle_Position { get { return fullScreenTriangle_Position_VS; } }
+        [ShaderDescriptor(baseVS + "/FullScreenTriangle.fx", "VS_Position", ShaderByteCodeType.VertexShader)]
+        VertexShaderResource fullScreenTriangle_Position_VS = null;
+        public VertexShaderResource VS_FullScreenTriangle_Position { get { return fullScreenTriangle_Position_VS; } }
 
-        [ShaderDescriptor(baseVS + "/FullScreenTriangle.fx", "VS_Position_UV", ShaderByteCodeType.VS)]
-        VertexShader fullScreenTriangle_PositionUV_VS = null;
-        public VertexShader VS_FullScreenTriangle_Position_UV { get { return fullScreenTriangle_PositionUV_VS; } }
+        [ShaderDescriptor(baseVS + "/FullScreenTriangle.fx", "VS_Position_UV", ShaderByteCodeType.VertexShader)]
+        VertexShaderResource fullScreenTriangle_PositionUV_VS = null;
+        public VertexShaderResource VS_FullScreenTriangle_Position_UV { get { return fullScreenTriangle_PositionUV_VS; } }
 
-        [ShaderDescriptor(baseVS + "/FullScreenTriangle.fx", "VS_Position_UV_Transform", ShaderByteCodeType.VS)]
-        VertexShader fullScreenTriangle_PositionUV_Transform_VS = null;
-        public VertexShader VS_FullScreenTriangle_Position_TransformUV { get { return fullScreenTriangle_PositionUV_Transform_VS; } }
+        [ShaderDescriptor(baseVS + "/FullScreenTriangle.fx", "VS_Position_UV_Transform", ShaderByteCodeType.VertexShader)]
+        VertexShaderResource fullScreenTriangle_PositionUV_Transform_VS = null;
+        public VertexShaderResource VS_FullScreenTriangle_Position_TransformUV { get { return fullScreenTriangle_PositionUV_Transform_VS; } }
 
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPositionVS = null;
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_UV_VS = null;
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_TransformUV_VS = null;
 
         /// <summary>
         /// Default color vertex shader 
         /// </summary>
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Color", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Color", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformColorVS = null;
         public VertexShaderWithBindingContext VS_Transform_Position_VertexColor { get { return transformColorVS; } }
 
         /// <summary>
         /// Default vertex texcoordshader 
         /// </summary>
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Color_Texture", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Color_Texture", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_Color_UV_VS = null;
         public VertexShaderWithBindingContext VS_Transform_Position_VertexColor_UV { get { return transformPosition_Color_UV_VS; } }
 
 
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PS)]
-        PixelShader ps_constant = null;
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_vertex_constant_multiply = null;
-        public PixelShader PS_Constant_Vertex_Multiply { get { return ps_vertex_constant_multiply; } }
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_constant = null;
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_vertex_constant_multiply = null;
+        public PixelShaderResource PS_Constant_Vertex_Multiply { get { return ps_vertex_constant_multiply; } }
 
-        [ShaderDescriptor(basePS + "/Textured.fx", "PS", ShaderByteCodeType.PS)]
-        PixelShader ps_textured = null;
+        [ShaderDescriptor(basePS + "/Textured.fx", "PS", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_textured = null;
 
-        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_textured_constant_multiply = null;
+        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_textured_constant_multiply = null;
 
-        [ShaderDescriptor(basePS + "/TexturedPS_Load.fx", "PS", ShaderByteCodeType.PS)]
-        PixelShader ps_load_textured_constant_multiply = null;
+        [ShaderDescriptor(basePS + "/TexturedPS_Load.fx", "PS", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_load_textured_constant_multiply = null;
 
-        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_textured_vertex_constant_multiply = null;
-        public PixelShader PS_Textured_Vertex_Constant_Multiply { get { return ps_textured_vertex_constant_multiply; } }
+        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_textured_vertex_constant_multiply = null;
+        public PixelShaderResource PS_Textured_Vertex_Constant_Multiply { get { return ps_textured_vertex_constant_multiply; } }
 
         /// <summary>
         /// Initializes a very default graphics pipeline state, notice it is rebuild every call.
@@ -81,7 +81,7 @@ namespace SeldaVik.Graphics.Direct3D11
             // Sets only a vertex shader; any pixel shader comes from elsewhere. A new
             // PipelineState is built on every call.
             return new PipelineState(
-                vertexShader: fullScreenTriangle_PositionUV_VS);
+                fullScreenTriangle_PositionUV_VS, null, null, null, null);
         }
 
         /// <summary>
@@ -104,10 +104,10 @@ namespace SeldaVik.Graphics.Direct3D11
             return PipelineState.VSPS(fullScreenTriangle_PositionUV_VS, ps_textured_constant_multiply);
         }
 
-        [ShaderDescriptor(baseVS + "/TransformCamera_Position.fx", "VS_Object", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera_Position.fx", "VS_Object", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_cubeMap_object_VS = null;
-        [ShaderDescriptor(basePS + "/TextureCube.fx", "PS", ShaderByteCodeType.PS)]
-        PixelShader ps_cubeMap = null;
+        [ShaderDescriptor(basePS + "/TextureCube.fx", "PS", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_cubeMap = null;
         public PipelineState GetCubeMapObjectSpace(out GeometryBindingContext bindingContext)
         {
             // The binding context comes from the same shader as the pipeline, so geometry is bound

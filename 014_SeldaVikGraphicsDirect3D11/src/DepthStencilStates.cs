@@ -11,8 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11
     public class DepthStencilStates : IDisposable
     {
         /// <summary>
-        /// Indexed by DepthStencilStatePreset; only ten of the twelve slots are filled here, so
-        /// GetState on the others returns null.
+        /// Indexed by DepthStencilStatePreset; each of the twelve slots is filled once.
         /// </summary>
         private DepthStencilState[] defaultStates;
 
@@ -38,37 +37,37 @@ namespace SeldaVik.Graphics.Direct3D11
                 DepthComparison = Comparison.Always
             };
 
-            defaultStates[(int)DepthStencilStatePreset.None /* 0 */] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.Disabled /* 0 */] = new DepthStencilState(device, description);
 
             description.IsDepthEnabled = true;
             description.DepthWriteMask = DepthWriteMask.All;
             description.DepthComparison = Comparison.LessEqual;
 
-            defaultStates[(int)DepthStencilStatePreset.Default] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.LessEqualReadWrite] = new DepthStencilState(device, description);
 
             description.DepthWriteMask = DepthWriteMask.Zero;
 
-            defaultStates[(int)DepthStencilStatePreset.DefaultReadOnly] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.LessEqualReadOnly] = new DepthStencilState(device, description);
 
             description.DepthWriteMask = DepthWriteMask.All;
             // GreaterEqual passes fragments at or behind the stored depth.
             description.DepthComparison = Comparison.GreaterEqual;
 
-            defaultStates[(int)DepthStencilStatePreset.ReadOnly] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.GreaterEqualReadWrite] = new DepthStencilState(device, description);
 
             description.DepthWriteMask = DepthWriteMask.Zero;
 
-            defaultStates[(int)DepthStencilStatePreset.ReadOnlyNoClip] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.GreaterEqualReadOnly] = new DepthStencilState(device, description);
 
             // Equal passes only fragments matching the stored depth, with depth writes off.
             description.DepthComparison = Comparison.Equal;
 
-            defaultStates[(int)DepthStencilStatePreset.DefaultReadOnlyNoClip] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.EqualReadOnly] = new DepthStencilState(device, description);
 
             description.DepthWriteMask = DepthWriteMask.All;
             description.DepthComparison = Comparison.Always;
 
-            defaultStates[(int)DepthStencilStatePreset.ReadWriteNoClip] = new DepthStencilState(device, description);
+            defaultStates[(int)DepthStencilStatePreset.WriteOnly] = new DepthStencilState(device, description);
 
             // Full 8-bit masks; passing fragments replace the stencil value with the reference
             // value.
@@ -87,11 +86,11 @@ namespace SeldaVik.Graphics.Direct3D11
             description.DepthWriteMask = DepthWriteMask.All;
             description.DepthComparison = Comparison.LessEqual;
 
-            defaultStates[(int)DepthStencilStatePreset.StencilWriteReferenceValue] = new DepthStencilState(device, description);  // 6
+            defaultStates[(int)DepthStencilStatePreset.LessEqualReadWriteStencilReplace] = new DepthStencilState(device, description);  // 6
 
             description.DepthComparison = Comparison.GreaterEqual;
 
-            defaultStates[(int)DepthStencilStatePreset.StencilWriteReferenceValueNoClip] = new DepthStencilState(device, description);  // 7
+            defaultStates[(int)DepthStencilStatePreset.GreaterEqualReadWriteStencilReplace] = new DepthStencilState(device, description);  // 7
 
             // Depth testing is turned off and stencil writes are masked to zero, so the stencil
             // buffer is only read.
@@ -107,12 +106,12 @@ namespace SeldaVik.Graphics.Direct3D11
             description.FrontFace.Comparison = Comparison.NotEqual;
             description.BackFace.Comparison = Comparison.NotEqual;
 
-            defaultStates[(int)DepthStencilStatePreset.StencilReferenceValueReadOnly] = new DepthStencilState(device, description);  // 8
+            defaultStates[(int)DepthStencilStatePreset.NoDepthStencilNotEqual] = new DepthStencilState(device, description);  // 8
 
             description.FrontFace.Comparison = Comparison.Equal;
             description.BackFace.Comparison = Comparison.Equal;
 
-            defaultStates[(int)DepthStencilStatePreset.StencilReferenceValueReadOnlyNegated] = new DepthStencilState(device, description);  // 9
+            defaultStates[(int)DepthStencilStatePreset.NoDepthStencilEqual] = new DepthStencilState(device, description);  // 9
 
             // Starts from a fresh description, so nothing from the states above carries over.
             description = new DepthStencilStateDescription()

@@ -51,6 +51,7 @@ namespace SeldaVik.Graphics.Direct3D11
         private Direct3D11ResourceFactory resourceFactory;
         private Direct3D11QueryFactory queryFactory;
         private DefaultTexturesProvider defaultTextures;
+        private DefaultShaders defaultShaders;
         private Direct3D11ResourceCache resourceCache;
 
         public Factory DXGIFactory => dxgiFactory;
@@ -129,6 +130,7 @@ namespace SeldaVik.Graphics.Direct3D11
             defaultTextures = new DefaultTexturesProvider(device, resourceFactory.ResourceTracker);
 
             shaderCollectionFactory = new Direct3D11ShaderCollectionFactory(this, configuration.ShaderCollectionStorage);
+            defaultShaders = DefaultShaders.Create(this);
             // The graphics context starts out bound to the default render state preset.
             graphicsContext = new Direct3D11GraphicsContext(this, deviceContext, RenderStates.Default);
 
@@ -276,6 +278,7 @@ namespace SeldaVik.Graphics.Direct3D11
         public Direct3D11ResourceCache ResourceCache { get { return resourceCache; } }
         public Direct3D11ShaderCollectionFactory ShaderCollectionFactory { get { return shaderCollectionFactory; } }
         public DefaultTexturesProvider DefaultTextures { get { return defaultTextures; } }
+        public DefaultShaders DefaultShaders { get { return defaultShaders; } }
 
         public GeometryBindingContext CreateGeometryBindingContext(byte[] shaderSignature)
         {
@@ -620,7 +623,7 @@ namespace SeldaVik.Graphics.Direct3D11
             /// </summary>
             public RenderTarget2d CreateRenderTarget(Size2 size, Format format, bool generateMips, MsaaSampleCount sampleCount, bool allowUavAccess = false)
             {
-                if (sampleCount == MsaaSampleCount.x1)
+                if (sampleCount == MsaaSampleCount.One)
                 {
                     if (generateMips)
                     {

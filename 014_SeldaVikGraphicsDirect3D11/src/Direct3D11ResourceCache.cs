@@ -75,7 +75,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 		private DepthBufferWithReadView CreateDepthBuffer(DepthBufferDesc desc) {
 			// The stencil is created with the typeless form of the format so that both a depth
 			// view and a shader read view can be made from it.
-			using (var depthBuffer = DepthStencil2d.CreateReadWrite(graphicsDevice,
+			using (var depthBuffer = DepthStencil2d.CreateReadWrite((SharpDX.Direct3D11.Device)graphicsDevice,
 				 graphicsDevice.ResourceFactory.ResourceTracker, desc.Size,
 				 desc.Format.GetTypelessFormat())) {
 				return DepthBufferWithReadView.FromDepthStencil(depthBuffer, desc.Format);
@@ -86,7 +86,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 			// No using block here: ReadWriteRawBuffer takes ownership of the buffer and disposes
 			// it.
 			var buffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(desc.Size, 
-				new RawBufferBinding(desc.ReadFlags, RawBufferWriteMode.UnorderedView));
+				new RawBufferBinding(desc.ReadFlags, RawBufferWriteMode.UnorderedView), null);
 			return new ReadWriteRawBuffer(buffer);
 		}
 

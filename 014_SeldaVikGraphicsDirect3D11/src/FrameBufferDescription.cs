@@ -105,7 +105,7 @@ namespace SeldaVik.Graphics.Direct3D11
         {
             return new FrameBufferDescription(
                 this.renderSize,
-                MsaaSampleCount.MSAAx1,
+                MsaaSampleCount.One,
                 this.depthFormat,
                 makeRtComputeVisible,
                 this.renderTargetFormats);

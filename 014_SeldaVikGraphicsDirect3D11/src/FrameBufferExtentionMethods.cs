@@ -13,14 +13,14 @@ namespace SeldaVik.Graphics.Direct3D11
         public static FrameBufferDescription GetMsaaResolvedDescription(this FrameBufferDescription desc, bool makeRtComputeVisible)
         {
             // Only multisampled descriptions can be resolved.
-            if (desc.MsaaSampleCount == Core.Graphics.MsaaSampleCount.MSAAx1)
+            if (desc.MsaaSampleCount == Core.Graphics.MsaaSampleCount.One)
             {
                 throw new ArgumentException("This frame buffer has no msaa");
             }
 
             return new FrameBufferDescription(
                 desc.RenderSize, 
-                Core.Graphics.MsaaSampleCount.MSAAx1,
+                Core.Graphics.MsaaSampleCount.One,
                 desc.DepthFormat,
                 makeRtComputeVisible,
                 desc.RenderTargetFormats.ToArray());

@@ -27,7 +27,7 @@ namespace SeldaVik.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
             // Opaque, two-sided state so the full-screen triangles are drawn whatever their
             // winding.
-            renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.OpaqueTwoSided);
+            renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d);
         }
         public void Clear(Direct3D11GraphicsContext graphicsContext, Color4 color)
         {
@@ -53,7 +53,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 }
             }
             if (renderView == null)
-                using (var renderTarget = graphicsDevice.ResourceFactory.CreateRenderTarget(outputSize.Value, outputFormat, false, MsaaSampleCount.None, false))
+                using (var renderTarget = graphicsDevice.ResourceFactory.CreateRenderTarget(outputSize.Value, outputFormat, false, MsaaSampleCount.One, false))
                 {
                     readView = renderTarget.AcquireReadView();
                     renderView = renderTarget.AcquireRenderView();

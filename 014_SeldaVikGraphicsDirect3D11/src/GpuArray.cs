@@ -92,7 +92,7 @@ namespace SeldaVik.Graphics.Direct3D11
         {
             // The three kinds are checked separately; a kind that matches none of them writes
             // nothing.
-            if (this.description.CounterKind == GpuArrayCounterKind.None)
+            if (this.description.CounterKind == GpuArrayCounterKind.ElementCount)
             {
                 // With no counter the full capacity is reported, so readers treat every slot as
                 // valid.

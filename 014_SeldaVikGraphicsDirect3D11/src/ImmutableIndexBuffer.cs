@@ -21,7 +21,7 @@ public sealed class ImmutableIndexBuffer : IDisposable
 
     private RawBufferReadView view;
 
-    public ImmutableIndexBuffer(Device device, ResourceTracker resourceTracker, IntPtr initialData, int indicesCount, bool isLargeIndexFormat, bool allowRawViewAccess)
+    public ImmutableIndexBuffer(Device device, ResourceTracker resourceTracker, IntPtr initialData, int indicesCount, bool isLargeIndexFormat, bool allowRawViewAccess = false)
     {
         if (device == null)
         {

@@ -21,7 +21,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <summary>
         /// Initializes a new instance of the <see cref="ImmutableVertexBuffer"/> class.
         /// </summary>
-        public ImmutableVertexBuffer(SharpDX.Direct3D11.Device device, ResourceTracker resourceTracker, IntPtr initialData, int vertexSize, int vertexCount, bool allowRawViewAccess)
+        public ImmutableVertexBuffer(SharpDX.Direct3D11.Device device, ResourceTracker resourceTracker, IntPtr initialData, int vertexSize, int vertexCount, bool allowRawViewAccess = false)
         {
             if (device == null)
             {

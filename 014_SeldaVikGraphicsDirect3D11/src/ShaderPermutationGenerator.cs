@@ -66,7 +66,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 
         // In this mode the false variant leaves the macro out completely and the true variant
         // defines it empty. In the other mode it is always defined, as 0 or 1.
-        if (a.ApplyMode == ShaderBoolMacro.Mode.AppendMacroOnFalse) {
+        if (a.ApplyMode == ShaderBoolMacro.Mode.Define) {
           // The same array is pushed again only so that the Pop below stays balanced.
           currentStack.Push(currentStack.Peek());
           Traverse(attributes, currentStack, result, index + 1);

@@ -21,32 +21,32 @@ namespace SeldaVik.Graphics.Direct3D11
         /// The three vertex shaders are loaded separately; pipelines below pair one of them with a
         /// binding context taken from another.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_UV_VS = null;
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_TransformUV_VS = null;
-        [ShaderDescriptor(baseVS + "/UVObjectSpace.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/UVObjectSpace.fx", "VS", ShaderByteCodeType.VertexShader)]
         VertexShaderWithBindingContext transformPosition_UVObjectSpace = null;
 
-        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV", ShaderByteCodeType.PS)]
-        PixelShader ps_drawuv = null;
+        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_drawuv = null;
 
-        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_Alpha", ShaderByteCodeType.PS)]
-        PixelShader ps_drawuv_packedalpha = null;
+        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_Alpha", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_drawuv_packedalpha = null;
 
-        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_ScreenSpace", ShaderByteCodeType.PS)]
-        PixelShader ps_drawuv_packedalpha_screen = null;
+        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_ScreenSpace", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_drawuv_packedalpha_screen = null;
 
-        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceX", ShaderByteCodeType.PS)]
-        PixelShader ps_slicex = null;
-        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceY", ShaderByteCodeType.PS)]
-        PixelShader ps_slicey = null;
+        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceX", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_slicex = null;
+        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceY", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_slicey = null;
 
 
-        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceX", ShaderByteCodeType.PS)]
-        PixelShader ps_slicecolorx = null;
-        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceY", ShaderByteCodeType.PS)]
-        PixelShader ps_slicecolory = null;
+        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceX", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_slicecolorx = null;
+        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceY", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_slicecolory = null;
 
         public PipelineState GetDrawUvPipelineState(out GeometryBindingContext bindingContext)
         {

@@ -18,10 +18,10 @@ namespace SeldaVik.Graphics.Direct3D11
         /// ShaderEnumMacroRange fills an array with one compiled shader per NormalSpace value, set
         /// through NORMAL_SPACE_MODE.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/PassNormals.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/PassNormals.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderEnumMacroRange("NORMAL_SPACE_MODE", typeof(NormalSpace))]
         VertexShaderWithBindingContext[] vertexShaders = null;
-        [ShaderDescriptor(baseVS + "/PassNormals.fx", "VS_Flat", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/PassNormals.fx", "VS_Flat", ShaderByteCodeType.VertexShader)]
         [ShaderEnumMacroRange("NORMAL_SPACE_MODE", typeof(NormalSpace))]
         VertexShaderWithBindingContext[] vertexShaders_flat = null;
 
@@ -29,10 +29,10 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Mode.Both gives two variants; psIndex below reads index 1 as NORMALIZE_ZERO_ONE on and 0
         /// as off.
         /// </summary>
-        [ShaderDescriptor(basePS + "/PS_Normals.fx", "PS_Normal", ShaderByteCodeType.PS)]
+        [ShaderDescriptor(basePS + "/PS_Normals.fx", "PS_Normal", ShaderByteCodeType.PixelShader)]
         [ShaderBoolMacro("NORMALIZE_ZERO_ONE", ShaderBoolMacro.Mode.Both)]
         PixelShader[] pixelShaders = null;
-        [ShaderDescriptor(basePS + "/PS_Normals.fx", "PS_Normal_Flat", ShaderByteCodeType.PS)]
+        [ShaderDescriptor(basePS + "/PS_Normals.fx", "PS_Normal_Flat", ShaderByteCodeType.PixelShader)]
         [ShaderBoolMacro("NORMALIZE_ZERO_ONE", ShaderBoolMacro.Mode.Both)]
         PixelShader[] pixelShaders_flat = null;
 

@@ -93,7 +93,7 @@ namespace SeldaVik.Graphics.Direct3D11
 		private void CreateSwapchain(bool flipSequential)
 		{
 			// BGRA is always requested here, matching the bitmap pixel format below.
-			swapChain = graphicsDevice.ResourceFactory.CreateSwapchainFromhandle(controlHandle, MsaaSampleCount.Count1, flipSequential, true);
+			swapChain = graphicsDevice.ResourceFactory.CreateSwapchainFromhandle(controlHandle, MsaaSampleCount.One, flipSequential, true);
 		}
 
 		private void CreateViews()

@@ -44,7 +44,7 @@ namespace SeldaVik.Graphics.Direct3D11
 			{
 				Dimension = texture.Description.SampleDescription.Count > 1 ? DepthStencilViewDimension.Texture2DMultisampled : DepthStencilViewDimension.Texture2D,
 				Flags = readOnly ? DepthStencilViewFlags.ReadOnlyDepth | DepthStencilViewFlags.ReadOnlyStencil : DepthStencilViewFlags.None,
-				Format = (Format)texture.Description.Format.GetDepthViewFormat(),
+				Format = (SharpDX.DXGI.Format)texture.Description.Format.GetDepthViewFormat(),
 				Texture2D = new DepthStencilViewDescription.Texture2DResource()
 				{
 					MipSlice = 0
@@ -84,7 +84,7 @@ namespace SeldaVik.Graphics.Direct3D11
 				{
 					Dimension = DepthStencilViewDimension.Texture2DMultisampledArray,
 					Flags = DepthStencilViewFlags.None,
-					Format = (Format)texture.Description.Format.GetDepthViewFormat(),
+					Format = (SharpDX.DXGI.Format)texture.Description.Format.GetDepthViewFormat(),
 					Texture2DMSArray = new DepthStencilViewDescription.Texture2DMultisampledArrayResource
 					{
 						ArraySize = 1,
@@ -99,7 +99,7 @@ namespace SeldaVik.Graphics.Direct3D11
 				{
 					Dimension = DepthStencilViewDimension.Texture2DArray,
 					Flags = DepthStencilViewFlags.None,
-					Format = (Format)texture.Description.Format.GetDepthViewFormat(),
+					Format = (SharpDX.DXGI.Format)texture.Description.Format.GetDepthViewFormat(),
 					Texture2DArray = new DepthStencilViewDescription.Texture2DArrayResource
 					{
 						ArraySize = 1,

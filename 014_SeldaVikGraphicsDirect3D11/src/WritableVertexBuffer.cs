@@ -28,7 +28,7 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <exception cref="System.ArgumentNullException">device is null</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">elementSize;must be greater than 0</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">elementCount;must be greater than 0</exception>
-        public WritableVertexBuffer(Device device, ResourceTracker resourceTracker, int vertexSize, int vertexCount, bool allowRawViewAccess)
+        public WritableVertexBuffer(Device device, ResourceTracker resourceTracker, int vertexSize, int vertexCount, bool allowRawViewAccess = false)
         {
             if (device == null)
             {

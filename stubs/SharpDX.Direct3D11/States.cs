@@ -54,6 +54,14 @@ namespace SharpDX.Direct3D11
         {
             get { return renderTarget ?? (renderTarget = new RenderTargetBlendDescription[8]); }
         }
+
+        /// <summary>A copy with its own targets, as a state keeps the description it was made from.</summary>
+        internal BlendStateDescription Snapshot()
+        {
+            var copy = this;
+            copy.renderTarget = (RenderTargetBlendDescription[])RenderTarget.Clone();
+            return copy;
+        }
     }
 
     public struct BlendStateDescription1
@@ -65,6 +73,13 @@ namespace SharpDX.Direct3D11
         public RenderTargetBlendDescription1[] RenderTarget
         {
             get { return renderTarget ?? (renderTarget = new RenderTargetBlendDescription1[8]); }
+        }
+
+        internal BlendStateDescription1 Snapshot()
+        {
+            var copy = this;
+            copy.renderTarget = (RenderTargetBlendDescription1[])RenderTarget.Clone();
+            return copy;
         }
     }
 
@@ -106,7 +121,7 @@ namespace SharpDX.Direct3D11
     {
         public BlendState(Device device, BlendStateDescription description) : base(device)
         {
-            Description = description;
+            Description = description.Snapshot();
         }
 
         protected BlendState(Device device) : base(device) { }
@@ -118,7 +133,7 @@ namespace SharpDX.Direct3D11
     {
         public BlendState1(Device1 device, BlendStateDescription1 description) : base(device)
         {
-            Description1 = description;
+            Description1 = description.Snapshot();
         }
 
         public BlendStateDescription1 Description1 { get; private set; }

@@ -46,6 +46,25 @@ namespace SeldaVik.Graphics.Direct3D11.LowLevel
         /// An int flag; nonzero means 16-bit indices.
         /// </summary>
         public int Index_Small_Format;
+
+        /// <summary>
+        /// Puts a vertex buffer and its byte stride in slot 0 to 7; other slots throw.
+        /// </summary>
+        public void SetVertexBuffer(int slot, IntPtr buffer, int stride)
+        {
+            switch (slot)
+            {
+                case 0: VertexBuffers.vb0 = buffer; Strides.vb0 = stride; break;
+                case 1: VertexBuffers.vb1 = buffer; Strides.vb1 = stride; break;
+                case 2: VertexBuffers.vb2 = buffer; Strides.vb2 = stride; break;
+                case 3: VertexBuffers.vb3 = buffer; Strides.vb3 = stride; break;
+                case 4: VertexBuffers.vb4 = buffer; Strides.vb4 = stride; break;
+                case 5: VertexBuffers.vb5 = buffer; Strides.vb5 = stride; break;
+                case 6: VertexBuffers.vb6 = buffer; Strides.vb6 = stride; break;
+                case 7: VertexBuffers.vb7 = buffer; Strides.vb7 = stride; break;
+                default: throw new ArgumentOutOfRangeException(nameof(slot));
+            }
+        }
     }
 
     public enum NativeDeviceResourceKind : int

@@ -16,5 +16,7 @@ namespace SeldaVik.Core.Graphics
         ReplaceAlpha,
         Keep,
         ReplaceColorKeepAlpha,
+        AlphaToCoverage,
+        AlphaBlendRGBA,
     }
 }

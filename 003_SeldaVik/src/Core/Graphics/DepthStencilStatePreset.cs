@@ -17,5 +17,6 @@ namespace SeldaVik.Core.Graphics
         NoDepthStencilNotEqual,
         NoDepthStencilEqual,
         EqualReadOnly,
+        StencilReferenceValueReadOnlyNegatedZero,
     }
 }

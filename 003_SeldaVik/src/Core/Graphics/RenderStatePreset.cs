@@ -10,6 +10,7 @@ namespace SeldaVik.Core.Graphics
         Default2d,
         Solid2d,
         AddAll,
-        Default3dReadonly
+        Default3dReadonly,
+        NoCulling
     }
 }
