@@ -1,6 +1,7 @@
 using SeldaVik.Core.Graphics;
 using System;
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.IO;
 using System.Runtime.CompilerServices;
 
 namespace SeldaVik.Graphics.Direct3D11 {

@@ -125,6 +125,13 @@ namespace SharpDX.Direct3D11
         /// <summary>An offset that follows the previous element of the slot.</summary>
         public const int AppendAligned = -1;
 
+        /// <summary>Per-vertex data: classification PerVertexData, step rate 0.</summary>
+        public InputElement(string name, int index, Format format, int offset, int slot)
+        {
+            SemanticName = name; SemanticIndex = index; Format = format; AlignedByteOffset = offset; Slot = slot;
+            Classification = InputClassification.PerVertexData; InstanceDataStepRate = 0;
+        }
+
         public string SemanticName;
         public int SemanticIndex;
         public Format Format;

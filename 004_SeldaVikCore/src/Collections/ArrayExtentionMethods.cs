@@ -34,5 +34,16 @@ namespace SeldaVik.Core.Collections
 
             return true;
         }
+
+        /// <summary>
+        /// Sets every element of the array to the value.
+        /// </summary>
+        public static void Fill<T>(this T[] array, T value)
+        {
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = value;
+            }
+        }
     }
 }
