@@ -24,7 +24,7 @@ namespace SeldaVik.Graphics.Direct2D
         {
             var properties = new BitmapProperties1
             {
-                PixelFormat = new PixelFormat(format, ignoreAlpha ? AlphaMode.Ignore : AlphaMode.Premultiplied),
+                PixelFormat = new PixelFormat(format, ignoreAlpha ? SharpDX.Direct2D1.AlphaMode.Ignore : SharpDX.Direct2D1.AlphaMode.Premultiplied),
                 BitmapOptions = BitmapOptions.Target | BitmapOptions.CannotDraw,
                 DpiX = 96,
                 DpiY = 96
