@@ -98,6 +98,23 @@ namespace SeldaVik.Core.Graphics
         }
 
         /// <summary>
+        /// The orientation as pitch (X), yaw (Y) and roll (Z) in degrees, the angles SetOrientation
+        /// takes as yaw, pitch and roll.
+        /// </summary>
+        public Vector3 Rotation
+        {
+            get
+            {
+                // Yaw, pitch and roll make Rz * Rx * Ry; its last row is (cos p sin y, -sin p, cos p cos y).
+                var m = Matrix.RotationQuaternion(properties.orientation);
+                float pitch = (float)System.Math.Asin(MathUtil.Clamp(-m.M32, -1f, 1f));
+                float yaw = (float)System.Math.Atan2(m.M31, m.M33);
+                float roll = (float)System.Math.Atan2(m.M12, m.M22);
+                return new Vector3(MathUtil.RadiansToDegrees(pitch), MathUtil.RadiansToDegrees(yaw), MathUtil.RadiansToDegrees(roll));
+            }
+        }
+
+        /// <summary>
         /// Turns the camera by yaw, pitch and roll, all in degrees, and drops any custom view.
         /// </summary>
         public void SetOrientation(float yaw, float pitch, float roll)

@@ -5,6 +5,7 @@ using SeldaVik.Core.Maths;
 using System;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
+using Axis = SeldaVik.Core.Graphics.Axis;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -15,8 +16,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
   [ServiceImporter]
   public class Generators3d
   {
-    [Metadata("flt.library.graphics.builders.primitives.box", "Box", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.box", "Box", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Box([Default(1.0f)] Vector3 size, Matrix transform)
     {
       // Every operator in this class wraps its descriptor the same way, so the transform is
@@ -25,8 +26,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     }
 
 
-    [Metadata("flt.library.graphics.builders.primitives.cylinder", "Cylinder", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.cylinder", "Cylinder", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Cylinder([Order(100)]  Matrix transform, float radius1 = 0.5f, float radius2 = 0.5f, float length = 1f, float cycles = 1, bool caps = true, int resolutionX = 16, int resolutionY = 2, bool center = true, float offset = 0f, Axis axis = Axis.Y)
     {
       // Resolution and cycle values go to the descriptor as given, with no clamping or validation
@@ -47,8 +48,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     }
 
 
-    [Metadata("flt.library.graphics.builders.primitives.extrudeddisc", "ExtrudedDisc", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.extrudeddisc", "ExtrudedDisc", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder ExtrudedDisc([Order(100)] Matrix transform, [Default(1.0f)]float cycles, [Default(1.0f)]float innerRadius, float outerRadius, float phase, [Default(0.5f)]float extrude, [Default(32)] int resolution, bool flatTexture, Axis axis = Axis.Y)
     {
       return new CustomBuilder<DiscZ>(new DiscZ
@@ -64,8 +65,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
       }, new DiscZBuilder(), transform);
     }
 
-    [Metadata("flt.library.graphics.builders.primitives.disc", "Disc", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.disc", "Disc", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Disc([Order(100)] Matrix transform, [Default(1.0f)] float cycles, float innerRadius, float phase, [Default(32)] int resolution, bool flatTexture)
     {
       return new CustomBuilder<Disc>(new Disc()
@@ -74,24 +75,24 @@ namespace SeldaVik.Library.Graphics.Direct3D11
       }, new DiscBuilder(), transform);
     }
 
-    [Metadata("flt.library.graphics.builders.primitives.icosphere", "IcoSphere", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.icosphere", "IcoSphere", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder IcoSphere([Default(0.5f)] float radius, [Default(1)] int subDivisionIterations, Matrix transform)
     {
       var desc = new IcoSphere() { Radius = radius, Subdivisions = subDivisionIterations };
       return new CustomBuilder<IcoSphere>(desc, new IcoSphereBuilder(), transform);
     }
 
-    [Metadata("flt.library.graphics.builders.primitives.tetrahedron", "Tetrahedron", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.tetrahedron", "Tetrahedron", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Tetrahedron([Default(1.0f)] Vector3 size, Matrix transform)
     {
       var desc = new Tetrahedron() { Size = size };
       return new CustomBuilder<Tetrahedron>(desc, new TetrahedronBuilder(), transform);
     }
 
-    [Metadata("flt.library.graphics.builders.primitives.octahedron", "Octahedron", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.octahedron", "Octahedron", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Octahedron([Default(1.0f)] Vector3 size, Matrix transform)
     {
       var desc = new Octahedron() { Size = size };
@@ -99,8 +100,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     }
 
 
-    [Metadata("flt.library.graphics.builders.primitives.icosahedron", "Icosahedron", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.icosahedron", "Icosahedron", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Icosahedron([Default(1.0f)] Vector3 size, Matrix transform)
     {
       var desc = new Icosahedron() { Size = size };
@@ -108,16 +109,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     }
 
 
-    [Metadata("flt.library.graphics.builders.primitives.dodecahedron", "Dodecahedron", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.dodecahedron", "Dodecahedron", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Dodecahedron([Default(1.0f)] Vector3 size, Matrix transform)
     {
       var desc = new Dodecahedron() { Size = size };
       return new CustomBuilder<Dodecahedron>(desc, new DodecahedronBuilder(), transform);
     }
 
-    [Metadata("flt.library.graphics.builders.primitives.sphere", "Sphere", CategoryName = "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][Slicewise(isSlicewise = false)]
+    [Metadata("flt.library.graphics.builders.primitives.sphere", "Sphere", "Generator", SubCategory = "Geometry", Help = "", Author = "daldetro")]
+    [Operator(false)][Slicewise(false)]
     public IGeometryBuilder Sphere([Order(100)]  Matrix transform, [Default(0.5f)] float radius, float cyclesX = 1.0f, float cyclesY = 1.0f, int resolutionX = 16, int resolutionY = 16)
     {
       return new CustomBuilder<Sphere>(new Sphere()
@@ -190,8 +191,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     /// </summary>
     QuadGeometryAppender appender = new QuadGeometryAppender();
 
-    [Metadata("flt.library.graphics.builders.primitives.quad", "Rectangle", CategoryName = "Generator", SubCategory = "Quadrilateral", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][IfAnyChanged]
+    [Metadata("flt.library.graphics.builders.primitives.quad", "Rectangle", "Generator", SubCategory = "Quadrilateral", Help = "", Author = "daldetro")]
+    [Operator(false)][IfAnyChanged]
     public QuadGeometryAppender Rectangle([Default(1.0f)] Vector2 size, PlaneAxis planeAxis)
     {
       // Clears the previous evaluation's vertices and faces before rebuilding into the shared
@@ -204,8 +205,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
       return appender;
     }
 
-    [Metadata("flt.library.graphics.builders.primitives.sphere.quad", "Sphere", CategoryName = "Generator", SubCategory = "Quadrilateral", Help = "", Author = "daldetro")]
-    [Operator(Structural = false)][IfAnyChanged]
+    [Metadata("flt.library.graphics.builders.primitives.sphere.quad", "Sphere", "Generator", SubCategory = "Quadrilateral", Help = "", Author = "daldetro")]
+    [Operator(false)][IfAnyChanged]
     public QuadGeometryAppender Sphere([Default(0.5f)] float radius, float cyclesX = 1.0f, float cyclesY = 1.0f, int resolutionX = 16, int resolutionY = 16)
     {
       var desc = new Sphere()

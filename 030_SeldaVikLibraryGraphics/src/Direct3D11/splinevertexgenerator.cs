@@ -25,8 +25,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
       public SplineVertexGenerator(){ }
 
-      [Metadata("flt.library.graphics.direct3d11.primitives.splinevertexgenerator", "SplineVertex", CategoryName = "Direct3D11", SubCategory = "Generator", Help = "", Author = "daldetro")]
-      [Operator(Structural = false)][FlowControl(Name = "Apply", SkipLast = true)]
+      [Metadata("flt.library.graphics.direct3d11.primitives.splinevertexgenerator", "SplineVertex", "Direct3D11", SubCategory = "Generator", Help = "", Author = "daldetro")]
+      [Operator(false)][FlowControl("Apply", true)]
       public Spread<Vector3> Apply(IGeometryBuilder builder, ref Spread<Vector3> normalBuffer, int splineCount = 1, int controlPointCount = 4, int seed = 0, bool preventIdenticalInitial = false, bool tryGoUpIfPossible = false, bool tryNoGoBack = false, bool useMaxY = false, float maxYInitial = 1000.0f)
       {
          this.Dispose();

@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Lights
         [Slicewise(false)]
         [ViewportDisplay]
         public static Light JoinPointLight
-        ([ViewportTool(ViewportToolType.Position)]
+        ([ViewportTool(ViewportToolType.Translate)]
          Vector3 position,
          [Default(new float[] { 1.0f, 1.0f, 1.0f, 1.0f })]
          Color4 color,
@@ -90,7 +90,7 @@ namespace SeldaVik.Library.Graphics.Lights
         [Slicewise(false)]
         [ViewportDisplay]
         public static Light JoinSpotLight
-        ([ViewportTool(ViewportToolType.Position)]
+        ([ViewportTool(ViewportToolType.Translate)]
          [Default(new float[] { 0f, 5f, 0f })] Vector3 position,
          [Default(new float[] { 0f, 0f, 0f, 1f })]
          Quaternion orientation,
@@ -166,7 +166,7 @@ namespace SeldaVik.Library.Graphics.Lights
         [Metadata("flt.library.graphics.lights.shadowmapsettings", "ShadowMapSettings", "Light", SubCategory = "", Author = "daldetro")]
         [Operator(false)]
         [Slicewise(false)]
-        public static ShadowMapSettings ShadowMapSettings([Order(20)] BoundingBox UserBoundingBox, ShadowFilter Filter= ShadowFilter.Pcf3x3, float bias = 1e-3f, float filterWidth = 1.0f, int mapSize = 512, ShadowFitMode DirectionalFit = ShadowFitMode.Box, float inflateBounds = 3.0f)
+        public static ShadowMapSettings ShadowMapSettings([Order(20)] BoundingBox UserBoundingBox, ShadowFilter Filter= ShadowFilter.PcfBox3x3, float bias = 1e-3f, float filterWidth = 1.0f, int mapSize = 512, ShadowFitMode DirectionalFit = ShadowFitMode.BoundingBox, float inflateBounds = 3.0f)
         {
             // mapSize sets only the width. UserBoundingBox is used as the directional fit box.
             return new ShadowMapSettings()
@@ -180,7 +180,7 @@ namespace SeldaVik.Library.Graphics.Lights
         [Slicewise(false)]
         public static VolumetricSettings Volumetric([Order(20)]Matrix volumeDensityTransform,
             bool enabled = false, float scatteringFactor = 0.5f, float lightIntensityModifier = 1.0f,
-            VolumetricSettingsRayStepCount rayStepCount = VolumetricSettingsRayStepCount.Steps64,
+            VolumetricSettingsRayStepCount rayStepCount = VolumetricSettingsRayStepCount._64,
             bool enableDensityVolume = false, int densityVolumeIndex = 0, float densityVolumeFactor = 0.5f)
         {
             // The ray step count is chosen from a fixed set of enum values, not a free integer.
@@ -198,7 +198,7 @@ namespace SeldaVik.Library.Graphics.Lights
         [Operator(false)]
         [Slicewise(false)]
         public static IntensityMapSettings IntensityMap([Order(20)]Matrix mapTransform,
-            bool enabled = false, LightMapMode mode =  LightMapMode.Replace, float intensityFactor = 1.0f, int intensityTextureIndex = 0)
+            bool enabled = false, LightMapMode mode =  LightMapMode.IntensityMultiply, float intensityFactor = 1.0f, int intensityTextureIndex = 0)
         {
             // mapTransform is stored as the texture tiling transform that maps the intensity
             // texture.

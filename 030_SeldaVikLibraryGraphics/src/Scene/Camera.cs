@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Extensions;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Scene;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.UI.Sockets;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Viewport;
 using SharpDX;
 
 using BoundingFrustum = SharpDX.BoundingFrustum;
@@ -44,7 +40,7 @@ namespace SeldaVik.Library.Graphics.Scene
         [Slicewise(false)]
         [ViewportDisplay]
         public Camera CameraFromPose(
-            [ViewportTool(ViewportToolType.Translation)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
+            [ViewportTool(ViewportToolType.Translate)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
             [Default(new[] { 0.0f, 0.0f, 0.0f })] Vector3 orientation,
             [Default(new float[] { 0, 5, 6, 30 })] Vector4 cocFactors,
             AngleType angleType = AngleType.Gradian,
@@ -79,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Scene
         [Slicewise(false)]
         [ViewportDisplay]
         public Camera CameraPositionTarget(
-            [ViewportTool(ViewportToolType.Translation)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
+            [ViewportTool(ViewportToolType.Translate)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
             [Default(new[] { 0.0f, 0.0f, 0.0f })] Vector3 target,
             [Default(new[] { 0.0f, 1.0f, 0.0f })] Vector3 upVector,
             [Default(new float[] { 0, 5, 6, 30 })] Vector4 cocFactors,
@@ -109,7 +105,7 @@ namespace SeldaVik.Library.Graphics.Scene
         [Slicewise(false)]
         [ViewportDisplay]
         public Camera CameraFromPositionDirection(
-            [ViewportTool(ViewportToolType.Translation)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
+            [ViewportTool(ViewportToolType.Translate)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
             [Default(new[] { 0.0f, 0.0f, 1.0f })] Vector3 direction,
             [Default(new[] { 0.0f, 1.0f, 0.0f })] Vector3 upVector,
             [Default(new float[] { 0, 5, 6, 30 })] Vector4 cocFactors,
@@ -163,7 +159,7 @@ namespace SeldaVik.Library.Graphics.Scene
         [Operator(false)]
         [Slicewise(false)]
         public Camera CameraFromPosePersp(
-            [ViewportTool(ViewportToolType.Translation)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
+            [ViewportTool(ViewportToolType.Translate)][Default(new[] { 0.0f, 0.0f, -10.0f })] Vector3 position,
             [Default(new[] { 0.0f, 0.0f, 0.0f })] Vector3 orientation,
             [Default(new float[] { 0, 5, 6, 30 })] Vector4 cocFactors,
             AngleType angleType = AngleType.Gradian,
@@ -222,7 +218,7 @@ namespace SeldaVik.Library.Graphics.Scene
         {
 
             camera.Properties = inputCamera.Properties;
-            camera.Handedness = Handedness.RIGHT;
+            camera.Handedness = Handedness.Right;
             return camera;
         }
 
@@ -676,7 +672,7 @@ namespace SeldaVik.Library.Graphics.Scene
         [Operator(false)]
         [ViewportDisplay]
         public Camera Controllable(Camera defaultCamera, 
-            [BoolBehaviour(BoolBehaviour.PushButton)]bool reset, 
+            [BoolBehaviour(BoolBehaviour.Bang)]bool reset, 
             [DataCollector]IReadOnlyList<Action<Camera>> controllers)
         {
 

@@ -1,0 +1,55 @@
+namespace SeldaVik.Core.Graphics.Lights
+{
+    using SharpDX;
+
+    /// <summary>
+    /// Fits a directional light's orthographic shadow view and projection around a volume: the
+    /// view looks along the light's direction, the projection just covers the volume's corners in
+    /// light space, with inflate added on every side so casters just outside still reach the map.
+    /// </summary>
+    public static class ShadowMapUtilities
+    {
+        /// <summary>
+        /// Fits around the cube of side extent centred on center.
+        /// </summary>
+        public static void FromBoundingBox(Vector3 direction, Vector3 center, float extent, float inflate, out Matrix view, out Matrix projection)
+        {
+            var half = new Vector3(extent * 0.5f);
+            var box = new BoundingBox(center - half, center + half);
+            Fit(direction, box.GetCorners(), inflate, out view, out projection);
+        }
+
+        /// <summary>
+        /// Fits around the frustum of a camera's view-projection.
+        /// </summary>
+        public static void FromViewProjection(Vector3 direction, Matrix viewProjection, float inflate, out Matrix view, out Matrix projection)
+        {
+            Fit(direction, new BoundingFrustum(viewProjection).GetCorners(), inflate, out view, out projection);
+        }
+
+        static void Fit(Vector3 direction, Vector3[] corners, float inflate, out Matrix view, out Matrix projection)
+        {
+            var center = Vector3.Zero;
+            foreach (var corner in corners)
+                center += corner;
+            center /= corners.Length;
+
+            var forward = Vector3.Normalize(direction);
+            // Any up that is not along the light will do; Z is taken when the light is vertical.
+            var up = System.Math.Abs(Vector3.Dot(forward, Vector3.UnitY)) > 0.99f ? Vector3.UnitZ : Vector3.UnitY;
+            view = Matrix.LookAtLH(center - forward, center, up);
+
+            var min = new Vector3(float.MaxValue);
+            var max = new Vector3(float.MinValue);
+            foreach (var corner in corners)
+            {
+                var p = Vector3.TransformCoordinate(corner, view);
+                min = Vector3.Min(min, p);
+                max = Vector3.Max(max, p);
+            }
+            min -= new Vector3(inflate);
+            max += new Vector3(inflate);
+            projection = Matrix.OrthoOffCenterLH(min.X, max.X, min.Y, max.Y, min.Z, max.Z);
+        }
+    }
+}
