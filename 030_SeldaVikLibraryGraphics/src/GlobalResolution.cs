@@ -1,13 +1,8 @@
 using SeldaVik.Core.Input;
-using SeldaVik.Core.UI;
 using SeldaVik.Core;
-using SeldaVik.Core.Base;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Scene;
-using SeldaVik.Runtime.Viewport;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Extensions;
 using SharpDX;
 using System.Runtime.CompilerServices;
 
@@ -15,8 +10,8 @@ using System.Runtime.CompilerServices;
 namespace SeldaVik.Library.Graphics
 {   
     /// <summary>
-    /// Both outputs come from static fields on GlobalResolution, so they read zero until something
-    /// assigns those fields; Set below writes only to its out parameters.
+    /// Both outputs come from static fields on GlobalResolution, so they read zero until Set has
+    /// run.
     /// </summary>
     [FunctionLibrary("GetResolution")]
     public static class GetResolution
@@ -86,6 +81,8 @@ namespace SeldaVik.Library.Graphics
             // size.
             width = controlState != null && !forceDefault ? controlState.AttachedControl.Size.Width : defaultWidth;
             height = controlState != null && !forceDefault ? controlState.AttachedControl.Size.Height : defaultHeigth;
+            GlobalResolution.width = width;
+            GlobalResolution.heigth = height;
 
         }
 
