@@ -8,7 +8,8 @@ namespace SeldaVik.Core
         Debug,
         Info,
         Warning,
-        Error
+        Error,
+        Critical
     }
     
     public interface ILogger

@@ -9,5 +9,10 @@ namespace SeldaVik.Core
     {
         Type SerializedContentType { get; }
         object SerializedContentObject { get; set; }
+
+        /// <summary>
+        /// True when the content must be loaded after the node's parameters are set.
+        /// </summary>
+        bool ApplyPostProperties { get; }
     }
 }

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using Zio;
 using SeldaVik.Core.Logging;
+using SeldaVik.Core.Model.Graph;
 
 namespace SeldaVik.Core.Engine
 {

@@ -14,6 +14,11 @@ namespace SeldaVik.Runtime.Graph
     {
         Guid Id { get; }
 
+        /// <summary>
+        /// The patch holding the node this patch belongs to; null for the root patch.
+        /// </summary>
+        IPatch ParentPatch { get; }
+
 
         /// <summary>
         /// Return a list of all nodes in this patch.

@@ -78,5 +78,43 @@ namespace SeldaVik.Runtime.Graph
             return null;
         }
 
+        /// <summary>
+        /// Search this patch and every nested patch for the node with the given unique ID.
+        /// </summary>
+        public static INode FindNodeRecursive(this IPatch patch, Guid uid)
+        {
+            var node = patch.FindNode(uid);
+            for (int i = 0; node == null && i < patch.Nodes.Count; i++)
+            {
+                if (patch.Nodes[i].IsPatch())
+                {
+                    node = patch.Nodes[i].AsPatch().Patch.FindNodeRecursive(uid);
+                }
+            }
+
+            return node;
+        }
+
+        /// <summary>
+        /// Search this patch and every nested patch for the node holding the patch with the given
+        /// ID (a nested patch takes the id of its node).
+        /// </summary>
+        public static INode FindPatchRecursive(this IPatch patch, Guid patchId)
+        {
+            for (int i = 0; i < patch.Nodes.Count; i++)
+            {
+                var node = patch.Nodes[i];
+                if (node.IsPatch())
+                {
+                    var inner = node.AsPatch().Patch;
+                    if (inner.Id == patchId) return node;
+
+                    var found = inner.FindPatchRecursive(patchId);
+                    if (found != null) return found;
+                }
+            }
+
+            return null;
+        }
     }
 }

@@ -150,7 +150,7 @@ namespace SeldaVik.Runtime.Graph
                     var sink = attribute is null ? (IDataSinkPinInstance)method.Invoke(container, new object[] { metaSink }) : (IDataSinkPinInstance)method.Invoke(container, new object[] { metaSink, attribute.DefaultValue });
 
                     // build lambda that assigns aggregate value to the struct field
-                    var assign = Expression.Assign(Expression.PropertyOrField(Expression.PropertyOrField(Expression.Constant(this), nameof(data)), field.Name), Expression.PropertyOrField(Expression.Constant(sink), nameof(sink.Value)));
+                    var assign = Expression.Assign(Expression.PropertyOrField(Expression.PropertyOrField(Expression.Constant(this), nameof(data)), field.Name), Expression.PropertyOrField(Expression.Constant(sink), "Value"));
                     // Each assignment writes the sink's current Value into the field of the same
                     // name on the data copy.
                     expressions.Add(assign);

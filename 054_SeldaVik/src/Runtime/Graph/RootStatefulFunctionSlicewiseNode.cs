@@ -73,6 +73,34 @@ namespace SeldaVik.Runtime.Graph
             return currentMaxCount;
         }
 
+        /// <summary>
+        /// Builds the pins and the slice loop: the method runs on the state of each slice, and the
+        /// states are resized to the spread max before the loop, new slices made with new TState().
+        /// </summary>
+        public void AssignMethod(MethodInfo methodInfo)
+        {
+            var buildInfo = new MethodLoopGenerator.MethodLoopBuildInfo();
+            buildInfo.callingNode = this;
+            buildInfo.methodCall = methodInfo;
+            buildInfo.stateType = typeof(TState);
+            buildInfo.stateArray = stateArray;
+            Action<Spread<TState>, int> resize = SpreadExtensions.ResizeWithNew<TState>;
+            buildInfo.resizeStateMethod = resize.Method;
+
+            var spreadMaxMtd = GetType().GetMethod("CalculateSpreadMax", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { }, null);
+            var spreadMaxLambda = Expression.Lambda<Action>(Expression.Call(Expression.Constant(this), spreadMaxMtd));
+            buildInfo.spreadMaxCall = ExpressionSelector.SelectMethod(spreadMaxLambda);
+
+            evaluateAction = MethodLoopGenerator.BuildStatefulOperator(container, container.Context,
+                    buildInfo, out buildResult, out disposeTask);
+
+            var flowControlAttribute = methodInfo.GetCustomAttribute<SeldaVik.Runtime.Attributes.FlowControlAttribute>();
+            if (flowControlAttribute != null)
+            {
+                container.AppendFlowControl(flowControlAttribute.Name, flowControlAttribute.Default, 100000);
+            }
+        }
+
 
 
         public void Dispose()

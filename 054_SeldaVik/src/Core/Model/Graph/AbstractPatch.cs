@@ -97,6 +97,26 @@ namespace SeldaVik.Core.Model.Graph
         public Guid Id { get; protected set; }
 
         /// <summary>
+        /// Set by ConstructNode on the patch of a node that is itself a patch.
+        /// </summary>
+        public IPatch ParentPatch { get; private set; }
+
+        private bool suspended;
+
+        /// <summary>
+        /// While suspended (a load in progress) Evaluate does nothing; Resume lets it run again.
+        /// </summary>
+        public void Suspend()
+        {
+            suspended = true;
+        }
+
+        public void Resume()
+        {
+            suspended = false;
+        }
+
+        /// <summary>
         /// List of all nodes in the patch.
         /// </summary>
         public List<Node> NodeList { get { return nodes; } }
@@ -260,6 +280,7 @@ namespace SeldaVik.Core.Model.Graph
                 var patch2 = ((AbstractPatch)n.AsPatch.Patch);
                 // A nested patch takes the id of the node that holds it.
                 patch2.SetUid(n.Id);
+                patch2.ParentPatch = this;
             }
 
             nodes.Add(n);
@@ -384,6 +405,7 @@ namespace SeldaVik.Core.Model.Graph
         /// </summary>
         public void Evaluate()
         {
+            if (suspended) return;
             if (BeginEvaluate != null) BeginEvaluate(this, new EventArgs());
             DoEvaluate();
             if (EndEvaluate != null) EndEvaluate(this, new EventArgs());

@@ -91,6 +91,8 @@ namespace SeldaVik.Graph.Model.Automaton
 			}
 		}
 
+		public bool ApplyPostProperties => false;
+
 		public Type SerializedContentType
 		{
 			get { return typeof(string); }
