@@ -1,36 +1,152 @@
 using System;
 using System.IO;
+using System.Linq;
+using Autofac;
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+using SeldaVik.Core;
 using SeldaVik.Core.Application;
+using SeldaVik.Core.Engine;
 using SeldaVik.Core.IO;
-using SeldaVik.Core.Serialization.Graph;
+using SeldaVik.Core.Logging;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Core.Reflection;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Player.Composition.Factories;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.ControlLayout;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Timeliner;
 using Xunit;
 
 namespace SeldaVik.Tests.Core
 {
+    [RootPatchNode(Name = "Source", SystemName = "test.source")]
+    public class SourceNode : IRootNodeInstance
+    {
+        INodeParameter<float> value;
+        IDataSource<float> output;
+        public void AssignContainer(IRootNodeContainer container) { value = container.CreateParameter("Value", 0f); output = container.CreateDataSource<float>("Output"); }
+        public void Evaluate() { output.Value = value.Value; }
+    }
+
+    [RootPatchNode(Name = "Gain", SystemName = "test.gain", AlwaysRun = true)]
+    public class GainNode : IRootNodeInstance
+    {
+        public static float Last;
+        public readonly Guid Id;
+        INodeParameter<float> gain;
+        IDataSink<float> input;
+        // The id comes from the node's own child scope.
+        public GainNode(IUniqueIdProvider id) { Id = id.UniqueId; }
+        public void AssignContainer(IRootNodeContainer container) { input = container.CreateDataSink<float>("Input", 1f); gain = container.CreateParameter("Gain", 1f); }
+        public void Evaluate() { Last = input.Value * gain.Value; }
+    }
+
+    // The engine's assembly lister made concrete for root patch nodes; it builds its own nodes.
+    public class RootNodeLister : AssemblyNodeLister<IRootNodeInstance, RootPatchNodeAttribute>, INodeBuilder
+    {
+        public RootNodeLister(AssemblyLister lister, INodeInstanceProvider provider) : base(lister, provider) { }
+        protected override INodeMetadata GetMetadata(RootPatchNodeAttribute attribute) => new NodeMetadata(attribute, typeof(RootPatch), this);
+    }
+
     public class ProjectLoadTests
     {
         // As FlareApplicationStarter does: the project's files are resources under "<root>.app".
-        private static EmbeddedFileSystem AppFiles()
+        internal static EmbeddedFileSystem AppFiles()
         {
             return new EmbeddedFileSystem(typeof(ProjectLoadTests).Assembly, "SeldaVik.Tests.app");
         }
 
-        [Fact]
-        public void RootPatchIsReadFromEmbeddedProjectAndVersionDefaults()
+        // The registrations of CompositionRoot for the pieces that compile, with the player's
+        // per-node child-scope factory as the instance provider.
+        internal static IContainer Compose()
         {
-            // ProjectLoader reads through Zio: the root patch, then the optional files if present.
-            Zio.IFileSystem fs = AppFiles();
-            Assert.False(fs.FileExists("/clips.json"));
+            var lister = new AssemblyLister();
+            lister.AddDomain();
 
-            var dto = PatchDTO.LoadFromString(Zio.FileSystemExtensions.ReadAllText(fs, "/root.flt"));
+            var builder = new ContainerBuilder();
+            builder.RegisterType<GlobalControlLayout>().SingleInstance();
+            builder.Register(ctx => new FlareApplicationContext(ctx.Resolve<ILogger>(), AppMode.Embedded)).AsSelf().As<IFlareContext>().SingleInstance();
+            builder.RegisterType<Timeline>().SingleInstance();
+            builder.RegisterType<TimelineManagerBase>().SingleInstance();
+            builder.RegisterType<ClipManagerBase>().SingleInstance();
+            builder.RegisterType<Project>().SingleInstance();
+            builder.RegisterType<ProjectLoader>().SingleInstance();
+            builder.RegisterType<MainGraphFactory>().SingleInstance();
+            builder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
+            builder.RegisterInstance(lister);
+            builder.RegisterType<RootNodeLister>().As<INodeLister>().SingleInstance();
+            builder.RegisterType<GlobalNodeLister>().AsSelf().As<IGlobalNodeLister>().SingleInstance();
+            builder.RegisterType<CompositeLogger>().As<ILogger>().SingleInstance();
+            builder.RegisterType<NullVersionRenamer>().As<IVersionRenamer>();
+            builder.RegisterType<NullSystemNotification>().As<ISystemNotification>();
+            var container = builder.Build();
+            container.Resolve<GlobalNodeLister>().Scan();
+            return container;
+        }
 
-            Assert.Equal("0.5", dto.Version);
-            Assert.Equal("Root", dto.PatchType);
-            var node = Assert.Single(dto.Nodes);
-            Assert.Equal("flt.automaton.lfo", node.SystemName);
-            Assert.True(node.Params[0].IsExposed);
-            Assert.Equal(node.Id, dto.Groups[0].NodeIds[0]);
-            Assert.Equal("Input", dto.Links[0].PinId2);
+        [Fact]
+        public void ProjectLoaderBuildsTheGraphThatThenEvaluates()
+        {
+            using (var container = Compose())
+            {
+                var project = container.Resolve<Project>();
+                container.Resolve<ProjectLoader>().Load(AppFiles(), "/root.flt");
+
+                var root = (AbstractPatch)project.MainGraph.RootPatch;
+                Assert.Equal(new[] { "Source", "Gain", "Sub" }, root.Nodes.Select(n => n.Name));
+                // The unknown node is kept as a placeholder; the link from it is dropped.
+                Assert.Equal("Gone", Assert.Single(root.InvalidNodes).Name);
+                Assert.Single(root.Links);
+
+                // Parameters are applied from the file: 3 * 2.
+                project.MainGraph.Evaluate();
+                Assert.Equal(6f, GainNode.Last);
+
+                var inner = root.FindNodeRecursive(new Guid("44444444-4444-4444-4444-444444444444"));
+                Assert.Same(root.Nodes[2].AsPatch().Patch, inner.ParentPatch);
+                Assert.Same(root, inner.ParentPatch.ParentPatch);
+                Assert.Equal("Inner", root.FindPatchRecursive(inner.ParentPatch.Id).Title);
+            }
+        }
+
+        [Fact]
+        public void GlobalLayoutPlacesNodesOfNestedPatchesAndSkipsUnknownIds()
+        {
+            using (var container = Compose())
+            {
+                var project = container.Resolve<Project>();
+                container.Resolve<ProjectLoader>().Load(AppFiles(), "/root.flt");
+
+                var layout = project.GlobalLayout.MainLayout;
+                Assert.Equal(20, layout.GridSettings.GridSnap);
+                var control = Assert.Single(layout.Nodes);
+                Assert.Equal("InnerGain", control.Node.Name);
+                Assert.Equal(new SharpDX.Rectangle(1, 2, 3, 1), control.SnappedBounds);
+            }
+        }
+
+        [Fact]
+        public void TimelineTrackOnANestedNodeDrivesItsParameter()
+        {
+            using (var container = Compose())
+            {
+                var project = container.Resolve<Project>();
+                container.Resolve<ProjectLoader>().Load(AppFiles(), "/root.flt");
+
+                var node = project.MainGraph.RootPatch.FindNodeRecursive(new Guid("44444444-4444-4444-4444-444444444444"));
+                var gain = (INodeParameter<float>)((Node)node).NodeContainer.GetParameter("Gain");
+                var track = Assert.Single(project.Timeline.Timeline.AllTracks);
+                Assert.Same(track, project.Timeline.GetTrack(gain));
+                Assert.Equal(4f, Assert.Single(project.Timeline.Timeline.Rulers).Time);
+
+                // Handles on the keys make the curve a straight line from (0, 0) to (2, 4).
+                project.Timeline.Player.Seek(1);
+                project.Timeline.Evaluate();
+                Assert.Equal(2f, gain.Value, 3);
+            }
         }
 
         [Fact]
@@ -40,7 +156,7 @@ namespace SeldaVik.Tests.Core
             Assert.Equal("stored text", fs.LoadText("/state/abc.txt"));
             Assert.Equal(11, fs.LoadBytes("state\\abc.txt").Length);
             Assert.False(fs.Exists("/clips.json"));
-            Assert.Throws<FileNotFoundException>(() => fs.LoadText("/timeline.json"));
+            Assert.Throws<FileNotFoundException>(() => fs.LoadText("/missing.json"));
             Assert.Throws<NotSupportedException>(() => Zio.FileSystemExtensions.WriteAllText(fs, "/root.flt", "{}"));
         }
 

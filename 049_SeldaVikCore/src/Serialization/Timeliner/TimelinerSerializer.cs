@@ -294,13 +294,11 @@ namespace SeldaVik.Core.Serialization.Timeliner
 				if(node != null)
 				{
 					string parameterName = commonData.ParameterName;
-					// The renamed pin name is computed, but the parameter and pin lookups below
-					// use the name as stored in the DTO.
 					parameterName = versionRenamer.GetPinName(node.Metadata.SystemName, parameterName);
 						
 					// A node parameter takes precedence; a pin of the same name is only tried when
 					// no parameter matches.
-					var parameter = node.NodeContainer.GetParameter(commonData.ParameterName);
+					var parameter = node.NodeContainer.GetParameter(parameterName);
 					if(parameter != null)
 					{
 						HierarchyItem[] hierarchy = PatchHierarchyHelper.BuildHierarchy(project, node);
@@ -310,7 +308,7 @@ namespace SeldaVik.Core.Serialization.Timeliner
 					}
 					else
 					{
-						var pin = node.FindPin(commonData.ParameterName);
+						var pin = node.FindPin(parameterName);
 						if(pin != null)
 						{
 							HierarchyItem[] hierarchy = PatchHierarchyHelper.BuildHierarchy(project, node);
