@@ -9,6 +9,7 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
+using Autofac;
 using Xunit;
 
 namespace SeldaVik.Tests.Engine
@@ -124,6 +125,33 @@ namespace SeldaVik.Tests.Engine
             Assert.Equal(7, a.Value);
         }
     
+        [Fact]
+        public void SystemNameResolvesToItsNodeClassBuiltInAChildScope()
+        {
+            using (var container = SeldaVik.Tests.Core.ProjectLoadTests.Compose())
+            {
+                var lister = container.Resolve<IGlobalNodeLister>();
+                Assert.False(lister.TryFindBySystemName("test.missing", out _));
+                Assert.True(lister.TryFindBySystemName("TEST.Gain", out var gain));
+                Assert.True(lister.TryFindBySystemName("flt.automaton.rootpatch", out var sub));
+
+                var root = (IInternalPatch)container.Resolve<Project>().MainGraph.RootPatch;
+                var a = root.CreateNode(null, new NodeCreationArgs("A", 0, 0), new NodeInstanceCreationArguments(gain));
+                var b = root.CreateNode(null, new NodeCreationArgs("B", 0, 0), new NodeInstanceCreationArguments(gain));
+                // Each node gets its own id from its scope; the sub patch gets the lister from the root.
+                Assert.Equal(a.Id, Assert.IsType<SeldaVik.Tests.Core.GainNode>(a.NodeInstance).Id);
+                Assert.Equal(b.Id, ((SeldaVik.Tests.Core.GainNode)b.NodeInstance).Id);
+                Assert.NotEqual(a.Id, b.Id);
+                var p = root.CreateNode(null, new NodeCreationArgs("P", 0, 0), new NodeInstanceCreationArguments(sub));
+                Assert.Equal(p.Id, p.AsPatch().Patch.Id);
+                Assert.Same(root, p.AsPatch().Patch.ParentPatch);
+
+                // The same system name listed twice stops the scan.
+                var twice = new GlobalNodeLister(new SeldaVik.Core.Application.CompositeLogger(), new[] { container.Resolve<INodeLister>(), container.Resolve<INodeLister>() });
+                Assert.Throws<InvalidOperationException>(() => twice.Scan());
+            }
+        }
+
         [Fact]
         public void AutomatonPatchEvaluatesLinkedAutomatonNodes()
         {

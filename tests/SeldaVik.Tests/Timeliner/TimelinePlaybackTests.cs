@@ -2,6 +2,12 @@ using System;
 using System.Linq;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Interpolation;
+using Autofac;
+using SeldaVik.API;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime;
 using Xunit;
 
 namespace SeldaVik.Tests.Timeliner
@@ -30,6 +36,28 @@ namespace SeldaVik.Tests.Timeliner
             Assert.Equal(7.5f, new FloatInterpolator().Interpolate(1, k[0], k[1]), 4);
             k[0].Interpolation = KeyframeInterpolation.PreviousValue;
             Assert.Equal(0f, new FloatInterpolator().Interpolate(1.9f, k[0], k[1]));
+        }
+
+        [Fact]
+        public void ManagerEvaluateWritesTheTrackValueAtPlayerTimeIntoTheParameter()
+        {
+            using (var container = SeldaVik.Tests.Core.ProjectLoadTests.Compose())
+            {
+                container.Resolve<IGlobalNodeLister>().TryFindBySystemName("test.source", out var meta);
+                var root = (IInternalPatch)container.Resolve<Project>().MainGraph.RootPatch;
+                var node = (Node)root.CreateNode(null, new NodeCreationArgs("S", 0, 0), new NodeInstanceCreationArguments(meta));
+                var value = (INodeParameter<float>)node.NodeContainer.GetParameter("Value");
+
+                var tm = container.Resolve<TimelineManagerBase>();
+                var track = (Track<float>)tm.RegisterTrack(node, value, false);
+                Assert.Same(track, tm.RegisterTrack(node, value, true));
+                track.AddKeyFrame(0, 0);
+                track.AddKeyFrame(2, 10);
+
+                tm.Player.Seek(1);
+                tm.Evaluate();
+                Assert.Equal(5f, value.Value, 4);
+            }
         }
 
         [Fact]
