@@ -60,8 +60,26 @@ namespace SeldaVik.Tests.Engine
         public void Evaluate() { Last = input.Value + 1; }
     }
 
+    public class Accumulator
+    {
+        public float Sum;
+        public float Add(float x) { Sum += x; return Sum; }
+    }
+
     public class GraphEvaluationTests
     {
+        // As AppNodeLister does: the method is handed to the node before its container.
+        class MethodNodeBuilder : INodeBuilder
+        {
+            public Func<object> Make;
+            public object CreateNode(Guid id, NodeInstanceCreationArguments args)
+            {
+                var node = (IMethodAssigner)Make();
+                node.SetMethod(null, typeof(Accumulator).GetMethod("Add"));
+                return node;
+            }
+        }
+
         class Provider : INodeInstanceProvider
         {
             public object GetInstance(Guid id, Type t) => Activator.CreateInstance(t);
@@ -149,6 +167,33 @@ namespace SeldaVik.Tests.Engine
                 // The same system name listed twice stops the scan.
                 var twice = new GlobalNodeLister(new SeldaVik.Core.Application.CompositeLogger(), new[] { container.Resolve<INodeLister>(), container.Resolve<INodeLister>() });
                 Assert.Throws<InvalidOperationException>(() => twice.Scan());
+            }
+        }
+
+        [Fact]
+        public void StatefulSlicewiseNodesKeepOneStatePerSlice()
+        {
+            var makers = new Func<object>[] {
+                () => new RootStatefulFunctionSlicewiseNode<Accumulator>(),
+                () => new RootStatefulFunctionSlicewiseNodeWithImport<Accumulator>(() => new Accumulator { Sum = 100 }) };
+            var start = new[] { 0f, 100f };
+            for (int m = 0; m < 2; m++)
+            {
+                var logger = new SeldaVik.Core.Application.CompositeLogger();
+                var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+                var meta = new NodeMetadata(new RootPatchNodeAttribute { Name = "Acc", SystemName = "test.acc", AlwaysRun = true }, typeof(RootPatch), new MethodNodeBuilder { Make = makers[m] });
+                var node = ((IInternalPatch)graph.RootPatch).CreateNode(null, new NodeCreationArgs("Acc", 0, 0), new NodeInstanceCreationArguments(meta));
+                var input = (IDataSinkPinInstance)node.Pins.Single(p => p.Direction == PinDirection.Sink && p.PinType == PinType.Data).RawInstance;
+                var output = (IDataSourcePinInstance)node.Pins.Single(p => p.Name == "Output").RawInstance;
+
+                input.SetUserValue(new SeldaVik.Core.Collections.Spread<float>(new[] { 1f, 2f }));
+                graph.Evaluate();
+                graph.Evaluate();
+                input.SetUserValue(new SeldaVik.Core.Collections.Spread<float>(new[] { 1f, 2f, 5f }));
+                graph.Evaluate();
+                // The new third slice starts from a fresh state.
+                var s0 = start[m];
+                Assert.Equal(new[] { s0 + 3, s0 + 6, s0 + 5 }, (SeldaVik.Core.Collections.Spread<float>)output.RawValue);
             }
         }
 
