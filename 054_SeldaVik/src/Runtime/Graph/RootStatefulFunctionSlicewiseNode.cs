@@ -75,7 +75,8 @@ namespace SeldaVik.Runtime.Graph
 
         /// <summary>
         /// Builds the pins and the slice loop: the method runs on the state of each slice, and the
-        /// states are resized to the spread max before the loop, new slices made with new TState().
+        /// states are resized to the spread max before the loop,
+        /// new slices made with new TState().
         /// </summary>
         public void AssignMethod(MethodInfo methodInfo)
         {

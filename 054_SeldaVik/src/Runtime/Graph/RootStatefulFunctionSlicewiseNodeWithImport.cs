@@ -82,7 +82,8 @@ namespace SeldaVik.Runtime.Graph
 
         /// <summary>
         /// Builds the pins and the slice loop: the method runs on the state of each slice, and the
-        /// states are resized to the spread max before the loop, new slices made by the imported element constructor.
+        /// states are resized to the spread max before the loop,
+        /// new slices made by the imported element constructor.
         /// </summary>
         public void AssignMethod(MethodInfo methodInfo)
         {
