@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using SeldaVik.API;
-using SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
+using static SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
 using SeldaVik.Core.Commands.Serializers;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Model.Graph;

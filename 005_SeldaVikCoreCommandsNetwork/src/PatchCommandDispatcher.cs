@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
+using static SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
 using SeldaVik.Core.Commands.Serializers;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Model.Graph;

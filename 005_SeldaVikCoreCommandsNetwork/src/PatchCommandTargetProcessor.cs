@@ -4,7 +4,7 @@ using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Serialization;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Core.Commands.Serialization;
-using SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
+using static SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
 
 namespace SeldaVik.Core.Commands.Network
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
+using static SeldaVik.Core.Commands.DTO.PatchDescriptorDTOs;
 using SeldaVik.Core.Commands.Serialization;
 using SeldaVik.Core.Commands.Serializers;
 using SeldaVik.Core.IO;

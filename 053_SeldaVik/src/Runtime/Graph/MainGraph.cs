@@ -13,6 +13,8 @@ namespace SeldaVik.Runtime.Graph
     {
         private readonly IPatch rootPatch;
 
+        private readonly IPatch automatonPatch;
+
         /// <summary>
         /// An optional callback to perform additional teardown actions.
         /// </summary>
@@ -31,6 +33,11 @@ namespace SeldaVik.Runtime.Graph
         public IPatch RootPatch
         {
             get { return this.rootPatch; }
+        }
+
+        public IPatch AutomatonPatch
+        {
+            get { return this.automatonPatch; }
         }
 
         public IReadOnlyList<IPatch> SubPatches
@@ -60,6 +67,15 @@ namespace SeldaVik.Runtime.Graph
             this.subpatchDictionary = new Dictionary<Guid, IPatch>();
             this.patchToNodeDictionary = new Dictionary<IPatch, INode>();
             this.subpatchList = new List<IPatch>();
+        }
+
+        /// <summary>
+        /// Creates a container for the given root patch and the top-level automaton patch beside it.
+        /// </summary>
+        public MainGraph(IPatch rootPatch, IPatch automatonPatch, Action evaluateAction, Action disposeAction)
+            : this(rootPatch, evaluateAction, disposeAction)
+        {
+            this.automatonPatch = automatonPatch;
         }
 
         public void Evaluate()

@@ -19,22 +19,25 @@ namespace SeldaVik.Runtime.Graph
         }
 
         /// <summary>
-        /// Each call builds a new root patch; the returned graph evaluates and clears only that
-        /// patch.
+        /// Each call builds a new root patch and a top-level automaton patch; the returned graph
+        /// evaluates and clears both.
         /// </summary>
         public MainGraph Create()
         {
             var rootPatch = new RootPatch();
             rootPatch.Initialize(flareContext);
+            var automatonPatch = new SeldaVik.Graph.Model.AutomatonPatch(globalNodeLister);
+            automatonPatch.Initialize(flareContext);
 
-            Action clear = () => { rootPatch.ClearPatch(); };
+            Action clear = () => { rootPatch.ClearPatch(); automatonPatch.ClearPatch(); };
 
             Action evaluateAction = () =>
             {
                 rootPatch.Evaluate();
+                automatonPatch.Evaluate();
             };
 
-            return new MainGraph(rootPatch, evaluateAction, clear);
+            return new MainGraph(rootPatch, automatonPatch, evaluateAction, clear);
         }
     }
 }
