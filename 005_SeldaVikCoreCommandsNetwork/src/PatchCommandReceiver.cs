@@ -35,7 +35,8 @@ namespace SeldaVik.Core.Commands.Network
 		void Attach(IPatch patch)
 		{
 			commandDispatcher.AttachCommandTarget(patch.Id, patch);
-			var pp = new PatchCommandTargetProcessor(patch, p => Attach(p), p => commandDispatcher.DetachCommandTarget(p.Id));
+			var pp = new PatchCommandTargetProcessor(patch, p => Attach(p), p => Detach((AbstractPatch)p));
+			commandTargetProcessors.Add(pp);
 		}
 
 		void Detach(AbstractPatch patch)
