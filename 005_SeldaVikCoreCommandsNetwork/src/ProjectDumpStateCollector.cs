@@ -24,7 +24,7 @@ namespace SeldaVik.Core.Commands.Network
 						SystemName = node.Metadata.SystemName,
 						X = (int)node.PositionX,
 						Y = (int)node.PositionY,
-						TypeArguments = node.CreationArguments.TypeArguments.Select(t => t.FullName).ToArray(),
+						TypeArguments = node.CreationArguments.TypeArguments.Select(t => t.FullName + ", " + t.Assembly.GetName().Name).ToArray(),
 						OtherArguments = node.CreationArguments.CreationArguments.ToArray()
 					};
 					dispatchMessageAction(PatchDTOSerializers.SerializeToOSC(cn));

@@ -35,6 +35,8 @@ namespace SeldaVik.Tests.Network
     [LocalOnly]
     public class LocalGainNode : GainNode { }
 
+    public class GenericGainNode<T> : GainNode { }
+
     public class CommandNetworkTests
     {
         class Provider : INodeInstanceProvider
@@ -45,16 +47,16 @@ namespace SeldaVik.Tests.Network
 
         class Lister : INodeLister
         {
-            public List<INodeMetadata> Nodes { get; } = new[] { typeof(GainNode), typeof(LocalGainNode) }
+            public List<INodeMetadata> Nodes { get; } = new[] { typeof(GainNode), typeof(LocalGainNode), typeof(GenericGainNode<>) }
                 .Select(t => (INodeMetadata)new NodeMetadata(new RootPatchNodeAttribute { Name = t.Name, SystemName = "test." + t.Name },
-                    typeof(RootPatch), new AssemblyTypeNodeBuilder(new Provider(), t))).ToList();
+                    typeof(RootPatch), t.IsGenericTypeDefinition ? (INodeBuilder)new AssemblyGenericTypeNodeBuilder(new Provider(), t) : new AssemblyTypeNodeBuilder(new Provider(), t))).ToList();
             public NodeListerScanResult Rescan() => new NodeListerScanResult(new string[0]);
         }
 
-        static INode Add(GlobalNodeLister lister, MainGraph graph, string systemName, int gain)
+        static INode Add(GlobalNodeLister lister, MainGraph graph, string systemName, int gain, params Type[] typeArguments)
         {
             lister.TryFindBySystemName(systemName, out INodeMetadata meta);
-            var node = (Node)((IInternalPatch)graph.RootPatch).CreateNode(null, new NodeCreationArgs(systemName, 3, 4), new NodeInstanceCreationArguments(meta));
+            var node = (Node)((IInternalPatch)graph.RootPatch).CreateNode(null, new NodeCreationArgs(systemName, 3, 4), new NodeInstanceCreationArguments(meta, typeArguments));
             node.FindParameter("Gain").SetValueAsString(gain.ToString());
             return node;
         }
@@ -91,18 +93,20 @@ namespace SeldaVik.Tests.Network
                 // Made before anyone listens: reaches the peer only through the dump on connect.
                 var early = Add(lister, graphA, "test.GainNode", 5);
                 var local = Add(lister, graphA, "test.LocalGainNode", 6);
+                var generic = Add(lister, graphA, "test.GenericGainNode`1", 7, typeof(SharpDX.Vector3));
                 dispatcher.Flush();
 
                 receiver.Connect("127.0.0.1", port);
                 Until(() => graphB.RootPatch.FindNode(early.Id) != null, () => { dispatcher.Flush(); receiver.Flush(); });
                 Assert.Equal("5", ((Node)graphB.RootPatch.FindNode(early.Id)).FindParameter("Gain").Persist);
                 Assert.Null(graphB.RootPatch.FindNode(local.Id));
+                Assert.IsType<GenericGainNode<SharpDX.Vector3>>(((Node)graphB.RootPatch.FindNode(generic.Id)).NodeInstance);
 
                 // Live edits: a new node, a parameter change, then the node deleted.
                 var late = Add(lister, graphA, "test.GainNode", 9);
                 Until(() => graphB.RootPatch.FindNode(late.Id) != null, () => { dispatcher.Flush(); receiver.Flush(); });
                 Assert.Equal("9", ((Node)graphB.RootPatch.FindNode(late.Id)).FindParameter("Gain").Persist);
-                Assert.Equal(2, graphB.RootPatch.Nodes.Count);
+                Assert.Equal(3, graphB.RootPatch.Nodes.Count);
 
                 ((AbstractPatch)graphA.RootPatch).RemoveNode(null, late);
                 Until(() => graphB.RootPatch.FindNode(late.Id) == null, () => { dispatcher.Flush(); receiver.Flush(); });
