@@ -27,6 +27,11 @@ namespace SeldaVik.Core.Network
 		private List<TcpClient> clientList = new List<TcpClient>();
 
 		/// <summary>
+		/// The number of streams attached to the sender
+		/// </summary>
+		private int streamCount;
+
+		/// <summary>
 		/// Occurs when [new client].
 		/// </summary>
 		public event EventHandler<int> NewClient;
@@ -126,9 +131,8 @@ namespace SeldaVik.Core.Network
 			this.streamSender.AttachStreamTarget(client.GetStream());
 
 			// The index passed to NewClient is the client's position in the sender's target list,
-			// which is what SendTo expects; RefreshConnected can shift clientList positions so
-			// they no longer match.
-			int index = this.clientList.Count - 1;
+			// which is what SendTo expects; the sender keeps every stream, so it counts them all.
+			int index = this.streamCount++;
 			if (this.NewClient != null)
 			{
 				this.NewClient(this, index);

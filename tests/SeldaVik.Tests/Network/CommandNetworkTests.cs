@@ -68,55 +68,96 @@ namespace SeldaVik.Tests.Network
             Assert.True(done());
         }
 
+        class Peers : IDisposable
+        {
+            public readonly GlobalNodeLister Lister;
+            public readonly MainGraph A, B;
+            public readonly ProjectCommandDispatcher Dispatcher;
+            public readonly PatchCommandReceiver Receiver;
+            public readonly int Port;
+
+            public Peers()
+            {
+                var logger = new CompositeLogger();
+                var context = new FlareApplicationContext(logger, AppMode.Embedded);
+                Lister = new GlobalNodeLister(logger, new INodeLister[] { new Lister() });
+                Lister.Scan();
+                A = new MainGraphFactory(context, Lister).Create();
+                B = new MainGraphFactory(context, Lister).Create();
+                var timelineB = new TimelineManagerBase(new Timeline());
+
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                Port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+
+                Dispatcher = new ProjectCommandDispatcher(A, new TimelineManagerBase(new Timeline()), Port);
+                Receiver = new PatchCommandReceiver(B, timelineB,
+                    new OSCCommandProcessor(new OSCBaseCommandDictionaryFactory(new GraphCommands(Lister), new TimelineCommandFactory(timelineB))),
+                    new RuntimeCommandDispatcher());
+            }
+
+            public INode Add(string systemName, int gain, params Type[] typeArguments) => CommandNetworkTests.Add(Lister, A, systemName, gain, typeArguments);
+
+            public void Until(Func<bool> done) => CommandNetworkTests.Until(done, () => { Dispatcher.Flush(); Receiver.Flush(); });
+
+            public void Dispose()
+            {
+                Dispatcher.Dispose();
+                // PatchCommandReceiver has no way to stop its receiving thread.
+                ((TcpClientReceiver)typeof(PatchCommandReceiver).GetField("tcpReceiver", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Receiver))?.Stop();
+            }
+        }
+
         [Fact]
         public void EditsReachAPeerOverTcpWithALateJoinerDump()
         {
-            var logger = new CompositeLogger();
-            var context = new FlareApplicationContext(logger, AppMode.Embedded);
-            var lister = new GlobalNodeLister(logger, new INodeLister[] { new Lister() });
-            lister.Scan();
-            var graphA = new MainGraphFactory(context, lister).Create();
-            var graphB = new MainGraphFactory(context, lister).Create();
-            var timelineB = new TimelineManagerBase(new Timeline());
-
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-
-            var dispatcher = new ProjectCommandDispatcher(graphA, new TimelineManagerBase(new Timeline()), port);
-            var receiver = new PatchCommandReceiver(graphB, timelineB,
-                new OSCCommandProcessor(new OSCBaseCommandDictionaryFactory(new GraphCommands(lister), new TimelineCommandFactory(timelineB))),
-                new RuntimeCommandDispatcher());
-            try
+            using (var p = new Peers())
             {
                 // Made before anyone listens: reaches the peer only through the dump on connect.
-                var early = Add(lister, graphA, "test.GainNode", 5);
-                var local = Add(lister, graphA, "test.LocalGainNode", 6);
-                var generic = Add(lister, graphA, "test.GenericGainNode`1", 7, typeof(SharpDX.Vector3));
-                dispatcher.Flush();
+                var early = p.Add("test.GainNode", 5);
+                var local = p.Add("test.LocalGainNode", 6);
+                var generic = p.Add("test.GenericGainNode`1", 7, typeof(SharpDX.Vector3));
+                p.Dispatcher.Flush();
 
-                receiver.Connect("127.0.0.1", port);
-                Until(() => graphB.RootPatch.FindNode(early.Id) != null, () => { dispatcher.Flush(); receiver.Flush(); });
-                Assert.Equal("5", ((Node)graphB.RootPatch.FindNode(early.Id)).FindParameter("Gain").Persist);
-                Assert.Null(graphB.RootPatch.FindNode(local.Id));
-                Assert.IsType<GenericGainNode<SharpDX.Vector3>>(((Node)graphB.RootPatch.FindNode(generic.Id)).NodeInstance);
+                p.Receiver.Connect("127.0.0.1", p.Port);
+                p.Until(() => p.B.RootPatch.FindNode(early.Id) != null);
+                Assert.Equal("5", ((Node)p.B.RootPatch.FindNode(early.Id)).FindParameter("Gain").Persist);
+                Assert.Null(p.B.RootPatch.FindNode(local.Id));
+                Assert.IsType<GenericGainNode<SharpDX.Vector3>>(((Node)p.B.RootPatch.FindNode(generic.Id)).NodeInstance);
 
                 // Live edits: a new node, a parameter change, then the node deleted.
-                var late = Add(lister, graphA, "test.GainNode", 9);
-                Until(() => graphB.RootPatch.FindNode(late.Id) != null, () => { dispatcher.Flush(); receiver.Flush(); });
-                Assert.Equal("9", ((Node)graphB.RootPatch.FindNode(late.Id)).FindParameter("Gain").Persist);
-                Assert.Equal(3, graphB.RootPatch.Nodes.Count);
+                var late = p.Add("test.GainNode", 9);
+                p.Until(() => p.B.RootPatch.FindNode(late.Id) != null);
+                Assert.Equal("9", ((Node)p.B.RootPatch.FindNode(late.Id)).FindParameter("Gain").Persist);
+                Assert.Equal(3, p.B.RootPatch.Nodes.Count);
 
-                ((AbstractPatch)graphA.RootPatch).RemoveNode(null, late);
-                Until(() => graphB.RootPatch.FindNode(late.Id) == null, () => { dispatcher.Flush(); receiver.Flush(); });
-                Assert.NotNull(graphB.RootPatch.FindNode(early.Id));
+                ((AbstractPatch)p.A.RootPatch).RemoveNode(null, late);
+                p.Until(() => p.B.RootPatch.FindNode(late.Id) == null);
+                Assert.NotNull(p.B.RootPatch.FindNode(early.Id));
             }
-            finally
+        }
+
+        [Fact]
+        public void ALateJoinerAfterADroppedClientStillGetsTheDump()
+        {
+            using (var p = new Peers())
             {
-                dispatcher.Dispose();
-                // PatchCommandReceiver has no way to stop its receiving thread.
-                ((TcpClientReceiver)typeof(PatchCommandReceiver).GetField("tcpReceiver", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(receiver))?.Stop();
+                var node = (Node)p.Add("test.GainNode", 5);
+                var dropped = new TcpClient();
+                dropped.Connect(IPAddress.Loopback, p.Port);
+                CommandNetworkTests.Until(() => p.Dispatcher.ConnectedClients.Count == 1, p.Dispatcher.Flush);
+                dropped.Close();
+                // Edits go on until a write to the closed client fails and it is dropped.
+                int gain = 0;
+                CommandNetworkTests.Until(() => p.Dispatcher.ConnectedClients.Count == 0, () =>
+                {
+                    node.FindParameter("Gain").SetValueAsString((gain++).ToString());
+                    p.Dispatcher.Flush();
+                });
+
+                p.Receiver.Connect("127.0.0.1", p.Port);
+                p.Until(() => p.B.RootPatch.FindNode(node.Id) != null);
             }
         }
     }
