@@ -1,0 +1,10 @@
+namespace SeldaVik.Core.Input
+{
+    public enum MouseButton
+    {
+        None,
+        Left,
+        Right,
+        Middle
+    }
+}
