@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.Common;
 namespace SeldaVik.UIKit
 {
     public class SliderGroup : AbstractGridControl<Slider>

@@ -110,6 +110,8 @@ namespace SharpDX.Direct2D1
 
         public void DrawTextLayout(RawVector2 origin, SharpDX.DirectWrite.TextLayout textLayout, Brush defaultForegroundBrush) { }
 
+        public void DrawText(string text, SharpDX.DirectWrite.TextFormat textFormat, RawRectangleF layoutRect, Brush defaultForegroundBrush) { }
+
         public void FillRectangle(RawRectangleF rect, Brush brush) { }
 
         public void FillEllipse(Ellipse ellipse, Brush brush) { }
