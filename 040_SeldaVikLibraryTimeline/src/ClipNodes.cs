@@ -3,7 +3,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Memory;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Attributes;
 using System;

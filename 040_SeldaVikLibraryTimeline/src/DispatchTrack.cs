@@ -61,7 +61,7 @@ namespace SeldaVik.Library.Timeline
                 {
                     isdispatching = false;
                     // Cancel stops playback and outputs the value at time 0.
-                    return currentTrackEvaluator.GetValue(0, PlayMode.Clip);
+                    return currentTrackEvaluator.GetValue(0, PlayMode.Once);
                 }
 
                 if (isdispatching)
@@ -74,11 +74,11 @@ namespace SeldaVik.Library.Timeline
                         // Past the end the output snaps back to the value at time 0 and a new
                         // start is accepted.
                         isdispatching = false;
-                        return currentTrackEvaluator.GetValue(0, PlayMode.Clip);
+                        return currentTrackEvaluator.GetValue(0, PlayMode.Once);
                     }
                     else
                     {
-                        return currentTrackEvaluator.GetValue(localtimespan, PlayMode.Clip);
+                        return currentTrackEvaluator.GetValue(localtimespan, PlayMode.Once);
                     }
                 }
                 else if (start)
@@ -89,7 +89,7 @@ namespace SeldaVik.Library.Timeline
                     startDispatchTime = flareContext.Time;
                 }
 
-                return currentTrackEvaluator.GetValue(0, PlayMode.Clip);
+                return currentTrackEvaluator.GetValue(0, PlayMode.Once);
             }
             else
             {

@@ -36,7 +36,7 @@ namespace SeldaVik.Library.Timeline
 
         [OperatorAttribute(true)]
         [Metadata("flt.library.base.timeliner.nextchapter", "NextChapter", "Timeline", SubCategory = "", Author = "jdoe")]
-        public void NextChapter([BoolBehaviour(BoolBehaviour.Pulse)]bool seek)
+        public void NextChapter([BoolBehaviour(BoolBehaviour.Bang)]bool seek)
         {
             if (seek)
             {
@@ -46,7 +46,7 @@ namespace SeldaVik.Library.Timeline
 
         [OperatorAttribute(true)]
         [Metadata("flt.library.base.timeliner.previouschapter", "PreviousChapter", "Timeline", SubCategory = "", Author = "jdoe")]
-        public void PreviousChapter([BoolBehaviour(BoolBehaviour.Pulse)]bool seek, float epsilon = 0)
+        public void PreviousChapter([BoolBehaviour(BoolBehaviour.Bang)]bool seek, float epsilon = 0)
         {
             if (seek)
             {

@@ -77,6 +77,20 @@ namespace SeldaVik.Runtime.Timeliner
         }
 
         /// <summary>
+        /// Like GetEvaluator, but null when no evaluator is registered for the track or its type
+        /// differs from T.
+        /// </summary>
+        public ITrackEvaluator<T> GetEvaluatorOrNull<T>(ITrack track)
+        {
+            return evaluators.FirstOrDefault(te => te.Track == track) as ITrackEvaluator<T>;
+        }
+
+        public TrackGroup FindGroup(Guid groupId)
+        {
+            return this.timeline.Groups.FirstOrDefault(g => g.GroupId == groupId);
+        }
+
+        /// <summary>
         /// trackname is compared with the track id's string form, not with Name. The result is null
         /// when no track matches, but the call throws when a track matches and has no evaluator.
         /// </summary>

@@ -9,6 +9,8 @@ namespace SeldaVik.Runtime.Timeliner
 
         Loop,
 
-        PingPong
+        PingPong,
+
+        Repeat
     }
 }

@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Collections
         [Metadata("flt.library.directwrite.createtexformat", "TextFormat", "DirectWrite", Author = "daldetro", Help = "")]
         [Slicewise(false), Operator(false), IfAnyChanged(), Disposable]     
         public TextFormat TextFormat(
-            [StringType(Runtime.StringType.FontFamily)]
+            [StringType(Runtime.StringType.Font)]
             string fontFamily = "Arial", 
             float fontSize = 16f, 
             FontWeight fontWeight = FontWeight.Normal, 

@@ -39,7 +39,7 @@ namespace SeldaVik.Nodes.RootPatch
         {
             this.container = container;
 
-            copy = this.container.CreateParameter<bool>("Copy").SetBoolBehaviour(BoolBehaviour.Button);
+            copy = this.container.CreateParameter<bool>("Copy", false).SetBoolBehaviour(BoolBehaviour.Press);
             format = this.container.CreateParameter<eImageFormat>("Format", eImageFormat.Png);
             copy.ValueChanged += write_ValueChanged;
             tinput = this.container.CreateDataSink<IDxTexture2D>("Input");

@@ -1,13 +1,11 @@
 using SeldaVik.API;
-using SeldaVik.Core.Graph;
-using SeldaVik.Core.Graph.Factory.Per;
-using SeldaVik.Runtime.Time.Abstract;
+using SeldaVik.Core;
+using SeldaVik.Runtime.Graph;
 using System;
 using System.ComponentModel.Composition;
 using System.Runtime.CompilerServices;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Core.Maths;
 
 using SeldaVik.Core.IO;
 
@@ -69,7 +67,7 @@ namespace SeldaVik.Nodes.RootPatch
             // Formatted with the frame index, e.g. frame 42 gives "render_00042"; the extension
             // comes from Format.
             this.fileFormat = this.container.CreateParameter<string>("File Name Format", "render_{0:00000}");
-            this.format = this.container.CreateParameter<eImageFormat>("Format", eImageFormat.PNG);
+            this.format = this.container.CreateParameter<eImageFormat>("Format", eImageFormat.Png);
             this.startFrame = this.container.CreateParameter<int>("Start Frame", 0);
             // Exclusive bound: frames run from Start Frame up to Last Frame - 1.
             this.endFrame = this.container.CreateParameter<int>("Last Frame", 0);

@@ -1,13 +1,10 @@
 using System;
 using SeldaVik.API;
-using SeldaVik.Core.Graph;
-using SeldaVik.Core.Graph.Factory.Per;
+using SeldaVik.Core;
 using SeldaVik.Runtime.Graph;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
-using FeralTic.Core.Maths;
 
 using System.ComponentModel.Composition;
 
@@ -42,13 +39,13 @@ namespace SeldaVik.Nodes.RootPatch
         public void AssignContainer(IRootNodeContainer container)
         {
             this.container = container;
-            this.file = container.CreateParameter<string>("Path", "").SetStringType(StringType.Save);
+            this.file = container.CreateParameter<string>("Path", "").SetStringType(StringType.FileSave);
             // Push button: its change only arms a save, and the save itself happens in the next
             // Evaluate.
-            this.write = container.CreateParameter<bool>("Write", false).SetBoolBehaviour(BoolBehaviour.PushButton);
+            this.write = container.CreateParameter<bool>("Write", false).SetBoolBehaviour(BoolBehaviour.Press);
             this.write.ValueChanged += new EventHandler(write_ValueChanged);
 
-            this.tinput = this.container.PinFactory.CreateDataSink<IDxTexture2D>("Output");
+            this.tinput = this.container.CreateDataSink<IDxTexture2D>("Output");
         }
 
         void write_ValueChanged(object sender, EventArgs e)

@@ -110,7 +110,7 @@ namespace SeldaVik.Nodes.SceneGraph
     /// otherwise on a worker task.
     /// </summary>
     [RootPatchNode(Category = "Texture", SubCategory = "Async", Name = "File", ShowInList = true, SystemName = "flt.root.dx11.filetextureasync")]
-    [Content("Texture", ContentAttributeType.Image)]
+    [Content("Texture", ContentAttributeType.Texture)]
     public class FileTextureAsyncNode : IRootNodeInstance
     {
         private readonly RenderDevice device;
@@ -165,7 +165,7 @@ namespace SeldaVik.Nodes.SceneGraph
 
             if (fileSystem.Exists(file.Value))
             {
-                if (container.Context.AppMode == AppMode.Export)
+                if (container.Context.AppMode == AppMode.Embedded)
                 {
                     // In Export
                     var data = fileSystem.LoadBytes(file.Value);
@@ -235,7 +235,7 @@ namespace SeldaVik.Nodes.SceneGraph
         public void AssignContainer(IRootNodeContainer container)
         {
             this.container = container;
-            handle = container.CreateParameter<string>("Handle", "").SetStringType(StringType.Number);
+            handle = container.CreateParameter<string>("Handle", "").SetStringType(StringType.String);
             handle.ValueChanged += handle_ValueChanged;
 
             texturePin = container.CreateDataSource<IDxTexture2D>("Texture");

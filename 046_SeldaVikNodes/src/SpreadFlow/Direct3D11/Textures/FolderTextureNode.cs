@@ -8,6 +8,7 @@ using SeldaVik.Core.Maths;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Timeliner;
+using SeldaVik.Runtime.Graph;
 using SharpDX;
 using SeldaVik.API;
 using SharpDX.DXGI;
@@ -38,13 +39,13 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
         public void AssignContainer(IRootNodeContainer container)
         {
             this.container = container;
-            folder = container.CreateParameter<string>("Path", "").SetStringType(StringType.Directory);
+            folder = container.CreateParameter<string>("Path", "").SetStringType(StringType.Folder);
             folder.ValueChanged += Folder_ValueChanged;
             ext = container.CreateParameter<string>("Extension", "dds");
             ext.ValueChanged += Folder_ValueChanged;
             
             
-            playMode = container.CreateParameter<PlayMode>("Play Mode");
+            playMode = container.CreateParameter<PlayMode>("Play Mode", PlayMode.Once);
             mips = container.CreateParameter<bool>("Mips", true);
             index = container.CreateParameter<int>("Frame Index", 0);
             reload = container.CreateParameter<bool>("Reload", false);
@@ -54,7 +55,7 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
             
             texture = container.CreateDataSource<IDxTexture2D>("Output");
 
-            imageCount = container.CreateParameter<int>("Image Count");
+            imageCount = container.CreateParameter<int>("Image Count", 0);
 
             // Starts empty, so nothing loads until the folder has been scanned.
             currentFolderContent.SliceCount = 0;

@@ -1,0 +1,13 @@
+// Stand-in for FeralTic's IDxTexture2D (the FeralTic DX11 layer, see README.md): a 2D texture
+// (or cube or array of them) that nodes hand to each other.
+using System;
+using SharpDX.Direct3D11;
+
+namespace FeralTic.DX11
+{
+    public interface IDxTexture2D : IDisposable
+    {
+        /// <summary>The texture holding the description and the bytes.</summary>
+        Texture2D Resource { get; }
+    }
+}
