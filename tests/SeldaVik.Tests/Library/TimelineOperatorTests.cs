@@ -1,0 +1,60 @@
+using System;
+using SeldaVik.Core.Application;
+using SeldaVik.Library.Timeline;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Timeliner;
+using Xunit;
+
+namespace SeldaVik.Tests.Library
+{
+    public class TimelineOperatorTests
+    {
+        [Fact]
+        public void DispatchTrackPlaysTheTrackFromZeroAtSpeedUntilItsLastKey()
+        {
+            var clips = new ClipManagerBase();
+            var group = clips.Timeline.AddGroup(Guid.NewGuid, () => "Group");
+            var track = (FloatBezierTrack)clips.AddTrack(group, typeof(float), Guid.NewGuid, () => "Track");
+            track.AddKeyFrame(0, 0);
+            track.AddKeyFrame(2, 10);
+            var context = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+            var dispatch = new DispatchTrack<float>(context, clips);
+            bool valid;
+
+            context.Time = TimeSpan.FromSeconds(5);
+            Assert.Equal(0f, dispatch.Apply(out valid, track, true, false, 0.5f));
+            Assert.True(valid);
+            // 2 s after the start at half speed is track time 1.
+            context.Time = TimeSpan.FromSeconds(7);
+            Assert.Equal(5f, dispatch.Apply(out valid, track, false, false, 0.5f), 3);
+            // Past the last key it snaps back to time 0 and stops.
+            context.Time = TimeSpan.FromSeconds(10);
+            Assert.Equal(0f, dispatch.Apply(out valid, track, false, false, 0.5f));
+            context.Time = TimeSpan.FromSeconds(11);
+            Assert.Equal(0f, dispatch.Apply(out valid, track, false, false, 0.5f));
+        }
+
+        [Fact]
+        public void DispatchTrackCancelsAndRefusesTracksOfAnotherType()
+        {
+            var clips = new ClipManagerBase();
+            var group = clips.Timeline.AddGroup(Guid.NewGuid, () => "Group");
+            var track = (FloatBezierTrack)clips.AddTrack(group, typeof(float), Guid.NewGuid, () => "Track");
+            track.AddKeyFrame(0, 1);
+            track.AddKeyFrame(4, 9);
+            var context = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+            var dispatch = new DispatchTrack<float>(context, clips);
+            bool valid;
+
+            dispatch.Apply(out valid, track, true, false, 1);
+            context.Time = TimeSpan.FromSeconds(2);
+            Assert.Equal(5f, dispatch.Apply(out valid, track, false, false, 1), 3);
+            Assert.Equal(1f, dispatch.Apply(out valid, track, false, true, 1));
+            context.Time = TimeSpan.FromSeconds(3);
+            Assert.Equal(1f, dispatch.Apply(out valid, track, false, false, 1));
+
+            Assert.Equal(0, new DispatchTrack<int>(context, clips).Apply(out valid, track, true, false, 1));
+            Assert.False(valid);
+        }
+    }
+}

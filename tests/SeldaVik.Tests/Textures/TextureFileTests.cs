@@ -1,0 +1,146 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Autofac;
+using FeralTic.DX11;
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model.Root;
+using SeldaVik.Nodes.RootPatch;
+using SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime.Timeliner;
+using Xunit;
+
+namespace SeldaVik.Tests.Textures
+{
+    public class TextureFileTests : IDisposable
+    {
+        // The device and context registered as DX11Module registers them; nodes are resolved from it.
+        class Provider : INodeInstanceProvider
+        {
+            public readonly IContainer Scope;
+            public Provider()
+            {
+                var builder = new ContainerBuilder();
+                builder.Register(c => new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0)).As<RenderDevice>().As<DxDevice>().SingleInstance();
+                builder.RegisterType<RenderContext>().SingleInstance();
+                builder.RegisterType<FolderTextureNode>();
+                builder.RegisterType<WriterTextureNode>();
+                Scope = builder.Build();
+            }
+            public object GetInstance(Guid id, Type t) => Scope.Resolve(t);
+            public object GetInstance(Guid id, Type t, Type s) => Scope.Resolve(t);
+        }
+
+        readonly string folder = Path.Combine(Path.GetTempPath(), "seldavik-tex-" + Guid.NewGuid().ToString("N"));
+        readonly Provider provider = new Provider();
+        readonly MainGraph graph;
+        readonly IInternalPatch patch;
+
+        public TextureFileTests()
+        {
+            Directory.CreateDirectory(folder);
+            var logger = new CompositeLogger();
+            graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            patch = (IInternalPatch)graph.RootPatch;
+        }
+
+        public void Dispose()
+        {
+            provider.Scope.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        INode Add(Type type)
+        {
+            var attribute = new RootPatchNodeAttribute { Name = type.Name, SystemName = "test." + type.Name, AlwaysRun = true };
+            var meta = new NodeMetadata(attribute, typeof(RootPatch), new AssemblyTypeNodeBuilder(provider, type));
+            return patch.CreateNode(null, new NodeCreationArgs(type.Name, 0, 0), new NodeInstanceCreationArguments(meta));
+        }
+
+        static INodeParameter<T> Parameter<T>(INode node, string name)
+        {
+            var container = (IRootNodeContainer)node.NodeInstance.GetType()
+                .GetField("container", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(node.NodeInstance);
+            return (INodeParameter<T>)container.Parameters.Single(p => p.Name == name);
+        }
+
+        void SaveImage(string name, Color color)
+        {
+            using (var image = new Bitmap(2, 2))
+            {
+                for (int i = 0; i < 4; i++)
+                    image.SetPixel(i % 2, i / 2, color);
+                image.Save(Path.Combine(folder, name));
+            }
+        }
+
+        INode FolderToWriter(string extension, string output)
+        {
+            var reader = Add(typeof(FolderTextureNode));
+            var writer = Add(typeof(WriterTextureNode));
+            patch.AddLink(null, reader.Pins.Single(p => p.Name == "Output"), writer.Pins.Single(p => p.Name == "Output"));
+            Parameter<string>(reader, "Path").Value = folder;
+            Parameter<string>(reader, "Extension").Value = extension;
+            Parameter<string>(writer, "Path").Value = output;
+            return reader;
+        }
+
+        [Fact]
+        public void FolderTextureFeedsTheWriterThatSavesTheChosenImage()
+        {
+            SaveImage("a.png", Color.Red);
+            SaveImage("b.png", Color.FromArgb(255, 0, 0, 255));
+            var output = Path.Combine(folder, "out.bmp");
+            var reader = FolderToWriter("png", output);
+            // Loop clamps the index into the files: 7 of 2 picks the last.
+            Parameter<PlayMode>(reader, "Play Mode").Value = PlayMode.Loop;
+            Parameter<int>(reader, "Frame Index").Value = 7;
+            graph.Evaluate();
+            Assert.Equal(2, Parameter<int>(reader, "Image Count").Value);
+
+            Parameter<bool>(patch.Nodes.Last(), "Write").Value = true;
+            graph.Evaluate();
+            using (var saved = new Bitmap(output))
+                Assert.Equal(Color.FromArgb(255, 0, 0, 255).ToArgb(), saved.GetPixel(1, 1).ToArgb());
+        }
+
+        [Fact]
+        public void DdsWrittenByTheWriterLoadsBackWithItsMipChain()
+        {
+            SaveImage("a.png", Color.FromArgb(255, 10, 20, 30));
+            var output = Path.Combine(folder, "out.dds");
+            FolderToWriter("png", output);
+            graph.Evaluate();
+            Parameter<bool>(patch.Nodes.Last(), "Write").Value = true;
+            graph.Evaluate();
+
+            // The folder node built the chain (2x2 and 1x1) in B8G8R8A8, and the file keeps both.
+            Assert.Equal(2, BitConverter.ToInt32(File.ReadAllBytes(output), 28));
+            var device = provider.Scope.Resolve<RenderDevice>();
+            using (var texture = FeralTic.DX11.Resources.TextureLoader.LoadFromFile(device, output, true))
+            {
+                Assert.Equal(SharpDX.DXGI.Format.B8G8R8A8_UNorm, texture.Resource.Description.Format);
+                Assert.Equal(2, texture.Resource.Description.MipLevels);
+            }
+        }
+
+        [Fact]
+        public void WriterWithoutInputOrPathWritesNothingAndKeepsRunning()
+        {
+            var writer = Add(typeof(WriterTextureNode));
+            Parameter<string>(writer, "Path").Value = Path.Combine(folder, "none.png");
+            Parameter<bool>(writer, "Write").Value = true;
+            graph.Evaluate();
+            graph.Evaluate();
+            Assert.Empty(Directory.GetFiles(folder));
+        }
+    }
+}
