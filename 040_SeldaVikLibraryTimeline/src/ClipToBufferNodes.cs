@@ -112,7 +112,7 @@ namespace SeldaVik.Library.Timeline
                             for (int i = 0; i < sample; i++)
                             {
                                 float realtime = startTime +  i / currentFramesPerSecond;
-                                data[i] = evaluator.GetValue(realtime, PlayMode.Play);
+                                data[i] = evaluator.GetValue(realtime, PlayMode.Once);
                             }
                             using (var dataStream = SharpDX.DataStream.Create(data, true, true))
                             using (var buffer = graphicsDevice.ResourceFactory.CreateImmutableStructuredBuffer(data, data.Length))

@@ -3,7 +3,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Memory;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Attributes;
 using SharpDX;
@@ -106,7 +105,7 @@ namespace SeldaVik.Library.Timeline
                     float realtime = i / framesPerSecond;
                     // Shorter tracks are still sampled out to the group's longest time, using the
                     // evaluator's behaviour past their end.
-                    data[index] = evaluator.GetValue(realtime, PlayMode.Play);
+                    data[index] = evaluator.GetValue(realtime, PlayMode.Once);
                     index++;
                 }
             }
