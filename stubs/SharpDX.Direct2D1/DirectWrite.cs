@@ -1,6 +1,6 @@
 // Stand-in for SharpDX.DirectWrite (see README.md): only the types the program names; the
-// factories hold nothing, and text formats and layouts keep what they were made from, as no text
-// is laid out here.
+// factories hold nothing and text formats keep what they were made from; TextLayout.cs lays out
+// text.
 namespace SharpDX.DirectWrite
 {
     public class Factory : SharpDX.DXGI.StandInObject { }
@@ -37,21 +37,5 @@ namespace SharpDX.DirectWrite
         public FontStyle FontStyle { get; private set; }
         public FontStretch FontStretch { get; private set; }
         public float FontSize { get; private set; }
-    }
-
-    public class TextLayout : SharpDX.DXGI.StandInObject
-    {
-        public TextLayout(Factory factory, string text, TextFormat textFormat, float maxWidth, float maxHeight)
-        {
-            Text = text;
-            TextFormat = textFormat;
-            MaxWidth = maxWidth;
-            MaxHeight = maxHeight;
-        }
-
-        public string Text { get; private set; }
-        public TextFormat TextFormat { get; private set; }
-        public float MaxWidth { get; private set; }
-        public float MaxHeight { get; private set; }
     }
 }
