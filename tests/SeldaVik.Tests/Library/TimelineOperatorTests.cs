@@ -56,5 +56,30 @@ namespace SeldaVik.Tests.Library
             Assert.Equal(0, new DispatchTrack<int>(context, clips).Apply(out valid, track, true, false, 1));
             Assert.False(valid);
         }
+
+        [Fact]
+        public void RulerOperatorsSeekThePlayerBetweenChapters()
+        {
+            var manager = new TimelineManagerBase(new SeldaVik.Runtime.Timeliner.Timeline());
+            manager.Timeline.AddRuler(8);
+            manager.Timeline.AddRuler(3);
+            var rulers = new RulerNodes(manager);
+            bool valid;
+            Assert.Equal(8f, rulers.RulerByIndex(1, out valid));
+            Assert.Equal(0f, rulers.RulerByIndex(2, out valid));
+            Assert.False(valid);
+
+            rulers.NextChapter(true);
+            manager.Player.Update();
+            Assert.Equal(3.0, manager.Player.CurrentTime.TotalSeconds, 3);
+            rulers.NextChapter(false);
+            rulers.NextChapter(true);
+            manager.Player.Update();
+            Assert.Equal(8.0, manager.Player.CurrentTime.TotalSeconds, 3);
+            // From 8 with epsilon 5.5 both rulers are skipped: before the first one it goes to 0.
+            rulers.PreviousChapter(true, 5.5f);
+            manager.Player.Update();
+            Assert.Equal(0.0, manager.Player.CurrentTime.TotalSeconds, 3);
+        }
     }
 }
