@@ -93,23 +93,29 @@ namespace SeldaVik.Tests.Textures
             return reader;
         }
 
-        [Fact]
-        public void FolderTextureFeedsTheWriterThatSavesTheChosenImage()
+        [Theory]
+        [InlineData(PlayMode.Loop, 7, 3)]
+        [InlineData(PlayMode.Repeat, 5, 1)]
+        [InlineData(PlayMode.PingPong, 5, 3)]
+        public void FolderTextureFeedsTheWriterThatSavesTheImagePickedByPlayMode(PlayMode mode, int index, int expected)
         {
-            SaveImage("a.png", Color.Red);
-            SaveImage("b.png", Color.FromArgb(255, 0, 0, 255));
+            var colors = new[] { Color.FromArgb(255, 255, 0, 0), Color.FromArgb(255, 0, 255, 0), Color.FromArgb(255, 0, 0, 255), Color.FromArgb(255, 9, 9, 9) };
+            for (int i = 0; i < colors.Length; i++)
+                SaveImage(i + ".png", colors[i]);
             var output = Path.Combine(folder, "out.bmp");
             var reader = FolderToWriter("png", output);
-            // Loop clamps the index into the files: 7 of 2 picks the last.
-            Parameter<PlayMode>(reader, "Play Mode").Value = PlayMode.Loop;
-            Parameter<int>(reader, "Frame Index").Value = 7;
+            // Loop clamps the index, Repeat wraps it and PingPong runs it back: 5 of 4 files is 3.
+            Parameter<PlayMode>(reader, "Play Mode").Value = mode;
+            Parameter<int>(reader, "Frame Index").Value = index;
             graph.Evaluate();
-            Assert.Equal(2, Parameter<int>(reader, "Image Count").Value);
+            Assert.Equal(4, Parameter<int>(reader, "Image Count").Value);
 
             Parameter<bool>(patch.Nodes.Last(), "Write").Value = true;
             graph.Evaluate();
+            // The node takes the files in the order the folder lists them (by name on Windows).
+            var picked = int.Parse(Path.GetFileNameWithoutExtension(Directory.GetFiles(folder, "*.png")[expected]));
             using (var saved = new Bitmap(output))
-                Assert.Equal(Color.FromArgb(255, 0, 0, 255).ToArgb(), saved.GetPixel(1, 1).ToArgb());
+                Assert.Equal(colors[picked].ToArgb(), saved.GetPixel(1, 1).ToArgb());
         }
 
         [Fact]

@@ -134,10 +134,10 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
                             break;
                         case PlayMode.Repeat:
                             // Here the range runs 0 to SliceCount, not SliceCount - 1.
-                            idx = (int)ValueMap.MapMirror(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
+                            idx = (int)ValueMap.MapWrap(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
                             break;
                         case PlayMode.PingPong:
-                            idx = (int)ValueMap.MapWrap(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
+                            idx = (int)ValueMap.MapMirror(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
                             break;
                     }
 
