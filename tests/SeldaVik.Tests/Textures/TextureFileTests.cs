@@ -7,10 +7,12 @@ using FeralTic.DX11;
 using SeldaVik.API;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Application;
+using SeldaVik.Core.IO;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Nodes.RootPatch;
+using SeldaVik.Nodes.SceneGraph;
 using SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
@@ -32,6 +34,8 @@ namespace SeldaVik.Tests.Textures
                 builder.RegisterType<RenderContext>().SingleInstance();
                 builder.RegisterType<FolderTextureNode>();
                 builder.RegisterType<WriterTextureNode>();
+                builder.RegisterType<FileTextureAsyncNode>();
+                builder.RegisterInstance(new EmbeddedFileSystem(typeof(TextureFileTests).Assembly, "SeldaVik.Tests.app")).As<IFileSystem>();
                 Scope = builder.Build();
             }
             public object GetInstance(Guid id, Type t) => Scope.Resolve(t);
@@ -136,6 +140,19 @@ namespace SeldaVik.Tests.Textures
                 Assert.Equal(SharpDX.DXGI.Format.B8G8R8A8_UNorm, texture.Resource.Description.Format);
                 Assert.Equal(2, texture.Resource.Description.MipLevels);
             }
+        }
+
+        [Fact]
+        public void EmbeddedPlayerLoadsAFileTextureFromItsResourcesAtOnce()
+        {
+            // The graph's context runs in AppMode.Embedded, as the exported player does.
+            var node = Add(typeof(FileTextureAsyncNode));
+            Parameter<string>(node, "Path").Value = "textures/dot.png";
+            graph.Evaluate();
+            var description = ((FileTextureAsyncNode)node.NodeInstance).Texture.Resource.Description;
+            Assert.Equal(3, description.Width);
+            Assert.Equal(2, description.Height);
+            Assert.Equal(2, description.MipLevels);
         }
 
         [Fact]
