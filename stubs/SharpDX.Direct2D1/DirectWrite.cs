@@ -1,18 +1,19 @@
-// Stand-in for SharpDX.DirectWrite (see README.md): only the types and members the program
-// calls. A text format keeps what it was made from; a text layout keeps its text, format and
-// box, and measures the text with GDI+ (the format's family at its size in pixels), as there is
-// no DirectWrite here.
-using System;
-
+// Stand-in for SharpDX.DirectWrite (see README.md): only the types the program names; the
+// factories hold nothing and text formats keep what they were made from; TextLayout.cs lays out
+// text with GDI+ font metrics, as there is no DirectWrite here.
 namespace SharpDX.DirectWrite
 {
     public class Factory : SharpDX.DXGI.StandInObject { }
 
-    public enum FontWeight { Normal = 400 }
+    public class Factory1 : Factory { }
 
-    public enum FontStyle { Normal = 0 }
+    public class FontCollection : SharpDX.DXGI.StandInObject { }
 
-    public enum FontStretch { Normal = 5 }
+    public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Normal = 400, Medium = 500, SemiBold = 600, Bold = 700, ExtraBold = 800, Black = 900 }
+
+    public enum FontStyle { Normal = 0, Oblique = 1, Italic = 2 }
+
+    public enum FontStretch { Undefined = 0, UltraCondensed = 1, ExtraCondensed = 2, Condensed = 3, SemiCondensed = 4, Normal = 5, SemiExpanded = 6, Expanded = 7, ExtraExpanded = 8, UltraExpanded = 9 }
 
     public enum TextAlignment { Leading = 0, Trailing = 1, Center = 2, Justified = 3 }
 
@@ -21,8 +22,14 @@ namespace SharpDX.DirectWrite
     public class TextFormat : SharpDX.DXGI.StandInObject
     {
         public TextFormat(Factory factory, string fontFamilyName, FontWeight fontWeight, FontStyle fontStyle, FontStretch fontStretch, float fontSize)
+            : this(factory, fontFamilyName, null, fontWeight, fontStyle, fontStretch, fontSize)
+        {
+        }
+
+        public TextFormat(Factory factory, string fontFamilyName, FontCollection fontCollection, FontWeight fontWeight, FontStyle fontStyle, FontStretch fontStretch, float fontSize)
         {
             FontFamilyName = fontFamilyName;
+            FontCollection = fontCollection;
             FontWeight = fontWeight;
             FontStyle = fontStyle;
             FontStretch = fontStretch;
@@ -30,49 +37,12 @@ namespace SharpDX.DirectWrite
         }
 
         public string FontFamilyName { get; private set; }
+        public FontCollection FontCollection { get; private set; }
         public FontWeight FontWeight { get; private set; }
         public FontStyle FontStyle { get; private set; }
         public FontStretch FontStretch { get; private set; }
         public float FontSize { get; private set; }
         public TextAlignment TextAlignment { get; set; }
         public ParagraphAlignment ParagraphAlignment { get; set; }
-    }
-
-    public struct TextMetrics
-    {
-        public float WidthIncludingTrailingWhitespace;
-        public float Height;
-    }
-
-    public class TextLayout : SharpDX.DXGI.StandInObject
-    {
-        public TextLayout(Factory factory, string text, TextFormat textFormat, float maxWidth, float maxHeight)
-        {
-            Text = text;
-            TextFormat = textFormat;
-            MaxWidth = maxWidth;
-            MaxHeight = maxHeight;
-        }
-
-        public string Text { get; private set; }
-        public TextFormat TextFormat { get; private set; }
-        public float MaxWidth { get; private set; }
-        public float MaxHeight { get; private set; }
-
-        public TextMetrics Metrics
-        {
-            get
-            {
-                using (var bitmap = new System.Drawing.Bitmap(1, 1))
-                using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
-                using (var font = new System.Drawing.Font(TextFormat.FontFamilyName, TextFormat.FontSize, System.Drawing.GraphicsUnit.Pixel))
-                using (var format = (System.Drawing.StringFormat)System.Drawing.StringFormat.GenericTypographic.Clone())
-                {
-                    format.FormatFlags |= System.Drawing.StringFormatFlags.MeasureTrailingSpaces;
-                    var size = graphics.MeasureString(Text, font, new System.Drawing.SizeF(MaxWidth, MaxHeight), format);
-                    return new TextMetrics { WidthIncludingTrailingWhitespace = size.Width, Height = size.Height };
-                }
-            }
-        }
     }
 }
