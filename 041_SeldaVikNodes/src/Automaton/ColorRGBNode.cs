@@ -1,12 +1,8 @@
 using SharpDX;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.States;
-using SeldaVik.API.Model;
 using SeldaVik.Graph.Model;
-using SeldaVik.API.Interface;
 using SeldaVik.Graph.Interface;
 using System.Xml.Serialization;
-using SeldaVik.Common.Converters;
 
 namespace SeldaVik.Nodes.Automaton
 {
@@ -27,7 +23,7 @@ namespace SeldaVik.Nodes.Automaton
             a = container.CreateSource<float>("Alpha");
             // The input sink is named "Output", and it is made through PinFactory unlike the
             // sources above it.
-            input = container.PinFactory.CreateSink<Color4>("Output");
+            input = (GenericDataSinkPin<Color4>)container.PinFactory.CreateSink<Color4>("Output");
 		}
 
 		public void Evaluate()
@@ -59,7 +55,7 @@ namespace SeldaVik.Nodes.Automaton
             g = container.CreateSink<float>("Green", 1.0f);
             b = container.CreateSink<float>("Blue", 1.0f);
             a = container.CreateSink<float>("Alpha", 1.0f);
-            output = container.PinFactory.CreateSource<Color4>("Output");
+            output = (GenericDataSourcePin<Color4>)container.PinFactory.CreateSource<Color4>("Output");
 		}
 
 		public void Evaluate()

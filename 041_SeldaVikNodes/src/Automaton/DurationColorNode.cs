@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.API.Maths;
 using SeldaVik.Core;
 using SeldaVik.Graph.Interface;
 using SharpDX;

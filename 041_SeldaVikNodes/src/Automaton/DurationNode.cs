@@ -2,7 +2,6 @@ namespace SeldaVik.Nodes.Automaton
 {
     using SeldaVik.Graph.Interface;
     using SeldaVik.API;
-    using SeldaVik.Core.Inputs.Midi;
     using SeldaVik.Core;
 
     /// <summary>

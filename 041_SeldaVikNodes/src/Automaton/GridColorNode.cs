@@ -1,9 +1,6 @@
-using SeldaVik.API.Model;
 using SeldaVik.Graph.Model;
-using SeldaVik.API.Interface;
 using SeldaVik.Graph.Interface;
 using System.Xml.Serialization;
-using SeldaVik.Common.Converters;
 
 namespace SeldaVik.Nodes.Automaton
 {
@@ -27,7 +24,7 @@ namespace SeldaVik.Nodes.Automaton
 		{
             preset = container.CreateSink<PresetColor>("Color",PresetColor.None);
             blink = container.CreateSink<bool>("Blink",false);
-            output = container.PinFactory.CreateSource<int>("Output");
+            output = (GenericDataSourcePin<int>)container.PinFactory.CreateSource<int>("Output");
 		}
 
 		public void Evaluate()

@@ -1,7 +1,6 @@
 using System;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Common;
 using SharpDX;
 using SeldaVik.Core;
 

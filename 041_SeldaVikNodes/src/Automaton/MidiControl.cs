@@ -6,7 +6,6 @@ namespace SeldaVik.Nodes.Automaton
     using SeldaVik.Core.Inputs.Midi;
     using SeldaVik.Core;
     using SeldaVik.Core.Model.Timeliner;
-    using SeldaVik.Common;
 
     /// <summary>
     /// When enabled, each time-set event on the context takes timeline playback over from the

@@ -1,6 +1,5 @@
 using SeldaVik.API;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Presets;
 using SeldaVik.Graph.Interface;
 
 namespace SeldaVik.Nodes.Automaton

@@ -1,12 +1,8 @@
 using SharpDX;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.States;
-using SeldaVik.API.Model;
 using SeldaVik.Graph.Model;
-using SeldaVik.API.Interface;
 using SeldaVik.Graph.Interface;
 using System.Xml.Serialization;
-using SeldaVik.Common.Converters;
 
 namespace SeldaVik.Nodes.Automaton
 {

@@ -1,5 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Core.OSC;
 using SeldaVik.Graph.Interface;
 using NorroLin.Network;
 using System;

@@ -35,7 +35,7 @@ namespace SeldaVik.Nodes.Automaton
             enabled = container.CreateParameter("Enabled", true);
             // The default address is a subnet broadcast address.
             adress = container.CreateParameter("IP Address", "192.168.1.255")
-                .SetStringType(Runtime.StringType.FileName);
+                .SetStringType(Runtime.StringType.File);
             // Changing either the address or the port rebuilds the sender.
             adress.ValueChanged += addressChanged;
             port = container.CreateParameter("Port", 61000);

@@ -3,7 +3,6 @@ namespace SeldaVik.Nodes.Automaton
     using System;
     using SeldaVik.Graph.Interface;
     using SeldaVik.API;
-    using SeldaVik.Common;
     using SeldaVik.Core.Maths;
 
     /// <summary>
@@ -126,7 +125,7 @@ namespace SeldaVik.Nodes.Automaton
             m = container.CreateSink("Minutes", 0);
             s = container.CreateSink("Seconds", 0);
             ms = container.CreateSink("Milliseconds", 0);
-            output = container.PinFactory.CreateSource<TimeSpan>("Output");
+            output = (GenericDataSourcePin<TimeSpan>)container.PinFactory.CreateSource<TimeSpan>("Output");
             
         }
 

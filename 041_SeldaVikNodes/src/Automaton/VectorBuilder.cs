@@ -2,9 +2,7 @@ namespace SeldaVik.Nodes.Automaton
 {
     using SeldaVik.API;
     using SeldaVik.Graph.Interface;
-    using SeldaVik.Core.Texturing;
     using SharpDX;
-    using SeldaVik.Common;
 
     /// <summary>
     /// Outputs a constant Vector2 set through the "Value" parameter.

@@ -1,15 +1,12 @@
 namespace SeldaVik.Nodes.RootPatch
 {
     using SeldaVik.API;
-    using SeldaVik.API.Plugin;
 
     using SeldaVik.Graph.Interface;
     using SeldaVik.Graph.Model;
     using SeldaVik.Core.Model;
     using SeldaVik.API.Graph;
-    using SeldaVik.Common.Reflection;
     using SeldaVik.Core.Model.Timeliner;
-    using SeldaVik.Core.Inputs.Joystick;
 
     /// <summary>
     /// Has one float input and one float output pin and does nothing with them in Evaluate.

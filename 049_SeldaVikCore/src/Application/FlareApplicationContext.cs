@@ -76,6 +76,11 @@ namespace SeldaVik.Core.Application
         /// </summary>
         public TimeSpan Elapsed => currentTime - lastTime;
 
+        /// <summary>
+        /// The current Time in seconds.
+        /// </summary>
+        public float CurrentTime => (float)currentTime.TotalSeconds;
+
         public AppMode AppMode { get; private set; }
 
         public UIQuality Quality { get; set; }

@@ -19,6 +19,7 @@ namespace SeldaVik.API
         /// </summary>
         TimeSpan Time { get; set; }
         TimeSpan Elapsed { get; }
+        float CurrentTime { get; }
 
         ILogger LogConsole { get; }
 

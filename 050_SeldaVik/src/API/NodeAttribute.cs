@@ -62,7 +62,7 @@ namespace SeldaVik.API
         /// <summary>
         /// Optional flag for indicating to be not multiply instantiatable inside a patch.
         /// </summary>
-        public bool SingleInstance { get; set; }
+        public bool Unique { get; set; }
     }
 
     public static class NodeContainerExtensionMethods

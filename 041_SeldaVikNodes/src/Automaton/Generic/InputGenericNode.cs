@@ -42,7 +42,7 @@ namespace SeldaVik.Nodes.Automaton.Generic
 
         void OnRename(object sender, EventArgs e)
         {
-            this.output.Name = this.container.Title.Value;
+            ((AbstractGenericSourcePin<T>)this.output).Name = this.container.Title.Value;
         }
 
         public void Dispose()

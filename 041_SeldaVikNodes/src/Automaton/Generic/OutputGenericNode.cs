@@ -32,7 +32,7 @@ namespace SeldaVik.Nodes.Automaton.Generic
         /// </summary>
         private void OnRename(object sender, System.EventArgs e)
         {
-            output.Name = container.Title.Value;
+            ((AbstractGenericSourcePin<T>)output).Name = container.Title.Value;
         }
 
         public void Evaluate()

@@ -1,9 +1,7 @@
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
-using SeldaVik.Core.Functions;
 using SeldaVik.Core.Model.Graph;
-using SeldaVik.Core.Model.Serialization;
 using SeldaVik.Core.Serialization;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Graph;

@@ -6,7 +6,6 @@ namespace SeldaVik.Nodes.Automaton.Time
     using SeldaVik.Core.Model.Timeliner.Evaluators;
     using SeldaVik.Core.Model.Timeliner;
     using SharpDX;
-    using SeldaVik.Common.Maths.Curves;
     using SeldaVik.Core.Maths;
     using SeldaVik.Core.Model.Timeliner.Curves;
 

@@ -1,6 +1,5 @@
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Core.Gui;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;

@@ -10,7 +10,6 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Scripting;
 
 using NorroLin.Network;
-using SeldaVik.Core.OSC;
 
 namespace SeldaVik.Nodes.RootPatch.System
 {

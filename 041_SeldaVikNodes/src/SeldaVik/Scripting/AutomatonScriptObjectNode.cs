@@ -6,7 +6,6 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using SeldaVik.API;
-using SeldaVik.API.Interface;
 
 namespace SeldaVik.Scripting
 {

@@ -10,14 +10,14 @@ namespace SeldaVik.Graph.Interface
         /// <summary>
         /// order sets the pin's position among the node's pins, 0 by default.
         /// </summary>
-        IDataSource<T> CreateSource<T>(string name, int order = 0);
+        GenericDataSourcePin<T> CreateSource<T>(string name, int order = 0);
 
         /// <summary>
         /// defaultvalue is what the sink holds until something connected supplies a value.
         /// </summary>
-        IDataSink<T> CreateSink<T>(string name, T defaultvalue, int order = 0);
+        GenericDataSinkPin<T> CreateSink<T>(string name, T defaultvalue, int order = 0);
 
-        IDataSink<T> CreateSink<T>(string name, int order = 0);
+        GenericDataSinkPin<T> CreateSink<T>(string name, int order = 0);
 
         IBoolBehaviour GetBoolBehaviour(string name);
 

@@ -26,20 +26,20 @@ namespace SeldaVik.Graph.Interface
 
 
 
-        public SeldaVik.Core.IDataSource<T> CreateSource<T>(string name, int order = 0)
+        public GenericDataSourcePin<T> CreateSource<T>(string name, int order = 0)
         {
-            var pin = this.PinFactory.CreateSource<T>(name, order);
+            var pin = (GenericDataSourcePin<T>)this.PinFactory.CreateSource<T>(name, order);
             return pin;
         }
 
-        public SeldaVik.Core.IDataSink<T> CreateSink<T>(string name, T defaultvalue, int order = 0)
+        public GenericDataSinkPin<T> CreateSink<T>(string name, T defaultvalue, int order = 0)
         {
-            var pin = this.PinFactory.CreateSink<T>(name, order);
+            var pin = (GenericDataSinkPin<T>)this.PinFactory.CreateSink<T>(name, order);
             pin.SetDefault(defaultvalue);
 
             // Every sink made here gets an inspector entry, so it appears in Parameters even
             // though it is a pin.
-            var pinhandler = new PinInspectorController<T>(this.StringConverter, (GenericDataSinkPin<T>)pin);
+            var pinhandler = new PinInspectorController<T>(this.StringConverter, pin);
             sinkhandlers.Add(pinhandler);
 
             return pin;
@@ -72,7 +72,7 @@ namespace SeldaVik.Graph.Interface
             return null;
         }
 
-        public SeldaVik.Core.IDataSink<T> CreateSink<T>(string name, int order = 0)
+        public GenericDataSinkPin<T> CreateSink<T>(string name, int order = 0)
         {
             // Unconnected sinks created without a default read default(T), e.g. 0 or null.
             return this.CreateSink<T>(name, default(T), order);
