@@ -77,9 +77,14 @@ namespace SeldaVik.Core.Application
         public TimeSpan Elapsed => currentTime - lastTime;
 
         /// <summary>
-        /// The current Time in seconds.
+        /// The current Time in seconds. Setting it overrides the current Time (e.g. by an outside
+        /// clock) and leaves the previous one as it was.
         /// </summary>
-        public float CurrentTime => (float)currentTime.TotalSeconds;
+        public float CurrentTime
+        {
+            get { return (float)currentTime.TotalSeconds; }
+            set { currentTime = TimeSpan.FromSeconds(value); }
+        }
 
         public AppMode AppMode { get; private set; }
 

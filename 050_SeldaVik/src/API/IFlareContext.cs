@@ -19,7 +19,7 @@ namespace SeldaVik.API
         /// </summary>
         TimeSpan Time { get; set; }
         TimeSpan Elapsed { get; }
-        float CurrentTime { get; }
+        float CurrentTime { get; set; }
 
         ILogger LogConsole { get; }
 

@@ -62,7 +62,7 @@ namespace SeldaVik.App.Bootstrapper
             containerBuilder.RegisterType<Timeline>().SingleInstance();
             // In Autofac, registering a type again makes the later registration the default, so
             // duplicates here and below replace rather than add.
-            containerBuilder.RegisterType<TimelineManagerBase>().SingleInstance().As<TimelineManagerBase>().As<TimelineManagerBase>();
+            containerBuilder.RegisterType<TimelineManager>().SingleInstance().As<TimelineManager>().As<TimelineManagerBase>();
             containerBuilder.RegisterType<TrackToTextureExporter>().SingleInstance();
             containerBuilder.RegisterType<ClipManagerBase>().SingleInstance().As<ClipManagerBase>().As<ClipManagerBase>();
             containerBuilder.RegisterType<DefaultTrackNameFactory>().As<ITrackNameFactory>().SingleInstance();

@@ -1,0 +1,126 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using SeldaVik.API;
+using SeldaVik.API.Graph;
+using SeldaVik.Core;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Core.States;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Graph.Model;
+using SeldaVik.Nodes.Automaton;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
+using Xunit;
+
+namespace SeldaVik.Tests.Nodes
+{
+    public class PulseSource : IAutomatonNodeInstance
+    {
+        public static bool Input, Reset;
+        IDataSource<bool> input, reset;
+        public void AssignContainer(IAutomatonNodeContainer container) { input = container.CreateSource<bool>("Input"); reset = container.CreateSource<bool>("Reset"); }
+        public void Evaluate() { input.Value = Input; reset.Value = Reset; }
+        public void Dispose() { }
+    }
+
+    public class FFTSource : IAutomatonNodeInstance
+    {
+        public static FFTState State;
+        IDataSource<FFTState> output;
+        public void AssignContainer(IAutomatonNodeContainer container) { output = container.CreateSource<FFTState>("Output"); }
+        public void Evaluate() { output.Value = State; }
+        public void Dispose() { }
+    }
+
+    public class Probe<T> : IAutomatonNodeInstance
+    {
+        public static T Last;
+        IDataSink<T> input;
+        public void AssignContainer(IAutomatonNodeContainer container) { input = container.CreateSink<T>("Input"); }
+        public void Evaluate() { Last = input.Value; }
+        public void Dispose() { }
+    }
+
+    public class AutomatonNodeTests
+    {
+        class Provider : INodeInstanceProvider
+        {
+            public object GetInstance(Guid id, Type t) => Activator.CreateInstance(t);
+            public object GetInstance(Guid id, Type t, Type s) => Activator.CreateInstance(t);
+        }
+
+        readonly AutomatonPatch patch;
+
+        public AutomatonNodeTests()
+        {
+            var logger = new CompositeLogger();
+            patch = new AutomatonPatch(new GlobalNodeLister(logger, new INodeLister[0]));
+            patch.Initialize(new FlareApplicationContext(logger, AppMode.Embedded));
+        }
+
+        // Nodes of the part come with their own attribute, test nodes with one made here.
+        INode Make(Type t, bool always = false)
+        {
+            var attribute = t.GetCustomAttribute<AutomatonNodeAttribute>() ?? new AutomatonNodeAttribute { Name = t.Name, SystemName = "test." + t.Name };
+            attribute.AlwaysRun |= always;
+            return patch.CreateNode(null, new NodeCreationArgs(t.Name, 0, 0), new NodeInstanceCreationArguments(
+                new NodeMetadata(attribute, typeof(AutomatonPatch), new AssemblyTypeNodeBuilder(new Provider(), t))));
+        }
+
+        void Link(INode from, string output, INode to, string input)
+        {
+            patch.AddLink(null, from.Pins.Single(p => p.Name == output), to.Pins.Single(p => p.Name == input));
+        }
+
+        [Fact]
+        public void ToggleFlipsOnEachPulseAndResetComesFirst()
+        {
+            var pulse = Make(typeof(PulseSource));
+            var toggle = Make(typeof(ToggleNode));
+            var probe = Make(typeof(Probe<bool>), true);
+            Link(pulse, "Input", toggle, "Input");
+            Link(pulse, "Reset", toggle, "Reset");
+            Link(toggle, "Output", probe, "Input");
+
+            PulseSource.Input = true; PulseSource.Reset = false;
+            patch.Evaluate();
+            Assert.True(Probe<bool>.Last);
+            patch.Evaluate();
+            Assert.False(Probe<bool>.Last);
+            patch.Evaluate();
+            // Reset with a pulse in the same frame clears, then flips: on.
+            PulseSource.Reset = true;
+            patch.Evaluate();
+            Assert.True(Probe<bool>.Last);
+            PulseSource.Input = false;
+            patch.Evaluate();
+            Assert.False(Probe<bool>.Last);
+        }
+
+        [Fact]
+        public void FFTScaleRaisesToThePowerThenScalesAndFollowsTheInputLength()
+        {
+            var source = Make(typeof(FFTSource));
+            var scale = Make(typeof(FFTScaleNode));
+            var probe = Make(typeof(Probe<FFTState>), true);
+            Link(source, "Output", scale, "fft");
+            Link(scale, "fft out", probe, "Input");
+            ((Node)scale).NodeContainer.SetParameter("Scale", "0.5");
+            ((Node)scale).NodeContainer.SetParameter("Power", "2");
+
+            FFTSource.State = new FFTState { Data = new[] { 2f, 3f } };
+            patch.Evaluate();
+            Assert.Equal(new[] { 2f, 4.5f }, Probe<FFTState>.Last.Data);
+
+            FFTSource.State = new FFTState { Data = new[] { 1f, 2f, 4f } };
+            patch.Evaluate();
+            Assert.Equal(new[] { 0.5f, 2f, 8f }, Probe<FFTState>.Last.Data);
+
+            FFTSource.State = null;
+            patch.Evaluate();
+            Assert.Null(Probe<FFTState>.Last);
+        }
+    }
+}
