@@ -44,15 +44,15 @@ namespace SeldaVik.Nodes.Automaton
 
             // The output is created through the pin factory, unlike the sinks above, which are
             // created on the container directly.
-            output = container.PinFactory.CreateSource<Color4>("Output");
+            output = (GenericDataSourcePin<Color4>)container.PinFactory.CreateSource<Color4>("Output");
 
         }
 
         public void Evaluate()
         {
             // Inputs are passed straight through with no clamping here, so any range handling
-            // rests with ColorSpaces.FromHSL.
-            output.Value = ColorSpaces.FromHSL(h.Value, s.Value, l.Value, a.Value);
+            // rests with ColorSpaces.HSLToRGB.
+            output.Value = ColorSpaces.HSLToRGB(h.Value, s.Value, l.Value, a.Value);
         }
 
         #endregion

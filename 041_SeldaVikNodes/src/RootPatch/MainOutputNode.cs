@@ -8,7 +8,7 @@ namespace SeldaVik.Nodes.RootPatch
     /// item sink and a control event source.
     /// </summary>
     [RootPatchNode(AlwaysRun = true, Author = "patchauthor", Category = "Outputs", Name = "MainOutput", SystemName = "flt.library.root.outputs.mainoutput")]
-    [PlatformTarget(Runtime.PlatformTargets.Windows)]
+    [PlatformTarget(Runtime.PlatformTargets.WindowsDesktop)]
     public class MainOutputNode : IRootNodeInstance, IControlContainer
     {
         private API.INodeParameter<bool> clear;
@@ -23,7 +23,7 @@ namespace SeldaVik.Nodes.RootPatch
             clear = container.CreateParameter("Clear", true);
             // Black is the default clear colour for a new node.
             clearColor = container.CreateParameter<SharpDX.Color4>("Clear Color", SharpDX.Color.Black);
-            renderItem = container.PinFactory.CreateDataSink<RenderItem>("Render Items");
+            renderItem = container.PinFactory.CreateDataSink<RenderItem>(new Runtime.Graph.PropertyMetadata("Render Items"));
             // The event source name must match the "control" sink on the slider node, where
             // IControlContainer values arrive.
             control = container.PinFactory.CreateEventSource<IControlContainer>("control");

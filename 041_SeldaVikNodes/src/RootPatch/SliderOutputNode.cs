@@ -10,7 +10,7 @@ namespace SeldaVik.Nodes.RootPatch
     /// layout and colour settings.
     /// </summary>
     [RootPatchNode(AlwaysRun = true, Author = "patchauthor", Category = "Slider", Name = "Controls", SystemName = "flt.library.root.outputs.slideritem")]
-    [PlatformTarget(Runtime.PlatformTargets.Windows)]
+    [PlatformTarget(Runtime.PlatformTargets.WindowsDesktop)]
     public class SliderOutputNode : IRootNodeInstance
     {
         private IRootNodeContainer container;

@@ -30,8 +30,8 @@ namespace SeldaVik.Nodes.RootPatch
         {
             this.container = container;
 
-            container.PinFactory.CreateDataSource<float>("Output");
-            container.PinFactory.CreateDataSink<float>("Input");
+            container.PinFactory.CreateDataSource<float>(new Runtime.Graph.PropertyMetadata("Output"));
+            container.PinFactory.CreateDataSink<float>(new Runtime.Graph.PropertyMetadata("Input"));
         }
 
         public void Dispose()

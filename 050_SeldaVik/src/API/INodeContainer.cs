@@ -87,6 +87,11 @@ namespace SeldaVik.API
         INodeParameter<T> CreateParameter<T>(string name, T defaultvalue);
 
         /// <summary>
+        /// Returns a parameter choosing an element of the enumeration set on it, at the first one.
+        /// </summary>
+        IEnumParameter CreateEnumParameter(string name);
+
+        /// <summary>
         /// Binds a member of the given instance as a parameter under the given name.
         /// </summary>
         void AttachProperty<TProperty>(object instance, MemberInfo pi, string name);

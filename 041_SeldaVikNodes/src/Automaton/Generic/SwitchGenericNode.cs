@@ -11,7 +11,7 @@ namespace SeldaVik.Nodes.Automaton.Generic
 {
     [AutomatonNode(Name = "Switch", Category = "Generic", SystemName = "flt.automaton.generic.switch")]
     [OpenGeneric()]
-    public class SwitchGenericNode<T> : IAutomatonNodeInstance
+    public class AutomatonSwitchGenericNode<T> : IAutomatonNodeInstance
     {
         IAutomatonNodeContainer container;
         INodeParameter<int> inputCount;

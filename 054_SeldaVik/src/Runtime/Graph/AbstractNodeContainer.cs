@@ -179,6 +179,21 @@ namespace SeldaVik.Runtime.Graph
             return DoCreateParameter2<TType>(meta, defaultValue);
         }
 
+        public IEnumParameter CreateEnumParameter(string name)
+        {
+            var instance = UpdateParameter2<int>(name) as IEnumParameter;
+            if (instance == null)
+            {
+                instance = new EnumParameter(new PropertyMetadata(name, 0), new Runtime.Serialization.StringParameterConverter());
+                prms.Add(instance);
+                currentlist.Add(instance);
+                addedlist.Add(instance);
+                ParameterAdded?.Invoke(this, instance);
+            }
+
+            return instance;
+        }
+
 
 
         /// <summary>
