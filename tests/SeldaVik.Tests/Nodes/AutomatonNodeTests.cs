@@ -122,5 +122,28 @@ namespace SeldaVik.Tests.Nodes
             patch.Evaluate();
             Assert.Null(Probe<FFTState>.Last);
         }
+
+        [Fact]
+        public void BoolOpAppliesTheOperatorChosenByItsSavedIndex()
+        {
+            var pulse = Make(typeof(PulseSource));
+            var op = Make(typeof(BoolOpNode));
+            var probe = Make(typeof(Probe<bool>), true);
+            Link(pulse, "Input", op, "Input 1");
+            Link(pulse, "Reset", op, "Input 2");
+            Link(op, "Output", probe, "Input");
+            var mode = (IEnumParameter)((Node)op).NodeContainer.GetParameter("Operator");
+
+            PulseSource.Input = true; PulseSource.Reset = false;
+            patch.Evaluate();
+            Assert.Equal("And", mode.ValueAsString);
+            Assert.False(Probe<bool>.Last);
+
+            mode.SetValueAsString("3");
+            patch.Evaluate();
+            Assert.Equal("Xor", mode.ValueAsString);
+            Assert.Equal("3", mode.Persist);
+            Assert.True(Probe<bool>.Last);
+        }
     }
 }
