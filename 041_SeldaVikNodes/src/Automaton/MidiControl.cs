@@ -62,7 +62,7 @@ namespace SeldaVik.Nodes.Automaton
                 ctx.CurrentTime = currentTime;
 
                 tl.Player.externalControl = true;
-                tl.Player.ManualTime = currentTime;
+                tl.Player.ManualTime = TimeSpan.FromSeconds(currentTime);
                 tl.Player.Invalidate();
             }
             else
@@ -121,7 +121,7 @@ namespace SeldaVik.Nodes.Automaton
             channel = container.CreateParameter<int>("Channel", 1);
             note = container.CreateParameter<int>("Note", 0);
 
-            output = container.PinFactory.CreateSource<float>("Output");
+            output = (GenericDataSourcePin<float>)container.PinFactory.CreateSource<float>("Output");
         }
 
         public void Evaluate()
@@ -183,7 +183,7 @@ namespace SeldaVik.Nodes.Automaton
             channel = container.CreateParameter<int>("Channel", 1);
             control = container.CreateParameter<int>("Control", 0);
 
-            output = container.PinFactory.CreateSource<float>("Output");
+            output = (GenericDataSourcePin<float>)container.PinFactory.CreateSource<float>("Output");
         }
 
         public void Evaluate()

@@ -6,7 +6,9 @@ using SeldaVik.API.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Model.Graph;
+using SeldaVik.Core.Inputs.Midi;
 using SeldaVik.Core.States;
+using NAudio.Midi;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
 using SeldaVik.Nodes.Automaton;
@@ -45,11 +47,15 @@ namespace SeldaVik.Tests.Nodes
 
     public class AutomatonNodeTests
     {
+        // Builds a node with the services it asks for, as the program's container does.
         class Provider : INodeInstanceProvider
         {
-            public object GetInstance(Guid id, Type t) => Activator.CreateInstance(t);
-            public object GetInstance(Guid id, Type t, Type s) => Activator.CreateInstance(t);
+            public MidiDeviceManager Midi;
+            public object GetInstance(Guid id, Type t) => t.GetConstructor(new[] { typeof(MidiDeviceManager) }) != null ? Activator.CreateInstance(t, Midi) : Activator.CreateInstance(t);
+            public object GetInstance(Guid id, Type t, Type s) => GetInstance(id, t);
         }
+
+        readonly Provider provider = new Provider();
 
         readonly AutomatonPatch patch;
 
@@ -66,7 +72,7 @@ namespace SeldaVik.Tests.Nodes
             var attribute = t.GetCustomAttribute<AutomatonNodeAttribute>() ?? new AutomatonNodeAttribute { Name = t.Name, SystemName = "test." + t.Name };
             attribute.AlwaysRun |= always;
             return patch.CreateNode(null, new NodeCreationArgs(t.Name, 0, 0), new NodeInstanceCreationArguments(
-                new NodeMetadata(attribute, typeof(AutomatonPatch), new AssemblyTypeNodeBuilder(new Provider(), t))));
+                new NodeMetadata(attribute, typeof(AutomatonPatch), new AssemblyTypeNodeBuilder(provider, t))));
         }
 
         void Link(INode from, string output, INode to, string input)
@@ -144,6 +150,38 @@ namespace SeldaVik.Tests.Nodes
             Assert.Equal("Xor", mode.ValueAsString);
             Assert.Equal("3", mode.Persist);
             Assert.True(Probe<bool>.Last);
+        }
+
+        [Fact]
+        public void MidiControlFollowsItsControllerAndLearnsTheNextOne()
+        {
+            MidiIn.NumberOfDevices = 1;
+            using (var midi = provider.Midi = new MidiDeviceManager())
+            {
+                var control = Make(typeof(MidiControlMessageNode));
+                var probe = Make(typeof(Probe<float>), true);
+                Link(control, "Output", probe, "Input");
+                var parameters = ((Node)control).NodeContainer;
+                parameters.SetParameter("Channel", "2");
+                parameters.SetParameter("Control", "7");
+                var device = MidiIn.Opened.Single();
+
+                device.Receive(0xB1 | 7 << 8 | 127 << 16, 0);
+                patch.Evaluate();
+                Assert.Equal(1f, Probe<float>.Last);
+
+                // Another controller, a note on the same numbers, and a learnt message pass by.
+                device.Receive(0xB1 | 8 << 8 | 0 << 16, 0);
+                device.Receive(0x91 | 7 << 8 | 0 << 16, 0);
+                parameters.SetParameter("Learn", "1");
+                device.Receive(0xB4 | 9 << 8 | 0 << 16, 0);
+                patch.Evaluate();
+                Assert.Equal(1f, Probe<float>.Last);
+                Assert.Equal(5, ((INodeParameter<int>)parameters.GetParameter("Channel")).Value);
+                Assert.Equal(9, ((INodeParameter<int>)parameters.GetParameter("Control")).Value);
+            }
+            Assert.Empty(MidiIn.Opened);
+            MidiIn.NumberOfDevices = 0;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace SeldaVik.Nodes.RootPatch.System
             {
                 ctx.CurrentTime = currentTime;
                 tl.Player.externalControl = true;
-                tl.Player.ManualTime = currentTime;
+                tl.Player.ManualTime = TimeSpan.FromSeconds(currentTime);
                 tl.Player.Invalidate();
             }
             else
