@@ -6,6 +6,7 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using SeldaVik.API;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Scripting
 {
@@ -153,7 +154,7 @@ namespace SeldaVik.Scripting
 
         #region Editing
 
-        public SeldaVik.API.IScriptEditor Editor
+        public IScriptEditor Editor
         {
             // Reading the editor switches the script out of client mode as a side effect.
             get
