@@ -3,11 +3,10 @@ namespace SeldaVik.Nodes.Automaton.Time
     using System;
     using SeldaVik.Graph.Interface;
     using SeldaVik.API;
-    using SeldaVik.Core.Model.Timeliner.Evaluators;
+    using SeldaVik.Runtime.Timeliner;
     using SeldaVik.Core.Model.Timeliner;
     using SharpDX;
     using SeldaVik.Core.Maths;
-    using SeldaVik.Core.Model.Timeliner.Curves;
 
     /// <summary>
     /// Generic node that reads a value of type T from a timeline track chosen by a "Name" parameter
@@ -64,7 +63,7 @@ namespace SeldaVik.Nodes.Automaton.Time
             // With no track found, the output pin is left unchanged rather than reset.
             if (currentTrack != null)
             {
-                output.Value = currentTrack.GetValue(time.Value);
+                output.Value = currentTrack.GetValue(time.Value, PlayMode.Once);
             }
         }
 
