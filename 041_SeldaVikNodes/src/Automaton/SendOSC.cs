@@ -5,7 +5,7 @@ using System;
 
 namespace SeldaVik.Nodes.Automaton
 {
-    [AutomatonNode(Name = "SendOSC", Category = "Network", SystemName = "flt.automaton.sendOSC", MustEvaluate =true)]
+    [AutomatonNode(Name = "SendOSC", Category = "Network", SystemName = "flt.automaton.sendOSC", AlwaysRun =true)]
     public class SendOSC : IAutomatonNodeInstance
     {
         private UdpUniCastSender sender;
