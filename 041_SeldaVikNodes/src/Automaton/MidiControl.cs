@@ -6,7 +6,6 @@ namespace SeldaVik.Nodes.Automaton
     using SeldaVik.Core.Inputs.Midi;
     using SeldaVik.Core;
     using SeldaVik.Core.Model.Timeliner;
-    using SeldaVik.Common;
 
     /// <summary>
     /// When enabled, each time-set event on the context takes timeline playback over from the
@@ -63,7 +62,7 @@ namespace SeldaVik.Nodes.Automaton
                 ctx.CurrentTime = currentTime;
 
                 tl.Player.externalControl = true;
-                tl.Player.ManualTime = currentTime;
+                tl.Player.ManualTime = TimeSpan.FromSeconds(currentTime);
                 tl.Player.Invalidate();
             }
             else
@@ -122,7 +121,7 @@ namespace SeldaVik.Nodes.Automaton
             channel = container.CreateParameter<int>("Channel", 1);
             note = container.CreateParameter<int>("Note", 0);
 
-            output = container.PinFactory.CreateSource<float>("Output");
+            output = (GenericDataSourcePin<float>)container.PinFactory.CreateSource<float>("Output");
         }
 
         public void Evaluate()
@@ -184,7 +183,7 @@ namespace SeldaVik.Nodes.Automaton
             channel = container.CreateParameter<int>("Channel", 1);
             control = container.CreateParameter<int>("Control", 0);
 
-            output = container.PinFactory.CreateSource<float>("Output");
+            output = (GenericDataSourcePin<float>)container.PinFactory.CreateSource<float>("Output");
         }
 
         public void Evaluate()

@@ -1,12 +1,11 @@
 using SeldaVik.API;
-using SeldaVik.Core.OSC;
 using SeldaVik.Graph.Interface;
 using NorroLin.Network;
 using System;
 
 namespace SeldaVik.Nodes.Automaton
 {
-    [AutomatonNode(Name = "SendOSC", Category = "Network", SystemName = "flt.automaton.sendOSC", MustEvaluate =true)]
+    [AutomatonNode(Name = "SendOSC", Category = "Network", SystemName = "flt.automaton.sendOSC", AlwaysRun =true)]
     public class SendOSC : IAutomatonNodeInstance
     {
         private UdpUniCastSender sender;

@@ -1,15 +1,12 @@
 namespace SeldaVik.Nodes.RootPatch
 {
     using SeldaVik.API;
-    using SeldaVik.API.Plugin;
 
     using SeldaVik.Graph.Interface;
     using SeldaVik.Graph.Model;
     using SeldaVik.Core.Model;
     using SeldaVik.API.Graph;
-    using SeldaVik.Common.Reflection;
     using SeldaVik.Core.Model.Timeliner;
-    using SeldaVik.Core.Inputs.Joystick;
 
     /// <summary>
     /// Has one float input and one float output pin and does nothing with them in Evaluate.
@@ -33,8 +30,8 @@ namespace SeldaVik.Nodes.RootPatch
         {
             this.container = container;
 
-            container.PinFactory.CreateDataSource<float>("Output");
-            container.PinFactory.CreateDataSink<float>("Input");
+            container.PinFactory.CreateDataSource<float>(new Runtime.Graph.PropertyMetadata("Output"));
+            container.PinFactory.CreateDataSink<float>(new Runtime.Graph.PropertyMetadata("Input"));
         }
 
         public void Dispose()

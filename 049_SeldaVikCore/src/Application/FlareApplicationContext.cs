@@ -76,6 +76,16 @@ namespace SeldaVik.Core.Application
         /// </summary>
         public TimeSpan Elapsed => currentTime - lastTime;
 
+        /// <summary>
+        /// The current Time in seconds. Setting it overrides the current Time (e.g. by an outside
+        /// clock) and leaves the previous one as it was.
+        /// </summary>
+        public float CurrentTime
+        {
+            get { return (float)currentTime.TotalSeconds; }
+            set { currentTime = TimeSpan.FromSeconds(value); }
+        }
+
         public AppMode AppMode { get; private set; }
 
         public UIQuality Quality { get; set; }

@@ -10,7 +10,6 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Scripting;
 
 using NorroLin.Network;
-using SeldaVik.Core.OSC;
 
 namespace SeldaVik.Nodes.RootPatch.System
 {
@@ -86,7 +85,7 @@ namespace SeldaVik.Nodes.RootPatch.System
             {
                 ctx.CurrentTime = currentTime;
                 tl.Player.externalControl = true;
-                tl.Player.ManualTime = currentTime;
+                tl.Player.ManualTime = TimeSpan.FromSeconds(currentTime);
                 tl.Player.Invalidate();
             }
             else
