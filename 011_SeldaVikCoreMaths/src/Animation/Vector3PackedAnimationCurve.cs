@@ -1,5 +1,6 @@
 using System;
 using SharpDX;
+using SeldaVik.Core.Maths.Animation.Curves;
 
 namespace SeldaVik.Core.Maths.Animation
 {

@@ -11,12 +11,12 @@ namespace SeldaVik.Library.Animation
         /// </summary>
         private int state = 0;
 
-        [Metadata("flt.library.base.animation.frameindex", "FrameIndex", category = "Animation", Author = "Seldavik",
+        [Metadata("flt.library.base.animation.frameindex", "FrameIndex", "Animation", Author = "Seldavik",
             Help = "Count amount of frames since last reset")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public int FrameIndex([BoolBehaviour(BoolBehaviour.Toggle)] bool enabled,
-            [BoolBehaviour(BoolBehaviour.Default)] bool reset)
+            [BoolBehaviour(BoolBehaviour.Bang)] bool reset)
         {
             if (enabled) state++;
             // Reset is applied after the increment, so a reset frame outputs 0 even when enabled.
@@ -25,11 +25,11 @@ namespace SeldaVik.Library.Animation
         }
 
 
-        [Metadata("flt.library.base.animation.framebang", "FrameBang", category = "Animation", Author = "Seldavik")]
+        [Metadata("flt.library.base.animation.framebang", "FrameBang", "Animation", Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public bool FrameBang([BoolBehaviour(BoolBehaviour.Toggle)] bool enabled,
-            [BoolBehaviour(BoolBehaviour.Toggle)] int period, [BoolBehaviour(BoolBehaviour.Default)] bool reset)
+            [BoolBehaviour(BoolBehaviour.Toggle)] int period, [BoolBehaviour(BoolBehaviour.Bang)] bool reset)
         {
             if (enabled) state++;
             if (reset) state = 0;

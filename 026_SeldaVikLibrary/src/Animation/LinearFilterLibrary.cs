@@ -1,3 +1,4 @@
+using SeldaVik.Core.Maths;
 #region using
 
 using System;
@@ -5,7 +6,6 @@ using System.ComponentModel.Composition;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Maths.Filters;
 #endregion using
 
 namespace SeldaVik.Library.Animation

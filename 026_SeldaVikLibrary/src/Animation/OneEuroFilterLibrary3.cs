@@ -1,5 +1,5 @@
+using SeldaVik.Core.Maths;
 using System;
-using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
@@ -19,10 +19,10 @@ namespace SeldaVik.Library.Animation
         private TimeSpan lastTime;
         private OneEuroFilterProperties properties = new OneEuroFilterProperties();
 
-        [Metadata("flt.library.base.animation.oneeurofilter3", "OneEuroFilter", category = "Animation",
+        [Metadata("flt.library.base.animation.oneeurofilter3", "OneEuroFilter", "Animation",
             SubCategory = "Vector3", Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public Vector3 Filter([Time] TimeSpan time, Vector3 input, float delay = 1, float minimumCutoff = 1.0f,
             float slopeCutoff = 0.7f, float derivativeCutoff = 1.0f,
             [BoolBehaviour(BoolBehaviour.Bang)] bool reset = false)

@@ -17,7 +17,7 @@ namespace SeldaVik.Library.Animation
 
         [Metadata("flt.library.base.animation.runningaverage", "RunningAverage", "Value", Author = "Seldavik", Help = "Computes Min/Max and Average for every frame")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public void ApplyAllTime(float input, [Default(true)] bool append, [Default(DefaultElementCount)]int elementCount, out float average, out float maximumValue, out float minimumValue)
         {
             // A non-positive count returns zeros and leaves the buffer untouched.

@@ -1,5 +1,5 @@
+using SeldaVik.Core.Maths;
 using System;
-using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
@@ -12,10 +12,10 @@ namespace SeldaVik.Library.Animation
         private SphericalFilter filter;
         private TimeSpan lastTime;
 
-        [Metadata("flt.library.base.animation.sphericalfilter", "SlerpFilter", category = "Animation",
+        [Metadata("flt.library.base.animation.sphericalfilter", "SlerpFilter", "Animation",
             Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public Quaternion Filter([Time] TimeSpan time, Quaternion input, float delay = 1,
             [BoolBehaviour(BoolBehaviour.Bang)] bool reset = false)
         {

@@ -9,12 +9,12 @@ namespace SeldaVik.Library.Animation
     {
         private Stopwatch stopswatch;
 
-        [Metadata("flt.library.base.diagnostics.stopwatch", "Stopwatch", category = "Animation",
+        [Metadata("flt.library.base.diagnostics.stopwatch", "Stopwatch", "Animation",
             SubCategory = "Diagnostics", Author = "Seldavik",
             Help =
                 "Uses an operating system stopwatch for animation, please note, that this should be used for diagnostic purposes only")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public System.TimeSpan Stopwatch(bool enabled = true,
             [BoolBehaviour(BoolBehaviour.Bang)] bool reset = false)
         {

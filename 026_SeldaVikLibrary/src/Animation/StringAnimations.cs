@@ -6,9 +6,9 @@ namespace SeldaVik.Library.Animation
     [StatefulAttribute]
     public class StringAnimations
     {
-        [Metadata("flt.library.base.animation.string.ltp", "LTP", category = "Animation", SubCategory = "String", Author = "Seldavik")]
+        [Metadata("flt.library.base.animation.string.ltp", "LTP", "Animation", SubCategory = "String", Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(Mutate = false)]
+        [Operator(false)]
         public string LTP(string input1, string input2)
         {
             // If both inputs change in the same call, input2 wins because it is checked last.

@@ -29,7 +29,7 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.add", "+", "Generic", Author = "Seldavik", Help = "Adds two items")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public TItem Add(TItem item1, TItem item2)
         {
             // Whether TItem supports the operation is decided when the delegate is built in the
@@ -38,7 +38,7 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.add.closed", "+", "Generic", SubCategory = "Closed", Author = "Seldavik", Help = "Adds two items", HeaderKey = "LambdaFunction")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public Func<TItem, TItem, TItem> Closed()
         {
             // The same delegate is returned each time, letting other nodes apply the operator
@@ -63,14 +63,14 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.subtract", "-", "Generic", Author="Seldavik", Help = "Subtracts two items")]
-        [Operator(IsMutable=false)]
+        [Operator(false)]
         public TItem Add(TItem item1, TItem item2)
         {
             return function.Invoke(item1, item2);
         }
 
         [Metadata("flt.library.base.generic.subtract.closed", "-", "Generic", SubCategory="Closed", Author="Seldavik", Help="", HeaderKey="LambdaFunction")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public Func<TItem, TItem, TItem> Closed()
         {
             return function;
@@ -92,14 +92,14 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.multiply", "*", "Generic", Author = "Seldavik", Help = "Multiplies two items")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public TItem Add(TItem item1, TItem item2)
         {
             return function.Invoke(item1, item2);
         }
 
         [Metadata("flt.library.base.generic.multiply.closed", "*", "Generic", SubCategory = "Closed", Author = "Seldavik", Help = "", HeaderKey = "LambdaFunction")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public Func<TItem, TItem, TItem> Closed()
         {
             return function;
@@ -122,14 +122,14 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.divide", "/", "Generic", Author="Seldavik", Help = "Divides two items")]
-        [Operator(IsMutable=false)]
+        [Operator(false)]
         public TItem Add(TItem item1, TItem item2)
         {
             return function.Invoke(item1, item2);
         }
 
         [Metadata("flt.library.base.generic.divide.closed", "/", "Generic", SubCategory="Closed", Author="Seldavik", Help="", HeaderKey="LambdaFunction")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public Func<TItem, TItem, TItem> Closed()
         {
             return function;
@@ -155,7 +155,7 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.greaterthan", ">", "Generic", Author = "Seldavik", Help = "")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public bool Apply(TItem item1, TItem item2)
         {
             // Returns true only when the first item is strictly greater than the second.
@@ -163,7 +163,7 @@ namespace SeldaVik.Library.Generic
         }
 
         [Metadata("flt.library.base.generic.greaterthan.closed", ">", "Generic", SubCategory = "Closed", Author = "Seldavik", Help = "")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public Func<TItem, TItem, bool> Closed()
         {
             return function;

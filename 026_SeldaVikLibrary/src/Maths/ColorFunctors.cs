@@ -18,7 +18,7 @@ namespace SeldaVik.Library.Maths
         #region Mix
         [Metadata("flt.library.maths.color.lerp","Lerp","Color",Author ="Seldavik", Help = "Interpolates between two colors")]
         [SelfDelegate("flt.library.maths.color.lerp.selfdelegate")]
-        [Reduce("flt.library.maths.color.lerp.reduce", MainParameterOrder.Single)]
+        [Reduce("flt.library.maths.color.lerp.reduce", MainParameterOrder.Head)]
         [Slicewise(false)]
         [Operator(false)]
         public static Color4 Lerp(Color4 start, Color4 end, float amount)
@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Maths
 
         [Metadata("flt.library.maths.color.smoothstep", "SmoothStep", "Color", Author = "Seldavik", Help = "Smooth step between two colors")]
         [SelfDelegate("flt.library.maths.color.smoothstep.selfdelegate")]
-        [Reduce("flt.library.maths.color.smoothstep.reduce", MainParameterOrder.Single)]
+        [Reduce("flt.library.maths.color.smoothstep.reduce", MainParameterOrder.Head)]
         [Slicewise(false)]
         [Operator(false)]
         public static Color4 SmoothStep(Color4 start, Color4 end, float amount)
@@ -122,7 +122,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false)]
         [Operator(false)]
         [SelfDelegate("flt.library.maths.color.setalpha.selfdelegate")]
-        [Reduce("flt.library.maths.color.setalpha.reduce",MainParameterOrder.Single)]
+        [Reduce("flt.library.maths.color.setalpha.reduce",MainParameterOrder.Head)]
         public static Color4 SetAlpha(Color4 input, float alpha)
         {
             // Color4 is a struct, so this changes the local copy only and the caller's colour

@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.base.comparison.greaterthan", ">", "Value", Author = "Seldavik")]
         [Slicewise(false)]
         [Operator(false)]
-        [Reduce("flt.library.base.comparison.greaterthan.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.comparison.greaterthan.reduce", MainParameterOrder.Head)]
         public static bool GreaterThan(float input1, float input2)
         {
             return input1 > input2;
@@ -29,7 +29,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.base.comparison.lowerthan", "<", "Value", Author = "Seldavik")]
         [Slicewise(false)]
         [Operator(false)]
-        [Reduce("flt.library.base.comparison.lowerthan.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.comparison.lowerthan.reduce", MainParameterOrder.Head)]
         public static bool LowerThan(float input1, float input2)
         {
             return input1 < input2;
@@ -44,7 +44,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.base.comparison.greaterthaneq", ">=", "Value", Author = "Seldavik")]
         [Slicewise(false)]
         [Operator(false)]
-        [Reduce("flt.library.base.comparison.greaterthaneq.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.comparison.greaterthaneq.reduce", MainParameterOrder.Head)]
         public static bool GreaterThanEqual(float input1, float input2)
         {
             return input1 >= input2;
@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.base.comparison.lowerthaneq", "<=", "Value", Author = "Seldavik")]
         [Slicewise(false)]
         [Operator(false)]
-        [Reduce("flt.library.base.comparison.lowerthaneq.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.comparison.lowerthaneq.reduce", MainParameterOrder.Head)]
         public static bool LowerThanEqual(float input1, float input2)
         {
             return input1 <= input2;

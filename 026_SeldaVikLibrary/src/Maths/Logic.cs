@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Maths
     {
         [Metadata("flt.library.base.arithmetic.and", "And","Boolean",Author ="Seldavik")]
         [SelfDelegate("flt.library.base.arithmetic.and.selfdelegate")]
-        [Reduce("flt.library.base.arithmetic.and.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.arithmetic.and.reduce", MainParameterOrder.Head)]
         [ClosedDelegate("flt.library.base.arithmetic.and.closeddelegate")]
         public static bool And(bool input1, bool input2)
         {
@@ -26,7 +26,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false)]
         [Operator(false)]
         [SelfDelegate("flt.library.base.arithmetic.nand.selfdelegate")]
-        [Reduce("flt.library.base.arithmetic.nand.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.arithmetic.nand.reduce", MainParameterOrder.Head)]
         [ClosedDelegate("flt.library.base.arithmetic.nand.closeddelegate")]
         public static bool NAnd(bool input1, bool input2)
         {
@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Maths
 
         [Metadata("flt.library.base.arithmetic.or", "Or","Boolean",Author ="Seldavik")]
         [SelfDelegate("flt.library.base.arithmetic.or.selfdelegate")]
-        [Reduce("flt.library.base.arithmetic.or.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.arithmetic.or.reduce", MainParameterOrder.Head)]
         [ClosedDelegate("flt.library.base.arithmetic.or.closeddelegate")]
         public static bool Or(bool input1, bool input2)
         {

@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Maths
         [Slicewise(false)]
         [Operator(false)]
         [ClosedDelegate("flt.library.base.noises.simplexvector2.closed")]
-        [Reduce("flt.library.base.noises.simplexvector2.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.noises.simplexvector2.reduce", MainParameterOrder.Head)]
         public static float Simplex2d(Vector2 input, int octaves = 2, float frequency = 1, float persist = 0.5f)
         {
             // Same as the scalar overload, taking the coordinates from a Vector2.
@@ -51,7 +51,7 @@ namespace SeldaVik.Library.Maths
 
         [Metadata("flt.library.base.noises.simplexvector3", "Simplex", "3d", SubCategory = "Vector", Author = "Seldavik", Help = "")]
         [ClosedDelegate("flt.library.base.noises.simplexvector3.closed")]
-        [Reduce("flt.library.base.noises.simplexvector3.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.base.noises.simplexvector3.reduce", MainParameterOrder.Head)]
         [Slicewise(false)]
         [Operator(false)]
         public static float Simplex3d(Vector3 input, int octaves = 2, float frequency = 1, float persist = 0.5f)

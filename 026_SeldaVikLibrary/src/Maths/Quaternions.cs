@@ -2,8 +2,6 @@ using SharpDX;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Core;
-using SeldaVik.Runtime.ExecutionModel;
 
 namespace SeldaVik.Library.Maths
 {

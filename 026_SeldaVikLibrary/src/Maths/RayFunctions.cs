@@ -3,7 +3,6 @@ using SharpDX;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.ExecutionModel;
 
 namespace SeldaVik.Library.Maths
 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using SharpDX;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Layout;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Assets;
-using SeldaVik.Runtime.ExecutionModel;
 
 namespace SeldaVik.Library.Maths
 {

@@ -2,11 +2,7 @@ using System;
 using SharpDX;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Display;
-using SeldaVik.Core.Maths.Layout;
-using SeldaVik.Runtime.Assets;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.ExecutionModel;
 
 namespace SeldaVik.Library.Maths
 {

@@ -1,6 +1,7 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;
+using SeldaVik.Runtime;
 using SharpDX;
 using System.Runtime.CompilerServices;
 
@@ -18,7 +19,7 @@ namespace SeldaVik.Library.Maths
 
         [Metadata("flt.library.maths.transforms.translate", "Translate", "Transform", Author = "Seldavik", Help = "Creates a translation matrix")]
         [Operator(false), Slicewise(false)]
-        [Reduce("flt.library.maths.transforms.translate.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.maths.transforms.translate.reduce", MainParameterOrder.Head)]
         [ClosedDelegate("flt.library.maths.transforms.translate.closed")]
         public static Matrix Translate(
            Matrix transformIn,
@@ -34,11 +35,11 @@ namespace SeldaVik.Library.Maths
 
         [Metadata("flt.library.maths.transforms.translatevector", "Translate", "Transform", SubCategory = "Vector", Author = "Seldavik", Help = "Creates a translation matrix from an input vector")]
         [Operator(false), Slicewise(false)]
-        [Reduce("flt.library.maths.transforms.translatevector.reduce", MainParameterOrder.First)]
+        [Reduce("flt.library.maths.transforms.translatevector.reduce", MainParameterOrder.Head)]
         [ClosedDelegate("flt.library.maths.transforms.translatevector.closed")]
         public static Matrix TranslateVector(
             Matrix transformIn,
-            [ViewportTool(ViewportToolType.Position)]
+            [ViewportTool(ViewportToolType.Translate)]
             Vector3 XYZ
             )
         {
@@ -221,7 +222,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.maths.transforms.transform3dvector", "Transform", "3d", SubCategory = "Vector", Author = "Seldavik", Help = "Creates a 3d transform matrix")]
         [Operator(false), Slicewise(false)]
         public static Matrix Transform3d(
-            [ViewportTool(ViewportToolType.Position)]
+            [ViewportTool(ViewportToolType.Translate)]
             Vector3 translate,
             [Default(new float[] { 1,1,1 })]
             Vector3 scale,
@@ -260,7 +261,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.maths.transforms.lookatlhvector", "LookAtLH", "Transform", SubCategory = "Vector", Author = "Seldavik")]
         [Operator(false), Slicewise(false)]
         public static Matrix LookAtVector(
-            [ViewportTool(ViewportToolType.Position)]
+            [ViewportTool(ViewportToolType.Translate)]
             [Default(new float[] { 0, 0, -1 })]
             Vector3 eye,
             Vector3 target,
@@ -274,7 +275,7 @@ namespace SeldaVik.Library.Maths
         [Metadata("flt.library.maths.transforms.lookatrhvector", "LookAtRH", "Transform", SubCategory = "Vector", Author = "Seldavik")]
         [Operator(false), Slicewise(false)]
         public static Matrix LookAtVectorRH(
-            [ViewportTool(ViewportToolType.Position)]
+            [ViewportTool(ViewportToolType.Translate)]
             [Default(new float[] { 0, 0, -1 })]
             Vector3 eye,
             Vector3 target,

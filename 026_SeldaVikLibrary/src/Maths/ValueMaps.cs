@@ -21,7 +21,7 @@ namespace SeldaVik.Library.Maths
         /// <param name="outputMinimum"> Output using input space</param>
         /// <param name="outputMaximum"> Output using input space</param>
         [MetadataAttribute("flt.library.base.valuemap.maplinear", "Map", "Value", SubCategory ="Linear", Author = "Seldavik", Help = "Maps values from one range to anothe, continues to interpolate if required")]
-        [ReduceAttribute("flt.library.base.valuemap.maplinear.reduce", MainParameterOrder.While)]
+        [ReduceAttribute("flt.library.base.valuemap.maplinear.reduce", MainParameterOrder.Head)]
         [SelfDelegateAttribute("flt.library.base.valuemap.maplinear.selfdelegate")]
         [ClosedDelegateAttribute("flt.library.base.valuemap.maplinear.closeddelegate")]
         [SlicewiseAttribute(false)]
@@ -43,7 +43,7 @@ namespace SeldaVik.Library.Maths
         /// <param name="outputMinimum"> Output using input space</param>
         /// <param name="outputMaximum"> Output using input space</param>
         [MetadataAttribute("flt.library.base.valuemap.mapclamp", "Map", "Value", SubCategory = "Clamp", Author = "Seldavik", Help = "Maps values from one range to anothe, clamping result if over bounds")]
-        [ReduceAttribute("flt.library.base.valuemap.mapclamp.reduce", MainParameterOrder.While)]
+        [ReduceAttribute("flt.library.base.valuemap.mapclamp.reduce", MainParameterOrder.Head)]
         [SelfDelegateAttribute("flt.library.base.valuemap.mapclamp.selfdelegate")]
         [ClosedDelegateAttribute("flt.library.base.valuemap.mapclamp.closeddelegate")]
         [SlicewiseAttribute(false)]
@@ -65,7 +65,7 @@ namespace SeldaVik.Library.Maths
         /// <param name="outputMinimum"> Output using input space</param>
         /// <param name="outputMaximum"> Output using input space</param>
         [MetadataAttribute("flt.library.base.valuemap.mapwrap", "Map", "Value", SubCategory = "Wrap", Author = "Seldavik", Help = "Maps values from one range to another, wrapping results like sampler")]
-        [ReduceAttribute("flt.library.base.valuemap.mapwrap.reduce", MainParameterOrder.While)]
+        [ReduceAttribute("flt.library.base.valuemap.mapwrap.reduce", MainParameterOrder.Head)]
         [SelfDelegateAttribute("flt.library.base.valuemap.mapwrap.selfdelegate")]
         [ClosedDelegateAttribute("flt.library.base.valuemap.mapwrap.closeddelegate")]
         [SlicewiseAttribute(false)]
@@ -86,7 +86,7 @@ namespace SeldaVik.Library.Maths
         /// <param name="outputMinimum"> Output using input space</param>
         /// <param name="outputMaximum"> Output using input space</param>
         [MetadataAttribute("flt.library.base.valuemap.mapmirror", "Map", "Value", SubCategory = "Mirror", Author = "Seldavik", Help = "Maps values from one range to another, wrapping results in mirror fashion like sampler")]
-        [ReduceAttribute("flt.library.base.valuemap.mapmirror.reduce", MainParameterOrder.While)]
+        [ReduceAttribute("flt.library.base.valuemap.mapmirror.reduce", MainParameterOrder.Head)]
         [SelfDelegateAttribute("flt.library.base.valuemap.mapmirror.selfdelegate")]
         [ClosedDelegateAttribute("flt.library.base.valuemap.mapmirror.closeddelegate")]
         [SlicewiseAttribute(false)]

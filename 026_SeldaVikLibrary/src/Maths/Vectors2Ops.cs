@@ -51,7 +51,7 @@ namespace SeldaVik.Library.Maths
         [MetadataAttribute("flt.library.maths.vectors.2d.distance", "Distance", "2d", Author = "Seldavik")]
         [SlicewiseAttribute(false)]
         [OperatorAttribute(false)]
-        [ReduceAttribute("flt.library.maths.vectors.2d.distance.reduce", MainParameterOrder.While)]
+        [ReduceAttribute("flt.library.maths.vectors.2d.distance.reduce", MainParameterOrder.Head)]
         [ClosedDelegateAttribute("flt.library.maths.vectors.2d.distance.closed")]
         public static float Distance(Vector2 input1, Vector2 input2)
         {

@@ -84,7 +84,7 @@ namespace SeldaVik.Library.Maths
         [MetadataAttribute("flt.library.maths.vectors.3d.distance", "Distance", "3d", Author = "Seldavik")]
         [SlicewiseAttribute(false)]
         [OperatorAttribute(false)]
-        [ReduceAttribute("flt.library.maths.vectors.3d.distance.reduce", MainParameterOrder.While)]
+        [ReduceAttribute("flt.library.maths.vectors.3d.distance.reduce", MainParameterOrder.Head)]
         [ClosedDelegateAttribute("flt.library.maths.vectors.3d.distance.closed")]
         public static float Distance3(Vector3 input1, Vector3 input2)
         {

@@ -70,7 +70,7 @@ namespace SeldaVik.Library.Sys
         [Metadata("flt.library.base.system.process.start", "StartProcess", "System", Author = "Seldavik")]
         [Slicewise(true)]
         [Operator(true)]
-        public static void Start(string path, [BoolBehaviour(BoolBehaviour.OnChange)] bool doStart)
+        public static void Start(string path, [BoolBehaviour(BoolBehaviour.Bang)] bool doStart)
         {
             if(doStart)
             {

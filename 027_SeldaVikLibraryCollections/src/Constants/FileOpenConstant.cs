@@ -1,7 +1,6 @@
 using System.IO;
 using SharpDX;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Maths.Poses;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Collections.Constants
@@ -12,7 +11,7 @@ namespace SeldaVik.Library.Collections.Constants
     [ServiceImporter]
     public class FileOpenConstant
     {
-        [Property, StringType(Runtime.StringType.OpenFile)]
+        [Property, StringType(Runtime.StringType.File)]
         public string Path = "";
 
         [Metadata("flt.library.collections.constants.fileopen", "FileOpen", "Constant", SubCategory = "", Author = "nodesmith", HeaderKey = "LambdaProcessor")]

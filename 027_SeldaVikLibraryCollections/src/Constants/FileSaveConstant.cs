@@ -1,7 +1,6 @@
 using System.IO;
 using SharpDX;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Maths.Poses;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Collections.Constants
@@ -12,7 +11,7 @@ namespace SeldaVik.Library.Collections.Constants
     [ServiceImporter]
     public class FileSaveConstant
     {
-        [Property, StringType(Runtime.StringType.SaveFile)]
+        [Property, StringType(Runtime.StringType.FileSave)]
         public string Path = "";
 
         [Metadata("flt.library.collections.constants.filesave", "FileSave", "Constant", SubCategory = "", Author = "nodesmith", HeaderKey = "LambdaProcessor")]

@@ -1,6 +1,5 @@
 using SharpDX;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Maths.Poses;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Collections.Constants

@@ -1,6 +1,5 @@
 using SharpDX;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Maths.Poses;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Collections.Constants
@@ -11,7 +10,7 @@ namespace SeldaVik.Library.Collections.Constants
     [ServiceImporter]
     public class MultilineTextConstant
     {
-        [Property, StringType(Runtime.StringType.MultiLineText)]
+        [Property, StringType(Runtime.StringType.Multiline)]
         public string Text = "";
 
         [Metadata("flt.library.collections.constants.multiline", "Multiline", "Constant", SubCategory = "", Author = "nodesmith", HeaderKey = "LambdaProcessor")]

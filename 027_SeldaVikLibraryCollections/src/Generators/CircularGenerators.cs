@@ -18,7 +18,7 @@ namespace SeldaVik.Library.Collections.Generators
         [Metadata("flt.library.collections.generators.circular", "Circular", "Generators", SubCategory = "2d", Author = "nodesmith", HeaderKey = "LambdaProcessor")]
         [Operator(false)]
         [IfAnyChanged]
-        public Spread<Vector2> CircularGenerator2(Vector2 center, [Default(0.5f, 0.5f)] Vector2 size, float phase, [Default(1f)] float cycles, [Default(1)] int count)
+        public Spread<Vector2> CircularGenerator2(Vector2 center, [Default(new float[] { 0.5f, 0.5f })] Vector2 size, float phase, [Default(1f)] float cycles, [Default(1)] int count)
         {
             data.SliceCount = count;
 

@@ -1,12 +1,10 @@
 using System;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Maths.Poses;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using MathUtils = SeldaVik.Core.Maths.MathUtils;
-using SeldaVik.Runtime.FlowControl;
 using SeldaVik.Core.IO;
 
 

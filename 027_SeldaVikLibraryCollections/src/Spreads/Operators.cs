@@ -1,4 +1,3 @@
-using SeldaVik.Core.Base.Interfaces.Services;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime.Attributes;

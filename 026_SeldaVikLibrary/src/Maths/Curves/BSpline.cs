@@ -6,7 +6,6 @@ using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Curves;
 using SeldaVik.Core.Collections;
 
 using SharpDX;
@@ -21,9 +20,9 @@ namespace SeldaVik.Library.Maths.Curves
     {
         [Metadata("flt.library.maths.bspline3d.evaluate", "EvaluateBSpline", "3d", Author="Seldavik")]
         [Slicewise(false)]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [ClosedDelegate("flt.library.maths.bspline3d.evaluate.closed")]
-        [ReduceAttribute("flt.library.maths.bspline3d.evaluate.reduce", MainParameterOrder.First)]
+        [ReduceAttribute("flt.library.maths.bspline3d.evaluate.reduce", MainParameterOrder.Head)]
         public static Vector3 EvaluateBSpline(BSpline3d input, [Name("t")]float t)
         {
             // A null spline evaluates to the origin, so unconnected inputs still produce a value.
@@ -37,9 +36,9 @@ namespace SeldaVik.Library.Maths.Curves
 
         [Metadata("flt.library.maths.bspline.evaluate", "EvaluateBSpline", "Value", Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [ClosedDelegate("flt.library.maths.bspline.evaluate.closed")]
-        [ReduceAttribute("flt.library.maths.bspline.evaluate.reduce", MainParameterOrder.First)]
+        [ReduceAttribute("flt.library.maths.bspline.evaluate.reduce", MainParameterOrder.Head)]
         public static float EvaluateBSpline(BSpline input, [Name("t")]float t)
         {
             if (input != null)
@@ -67,7 +66,7 @@ namespace SeldaVik.Library.Maths.Curves
         /// Returns a one time instance of BSpline3d (The output is an object).
         /// </summary>
         [Metadata("flt.library.maths.bspline3d.createuniform", "BSpline", "3d", SubCategory="Uniform", Author="Seldavik")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public BSpline3d CreateUniform(IReadOnlyList<Vector3> controlPoints, int degree = 2, bool loop = false, bool open = false)
         {
@@ -94,7 +93,7 @@ namespace SeldaVik.Library.Maths.Curves
         /// Returns a one time instance of BSpline3d (The output is an object).
         /// </summary>
         [Metadata("flt.library.maths.bspline3d.createnonuniform", "BSpline", "3d", SubCategory="NonUniform", Author="Seldavik")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public BSpline3d CreateNonUniform(IReadOnlyList<Vector3> controlPoints, IReadOnlyList<float> knotPoitions, int degree = 2, bool loop = false, bool open = false)
         {
@@ -185,7 +184,7 @@ namespace SeldaVik.Library.Maths.Curves
         /// Returns a one time instance of BSpline (The output is an object).
         /// </summary>
         [Metadata("flt.library.maths.bspline.createuniform", "BSpline", "Value", SubCategory="Uniform", Author="Seldavik")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public BSpline CreateUniform(IReadOnlyList<float> controlPoints, int degree = 2, bool loop = false, bool open = false)
         {
@@ -210,7 +209,7 @@ namespace SeldaVik.Library.Maths.Curves
         /// Returns a one time instance of BSpline (The output is an object).
         /// </summary>
         [Metadata("flt.library.maths.bspline.createnonuniform", "BSpline", "Value", SubCategory="NonUniform", Author="Seldavik")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public BSpline CreateNonUniform(IReadOnlyList<float> controlPoints, IReadOnlyList<float> knotPoitions, int degree = 2, bool loop = false, bool open = false)
         {
@@ -306,9 +305,9 @@ namespace SeldaVik.Library.Maths.Curves
     {
         [Metadata("flt.library.maths.bsplinepatch.evaluate", "EvaluateBSplinePatch", "3d", Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(IsMutable=false)]
+        [Operator(false)]
         [ClosedDelegate("flt.library.maths.bsplinepatch.evaluate.closed")]
-        [ReduceAttribute("flt.library.maths.bsplinepatch.evaluate.reduce", MainParameterOrder.First)]
+        [ReduceAttribute("flt.library.maths.bsplinepatch.evaluate.reduce", MainParameterOrder.Head)]
         public static Vector3 EvaluateBSplinePatch(BSplinePatch input, float u, float v)
         {
             if (input != null)
@@ -322,9 +321,9 @@ namespace SeldaVik.Library.Maths.Curves
 
         [Metadata("flt.library.maths.bsplinepatch.evaluate.vector", "EvaluateBSplinePatch", "3d", SubCategory="Vector", Author = "Seldavik")]
         [Slicewise(false)]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         [ClosedDelegate("flt.library.maths.bsplinepatch.evaluate.vector.closed")]
-        [ReduceAttribute("flt.library.maths.bsplinepatch.evaluate.vector.reduce", MainParameterOrder.First)]
+        [ReduceAttribute("flt.library.maths.bsplinepatch.evaluate.vector.reduce", MainParameterOrder.Head)]
         public static Vector3 EvaluateBSplinePatch(BSplinePatch input, Vector2 uv)
         {
             if (input != null)

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SeldaVik.Runtime;
-using SeldaVik.Runtime.Enumerations;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Attributes.Interfaces;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Spatial;
-using SeldaVik.Core.Maths.Curves;
 
 using SharpDX;
 
@@ -26,7 +23,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// Returns a QuadTreeNode from a set of input points
         /// </summary>
         [Metadata("flt.automaton.generators.quadtree.frompoints", "QuadTree", "FromPoints")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static QuadTreeNode FromPoints(IReadOnlyList<Vector2> input, [Default(1)] int maxElements)
         {
             // A null point list or a cap below one yields an empty tree over default bounds with a
@@ -54,7 +51,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// </summary>
         /// <returns>The points in a radius</returns>
         [Metadata("flt.automaton.generators.quadtree.lookuppoints", "LookupPoints", "QuadTree")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static IReadOnlyList<Vector2> Lookup(QuadTreeNode input, Vector2 position, float radius = 0.05f)
         {
             List<Vector2> result = new List<Vector2>(128);
@@ -83,7 +80,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// Returns segments from each position to the QuadTree points within a radius
         /// </summary>
         [Metadata("flt.automaton.generators.quadtree.connectpoints", "ConnectPoints", "QuadTree")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static IReadOnlyList<Segment2> Connect(QuadTreeNode input, IReadOnlyList<Vector2> positions, float radius = 0.05f)
         {
             List<Segment2> result = new List<Segment2>(128);
@@ -118,7 +115,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// Returns the bounds of every node of a QuadTree
         /// </summary>
         [Metadata("flt.automaton.generators.quadtree.allleaf", "AllLeaf", "QuadTree")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static Spread<RectangleF> AllLeaf(QuadTreeNode input)
         {
             StructList<RectangleF> result = new StructList<RectangleF>(128);
@@ -141,7 +138,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// Returns an OctTreeNode from a set of input points
         /// </summary>
         [Metadata("flt.automaton.generators.octtree.frompoints", "OctTree", "FromPoints")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static OctTreeNode FromPoints(IReadOnlyList<Vector3> input, [Default(1)] int maxElements)
         {
             if (input == null || maxElements < 1)
@@ -164,7 +161,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// Returns the points of an OctTree that lie within a radius
         /// </summary>
         [Metadata("flt.automaton.generators.octtree.lookup", "LookupPoints", "OctTree")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static List<Vector3> Lookup(OctTreeNode input, Vector3 position, float radius = 0.05f)
         {
             List<Vector3> result = new List<Vector3>(128);
@@ -191,7 +188,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// Returns segments from each position to the OctTree points within a radius
         /// </summary>
         [Metadata("flt.automaton.generators.octtree.connectpoints", "Connect", "OctTree")]
-        [Operator(IsMutable = false)]
+        [Operator(false)]
         public static List<Segment3> ConnectOctTree(OctTreeNode input, IReadOnlyList<Vector2> positions, float radius = 0.05f)
         {
             List<Segment3> result = new List<Segment3>(128);

@@ -8,8 +8,8 @@ namespace SeldaVik.Runtime.Attributes
     /// </summary>
     public class MetadataAttribute : Attribute
     {
-        public readonly String Name;
-        public readonly String Category;
+        public String Name { get; set; }
+        public String Category { get; set; }
         public readonly String SystemName;
         /// <summary>
         /// This is a public field, so unlike the properties below it has no validation.
@@ -95,7 +95,17 @@ namespace SeldaVik.Runtime.Attributes
 
         public String Description { get; set; }
 
+        /// <summary>
+        /// The short symbol an operator node shows in place of its name ("+", "*").
+        /// </summary>
+        public String CommandSymbol { get; set; }
+
         public MetadataAttribute()
+        {
+        }
+
+        public MetadataAttribute(String systemName)
+            : this(systemName, "", "")
         {
         }
 
