@@ -69,5 +69,13 @@ namespace SeldaVik.Core
         {
             SharpDX.Utilities.FreeMemory(alignedBuffer);
         }
+
+        /// <summary>
+        /// True for a null list or one with no items.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(System.Collections.Generic.IReadOnlyCollection<T> items)
+        {
+            return items == null || items.Count == 0;
+        }
     }
 }

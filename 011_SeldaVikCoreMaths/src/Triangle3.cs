@@ -24,12 +24,12 @@ namespace SeldaVik.Core.Maths
             var tri = this;
 
             // Move the triangle to the origin of the AABB
-            tri.p1 -= aabb.Center;
-            tri.p2 -= aabb.Center;
-            tri.p3 -= aabb.Center;
+            tri.p1 -= aabb.Center();
+            tri.p2 -= aabb.Center();
+            tri.p3 -= aabb.Center();
 
             // Half-size per axis, e.g. a box from (0,0,0) to (4,2,2) gives extents (2,1,1).
-            Vector3 aabbExtents = aabb.Size * 0.5f;
+            Vector3 aabbExtents = aabb.Size() * 0.5f;
 
             // Normals of test triangle edges
             var nt1 = Vector3.Normalize(tri.p2 - tri.p1);

@@ -1,4 +1,5 @@
 using System;
+using SharpDX;
 
 namespace SeldaVik.Core.Maths
 {
@@ -48,6 +49,37 @@ namespace SeldaVik.Core.Maths
             if (t > 1f)
                 t = 2f - t;
             return outputMinimum + t * (outputMaximum - outputMinimum);
+        }
+
+        /// <summary>
+        /// Bilinear blend of four corners: amount.X runs left to right, amount.Y top to bottom.
+        /// </summary>
+        public static Vector2 BiLerp(Vector2 topLeft, Vector2 topRight, Vector2 bottomLeft, Vector2 bottomRight, Vector2 amount)
+        {
+            Vector2 top = Vector2.Lerp(topLeft, topRight, amount.X);
+            Vector2 bottom = Vector2.Lerp(bottomLeft, bottomRight, amount.X);
+            return Vector2.Lerp(top, bottom, amount.Y);
+        }
+
+        /// <summary>
+        /// Pixel position (y down) to the viewport's -1..1 range (y up): the viewport's top left
+        /// gives (-1, 1), its bottom right (1, -1).
+        /// </summary>
+        public static Vector2 ScreenToViewport(ref Vector2 position, ref RectangleF viewport)
+        {
+            return new Vector2(
+                (position.X - viewport.X) / viewport.Width * 2f - 1f,
+                1f - (position.Y - viewport.Y) / viewport.Height * 2f);
+        }
+
+        /// <summary>
+        /// pixelSize times the viewport height, divided by the depth (w) of direction after
+        /// viewProjection: a 100x100 viewport, w 1 and pixelSize 1 give 100.
+        /// </summary>
+        public static float ScaleToViewport(ref Vector3 direction, ref Matrix viewProjection, ref RectangleF viewport, float pixelSize)
+        {
+            Vector4 projected = Vector3.Transform(direction, viewProjection);
+            return pixelSize * viewport.Height / projected.W;
         }
     }
 }

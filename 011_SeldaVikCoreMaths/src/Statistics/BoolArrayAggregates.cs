@@ -18,7 +18,7 @@ namespace SeldaVik.Core.Maths.Statistics
             return true;
         }
 
-        public static bool AllTrue(bool[] array)
+        public static bool AllTrue(this bool[] array)
         {
             return AllTrue(array, 0, array.Length);
         }
@@ -37,7 +37,7 @@ namespace SeldaVik.Core.Maths.Statistics
             return false;
         }
 
-        public static bool AnyTrue(bool[] array)
+        public static bool AnyTrue(this bool[] array)
         {
             return AnyTrue(array, 0, array.Length);
 

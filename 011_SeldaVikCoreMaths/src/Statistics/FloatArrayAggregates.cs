@@ -43,7 +43,7 @@ namespace SeldaVik.Core.Maths.Statistics
             return max;
         }
 
-        public static float Max(float[] array)
+        public static float Max(this float[] array)
         {
             return Max(array, 0, array.Length);
         }
@@ -63,7 +63,7 @@ namespace SeldaVik.Core.Maths.Statistics
             return min;
         }
 
-        public static float Min(float[] array)
+        public static float Min(this float[] array)
         {
             return Min(array, 0, array.Length);
         }
@@ -99,7 +99,7 @@ namespace SeldaVik.Core.Maths.Statistics
             return accum;
         }
 
-        public static float Sum(float[] array)
+        public static float Sum(this float[] array)
         {
             return Sum(array, 0, array.Length);
         }
@@ -118,7 +118,7 @@ namespace SeldaVik.Core.Maths.Statistics
             return accum;
         }
 
-        public static float Product(float[] array)
+        public static float Product(this float[] array)
         {
             return Product(array, 0, array.Length);
         }

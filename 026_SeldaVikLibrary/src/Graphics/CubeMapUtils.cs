@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics
 
             for(int i = 0; i < 6; i++)
             {
-                view[i] = CubeMapTransforms.LookatLH(position, i);
+                view[i] = SeldaVik.Core.Graphics.CubeMapTransforms.LookatLH(position, i);
             }
         }
 
