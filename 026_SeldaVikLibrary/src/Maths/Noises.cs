@@ -1,3 +1,4 @@
+using SeldaVik.Common.Maths.Noise;
 using SeldaVik.Core.Maths;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
