@@ -104,6 +104,19 @@ namespace SeldaVik.Tests.Maths
         }
 
         [Fact]
+        public void PackedCurveFindsTheSameKeyByScanAndBySearch()
+        {
+            var steps = new SeldaVik.Core.Maths.Animation.Curves.AnimationSteps<Vector3>(
+                new[] { 0f, 1f, 3f }, new[] { Vector3.Zero, new Vector3(2), new Vector3(6) });
+            var scanned = new SeldaVik.Core.Maths.Animation.Vector3PackedAnimationCurve(steps);
+            var searched = new SeldaVik.Core.Maths.Animation.Vector3PackedAnimationCurve(steps, 0);
+            Assert.Equal(new Vector3(3), scanned.GetValue(1.5f));
+            Assert.Equal(new Vector3(3), searched.GetValue(1.5f));
+            Assert.Equal(1, steps.FindIndexLinear(1f));
+            Assert.Equal(2, steps.FindIndexLinear(5f));
+        }
+
+        [Fact]
         public void BSplinePatchPassesThroughClampedCorners()
         {
             var points = new Vector3[9];

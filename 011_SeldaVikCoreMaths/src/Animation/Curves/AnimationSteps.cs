@@ -51,6 +51,17 @@ namespace SeldaVik.Core.Maths.Animation.Curves
             }
         }
 
+        /// <summary>
+        /// Same index as FindIndex, found by scanning from the start; quicker for a few keys.
+        /// </summary>
+        public int FindIndexLinear(float time)
+        {
+            int index = 0;
+            while (index < times.Length - 1 && times[index + 1] <= time)
+                index++;
+            return index;
+        }
+
         public float TimeAt(int index)
         {
             return times[index];
