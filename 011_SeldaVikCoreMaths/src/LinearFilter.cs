@@ -9,11 +9,39 @@ namespace SeldaVik.Core.Maths
         private float target;
         private float remaining;
 
+        public LinearFilter()
+        {
+        }
+
         public LinearFilter(float value, float filterTimeInSeconds)
+        {
+            Create(0, value, filterTimeInSeconds);
+        }
+
+        /// <summary>
+        /// Starts over resting at value. Time is the caller's clock; Step takes the seconds
+        /// passed, so the filter needs no clock of its own.
+        /// </summary>
+        public void Create(float time, float value, float filterTimeInSeconds)
         {
             this.Current = value;
             this.target = value;
+            this.remaining = 0;
             this.FilterTimeInSeconds = filterTimeInSeconds;
+        }
+
+        /// <summary>
+        /// Sets filter time and target in one call; a changed target starts a new ramp.
+        /// </summary>
+        public void Update(float time, float target, float filterTimeInSeconds)
+        {
+            this.FilterTimeInSeconds = filterTimeInSeconds;
+            this.Target = target;
+        }
+
+        public LinearFilterState State
+        {
+            get { return new LinearFilterState(this.Current); }
         }
 
         public float Current { get; private set; }

@@ -1,0 +1,15 @@
+namespace SeldaVik.Core.Maths
+{
+    /// <summary>
+    /// Where a LinearFilter stands.
+    /// </summary>
+    public struct LinearFilterState
+    {
+        public readonly float CurrentPosition;
+
+        public LinearFilterState(float currentPosition)
+        {
+            this.CurrentPosition = currentPosition;
+        }
+    }
+}
