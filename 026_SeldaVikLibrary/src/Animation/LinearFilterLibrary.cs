@@ -1,4 +1,3 @@
-using SeldaVik.Core.Maths;
 #region using
 
 using System;
@@ -6,6 +5,7 @@ using System.ComponentModel.Composition;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
 using SeldaVik.Core.Attributes;
+using SeldaVik.Core.Maths.Filters;
 #endregion using
 
 namespace SeldaVik.Library.Animation

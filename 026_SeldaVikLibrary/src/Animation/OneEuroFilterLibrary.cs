@@ -5,6 +5,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
 #endregion using
 
 namespace SeldaVik.Library.Animation

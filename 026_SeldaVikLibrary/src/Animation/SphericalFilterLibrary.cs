@@ -1,5 +1,5 @@
-using SeldaVik.Core.Maths;
 using System;
+using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;

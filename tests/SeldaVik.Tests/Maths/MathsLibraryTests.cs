@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Library.Animation;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Attributes;
@@ -61,6 +62,16 @@ namespace SeldaVik.Tests.Maths
                 fast.Step(i * 10f, 60);
             }
             Assert.True(fast.CurrentValue > slow.CurrentValue);
+
+            // On a move along one axis the vector form gives the scalar filter's values.
+            var vector = new OneEuroFilter3(new OneEuroFilterProperties());
+            var scalar = new OneEuroFilter(new OneEuroFilterProperties());
+            for (int i = 0; i < 10; i++)
+            {
+                vector.Step(new Vector3(i * i, 0, 0), 30);
+                scalar.Step(i * i, 30);
+            }
+            Assert.Equal(scalar.CurrentValue, vector.CurrentValue.X, 4);
         }
 
         [Fact]

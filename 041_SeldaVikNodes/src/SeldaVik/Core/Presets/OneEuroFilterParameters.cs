@@ -1,4 +1,4 @@
-using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Graph.Interface;
 
 namespace SeldaVik.Core.Presets

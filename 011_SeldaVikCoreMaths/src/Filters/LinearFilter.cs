@@ -1,4 +1,4 @@
-namespace SeldaVik.Core.Maths
+namespace SeldaVik.Core.Maths.Filters
 {
     /// <summary>
     /// Moves Current to Target along a straight ramp that takes FilterTimeInSeconds. A new target

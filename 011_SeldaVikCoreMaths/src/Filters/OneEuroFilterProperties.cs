@@ -1,4 +1,4 @@
-namespace SeldaVik.Core.Maths
+namespace SeldaVik.Core.Maths.Filters
 {
     /// <summary>
     /// The three settings of the 1€ filter (Casiez, Roussel and Vogel, CHI 2012). A filter keeps a

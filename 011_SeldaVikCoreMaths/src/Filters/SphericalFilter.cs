@@ -1,6 +1,6 @@
 using SharpDX;
 
-namespace SeldaVik.Core.Maths
+namespace SeldaVik.Core.Maths.Filters
 {
     /// <summary>
     /// Turns Current to Target along the great arc (slerp) in FilterTimeInSeconds. A new target

@@ -1,4 +1,4 @@
-namespace SeldaVik.Core.Maths
+namespace SeldaVik.Core.Maths.Filters
 {
     /// <summary>
     /// Where a LinearFilter stands.

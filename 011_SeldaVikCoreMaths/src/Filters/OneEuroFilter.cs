@@ -1,6 +1,6 @@
 using System;
 
-namespace SeldaVik.Core.Maths
+namespace SeldaVik.Core.Maths.Filters
 {
     /// <summary>
     /// The 1€ filter (Casiez, Roussel and Vogel, CHI 2012): a first-order low-pass whose cutoff
@@ -54,7 +54,7 @@ namespace SeldaVik.Core.Maths
         /// Smoothing factor of a low-pass with the given cutoff: 1 / (1 + tau / Te), where
         /// tau = 1 / (2 pi cutoff) and Te = 1 / rate.
         /// </summary>
-        private static float Alpha(float rate, float cutoff)
+        internal static float Alpha(float rate, float cutoff)
         {
             float tau = 1.0f / (2.0f * (float)Math.PI * cutoff);
             return 1.0f / (1.0f + tau * rate);
