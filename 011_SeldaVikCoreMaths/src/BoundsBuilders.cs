@@ -24,6 +24,27 @@ namespace SeldaVik.Core.Maths
             return new BoundingBox(min, max);
         }
 
+        /// <summary>
+        /// Bounds of points[start] through points[start + count - 1].
+        /// </summary>
+        public static void BoundingBoxFromPoints(Vector3[] points, int start, int count, out BoundingBox bounds)
+        {
+            if (count <= 0)
+            {
+                bounds = new BoundingBox();
+                return;
+            }
+
+            Vector3 min = points[start];
+            Vector3 max = points[start];
+            for (int i = start + 1; i < start + count; i++)
+            {
+                min = Vector3.Min(min, points[i]);
+                max = Vector3.Max(max, points[i]);
+            }
+            bounds = new BoundingBox(min, max);
+        }
+
         public static RectangleF BoundingRectangleFromPointList(IReadOnlyList<Vector2> points)
         {
             if (points.Count == 0)
