@@ -66,6 +66,11 @@ namespace SeldaVik.DX11
             throw new InvalidOperationException("This shader was not registered in cache");
         }
 
+        public string ResolveShaderPath(ShaderDescriptor shaderDescriptor)
+        {
+            return shaderDescriptor.Path;
+        }
+
         /// <summary>
         /// One files.json entry; the field names are the JSON property names that Newtonsoft binds
         /// to.

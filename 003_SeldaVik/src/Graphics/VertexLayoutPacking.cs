@@ -6,6 +6,10 @@ namespace SeldaVik.Graphics
     /// Default is Array, the 0 value.
     /// </summary>
     Array,
-    Packed
+    Packed,
+
+    // The names of the Direct3D 11 layout table (GeometryLayoutPresets).
+    ArraySlot = Array,
+    SeperateSlot = Packed
   }
 }

@@ -12,6 +12,18 @@ namespace SeldaVik.Graphics
         Position3_Normal3_UV2_TBN3_Array = 3,
         Position3_Color4f_UV2_Array = 4,
         Null = 5,
+        Position3_ObjectId = 6,
+        Position3_Normal3_ObjectId = 7,
+
+        // The names the Direct3D 11 layout table (GeometryLayoutPresets) gives the same layouts.
+        Standard = Position3_Normal3_UV2,
+        PositionAll = Position3_Normal3,
+        Position = Position3,
+        PositionNormal = Position3_Normal3_UV2_TBN3_Array,
+        PositionColorTex = Position3_Color4f_UV2_Array,
+        StructuredBuffer = Null,
+        PositionColor = Position3_ObjectId,
+        Debug = Position3_Normal3_ObjectId,
     }
 
     public static class VertexLayoutPresetExtensionMethods
@@ -23,13 +35,14 @@ namespace SeldaVik.Graphics
             => preset != VertexLayoutPreset.Null;
 
         /// <summary>
-        /// The three presets whose names carry Normal3 report normals; the color and position-only
+        /// The presets whose names carry Normal3 report normals; the color and position-only
         /// layouts do not.
         /// </summary>
         public static bool HasNormals(this VertexLayoutPreset preset)
             => preset == VertexLayoutPreset.Position3_Normal3
             || preset == VertexLayoutPreset.Position3_Normal3_UV2
             || preset == VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array
+            || preset == VertexLayoutPreset.Position3_Normal3_ObjectId
             ? true
             : false;
 
@@ -45,6 +58,10 @@ namespace SeldaVik.Graphics
         /// </summary>
         public static bool HasColor(this VertexLayoutPreset preset)
             => preset == VertexLayoutPreset.Position3_Color4f_UV2_Array;
+
+        public static bool HasObjectId(this VertexLayoutPreset preset)
+            => preset == VertexLayoutPreset.Position3_ObjectId
+            || preset == VertexLayoutPreset.Position3_Normal3_ObjectId;
 
         public static bool HasTangentBasis(this VertexLayoutPreset preset)
             => preset == VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array;

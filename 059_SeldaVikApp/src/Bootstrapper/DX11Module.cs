@@ -57,7 +57,7 @@ namespace SeldaVik.App.Bootstrapper
                 .SingleInstance();
 
             builder.Register(c => new Direct3D11GraphicsDevice(c.Resolve<DxDevice>().Factory, c.Resolve<DxDevice>().Device,
-                c.Resolve<IShaderByteCodeBuilder>())).
+                c.Resolve<IShaderByteCodeBuilder>(), new GraphicsDeviceConfiguration())).
                 SingleInstance();
             builder.Register(c =>
             {

@@ -6,5 +6,10 @@ namespace SeldaVik.Core.Graphics
     public interface IShaderByteCodeBuilder
     {
         ShaderByteCode GetByteCode(ShaderDescriptor shaderDescriptor);
+
+        /// <summary>
+        /// The file on disk the descriptor's source is read from (watched for hot reload).
+        /// </summary>
+        string ResolveShaderPath(ShaderDescriptor shaderDescriptor);
     }
 }

@@ -26,7 +26,9 @@ namespace SeldaVik.Core.Graphics
         public enum Mode
         {
             Define,
-            ZeroOne
+            ZeroOne,
+            Both,
+            Ternary
         }
     }
 
@@ -36,10 +38,17 @@ namespace SeldaVik.Core.Graphics
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public class ShaderCollectionAttribute : Attribute
     {
+        public readonly string Name;
         public readonly SchaderCollectionStorage Storage;
 
         public ShaderCollectionAttribute(SchaderCollectionStorage storage)
         {
+            Storage = storage;
+        }
+
+        public ShaderCollectionAttribute(string name, SchaderCollectionStorage storage)
+        {
+            Name = name;
             Storage = storage;
         }
     }

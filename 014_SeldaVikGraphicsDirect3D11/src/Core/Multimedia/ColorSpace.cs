@@ -1,0 +1,8 @@
+namespace SeldaVik.Core.Multimedia
+{
+    public enum ColorSpace
+    {
+        Linear,
+        sRGB
+    }
+}
