@@ -9,6 +9,8 @@ using System;
 using System.Collections.Generic;
 using SeldaVik.Core.IO.Compression;
 using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
+using Utilities = SharpDX.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

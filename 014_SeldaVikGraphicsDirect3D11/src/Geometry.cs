@@ -112,9 +112,8 @@ namespace SeldaVik.Graphics.Direct3D11
                 var preset = geometryLayout.Preset.Layout;
                 if (SemanticName == "POSITION")
                 {
-                    // Relies on the enum order: every preset declared up to Skinned carries
-                    // position in slot 0.
-                    if (preset <= VertexLayoutPreset.Skinned)
+                    // Every preset with a position carries it in slot 0.
+                    if (preset.HasPosition())
                     {
                         readView = vertexBufferReadViews[0].ShaderReadView;
                         return true;

@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11
         public CustomLayout Custom;
 
         // 어떤 미리 설정된 Vertex Layout을 사용할 것인가?
-        public static GeometryLayout AsPreset(VertexLayoutPreset vertexLayout, VertexLayoutPacking packing)
+        public static GeometryLayout AsPreset(VertexLayoutPreset vertexLayout, VertexLayoutPacking packing = VertexLayoutPacking.Array)
         {
             return new GeometryLayout()
             {

@@ -31,10 +31,10 @@ namespace SeldaVik.Graphics.Direct3D11
         /// </summary>
         [ShaderDescriptor(basePS + "/PS_Normals.fx", "PS_Normal", ShaderByteCodeType.PixelShader)]
         [ShaderBoolMacro("NORMALIZE_ZERO_ONE", ShaderBoolMacro.Mode.Both)]
-        PixelShader[] pixelShaders = null;
+        PixelShaderResource[] pixelShaders = null;
         [ShaderDescriptor(basePS + "/PS_Normals.fx", "PS_Normal_Flat", ShaderByteCodeType.PixelShader)]
         [ShaderBoolMacro("NORMALIZE_ZERO_ONE", ShaderBoolMacro.Mode.Both)]
-        PixelShader[] pixelShaders_flat = null;
+        PixelShaderResource[] pixelShaders_flat = null;
 
         /// <summary>
         /// Private, so instances only come through Create, where the arrays are filled.

@@ -8,8 +8,12 @@ namespace SeldaVik.Graphics
     Array,
     Packed,
 
-    // The names of the Direct3D 11 layout table (GeometryLayoutPresets).
-    ArraySlot = Array,
-    SeperateSlot = Packed
+    // The names the Direct3D 11 layout table (GeometryLayoutPresets) and geometries use: one
+    // buffer (input slot) per attribute, or all attributes interleaved in slot 0.
+    SeperateSlot = Array,
+    None = Array,
+    NoDuplicate = Array,
+    ArraySlot = Packed,
+    DuplicateSlot0 = Packed
   }
 }
