@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
@@ -31,10 +32,11 @@ namespace SeldaVik.Graphics.Direct3D11
 
         public GeometryLayoutPresets()
         {
-            // Both counts come from the enums, so GetPresetIndex stays inside the array only while
-            // both enums number their values 0..n-1 with no gaps.
-            layoutPresetCount  = Enum.GetValues(typeof(VertexLayoutPreset)).Length;
-            layoutPackingCount = Enum.GetValues(typeof(VertexLayoutPacking)).Length;
+            // Both counts are the enums' distinct values (their other names share them), so
+            // GetPresetIndex stays inside the array only while both number their values 0..n-1
+            // with no gaps.
+            layoutPresetCount  = Enum.GetValues(typeof(VertexLayoutPreset)).Cast<int>().Distinct().Count();
+            layoutPackingCount = Enum.GetValues(typeof(VertexLayoutPacking)).Cast<int>().Distinct().Count();
 
             // stdvertex
             InputElement[] stdvertex = new InputElement[]
