@@ -25,7 +25,35 @@ namespace SharpDX.Direct3D11
 
     public class ShaderResourceView : ResourceView
     {
-        public ShaderResourceView(Device device, Resource resource) : base(device, resource) { }
+        /// <summary>A view of the whole texture: its description is filled from the texture's, as Direct3D does.</summary>
+        public ShaderResourceView(Device device, Resource resource) : base(device, resource)
+        {
+            var description = new ShaderResourceViewDescription();
+            if (resource is Texture1D)
+            {
+                var d = ((Texture1D)resource).Description;
+                description.Format = d.Format;
+                description.Dimension = d.ArraySize > 1 ? SharpDX.Direct3D.ShaderResourceViewDimension.Texture1DArray : SharpDX.Direct3D.ShaderResourceViewDimension.Texture1D;
+                description.Texture1D.MipLevels = d.MipLevels;
+                description.Texture1DArray = new ShaderResourceViewDescription.Texture1DArrayResource { MipLevels = d.MipLevels, ArraySize = d.ArraySize };
+            }
+            else if (resource is Texture2D)
+            {
+                var d = ((Texture2D)resource).Description;
+                description.Format = d.Format;
+                description.Dimension = d.ArraySize > 1 ? SharpDX.Direct3D.ShaderResourceViewDimension.Texture2DArray : SharpDX.Direct3D.ShaderResourceViewDimension.Texture2D;
+                description.Texture2D.MipLevels = d.MipLevels;
+                description.Texture2DArray = new ShaderResourceViewDescription.Texture2DArrayResource { MipLevels = d.MipLevels, ArraySize = d.ArraySize };
+            }
+            else if (resource is Texture3D)
+            {
+                var d = ((Texture3D)resource).Description;
+                description.Format = d.Format;
+                description.Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Texture3D;
+                description.Texture3D.MipLevels = d.MipLevels;
+            }
+            Description = description;
+        }
 
         /// <summary>Wraps the view a pointer stands for; a zero pointer is an empty binding slot.</summary>
         public ShaderResourceView(IntPtr nativePointer) : base(nativePointer) { }
