@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -92,6 +93,8 @@ namespace SeldaVik.Tests.Network
                 free.Stop();
 
                 Dispatcher = new ProjectCommandDispatcher(A, new TimelineManagerBase(new Timeline()), Port);
+                // The server starts listening on its own thread: connect only once it does.
+                CommandNetworkTests.Until(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == Port), () => { });
                 Receiver = new PatchCommandReceiver(B, timelineB,
                     new OSCCommandProcessor(new OSCBaseCommandDictionaryFactory(new GraphCommands(Lister), new TimelineCommandFactory(timelineB))),
                     new RuntimeCommandDispatcher());
