@@ -1,9 +1,11 @@
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Core.States;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.Automaton
 {
@@ -25,7 +27,7 @@ namespace SeldaVik.Nodes.Automaton
         {
             this.container = container;
 
-            input = ((INodeContainer<IAutomatonPinFactory>)container).PinFactory.CreateSink<FFTState>("Input");
+            input = (GenericDataSinkPin<FFTState>)((INodeContainer<IAutomatonPinFactory>)container).PinFactory.CreateSink<FFTState>("Input");
             output = container.CreateSource<FFTState>("Output");
 
             enabled = container.CreateParameter<bool>("Enabled", true);

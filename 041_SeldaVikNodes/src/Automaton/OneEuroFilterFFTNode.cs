@@ -1,5 +1,7 @@
 using SharpDX;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
+using SeldaVik.Core.Presets;
 using SeldaVik.Core.States;
 using SeldaVik.Graph.Model;
 using SeldaVik.Graph.Interface;

@@ -1,5 +1,7 @@
 using SeldaVik.API;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
+using SeldaVik.Core.Presets;
 using SeldaVik.Graph.Interface;
 
 namespace SeldaVik.Nodes.Automaton

@@ -6,6 +6,7 @@ using SeldaVik.API.Graph;
 using SeldaVik.Graph.Model;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Core;
 
 using SharpDX;
@@ -383,7 +384,7 @@ namespace SeldaVik.Nodes.Automaton
 			index=container.CreateParameter<int>("Index",0);
 			output=container.CreateSource<float>("Output");
 			
-			input=container.PinFactory.CreateSink<float[]>("Input");
+			input=(GenericDataSinkPin<float[]>)container.PinFactory.CreateSink<float[]>("Input");
 		}
 		public void Evaluate()
 		{

@@ -64,6 +64,8 @@ namespace SeldaVik.App.Bootstrapper
             // duplicates here and below replace rather than add.
             containerBuilder.RegisterType<TimelineManager>().SingleInstance().As<TimelineManager>().As<TimelineManagerBase>();
             containerBuilder.RegisterType<TrackToTextureExporter>().SingleInstance();
+            containerBuilder.RegisterType<DurationServer>().SingleInstance();
+            containerBuilder.RegisterType<SeldaVik.Core.Inputs.SpaceMouse>().SingleInstance();
             containerBuilder.RegisterType<ClipManagerBase>().SingleInstance().As<ClipManagerBase>().As<ClipManagerBase>();
             containerBuilder.RegisterType<DefaultTrackNameFactory>().As<ITrackNameFactory>().SingleInstance();
             containerBuilder.RegisterType<PointerDeviceCollector>().SingleInstance();

@@ -28,7 +28,7 @@ namespace SeldaVik.Nodes.Automaton.Time
         public void AssignContainer(IAutomatonNodeContainer container)
         {
             evals = container.PinFactory.CreateSinkCollector<ITrackEvaluator<T>>("Tracks", 0);
-            playmode = container.CreateSink<PlayMode>("Play Mode", PlayMode.Default, 0);
+            playmode = container.CreateSink<PlayMode>("Play Mode", PlayMode.Once, 0);
             time = container.CreateSink<float>("Time", 0);
             trackIndex = container.CreateSink<int>("Index", 0);
             output = container.CreateSource<T>("Output", 0);

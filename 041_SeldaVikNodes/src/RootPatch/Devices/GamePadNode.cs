@@ -5,6 +5,7 @@ using SharpDX;
 using SeldaVik.API;
 using SeldaVik.Core.Inputs;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.RootPatch.Devices
 {

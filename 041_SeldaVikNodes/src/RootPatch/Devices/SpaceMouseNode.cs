@@ -3,6 +3,7 @@ using System;
 using SeldaVik.API;
 using SeldaVik.Core.Inputs;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.RootPatch.Devices
 {
