@@ -180,7 +180,7 @@ namespace SeldaVik.Nodes.Automaton
 		public void AssignContainer(IAutomatonNodeContainer container)
 		{
 			enabled=container.CreateSink<bool>("Enabled",true);
-			reset=container.CreateParameter<bool>("Reset",false).SetBoolBehaviour(eBoolType.Toggle);
+			reset=container.CreateParameter<bool>("Reset",false).SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.Toggle);
 			reset.ValueChanged+=reset_ValueChanged;
 			increment=container.CreateSink<float>("Increment");
 			increment.SetDefault(0f);
