@@ -39,8 +39,8 @@ namespace SeldaVik.Nodes.Automaton
             s = container.CreateSink<float>("Saturation");
             // Brightness and alpha default to 1 so an unconnected node yields a fully bright,
             // opaque colour rather than a transparent one.
-            l = container.CreateSink<float>("Brightness", 1);
-            a = container.CreateSink<float>("Alpha", 1);
+            l = container.CreateSink<float>("Brightness", 1f);
+            a = container.CreateSink<float>("Alpha", 1f);
 
             // The output is created through the pin factory, unlike the sinks above, which are
             // created on the container directly.

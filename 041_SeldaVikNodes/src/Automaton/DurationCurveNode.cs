@@ -39,10 +39,10 @@ namespace SeldaVik.Nodes.Automaton
             trackid = container.CreateSink<string>( "Track", "curve" );
 
             pminin = container.CreateSink<float>( "Min In", 0 );
-            pmaxin = container.CreateSink<float>( "Max In", 1 );
+            pmaxin = container.CreateSink<float>( "Max In", 1f );
 
             pminout = container.CreateSink<float>( "Min Out", 0 );
-            pmaxout = container.CreateSink<float>( "Max Out", 1 );
+            pmaxout = container.CreateSink<float>( "Max Out", 1f );
         }
 
         public void Evaluate()

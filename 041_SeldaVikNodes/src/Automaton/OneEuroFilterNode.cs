@@ -30,7 +30,7 @@ namespace SeldaVik.Nodes.Automaton
 
             reset = container.CreateSink<bool>("Reset");
             filterParams = new OneEuroFilterParameters( container );
-            rate = container.CreateSink<float>( "Rate", 1 );
+            rate = container.CreateSink<float>( "Rate", 1f );
 
             output = container.CreateSource<float>( "Output" );
         }

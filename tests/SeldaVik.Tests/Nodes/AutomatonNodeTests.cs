@@ -51,19 +51,21 @@ namespace SeldaVik.Tests.Nodes
         class Provider : INodeInstanceProvider
         {
             public MidiDeviceManager Midi;
-            public object GetInstance(Guid id, Type t) => t.GetConstructor(new[] { typeof(MidiDeviceManager) }) != null ? Activator.CreateInstance(t, Midi) : Activator.CreateInstance(t);
+            public DurationServer Duration = new DurationServer();
+            public object GetInstance(Guid id, Type t) => t.GetConstructors()[0].Invoke(t.GetConstructors()[0].GetParameters().Select(p => p.ParameterType == typeof(DurationServer) ? (object)Duration : Midi).ToArray());
             public object GetInstance(Guid id, Type t, Type s) => GetInstance(id, t);
         }
 
         readonly Provider provider = new Provider();
 
         readonly AutomatonPatch patch;
+        readonly FlareApplicationContext context;
 
         public AutomatonNodeTests()
         {
             var logger = new CompositeLogger();
             patch = new AutomatonPatch(new GlobalNodeLister(logger, new INodeLister[0]));
-            patch.Initialize(new FlareApplicationContext(logger, AppMode.Embedded));
+            patch.Initialize(context = new FlareApplicationContext(logger, AppMode.Embedded));
         }
 
         // Nodes of the part come with their own attribute, test nodes with one made here.
@@ -150,6 +152,52 @@ namespace SeldaVik.Tests.Nodes
             Assert.Equal("Xor", mode.ValueAsString);
             Assert.Equal("3", mode.Persist);
             Assert.True(Probe<bool>.Last);
+        }
+
+        [Fact]
+        public void DurationCurveReadsItsTrackFromTheSharedServerAndMapsIt()
+        {
+            var curve = Make(typeof(DurationCurveNode));
+            var probe = Make(typeof(Probe<float>), true);
+            Link(curve, "Output", probe, "Input");
+            ((Node)curve).NodeContainer.SetParameter("Max Out", "10");
+
+            provider.Duration.SetData("curve", 0.25f);
+            patch.Evaluate();
+            Assert.Equal(2.5f, Probe<float>.Last);
+            // Past the In range it clamps; another kind of value on the track reads as none.
+            provider.Duration.SetData("curve", 1.4f);
+            patch.Evaluate();
+            Assert.Equal(10f, Probe<float>.Last);
+            provider.Duration.SetData("curve", "flag");
+            patch.Evaluate();
+            Assert.Equal(0f, Probe<float>.Last);
+        }
+
+        [Fact]
+        public void LinearFilterFFTRampsEachBinOverTheDelayAndRestartsOnANewBinCount()
+        {
+            var source = Make(typeof(FFTSource));
+            var filter = Make(typeof(LinearFilterFFTNode));
+            var probe = Make(typeof(Probe<FFTState>), true);
+            Link(source, "Output", filter, "Input");
+            Link(filter, "Output", probe, "Input");
+
+            context.CurrentTime = 0;
+            FFTSource.State = new FFTState { Data = new[] { 0f, 0f } };
+            patch.Evaluate();
+            Assert.Equal(new[] { 0f, 0f }, Probe<FFTState>.Last.Data);
+            context.CurrentTime = 0.5f;
+            FFTSource.State = new FFTState { Data = new[] { 2f, 4f } };
+            patch.Evaluate();
+            Assert.Equal(new[] { 1f, 2f }, Probe<FFTState>.Last.Data);
+            context.CurrentTime = 1;
+            patch.Evaluate();
+            Assert.Equal(new[] { 2f, 4f }, Probe<FFTState>.Last.Data);
+            // A new bin count seeds new filters and gives zeros for that frame.
+            FFTSource.State = new FFTState { Data = new[] { 5f, 5f, 5f } };
+            patch.Evaluate();
+            Assert.Equal(new[] { 0f, 0f, 0f }, Probe<FFTState>.Last.Data);
         }
 
         [Fact]
