@@ -1,5 +1,7 @@
 using SeldaVik.API;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Filters;
+using SeldaVik.Core.Presets;
 using SeldaVik.Graph.Interface;
 
 namespace SeldaVik.Nodes.Automaton
@@ -28,7 +30,7 @@ namespace SeldaVik.Nodes.Automaton
 
             reset = container.CreateSink<bool>("Reset");
             filterParams = new OneEuroFilterParameters( container );
-            rate = container.CreateSink<float>( "Rate", 1 );
+            rate = container.CreateSink<float>( "Rate", 1f );
 
             output = container.CreateSource<float>( "Output" );
         }
