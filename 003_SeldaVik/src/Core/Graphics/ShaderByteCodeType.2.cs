@@ -12,6 +12,9 @@ namespace SeldaVik.Core.Graphics
     PixelShader,
     ComputeShader,
     Effect,
-    Library
+    Library,
+    Precompiled,
+    Compiled,
+    CompiledVisibilityShader
   }
 }
