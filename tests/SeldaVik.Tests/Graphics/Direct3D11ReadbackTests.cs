@@ -24,34 +24,6 @@ namespace SeldaVik.Tests.Graphics
         }
 
         [Fact]
-        public void StructuredBufferWithInitialDataReadsBackThroughStagingCopy()
-        {
-            var device = CreateDevice();
-            var data = new[] { new Int3(1, 2, 3), new Int3(4, 5, 6), new Int3(7, 8, 9) };
-            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            Buffer buffer;
-            try
-            {
-                // 40 bytes: three 12-byte elements and 4 trailing bytes.
-                buffer = new Buffer(device, handle.AddrOfPinnedObject(), new BufferDescription
-                {
-                    SizeInBytes = 40, Usage = ResourceUsage.Immutable, BindFlags = BindFlags.ShaderResource,
-                    OptionFlags = ResourceOptionFlags.BufferStructured, StructureByteStride = 12
-                });
-            }
-            finally
-            {
-                handle.Free();
-            }
-
-            using (var staging = StagingBuffer.CopyFromBuffer(buffer, device.ImmediateContext))
-            {
-                // The trailing 4 bytes don't make a whole element and are dropped.
-                Assert.Equal(data, staging.ReadData<Int3>(device.ImmediateContext));
-            }
-        }
-
-        [Fact]
         public void StagingTextureKeepsRowsApartByTheMappedPitch()
         {
             var device = CreateDevice();

@@ -120,5 +120,30 @@ namespace SeldaVik.Tests.Graphics
             for (int i = 0; i < vertices; i++)
                 Assert.Equal(3f, appender.Positions[i].Length(), 4);
         }
+
+        [Theory]
+        [InlineData(true, 50, 48)]
+        [InlineData(false, 72, 72)]
+        public void RoundRectangleZFacesAndWallAllFaceAlongTheirNormals(bool enableCenter, int vertices, int faces)
+        {
+            var shape = new RoundRectangleZ { CornerResolution = 2, EnableCenter = enableCenter, Depth = 0.5f };
+            var builder = new RoundRectangleZBuilder();
+            var appender = new TriangleGeometryAppender();
+
+            builder.Construct(shape, appender.AppendVertex, appender.AppendTriangle);
+
+            Assert.Equal(vertices, appender.TotalVertexCount);
+            Assert.Equal(faces, appender.TotalFaceCount);
+            Assert.Equal(builder.GetPrimitiveInfo(shape).IndicesCount, appender.TotalIndexCount);
+            for (int i = 0; i < appender.TotalFaceCount; i++)
+            {
+                var t = appender.Indices[i];
+                var p = appender.Positions;
+                var faceNormal = Vector3.Cross(p[t.Y] - p[t.X], p[t.Z] - p[t.X]);
+                // The border's triangles inside a corner have two corners on the arc centre.
+                Assert.True(faceNormal.LengthSquared() < 1e-12f
+                    || Vector3.Dot(faceNormal, appender.Normals[t.X] + appender.Normals[t.Y] + appender.Normals[t.Z]) > 0, "triangle " + i);
+            }
+        }
     }
 }

@@ -1,8 +1,3 @@
-// PENDING (held as .pending, not compiled): the job-14 test through Direct3D11GraphicsDevice as
-// DX11Module makes it. Rename to .cs once the device is in the build (it waits on GeometryFactory's
-// shape builders and BoundsBuilders, and on MathUtils.iDivUp), and then drop
-// Direct3D11ReadbackTests.StructuredBufferWithInitialDataReadsBackThroughStagingCopy, which it replaces.
-// Seen passing with those types scaffolded (not committed).
 using System.Text;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
