@@ -5,6 +5,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Attributes;
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 using System;
 
 namespace SeldaVik.Library.Timeline

@@ -6,6 +6,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Runtime.Timeliner.Attributes;
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 using SharpDX.DXGI;
 using System;
 using System.Collections.Generic;

@@ -109,7 +109,7 @@ namespace SeldaVik.Library.Timeline
                             // Texel i holds the value at start + i / fps, e.g. texel 30 at 60 fps
                             // is start + 0.5 s.
                             var time = start + (i / currentFramesPerSecond);
-                            textures[i] = conversionFunc(evaluator.GetValue(time));
+                            textures[i] = conversionFunc(evaluator.GetValue(time, PlayMode.Once));
                         }
                         // The stream wraps the managed array only for the call that copies it into
                         // the texture and is disposed right after.
@@ -173,7 +173,7 @@ namespace SeldaVik.Library.Timeline
                         for (int i = 0; i < numTextures; i++)
                         {
                             var time = start + (i / currentFramesPerSecond);
-                            textures[i] = evaluator.GetValue(time);
+                            textures[i] = evaluator.GetValue(time, PlayMode.Once);
                         }
                         using (var stream = SharpDX.DataStream.Create(textures, true, true))
                         {

@@ -9,6 +9,12 @@ namespace FeralTic.DX11
 {
     public static class ShaderCompiler
     {
+        /// <summary>Compiles HLSL source as a shader library (profile lib_5_0, no entry point).</summary>
+        public static CompilationResult CompileLibraryFromString(string code)
+        {
+            return ShaderBytecode.Compile(code, "lib_5_0");
+        }
+
         /// <summary>The stage prefix and the shader model of the device, e.g. "ps_5_0" on level 11.</summary>
         public static string GetShaderProfile<T>(DxDevice device) where T : DeviceChild
         {
