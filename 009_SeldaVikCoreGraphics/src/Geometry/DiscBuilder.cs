@@ -19,23 +19,32 @@ namespace SeldaVik.Core.Graphics.Geometry
 
         public void Construct(Disc descriptor, Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
         {
-            int resolution = descriptor.Resolution;
-            float inner = descriptor.InnerRadius;
-            float outer = descriptor.OuterRadius;
+            // Phase and Cycles are in turns, so a phase of 0.25 starts a quarter turn round.
+            AppendRing(descriptor.Resolution, descriptor.InnerRadius, descriptor.OuterRadius, descriptor.Flat,
+                i => 2 * Math.PI * (descriptor.Phase + (float)i / descriptor.Resolution * descriptor.Cycles), angle => 1, appendVertex, appendTriangle);
+        }
+
+        /// <summary>
+        /// The ring of a disc-like shape: at each step i of resolution the point at angleAt(i), scaled by
+        /// scale(angle), on the inner and on the outer radius; two triangles per step.
+        /// </summary>
+        internal static void AppendRing(int resolution, float inner, float outer, bool flat, Func<int, double> angleAt, Func<double, float> scale,
+            Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
+        {
             Vector3 normal = new Vector3(0, 0, -1);
 
             for (int i = 0; i <= resolution; i++)
             {
                 float t = (float)i / resolution;
-                // Phase and Cycles are in turns, so a phase of 0.25 starts a quarter turn round.
-                double angle = 2 * Math.PI * (descriptor.Phase + t * descriptor.Cycles);
-                float x = (float)Math.Cos(angle);
-                float y = (float)Math.Sin(angle);
+                double angle = angleAt(i);
+                float r = scale(angle);
+                float x = (float)Math.Cos(angle) * r;
+                float y = (float)Math.Sin(angle) * r;
 
                 Vector3 pInner = new Vector3(x * inner, y * inner, 0);
                 Vector3 pOuter = new Vector3(x * outer, y * outer, 0);
 
-                if (descriptor.Flat)
+                if (flat)
                 {
                     // The square texture covers the outer circle, v pointing down.
                     appendVertex(pInner, normal, new Vector2(0.5f + pInner.X / (2 * outer), 0.5f - pInner.Y / (2 * outer)));

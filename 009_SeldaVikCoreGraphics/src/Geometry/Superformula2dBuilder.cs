@@ -21,39 +21,8 @@ namespace SeldaVik.Core.Graphics.Geometry
 
         public void Construct(Superformula2d descriptor, Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
         {
-            int resolution = descriptor.Resolution;
-            float inner = descriptor.InnerRadius;
-            float outer = descriptor.OuterRadius;
-            Vector3 normal = new Vector3(0, 0, -1);
-
-            for (int i = 0; i <= resolution; i++)
-            {
-                float t = (float)i / resolution;
-                double angle = Angle(descriptor, i);
-                float r = Radius(descriptor, angle);
-                float x = (float)Math.Cos(angle) * r;
-                float y = (float)Math.Sin(angle) * r;
-
-                Vector3 pInner = new Vector3(x * inner, y * inner, 0);
-                Vector3 pOuter = new Vector3(x * outer, y * outer, 0);
-                if (descriptor.Flat)
-                {
-                    appendVertex(pInner, normal, new Vector2(0.5f + pInner.X / (2 * outer), 0.5f - pInner.Y / (2 * outer)));
-                    appendVertex(pOuter, normal, new Vector2(0.5f + pOuter.X / (2 * outer), 0.5f - pOuter.Y / (2 * outer)));
-                }
-                else
-                {
-                    appendVertex(pInner, normal, new Vector2(t, 0));
-                    appendVertex(pOuter, normal, new Vector2(t, 1));
-                }
-            }
-
-            for (int i = 0; i < resolution; i++)
-            {
-                int a = i * 2;
-                appendTriangle(new Int3(a, a + 1, a + 3));
-                appendTriangle(new Int3(a, a + 3, a + 2));
-            }
+            DiscBuilder.AppendRing(descriptor.Resolution, descriptor.InnerRadius, descriptor.OuterRadius, descriptor.Flat,
+                i => Angle(descriptor, i), angle => Radius(descriptor, angle), appendVertex, appendTriangle);
         }
 
         /// <summary>
