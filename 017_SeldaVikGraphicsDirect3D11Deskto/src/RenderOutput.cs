@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
-using SeldaVik.Graphics.Direct3D;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
@@ -139,7 +138,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
             shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
             (
               () => new BlitShaders(graphicsDevice),
-              storage: SchaderCollectionStorage.Disk
+              collectionStorage: SchaderCollectionStorage.PreferIsolated
             );
           }
 
@@ -157,7 +156,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
           .AttachTextureReadView(inputTextureView, 0, ResourceBindingStageFlags.Pixel);
 
         graphicsContext.ResourceBindings
-          .AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Point), 0, ResourceBindingStageFlags.Pixel);
+          .AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Pixel);
 
 
 

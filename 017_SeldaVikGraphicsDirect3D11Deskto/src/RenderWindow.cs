@@ -5,7 +5,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct2D;
-using SeldaVik.Graphics.Direct3D;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

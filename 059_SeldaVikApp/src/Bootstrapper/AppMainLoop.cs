@@ -1,6 +1,5 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
-using SeldaVik.Graph.Connection;
 using SeldaVik.Graph.Model;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;

@@ -29,7 +29,7 @@ namespace SeldaVik.App.Bootstrapper
             this.typeRegistry = typeRegistry;
         }
 
-        public object CreateNode(NodeInstanceCreationArguments args)
+        public object CreateNode(Guid id, NodeInstanceCreationArguments args)
         {
             try
             {
@@ -50,7 +50,7 @@ namespace SeldaVik.App.Bootstrapper
                 }
             }
 
-            var instance = provider.GetInstance(type);
+            var instance = provider.GetInstance(id, type);
 
             if (instance is IMethodAssigner a)
             {
@@ -62,7 +62,7 @@ namespace SeldaVik.App.Bootstrapper
                 // method.
                 if (info.methodType != (typeof(void)) && info.methodType.GetCustomAttribute<ServiceImporterAttribute>() != null)
                 {
-                    var methodtarget = provider.GetInstance(info.methodType);
+                    var methodtarget = provider.GetInstance(id, info.methodType);
 
                     a.SetMethod(methodtarget, method);
                 }

@@ -5,7 +5,6 @@ using SeldaVik.Core.Application;
 using SeldaVik.Core.Engine;
 using SeldaVik.Core.Input;
 using SeldaVik.Core.IO;
-using SeldaVik.Core.Model.Presentation;
 using SeldaVik.Core.Model.Timeliner;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Graph.Model.Root;
@@ -15,10 +14,7 @@ using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Scripting;
 using SeldaVik.Runtime.Serialization;
 using SeldaVik.Runtime.Timeliner;
-using SeldaVik.Runtime.UI.FormsNodeLibrary;
-using SeldaVik.Runtime.UI.FormsNodeLibrary.Form;
-using SeldaVik.Runtime.UI.FormsNodeLibrary.Panel;
-using SeldaVik.Runtime.UI.FormsNodeLibrary.VIew;
+using SeldaVik.Player.Composition.Factories;
 using System.CodeDom.Compiler;
 using System.Linq;
 using System.Windows.Forms;
@@ -77,11 +73,11 @@ namespace SeldaVik.App.Bootstrapper
             containerBuilder.RegisterType<MainGraphFactory>().SingleInstance();
             containerBuilder.RegisterType<StringParameterConverter>().SingleInstance();
 
-            // NodeInstanceProvider is not single-instance, so each resolve gets a new provider
+            // NodeInstanceFactory is not single-instance, so each resolve gets a new provider
             // over the scope it is resolved from.
-            containerBuilder.RegisterType<NodeInstanceProvider>().As<INodeInstanceProvider>();
+            containerBuilder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
             containerBuilder.RegisterType<AppNodeLister>().SingleInstance().As<IGlobalNodeLister>();
-            containerBuilder.RegisterType<NodeInstanceProvider>().As<INodeInstanceProvider>();
+            containerBuilder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
 
             // Project files are read from resources embedded in this executable under the
             // "SeldaVik.Player" prefix, not from disk.
