@@ -9,7 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 	/// Shaders on fields marked with ShaderDescriptor are loaded into those fields by the
 	/// collection factory, not in the constructor; every such field is released in Dispose.
 	/// </summary>
-	[ShaderCollection("Blit Shaders", SchaderCollectionStorage.Local)]
+	[ShaderCollection("Blit Shaders", SchaderCollectionStorage.PreferIsolated)]
 	public sealed class BlitShaders : System.IDisposable {
 		const string baseVS = "/fx/base/VS/";
 		const string baseGS = "/fx/base/GS/";
@@ -38,7 +38,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 			this.graphicsDevice = graphicsDevice;
 			// The full-screen triangle shaders are shared through the factory, so Dispose hands
 			// them back with Release instead of disposing them.
-			fullScreenTriangleShaders	= this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Local);
+			fullScreenTriangleShaders	= this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferIsolated);
 		}
 
 		public PipelineState	GetFullScreenTriangleTextureChannel(ColorChannel channel) {

@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 	/// <summary>
 	/// Global storage, so one instance may be shared by many users.
 	/// </summary>
-	[ShaderCollection("Default Shaders", SchaderCollectionStorage.Global)]
+	[ShaderCollection("Default Shaders", SchaderCollectionStorage.PreferShared)]
 	public sealed class CubemapShaders : System.IDisposable {
 		const string		baseVS = "/fx/base/VS/";
 		const string		basePS = "/fx/base/PS/";

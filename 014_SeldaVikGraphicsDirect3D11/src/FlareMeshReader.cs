@@ -260,11 +260,11 @@ namespace SeldaVik.Graphics.Direct3D11
             // When a preset matches the streams present, it replaces the custom layout. Position
             // only, or position with texcoords, keeps the custom one.
             if (data.HasNormals != 0 && data.HasTexCoord != 0 && data.HasTangent != 0)
-                layout = GeometryLayout.AsPreset(VertexLayoutPreset.PNTT, VertexLayoutPacking.None);
+                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array, VertexLayoutPacking.Array);
             else if (data.HasNormals != 0 && data.HasTexCoord != 0)
-                layout = GeometryLayout.AsPreset(VertexLayoutPreset.PNT, VertexLayoutPacking.None);
+                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2, VertexLayoutPacking.Array);
             else if (data.HasNormals != 0 && data.HasTexCoord == 0 && data.HasTangent == 0)
-                layout = GeometryLayout.AsPreset(VertexLayoutPreset.PN, VertexLayoutPacking.None);
+                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3, VertexLayoutPacking.Array);
 
             var layoutId = graphicsDevice.GeometryBindingCache.GetBindingId(layout);
 

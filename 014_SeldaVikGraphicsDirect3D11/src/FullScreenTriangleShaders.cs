@@ -9,7 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 	/// Local storage: the other collections here each request and release their own instance
 	/// through the factory.
 	/// </summary>
-	[ShaderCollection("Default Shaders", SchaderCollectionStorage.Local)]
+	[ShaderCollection("Default Shaders", SchaderCollectionStorage.PreferIsolated)]
 	public sealed class FullScreenTriangleShaders : System.IDisposable {
 
 		const string baseVS = "/fx/base/VS/";

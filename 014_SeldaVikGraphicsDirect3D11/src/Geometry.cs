@@ -119,7 +119,7 @@ namespace SeldaVik.Graphics.Direct3D11
                         return true;
                     }
 
-                    else if (preset == VertexLayoutPreset.FullscreenTriangle)
+                    else if (preset == VertexLayoutPreset.Null)
                     {
                         readView = null;
                         return false;
@@ -129,10 +129,10 @@ namespace SeldaVik.Graphics.Direct3D11
                 {
                     switch (preset)
                     {
-                        case VertexLayoutPreset.Position:
-                        case VertexLayoutPreset.PositionTexcoord:
-                        case VertexLayoutPreset.PositionObjectId:
-                        case VertexLayoutPreset.FullscreenTriangle:
+                        case VertexLayoutPreset.Position3:
+                        case VertexLayoutPreset.Position3_Color4f_UV2_Array:
+                        case VertexLayoutPreset.Position3_ObjectId:
+                        case VertexLayoutPreset.Null:
                             readView = null;
                             return false;
                         default:
@@ -144,11 +144,11 @@ namespace SeldaVik.Graphics.Direct3D11
                 {
                     switch (preset)
                     {
-                        case VertexLayoutPreset.Position:
-                        case VertexLayoutPreset.PositionNormal:
-                        case VertexLayoutPreset.PositionObjectId:
-                        case VertexLayoutPreset.Skinned:
-                        case VertexLayoutPreset.FullscreenTriangle:
+                        case VertexLayoutPreset.Position3:
+                        case VertexLayoutPreset.Position3_Normal3:
+                        case VertexLayoutPreset.Position3_ObjectId:
+                        case VertexLayoutPreset.Position3_Normal3_ObjectId:
+                        case VertexLayoutPreset.Null:
                             readView = null;
                             return false;
                         default:
@@ -161,11 +161,11 @@ namespace SeldaVik.Graphics.Direct3D11
                 {
                     switch (preset)
                     {
-                        case VertexLayoutPreset.PositionObjectId:
+                        case VertexLayoutPreset.Position3_ObjectId:
                             // PositionObjectId has no normals, so its object ID sits in slot 1.
                             readView = vertexBufferReadViews[1].ShaderReadView;
                             return true;
-                        case VertexLayoutPreset.Skinned:
+                        case VertexLayoutPreset.Position3_Normal3_ObjectId:
                             // Skinned has no texcoords, so slot 2 holds the object ID.
                             readView = vertexBufferReadViews[2].ShaderReadView;
                             return true;
@@ -405,11 +405,11 @@ namespace SeldaVik.Graphics.Direct3D11
         /// </summary>
         public static Geometry NullVertex(Direct3D11GraphicsDevice graphicsDevice, int vertexCount, int instanceCount = 1, PrimitiveTopology topology = PrimitiveTopology.PointList)
         {
-            GeometryLayout geoLayout = GeometryLayout.AsPreset(VertexLayoutPreset.FullscreenTriangle, VertexLayoutPacking.DuplicateSlot0);
+            GeometryLayout geoLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Null, VertexLayoutPacking.Packed);
             int layoutSlot = graphicsDevice.GeometryBindingCache.GetBindingId(geoLayout);
 
             return new Geometry(topology, 
-                GeometryLayout.AsPreset(VertexLayoutPreset.FullscreenTriangle, VertexLayoutPacking.NoDuplicate), 
+                GeometryLayout.AsPreset(VertexLayoutPreset.Null, VertexLayoutPacking.Array), 
                 layoutSlot, null, null)
             {
                 customDrawAction = (Direct3D11GraphicsContext ctx) => {

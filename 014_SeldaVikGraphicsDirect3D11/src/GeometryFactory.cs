@@ -81,13 +81,13 @@ namespace SeldaVik.Graphics.Direct3D11
                 positionBuffer.Dispose();
                 indexBuffer.Dispose();
             });
-            var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position);
+            var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3);
             var bindingId = geometryBindingCache.GetBindingId(geometryLayout);
             BoundingBox bb;
             // The bounds cover only the used vertex range [0, TotalVertexCount), not the whole
             // Positions array.
             BoundsBuilders.BoundingBoxFromPoints(geometryAppender.Positions, 0, geometryAppender.TotalVertexCount, out bb);
-            return new Geometry(PrimitiveTopology.TriangleList, GeometryLayout.AsPreset(VertexLayoutPreset.Position),  bindingId,
+            return new Geometry(PrimitiveTopology.TriangleList, GeometryLayout.AsPreset(VertexLayoutPreset.Position3),  bindingId,
                 (IndexBufferReadView)indexBuffer, bb, (VertexBufferReadView)positionBuffer);
         }
 
@@ -113,11 +113,11 @@ namespace SeldaVik.Graphics.Direct3D11
             {
                 positionBuffer.Dispose();
             });
-            var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position);
+            var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3);
             var bindingId = geometryBindingCache.GetBindingId(geometryLayout);
             BoundingBox bb;
             BoundsBuilders.BoundingBoxFromPoints(geometryAppender.Positions.InternalArray, 0, geometryAppender.VertexCount,  out bb);
-            return new Geometry(topology, GeometryLayout.AsPreset(VertexLayoutPreset.Position), bindingId, null, bb, (VertexBufferReadView)positionBuffer);
+            return new Geometry(topology, GeometryLayout.AsPreset(VertexLayoutPreset.Position3), bindingId, null, bb, (VertexBufferReadView)positionBuffer);
         }
 
         /// <summary>
@@ -213,12 +213,12 @@ namespace SeldaVik.Graphics.Direct3D11
             // changing the other.
             if (buildTangents)
             {
-                var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.PositionNormalTextureTangentBinormal);
+                var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array);
                 var bindingId = geometryBindingCache.GetBindingId(geometryLayout);
                 BoundingBox bb;
                 BoundsBuilders.BoundingBoxFromPoints(geometryAppender.Positions, 0, geometryAppender.TotalVertexCount, out bb);
                 return new Geometry(PrimitiveTopology.TriangleList, 
-                    GeometryLayout.AsPreset(VertexLayoutPreset.PositionNormalTextureTangentBinormal), bindingId, 
+                    GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array), bindingId, 
                     (IndexBufferReadView)indexBuffer, 
                     bb, 
                     (VertexBufferReadView)positionBuffer, 
@@ -232,12 +232,12 @@ namespace SeldaVik.Graphics.Direct3D11
             {
                 // Without tangents, only three streams are passed, which matches the
                 // PositionNormalTexture layout.
-                var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.PositionNormalTexture);
+                var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2);
                 var bindingId = geometryBindingCache.GetBindingId(geometryLayout);
                 BoundingBox bb;
                 BoundsBuilders.BoundingBoxFromPoints(geometryAppender.Positions, 0, geometryAppender.TotalVertexCount, out bb);
                 return new Geometry(PrimitiveTopology.TriangleList, 
-                    GeometryLayout.AsPreset(VertexLayoutPreset.PositionNormalTexture), bindingId, 
+                    GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2), bindingId, 
                     (IndexBufferReadView)indexBuffer, 
                     bb,
                     (VertexBufferReadView)positionBuffer, 
@@ -294,11 +294,11 @@ namespace SeldaVik.Graphics.Direct3D11
             });
             // The ObjectId stream is passed last, after position and normal, to match the
             // Position_Normal_ObjectId layout order.
-            var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position_Normal_ObjectId);
+            var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_ObjectId);
             var bindingId = geometryBindingCache.GetBindingId(geometryLayout);
             BoundingBox bb;
             BoundsBuilders.BoundingBoxFromPoints(geometryAppender.Positions, 0, geometryAppender.TotalVertexCount, out bb);
-            return new Geometry(PrimitiveTopology.TriangleList, GeometryLayout.AsPreset(VertexLayoutPreset.Position_Normal_ObjectId),  bindingId,
+            return new Geometry(PrimitiveTopology.TriangleList, GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_ObjectId),  bindingId,
                 (IndexBufferReadView)indexBuffer, bb, (VertexBufferReadView)positionBuffer, (VertexBufferReadView)normalBuffer, 
                 (VertexBufferReadView)objectIdsBuffer);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
@@ -32,11 +31,10 @@ namespace SeldaVik.Graphics.Direct3D11
 
         public GeometryLayoutPresets()
         {
-            // Both counts are the enums' distinct values (their other names share them), so
-            // GetPresetIndex stays inside the array only while both number their values 0..n-1
-            // with no gaps.
-            layoutPresetCount  = Enum.GetValues(typeof(VertexLayoutPreset)).Cast<int>().Distinct().Count();
-            layoutPackingCount = Enum.GetValues(typeof(VertexLayoutPacking)).Cast<int>().Distinct().Count();
+            // Both counts come from the enums, so GetPresetIndex stays inside the array only while
+            // both enums number their values 0..n-1 with no gaps.
+            layoutPresetCount  = Enum.GetValues(typeof(VertexLayoutPreset)).Length;
+            layoutPackingCount = Enum.GetValues(typeof(VertexLayoutPacking)).Length;
 
             // stdvertex
             InputElement[] stdvertex = new InputElement[]
@@ -56,49 +54,49 @@ namespace SeldaVik.Graphics.Direct3D11
                 // The Pick indices refer to the stdvertex order above: 0 position, 1 normal, 2
                 // texcoord, 3 tangent, 4 binormal, 5 color, 6 object id.
                 var stdpp = stdvertex.Pick(0, 1, 2);
-                presets[GetPresetIndex(VertexLayoutPreset.Standard, VertexLayoutPacking.ArraySlot)] = stdpp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3_UV2, VertexLayoutPacking.Packed)] = stdpp;
                 // ArraySlot returns a copy where element i uses input slot i. The entry above
                 // keeps every element in slot 0, packed by AppendAligned.
-                presets[GetPresetIndex(VertexLayoutPreset.Standard, VertexLayoutPacking.SeperateSlot)] = stdpp.ArraySlot();
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3_UV2, VertexLayoutPacking.Array)] = stdpp.ArraySlot();
             }
             { // Position only
                 var ppp = stdvertex.Pick(0);
                 // A single element sits in slot 0 either way, so both packings share this one
                 // array instance; changing it changes both entries.
-                presets[GetPresetIndex(VertexLayoutPreset.Position, VertexLayoutPacking.SeperateSlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.Position, VertexLayoutPacking.ArraySlot)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3, VertexLayoutPacking.Array)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3, VertexLayoutPacking.Packed)] = ppp;
             }
             { // Position-ObjectId
                 var ppp = stdvertex.Pick(0, 6);
-                presets[GetPresetIndex(VertexLayoutPreset.PositionColor, VertexLayoutPacking.ArraySlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.PositionColor, VertexLayoutPacking.SeperateSlot)] = ppp.ArraySlot();
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_ObjectId, VertexLayoutPacking.Packed)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_ObjectId, VertexLayoutPacking.Array)] = ppp.ArraySlot();
             }
             { // Position-Normal
                 var ppp = stdvertex.Pick(0, 1);
-                presets[GetPresetIndex(VertexLayoutPreset.PositionAll, VertexLayoutPacking.ArraySlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.PositionAll, VertexLayoutPacking.SeperateSlot)] = ppp.ArraySlot();
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3, VertexLayoutPacking.Packed)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3, VertexLayoutPacking.Array)] = ppp.ArraySlot();
             }
             { // POS - NORM - TEX - TANGENT - BINORMAL
                 var ppp = stdvertex.Pick(0, 1, 2, 3, 4);
-                presets[GetPresetIndex(VertexLayoutPreset.PositionNormal, VertexLayoutPacking.ArraySlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.PositionNormal, VertexLayoutPacking.SeperateSlot)] = ppp.ArraySlot();
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array, VertexLayoutPacking.Packed)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array, VertexLayoutPacking.Array)] = ppp.ArraySlot();
             }
             { // POS - Color - TEX
                 var ppp = stdvertex.Pick(0, 5, 2);
-                presets[GetPresetIndex(VertexLayoutPreset.PositionColorTex, VertexLayoutPacking.ArraySlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.PositionColorTex, VertexLayoutPacking.SeperateSlot)] = ppp.ArraySlot();
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Color4f_UV2_Array, VertexLayoutPacking.Packed)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Color4f_UV2_Array, VertexLayoutPacking.Array)] = ppp.ArraySlot();
             }
             { // POS - Normal - ObjectId
                 var ppp = stdvertex.Pick(0, 1, 6);
-                presets[GetPresetIndex(VertexLayoutPreset.Debug, VertexLayoutPacking.ArraySlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.Debug, VertexLayoutPacking.SeperateSlot)] = ppp.ArraySlot();
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3_ObjectId, VertexLayoutPacking.Packed)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Position3_Normal3_ObjectId, VertexLayoutPacking.Array)] = ppp.ArraySlot();
             }
             { // NoInput
                 // This preset has no input elements at all, and both packings share the same empty
                 // array.
                 var ppp = new InputElement[0];
-                presets[GetPresetIndex(VertexLayoutPreset.StructuredBuffer, VertexLayoutPacking.ArraySlot)] = ppp;
-                presets[GetPresetIndex(VertexLayoutPreset.StructuredBuffer, VertexLayoutPacking.SeperateSlot)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Null, VertexLayoutPacking.Packed)] = ppp;
+                presets[GetPresetIndex(VertexLayoutPreset.Null, VertexLayoutPacking.Array)] = ppp;
             }
         }
 

@@ -6,7 +6,7 @@ using SeldaVik.Core.Maths;
 using SharpDX.DXGI;
 
 namespace SeldaVik.Graphics.Direct3D11 {
-	[ShaderCollection("Normals debug view", SchaderCollectionStorage.Global)]
+	[ShaderCollection("Normals debug view", SchaderCollectionStorage.PreferShared)]
 	public sealed class NormalsShaders : System.IDisposable {
 		const string	baseVS = "/fx/base/VS/";
 		const string	basePS = "/fx/base/PS/";

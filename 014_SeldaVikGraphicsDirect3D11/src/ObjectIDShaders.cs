@@ -8,7 +8,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11 {
-	[ShaderCollection("Object ID", SchaderCollectionStorage.Global)]
+	[ShaderCollection("Object ID", SchaderCollectionStorage.PreferShared)]
 	public sealed class ObjectIDShaders : System.IDisposable {
 		const string		baseVS = "/fx/base/VS/";
 		const string		basePS = "/fx/base/PS/";

@@ -96,13 +96,13 @@ namespace SeldaVik.Graphics.Direct3D11
                 if (SemanticName == GeometryLayoutPresets.PositionSemantic)
                 {
                     var layout = geometryLayout.Preset.Layout;
-                    if ((layout == VertexLayoutPreset.Standard) ||
-                        (layout == VertexLayoutPreset.Position) ||
-                        (layout == VertexLayoutPreset.PositionColor) ||
-                        (layout == VertexLayoutPreset.PositionAll) ||
-                        (layout == VertexLayoutPreset.PositionNormal) ||
-                        (layout == VertexLayoutPreset.PositionColorTex) ||
-                        (layout == VertexLayoutPreset.Debug))
+                    if ((layout == VertexLayoutPreset.Position3_Normal3_UV2) ||
+                        (layout == VertexLayoutPreset.Position3) ||
+                        (layout == VertexLayoutPreset.Position3_ObjectId) ||
+                        (layout == VertexLayoutPreset.Position3_Normal3) ||
+                        (layout == VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array) ||
+                        (layout == VertexLayoutPreset.Position3_Color4f_UV2_Array) ||
+                        (layout == VertexLayoutPreset.Position3_Normal3_ObjectId))
                     {
                         readView = vertexBufferReadViews[0].ShaderReadView;
                         return true;
@@ -118,15 +118,15 @@ namespace SeldaVik.Graphics.Direct3D11
                     var layout = geometryLayout.Preset.Layout;
                     switch (layout)
                     {
-                        case VertexLayoutPreset.Position:
-                        case VertexLayoutPreset.PositionColorTex:
-                        case VertexLayoutPreset.StructuredBuffer:
+                        case VertexLayoutPreset.Position3:
+                        case VertexLayoutPreset.Position3_Color4f_UV2_Array:
+                        case VertexLayoutPreset.Null:
                             readView = null;
                             return false;
-                        case VertexLayoutPreset.Standard:// 표준 정점
-                        case VertexLayoutPreset.PositionAll:
-                        case VertexLayoutPreset.PositionNormal:
-                        case VertexLayoutPreset.Debug: //debug
+                        case VertexLayoutPreset.Position3_Normal3_UV2:// 표준 정점
+                        case VertexLayoutPreset.Position3_Normal3:
+                        case VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array:
+                        case VertexLayoutPreset.Position3_Normal3_ObjectId: //debug
                             readView = vertexBufferReadViews[1].ShaderReadView;
                             return true;
                     }
@@ -136,14 +136,14 @@ namespace SeldaVik.Graphics.Direct3D11
                     var layout = geometryLayout.Preset.Layout;
                     switch (layout)
                     {
-                        case VertexLayoutPreset.Position:
-                        case VertexLayoutPreset.PositionAll:
-                        case VertexLayoutPreset.StructuredBuffer:
+                        case VertexLayoutPreset.Position3:
+                        case VertexLayoutPreset.Position3_Normal3:
+                        case VertexLayoutPreset.Null:
                             readView = null;
                             return false;
-                        case VertexLayoutPreset.Standard:// 표준 정점
-                        case VertexLayoutPreset.PositionNormal:
-                        case VertexLayoutPreset.PositionColorTex:
+                        case VertexLayoutPreset.Position3_Normal3_UV2:// 표준 정점
+                        case VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array:
+                        case VertexLayoutPreset.Position3_Color4f_UV2_Array:
                             readView = vertexBufferReadViews[2].ShaderReadView;
                             return true;
                     }
@@ -155,12 +155,12 @@ namespace SeldaVik.Graphics.Direct3D11
                     {
                         // For PositionColor, object id is the second picked element. For Debug it
                         // is the third, after position and normal.
-                        case VertexLayoutPreset.PositionColor:
+                        case VertexLayoutPreset.Position3_ObjectId:
                             {
                                 readView = vertexBufferReadViews[1].ShaderReadView;
                                 return true;
                             }
-                        case VertexLayoutPreset.Debug:
+                        case VertexLayoutPreset.Position3_Normal3_ObjectId:
                             {
                                 readView = vertexBufferReadViews[2].ShaderReadView;
                                 return true;

@@ -99,7 +99,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
             // Buffer order gives position slot 0, normal slot 1 and texcoord slot 2, which is what
             // TryGetReadView expects for the Standard preset.
-            return new QuadGeometry(GeometryLayout.AsPreset(VertexLayoutPreset.Standard, VertexLayoutPacking.SeperateSlot),
+            return new QuadGeometry(GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2, VertexLayoutPacking.Array),
                                          indexBuffer, aabb,
                                          positionBuffer, normalBuffer, texCoordBuffer);
         }

@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 	/// Debug views drawn as full-screen passes; the vertex shader is shared, the pixel shaders are
 	/// owned here.
 	/// </summary>
-	[ShaderCollection("Debug views", SchaderCollectionStorage.Global)]
+	[ShaderCollection("Debug views", SchaderCollectionStorage.PreferShared)]
 	public sealed class ShadersDebugViews : System.IDisposable {
 		const string	basePath = "/fx/debugviews/";
 
@@ -40,7 +40,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 
 		public ShadersDebugViews (Direct3D11GraphicsDevice graphicsDevice) {
 			this.graphicsDevice	= graphicsDevice;
-			triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Local);
+			triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferIsolated);
 			// Cached for all views; invalid once triShaders is released in Dispose.
 			fulltri = triShaders.VS_FullScreenTriangle_Position_UV;
 		}

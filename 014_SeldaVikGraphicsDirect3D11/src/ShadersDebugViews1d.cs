@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 	/// The vertex shader is borrowed from a locally requested triangle collection; only the four
 	/// pixel shaders are owned and disposed here.
 	/// </summary>
-	[ShaderCollection("Debug views 1d", SchaderCollectionStorage.Global)]
+	[ShaderCollection("Debug views 1d", SchaderCollectionStorage.PreferShared)]
 	public sealed class ShadersDebugViews1d : System.IDisposable {
 		const string	basePath = "/fx/debugviews/";
 
@@ -34,7 +34,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
 
 		public ShadersDebugViews1d (Direct3D11GraphicsDevice graphicsDevice) {
 			this.graphicsDevice	= graphicsDevice;
-			triShaders	= graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Local);
+			triShaders	= graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferIsolated);
 			// Cached once from the triangle collection; it stays valid only until that collection
 			// is released in Dispose.
 			fulltri		= triShaders.VS_FullScreenTriangle_Position_UV;

@@ -5,7 +5,7 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11 {
 
-	[ShaderCollection("Solid Color Buffer Fetch", SchaderCollectionStorage.Local)]
+	[ShaderCollection("Solid Color Buffer Fetch", SchaderCollectionStorage.PreferIsolated)]
 	public sealed class SolidColorBufferShaders : System.IDisposable {
 		const string baseVS = "/fx/base/VS/";
 		const string basePS = "/fx/base/PS/";

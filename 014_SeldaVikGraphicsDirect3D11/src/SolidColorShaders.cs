@@ -8,7 +8,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11 {
-	[ShaderCollection("Default Shaders", SchaderCollectionStorage.Local)]
+	[ShaderCollection("Default Shaders", SchaderCollectionStorage.PreferIsolated)]
 	public sealed class SolidColorShaders : System.IDisposable {
 		const string baseVS = "/fx/base/VS/";
 		const string basePS = "/fx/base/PS/";

@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Provides access to texture coordinates related shaders.
     /// </summary>
-    [ShaderCollection("Draw UV", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Draw UV", SchaderCollectionStorage.PreferShared)]
     public sealed class TexcoordShaders : IDisposable
     {
         /// <summary>
@@ -26,13 +26,13 @@ namespace SeldaVik.Graphics.Direct3D11
         /// These fields are never assigned here; they are filled from their ShaderDescriptor
         /// attributes, so the entry point names must match the shader source exactly.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.Precompiled)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.VertexShader)]
         private VertexShaderWithBindingContext transformPosition_UV_VS;
 
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.Precompiled)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.VertexShader)]
         private VertexShaderWithBindingContext transformPosition_TransformUV_VS;
 
-        [ShaderDescriptor(baseVS + "/UVObjectSpace.fx", "VS", ShaderByteCodeType.Precompiled)]
+        [ShaderDescriptor(baseVS + "/UVObjectSpace.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderWithBindingContext transformPosition_UVObjectSpace;
 
 		/// <summary>
@@ -66,37 +66,37 @@ namespace SeldaVik.Graphics.Direct3D11
 		/// Pixel shaders use the CompiledVisibilityShader byte code type, while the vertex shaders
 		/// above are loaded precompiled.
 		/// </summary>
-		[ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV", ShaderByteCodeType.CompiledVisibilityShader)]
+		[ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_drawuv;
 
-        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_Alpha", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_Alpha", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_drawuv_packedalpha;
 
-        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_ScreenSpace", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUVPS.fx", "PS_UV_ScreenSpace", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_drawuv_packedalpha_screen;
 
-        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceX", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceX", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_slicex;
 
-        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceY", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_UV_SliceY", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_slicey;
 
-        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_Screen_SliceX", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_Screen_SliceX", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_screenslicex;
 
-        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_Screen_SliceY", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUV_SliceClip.fx", "PS_Screen_SliceY", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_screenslicey;
 
-        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceX", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceX", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_slicecolorx;
 
-        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceY", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/SolidColor_SliceClip.fx", "PS_Color_SliceY", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_slicecolory;
 
-        [ShaderDescriptor(basePS + "/DrawUV_FullClip.fx", "PS_ObjectOutput", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUV_FullClip.fx", "PS_ObjectOutput", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_fullclipobject;
 
-        [ShaderDescriptor(basePS + "/DrawUV_FullClip.fx", "PS_ScreenOutput", ShaderByteCodeType.CompiledVisibilityShader)]
+        [ShaderDescriptor(basePS + "/DrawUV_FullClip.fx", "PS_ScreenOutput", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_fullclipscreen;
 		#endregion
 

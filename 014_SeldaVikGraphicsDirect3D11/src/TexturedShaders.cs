@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Provides access to texture sampling related shaders.
     /// </summary>
-    [ShaderCollection("Textured Shaders", SchaderCollectionStorage.Global)]
+    [ShaderCollection("Textured Shaders", SchaderCollectionStorage.PreferShared)]
     public sealed class TexturedShaders : IDisposable
     {
 		#region Private fields
@@ -23,27 +23,27 @@ namespace SeldaVik.Graphics.Direct3D11
 		private const string basePS = @"/fx/base/PS/";
 		private const string baseGS = @"/fx/base/GS/";
 
-		[ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position", ShaderByteCodeType.Precompiled)]
+		[ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position", ShaderByteCodeType.VertexShader)]
         private VertexShaderWithBindingContext transformPositionVS;
 
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.Precompiled)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture", ShaderByteCodeType.VertexShader)]
         private VertexShaderWithBindingContext transformPosition_UV_VS;
 
-        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.Precompiled)]
+        [ShaderDescriptor(baseVS + "/TransformCamera.fx", "VS_Position_Texture_TransformUV", ShaderByteCodeType.VertexShader)]
         private VertexShaderWithBindingContext transformPosition_TransformUV_VS;
 
 		/// <summary>
 		/// The macro is applied when this geometry shader is compiled, so texture coordinates are
 		/// passed through the routing stage.
 		/// </summary>
-		[ShaderDescriptor(baseGS + "/RouteToArray.fx", "GS", ShaderByteCodeType.Compiled)]
+		[ShaderDescriptor(baseGS + "/RouteToArray.fx", "GS", ShaderByteCodeType.GeometryShader)]
 		[ShaderMacro("ENABLE_TEXCOORD", "1")]
 		private GeometryShaderResource gs_routearray;
 		
-		[ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.CompiledVisibilityShader)]
+		[ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
 		private PixelShaderResource ps_textured_constant_multiply;
 
-		[ShaderDescriptor(basePS + "/TexturedPS_Load.fx", "PS", ShaderByteCodeType.CompiledVisibilityShader)]
+		[ShaderDescriptor(basePS + "/TexturedPS_Load.fx", "PS", ShaderByteCodeType.PixelShader)]
 		private PixelShaderResource ps_load_textured_constant_multiply;
 
 		/// <summary>

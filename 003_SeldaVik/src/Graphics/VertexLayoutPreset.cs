@@ -14,28 +14,6 @@ namespace SeldaVik.Graphics
         Null = 5,
         Position3_ObjectId = 6,
         Position3_Normal3_ObjectId = 7,
-
-        // The names the Direct3D 11 layout table (GeometryLayoutPresets) gives the same layouts.
-        Standard = Position3_Normal3_UV2,
-        PositionAll = Position3_Normal3,
-        Position = Position3,
-        PositionNormal = Position3_Normal3_UV2_TBN3_Array,
-        PositionColorTex = Position3_Color4f_UV2_Array,
-        StructuredBuffer = Null,
-        PositionColor = Position3_ObjectId,
-        Debug = Position3_Normal3_ObjectId,
-
-        // The names the geometry classes (Geometry, GeometryFactory, FlareMeshReader) give them.
-        PNT = Position3_Normal3_UV2,
-        PositionNormalTexture = Position3_Normal3_UV2,
-        PN = Position3_Normal3,
-        PNTT = Position3_Normal3_UV2_TBN3_Array,
-        PositionNormalTextureTangentBinormal = Position3_Normal3_UV2_TBN3_Array,
-        PositionTexcoord = Position3_Color4f_UV2_Array,
-        FullscreenTriangle = Null,
-        PositionObjectId = Position3_ObjectId,
-        Position_Normal_ObjectId = Position3_Normal3_ObjectId,
-        Skinned = Position3_Normal3_ObjectId,
     }
 
     public static class VertexLayoutPresetExtensionMethods

@@ -20,7 +20,7 @@ namespace SeldaVik.Tests.Graphics
         /// No shader sources or shader cache ship with the tests: each shader's bytecode is its
         /// path and entry point.
         /// </summary>
-        private sealed class NamedByteCodeBuilder : IShaderByteCodeBuilder
+        internal sealed class NamedByteCodeBuilder : IShaderByteCodeBuilder
         {
             public ShaderByteCode GetByteCode(ShaderDescriptor d)
                 => new ShaderByteCode(d.ShaderType, Encoding.UTF8.GetBytes(d.Path + "|" + d.EntryPoint));
@@ -28,15 +28,20 @@ namespace SeldaVik.Tests.Graphics
             public string ResolveShaderPath(ShaderDescriptor d) => d.Path;
         }
 
-        [Fact]
-        public void BufferWithInitialDataReadsBackThroughTheDevice()
+        internal static Direct3D11GraphicsDevice CreateDevice()
         {
             var d3dDevice = new Device(DriverType.Hardware, DeviceCreationFlags.BgraSupport, FeatureLevel.Level_11_1, FeatureLevel.Level_11_0);
             var device = new Device1(d3dDevice.NativePointer);
             SharpDX.DXGI.Factory factory;
             using (var dxgiDevice = device.QueryInterface<SharpDX.DXGI.Device>())
                 factory = dxgiDevice.GetParent<SharpDX.DXGI.Adapter>().GetParent<SharpDX.DXGI.Factory>();
-            var graphicsDevice = new Direct3D11GraphicsDevice(factory, device, new NamedByteCodeBuilder(), new GraphicsDeviceConfiguration());
+            return new Direct3D11GraphicsDevice(factory, device, new NamedByteCodeBuilder(), new GraphicsDeviceConfiguration());
+        }
+
+        [Fact]
+        public void BufferWithInitialDataReadsBackThroughTheDevice()
+        {
+            var graphicsDevice = CreateDevice();
             var data = new[] { new Int3(1, 2, 3), new Int3(4, 5, 6), new Int3(7, 8, 9) };
 
             using (var buffer = ImmutableStructuredBuffer.CreateFromArray((Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker, data, data.Length))

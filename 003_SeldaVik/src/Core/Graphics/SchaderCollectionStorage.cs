@@ -7,12 +7,6 @@ namespace SeldaVik.Core.Graphics
     /// </summary>
     Default,
     PreferIsolated,
-    PreferShared,
-    /// <summary>
-    /// The names the collections declare: Global and Application share one collection, Local keeps its own.
-    /// </summary>
-    Global = PreferShared,
-    Application = PreferShared,
-    Local = PreferIsolated
+    PreferShared
   }
 }

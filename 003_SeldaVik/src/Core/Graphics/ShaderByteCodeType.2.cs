@@ -12,9 +12,6 @@ namespace SeldaVik.Core.Graphics
     PixelShader,
     ComputeShader,
     Effect,
-    Library,
-    Precompiled,
-    Compiled,
-    CompiledVisibilityShader
+    Library
   }
 }
