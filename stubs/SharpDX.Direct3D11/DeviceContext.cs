@@ -2,6 +2,7 @@
 // the bytes that resources keep; setting state and drawing do nothing more, as nothing renders here.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
@@ -267,13 +268,31 @@ namespace SharpDX.Direct3D11
 
         public void Begin(Asynchronous asyncObj) { }
 
-        public void End(Asynchronous asyncObj) { }
+        /// <summary>A timestamp query records the time (Stopwatch ticks) at its End.</summary>
+        public void End(Asynchronous asyncObj)
+        {
+            var query = asyncObj as Query;
+            if (query != null && query.Description.Type == QueryType.Timestamp)
+                query.Timestamp = Stopwatch.GetTimestamp();
+        }
 
         /// <summary>Queries finish at once: no GPU work is ever pending.</summary>
         public bool IsDataAvailable(Asynchronous asyncObj) { return true; }
 
-        /// <summary>Counters stay at zero, as nothing is drawn.</summary>
-        public T GetData<T>(Asynchronous data) where T : struct { return default(T); }
+        /// <summary>
+        /// A timestamp answers the time recorded at its End, a disjoint query the Stopwatch
+        /// frequency and not disjoint; occlusion and pipeline statistics count nothing, as nothing is
+        /// drawn, so they answer zero.
+        /// </summary>
+        public T GetData<T>(Asynchronous data) where T : struct
+        {
+            var query = data as Query;
+            if (query != null && query.Description.Type == QueryType.Timestamp && typeof(T) == typeof(long))
+                return (T)(object)query.Timestamp;
+            if (query != null && query.Description.Type == QueryType.TimestampDisjoint && typeof(T) == typeof(QueryDataTimestampDisjoint))
+                return (T)(object)new QueryDataTimestampDisjoint { Frequency = Stopwatch.Frequency, Disjoint = false };
+            return default(T);
+        }
 
         public void CopyResource(Resource source, Resource destination)
         {

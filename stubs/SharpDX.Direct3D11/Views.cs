@@ -165,5 +165,8 @@ namespace SharpDX.Direct3D11
         }
 
         public QueryDescription Description { get; private set; }
+
+        /// <summary>The time a timestamp query recorded at its last End.</summary>
+        internal long Timestamp;
     }
 }

@@ -49,5 +49,21 @@ namespace SeldaVik.Tests.Graphics
                 Assert.Equal(data, graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Int3>(buffer));
             }
         }
+
+        /// <summary>Job 35: a time range, as GlobalTimestamp takes one each frame, reads back.</summary>
+        [Fact]
+        public void TimeRangeReadsBackTheTimeBetweenItsBeginAndEnd()
+        {
+            var graphicsDevice = CreateDevice();
+            using (var query = graphicsDevice.Queries.CreateTimeRange())
+            {
+                graphicsDevice.GraphicsContext.Queries.BeginTimeRange(query);
+                System.Threading.Thread.Sleep(20);
+                graphicsDevice.GraphicsContext.Queries.EndTimeRange(query);
+
+                Assert.True(graphicsDevice.GraphicsContext.Queries.TryGetTimeRange(query, out System.TimeSpan elapsed));
+                Assert.InRange(elapsed.TotalMilliseconds, 15, 5000);
+            }
+        }
     }
 }
