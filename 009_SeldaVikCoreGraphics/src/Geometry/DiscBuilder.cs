@@ -60,8 +60,8 @@ namespace SeldaVik.Core.Graphics.Geometry
             for (int i = 0; i < resolution; i++)
             {
                 int a = i * 2;
-                appendTriangle(new Int3(a, a + 1, a + 3));
-                appendTriangle(new Int3(a, a + 3, a + 2));
+                appendTriangle(new Int3(a, a + 3, a + 1));
+                appendTriangle(new Int3(a, a + 2, a + 3));
             }
         }
     }

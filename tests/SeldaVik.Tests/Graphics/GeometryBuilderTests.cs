@@ -101,6 +101,24 @@ namespace SeldaVik.Tests.Graphics
             }
         }
 
+        [Fact]
+        public void DiscTrianglesAllFaceAlongTheirNormals()
+        {
+            var disc = new Disc { InnerRadius = 0.25f, Resolution = 8 };
+            var appender = new TriangleGeometryAppender();
+
+            new DiscBuilder().Construct(disc, appender.AppendVertex, appender.AppendTriangle);
+
+            Assert.Equal(8 * 2, appender.TotalFaceCount);
+            for (int i = 0; i < appender.TotalFaceCount; i++)
+            {
+                var t = appender.Indices[i];
+                var p = appender.Positions;
+                var faceNormal = Vector3.Cross(p[t.Y] - p[t.X], p[t.Z] - p[t.X]);
+                Assert.True(Vector3.Dot(faceNormal, appender.Normals[t.X] + appender.Normals[t.Y] + appender.Normals[t.Z]) > 0, "triangle " + i);
+            }
+        }
+
         [Theory]
         [InlineData(0, 12, 20)]
         [InlineData(2, 162, 320)]
