@@ -78,7 +78,7 @@ namespace SeldaVik.Runtime.Timeliner
         }
 
         /// <summary>
-        /// Seeks and takes the new time at once, without waiting for the next frame.
+        /// Seeks as Seek does (which already takes the new time at once).
         /// </summary>
         public void DirectSeek(float time)
         {
