@@ -39,12 +39,12 @@ namespace FeralTic.DX11
 
             var d3d = device.Device;
             object shader;
-            if (typeof(T) == typeof(VertexShader)) shader = new VertexShader(d3d);
-            else if (typeof(T) == typeof(HullShader)) shader = new HullShader(d3d);
-            else if (typeof(T) == typeof(DomainShader)) shader = new DomainShader(d3d);
-            else if (typeof(T) == typeof(GeometryShader)) shader = new GeometryShader(d3d);
-            else if (typeof(T) == typeof(PixelShader)) shader = new PixelShader(d3d);
-            else if (typeof(T) == typeof(ComputeShader)) shader = new ComputeShader(d3d);
+            if (typeof(T) == typeof(VertexShader)) shader = new VertexShader(d3d, bytecode);
+            else if (typeof(T) == typeof(HullShader)) shader = new HullShader(d3d, bytecode);
+            else if (typeof(T) == typeof(DomainShader)) shader = new DomainShader(d3d, bytecode);
+            else if (typeof(T) == typeof(GeometryShader)) shader = new GeometryShader(d3d, bytecode);
+            else if (typeof(T) == typeof(PixelShader)) shader = new PixelShader(d3d, bytecode);
+            else if (typeof(T) == typeof(ComputeShader)) shader = new ComputeShader(d3d, bytecode);
             else throw new NotSupportedException(typeof(T).Name + " is no shader stage");
             return (T)shader;
         }
