@@ -1,7 +1,9 @@
 // Stand-in for SharpDX.XInput (see README.md), the XBox controller device: only the members the
-// program calls. No XInput runtime is here, so no pad is ever connected: IsConnected is false and
-// GetState gives an empty state; SetVibration keeps what was set.
+// program calls. No XInput runtime is here: the stand-in machine has a pad connected at each
+// UserIndex that has a state in Controller.Pads (none unless set); GetState reads that state (an
+// empty one while none is connected); SetVibration keeps what was set.
 using System;
+using System.Collections.Generic;
 
 namespace SharpDX.XInput
 {
@@ -61,15 +63,22 @@ namespace SharpDX.XInput
             UserIndex = userIndex;
         }
 
+        /// <summary>
+        /// The pads connected to the stand-in machine, with the state each reads, by UserIndex.
+        /// </summary>
+        public static Dictionary<UserIndex, State> Pads { get; } = new Dictionary<UserIndex, State>();
+
         public UserIndex UserIndex { get; private set; }
 
-        public bool IsConnected => false;
+        public bool IsConnected => Pads.ContainsKey(UserIndex);
 
         public Vibration Vibration { get; private set; }
 
         public State GetState()
         {
-            return new State();
+            State state;
+            Pads.TryGetValue(UserIndex, out state);
+            return state;
         }
 
         public Result SetVibration(Vibration vibration)
