@@ -1,6 +1,7 @@
 namespace SeldaVik.Core.Graphics
 {
     using SeldaVik.Core.Graphics.Interop;
+    using SeldaVik.Core.Maths;
     using SharpDX;
 
     /// <summary>
@@ -105,12 +106,8 @@ namespace SeldaVik.Core.Graphics
         {
             get
             {
-                // Yaw, pitch and roll make Rz * Rx * Ry; its last row is (cos p sin y, -sin p, cos p cos y).
-                var m = Matrix.RotationQuaternion(properties.orientation);
-                float pitch = (float)System.Math.Asin(MathUtil.Clamp(-m.M32, -1f, 1f));
-                float yaw = (float)System.Math.Atan2(m.M31, m.M33);
-                float roll = (float)System.Math.Atan2(m.M12, m.M22);
-                return new Vector3(MathUtil.RadiansToDegrees(pitch), MathUtil.RadiansToDegrees(yaw), MathUtil.RadiansToDegrees(roll));
+                var euler = MathUtils.ToEuler(properties.orientation);
+                return new Vector3(MathUtil.RadiansToDegrees(euler.X), MathUtil.RadiansToDegrees(euler.Y), MathUtil.RadiansToDegrees(euler.Z));
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using SharpDX;
+using SeldaVik.Core.Maths;
 
 namespace SeldaVik.Core.Input
 {
@@ -50,7 +51,9 @@ namespace SeldaVik.Core.Input
         {
             Position = position;
             Size size = control.Size;
-            NormalizedPosition = new Vector2(position.X * 2.0f / size.Width - 1.0f, 1.0f - position.Y * 2.0f / size.Height);
+            var pixel = new Vector2(position.X, position.Y);
+            var viewport = new SharpDX.RectangleF(0, 0, size.Width, size.Height);
+            NormalizedPosition = ValueMap.ScreenToViewport(ref pixel, ref viewport);
         }
     }
 }

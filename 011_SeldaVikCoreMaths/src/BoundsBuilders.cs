@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using SharpDX;
 
@@ -29,20 +30,7 @@ namespace SeldaVik.Core.Maths
         /// </summary>
         public static void BoundingBoxFromPoints(Vector3[] points, int start, int count, out BoundingBox bounds)
         {
-            if (count <= 0)
-            {
-                bounds = new BoundingBox();
-                return;
-            }
-
-            Vector3 min = points[start];
-            Vector3 max = points[start];
-            for (int i = start + 1; i < start + count; i++)
-            {
-                min = Vector3.Min(min, points[i]);
-                max = Vector3.Max(max, points[i]);
-            }
-            bounds = new BoundingBox(min, max);
+            bounds = count <= 0 ? new BoundingBox() : BoundingBoxFromPointList(new ArraySegment<Vector3>(points, start, count));
         }
 
         public static RectangleF BoundingRectangleFromPointList(IReadOnlyList<Vector2> points)

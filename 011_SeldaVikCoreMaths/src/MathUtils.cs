@@ -35,8 +35,7 @@ namespace SeldaVik.Core.Maths
         /// </summary>
         public static int InfiniteModIndexer(this int index, int count)
         {
-            int mod = index % count;
-            return mod < 0 ? mod + count : mod;
+            return Utilities.InfiniteModIndexer(index, count);
         }
 
         /// <summary>

@@ -56,9 +56,7 @@ namespace SeldaVik.Core.Maths
         /// </summary>
         public static Vector2 BiLerp(Vector2 topLeft, Vector2 topRight, Vector2 bottomLeft, Vector2 bottomRight, Vector2 amount)
         {
-            Vector2 top = Vector2.Lerp(topLeft, topRight, amount.X);
-            Vector2 bottom = Vector2.Lerp(bottomLeft, bottomRight, amount.X);
-            return Vector2.Lerp(top, bottom, amount.Y);
+            return MathUtils.BilinearInterpolation(topLeft, topRight, bottomLeft, bottomRight, amount.X, amount.Y);
         }
 
         /// <summary>

@@ -1,42 +1,23 @@
 namespace SeldaVik.UIKit
 {
     /// <summary>
-    /// Shows the chosen file; a left press opens the file dialog, and a file chosen there
-    /// becomes Path and raises FileChanged. A cancelled dialog changes nothing.
+    /// Shows the chosen file's name; a left press opens the file dialog, and a file chosen there
+    /// becomes Path and raises FileChanged (see PathSelector).
     /// </summary>
-    public class FileSelector : UIElementBase
+    public class FileSelector : PathSelector
     {
-        private readonly IFileDialog dialog;
-
         public FileSelector(IUIElementBase parent, string name, int x, int y, IFileDialog dialog)
-            : base(parent, name, x, y, 150, 20)
+            : base(parent, name, x, y, completed => dialog.ShowDialog(completed))
         {
-            this.dialog = dialog;
-            Path = string.Empty;
         }
-
-        public string Path { get; set; }
 
         public event FileChanged FileChanged;
 
-        public override void OnMouseDown(int x, int y, bool left, bool right)
-        {
-            if (!left)
-                return;
-            dialog.ShowDialog((ok, path) =>
-            {
-                if (!ok)
-                    return;
-                Path = path;
-                FileChanged?.Invoke(this);
-            });
-        }
+        protected override string DisplayedPath => System.IO.Path.GetFileName(Path);
 
-        public override void Draw(IFlareUIRenderer renderer)
+        protected override void OnPathChanged()
         {
-            renderer.FillRectangle(Bounds);
-            renderer.DrawRectangle(Bounds);
-            renderer.DrawText(System.IO.Path.GetFileName(Path), Bounds);
+            FileChanged?.Invoke(this);
         }
     }
 }

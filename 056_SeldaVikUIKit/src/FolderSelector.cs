@@ -2,41 +2,20 @@ namespace SeldaVik.UIKit
 {
     /// <summary>
     /// Shows the chosen folder; a left press opens the folder dialog, and a folder chosen there
-    /// becomes Path and raises FolderChanged. A cancelled dialog changes nothing.
+    /// becomes Path and raises FolderChanged (see PathSelector).
     /// </summary>
-    public class FolderSelector : UIElementBase
+    public class FolderSelector : PathSelector
     {
-        private readonly IFolderDialog dialog;
-
         public FolderSelector(IUIElementBase parent, string name, int x, int y, IFolderDialog dialog)
-            : base(parent, name, x, y, 150, 20)
+            : base(parent, name, x, y, completed => dialog.ShowDialog(completed))
         {
-            this.dialog = dialog;
-            Path = string.Empty;
         }
-
-        public string Path { get; set; }
 
         public event FolderChanged FolderChanged;
 
-        public override void OnMouseDown(int x, int y, bool left, bool right)
+        protected override void OnPathChanged()
         {
-            if (!left)
-                return;
-            dialog.ShowDialog((ok, path) =>
-            {
-                if (!ok)
-                    return;
-                Path = path;
-                FolderChanged?.Invoke(this);
-            });
-        }
-
-        public override void Draw(IFlareUIRenderer renderer)
-        {
-            renderer.FillRectangle(Bounds);
-            renderer.DrawRectangle(Bounds);
-            renderer.DrawText(Path, Bounds);
+            FolderChanged?.Invoke(this);
         }
     }
 }

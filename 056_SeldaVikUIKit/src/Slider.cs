@@ -1,82 +1,38 @@
-using System;
 using System.Globalization;
 
 namespace SeldaVik.UIKit
 {
     /// <summary>
-    /// A horizontal slider between MinValue and MaxValue. Pressing the left button sets the value
-    /// from where the press is across the slider, and dragging follows the mouse; each change
-    /// made by the mouse raises ValueChanged. SetValue and SetNormalizedValue raise nothing.
+    /// A horizontal slider between MinValue and MaxValue, set from where the press is across it
+    /// (see SliderBase).
     /// </summary>
-    public class Slider : UIElementBase
+    public class Slider : SliderBase
     {
-        private float normalized;
-        private bool dragging;
-
         public Slider(IUIElementBase parent, string name, int x, int y, float defaultvalue)
-            : base(parent, name, x, y, 100, 20)
+            : base(parent, name, x, y, 100, 20, defaultvalue)
         {
-            MinValue = 0f;
-            MaxValue = 1f;
             DigitCount = 3;
-            SetValue(defaultvalue);
         }
-
-        public float MinValue { get; set; }
-
-        public float MaxValue { get; set; }
 
         public int DigitCount { get; set; }
 
-        /// <summary>
-        /// The value is kept as a 0..1 position, so a new range moves the value with it.
-        /// </summary>
-        public float Value => MinValue + normalized * (MaxValue - MinValue);
-
-        public float NormalizedValue => normalized;
-
         public event SliderValueChanged ValueChanged;
 
-        public void SetValue(float value)
+        protected override float NormalizedAt(int x, int y)
         {
-            SetNormalizedValue((value - MinValue) / (MaxValue - MinValue));
+            return (float)(x - X) / Width;
         }
 
-        public void SetNormalizedValue(float value)
+        protected override void OnValueChanged()
         {
-            normalized = Math.Max(0f, Math.Min(1f, value));
-        }
-
-        private void SetFromMouse(int x)
-        {
-            SetNormalizedValue((float)(x - X) / Width);
             ValueChanged?.Invoke(this);
-        }
-
-        public override void OnMouseDown(int x, int y, bool left, bool right)
-        {
-            if (!left)
-                return;
-            dragging = true;
-            SetFromMouse(x);
-        }
-
-        public override void OnMouseMove(int x, int y, bool left, bool right)
-        {
-            if (dragging && left)
-                SetFromMouse(x);
-        }
-
-        public override void OnMouseUp(int x, int y, bool left, bool right)
-        {
-            dragging = false;
         }
 
         public override void Draw(IFlareUIRenderer renderer)
         {
             var rect = Bounds;
             renderer.FillRectangle(rect);
-            renderer.FillRectangle(new SharpDX.RectangleF(X, Y, Width * normalized, Height), true);
+            renderer.FillRectangle(new SharpDX.RectangleF(X, Y, Width * NormalizedValue, Height), true);
             renderer.DrawRectangle(rect);
             renderer.DrawTextCentered(Value.ToString("F" + DigitCount, CultureInfo.InvariantCulture), rect);
         }

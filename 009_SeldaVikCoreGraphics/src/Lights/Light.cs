@@ -104,16 +104,9 @@ namespace SeldaVik.Core.Graphics.Lights
 
             // The box corners in light space give its extent across and along the light.
             var view = camera.ViewMatrix;
-            var min = new Vector3(float.MaxValue);
-            var max = new Vector3(float.MinValue);
-            foreach (var corner in boundingBox.GetCorners())
-            {
-                var p = Vector3.TransformCoordinate(corner, view);
-                min = Vector3.Min(min, p);
-                max = Vector3.Max(max, p);
-            }
-            min -= new Vector3(inflate);
-            max += new Vector3(inflate);
+            var bounds = ShadowMapUtilities.LightSpaceBounds(boundingBox.GetCorners(), view, inflate);
+            var min = bounds.Minimum;
+            var max = bounds.Maximum;
 
             // Placed at the middle of the near face, so the box lies between the planes.
             var eye = new Vector3((min.X + max.X) * 0.5f, (min.Y + max.Y) * 0.5f, min.Z);

@@ -39,6 +39,15 @@ namespace SeldaVik.Core.Graphics.Lights
             var up = System.Math.Abs(Vector3.Dot(forward, Vector3.UnitY)) > 0.99f ? Vector3.UnitZ : Vector3.UnitY;
             view = Matrix.LookAtLH(center - forward, center, up);
 
+            var bounds = LightSpaceBounds(corners, view, inflate);
+            projection = Matrix.OrthoOffCenterLH(bounds.Minimum.X, bounds.Maximum.X, bounds.Minimum.Y, bounds.Maximum.Y, bounds.Minimum.Z, bounds.Maximum.Z);
+        }
+
+        /// <summary>
+        /// The bounds of the corners in light space (after view), with inflate added on every side.
+        /// </summary>
+        internal static BoundingBox LightSpaceBounds(Vector3[] corners, Matrix view, float inflate)
+        {
             var min = new Vector3(float.MaxValue);
             var max = new Vector3(float.MinValue);
             foreach (var corner in corners)
@@ -47,9 +56,7 @@ namespace SeldaVik.Core.Graphics.Lights
                 min = Vector3.Min(min, p);
                 max = Vector3.Max(max, p);
             }
-            min -= new Vector3(inflate);
-            max += new Vector3(inflate);
-            projection = Matrix.OrthoOffCenterLH(min.X, max.X, min.Y, max.Y, min.Z, max.Z);
+            return new BoundingBox(min - new Vector3(inflate), max + new Vector3(inflate));
         }
     }
 }
