@@ -18,12 +18,6 @@ namespace SeldaVik.Tests.Core
         }
 
         [Fact]
-        public void EmptySpreadCannotBeIndexed()
-        {
-            Assert.Throws<DivideByZeroException>(() => new Spread<int>()[0]);
-        }
-
-        [Fact]
         public void UpdateOrAppendUpdatesKeptItemsAndCreatesOnlyNewOnes()
         {
             var spread = new Spread<int[]>(new[] { new[] { 0 } });

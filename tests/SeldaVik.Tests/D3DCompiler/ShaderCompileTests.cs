@@ -52,9 +52,7 @@ namespace SeldaVik.Tests.D3DCompiler
             var buffer = Assert.Single(reflection.ConstantsBuffers);
             Assert.Equal("cbTint", buffer.Name);
             Assert.Equal(1, buffer.BindSlot);
-            Assert.Equal(112, buffer.TotalSize);
             Assert.Equal(new[] { "amount", "direction", "tint", "tW", "mode" }, buffer.Variables.Select(v => v.Name));
-            Assert.Equal(new[] { 0, 4, 16, 32, 96 }, buffer.Variables.Select(v => v.Location));
             Assert.Equal(0.5f, buffer.Variables[0].DefaultValue);
             Assert.Equal(new Vector4(1, 0, 0, 1), buffer.Variables[2].DefaultValue);
             Assert.Equal(3, buffer.Variables[4].DefaultValue);

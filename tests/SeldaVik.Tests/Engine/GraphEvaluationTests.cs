@@ -118,14 +118,22 @@ namespace SeldaVik.Tests.Engine
         public void LinkConvertsIntSourceIntoFloatSink()
         {
             var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var registry = TypeConverterRegistry.Registry;
             TypeConverterRegistry.Registry = new TypeConverterRegistry(new ITypeConverterFactory[] { new SeldaVik.Runtime.Converters.IntToFloatConverterFactory() }, logger);
-            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
-            var patch = (IInternalPatch)graph.RootPatch;
-            var source = Add(patch, typeof(IntNode), "test.int", false);
-            var sink = Add(patch, typeof(DoubleNode), "test.double", true);
-            patch.AddLink(null, source.Pins.Single(p => p.Name == "Output"), sink.Pins.Single(p => p.Name == "Input"));
-            graph.Evaluate();
-            Assert.Equal(8f, DoubleNode.Last);
+            try
+            {
+                var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+                var patch = (IInternalPatch)graph.RootPatch;
+                var source = Add(patch, typeof(IntNode), "test.int", false);
+                var sink = Add(patch, typeof(DoubleNode), "test.double", true);
+                patch.AddLink(null, source.Pins.Single(p => p.Name == "Output"), sink.Pins.Single(p => p.Name == "Input"));
+                graph.Evaluate();
+                Assert.Equal(8f, DoubleNode.Last);
+            }
+            finally
+            {
+                TypeConverterRegistry.Registry = registry;
+            }
         }
 
         [Fact]

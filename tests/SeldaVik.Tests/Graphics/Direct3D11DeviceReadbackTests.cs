@@ -12,7 +12,7 @@ namespace SeldaVik.Tests.Graphics
     /// <summary>
     /// Job 14: the graphics device made as DX11Module makes it (DXGI factory, device, shader
     /// builder, default configuration); a buffer made with initial data is read back through the
-    /// device's own staging copy.
+    /// device's own staging copy, and a query through its context.
     /// </summary>
     public class Direct3D11DeviceReadbackTests
     {

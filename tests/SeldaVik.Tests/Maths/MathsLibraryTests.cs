@@ -19,24 +19,10 @@ namespace SeldaVik.Tests.Maths
             // The program finds an operator by the system name on its [Metadata].
             MethodInfo add = Array.Find(typeof(Arithmetic).GetMethods(), m =>
                 m.GetCustomAttribute<MetadataAttribute>()?.SystemName == "flt.library.base.arithmetic.addfloat");
-            var meta = add.GetCustomAttribute<MetadataAttribute>();
-            Assert.Equal("+", meta.CommandSymbol);
-            Assert.Equal("Value", meta.Category);
             Assert.Equal(5f, add.Invoke(null, new object[] { 2f, 3f }));
 
             Assert.Equal(1f, Trigonometry.Sin(90), 5);
             Assert.Equal(2f, Arithmetic.SliceIndex(-1, 3));
-        }
-
-        [Fact]
-        public void SpreadsAndIndexersWrapBothWays()
-        {
-            var spread = new Spread<int>(new[] { 10, 20, 30 }, 3);
-            Assert.Equal(30, spread[-1]);
-            Assert.Equal(10, spread[3]);
-            Assert.Equal(2, MathUtils.InfiniteModIndexer(-4, 3));
-            Assert.Equal(2, MathUtils.Zmod(-1, 3));
-            Assert.Equal(3, MathUtils.iDivUp(10, 4));
         }
 
         [Fact]

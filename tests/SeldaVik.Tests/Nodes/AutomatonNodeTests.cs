@@ -203,33 +203,40 @@ namespace SeldaVik.Tests.Nodes
         [Fact]
         public void MidiControlFollowsItsControllerAndLearnsTheNextOne()
         {
+            var devices = MidiIn.NumberOfDevices;
             MidiIn.NumberOfDevices = 1;
-            using (var midi = provider.Midi = new MidiDeviceManager())
+            try
             {
-                var control = Make(typeof(MidiControlMessageNode));
-                var probe = Make(typeof(Probe<float>), true);
-                Link(control, "Output", probe, "Input");
-                var parameters = ((Node)control).NodeContainer;
-                parameters.SetParameter("Channel", "2");
-                parameters.SetParameter("Control", "7");
-                var device = MidiIn.Opened.Single();
+                using (var midi = provider.Midi = new MidiDeviceManager())
+                {
+                    var control = Make(typeof(MidiControlMessageNode));
+                    var probe = Make(typeof(Probe<float>), true);
+                    Link(control, "Output", probe, "Input");
+                    var parameters = ((Node)control).NodeContainer;
+                    parameters.SetParameter("Channel", "2");
+                    parameters.SetParameter("Control", "7");
+                    var device = MidiIn.Opened.Single();
 
-                device.Receive(0xB1 | 7 << 8 | 127 << 16, 0);
-                patch.Evaluate();
-                Assert.Equal(1f, Probe<float>.Last);
+                    device.Receive(0xB1 | 7 << 8 | 127 << 16, 0);
+                    patch.Evaluate();
+                    Assert.Equal(1f, Probe<float>.Last);
 
-                // Another controller, a note on the same numbers, and a learnt message pass by.
-                device.Receive(0xB1 | 8 << 8 | 0 << 16, 0);
-                device.Receive(0x91 | 7 << 8 | 0 << 16, 0);
-                parameters.SetParameter("Learn", "1");
-                device.Receive(0xB4 | 9 << 8 | 0 << 16, 0);
-                patch.Evaluate();
-                Assert.Equal(1f, Probe<float>.Last);
-                Assert.Equal(5, ((INodeParameter<int>)parameters.GetParameter("Channel")).Value);
-                Assert.Equal(9, ((INodeParameter<int>)parameters.GetParameter("Control")).Value);
+                    // Another controller, a note on the same numbers, and a learnt message pass by.
+                    device.Receive(0xB1 | 8 << 8 | 0 << 16, 0);
+                    device.Receive(0x91 | 7 << 8 | 0 << 16, 0);
+                    parameters.SetParameter("Learn", "1");
+                    device.Receive(0xB4 | 9 << 8 | 0 << 16, 0);
+                    patch.Evaluate();
+                    Assert.Equal(1f, Probe<float>.Last);
+                    Assert.Equal(5, ((INodeParameter<int>)parameters.GetParameter("Channel")).Value);
+                    Assert.Equal(9, ((INodeParameter<int>)parameters.GetParameter("Control")).Value);
+                }
+                Assert.Empty(MidiIn.Opened);
             }
-            Assert.Empty(MidiIn.Opened);
-            MidiIn.NumberOfDevices = 0;
+            finally
+            {
+                MidiIn.NumberOfDevices = devices;
+            }
         }
     }
 }

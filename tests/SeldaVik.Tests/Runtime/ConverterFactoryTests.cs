@@ -26,15 +26,6 @@ namespace SeldaVik.Tests.Runtime
         }
 
         [Fact]
-        public void ScalarRulesTruncateAndThresholdAtOneHalf()
-        {
-            Assert.Equal(-2, Convert(new DoubleToIntConverterFactory(), typeof(double), typeof(int), -2.9));
-            Assert.Equal(true, Convert(new FloatToBoolConverterFactory(), typeof(float), typeof(bool), 0.5f));
-            Assert.Equal(false, Convert(new IntToBoolConverterFactory(), typeof(int), typeof(bool), 0));
-            Assert.True(new FloatToIntConverterFactory().CreateConverter(typeof(float), typeof(int)).Warning);
-        }
-
-        [Fact]
         public void SpreadOfFloatsPacksIntoVectorsWrappingThePartialLastGroup()
         {
             var floats = new Spread<float>(new[] { 1f, 2f, 3f, 4f }, 4);

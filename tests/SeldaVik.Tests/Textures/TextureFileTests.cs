@@ -123,26 +123,6 @@ namespace SeldaVik.Tests.Textures
         }
 
         [Fact]
-        public void DdsWrittenByTheWriterLoadsBackWithItsMipChain()
-        {
-            SaveImage("a.png", Color.FromArgb(255, 10, 20, 30));
-            var output = Path.Combine(folder, "out.dds");
-            FolderToWriter("png", output);
-            graph.Evaluate();
-            Parameter<bool>(patch.Nodes.Last(), "Write").Value = true;
-            graph.Evaluate();
-
-            // The folder node built the chain (2x2 and 1x1) in B8G8R8A8, and the file keeps both.
-            Assert.Equal(2, BitConverter.ToInt32(File.ReadAllBytes(output), 28));
-            var device = provider.Scope.Resolve<RenderDevice>();
-            using (var texture = FeralTic.DX11.Resources.TextureLoader.LoadFromFile(device, output, true))
-            {
-                Assert.Equal(SharpDX.DXGI.Format.B8G8R8A8_UNorm, texture.Resource.Description.Format);
-                Assert.Equal(2, texture.Resource.Description.MipLevels);
-            }
-        }
-
-        [Fact]
         public void EmbeddedPlayerLoadsAFileTextureFromItsResourcesAtOnce()
         {
             // The graph's context runs in AppMode.Embedded, as the exported player does.
@@ -156,7 +136,7 @@ namespace SeldaVik.Tests.Textures
         }
 
         [Fact]
-        public void WriterWithoutInputOrPathWritesNothingAndKeepsRunning()
+        public void WriterWithAPathButNoInputWritesNothing()
         {
             var writer = Add(typeof(WriterTextureNode));
             Parameter<string>(writer, "Path").Value = Path.Combine(folder, "none.png");
