@@ -21,5 +21,17 @@ namespace SeldaVik.Tests.Graphics
             Assert.True(inView.Z > camera.NearPlane);
             Assert.Equal(ContainmentType.Contains, camera.Frustum.Contains(new Vector3(2, 3, 4)));
         }
+
+        [Fact]
+        public void RotationLookingStraightDownPutsTheTurnIntoYaw()
+        {
+            var camera = new Camera();
+            camera.SetOrientation(30, 90, 20);
+            var rotation = camera.Rotation;
+            var back = new Camera();
+            back.SetOrientation(rotation.Y, rotation.X, rotation.Z);
+            Assert.Equal(0f, rotation.Z, 2);
+            Assert.Equal(1f, System.Math.Abs(Quaternion.Dot(camera.Orientation, back.Orientation)), 3);
+        }
     }
 }
