@@ -9,11 +9,11 @@ namespace FeralTic.DX11
         public RenderContext(RenderDevice device)
         {
             Device = device;
-            CurrentDeviceContext = device.Device.ImmediateContext;
+            Context = device.Device.ImmediateContext;
         }
 
         public RenderDevice Device { get; private set; }
 
-        public DeviceContext CurrentDeviceContext { get; private set; }
+        public DeviceContext Context { get; private set; }
     }
 }

@@ -136,7 +136,7 @@ namespace FeralTic.DX11.Resources
             description.OptionFlags = ResourceOptionFlags.None;
             using (var staging = new Texture2D(texture.Device, description))
             {
-                var deviceContext = context.CurrentDeviceContext;
+                var deviceContext = context.Context;
                 lock (deviceContext)
                 {
                     deviceContext.CopyResource(texture, staging);

@@ -1,0 +1,11 @@
+// Stand-in for FeralTic's IDxUnorderedResource (the FeralTic DX11 layer, see README.md): a
+// resource that shaders write through its unordered access view.
+using SharpDX.Direct3D11;
+
+namespace FeralTic.DX11
+{
+    public interface IDxUnorderedResource
+    {
+        UnorderedAccessView UnorderedView { get; }
+    }
+}

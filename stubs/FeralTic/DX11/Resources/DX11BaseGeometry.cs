@@ -1,0 +1,42 @@
+// Stand-in for FeralTic's DX11BaseGeometry (the FeralTic DX11 layer, see README.md): what every
+// geometry keeps (device, layout, topology, bounds, kind and tag).
+using SharpDX;
+using SharpDX.Direct3D;
+using SharpDX.Direct3D11;
+
+namespace FeralTic.DX11.Resources
+{
+    public abstract class DX11BaseGeometry : IDxGeometry
+    {
+        protected DxDevice device;
+
+        protected DX11BaseGeometry(DxDevice device, bool hasBoundingBox = false)
+        {
+            this.device = device;
+            HasBoundingBox = hasBoundingBox;
+            Topology = PrimitiveTopology.TriangleList;
+            InputLayout = new InputElement[0];
+            PrimitiveType = string.Empty;
+        }
+
+        public virtual InputElement[] InputLayout { get; set; }
+
+        public PrimitiveTopology Topology { get; set; }
+
+        public bool HasBoundingBox { get; set; }
+
+        public BoundingBox BoundingBox { get; set; }
+
+        public string PrimitiveType { get; set; }
+
+        public object Tag { get; set; }
+
+        public abstract void Bind(RenderContext context, InputLayout layout);
+
+        public abstract void Draw(RenderContext context);
+
+        public abstract IDxGeometry ShallowCopy();
+
+        public abstract void Dispose();
+    }
+}
