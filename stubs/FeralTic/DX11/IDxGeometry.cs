@@ -2,6 +2,7 @@
 // sets up the input assembler and draws; here drawing sets state only.
 using System;
 using SharpDX;
+using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 
@@ -22,6 +23,9 @@ namespace FeralTic.DX11
         string PrimitiveType { get; set; }
 
         object Tag { get; set; }
+
+        /// <summary>Makes the input layout of this geometry's elements for a pass's input signature, unless one is given; false when none can be made.</summary>
+        bool ValidateLayout(ShaderBytecode signature, ref InputLayout layout);
 
         void Bind(RenderContext context, InputLayout layout);
 

@@ -1,6 +1,7 @@
 // Stand-in for FeralTic's DX11BaseGeometry (the FeralTic DX11 layer, see README.md): what every
 // geometry keeps (device, layout, topology, bounds, kind and tag).
 using SharpDX;
+using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 
@@ -30,6 +31,16 @@ namespace FeralTic.DX11.Resources
         public string PrimitiveType { get; set; }
 
         public object Tag { get; set; }
+
+        public bool ValidateLayout(ShaderBytecode signature, ref InputLayout layout)
+        {
+            if (layout != null)
+                return true;
+            if (signature == null)
+                return false;
+            layout = new InputLayout(device.Device, signature, InputLayout);
+            return true;
+        }
 
         public abstract void Bind(RenderContext context, InputLayout layout);
 

@@ -7,7 +7,7 @@ using SharpDX.DXGI;
 
 namespace FeralTic.DX11.Resources
 {
-    public class DX11DepthStencil : IDxTexture2D, IDxShaderResource
+    public class DX11DepthStencil : IDxTexture2D, IDxShaderResource, IDxDepthStencil
     {
         public DX11DepthStencil(DxDevice device, int width, int height, SampleDescription sampleDescription, eDepthFormat format)
         {

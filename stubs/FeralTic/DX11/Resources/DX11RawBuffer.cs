@@ -85,6 +85,27 @@ namespace FeralTic.DX11.Resources
             return new DX11RawBuffer(new Buffer((SharpDX.Direct3D11.Device)source.Buffer.Device, description), source.Size);
         }
 
+        /// <summary>The bytes from the start, discarded first; Unmap when written.</summary>
+        public DataStream MapForWrite(RenderContext context)
+        {
+            DataStream stream;
+            context.Context.MapSubresource(Buffer, MapMode.WriteDiscard, MapFlags.None, out stream);
+            return stream;
+        }
+
+        /// <summary>The bytes from the start; Unmap when read.</summary>
+        public DataStream MapForRead(RenderContext context)
+        {
+            DataStream stream;
+            context.Context.MapSubresource(Buffer, MapMode.Read, MapFlags.None, out stream);
+            return stream;
+        }
+
+        public void Unmap(RenderContext context)
+        {
+            context.Context.UnmapSubresource(Buffer, 0);
+        }
+
         public void Dispose()
         {
             if (UnorderedView != null) UnorderedView.Dispose();

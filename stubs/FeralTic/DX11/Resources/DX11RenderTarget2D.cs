@@ -8,7 +8,7 @@ using SharpDX.DXGI;
 
 namespace FeralTic.DX11.Resources
 {
-    public class DX11RenderTarget2D : IDxTexture2D, IDxShaderResource, IDxUnorderedResource
+    public class DX11RenderTarget2D : IDxTexture2D, IDxShaderResource, IDxUnorderedResource, IDxRenderTarget
     {
         public DX11RenderTarget2D(DxDevice device, int width, int height, SampleDescription sampleDescription, Format format)
         {

@@ -11,6 +11,13 @@ namespace FeralTic.DX11.Resources
 {
     public class DX11StructuredBuffer : IDxShaderResource, IDxUnorderedResource, IDisposable
     {
+        private DX11StructuredBuffer(Buffer buffer, int elementCount, int stride)
+        {
+            Buffer = buffer;
+            ElementCount = elementCount;
+            Stride = stride;
+        }
+
         protected DX11StructuredBuffer(DxDevice device, int elementCount, int stride, ResourceUsage usage, bool writeable, UnorderedAccessViewBufferFlags flags, IntPtr data)
         {
             ElementCount = elementCount;
@@ -37,15 +44,17 @@ namespace FeralTic.DX11.Resources
             }
         }
 
+        /// <summary>Null for the null buffer.</summary>
         public Buffer Buffer { get; private set; }
 
         public int ElementCount { get; private set; }
 
         public int Stride { get; private set; }
 
+        /// <summary>Null for staging buffers and the null buffer.</summary>
         public ShaderResourceView ShaderView { get; private set; }
 
-        /// <summary>Null for immutable and dynamic buffers.</summary>
+        /// <summary>Null unless the buffer was made writeable.</summary>
         public UnorderedAccessView UnorderedView { get; private set; }
 
         public static DX11StructuredBuffer CreateImmutable<T>(DxDevice device, T[] data) where T : struct
@@ -87,17 +96,80 @@ namespace FeralTic.DX11.Resources
             return CreateWriteable<T>(device, elementCount, eDxBufferMode.Counter);
         }
 
+        /// <summary>No buffer and no views: binding it unbinds the slot.</summary>
+        public static DX11StructuredBuffer NullBuffer()
+        {
+            return new DX11StructuredBuffer(null, 0, 0);
+        }
+
+        /// <summary>An empty buffer of the same size that the CPU can read, with no views: copy into it, then read it.</summary>
+        public DX11StructuredBuffer AsStaging()
+        {
+            var buffer = new Buffer((SharpDX.Direct3D11.Device)Buffer.Device, new BufferDescription
+            {
+                SizeInBytes = ElementCount * Stride,
+                Usage = ResourceUsage.Staging,
+                CpuAccessFlags = CpuAccessFlags.Read,
+                OptionFlags = ResourceOptionFlags.BufferStructured,
+                StructureByteStride = Stride
+            });
+            return new DX11StructuredBuffer(buffer, ElementCount, Stride);
+        }
+
         /// <summary>Writes the elements from the start of the buffer.</summary>
         public void WriteData<T>(RenderContext context, T[] data) where T : struct
         {
             context.Context.UpdateSubresource(data, Buffer);
         }
 
+        /// <summary>Writes the first count elements from the start of the buffer.</summary>
+        public void WriteData<T>(RenderContext context, T[] data, int count) where T : struct
+        {
+            var part = new T[count];
+            Array.Copy(data, part, count);
+            WriteData(context, part);
+        }
+
+        /// <summary>All ElementCount elements.</summary>
+        public T[] ReadData<T>(RenderContext context) where T : struct
+        {
+            var stream = MapForRead(context);
+            try
+            {
+                return stream.ReadRange<T>(ElementCount);
+            }
+            finally
+            {
+                Unmap(context);
+            }
+        }
+
+        /// <summary>The bytes from the start, discarded first; Unmap when written.</summary>
+        public DataStream MapForWrite(RenderContext context)
+        {
+            DataStream stream;
+            context.Context.MapSubresource(Buffer, MapMode.WriteDiscard, MapFlags.None, out stream);
+            return stream;
+        }
+
+        /// <summary>The bytes from the start; Unmap when read.</summary>
+        public DataStream MapForRead(RenderContext context)
+        {
+            DataStream stream;
+            context.Context.MapSubresource(Buffer, MapMode.Read, MapFlags.None, out stream);
+            return stream;
+        }
+
+        public void Unmap(RenderContext context)
+        {
+            context.Context.UnmapSubresource(Buffer, 0);
+        }
+
         public void Dispose()
         {
             if (UnorderedView != null) UnorderedView.Dispose();
-            ShaderView.Dispose();
-            Buffer.Dispose();
+            if (ShaderView != null) ShaderView.Dispose();
+            if (Buffer != null) Buffer.Dispose();
         }
     }
 }
