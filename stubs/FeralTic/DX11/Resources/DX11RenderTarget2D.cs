@@ -10,19 +10,21 @@ namespace FeralTic.DX11.Resources
 {
     public class DX11RenderTarget2D : IDxTexture2D, IDxShaderResource, IDxUnorderedResource, IDxRenderTarget
     {
-        public DX11RenderTarget2D(DxDevice device, int width, int height, SampleDescription sampleDescription, Format format)
+        /// <summary>mipLevels 0 makes the full chain; generateMipMaps lets the context generate them.</summary>
+        public DX11RenderTarget2D(DxDevice device, int width, int height, SampleDescription sampleDescription, Format format, bool generateMipMaps = false, int mipLevels = 1)
         {
             var single = sampleDescription.Count <= 1;
             Resource = new Texture2D(device.Device, new Texture2DDescription
             {
                 Width = width,
                 Height = height,
-                MipLevels = 1,
+                MipLevels = mipLevels,
                 ArraySize = 1,
                 Format = format,
                 SampleDescription = sampleDescription,
                 Usage = ResourceUsage.Default,
-                BindFlags = BindFlags.RenderTarget | BindFlags.ShaderResource | (single ? BindFlags.UnorderedAccess : BindFlags.None)
+                BindFlags = BindFlags.RenderTarget | BindFlags.ShaderResource | (single ? BindFlags.UnorderedAccess : BindFlags.None),
+                OptionFlags = generateMipMaps ? ResourceOptionFlags.GenerateMipMaps : ResourceOptionFlags.None
             });
             ShaderView = new ShaderResourceView(device.Device, Resource);
             RenderView = new RenderTargetView(device.Device, Resource);
