@@ -11,13 +11,18 @@ namespace FeralTic.DX11
         public DefaultTextures(RenderDevice device)
         {
             BlackTexture = DX11Texture2D.FromPixels(device, 1, 1, Format.R8G8B8A8_UNorm, new byte[] { 0, 0, 0, 255 });
+            WhiteTexture = DX11Texture2D.FromPixels(device, 1, 1, Format.R8G8B8A8_UNorm, new byte[] { 255, 255, 255, 255 });
         }
 
         /// <summary>Opaque black, 1x1.</summary>
         public DX11Texture2D BlackTexture { get; private set; }
 
+        /// <summary>Opaque white, 1x1.</summary>
+        public DX11Texture2D WhiteTexture { get; private set; }
+
         public void Dispose()
         {
+            WhiteTexture.Dispose();
             BlackTexture.Dispose();
         }
     }

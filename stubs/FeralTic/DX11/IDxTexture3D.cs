@@ -1,14 +1,11 @@
 // Stand-in for FeralTic's IDxTexture3D (the FeralTic DX11 layer, see README.md): a volume
 // texture that shaders read.
-using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 
 namespace FeralTic.DX11
 {
     public interface IDxTexture3D : IDxShaderResource
     {
-        Texture3D Resource { get; }
-
         int Width { get; }
 
         int Height { get; }

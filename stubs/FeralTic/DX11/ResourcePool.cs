@@ -30,8 +30,13 @@ namespace FeralTic.DX11
 
         public ResourcePoolEntry<DX11RenderTarget2D> LockRenderTarget(int width, int height, Format format, bool generateMipMaps = false, int mipLevels = 1)
         {
-            return Lock("rt " + width + " " + height + " " + format + " " + generateMipMaps + " " + mipLevels,
-                () => new DX11RenderTarget2D(device, width, height, new SampleDescription(1, 0), format, generateMipMaps, mipLevels));
+            return LockRenderTarget(width, height, format, new SampleDescription(1, 0), generateMipMaps, mipLevels);
+        }
+
+        public ResourcePoolEntry<DX11RenderTarget2D> LockRenderTarget(int width, int height, Format format, SampleDescription sampleDescription, bool generateMipMaps, int mipLevels)
+        {
+            return Lock("rt " + width + " " + height + " " + format + " " + sampleDescription.Count + " " + sampleDescription.Quality + " " + generateMipMaps + " " + mipLevels,
+                () => new DX11RenderTarget2D(device, width, height, sampleDescription, format, generateMipMaps, mipLevels));
         }
 
         public ResourcePoolEntry<DX11DepthStencil> LockDepth(int width, int height, SampleDescription sampleDescription, eDepthFormat format)

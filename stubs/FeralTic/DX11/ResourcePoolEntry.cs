@@ -19,6 +19,12 @@ namespace FeralTic.DX11
 
         public bool IsLocked { get; internal set; }
 
+        /// <summary>Keeps the resource lent (again), so the pool won't lend it to another.</summary>
+        public void Lock()
+        {
+            IsLocked = true;
+        }
+
         /// <summary>Hands the resource back to the pool, for the next lock of the same kind.</summary>
         public void UnLock()
         {

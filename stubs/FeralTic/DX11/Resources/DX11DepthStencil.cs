@@ -56,6 +56,9 @@ namespace FeralTic.DX11.Resources
 
         public int Height { get { return Resource.Description.Height; } }
 
+        /// <summary>The format the depth is read in through the shader view.</summary>
+        public Format Format { get { return ShaderView.Description.Format; } }
+
         public DepthStencilView DepthView { get; private set; }
 
         /// <summary>Depth (and stencil) can't be written through this one, so the shader view may be read meanwhile.</summary>

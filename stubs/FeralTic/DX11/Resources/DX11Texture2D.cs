@@ -9,12 +9,52 @@ namespace FeralTic.DX11.Resources
 {
     public class DX11Texture2D : IDxTexture2D
     {
+        private readonly bool owned = true;
+
         internal DX11Texture2D(Texture2D resource)
         {
             Resource = resource;
+            ShaderView = new ShaderResourceView((SharpDX.Direct3D11.Device)resource.Device, resource);
+        }
+
+        private DX11Texture2D(Texture2D resource, ShaderResourceView view)
+        {
+            Resource = resource;
+            ShaderView = view;
+            owned = false;
         }
 
         public Texture2D Resource { get; private set; }
+
+        public ShaderResourceView ShaderView { get; private set; }
+
+        public int Width { get { return Resource.Description.Width; } }
+
+        public int Height { get { return Resource.Description.Height; } }
+
+        public Format Format { get { return Resource.Description.Format; } }
+
+        /// <summary>A texture and view made elsewhere, seen as a DX11Texture2D; disposing it leaves them alone.</summary>
+        public static DX11Texture2D FromReference(Texture2D texture, ShaderResourceView view)
+        {
+            return new DX11Texture2D(texture, view);
+        }
+
+        /// <summary>A one-level texture of rows rowPitch bytes apart in memory.</summary>
+        public static DX11Texture2D CreateImmutable(DxDevice device, int width, int height, Format format, IntPtr data, int rowPitch)
+        {
+            return new DX11Texture2D(new Texture2D(device.Device, new Texture2DDescription
+            {
+                Width = width,
+                Height = height,
+                MipLevels = 1,
+                ArraySize = 1,
+                Format = format,
+                SampleDescription = new SampleDescription(1, 0),
+                Usage = ResourceUsage.Immutable,
+                BindFlags = BindFlags.ShaderResource
+            }, new[] { new DataBox(data, rowPitch, 0) }));
+        }
 
         /// <summary>
         /// Opens a texture that another device shares by its handle. The stand-in's shared handle is
@@ -41,6 +81,9 @@ namespace FeralTic.DX11.Resources
 
         public void Dispose()
         {
+            if (!owned)
+                return;
+            ShaderView.Dispose();
             Resource.Dispose();
         }
     }
