@@ -46,6 +46,12 @@ namespace FeralTic.DX11.Resources
             };
             shader.Texture2D.MipLevels = 1;
             ShaderView = new ShaderResourceView(device.Device, Resource, shader);
+            if (format == eDepthFormat.D24)
+            {
+                var stencil = new ShaderResourceViewDescription { Format = Format.X24_Typeless_G8_UInt, Dimension = shader.Dimension };
+                stencil.Texture2D.MipLevels = 1;
+                Stencil = DX11Texture2D.FromReference(Resource, new ShaderResourceView(device.Device, Resource, stencil));
+            }
         }
 
         public Texture2D Resource { get; private set; }
@@ -66,6 +72,9 @@ namespace FeralTic.DX11.Resources
 
         public ShaderResourceView ShaderView { get; private set; }
 
+        /// <summary>The stencil bits read as a texture (D24 only; null otherwise).</summary>
+        public DX11Texture2D Stencil { get; private set; }
+
         public void Clear(RenderContext context, bool clearDepth = true, bool clearStencil = true, float depth = 1.0f, byte stencil = 0)
         {
             var flags = (clearDepth ? DepthStencilClearFlags.Depth : 0) | (clearStencil ? DepthStencilClearFlags.Stencil : 0);
@@ -75,6 +84,7 @@ namespace FeralTic.DX11.Resources
 
         public void Dispose()
         {
+            if (Stencil != null) Stencil.ShaderView.Dispose();
             ShaderView.Dispose();
             ReadOnlyView.Dispose();
             DepthView.Dispose();

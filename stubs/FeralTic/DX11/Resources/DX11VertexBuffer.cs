@@ -51,6 +51,14 @@ namespace FeralTic.DX11.Resources
         /// <summary>Raw view, only when written by compute shaders.</summary>
         public UnorderedAccessView UnorderedView { get; private set; }
 
+        /// <summary>The input elements its vertices are read as (none unless set).</summary>
+        public InputElement[] InputElements { get; private set; } = new InputElement[0];
+
+        public void SetInputElements(params InputElement[] elements)
+        {
+            InputElements = elements;
+        }
+
         public static DX11VertexBuffer CreateImmutable<T>(DxDevice device, T[] vertices) where T : struct
         {
             var handle = GCHandle.Alloc(vertices, GCHandleType.Pinned);
