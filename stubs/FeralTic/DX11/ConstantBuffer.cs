@@ -21,9 +21,9 @@ namespace FeralTic.DX11
 
         public Buffer Buffer { get; private set; }
 
-        public void Update(DeviceContext context, ref T data)
+        public void Update(RenderContext context, ref T data)
         {
-            context.UpdateSubresource(ref data, Buffer);
+            context.Context.UpdateSubresource(ref data, Buffer);
         }
 
         public void Dispose()

@@ -95,25 +95,25 @@ namespace FeralTic.DX11
         }
 
         /// <summary>Sets the full screen triangle's shaders to copy the texture.</summary>
-        public void ApplyFullTri(RenderContext context, ShaderResourceView texture)
+        public void ApplyFullTri(RenderContext context, IDxTexture2D texture)
         {
             Apply(context, copyPixelShader, texture);
         }
 
         /// <summary>Sets the full screen triangle's shaders to draw the texture's luma, scaled.</summary>
-        public void ApplyFullTriLuma(RenderContext context, ShaderResourceView texture, float luma)
+        public void ApplyFullTriLuma(RenderContext context, IDxTexture2D texture, float luma)
         {
             Apply(context, lumaPixelShader, texture);
         }
 
         /// <summary>Sets the full screen triangle's shaders to draw the texture in gray.</summary>
-        public void ApplyFullTriGray(RenderContext context, ShaderResourceView texture)
+        public void ApplyFullTriGray(RenderContext context, IDxTexture2D texture)
         {
             Apply(context, grayPixelShader, texture);
         }
 
         /// <summary>Sets the full screen triangle's shaders to write the texture's alpha only.</summary>
-        public void ApplyFullTriAlphaSet(RenderContext context, ShaderResourceView texture)
+        public void ApplyFullTriAlphaSet(RenderContext context, IDxTexture2D texture)
         {
             Apply(context, alphaSetPixelShader, texture);
         }
@@ -129,12 +129,12 @@ namespace FeralTic.DX11
             fullTriVertexShader.Dispose();
         }
 
-        private void Apply(RenderContext context, PixelShader shader, ShaderResourceView texture)
+        private void Apply(RenderContext context, PixelShader shader, IDxTexture2D texture)
         {
             var deviceContext = context.Context;
             deviceContext.VertexShader.Set(fullTriVertexShader);
             deviceContext.PixelShader.Set(shader);
-            deviceContext.PixelShader.SetShaderResource(0, texture);
+            deviceContext.PixelShader.SetShaderResource(0, texture.ShaderView);
             deviceContext.PixelShader.SetSampler(0, linearClamp);
         }
 

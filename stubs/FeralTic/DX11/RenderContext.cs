@@ -76,6 +76,12 @@ namespace FeralTic.DX11
             Context.Dispatch((count + groupSize - 1) / groupSize, 1, 1);
         }
 
+        /// <summary>Enough groups of groupSizeX by groupSizeY threads to cover countX by countY elements.</summary>
+        public void DispatchXY(int countX, int groupSizeX, int countY, int groupSizeY)
+        {
+            Context.Dispatch((countX + groupSizeX - 1) / groupSizeX, (countY + groupSizeY - 1) / groupSizeY, 1);
+        }
+
         public void BindConstantBufferToAllStages(Buffer buffer, int slot)
         {
             Context.VertexShader.SetConstantBuffer(slot, buffer);

@@ -71,6 +71,12 @@ namespace FeralTic.DX11
             Apply();
         }
 
+        /// <summary>Pops what PushViewport pushed.</summary>
+        public void PopViewport()
+        {
+            Pop();
+        }
+
         public void Pop()
         {
             stack.Pop();

@@ -7,7 +7,7 @@ using SharpDX.DXGI;
 
 namespace FeralTic.DX11.Resources
 {
-    public class DX11CubeRenderTarget : IDxRenderTarget, IDxShaderResource, IDisposable
+    public class DX11CubeRenderTarget : IDxRenderTarget, IDxTexture2D
     {
         public DX11CubeRenderTarget(DxDevice device, int size, SampleDescription sampleDescription, Format format, bool generateMipMaps, int mipLevels)
         {
@@ -38,6 +38,8 @@ namespace FeralTic.DX11.Resources
         public int Width { get { return Resource.Description.Width; } }
 
         public int Height { get { return Resource.Description.Height; } }
+
+        public Format Format { get { return Resource.Description.Format; } }
 
         public ShaderResourceView ShaderView { get; private set; }
 

@@ -1,10 +1,12 @@
 // Stand-in for the slices of FeralTic's texture arrays and cubes (the FeralTic DX11 layer, see
-// README.md): one slice of a 2D texture array, drawn into and read on its own.
+// README.md): one slice of a 2D texture array, drawn into and read on its own; its views are the
+// array's to release.
 using SharpDX.Direct3D11;
+using SharpDX.DXGI;
 
 namespace FeralTic.DX11.Resources
 {
-    public class DX11SliceRenderTarget : IDxRenderTarget, IDxShaderResource
+    public class DX11SliceRenderTarget : IDxRenderTarget, IDxTexture2D
     {
         internal DX11SliceRenderTarget(DxDevice device, Texture2D texture, int slice)
         {
@@ -15,17 +17,26 @@ namespace FeralTic.DX11.Resources
             var shader = new ShaderResourceViewDescription { Format = description.Format, Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Texture2DArray };
             shader.Texture2DArray = new ShaderResourceViewDescription.Texture2DArrayResource { MipLevels = description.MipLevels, FirstArraySlice = slice, ArraySize = 1 };
             ShaderView = new ShaderResourceView(device.Device, texture, shader);
-            Width = description.Width;
-            Height = description.Height;
+            Resource = texture;
         }
+
+        /// <summary>The whole array (or cube) the slice is of.</summary>
+        public Texture2D Resource { get; private set; }
+
+        public Format Format { get { return Resource.Description.Format; } }
 
         public RenderTargetView RenderView { get; private set; }
 
         public ShaderResourceView ShaderView { get; private set; }
 
-        public int Width { get; private set; }
+        public int Width { get { return Resource.Description.Width; } }
 
-        public int Height { get; private set; }
+        public int Height { get { return Resource.Description.Height; } }
+
+        /// <summary>Releases nothing: the array (or cube) owns the slice's views.</summary>
+        public void Dispose()
+        {
+        }
 
         internal void Release()
         {
