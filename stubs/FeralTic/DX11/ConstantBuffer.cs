@@ -21,9 +21,10 @@ namespace FeralTic.DX11
 
         public Buffer Buffer { get; private set; }
 
-        public void Update(RenderContext context, ref T data)
+        /// <summary>A RenderContext converts to its device context, so either may be passed.</summary>
+        public void Update(DeviceContext context, ref T data)
         {
-            context.Context.UpdateSubresource(ref data, Buffer);
+            context.UpdateSubresource(ref data, Buffer);
         }
 
         public void Dispose()

@@ -95,7 +95,7 @@ namespace FeralTic.DX11
         }
 
         /// <summary>Sets the full screen triangle's shaders to copy the texture.</summary>
-        public void ApplyFullTri(RenderContext context, IDxTexture2D texture)
+        public void ApplyFullTri(RenderContext context, ShaderResourceView texture)
         {
             Apply(context, copyPixelShader, texture);
         }
@@ -131,10 +131,15 @@ namespace FeralTic.DX11
 
         private void Apply(RenderContext context, PixelShader shader, IDxTexture2D texture)
         {
+            Apply(context, shader, texture.ShaderView);
+        }
+
+        private void Apply(RenderContext context, PixelShader shader, ShaderResourceView texture)
+        {
             var deviceContext = context.Context;
             deviceContext.VertexShader.Set(fullTriVertexShader);
             deviceContext.PixelShader.Set(shader);
-            deviceContext.PixelShader.SetShaderResource(0, texture.ShaderView);
+            deviceContext.PixelShader.SetShaderResource(0, texture);
             deviceContext.PixelShader.SetSampler(0, linearClamp);
         }
 

@@ -33,6 +33,12 @@ namespace FeralTic.DX11
 
         public SharpDX.DirectWrite.Factory1 DWriteFactory { get; private set; }
 
+        /// <summary>Where a Direct3D 11 device is asked for, a DxDevice gives its own.</summary>
+        public static implicit operator SharpDX.Direct3D11.Device(DxDevice device)
+        {
+            return device.Device;
+        }
+
         public virtual void Dispose()
         {
             DWriteFactory.Dispose();

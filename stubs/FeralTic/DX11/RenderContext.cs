@@ -92,6 +92,12 @@ namespace FeralTic.DX11
             Context.ComputeShader.SetConstantBuffer(slot, buffer);
         }
 
+        /// <summary>Where a device context is asked for, a RenderContext gives its own.</summary>
+        public static implicit operator DeviceContext(RenderContext context)
+        {
+            return context.Context;
+        }
+
         /// <summary>The immediate context is the device's, so nothing is released here.</summary>
         public void Dispose()
         {

@@ -19,6 +19,12 @@ namespace FeralTic.DX11
 
         public bool IsLocked { get; internal set; }
 
+        /// <summary>Where the resource is asked for, the entry gives the resource it lends.</summary>
+        public static implicit operator T(ResourcePoolEntry<T> entry)
+        {
+            return entry.Element;
+        }
+
         /// <summary>Keeps the resource lent (again), so the pool won't lend it to another.</summary>
         public void Lock()
         {

@@ -35,9 +35,9 @@ namespace FeralTic.DX11.Resources
         }
 
         /// <summary>The view's hidden counter becomes the instance count.</summary>
-        public void CopyInstanceCount(RenderContext context, UnorderedAccessView view)
+        public void CopyInstanceCount(DeviceContext context, UnorderedAccessView view)
         {
-            context.Context.CopyStructureCount(ArgumentBuffer, 4, view);
+            context.CopyStructureCount(ArgumentBuffer, 4, view);
         }
 
         public void Dispose()

@@ -35,15 +35,15 @@ namespace FeralTic.DX11.Resources
         }
 
         /// <summary>The view's hidden counter becomes the vertex count.</summary>
-        public void CopyVertexCount(RenderContext context, UnorderedAccessView view)
+        public void CopyVertexCount(DeviceContext context, UnorderedAccessView view)
         {
-            context.Context.CopyStructureCount(ArgumentBuffer, 0, view);
+            context.CopyStructureCount(ArgumentBuffer, 0, view);
         }
 
         /// <summary>The view's hidden counter becomes the instance count.</summary>
-        public void CopyInstanceCount(RenderContext context, UnorderedAccessView view)
+        public void CopyInstanceCount(DeviceContext context, UnorderedAccessView view)
         {
-            context.Context.CopyStructureCount(ArgumentBuffer, 4, view);
+            context.CopyStructureCount(ArgumentBuffer, 4, view);
         }
 
         public void Dispose()
