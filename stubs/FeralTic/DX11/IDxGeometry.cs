@@ -25,7 +25,7 @@ namespace FeralTic.DX11
         object Tag { get; set; }
 
         /// <summary>Makes the input layout of this geometry's elements for a pass's input signature, unless one is given; false when none can be made.</summary>
-        bool ValidateLayout(ShaderBytecode signature, ref InputLayout layout);
+        bool ValidateLayout(ShaderSignature signature, ref InputLayout layout);
 
         void Bind(RenderContext context, InputLayout layout);
 

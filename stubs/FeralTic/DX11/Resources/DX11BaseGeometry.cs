@@ -1,5 +1,7 @@
 // Stand-in for FeralTic's DX11BaseGeometry (the FeralTic DX11 layer, see README.md): what every
 // geometry keeps (device, layout, topology, bounds, kind and tag).
+using System;
+using System.Linq;
 using SharpDX;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
@@ -32,13 +34,28 @@ namespace FeralTic.DX11.Resources
 
         public object Tag { get; set; }
 
-        public bool ValidateLayout(ShaderBytecode signature, ref InputLayout layout)
+        /// <summary>
+        /// The layout fits when every input of the signature (system values aside) has an element
+        /// of the same semantic name and index; a layout already given is kept.
+        /// </summary>
+        public bool ValidateLayout(ShaderSignature signature, ref InputLayout layout)
         {
             if (layout != null)
                 return true;
             if (signature == null)
                 return false;
-            layout = new InputLayout(device.Device, signature, InputLayout);
+            using (var reflection = new ShaderReflection(signature.Data))
+            {
+                for (var i = 0; i < reflection.Description.InputParameters; i++)
+                {
+                    var input = reflection.GetInputParameterDescription(i);
+                    if (input.SemanticName.StartsWith("SV_", StringComparison.OrdinalIgnoreCase))
+                        continue;
+                    if (!InputLayout.Any(e => string.Equals(e.SemanticName, input.SemanticName, StringComparison.OrdinalIgnoreCase) && e.SemanticIndex == input.SemanticIndex))
+                        return false;
+                }
+            }
+            layout = new InputLayout(device.Device, signature.Data, InputLayout);
             return true;
         }
 
