@@ -15,8 +15,6 @@ namespace FeralTic.DX11
             this.context = context;
         }
 
-        /// <summary>The state in force: the top, or the default one when nothing is pushed.</summary>
-        public RenderState Current { get { return stack.Count > 0 ? stack.Peek() : new RenderState(); } }
 
         public void Push(RenderState state)
         {
@@ -37,9 +35,9 @@ namespace FeralTic.DX11
 
         private void Apply()
         {
-            var state = Current;
+            var state = stack.Count > 0 ? stack.Peek() : new RenderState();
             var deviceContext = context.Context;
-            deviceContext.OutputMerger.SetBlendState(state.Blend, state.BlendFactor, state.BlendSampleMask);
+            deviceContext.OutputMerger.SetBlendState(state.Blend);
             deviceContext.OutputMerger.SetDepthStencilState(state.DepthStencil, state.DepthStencilReference);
             deviceContext.Rasterizer.State = state.Rasterizer;
         }

@@ -24,9 +24,6 @@ namespace FeralTic.DX11
             this.context = context;
         }
 
-        /// <summary>The number of pushed entries.</summary>
-        public int Count { get { return stack.Count; } }
-
         public void Push(params IDxRenderTarget[] targets)
         {
             Push(null, false, targets);

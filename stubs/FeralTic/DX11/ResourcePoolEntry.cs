@@ -17,7 +17,7 @@ namespace FeralTic.DX11
 
         object ResourcePool.IEntry.Element { get { return Element; } }
 
-        public bool IsLocked { get; internal set; }
+        internal bool IsLocked { get; set; }
 
         /// <summary>Where the resource is asked for, the entry gives the resource it lends.</summary>
         public static implicit operator T(ResourcePoolEntry<T> entry)

@@ -18,7 +18,6 @@ namespace FeralTic.DX11.Resources
                 case eDepthFormat.D32_Float: typeless = Format.R32_Typeless; depth = Format.D32_Float; read = Format.R32_Float; break;
                 default: typeless = Format.R24G8_Typeless; depth = Format.D24_UNorm_S8_UInt; read = Format.R24_UNorm_X8_Typeless; break;
             }
-            DepthFormat = format;
             Resource = new Texture2D(device.Device, new Texture2DDescription
             {
                 Width = width,
@@ -55,8 +54,6 @@ namespace FeralTic.DX11.Resources
         }
 
         public Texture2D Resource { get; private set; }
-
-        public eDepthFormat DepthFormat { get; private set; }
 
         public int Width { get { return Resource.Description.Width; } }
 

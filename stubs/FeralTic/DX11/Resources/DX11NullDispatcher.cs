@@ -16,10 +16,5 @@ namespace FeralTic.DX11.Resources
         public int Y { get; set; }
 
         public int Z { get; set; }
-
-        public void Dispatch(RenderContext context)
-        {
-            context.Context.Dispatch(X, Y, Z);
-        }
     }
 }

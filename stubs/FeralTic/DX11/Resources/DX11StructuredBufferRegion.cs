@@ -9,8 +9,6 @@ namespace FeralTic.DX11.Resources
     {
         public DX11StructuredBufferRegion(DxDevice device, DX11StructuredBuffer buffer, int firstElement, int elementCount)
         {
-            FirstElement = firstElement;
-            ElementCount = elementCount;
             var shader = new ShaderResourceViewDescription { Format = SharpDX.DXGI.Format.Unknown, Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Buffer };
             shader.Buffer.FirstElement = firstElement;
             shader.Buffer.ElementCount = elementCount;
@@ -23,10 +21,6 @@ namespace FeralTic.DX11.Resources
                 UnorderedView = new UnorderedAccessView(device.Device, buffer.Buffer, unordered);
             }
         }
-
-        public int FirstElement { get; private set; }
-
-        public int ElementCount { get; private set; }
 
         public ShaderResourceView ShaderView { get; private set; }
 
