@@ -94,7 +94,7 @@ namespace FeralTic.DX11.Resources
         }
 
         /// <summary>Makes the texture and writes each subresource into it through the device's context.</summary>
-        public Texture2D CreateTexture(RenderDevice device, ResourceOptionFlags optionFlags)
+        public Texture2D CreateTexture(DxDevice device, ResourceOptionFlags optionFlags)
         {
             var texture = new Texture2D(device.Device, new Texture2DDescription
             {

@@ -15,7 +15,7 @@ namespace FeralTic.DX11.Resources
 {
     public static class TextureLoader
     {
-        public static DX11Texture2D LoadFromFile(RenderDevice device, string path, bool mips)
+        public static DX11Texture2D LoadFromFile(DxDevice device, string path, bool mips)
         {
             return new DX11Texture2D(Decode(File.ReadAllBytes(path)).WithMips(mips).CreateTexture(device, ResourceOptionFlags.None));
         }
