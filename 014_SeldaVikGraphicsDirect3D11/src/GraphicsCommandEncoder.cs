@@ -359,7 +359,7 @@ namespace SeldaVik.Graphics.Direct3D11
             this.observers = observers;
             // The thread starts inside the constructor, so Run may begin before the constructor
             // returns.
-            thr = new System.Threading.Thread(Run);
+            thr = new System.Threading.Thread(Run) { IsBackground = true };
             isRunning = true;
             thr.Start();
         }
