@@ -57,7 +57,7 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
                 // using block, so the views alone keep the allocation.
                 using (var buffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(outputSize.Value, outputStride.Value)) {
                     readView = buffer.AcquireReadView();
-                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.AppendAndConsume);
+                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.Append);
                 }
             }
             var gc = graphicsDevice.GraphicsContext;

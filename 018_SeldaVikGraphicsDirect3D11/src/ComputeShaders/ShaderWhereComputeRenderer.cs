@@ -50,7 +50,7 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
                 // buffer is rebuilt.
                 using (var buffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(outputSize.Value, sizeof(int))) {
                     readView = buffer.AcquireReadView();
-                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.UnorderedWithCounter);
+                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.Counter);
                 }
                 // A new counter source is published only on reallocation, so it always wraps the
                 // current writeView.

@@ -1,6 +1,5 @@
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
-using SeldaVik.Graphics.GpuGeometry;
 using SeldaVik.Runtime.Graph;
 using SharpDX;
 using System;

@@ -1,5 +1,4 @@
 using SeldaVik.Core;
-using SeldaVik.Math;
 using System;
 namespace SeldaVik.Graphics.Direct3D11.Effects {
     /// <summary>

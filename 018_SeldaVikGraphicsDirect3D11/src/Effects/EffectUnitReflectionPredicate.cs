@@ -25,11 +25,11 @@ namespace SeldaVik.Graphics.Direct3D11.Effects {
         /// </summary>
         public bool TestResource(ShaderResource resource) {
             if (resource.BindPoint == 0 &&
-                resource.Mode == ShaderResourceMode.ImmediateCB) {
+                resource.Mode == ShaderResourceMode.Read) {
                 return false;
             }
             if (resource.BindPoint == 32 &&
-                resource.Mode == ShaderResourceMode.ImmediateCB) {
+                resource.Mode == ShaderResourceMode.Read) {
                 return false;
             }
             return true;

@@ -128,11 +128,11 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
 				{
 					// Only immutable resources become inputs; resources in any other mode are
 					// skipped here and must be bound by whoever owns them.
-					if (shaderResource.Mode == ShaderResourceMode.Immutable)
+					if (shaderResource.Mode == ShaderResourceMode.Read)
 					{
 						// Each kind maps to its own view type and binding call; a kind not listed
 						// creates no input even when the predicate accepts it.
-						if(shaderResource.Kind == ShaderResourceKind.RawBuffer)
+						if(shaderResource.Kind == ShaderResourceKind.ByteAddressBuffer)
 						{
 							var input = container.CreateDataSink<RawBufferReadView>(new PropertyMetadata(shaderResource.Name));
 							shaderResources.Add(new RawBufferReadViewResourceProperty(input, shaderResource.BindPoint,resourceBinding));

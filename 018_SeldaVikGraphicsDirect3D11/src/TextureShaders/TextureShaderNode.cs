@@ -1,6 +1,4 @@
-using SeldaVik.Command.Basic;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graphics.Direct3D11.Commands;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
@@ -13,7 +11,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11.Effects;
-using SeldaVik.Graphics.Direct3D11.Effects.Resources;
 
 namespace SeldaVik.Graphics.Direct3D11.TextureShaders
 {
@@ -95,7 +92,7 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
                 var techSelector = techniques.Select(t => new Tuple<string, string>(t.Name, t.Name)).ToArray();
                 var so = new PropertyMetadata("Techniques", 0);
                 so.SetOptionalAttribute(new StringOptions(() => techSelector));
-                so.SetOptionalAttribute(StringType.MenuValue);
+                so.SetOptionalAttribute(StringType.Choice);
                 this.techniqueNames = container.CreateDataSink(so, techSelector[0].Item1);
             }
 
@@ -236,7 +233,7 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
                 // Set the full screen triangle shader
                 // 
                 graphicsContext.SetPipelineState(
-                    PipelineState.VSPS(this.triShaders.VS_FullScreenTriangle_Position_UV));
+                    PipelineState.VSPS(this.triShaders.VS_FullScreenTriangle_Position_UV, null));
                 graphicsContext.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.TriangleList);
 
                 ResourcePoolEntry<
@@ -371,7 +368,7 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
                             else
                             {
                                 graphicsContext.ResourceBindings.AttachComputeTextureWriteView(
-                                    outputPass.Resource.UnorderedView
+                                    outputPass.Resource.UnorderedView, 0
                                     );
                                 
                                 graphicsContext.DispatchXY(
@@ -474,7 +471,7 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
                 this.lastFrameResult = null;
             }
 
-            Utilities.SafeDispose(ref this.effect);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.effect);
 
             graphicsDevice.ShaderCollectionFactory.Release(triShaders);
 

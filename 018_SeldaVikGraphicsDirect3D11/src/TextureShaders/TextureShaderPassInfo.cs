@@ -35,10 +35,10 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
             // This assignment is redundant, since an out argument must be assigned by the call
             // anyway.
             ApplyMips = false;
-            this.effectPass.TryGetBoolAnnotationByName("mips", out ApplyMips);
+            this.effectPass.TryGetBoolAnnotationByName("mips", ref ApplyMips);
             string textureFormat = "";
             // A missing or unparsable format becomes Unknown; the parse ignores case.
-            if (this.effectPass.TryGetStringAnnotationByName("format", out textureFormat))
+            if (this.effectPass.TryGetStringAnnotationByName("format", ref textureFormat))
             {
                 if (!Enum.TryParse<SharpDX.DXGI.Format>(textureFormat, true, out TextureFormat))
                 {
@@ -51,20 +51,20 @@ namespace SeldaVik.Graphics.Direct3D11.TextureShaders
             }
             Vector2 textureScale = Vector2.Zero;
             // TextureScale is a 2D scale and stays null when the annotation is absent.
-            if (this.effectPass.TryGetVector2AnnotationByName("scale", out textureScale))
+            if (this.effectPass.TryGetVector2AnnotationByName("scale", ref textureScale))
             {
                 TextureScale = textureScale;
             }
-            this.effectPass.TryGetBoolAnnotationByName("initial", out SizeAsInitial);
+            this.effectPass.TryGetBoolAnnotationByName("initial", ref SizeAsInitial);
             // An absent repeat annotation leaves 0.
-            this.effectPass.TryGetIntAnnotationByName("repeat", out RepeatCount);
+            this.effectPass.TryGetIntAnnotationByName("repeat", ref RepeatCount);
             
 
-            this.effectPass.TryGetIntAnnotationByName("repeatnext", out RepeatNext);
+            this.effectPass.TryGetIntAnnotationByName("repeatnext", ref RepeatNext);
             // tx and ty fill groupSize; an absent annotation leaves that dimension as the call
             // sets it.
-            this.effectPass.TryGetIntAnnotationByName("tx", out groupSize.Width);
-            this.effectPass.TryGetIntAnnotationByName("ty", out groupSize.Height);
+            this.effectPass.TryGetIntAnnotationByName("tx", ref groupSize.Width);
+            this.effectPass.TryGetIntAnnotationByName("ty", ref groupSize.Height);
         }
 
         

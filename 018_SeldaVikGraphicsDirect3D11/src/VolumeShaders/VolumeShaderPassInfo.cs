@@ -24,11 +24,11 @@ namespace SeldaVik.Graphics.Direct3D11.VolumeShaders
             this.effectPass = effectPass;
             
 
-            this.effectPass.TryGetBoolAnnotationByName("mips", out ApplyMips);
+            this.effectPass.TryGetBoolAnnotationByName("mips", ref ApplyMips);
             string textureFormat = "";
             // A missing or unparsable format annotation leaves Unknown, which the renderer
             // replaces with the previous texture's format.
-            if (this.effectPass.TryGetStringAnnotationByName("format", out textureFormat))
+            if (this.effectPass.TryGetStringAnnotationByName("format", ref textureFormat))
             {
                 // The parse ignores case, so "r16g16b16a16_float" is accepted.
                 if (!Enum.TryParse<SharpDX.DXGI.Format>(textureFormat, true, out TextureFormat))
@@ -43,15 +43,15 @@ namespace SeldaVik.Graphics.Direct3D11.VolumeShaders
             Vector3 textureScale = Vector3.Zero;
             // TextureScale stays null when the annotation is absent; when set it divides the size,
             // so 2 halves each axis.
-            if (this.effectPass.TryGetVector3AnnotationByName("scale", out textureScale))
+            if (this.effectPass.TryGetVector3AnnotationByName("scale", ref textureScale))
             {
                 TextureScale = textureScale;
             }
-            this.effectPass.TryGetBoolAnnotationByName("initial", out SizeAsInitial);
+            this.effectPass.TryGetBoolAnnotationByName("initial", ref SizeAsInitial);
             // If absent, RepeatCount stays 0, which the renderer runs once.
-            this.effectPass.TryGetIntAnnotationByName("repeat", out RepeatCount);
+            this.effectPass.TryGetIntAnnotationByName("repeat", ref RepeatCount);
 
-            this.effectPass.TryGetIntAnnotationByName("repeatnext", out RepeatNext);
+            this.effectPass.TryGetIntAnnotationByName("repeatnext", ref RepeatNext);
         }
 
         

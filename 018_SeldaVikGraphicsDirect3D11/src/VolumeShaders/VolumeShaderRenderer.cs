@@ -159,7 +159,7 @@ public class VolumeShaderRenderer : IRenderHost, IDisposable
                     var desc = new RenderVolumeDesc()
                     {
                         Format = pass.TextureFormat == Format.Unknown ? textureContext.PreviousTextureFormat : pass.TextureFormat,
-                        WriteMode = VolumeWriteMode.RenderTargetAndCompute,
+                        WriteMode = VolumeWriteMode.Both,
                         Size = passSize
                     };
 

@@ -37,7 +37,7 @@ namespace SeldaVik.Graphics.Direct3D11.Functional
             {
                 // Only names in the injected list get slots; any other name passed to the Bind
                 // methods is silently ignored.
-                if (resource.Mode == ShaderResourceMode.Default && injectedVariableList.Contains(resource.Name))
+                if (resource.Mode == ShaderResourceMode.Read && injectedVariableList.Contains(resource.Name))
                 {
                     if (resource.Kind == ShaderResourceKind.Sampler)
                     {
@@ -170,7 +170,7 @@ namespace SeldaVik.Graphics.Direct3D11.Functional
 
         public void Dispose()
         {
-            buffers.SafeDisposeAll();
+            SeldaVik.Core.Utilities.SafeDisposeAll(buffers);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace SeldaVik.Graphics.Direct3D11.Functional
                             });
                             variableNames.Add(variable.Name);
                         }
-                        if (variable.Kind == VariableKind.UInt)
+                        if (variable.Kind == VariableKind.UnsignedInt)
                         {
                             var sink = container.CreateDataSink<uint>(new PropertyMetadata(variable.Name, 0), (uint)variable.DefaultValue);
                             variableBindActions.Add((ShaderBindingHost s) =>
@@ -139,7 +139,7 @@ namespace SeldaVik.Graphics.Direct3D11.Functional
             {
                 if (!ignoreList.Contains(res.Name))
                 {
-                    if (res.Kind == ShaderResourceKind.RawBuffer)
+                    if (res.Kind == ShaderResourceKind.ByteAddressBuffer)
                     {
                         // Resource pins have no default, so an unconnected pin passes its type's
                         // default value to the host.
