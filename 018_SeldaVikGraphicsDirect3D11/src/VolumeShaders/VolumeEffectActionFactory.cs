@@ -8,6 +8,7 @@ using SharpDX.DXGI;
 using System;
 using System.Collections.Generic;
 using SVector4 = SharpDX.Vector4;
+using EffectVariable = SeldaVik.Graphics.Direct3D11.Effects.EffectVariable;
 
 namespace SeldaVik.Graphics.Direct3D11.VolumeShaders;
 
