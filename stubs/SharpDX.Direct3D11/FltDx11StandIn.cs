@@ -41,6 +41,7 @@ namespace SharpDX.Direct3D11
             {
                 flt_dx11_standin_register(Marshal.GetFunctionPointerForDelegate(createInputLayout), Marshal.GetFunctionPointerForDelegate(writeCBuffer),
                     Marshal.GetFunctionPointerForDelegate(mapCBuffer), Marshal.GetFunctionPointerForDelegate(unmapCBuffer));
+                FltFx11StandIn.Register();
             }
             catch (DllNotFoundException)
             {

@@ -4,6 +4,7 @@ using SeldaVik.Graphics.Direct3D11.Effects;
 using SeldaVik.Runtime.Graph;
 using SharpDX.Direct3D11;
 using System;
+using EffectPass = SeldaVik.Graphics.Direct3D11.Effects.EffectPass;
 using System.Collections.Generic;
 namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
     /// <summary>

@@ -3,6 +3,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System;
+using EffectPass = SeldaVik.Graphics.Direct3D11.Effects.EffectPass;
 
 namespace SeldaVik.Graphics.Direct3D11.TextureShaders
 {
