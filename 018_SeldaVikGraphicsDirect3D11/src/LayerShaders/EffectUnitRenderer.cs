@@ -1,14 +1,9 @@
-using SeldaVik.Command.Basic;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graphics.Direct3D11.Commands;
-using SeldaVik.Graphics.Direct3D11.Commands.Compositing;
 using SeldaVik.Graphics.Direct3D11.Compositing;
-using SeldaVik.Graphics.Direct3D11.Commands.Compositing.Inputs;
 using SeldaVik.Graphics.Direct3D11.Effects;
-using SeldaVik.Graphics.Direct3D11.Effects.Resources;
 using SeldaVik.Runtime.Graph;
 using SharpDX;
 using SharpDX.Direct3D;

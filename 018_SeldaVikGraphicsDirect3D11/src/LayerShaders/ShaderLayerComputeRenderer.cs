@@ -1,11 +1,8 @@
-using SeldaVik.Command.Basic;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graphics.Direct3D11.Commands;
 using SeldaVik.Graphics.Direct3D11.Effects;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Graphics.Direct3D11.LayerRenderer.DepthStencil;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime.Graph;
 using SharpDX;

@@ -9,6 +9,7 @@ using SeldaVik.Runtime.Graph;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D11;
 using System;
+using EffectPass = SeldaVik.Graphics.Direct3D11.Effects.EffectPass;
 using System.Collections.Generic;
 using SharpDX.Direct3D;
 
