@@ -153,7 +153,7 @@ namespace SeldaVik.Tests.Graphics
         }
 
         [Fact]
-        public void ShaderFunctionGetsPinsForItsConstantsButTheReservedOnesAndWritesThem()
+        public void ShaderFunctionGetsPinsForItsConstantsButTheReservedOnes()
         {
             const string library =
                 "cbuffer cbDisplace : register(b2) { float strength = 2; float3 offset; };\n" +
