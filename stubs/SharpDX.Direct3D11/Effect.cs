@@ -21,23 +21,18 @@ namespace SharpDX.Direct3D11
             ShaderBytecode.Decode(effectByteCode, out var source, out var entryPoint, out var profile);
             if (!profile.StartsWith("fx_"))
                 throw ShaderBytecode.Failure(Result.InvalidArg, "Not an effect bytecode (profile " + profile + ")");
-            Device = device;
             Source = source;
             var declarations = EffectSource.Parse(source);
             buffers = declarations.Buffers.Select(b => new EffectConstantBuffer(this, b)).ToArray();
             variables = declarations.Variables.Select(v => EffectVariable.Create(this, v, new EffectVariableValue(v))).ToArray();
             techniques = declarations.Techniques.Select(t => new EffectTechnique(this, t)).ToArray();
-            Description = new EffectDescription { ConstantBufferCount = buffers.Length, GlobalVariableCount = variables.Length, TechniqueCount = techniques.Length };
+            Description = new EffectDescription { GlobalVariableCount = variables.Length, TechniqueCount = techniques.Length };
         }
-
-        public Device Device { get; private set; }
 
         /// <summary>Stand-in plumbing: the preprocessed source the effect was compiled from.</summary>
         internal string Source { get; private set; }
 
         public EffectDescription Description { get; private set; }
-
-        public bool IsValid => true;
 
         public EffectTechnique GetTechniqueByIndex(int index)
         {
@@ -65,11 +60,6 @@ namespace SharpDX.Direct3D11
             return variables.FirstOrDefault(v => v.Source.Semantic != null && string.Equals(v.Source.Semantic, semantic, System.StringComparison.OrdinalIgnoreCase)) ?? new EffectVariable(this, null, null);
         }
 
-        public EffectConstantBuffer GetConstantBufferByIndex(int index)
-        {
-            return index >= 0 && index < buffers.Length ? buffers[index] : new EffectConstantBuffer(this, null);
-        }
-
         public EffectConstantBuffer GetConstantBufferByName(string name)
         {
             return buffers.FirstOrDefault(b => b.BufferSource.Name == name) ?? new EffectConstantBuffer(this, null);
@@ -78,11 +68,6 @@ namespace SharpDX.Direct3D11
         internal EffectConstantBuffer BufferOf(EffectVariableSource variable)
         {
             return variable?.Buffer == null ? null : buffers.FirstOrDefault(b => b.BufferSource == variable.Buffer);
-        }
-
-        internal EffectVariable VariableOf(EffectVariableSource variable)
-        {
-            return variables.FirstOrDefault(v => v.Source == variable);
         }
     }
 }

@@ -1,12 +1,11 @@
 // Stand-in for the SharpDX.Direct3D11 Effects11 descriptions (not served here; see README.md):
-// filled from the declarations of the effect's kept source (see EffectSource).
+// filled from the declarations of the effect's kept source (see EffectSource). Called fields only.
 using SharpDX.D3DCompiler;
 
 namespace SharpDX.Direct3D11
 {
     public struct EffectDescription
     {
-        public int ConstantBufferCount;
         public int GlobalVariableCount;
         public int TechniqueCount;
     }
@@ -15,13 +14,11 @@ namespace SharpDX.Direct3D11
     {
         public string Name;
         public int PassCount;
-        public int AnnotationCount;
     }
 
     public struct EffectPassDescription
     {
         public string Name;
-        public int AnnotationCount;
         /// <summary>The input signature of the pass's vertex shader (its stand-in bytecode), or null without one.</summary>
         public ShaderSignature Signature;
     }
@@ -30,19 +27,11 @@ namespace SharpDX.Direct3D11
     {
         public string Name;
         public string Semantic;
-        public int AnnotationCount;
-        public int BufferOffset;
-        public int ExplicitBindPoint;
     }
 
     public struct EffectTypeDescription
     {
         public string TypeName;
-        public ShaderVariableClass Class;
-        public ShaderVariableType Type;
-        public int Elements;
-        public int Members;
-        public int Rows;
         public int Columns;
     }
 }

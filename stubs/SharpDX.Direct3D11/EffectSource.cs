@@ -3,9 +3,9 @@
 // bytecode that the D3DCompiler stand-in keeps (its preprocessed source and profile), and this
 // reads the declarations of that source: techniques (technique, technique10, technique11, inside
 // fxgroup too) with their passes and the shaders each pass sets, cbuffers and the global variables
-// ($Globals) with their semantics, annotations, initializers and HLSL constant-buffer offsets,
-// resources, samplers and states, strings, interfaces and class instances. Function bodies, state
-// blocks and pass bodies are read only for what is named above; macros are not expanded.
+// ($Globals) with their semantics, annotations and initializers, resources, samplers and states,
+// strings, interfaces and class instances. Function bodies, state blocks and pass bodies are read
+// only for what is named above; macros are not expanded.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -54,7 +54,6 @@ namespace SharpDX.Direct3D11
         public string Initializer;
         public List<EffectVariableSource> Annotations = new List<EffectVariableSource>();
         public EffectBufferSource Buffer;
-        public int Offset = -1, Size;
     }
 
     internal sealed class EffectBufferSource
@@ -64,7 +63,6 @@ namespace SharpDX.Direct3D11
         public bool IsTextureBuffer;
         public List<EffectVariableSource> Variables = new List<EffectVariableSource>();
         public List<EffectVariableSource> Annotations = new List<EffectVariableSource>();
-        public int Size;
     }
 
     internal sealed class EffectShaderSource
@@ -133,8 +131,6 @@ namespace SharpDX.Direct3D11
                 result.ParseTopLevel(globals, result.Techniques);
             if (globals.Variables.Count > 0)
                 result.Buffers.Insert(0, globals);
-            foreach (var buffer in result.Buffers)
-                buffer.Size = (Layout(buffer.Variables) + 15) / 16 * 16;
             return result;
         }
 
@@ -335,7 +331,10 @@ namespace SharpDX.Direct3D11
                     if (Peek() == "register")
                         variable.Register = ReadRegister();
                     else if (Peek() == "packoffset")
-                        variable.Offset = ReadPackOffset();
+                    {
+                        Next();
+                        SkipBalanced("(", ")");
+                    }
                     else
                         variable.Semantic = Next();
                 }
@@ -356,8 +355,13 @@ namespace SharpDX.Direct3D11
                 }
                 else if (Peek() == "{")
                     SkipBalanced("{", "}");
+                if (type.Kind != EffectValueKind.Numeric)
+                    variable.Buffer = null;
                 if (!hidden && type.Kind != EffectValueKind.Other)
+                {
                     into.Add(variable);
+                    variable.Buffer?.Variables.Add(variable);
+                }
                 if (!Accept(","))
                     break;
             }
@@ -408,20 +412,6 @@ namespace SharpDX.Direct3D11
             while (Peek() != ")" && Peek() != "") position++;
             Accept(")");
             return slot;
-        }
-
-        int ReadPackOffset()
-        {
-            Next();
-            if (!Accept("("))
-                return -1;
-            var register = Next();
-            var offset = register.Length > 1 && int.TryParse(register.Substring(1), out var number) ? number * 16 : -1;
-            if (Accept(".") && offset >= 0)
-                offset += "xyzw".IndexOf(Next()[0]) * 4;
-            while (Peek() != ")" && Peek() != "") position++;
-            Accept(")");
-            return offset;
         }
 
         void SkipBalanced(string open, string close)
@@ -513,37 +503,6 @@ namespace SharpDX.Direct3D11
                 case "min16float": return ShaderVariableType.Float;
             }
             return null;
-        }
-
-        /// <summary>Lays numeric variables out with constant-buffer packing (16-byte registers) and returns the end offset.</summary>
-        static int Layout(List<EffectVariableSource> variables)
-        {
-            int offset = 0;
-            foreach (var variable in variables.Where(v => v.Type.Kind == EffectValueKind.Numeric))
-            {
-                var single = PackedSize(variable.Type);
-                variable.Size = variable.Elements > 1 ? (variable.Elements - 1) * ((single + 15) / 16 * 16) + single : single;
-                var aligned = variable.Elements > 1 || variable.Type.Members != null || variable.Type.Class == ShaderVariableClass.MatrixColumns || variable.Type.Class == ShaderVariableClass.MatrixRows;
-                if (variable.Offset < 0)
-                {
-                    if (aligned || offset % 16 + variable.Size > 16)
-                        offset = (offset + 15) / 16 * 16;
-                    variable.Offset = offset;
-                }
-                offset = Math.Max(offset, variable.Offset + variable.Size);
-            }
-            return offset;
-        }
-
-        static int PackedSize(EffectTypeSource type)
-        {
-            if (type.Members != null)
-                return Layout(type.Members.Select(m => new EffectVariableSource { Name = m.Name, Type = m.Type, Elements = m.Elements }).ToList());
-            if (type.Class == ShaderVariableClass.MatrixColumns)
-                return (type.Columns - 1) * 16 + type.Rows * 4;
-            if (type.Class == ShaderVariableClass.MatrixRows)
-                return (type.Rows - 1) * 16 + type.Columns * 4;
-            return 4 * type.Columns;
         }
 
         /// <summary>The initializer's numbers, one 4-byte value a component (bools as 0 or 1), or null.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for SharpDX.Direct3D11.EffectTechnique and EffectPass (Effects11; not served here, see
 // README.md): a technique and its passes as the effect's kept source declares them, with their
-// annotations. A technique or pass that isn't declared is invalid (IsValid false), as Effects11
-// hands back. Applying a pass sets nothing more: there is no GPU to run its shaders.
+// annotations. A technique or pass that isn't declared is an empty one (no name, no passes), as
+// Effects11 hands back an invalid one. Applying a pass sets nothing more: there is no GPU to run its shaders.
 using System.Collections.Generic;
 using System.Linq;
 using SharpDX.D3DCompiler;
@@ -17,26 +17,18 @@ namespace SharpDX.Direct3D11
         internal EffectTechnique(Effect effect, EffectTechniqueSource source)
         {
             Effect = effect;
-            IsValid = source != null;
             passes = source == null ? new EffectPass[0] : source.Passes.Select(p => new EffectPass(this, p)).ToArray();
             annotations = source == null ? new EffectVariable[0] : source.Annotations.Select(a => EffectVariable.Annotation(effect, a)).ToArray();
-            Description = new EffectTechniqueDescription { Name = source?.Name, PassCount = passes.Length, AnnotationCount = annotations.Length };
+            Description = new EffectTechniqueDescription { Name = source?.Name, PassCount = passes.Length };
         }
 
         internal Effect Effect { get; private set; }
-
-        public bool IsValid { get; private set; }
 
         public EffectTechniqueDescription Description { get; private set; }
 
         public EffectPass GetPassByIndex(int index)
         {
             return index >= 0 && index < passes.Length ? passes[index] : new EffectPass(this, null);
-        }
-
-        public EffectPass GetPassByName(string name)
-        {
-            return passes.FirstOrDefault(p => p.Description.Name == name) ?? new EffectPass(this, null);
         }
 
         /// <summary>Null when the technique declares no such annotation.</summary>
@@ -56,17 +48,14 @@ namespace SharpDX.Direct3D11
         {
             this.source = source;
             Technique = technique;
-            IsValid = source != null;
             annotations = source == null ? new EffectVariable[0] : source.Annotations.Select(a => EffectVariable.Annotation(technique.Effect, a)).ToArray();
         }
 
         internal EffectTechnique Technique { get; private set; }
 
-        public bool IsValid { get; private set; }
-
         public EffectPassDescription Description
         {
-            get { return new EffectPassDescription { Name = source?.Name, AnnotationCount = annotations.Length, Signature = Signature() }; }
+            get { return new EffectPassDescription { Name = source?.Name, Signature = Signature() }; }
         }
 
         /// <summary>The vertex shader's input signature: its entry point compiled from the effect's source by the D3DCompiler stand-in.</summary>
@@ -91,10 +80,6 @@ namespace SharpDX.Direct3D11
 
         /// <summary>Sets the pass's shaders and states on the context: nothing more here.</summary>
         public void Apply(DeviceContext context)
-        {
-        }
-
-        public void Apply(DeviceContext context, int flags)
         {
         }
     }

@@ -77,7 +77,7 @@ namespace SharpDX.Direct3D11
             {
                 if (Source == null)
                     return new EffectVariableDescription();
-                return new EffectVariableDescription { Name = Source.Name, Semantic = Source.Semantic, AnnotationCount = Source.Annotations.Count, BufferOffset = Math.Max(0, Source.Offset), ExplicitBindPoint = Source.Register ?? -1 };
+                return new EffectVariableDescription { Name = Source.Name, Semantic = Source.Semantic };
             }
         }
 
@@ -155,14 +155,6 @@ namespace SharpDX.Direct3D11
             System.Buffer.BlockCopy(bytes, 0, Value.Data, byteOffset, Math.Min(bytes.Length, Value.Data.Length - byteOffset));
         }
 
-        internal byte[] RawAt(int byteOffset, int count)
-        {
-            var bytes = new byte[count];
-            if (fits && byteOffset < Value.Data.Length)
-                System.Buffer.BlockCopy(Value.Data, byteOffset, bytes, 0, Math.Min(count, Value.Data.Length - byteOffset));
-            return bytes;
-        }
-
         internal void PutObject(int index, object value)
         {
             if (fits && index >= 0 && index < Value.Objects.Length)
@@ -182,7 +174,7 @@ namespace SharpDX.Direct3D11
             if (source == null)
                 return;
             var type = source.Type;
-            Description = new EffectTypeDescription { TypeName = type.Name, Class = type.Class, Type = type.Type, Elements = source.Elements, Members = type.Members?.Count ?? 0, Rows = type.Kind == EffectValueKind.Numeric ? type.Rows : 0, Columns = type.Kind == EffectValueKind.Numeric ? type.Columns : 0 };
+            Description = new EffectTypeDescription { TypeName = type.Name, Columns = type.Kind == EffectValueKind.Numeric ? type.Columns : 0 };
         }
 
         public EffectTypeDescription Description { get; private set; }

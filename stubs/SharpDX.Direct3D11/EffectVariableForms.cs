@@ -92,12 +92,6 @@ namespace SharpDX.Direct3D11
             return new Vector4(c[0], c[1], c[2], c[3]);
         }
 
-        public Int4 GetIntVector()
-        {
-            var c = Enumerable.Range(0, 4).Select(i => i < Columns ? IntAt(i) : 0).ToArray();
-            return new Int4(c[0], c[1], c[2], c[3]);
-        }
-
         internal static byte[] Bytes<T>(T value) where T : struct
         {
             var bytes = new byte[Utilities.SizeOf<T>()];
