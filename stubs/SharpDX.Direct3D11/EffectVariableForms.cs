@@ -39,7 +39,7 @@ namespace SharpDX.Direct3D11
 
         public int GetInt() => IntAt(0);
 
-        public bool GetBool() => IntAt(0) != 0;
+        public bool GetBool() => FloatAt(0) != 0;
     }
 
     public class EffectVectorVariable : EffectVariable
