@@ -120,10 +120,27 @@ namespace SharpDX.Direct3D11
         public Texture3DResource Texture3D;
     }
 
+    public struct VertexBufferBinding
+    {
+        public VertexBufferBinding(Buffer buffer, int stride, int offset)
+        {
+            Buffer = buffer; Stride = stride; Offset = offset;
+        }
+
+        public Buffer Buffer;
+        public int Stride;
+        public int Offset;
+    }
+
     public struct InputElement : System.IEquatable<InputElement>
     {
         /// <summary>An offset that follows the previous element of the slot.</summary>
         public const int AppendAligned = -1;
+
+        /// <summary>Per-vertex data following the previous element of the slot.</summary>
+        public InputElement(string name, int index, Format format, int slot) : this(name, index, format, AppendAligned, slot)
+        {
+        }
 
         /// <summary>Per-vertex data: classification PerVertexData, step rate 0.</summary>
         public InputElement(string name, int index, Format format, int offset, int slot)

@@ -57,6 +57,8 @@ namespace SharpDX.Direct3D11
         public InputLayout InputLayout { get; set; }
 
         public SharpDX.Direct3D.PrimitiveTopology PrimitiveTopology { get; set; }
+
+        public void SetVertexBuffers(int firstSlot, params VertexBufferBinding[] vertexBufferBindings) { }
     }
 
     public class RasterizerStage
