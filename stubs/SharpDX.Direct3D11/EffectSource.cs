@@ -50,7 +50,6 @@ namespace SharpDX.Direct3D11
         public EffectTypeSource Type;
         public int Elements;
         public string Semantic;
-        public int? Register;
         public string Initializer;
         public List<EffectVariableSource> Annotations = new List<EffectVariableSource>();
         public EffectBufferSource Buffer;
@@ -59,7 +58,6 @@ namespace SharpDX.Direct3D11
     internal sealed class EffectBufferSource
     {
         public string Name;
-        public int? Register;
         public bool IsTextureBuffer;
         public List<EffectVariableSource> Variables = new List<EffectVariableSource>();
         public List<EffectVariableSource> Annotations = new List<EffectVariableSource>();
@@ -249,7 +247,7 @@ namespace SharpDX.Direct3D11
             while (Accept(":"))
             {
                 if (Peek() == "register")
-                    buffer.Register = ReadRegister();
+                    SkipRegister();
                 else
                     Next();
             }
@@ -329,12 +327,9 @@ namespace SharpDX.Direct3D11
                 while (Accept(":"))
                 {
                     if (Peek() == "register")
-                        variable.Register = ReadRegister();
+                        SkipRegister();
                     else if (Peek() == "packoffset")
-                    {
-                        Next();
-                        SkipBalanced("(", ")");
-                    }
+                        SkipRegister();
                     else
                         variable.Semantic = Next();
                 }
@@ -400,18 +395,11 @@ namespace SharpDX.Direct3D11
             return annotations;
         }
 
-        int? ReadRegister()
+        void SkipRegister()
         {
             Next();
-            if (!Accept("("))
-                return null;
-            var register = Peek();
-            int? slot = null;
-            if (register.Length > 1 && int.TryParse(register.Substring(1), out var number))
-                slot = number;
-            while (Peek() != ")" && Peek() != "") position++;
-            Accept(")");
-            return slot;
+            if (Peek() == "(")
+                SkipBalanced("(", ")");
         }
 
         void SkipBalanced(string open, string close)

@@ -169,7 +169,7 @@ namespace SharpDX.Direct3D11
     public class EffectConstantBuffer : EffectVariable
     {
         internal EffectConstantBuffer(Effect effect, EffectBufferSource buffer)
-            : base(effect, buffer == null ? null : new EffectVariableSource { Name = buffer.Name, Type = new EffectTypeSource { Name = buffer.IsTextureBuffer ? "tbuffer" : "cbuffer", Kind = EffectValueKind.Other, Class = ShaderVariableClass.Object }, Register = buffer.Register, Annotations = buffer.Annotations }, null)
+            : base(effect, buffer == null ? null : new EffectVariableSource { Name = buffer.Name, Type = new EffectTypeSource { Name = buffer.IsTextureBuffer ? "tbuffer" : "cbuffer", Kind = EffectValueKind.Other, Class = ShaderVariableClass.Object }, Annotations = buffer.Annotations }, null)
         {
             BufferSource = buffer;
             bound = new Buffer[1];
