@@ -3,9 +3,9 @@
 // bytecode that the D3DCompiler stand-in keeps (its preprocessed source and profile), and this
 // reads the declarations of that source: techniques (technique, technique10, technique11, inside
 // fxgroup too) with their passes and the shaders each pass sets, cbuffers and the global variables
-// ($Globals) with their semantics, annotations, initializers and HLSL constant-buffer offsets,
-// resources, samplers and states, strings, interfaces and class instances. Function bodies, state
-// blocks and pass bodies are read only for what is named above; macros are not expanded.
+// ($Globals) with their semantics, annotations and initializers, resources, samplers and states,
+// strings, interfaces and class instances. Function bodies, state blocks and pass bodies are read
+// only for what is named above; macros are not expanded.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -50,21 +50,17 @@ namespace SharpDX.Direct3D11
         public EffectTypeSource Type;
         public int Elements;
         public string Semantic;
-        public int? Register;
         public string Initializer;
         public List<EffectVariableSource> Annotations = new List<EffectVariableSource>();
         public EffectBufferSource Buffer;
-        public int Offset = -1, Size;
     }
 
     internal sealed class EffectBufferSource
     {
         public string Name;
-        public int? Register;
         public bool IsTextureBuffer;
         public List<EffectVariableSource> Variables = new List<EffectVariableSource>();
         public List<EffectVariableSource> Annotations = new List<EffectVariableSource>();
-        public int Size;
     }
 
     internal sealed class EffectShaderSource
@@ -133,8 +129,6 @@ namespace SharpDX.Direct3D11
                 result.ParseTopLevel(globals, result.Techniques);
             if (globals.Variables.Count > 0)
                 result.Buffers.Insert(0, globals);
-            foreach (var buffer in result.Buffers)
-                buffer.Size = (Layout(buffer.Variables) + 15) / 16 * 16;
             return result;
         }
 
@@ -253,7 +247,7 @@ namespace SharpDX.Direct3D11
             while (Accept(":"))
             {
                 if (Peek() == "register")
-                    buffer.Register = ReadRegister();
+                    SkipRegister();
                 else
                     Next();
             }
@@ -333,9 +327,9 @@ namespace SharpDX.Direct3D11
                 while (Accept(":"))
                 {
                     if (Peek() == "register")
-                        variable.Register = ReadRegister();
+                        SkipRegister();
                     else if (Peek() == "packoffset")
-                        variable.Offset = ReadPackOffset();
+                        SkipRegister();
                     else
                         variable.Semantic = Next();
                 }
@@ -356,8 +350,13 @@ namespace SharpDX.Direct3D11
                 }
                 else if (Peek() == "{")
                     SkipBalanced("{", "}");
+                if (type.Kind != EffectValueKind.Numeric)
+                    variable.Buffer = null;
                 if (!hidden && type.Kind != EffectValueKind.Other)
+                {
                     into.Add(variable);
+                    variable.Buffer?.Variables.Add(variable);
+                }
                 if (!Accept(","))
                     break;
             }
@@ -396,32 +395,11 @@ namespace SharpDX.Direct3D11
             return annotations;
         }
 
-        int? ReadRegister()
+        void SkipRegister()
         {
             Next();
-            if (!Accept("("))
-                return null;
-            var register = Peek();
-            int? slot = null;
-            if (register.Length > 1 && int.TryParse(register.Substring(1), out var number))
-                slot = number;
-            while (Peek() != ")" && Peek() != "") position++;
-            Accept(")");
-            return slot;
-        }
-
-        int ReadPackOffset()
-        {
-            Next();
-            if (!Accept("("))
-                return -1;
-            var register = Next();
-            var offset = register.Length > 1 && int.TryParse(register.Substring(1), out var number) ? number * 16 : -1;
-            if (Accept(".") && offset >= 0)
-                offset += "xyzw".IndexOf(Next()[0]) * 4;
-            while (Peek() != ")" && Peek() != "") position++;
-            Accept(")");
-            return offset;
+            if (Peek() == "(")
+                SkipBalanced("(", ")");
         }
 
         void SkipBalanced(string open, string close)
@@ -513,37 +491,6 @@ namespace SharpDX.Direct3D11
                 case "min16float": return ShaderVariableType.Float;
             }
             return null;
-        }
-
-        /// <summary>Lays numeric variables out with constant-buffer packing (16-byte registers) and returns the end offset.</summary>
-        static int Layout(List<EffectVariableSource> variables)
-        {
-            int offset = 0;
-            foreach (var variable in variables.Where(v => v.Type.Kind == EffectValueKind.Numeric))
-            {
-                var single = PackedSize(variable.Type);
-                variable.Size = variable.Elements > 1 ? (variable.Elements - 1) * ((single + 15) / 16 * 16) + single : single;
-                var aligned = variable.Elements > 1 || variable.Type.Members != null || variable.Type.Class == ShaderVariableClass.MatrixColumns || variable.Type.Class == ShaderVariableClass.MatrixRows;
-                if (variable.Offset < 0)
-                {
-                    if (aligned || offset % 16 + variable.Size > 16)
-                        offset = (offset + 15) / 16 * 16;
-                    variable.Offset = offset;
-                }
-                offset = Math.Max(offset, variable.Offset + variable.Size);
-            }
-            return offset;
-        }
-
-        static int PackedSize(EffectTypeSource type)
-        {
-            if (type.Members != null)
-                return Layout(type.Members.Select(m => new EffectVariableSource { Name = m.Name, Type = m.Type, Elements = m.Elements }).ToList());
-            if (type.Class == ShaderVariableClass.MatrixColumns)
-                return (type.Columns - 1) * 16 + type.Rows * 4;
-            if (type.Class == ShaderVariableClass.MatrixRows)
-                return (type.Rows - 1) * 16 + type.Columns * 4;
-            return 4 * type.Columns;
         }
 
         /// <summary>The initializer's numbers, one 4-byte value a component (bools as 0 or 1), or null.</summary>

@@ -39,7 +39,7 @@ namespace SharpDX.Direct3D11
 
         public int GetInt() => IntAt(0);
 
-        public bool GetBool() => IntAt(0) != 0;
+        public bool GetBool() => FloatAt(0) != 0;
     }
 
     public class EffectVectorVariable : EffectVariable
@@ -90,12 +90,6 @@ namespace SharpDX.Direct3D11
         {
             var c = Enumerable.Range(0, 4).Select(i => i < Columns ? FloatAt(i) : 0f).ToArray();
             return new Vector4(c[0], c[1], c[2], c[3]);
-        }
-
-        public Int4 GetIntVector()
-        {
-            var c = Enumerable.Range(0, 4).Select(i => i < Columns ? IntAt(i) : 0).ToArray();
-            return new Int4(c[0], c[1], c[2], c[3]);
         }
 
         internal static byte[] Bytes<T>(T value) where T : struct
@@ -175,7 +169,7 @@ namespace SharpDX.Direct3D11
     public class EffectConstantBuffer : EffectVariable
     {
         internal EffectConstantBuffer(Effect effect, EffectBufferSource buffer)
-            : base(effect, buffer == null ? null : new EffectVariableSource { Name = buffer.Name, Type = new EffectTypeSource { Name = buffer.IsTextureBuffer ? "tbuffer" : "cbuffer", Kind = EffectValueKind.Other, Class = ShaderVariableClass.Object }, Register = buffer.Register, Annotations = buffer.Annotations }, null)
+            : base(effect, buffer == null ? null : new EffectVariableSource { Name = buffer.Name, Type = new EffectTypeSource { Name = buffer.IsTextureBuffer ? "tbuffer" : "cbuffer", Kind = EffectValueKind.Other, Class = ShaderVariableClass.Object }, Annotations = buffer.Annotations }, null)
         {
             BufferSource = buffer;
             bound = new Buffer[1];
