@@ -20,7 +20,7 @@ namespace SharpDX.Direct3D11
     {
         public string Name;
         /// <summary>The input signature of the pass's vertex shader (its stand-in bytecode), or null without one.</summary>
-        public ShaderBytecode Signature;
+        public ShaderSignature Signature;
     }
 
     public struct EffectVariableDescription

@@ -42,7 +42,7 @@ namespace SharpDX.Direct3D11
     {
         readonly EffectPassSource source;
         readonly EffectVariable[] annotations;
-        ShaderBytecode signature;
+        ShaderSignature signature;
 
         internal EffectPass(EffectTechnique technique, EffectPassSource source)
         {
@@ -59,7 +59,7 @@ namespace SharpDX.Direct3D11
         }
 
         /// <summary>The vertex shader's input signature: its entry point compiled from the effect's source by the D3DCompiler stand-in.</summary>
-        ShaderBytecode Signature()
+        ShaderSignature Signature()
         {
             if (signature != null || source == null)
                 return signature;
@@ -68,7 +68,7 @@ namespace SharpDX.Direct3D11
                 return null;
             var compiled = ShaderBytecode.Compile(Technique.Effect.Source, vertexShader.EntryPoint, vertexShader.Profile);
             if (!compiled.HasErrors)
-                signature = compiled.Bytecode;
+                signature = new ShaderSignature(compiled.Bytecode.Data);
             return signature;
         }
 

@@ -166,6 +166,10 @@ namespace SharpDX.Direct3D11
             Elements = elements;
         }
 
+        public InputLayout(Device device, SharpDX.D3DCompiler.ShaderSignature signature, InputElement[] elements) : this(device, signature.Data, elements)
+        {
+        }
+
         /// <summary>Wraps the layout a pointer stands for.</summary>
         public InputLayout(IntPtr nativePointer) : base(nativePointer)
         {
