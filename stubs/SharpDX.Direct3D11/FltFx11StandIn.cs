@@ -113,6 +113,12 @@ namespace SharpDX.Direct3D11
             {
                 return e.ResultCode.Code;
             }
+            catch (Exception)
+            {
+                // An exception can't cross the native frames: an effect that can't be read fails
+                // as Effects11 fails it.
+                return Result.Fail.Code;
+            }
             var declarations = EffectSource.Parse(effect.Source);
             lock (sync)
             {
