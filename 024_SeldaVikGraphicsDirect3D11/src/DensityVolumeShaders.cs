@@ -7,7 +7,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// A <see cref="SeldaVik.Core.Graphics.ShaderCollectionAttribute"/> instance for a box ray trace effect using a 3d density texture.
     /// </summary>
-    [ShaderCollection("Density to volume", SchaderCollectionStorage.Singleton)]
+    [ShaderCollection("Density to volume", SchaderCollectionStorage.PreferShared)]
     public class DensityVolumeShaders : IDisposable
     {
         /// <summary>
@@ -18,13 +18,13 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <summary>
         /// The shaders vertex shader implement and geometry resources.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/misc/RaytraceDensityVolume.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor("/fx/scene/misc/RaytraceDensityVolume.fx", "VS", ShaderByteCodeType.VertexShader)]
         protected VertexShaderWithBindingContext vs;
 
         /// <summary>
         /// The shader's pixel shader implemenent.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/misc/RaytraceDensityVolume.fx", "PS", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor("/fx/scene/misc/RaytraceDensityVolume.fx", "PS", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps;
 
         /// <summary>

@@ -1,6 +1,5 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Utils;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 
 namespace SeldaVik.Graphics.Direct3D11

@@ -8,7 +8,7 @@ using SeldaVik.Core.Graphics;
 /// Shader fields below are never assigned in this class; the ShaderDescriptor attributes on each
 /// field say which effect file and entry point fills it.
 /// </summary>
-[ShaderCollection("Post : Bloom", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : Bloom", SchaderCollectionStorage.Default)]
 public sealed class BloomShaders : IDisposable
 {
     const string baseEffectPath = "/fx/scene/postprocessing/";
@@ -75,7 +75,7 @@ public sealed class BloomShaders : IDisposable
     public BloomShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using SharpDX;
 using SharpDX.Mathematics.Interop;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.Shaders;
 using SeldaVik.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
@@ -67,10 +66,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Settings>();
 
             shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BloomShaders>( () => new BloomShaders( graphicsDevice ),
-                Core.Graphics.SchaderCollectionStorage.EmbededResource );
+                Core.Graphics.SchaderCollectionStorage.Default );
 
             blitShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BlitShaders>( () => new BlitShaders( this.graphicsDevice ),
-                Core.Graphics.SchaderCollectionStorage.EmbededResource );
+                Core.Graphics.SchaderCollectionStorage.Default );
 
             descriptor = new ScenePostProcessorUnitDescriptor();
             EffectProperties = new Properties();

@@ -4,7 +4,7 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
-[ShaderCollection("Post : Bokeh", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : Bokeh", SchaderCollectionStorage.Default)]
 public sealed class BokehShaders : IDisposable
 {
     const string baseEffectPath = "/fx/scene/postprocessing/";
@@ -35,7 +35,7 @@ public sealed class BokehShaders : IDisposable
     public BokehShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

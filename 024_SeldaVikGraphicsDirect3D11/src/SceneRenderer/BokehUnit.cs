@@ -55,7 +55,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbuffer>();
 
             shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BokehShaders>( () => new BokehShaders( this.graphicsDevice ),
-                Core.Graphics.SchaderCollectionStorage.EmbededResource );
+                Core.Graphics.SchaderCollectionStorage.Default );
 
             descriptor = new ScenePostProcessorUnitDescriptor();
             EffectProperties = new Properties();

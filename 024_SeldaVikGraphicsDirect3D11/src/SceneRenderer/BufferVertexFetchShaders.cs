@@ -4,15 +4,15 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection("Structured buffer vertex fetch", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Structured buffer vertex fetch", SchaderCollectionStorage.Default)]
     public class BufferVertexFetchShaders : IDisposable
     {
         protected Direct3D11GraphicsDevice graphicsDevice;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/BufferGeometryFetch.fx", "VS", ShaderByteCodeType.ShaderModel4Input)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/BufferGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
         protected VertexShaderWithBindingContext vs_posNorm;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/BufferGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.ShaderModel4Input)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/BufferGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.VertexShader)]
         protected VertexShaderWithBindingContext vs_posNormUv;
 
         /// <summary>

@@ -4,7 +4,7 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection("Curve repeater geometry fetch", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Curve repeater geometry fetch", SchaderCollectionStorage.Default)]
     public class CurveRepeaterVertexFetchShaders : IGeometryVertexFetcher, IDisposable
     {
         protected Direct3D11GraphicsDevice graphicsDevice;
@@ -13,9 +13,9 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// Four variants, with index = texcoord * 2 + objectId. Textured with object id is 3;
         /// untextured with object id is 1.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/vertexfetch/CurveRepeaterGeometryFetch.fx", "VS", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/CurveRepeaterGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs;
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// <summary>
     /// 延迟渲染场景灯光着色器
     /// </summary>
-    [ShaderCollection("Particles : deffered lights", SchaderCollectionStorage.EmbeddedStatic)]
+    [ShaderCollection("Particles : deffered lights", SchaderCollectionStorage.PreferShared)]
     public class DefferedLightsShaders : IDisposable
     {
         /// <summary>
@@ -27,13 +27,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <summary>
         /// Directional Light ... Directional Light - Simple
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "DirectionalLightPbr_Simple.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "DirectionalLightPbr_Simple.fx", "PS", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_directional;
 
         /// <summary>
         /// Directional Light ... Directional Light - LightMap
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "DirectionalLightPbr_LightMap.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "DirectionalLightPbr_LightMap.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("LIGHTMAP_ENABLED", "1")]
         [ShaderEnumMacroRange("LIGHTMAP_MODE", typeof(LightMapMode))]
         protected PixelShaderResource[] ps_directional_lightmap;
@@ -41,13 +41,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <summary>
         /// Point Light ... PointLight - Simple
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Simple.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Simple.fx", "PS", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_point_simple;
 
         /// <summary>
         /// Point Light ... PointLight - LightMap
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "PointLightPbr_LightMap.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "PointLightPbr_LightMap.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("LIGHTMAP_ENABLED", "1")]
         [ShaderEnumMacroRange("LIGHTMAP_MODE", typeof(LightMapMode))]
         protected PixelShaderResource[] ps_point_lightMap;
@@ -55,37 +55,37 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <summary>
         /// Point Light ... PointLight - Tile Culling
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "TiledLightPbr.fx", "CS", ShaderByteCodeType.CompiledComputeShader)]
+        [ShaderDescriptor(baseEffectPath + "TiledLightPbr.fx", "CS", ShaderByteCodeType.ComputeShader)]
         protected ComputeShaderResource cs_point_tile;
 
         /// <summary>
         /// Point Light ... PointLight - Quad - Vertex Shader
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Quad.fx", "VS", ShaderByteCodeType.CompiledVertexShader)]
+        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Quad.fx", "VS", ShaderByteCodeType.VertexShader)]
         protected VertexShaderResource vs_point_quad;
 
         /// <summary>
         /// Point Light ... PointLight - Quad - Geometry Shader
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Quad.fx", "GS", ShaderByteCodeType.CompiledGeometryShader)]
+        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Quad.fx", "GS", ShaderByteCodeType.GeometryShader)]
         protected GeometryShaderResource gs_point_quad;
 
         /// <summary>
         /// Point Light ... PointLight - Quad - Pixel Shader
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Quad.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "PointLightPbr_Quad.fx", "PS", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_point_quad;
 
         /// <summary>
         /// SpotLight ... SpotLight - Simple
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_Simple.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_Simple.fx", "PS", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_spot_simple;
 
         /// <summary>
         /// SpotLight ... SpotLight - LightMap
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_LightMap.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_LightMap.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("LIGHTMAP_ENABLED", "1")]
         [ShaderEnumMacroRange("LIGHTMAP_MODE", typeof(LightMapMode))]
         protected PixelShaderResource[] ps_spot_lightmap;
@@ -93,7 +93,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <summary>
         /// SpotLight ... SpotLight - LightMap - Shadow
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_Shadow.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_Shadow.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("LIGHTMAP_ENABLED", "1")]
         [ShaderEnumMacroRange("SHADOW_FILTER", typeof(ShadowFilter))]
         [ShaderEnumMacroRange("LIGHTMAP_MODE", typeof(LightMapMode))]
@@ -102,14 +102,14 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <summary>
         /// Directional Light ... Directional Light - Shadow
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "DirectionaLightPbr_Shadow.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "DirectionaLightPbr_Shadow.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("SHADOW_FILTER", typeof(ShadowFilter))]
         protected PixelShaderResource[] ps_directional_shadow;
 
         /// <summary>
         /// Directional Light ... Directional Light - Shadow - LightMap
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "DirectionaLightPbr_Shadow.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "DirectionaLightPbr_Shadow.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("LIGHTMAP_ENABLED", "1")]
         [ShaderEnumMacroRange("SHADOW_FILTER", typeof(ShadowFilter))]
         [ShaderEnumMacroRange("LIGHTMAP_MODE", typeof(LightMapMode))]
@@ -118,14 +118,14 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <summary>
         /// SpotLight ... SpotLight - Shadow
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_Shadow.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "SpotLightPbr_Shadow.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("SHADOW_FILTER", typeof(ShadowFilter))]
         protected PixelShaderResource[] ps_spot_shadow;
 
         /// <summary>
         /// Environment
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "Environment.fx", "PS", ShaderByteCodeType.Compiled)]
+        [ShaderDescriptor(baseEffectPath + "Environment.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderBoolMacro("ENABLE_IRRADIANCE")]
         protected PixelShaderResource[] ps_environment;
 
@@ -138,7 +138,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             this.graphicsDevice = graphicsDevice;
 
             this.triShaders = graphicsDevice.ShaderCollectionFactory
-                .CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.InternalStatic);
+                .CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Library.Graphics.Direct3D11.RenderScene;
-using SeldaVik.Library.Graphics.Direct3D11.SceneRenderer;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

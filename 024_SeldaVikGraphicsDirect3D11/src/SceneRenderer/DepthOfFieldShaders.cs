@@ -4,7 +4,7 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
-[ShaderCollection("Post : Depth of field", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : Depth of field", SchaderCollectionStorage.Default)]
 public sealed class DepthOfFieldShaders : IDisposable
 {
     const string baseEffectPath = "/fx/scene/postprocessing/";
@@ -22,7 +22,7 @@ public sealed class DepthOfFieldShaders : IDisposable
     public DepthOfFieldShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

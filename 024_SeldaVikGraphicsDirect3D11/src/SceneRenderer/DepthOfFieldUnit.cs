@@ -4,7 +4,6 @@ using SeldaVik.Core.Graphics;
 using SharpDX;
 using SharpDX.DXGI;
 using SharpDX.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Extensions;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX.Direct3D;
 using SeldaVik.Core;

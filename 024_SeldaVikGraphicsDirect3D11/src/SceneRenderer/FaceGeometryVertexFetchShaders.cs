@@ -4,7 +4,7 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection("Face geometry vertex fetch", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Face geometry vertex fetch", SchaderCollectionStorage.Default)]
     public class FaceGeometryVertexFetchShaders : IDisposable
     {
         protected Direct3D11GraphicsDevice graphicsDevice;
@@ -13,11 +13,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// Sixteen variants, with the first macro as the high bit: material 8, texcoord 4, tangents
         /// 2, object id 1.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/vertexfetch/FaceGeometryFetch.fx", "VS", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("FACE_MATERIAL", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_TANGENTS", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/FaceGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("FACE_MATERIAL", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_TANGENTS", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderResource[] vs;
 
         public VertexShaderResource GetVertexfetcher(GeometryRendererOptions rendererOptions)

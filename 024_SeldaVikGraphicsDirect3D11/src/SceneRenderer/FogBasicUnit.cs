@@ -1,6 +1,5 @@
 using System;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

@@ -4,7 +4,7 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
-[ShaderCollection("Post : Fog", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : Fog", SchaderCollectionStorage.Default)]
 public sealed class FogShaders : IDisposable
 {
     /// <summary>
@@ -55,7 +55,7 @@ public sealed class FogShaders : IDisposable
     public FogShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

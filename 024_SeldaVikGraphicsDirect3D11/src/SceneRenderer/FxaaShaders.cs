@@ -4,7 +4,7 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
-[ShaderCollection("Post : Fxaa", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : Fxaa", SchaderCollectionStorage.Default)]
 public sealed class FxaaShaders : IDisposable
 {
     /// <summary>
@@ -39,7 +39,7 @@ public sealed class FxaaShaders : IDisposable
     public FxaaShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

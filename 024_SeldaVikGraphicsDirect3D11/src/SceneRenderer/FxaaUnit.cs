@@ -3,7 +3,6 @@ using SeldaVik.Core.Graphics;
 using SharpDX;
 using SharpDX.DXGI;
 using SharpDX.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Extensions;
 using SharpDX.Direct3D;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer

@@ -4,26 +4,26 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection("Geometry vertex fetch", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Geometry vertex fetch", SchaderCollectionStorage.Default)]
     public class GeometryVertexFetchShaders : IGeometryVertexFetcher, IDisposable
     {
         /// <summary>
         /// Each array has two entries: index 0 without ENABLE_OBJECT_ID and index 1 with it.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNorm;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNormUv;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_TexturedTangent", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_TexturedTangent", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNormUvTangent;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_TexturedTangent_Tesselation", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_TexturedTangent_Tesselation", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNormUvTangentTessel;
 
         /// <summary>

@@ -4,7 +4,7 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
-[ShaderCollection("Post : HBAO", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : HBAO", SchaderCollectionStorage.Default)]
 public class HbaoShaders : IDisposable
 {
     /// <summary>
@@ -133,7 +133,7 @@ public class HbaoShaders : IDisposable
     public HbaoShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.Extensions;
 using SharpDX;
 using SharpDX.DXGI;
 using SharpDX.Direct3D11;

@@ -4,35 +4,35 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection("Instanced geometry fetch", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Instanced geometry fetch", SchaderCollectionStorage.Default)]
     public class InstancedGeometryVertexFetchShaders : IGeometryVertexFetcher, IDisposable
     {
         /// <summary>
         /// Eight variants per array, with the first macro as the high bit: object id 4, size 2,
         /// color 1. The same index is used in all four arrays.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNorm;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNormUv;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_TexturedTangent", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_TexturedTangent", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNormUvTangent;
 
-        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_TexturedTangent_Tesselation", ShaderByteCodeType.ShaderModel4Input)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Permutate)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_TexturedTangent_Tesselation", ShaderByteCodeType.VertexShader)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderWithBindingContext[] vs_posNormUvTangentTessel;
 
         /// <summary>

@@ -4,7 +4,7 @@ using System;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 
-[ShaderCollection("Post : Depth to COC", SchaderCollectionStorage.Render)]
+[ShaderCollection("Post : Depth to COC", SchaderCollectionStorage.Default)]
 public sealed class LinearDepthCOCShaders : IDisposable
 {
     /// <summary>
@@ -53,7 +53,7 @@ public sealed class LinearDepthCOCShaders : IDisposable
     public LinearDepthCOCShaders(Direct3D11GraphicsDevice graphicsDevice)
     {
         this.graphicsDevice = graphicsDevice;
-        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Library);
+        triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
     }
 
     /// <summary>

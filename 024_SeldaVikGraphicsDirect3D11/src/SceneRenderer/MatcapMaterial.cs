@@ -102,7 +102,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             // Shared collection from the factory; Dispose must hand it back through Release
             // instead of disposing it.
-            this.shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<MatcapShaders>(SchaderCollectionStorage.InternalStatic);
+            this.shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<MatcapShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Utilities;
 using SharpDX;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer

@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Full-screen projection pass. Every pipeline pairs the shared full-screen triangle vertex
     /// shader with one pixel shader variant.
     /// </summary>
-    [ShaderCollection("Post : Project texture", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Post : Project texture", SchaderCollectionStorage.Default)]
     public sealed class ProjectTextureShaders : IDisposable
     {
         const string baseEffectPath = "/fx/scene/postprocessing/";
@@ -17,16 +17,16 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// Two permutations: index 0 is built without CLAMP_BORDER_COLOR and index 1 with it, which
         /// is what enable_border selects.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/ProjectTexture.fx", "PS", ShaderByteCodeType.ShaderModel4)]
-        [ShaderBoolMacro("CLAMP_BORDER_COLOR", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor(baseEffectPath + "/ProjectTexture.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("CLAMP_BORDER_COLOR", ShaderBoolMacro.Mode.Both)]
         PixelShaderResource[] ps_default;
 
         /// <summary>
         /// Same entry point with ENABLE_NORMAL_NDL fixed on, so only the border macro permutes. The
         /// array holds two entries, indexed the same way.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/ProjectTexture.fx", "PS", ShaderByteCodeType.ShaderModel4)]
-        [ShaderBoolMacro("CLAMP_BORDER_COLOR", ShaderBoolMacro.Mode.Permutate)]
+        [ShaderDescriptor(baseEffectPath + "/ProjectTexture.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("CLAMP_BORDER_COLOR", ShaderBoolMacro.Mode.Both)]
         [ShaderMacro("ENABLE_NORMAL_NDL","1")]
         PixelShaderResource[] ps_ndl;
 

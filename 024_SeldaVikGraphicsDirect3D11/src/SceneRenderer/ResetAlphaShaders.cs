@@ -8,15 +8,15 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Two alpha-reset passes, one keyed on stencil and one on depth, both drawn as a full-screen
     /// triangle.
     /// </summary>
-    [ShaderCollection("Post : Reset Alpha", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Post : Reset Alpha", SchaderCollectionStorage.Default)]
     public sealed class ResetAlphaShaders : IDisposable
     {
         const string baseEffectPath = "/fx/scene/postprocessing/";
 
-        [ShaderDescriptor(baseEffectPath + "/ResetAlpha.fx", "PS_Stencil", ShaderByteCodeType.ShaderModel4)]
+        [ShaderDescriptor(baseEffectPath + "/ResetAlpha.fx", "PS_Stencil", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps_stencil;
 
-        [ShaderDescriptor(baseEffectPath + "/ResetAlpha.fx", "PS_Depth", ShaderByteCodeType.ShaderModel4)]
+        [ShaderDescriptor(baseEffectPath + "/ResetAlpha.fx", "PS_Depth", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps_depth;
 
         Direct3D11GraphicsDevice graphicsDevice;

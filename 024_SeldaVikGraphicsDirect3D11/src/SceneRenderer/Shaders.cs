@@ -11,16 +11,16 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     [ShaderCollection("Unlit", SchaderCollectionStorage.Default)]
     public class UnlitShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/scene/materials/UnlitPS.fx", "PS", ShaderByteCodeType.File)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderDescriptor("/fx/scene/materials/UnlitPS.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_notexture;
 
-        [ShaderDescriptor("/fx/scene/materials/UnlitPS_Textured.fx", "PS", ShaderByteCodeType.File)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderDescriptor("/fx/scene/materials/UnlitPS_Textured.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_texture;
 
-        [ShaderDescriptor("/fx/scene/materials/UnlitPS_ClipSphere.fx", "PS", ShaderByteCodeType.File)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderDescriptor("/fx/scene/materials/UnlitPS_ClipSphere.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_clipsphere;
 
         /// <summary>
@@ -72,12 +72,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     [ShaderCollection("Simpe shading", SchaderCollectionStorage.Default)]
     public class SimpleShadingShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/scene/materials/SimpleShadingPS.fx", "PS", ShaderByteCodeType.File)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderDescriptor("/fx/scene/materials/SimpleShadingPS.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_notexture;
 
-        [ShaderDescriptor("/fx/scene/materials/SimpleShadingPS.fx", "PS_Textured", ShaderByteCodeType.File)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderDescriptor("/fx/scene/materials/SimpleShadingPS.fx", "PS_Textured", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_texture;
 
         /// <summary>
@@ -128,34 +128,34 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         protected Direct3D11GraphicsDevice graphicsDevice;
 
-        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "0")]
         [ShaderMacro("NORMALDISTRIBUTION_MODE", NormalDistributionMode)]
         [ShaderMacro("GEOMETRICSHADOWING_MODE", GeometricShadowingMode)]
         [ShaderMacro("FRESNEL_MODE", FresnelMode)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_specular;
 
-        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "1")]
         [ShaderMacro("NORMALDISTRIBUTION_MODE", NormalDistributionMode)]
         [ShaderMacro("GEOMETRICSHADOWING_MODE", GeometricShadowingMode)]
         [ShaderMacro("FRESNEL_MODE", FresnelMode)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_metallic;
 
         public PixelShaderResource GetPixelShader(GeometryRendererOptions rendererOptions, TextureMapOptions mapOptions)
@@ -231,7 +231,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     {
         protected Direct3D11GraphicsDevice graphicsDevice;
 
-        [ShaderDescriptor("/fx/scene/materials/MatCapPS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/MatCapPS.fx", "PS", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps;
 
         public PixelShaderResource GetShader() => ps;
@@ -250,30 +250,30 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     [ShaderCollection("Pbr gbuffers", SchaderCollectionStorage.Default)]
     public class GBufferWriteShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "0")]
         [ShaderMacro("RENDER_PATH", "2")]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_specular;
 
-        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/Textured_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "1")]
         [ShaderMacro("RENDER_PATH", "2")]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("FLAT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SPECULAR_METAL_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_ROUGHNESS_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_EMISSIVE_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_metallic;
 
         public PixelShaderResource GetPixelShader(GeometryRendererOptions rendererOptions, TextureMapOptions mapOptions)
@@ -336,41 +336,41 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// G-buffer path and 1 is the forward path, and each array holds four variants from two bool
     /// macros.
     /// </summary>
-    [ShaderCollection("Pbr depth map", SchaderCollectionStorage.Local)]
+    [ShaderCollection("Pbr depth map", SchaderCollectionStorage.PreferIsolated)]
     public class DepthMapShaders : IDisposable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "0")]
         [ShaderMacro("RENDER_PATH", "2")]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_specular_deffered;
 
-        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "1")]
         [ShaderMacro("RENDER_PATH", "2")]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_metallic_deffered;
 
-        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "0")]
         [ShaderMacro("RENDER_PATH", "1")]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_specular_forward;
 
-        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("SHADING_WORKFLOW", "1")]
         [ShaderMacro("RENDER_PATH", "1")]
-        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.DirectAccess)]
-        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.DirectAccess)]
+        [ShaderBoolMacro("ENABLE_DIFFUSE_MAP", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("INVERT_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         protected PixelShaderResource[] ps_metallic_forward;
 
-        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS_Depth", ShaderByteCodeType.File)]
+        [ShaderDescriptor("/fx/scene/materials/DepthMap_Pbr_PS.fx", "PS_Depth", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_depth;
 
         public DepthMapShaders(Direct3D11GraphicsDevice graphicsDevice)
@@ -378,7 +378,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             this.graphicsDevice = graphicsDevice;
             // The full-screen triangle collection is requested from global storage, so it is
             // shared. Dispose releases it through the factory rather than disposing it directly.
-            triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Global);
+            triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public PixelShaderResource GetDepthPixelShader() => ps_depth;
@@ -482,11 +482,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         private Direct3D11GraphicsDevice graphicsDevice;
 
-        [ShaderDescriptor(baseEffectPath + "DirectionaLight_Volumetric_RayDepth.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor(baseEffectPath + "DirectionaLight_Volumetric_RayDepth.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("NB_STEPS", typeof(StepCount))]
         protected PixelShaderResource[] ps_directional;
 
-        [ShaderDescriptor(baseEffectPath + "DirectionaLight_Volumetric_RayDepth.fx", "PS", ShaderByteCodeType.File)]
+        [ShaderDescriptor(baseEffectPath + "DirectionaLight_Volumetric_RayDepth.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("ENABLE_DENSITY_VOLUME", "1")]
         [ShaderEnumMacroRange("NB_STEPS", typeof(StepCount))]
         protected PixelShaderResource[] ps_directional_densityvolume;
@@ -494,7 +494,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         public DefferedLightsShadersRayDepth(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Global);
+            triShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public PipelineState Directional(bool enableDensityVolume, StepCount stepCount)

@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Builds tube spline pipelines from one shared vertex and hull shader, one of three domain
     /// shader sets, and a geometry shader that extrudes the tube.
     /// </summary>
-    [ShaderCollection("Spline vertex fetch", SchaderCollectionStorage.Instance)]
+    [ShaderCollection("Spline vertex fetch", SchaderCollectionStorage.PreferIsolated)]
     public class SplineVertexFetchShaders : IDisposable
     {
         /// <summary>
@@ -29,11 +29,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// Geometry fetching domain shaders
         /// </summary>
         [ShaderDescriptor("/fx/scene/vertexfetch/SplineGeometryFetch.fx", "DS", ShaderByteCodeType.DomainShader)]
-        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("FETCH_RADIUS_1D", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("FETCH_RADIUS_1D", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected DomainShaderResource[] ds_grid_fixed;
 
         /// <summary>
@@ -42,29 +42,29 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// </summary>
         [ShaderDescriptor("/fx/scene/vertexfetch/SplineGeometryFetch.fx", "DS", ShaderByteCodeType.DomainShader)]
         [ShaderMacro("SPLINE_FETCH_MODE", "1")]
-        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("FETCH_RADIUS_1D", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("FETCH_RADIUS_1D", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected DomainShaderResource[] ds_offset;
 
         [ShaderDescriptor("/fx/scene/vertexfetch/SplineGeometryFetch.fx", "DS", ShaderByteCodeType.DomainShader)]
         [ShaderMacro("SPLINE_FETCH_MODE", "2")]
-        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("FETCH_RADIUS_1D", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("FETCH_RADIUS_1D", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected DomainShaderResource[] ds_grid_count;
 
         /// <summary>
         /// Three macros give eight variants, indexed 0 to 7 by gs_sel.
         /// </summary>
         [ShaderDescriptor("/fx/base/GS/ExtrudeTube.fx", "GS", ShaderByteCodeType.GeometryShader)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         protected GeometryShaderResource[] gs;
 
         public void Dispose()

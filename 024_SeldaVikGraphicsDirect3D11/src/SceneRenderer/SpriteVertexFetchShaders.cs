@@ -5,7 +5,7 @@ using SeldaVik.Core.Graphics.RenderPipeline;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
-    [ShaderCollection("Sprite vertex fetch", SchaderCollectionStorage.Instance)]
+    [ShaderCollection("Sprite vertex fetch", SchaderCollectionStorage.PreferIsolated)]
     public class SpriteVertexFetchShaders : IDisposable
     {
         protected Direct3D11GraphicsDevice graphicsDevice;
@@ -14,20 +14,20 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// Vertex shaders needed to initiate vertex data for geometry shaders
         /// </summary>
         [ShaderDescriptor("/fx/scene/vertexfetch/SpriteGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_CUSTOM_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_CUSTOM_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
         protected VertexShaderResource[] vs;
 
         /// <summary>
         /// Geometry shaders needed to works on vertex data
         /// </summary>
         [ShaderDescriptor("/fx/scene/vertexfetch/SpriteGeometryFetch.fx", "GS", ShaderByteCodeType.GeometryShader)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.Both)]
         protected GeometryShaderResource[] gs;
 
         /// <summary>

@@ -8,25 +8,25 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Hull and domain shader pairs for each tessellation mode. For a given mode, every getter
     /// returns the hull and domain shader from the same effect file.
     /// </summary>
-    [ShaderCollection("Tesselators", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Tesselators", SchaderCollectionStorage.Default)]
     public class TesselatorShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/scene/tesselation/FlatTesselation.fx", "HS", ShaderByteCodeType.ShaderModel5HS)]
+        [ShaderDescriptor("/fx/scene/tesselation/FlatTesselation.fx", "HS", ShaderByteCodeType.HullShader)]
         protected HullShaderResource hs_flat;
 
-        [ShaderDescriptor("/fx/scene/tesselation/FlatTesselation.fx", "DS", ShaderByteCodeType.ShaderModel5DS)]
+        [ShaderDescriptor("/fx/scene/tesselation/FlatTesselation.fx", "DS", ShaderByteCodeType.DomainShader)]
         protected DomainShaderResource ds_flat;
 
-        [ShaderDescriptor("/fx/scene/tesselation/PhongTesselation.fx", "HS", ShaderByteCodeType.ShaderModel5HS)]
+        [ShaderDescriptor("/fx/scene/tesselation/PhongTesselation.fx", "HS", ShaderByteCodeType.HullShader)]
         protected HullShaderResource hs_phong;
 
-        [ShaderDescriptor("/fx/scene/tesselation/PhongTesselation.fx", "DS", ShaderByteCodeType.ShaderModel5DS)]
+        [ShaderDescriptor("/fx/scene/tesselation/PhongTesselation.fx", "DS", ShaderByteCodeType.DomainShader)]
         protected DomainShaderResource ds_phong;
 
-        [ShaderDescriptor("/fx/scene/tesselation/PNTesselation.fx", "HS", ShaderByteCodeType.ShaderModel5HS)]
+        [ShaderDescriptor("/fx/scene/tesselation/PNTesselation.fx", "HS", ShaderByteCodeType.HullShader)]
         protected HullShaderResource hs_pn;
 
-        [ShaderDescriptor("/fx/scene/tesselation/PNTesselation.fx", "DS", ShaderByteCodeType.ShaderModel5DS)]
+        [ShaderDescriptor("/fx/scene/tesselation/PNTesselation.fx", "DS", ShaderByteCodeType.DomainShader)]
         protected DomainShaderResource ds_pn;
 
         /// <summary>

@@ -8,15 +8,15 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Tonemap and luminance-map passes share one full-screen triangle vertex shader; only the
     /// pixel shader differs.
     /// </summary>
-    [ShaderCollection("Post : Tonemap", SchaderCollectionStorage.FromResource)]
+    [ShaderCollection("Post : Tonemap", SchaderCollectionStorage.Default)]
     public sealed class TonemapShaders : IDisposable
     {
         const string baseEffectPath = "/fx/scene/postprocessing/";
 
-        [ShaderDescriptor(baseEffectPath + "/tonemap.fx", "PS", ShaderByteCodeType.ShaderModel4)]
+        [ShaderDescriptor(baseEffectPath + "/tonemap.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps;
 
-        [ShaderDescriptor(baseEffectPath + "/LuminanceMap.fx", "PS", ShaderByteCodeType.ShaderModel4)]
+        [ShaderDescriptor(baseEffectPath + "/LuminanceMap.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps_luminance;
 
         Direct3D11GraphicsDevice graphicsDevice;

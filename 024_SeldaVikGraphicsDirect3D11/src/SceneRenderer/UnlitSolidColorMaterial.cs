@@ -50,7 +50,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     ResourceBindingStageFlags.PixelShader);
 
             this.unlitShaders =
-        graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage.InternalStatic);
+        graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public PixelMaterialOptions GetMaterialOptions(RenderPhaseType renderPhase)

@@ -1,5 +1,4 @@
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Utilities;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;

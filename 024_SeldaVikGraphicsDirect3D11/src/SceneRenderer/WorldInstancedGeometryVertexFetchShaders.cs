@@ -9,32 +9,32 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Four vertex shader arrays, one per vertex layout, each holding four object id and color
     /// variants.
     /// </summary>
-    [ShaderCollection("Instanced geometry fetch", SchaderCollectionStorage.Instance)]
+    [ShaderCollection("Instanced geometry fetch", SchaderCollectionStorage.PreferIsolated)]
     public class WorldInstancedGeometryVertexFetchShaders : IGeometryVertexFetcher, IDisposable
     {
         protected Direct3D11GraphicsDevice graphicsDevice;
 
         [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS", ShaderByteCodeType.VertexShader)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         [ShaderMacro("BUFFER_DATA_MODE", "0")]
         protected VertexShaderWithBindingContext[] vs_posNorm;
 
         [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_Textured", ShaderByteCodeType.VertexShader)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         [ShaderMacro("BUFFER_DATA_MODE", "0")]
         protected VertexShaderWithBindingContext[] vs_posNormUv;
 
         [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_TexturedTangent", ShaderByteCodeType.VertexShader)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         [ShaderMacro("BUFFER_DATA_MODE", "0")]
         protected VertexShaderWithBindingContext[] vs_posNormUvTangent;
 
         [ShaderDescriptor("/fx/scene/vertexfetch/InstancedGeometryFetch.fx", "VS_TexturedTangent_Tesselation", ShaderByteCodeType.VertexShader)]
-        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Permutation)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Permutation)]
+        [ShaderBoolMacro("ENABLE_OBJECT_ID", ShaderBoolMacro.Mode.Both)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         [ShaderMacro("BUFFER_DATA_MODE", "0")]
         protected VertexShaderWithBindingContext[] vs_posNormUvTangentTessel;
 
