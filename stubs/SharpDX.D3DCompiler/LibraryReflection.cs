@@ -70,8 +70,11 @@ namespace SharpDX.D3DCompiler
 
         public FunctionParameterReflection ReturnParameter { get; private set; }
 
+        /// <summary>Index -1 is the return value, as in Direct3D's reflection.</summary>
         public FunctionParameterReflection GetFunctionParameter(int index)
         {
+            if (index == -1 && ReturnParameter != null)
+                return ReturnParameter;
             return Parameters[index];
         }
 
@@ -82,6 +85,13 @@ namespace SharpDX.D3DCompiler
                     return binding;
             throw ShaderBytecode.Failure(Result.InvalidArg, "No binding named " + name);
         }
+    }
+
+    public struct LibraryDescription
+    {
+        public string Creator;
+        public int Flags;
+        public int FunctionCount;
     }
 
     public class LibraryReflection : DisposeBase
@@ -98,6 +108,8 @@ namespace SharpDX.D3DCompiler
         }
 
         public FunctionReflection[] Functions { get; private set; }
+
+        public LibraryDescription Description => new LibraryDescription { FunctionCount = Functions.Length };
 
         public FunctionReflection GetFunctionByIndex(int index)
         {

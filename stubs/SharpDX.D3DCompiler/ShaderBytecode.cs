@@ -21,6 +21,12 @@ namespace SharpDX.D3DCompiler
 
         public byte[] Data { get; private set; }
 
+        /// <summary>The stand-in's bytecode holds no separate reflection or debug data: the same bytecode.</summary>
+        public ShaderBytecode Strip(StripFlags flags)
+        {
+            return this;
+        }
+
         public static implicit operator byte[](ShaderBytecode bytecode)
         {
             return bytecode?.Data;
@@ -29,6 +35,11 @@ namespace SharpDX.D3DCompiler
         public static CompilationResult Compile(string shaderSource, string profile, ShaderFlags shaderFlags = ShaderFlags.None, EffectFlags effectFlags = EffectFlags.None, ShaderMacro[] defines = null, Include include = null, string sourceFileName = "unknown")
         {
             return Compile(shaderSource, null, profile, shaderFlags, effectFlags, defines, include, sourceFileName);
+        }
+
+        public static CompilationResult Compile(string shaderSource, string profile, ShaderFlags shaderFlags, EffectFlags effectFlags, string sourceFileName)
+        {
+            return Compile(shaderSource, null, profile, shaderFlags, effectFlags, null, null, sourceFileName);
         }
 
         public static CompilationResult Compile(string shaderSource, string entryPoint, string profile, ShaderFlags shaderFlags = ShaderFlags.None, EffectFlags effectFlags = EffectFlags.None, ShaderMacro[] defines = null, Include include = null, string sourceFileName = "unknown")
@@ -135,7 +146,17 @@ namespace SharpDX.D3DCompiler
     public enum ShaderFlags
     {
         None = 0,
-        PackMatrixRowMajor = 8
+        PackMatrixRowMajor = 8,
+        OptimizationLevel3 = 32768
+    }
+
+    [Flags]
+    public enum StripFlags
+    {
+        None = 0,
+        CompilerStripReflectionData = 1,
+        CompilerStripDebugInformation = 2,
+        CompilerStripTestBlobs = 4
     }
 
     [Flags]

@@ -15,8 +15,17 @@ namespace FeralTic.DX11
             return ShaderBytecode.Compile(code, "lib_5_0");
         }
 
+        /// <summary>Compiles an HLSL file (its includes through the handler); a failed compile throws.</summary>
+        public static ShaderBytecode CompileFromFile(string path, string profile, string entryPoint, Include include = null, ShaderMacro[] defines = null)
+        {
+            var result = ShaderBytecode.Compile(System.IO.File.ReadAllText(path), entryPoint, profile, ShaderFlags.None, EffectFlags.None, defines, include, path);
+            if (result.HasErrors)
+                throw new CompilationException(result.Message);
+            return result.Bytecode;
+        }
+
         /// <summary>The stage prefix and the shader model of the device, e.g. "ps_5_0" on level 11.</summary>
-        public static string GetShaderProfile<T>(DxDevice device) where T : DeviceChild
+        public static string GetShaderProfile<T>(DxDevice device) where T : class
         {
             string stage;
             if (typeof(T) == typeof(VertexShader)) stage = "vs";
@@ -32,7 +41,7 @@ namespace FeralTic.DX11
             return stage + "_" + model;
         }
 
-        public static T GetShaderInstance<T>(DxDevice device, ShaderBytecode bytecode) where T : DeviceChild
+        public static T GetShaderInstance<T>(DxDevice device, ShaderBytecode bytecode) where T : class
         {
             if (bytecode == null)
                 throw new ArgumentNullException("bytecode");

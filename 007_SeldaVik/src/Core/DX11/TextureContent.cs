@@ -33,7 +33,7 @@ namespace SeldaVik.Core.DX11
 
         public Runtime.Graph.ContentType ContentType
         {
-            get { return Runtime.Graph.ContentType.Device; }
+            get { return Runtime.Graph.ContentType.Info; }
         }
 
         public event EventHandler BoundsChanged;

@@ -133,7 +133,7 @@ namespace SeldaVik.Core.Model.Timeliner
             List<T> list = new List<T>();
             for (float i = 0; i < maxtime; i += timestep)
                 {
-                list.Add(e.GetValue(i, PlayMode.Forwards));
+                list.Add(e.GetValue(i, PlayMode.Once));
                 }
             return list.ToArray();
             }

@@ -20,7 +20,7 @@ namespace SeldaVik.Core.Model.Timeliner
             float time = maxTimeFunc();
             for (float i = 0; i < time; i += timestep)
                 {
-                list.Add(trackEvaluator.GetValue(i, PlayMode.Forwards));
+                list.Add(trackEvaluator.GetValue(i, PlayMode.Once));
                 }
             return list.ToArray();
             }

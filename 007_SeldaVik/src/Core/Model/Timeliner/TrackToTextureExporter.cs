@@ -202,7 +202,7 @@ namespace SeldaVik.Core.Model.Timeliner
                 List<T> list = new List<T>();
                 for (float i = 0; i < maxtime; i += timestep)
                     {
-                    list.Add(e.GetValue(i, PlayMode.Forwards));
+                    list.Add(e.GetValue(i, PlayMode.Once));
                     }
                 return list.ToArray();
                 }
@@ -213,7 +213,7 @@ namespace SeldaVik.Core.Model.Timeliner
                 List<T> list = new List<T>();
                 for (float i = 0; i < maxtime; i += timestep)
                     {
-                    list.Add(e.GetValue(i, PlayMode.Forwards));
+                    list.Add(e.GetValue(i, PlayMode.Once));
                     }
                 return list.ToArray();
                 }

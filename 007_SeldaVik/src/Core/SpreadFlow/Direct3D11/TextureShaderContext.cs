@@ -1,3 +1,4 @@
+using System;
 using FeralTic.DX11;
 
 namespace SeldaVik.Core.SpreadFlow.Direct3D11;
