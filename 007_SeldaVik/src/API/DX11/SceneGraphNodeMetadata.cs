@@ -29,7 +29,7 @@ namespace SeldaVik.API.DX11
     /// <summary>
     /// This attribute specifies a node in a SceneGraph compositing context
     /// </summary>
-    public class SceneGraphNodeAttribute : SeldaVik.Graph.Interface.NodeAttribute
+    public class SceneGraphNodeAttribute : SeldaVik.API.NodeAttribute
     {
     }
 }
