@@ -130,16 +130,16 @@ namespace SeldaVik.DX11.SceneGraph
                 case "bool":
                     return new BoolShaderParameter() { Parameter = container.CreateParameter(name, variable.AsScalar().GetBool()) };
                 case "float2":
-                    return new Vector2ShaderParameter() { Parameter = container.CreateParameter(name, variable.AsVector().GetVector<Vector2>()) };
+                    return new Vector2ShaderParameter() { Parameter = container.CreateParameter(name, (Vector2)variable.AsVector().GetFloatVector()) };
                 case "float3":
-                    return new Vector3ShaderParameter() { Parameter = container.CreateParameter(name, variable.AsVector().GetVector<Vector3>()) };
+                    return new Vector3ShaderParameter() { Parameter = container.CreateParameter(name, (Vector3)variable.AsVector().GetFloatVector()) };
                 case "float4":
                     var color = variable.GetAnnotationByName("color");
                     if (color.IsValid && color.AsScalar().GetBool())
                     {
-                        return new Color4ShaderParameter() { Parameter = container.CreateParameter(name, variable.AsVector().GetVector<Color4>()) };
+                        return new Color4ShaderParameter() { Parameter = container.CreateParameter(name, new Color4(variable.AsVector().GetFloatVector())) };
                     }
-                    return new Vector4ShaderParameter() { Parameter = container.CreateParameter(name, variable.AsVector().GetVector<Vector4>()) };
+                    return new Vector4ShaderParameter() { Parameter = container.CreateParameter(name, variable.AsVector().GetFloatVector()) };
             }
             if (variable.AsInterface().IsValid && variable.GetAnnotationByName("linkclass").IsValid)
             {
