@@ -91,5 +91,14 @@ namespace SeldaVik.Core.DX11
                 child.Render(this, settings);
             }
         }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var child in this.children)
+            {
+                child.AfterRender(this, settings);
+            }
+            this.self.AfterRender(parent, settings);
+        }
     }
 }

@@ -1,4 +1,3 @@
-using FeralTic.Core.Maths;
 using SeldaVik.Core.Maths;
 using FeralTic.DX11;
 using FeralTic.DX11.Geometry;

@@ -1,4 +1,3 @@
-using FeralTic.Algorhythms;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.Core.Graphics.Interop;

@@ -1,3 +1,4 @@
+using SeldaVik.Core.Attributes;
 namespace SeldaVik.Core.DX11
 {
 	using SeldaVik.API;

@@ -8,7 +8,6 @@ using SeldaVik.Graph.Model;
 using SeldaVik.Nodes.DX11.Shader;
 using SeldaVik.Core.Graph.Interface;
 using SeldaVik.Graph.Interface.RootPatch;
-using SeldaVik.Common;
 using SeldaVik.API;
 using Vector4 = SharpDX.Vector4;
 

@@ -1,8 +1,6 @@
-using FeralTic.Core.Maths;
 using SeldaVik.Core.Maths;
 using FeralTic.DX11;
 using FeralTic.DX11.Geometry;
-using SeldaVik.Common.Helpers;
 using SeldaVik.Core.DX11.Library;
 using SharpDX;
 using SharpDX.Direct3D11;

@@ -4,7 +4,6 @@ using FeralTic.DX11.Geometry;
 using SharpDX;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
-using FeralTic.DX11.Shader.Headers;
 using System;
 
 namespace SeldaVik.Core.DX11

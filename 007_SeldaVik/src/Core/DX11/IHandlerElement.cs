@@ -1,7 +1,5 @@
 using System;
-using FeralTic.Resources.Shader;
 using FeralTic.DX11;
-using FeralTic.Serialization;
 
 using SharpDX.Direct3D;
 using SeldaVik.API.DX11;

@@ -1,4 +1,3 @@
-using FeralTic.Addons.Settings;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Library;
@@ -6,6 +5,7 @@ using SeldaVik.DX11;
 using SharpDX.D3DCompiler;
 using System;
 using System.Linq;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Core.DX11
 {
@@ -142,5 +142,10 @@ namespace SeldaVik.Core.DX11
         }
 
         public event EventHandler OnCodeChanged;
+
+        public string Extension
+        {
+            get { return ".hlsl"; }
+        }
     }
 }

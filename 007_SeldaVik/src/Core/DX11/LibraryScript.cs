@@ -1,7 +1,7 @@
-using FeralTic.Core.Links;
 
 using System;
 using SeldaVik.API;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Core.DX11
 {

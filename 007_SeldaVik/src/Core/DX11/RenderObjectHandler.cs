@@ -70,5 +70,13 @@ namespace SeldaVik.Core.DX11
             if (!this.IsEnabled(settings)) return;
             this.children.RenderAll(this, settings);
         }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var child in this.children)
+            {
+                child.AfterRender(this, settings);
+            }
+        }
     }
 }

@@ -2,6 +2,7 @@ using SeldaVik.API;
 using FeralTic.DX11;
 using SeldaVik.Core.Graphics;
 using SharpDX.Direct3D11;
+using System;
 
 namespace SeldaVik.Core.DX11;
 

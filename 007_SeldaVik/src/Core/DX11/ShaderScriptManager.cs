@@ -2,6 +2,7 @@ using System;
 using FeralTic.DX11;
 using SeldaVik.API;
 using System.CodeDom.Compiler;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Core.DX11
 {

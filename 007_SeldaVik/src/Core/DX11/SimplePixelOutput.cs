@@ -1,4 +1,3 @@
-using SeldaVik.Common.FlareBase;
 using SeldaVik.Core.Graph.Interface;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Nodes.DX11.Shader;

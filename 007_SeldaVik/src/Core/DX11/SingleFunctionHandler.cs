@@ -1,12 +1,8 @@
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.Common;
 using SeldaVik.Core.DX11.Library;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Handlers;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Nodes;
-using SeldaVik.DX11.Resources;
 using SharpDX;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
@@ -15,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ShaderManager = SeldaVik.DX11.ShaderManager;
+using FeralTic.DX11;
 
 namespace SeldaVik.Core.DX11
 {

@@ -1,8 +1,6 @@
 using FeralTic.DX11;
-using FeralTic.DX11.Effects;
 using SeldaVik.API;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Attributes.AttachType;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;

@@ -1,6 +1,7 @@
 using SeldaVik.Graphics.Direct3D11;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
+using System;
 
 namespace SeldaVik.Core.DX11.Converters;
 

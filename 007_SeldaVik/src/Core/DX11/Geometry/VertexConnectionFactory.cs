@@ -1,5 +1,4 @@
 using SharpDX;
-using FeralTic.Types;
 
 namespace SeldaVik.Core.DX11.Geometry
 {

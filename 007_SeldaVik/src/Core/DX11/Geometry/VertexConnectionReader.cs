@@ -1,4 +1,3 @@
-using FeralTic.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using FeralTic.Types;
 using SharpDX;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+using FeralTic.DX11;
 namespace SeldaVik.Core.DX11.Interfaces
 {
     using FeralTic.DX11.Resources;

@@ -6,7 +6,6 @@ namespace SeldaVik.Core.DX11.Library {
         using SharpDX.D3DCompiler;
         using SharpDX;
         using SharpDX.DXGI;
-        using SeldaVik.DX11.ShaderAnalyser;
         using SeldaVik.DX11.SceneGraph;
         using SeldaVik.DX11.Interfaces;
         using SeldaVik.API.DX11;

@@ -34,16 +34,16 @@ namespace SeldaVik.Core.DX11.Library
             return false;
         }
 
-        public Func<EffectInstance, object, bool> Create(ISceneGraphNodeContainer container)
+        public Func<EffectInstance, bool> Create(ISceneGraphNodeContainer container)
         {
             
             // The handler supplies whatever resource object is connected to the container;
             // Interface stays null while nothing is connected.
             var handler = new GenericHandler<IResourceObject>(container, null);
 
-            return new Func<EffectInstance, object, bool>
+            return new Func<EffectInstance, bool>
                 (
-                    (effect, obj) =>
+                    (effect) =>
                         {
                             // No connected source means the texture is left unbound and false is
                             // reported.

@@ -1,9 +1,7 @@
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Resources;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Handlers;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;

@@ -15,6 +15,7 @@ using SeldaVik.API.Graph;
 using SeldaVik.API.DX11;
 
 using Newtonsoft.Json;
+using SeldaVik.Runtime;
 
 
 namespace SeldaVik.Core.DX11.Library

@@ -6,6 +6,8 @@ using SeldaVik.API.Graph;
 using SharpDX;
 using SharpDX.D3DCompiler;
 using Newtonsoft.Json;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Core.DX11.Library
 {

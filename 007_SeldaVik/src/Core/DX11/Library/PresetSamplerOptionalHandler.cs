@@ -47,14 +47,14 @@ namespace SeldaVik.Core.DX11.Library
             return false;
         }
 
-        public Func<EffectInstance, object, bool> Create(ISceneGraphNodeContainer container)
+        public Func<EffectInstance, bool> Create(ISceneGraphNodeContainer container)
         {
             // The choice list is a delegate, so keys are read from the device whenever the choice
             // is offered rather than copied once.
             var preset = container.CreateParameter<string>("Sampler State", "LinearWrap").SetAsChoice(() => device.SamplerStates.StateKeys);
             return
                 
-                (effect, obj) =>
+                (effect) =>
                     {
                         // Always reports true; the geometry argument is ignored because the
                         // sampler does not depend on it.

@@ -1,7 +1,6 @@
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Interface.RootPatch;
 using SeldaVik.Nodes.DX11.Shader;
-using SeldaVik.Common;
 
 using SharpDX.D3DCompiler;
 using SeldaVik.API;

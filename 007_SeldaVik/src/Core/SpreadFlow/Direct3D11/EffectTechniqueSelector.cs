@@ -1,5 +1,6 @@
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
+using System;
 
 namespace SeldaVik.Core.SpreadFlow.Direct3D11;
 

@@ -7,6 +7,8 @@ using SeldaVik.Runtime;
 using SeldaVik.Core.SpreadFlow.Direct3D11.EffectReflector;
 using SeldaVik.API;
 using SeldaVik.Runtime.Graph;
+using System;
+using System.Collections.Generic;
 
 namespace SeldaVik.Core.SpreadFlow.Direct3D11;
 

@@ -125,5 +125,18 @@ namespace SeldaVik.Core.SpreadFlow.RenderObject
                 child.Render(this,settings);
                 }
             }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+            {
+            foreach (var child in children)
+                {
+                child.AfterRender(this,settings);
+                }
+
+            foreach (var item in renderables)
+                {
+                item.AfterRender(parent,settings);
+                }
+            }
         }
 }

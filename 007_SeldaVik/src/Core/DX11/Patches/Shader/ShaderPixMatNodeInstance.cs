@@ -1,7 +1,6 @@
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Interfaces;
 using SeldaVik.Core.Graph.Interface;
-using SeldaVik.Core.Model.Data;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;

@@ -1,7 +1,6 @@
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Interface.RootPatch;
 using SeldaVik.Nodes.DX11.Shader;
-using SeldaVik.Common;
 
 using SharpDX.D3DCompiler;
 using SeldaVik.API;
@@ -10,13 +9,14 @@ using System.Windows.Forms;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.API.DX11;
 using SeldaVik.Graph.Model;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Core.DX11.Patches.Shader
 {
     /// <summary>
     /// Node that hosts a nested patch of type T, created per instance in Initialize.
     /// </summary>
-    public abstract class ShaderSubPatchNodeInstance<T> : ISceneGraphNodeInstance, IPatchNodeInstance
+    public abstract class ShaderSubPatchNodeInstance<T> : ISceneGraphNodeInstance, IPatchInstance
         where T :  AbstractPatch,new()
     {
         protected T patch;
@@ -34,7 +34,7 @@ namespace SeldaVik.Core.DX11.Patches.Shader
         }
 
 
-        public IInternalPatch Patch
+        public IPatch Patch
         {
             get { return this.patch; }
         }

@@ -1,5 +1,7 @@
 using SeldaVik.SpreadFlow.Direct3D11;
 using SharpDX.Direct3D11;
+using System;
+using System.Collections.Generic;
 
 namespace SeldaVik.Core.SpreadFlow.Direct3D11.EffectReflector;
 

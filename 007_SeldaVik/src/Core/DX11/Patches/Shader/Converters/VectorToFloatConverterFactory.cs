@@ -7,6 +7,7 @@ using SeldaVik.Core.Graph.Interface;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Serialization;
 using SharpDX;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Core.DX11.Patches.Shader.Converters
 {
