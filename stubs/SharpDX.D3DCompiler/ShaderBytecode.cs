@@ -113,6 +113,11 @@ namespace SharpDX.D3DCompiler
         }
     }
 
+    public class CompilationException : Exception
+    {
+        public CompilationException(string message) : base(message) { }
+    }
+
     public interface Include : ICallbackable
     {
         Stream Open(IncludeType type, string fileName, Stream parentStream);

@@ -97,7 +97,7 @@ namespace SeldaVik.DX11
             if (!fx.IsCompiled)
             {
                 // An uncompiled effect is never wrapped; the compiler's message is raised instead.
-                throw new CompilationException(fx.ErrorMessage);
+                throw new SharpDX.D3DCompiler.CompilationException(fx.ErrorMessage);
             }
             return new FeralTic.DX11.EffectInstance((FeralTic.DX11.DxDevice)device, fx);
         }
@@ -167,7 +167,7 @@ namespace SeldaVik.DX11
             DX11Effect fx = GetEffect(path.Namespace + "." + path.ShaderName, path.Macros);
             if (!fx.IsCompiled)
             {
-                throw new CompilationException(fx.ErrorMessage);
+                throw new SharpDX.D3DCompiler.CompilationException(fx.ErrorMessage);
             }
             return new FeralTic.DX11.EffectInstance((FeralTic.DX11.DxDevice)device, fx);
         }
