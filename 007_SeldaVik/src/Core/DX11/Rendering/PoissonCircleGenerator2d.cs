@@ -1,3 +1,4 @@
+using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Common.Maths;
 using SharpDX;
 using System;
@@ -27,7 +28,7 @@ namespace SeldaVik.Core.DX11.Rendering
             // points on each rebuild.
             var rnd = new Random(Properties.Seed);
             // No filter is passed here; the simplex variant passes a noise filter in this slot.
-            return PoissonDiskGenerator.SampleCircle(Properties.Center, Properties.Radius, Properties.MinDist, Properties.PointIter, null, rnd);
+            return PoissonDiscGenerator.SampleEllipse(Properties.Center, new Vector2(Properties.Radius), Properties.MinDist, Properties.PointIter, null, rnd);
         }
         public void RequestRebuild() 
         {

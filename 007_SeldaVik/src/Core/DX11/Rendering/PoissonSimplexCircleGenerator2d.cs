@@ -1,3 +1,4 @@
+using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Common.Maths;
 using SeldaVik.Common.Maths.Noise;
 using SharpDX;
@@ -28,7 +29,7 @@ namespace SeldaVik.Core.DX11.Rendering
             Func<Vector2, float> filter = (ce) => (float)Math.Abs(SimplexNoise.Noise2D(ce.X + Properties.Offset.X, ce.Y + Properties.Offset.Y, Properties.Octaves, Properties.Frequency.X, Properties.Persistence)) + Properties.Level;
             // A fresh Random per call keeps results repeatable for equal settings.
             var rnd = new Random(Properties.Seed);
-            return PoissonDiskGenerator.SampleCircle(Properties.Center, Properties.Radius, Properties.MinDist, Properties.PointIter, filter, rnd);
+            return PoissonDiscGenerator.SampleEllipse(Properties.Center, new Vector2(Properties.Radius), Properties.MinDist, Properties.PointIter, filter, rnd);
         }
         public void RequestRebuild()
         {
