@@ -6,7 +6,6 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Core.Model;
 using SharpDX.Direct3D;
 using Newtonsoft.Json;
-using SeldaVik.Core.Model.Graph.Library;
 using SeldaVik.API;
 
 namespace SeldaVik.Core.DX11.Rendering

@@ -4,7 +4,6 @@ namespace SeldaVik.Core.DX11.Rendering
 	using FeralTic.DX11.Resources;
 	using SeldaVik.API.DX11;
 	using SeldaVik.DX11.SceneGraph;
-	using SeldaVik.Serialization;
 	using SharpDX;
 	using System.Collections.Generic;
 	

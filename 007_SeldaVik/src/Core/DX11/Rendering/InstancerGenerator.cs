@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FeralTic.DX11;
-using SeldaVik.Runtime.Extensions;
 using FeralTic.DX11.Resources;
 using SeldaVik.DX11;
 
 using SharpDX;
 using SharpDX.Direct3D11;
 
-using SPBuffer = SeldaVik.Common.StructuredBuffer;
 
 namespace SeldaVik.Core.DX11.Rendering
 {

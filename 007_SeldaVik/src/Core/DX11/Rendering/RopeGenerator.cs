@@ -7,7 +7,6 @@ using SeldaVik.DX11;
 using SeldaVik.Patches.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Geometry;
-using SeldaVik.Patches.DX11.Resources;
 
 namespace SeldaVik.Core.DX11.Rendering
 {

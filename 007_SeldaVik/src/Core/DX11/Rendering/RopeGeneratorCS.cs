@@ -7,7 +7,6 @@ using SharpDX.Direct3D;
 using SeldaVik.DX11;
 using SeldaVik.Patches.DX11;
 
-using SeldaVik.Patches.DX11.Resources;
 
 namespace SeldaVik.Core.DX11.Rendering
 {

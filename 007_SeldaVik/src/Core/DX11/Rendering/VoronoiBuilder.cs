@@ -7,7 +7,6 @@ namespace SeldaVik.Core.DX11.Rendering {
     using FeralTic.DX11.Geometry;
     using SharpDX;
     using TriangleNet.Geometry;
-    using FeralTic.Maths;
 
 
     /// <summary>

@@ -7,7 +7,6 @@ using SharpDX.Direct3D;
 using SharpDX.D3DCompiler;
 using SharpDX;
 using SeldaVik.DX11;
-using SeldaVik.DX11.API;
 using SharpDX.DXGI;
 using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
