@@ -1,6 +1,7 @@
 namespace SeldaVik.Core.DX11.Rendering
 {
 	using SeldaVik.API;
+	using SeldaVik.Core.Attributes;
 	using System;
 	
 	/// <summary>
@@ -14,7 +15,7 @@ namespace SeldaVik.Core.DX11.Rendering
 		private bool enablecolor;
 		private bool enableuv;
 		private int index;
-		[PropertyName("Index")]
+		[Name("Index")]
 		public int Index
 		{
 			get { return this.index; }
@@ -28,7 +29,7 @@ namespace SeldaVik.Core.DX11.Rendering
 				}
 			}
 		}
-		[PropertyName("Max Vertex Count")]
+		[Name("Max Vertex Count")]
 		public int MaxVertexCount
 		{
 			get { return this.maxvertexcount; }
@@ -41,7 +42,7 @@ namespace SeldaVik.Core.DX11.Rendering
 				}
 			}
 		}
-		[PropertyName("Max Index Count")]
+		[Name("Max Index Count")]
 		public int MaxIndexCount
 		{
 			get { return this.maxindexcount; }

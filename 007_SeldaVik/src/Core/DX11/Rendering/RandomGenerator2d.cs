@@ -1,5 +1,7 @@
 using SeldaVik.API;
+using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Generators;
 using SharpDX;
 using System;
 using System.Collections.Generic;
@@ -94,7 +96,7 @@ namespace SeldaVik.Core.DX11.Rendering
                 Seed = 0;
             }
 
-            [PropertyName("Element Count")]
+            [Name("Element Count")]
             public int ElementCount
             {
                 get { return elementcount; }
