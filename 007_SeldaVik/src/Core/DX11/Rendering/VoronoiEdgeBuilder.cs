@@ -4,6 +4,7 @@ namespace SeldaVik.Core.DX11.Rendering {
     using SharpDX.Direct3D11;
     using FeralTic.DX11;
     using FeralTic.DX11.Geometry;
+    using SeldaVik.Core.Graphics.Geometry;
     using SharpDX;
     using TriangleNet.Geometry;
 
