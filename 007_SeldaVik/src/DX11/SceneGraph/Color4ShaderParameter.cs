@@ -1,6 +1,4 @@
 using SeldaVik.API;
-using SeldaVik.Core.DX11.Color;
-using SeldaVik.Core.Graphics.Shading.BuiltIn;
 using SharpDX;
 using SharpDX.Direct3D11;
 

@@ -5,7 +5,6 @@ using FeralTic.DX11.Geometry;
 using FeralTic.DX11.Resources;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
 using System.Collections.Generic;
 
 namespace SeldaVik.DX11.SceneGraph

@@ -5,7 +5,6 @@ using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Graph.Internal;
 using SharpDX.Direct3D;
 using System;
 

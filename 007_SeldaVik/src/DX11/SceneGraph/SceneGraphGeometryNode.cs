@@ -1,7 +1,5 @@
 namespace SeldaVik.DX11.SceneGraph
 {
-    using Common.Node;
-    using Common.Renderer;
     using Core.DX11;
     using Core.DX11.Renderer;
     using API.DX11;
@@ -19,7 +17,6 @@ namespace SeldaVik.DX11.SceneGraph
     using SharpDX.D3DCompiler;
     using SharpDX.Direct3D;
     using System.Reflection;
-    using SeldaVik.API.Module;
     using SeldaVik.Runtime.Reflection;
 
     /// <summary>
@@ -385,7 +382,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// The Register
         /// </summary>
         /// <param name="settings">The settings<see cref="PostProcessorSettings"/></param>
-        public void Register(Common.Renderer.PostProcessorSettings settings)
+        public void Register(PostProcessorSettings settings)
         {
             // The hook runs before this node registers itself, so a subclass can adjust the
             // settings first; this node is then registered ahead of its children, which makes the
@@ -580,7 +577,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// The Register
         /// </summary>
         /// <param name="settings">The settings<see cref="PostProcessorSettings"/></param>
-        public void Register(Common.Renderer.PostProcessorSettings settings)
+        public void Register(PostProcessorSettings settings)
         {
             BeforeRegister(settings);
             settings.Register(this);

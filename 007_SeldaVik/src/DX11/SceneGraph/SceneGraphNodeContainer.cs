@@ -8,9 +8,7 @@ using System.Reflection;
 using SeldaVik.API.DX11;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core.Model.Graph;
-using SeldaVik.API.Runtime.Interface;
 using SharpDX.DXGI;
-using SeldaVik.DX11.Resources;
 using SeldaVik.Core.DX11.Renderer;
 
 namespace SeldaVik.DX11.SceneGraph

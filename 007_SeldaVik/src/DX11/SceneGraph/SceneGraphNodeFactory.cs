@@ -5,7 +5,6 @@ using SharpDX.DXGI;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.DX11.Resources;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Model.Graph;

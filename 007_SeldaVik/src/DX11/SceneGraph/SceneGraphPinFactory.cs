@@ -4,7 +4,6 @@ using SeldaVik.API.Graph;
 using SeldaVik.Core.Model;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Model;
-using SeldaVik.Graph.Runtime;
 
 namespace SeldaVik.DX11.SceneGraph
 {

@@ -5,7 +5,6 @@ using FeralTic.DX11;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Graph.Interface;
-using SeldaVik.API.Module;
 
 namespace SeldaVik.DX11.SceneGraph
 {

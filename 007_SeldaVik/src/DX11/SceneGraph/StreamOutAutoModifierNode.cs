@@ -4,8 +4,6 @@ using FeralTic.DX11.Resources;
 using FeralTic.DX11.States;
 using FeralTic.DX11.States.Descriptors;
 using SeldaVik.API.DX11;
-using SeldaVik.Common.Node;
-using SeldaVik.Common.Renderer;
 using SeldaVik.Core.DX11.Renderer;
 using SharpDX;
 using SharpDX.D3DCompiler;

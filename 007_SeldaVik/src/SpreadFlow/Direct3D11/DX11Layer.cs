@@ -1,5 +1,6 @@
 using FeralTic.DX11;
 using SharpDX;
+using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
 

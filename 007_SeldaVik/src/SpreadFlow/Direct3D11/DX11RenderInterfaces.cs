@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using FeralTic.DX11;
 using SeldaVik.SpreadFlow.Direct3D11;
 

@@ -2,7 +2,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.Runtime.Graph.Internal;
 using SharpDX.Direct3D;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes

@@ -1,5 +1,4 @@
 using System;
-using SeldaVik.DX11.Video;
 using SharpDX;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
