@@ -10,13 +10,15 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Core.Model.Graph;
 using SharpDX.DXGI;
 using SeldaVik.Core.DX11.Renderer;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {
     /// <summary>
     /// A node container for scenegraph nodes
     /// </summary>
-    public class SceneGraphNodeContainer : SeldaVik.Graph.Interface.AbstractNodeContainer<ISceneGraphPinFactory>, ISceneGraphNodeContainer
+    public class SceneGraphNodeContainer : SeldaVik.Runtime.Graph.AbstractNodeContainer<ISceneGraphPinFactory>, ISceneGraphNodeContainer
     {
         private ISceneGraphNodeInstance internalinstance;
         private ISceneManager manager;
@@ -37,7 +39,7 @@ namespace SeldaVik.DX11.SceneGraph
         {
             get
             {
-                return Node.Id;
+                return ((SceneGraphPinFactory)PinFactory).Node.Id;
             }
         }
 
@@ -61,7 +63,7 @@ namespace SeldaVik.DX11.SceneGraph
 
         }
 
-        protected override ISceneGraphPinFactory CreatePinFactory(SeldaVik.Core.Model.Graph.Node node)
+        protected ISceneGraphPinFactory CreatePinFactory(SeldaVik.Core.Model.Graph.Node node)
         {
             var pinfactory = new SceneGraphPinFactory();
             pinfactory.SetNode(node);
@@ -76,7 +78,6 @@ namespace SeldaVik.DX11.SceneGraph
         /// </summary>
         public void Initialize(SeldaVik.Core.Model.Graph.Node node, SeldaVik.API.IFlareContext context, Type nodetype)
         {
-            this.node = node;
             this.context = context;
             this.PinFactory = CreatePinFactory(node);
 
@@ -91,9 +92,6 @@ namespace SeldaVik.DX11.SceneGraph
             sink = pinfactory.CreateSubSink();
             internalinstance.AssignContainer(this);
 
-            this.IsScript = instance is IScriptNodeInstance;
-            this.ScriptInstance = (this.IsScript) ? (IScriptNodeInstance)instance : null;
-
             // Pins are reordered last so that pins added during AssignContainer are included.
             pinfactory.ReorderPins();
         }
@@ -103,9 +101,9 @@ namespace SeldaVik.DX11.SceneGraph
         /// Same setup as Initialize, but the node comes from the metadata's builder and this
         /// container is passed to it.
         /// </summary>
-        protected override INodeInstance CreateNodeInstance(INodeMetadata metadata)
+        protected override INodeInstance CreateNodeInstance(Guid id, NodeInstanceCreationArguments args)
         {
-            internalinstance = (ISceneGraphNodeInstance)metadata.NodeBuilder.CreateNode(metadata, this);
+            internalinstance = (ISceneGraphNodeInstance)args.Metadata.NodeBuilder.CreateNode(id, args);
             statepin = new RestrictedEventCollectorPin();
             var pinfactory = (SceneGraphPinFactory)PinFactory;
             sink = pinfactory.CreateSubSink();
@@ -221,9 +219,9 @@ namespace SeldaVik.DX11.SceneGraph
             set;
         }
 
-        public API.Graph.ePinDirection Direction
+        public PinDirection Direction
         {
-            get { return API.Graph.ePinDirection.Sink; }
+            get { return PinDirection.Sink; }
         }
 
         public bool IsConnected
@@ -246,7 +244,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// consulted. For example, a single-connection handler rejects a second source of the same
         /// type.
         /// </summary>
-        public bool CanConnect(API.IDataPinInstance otherpin)
+        public bool CanConnect(IDataPinInstance otherpin, bool replace)
         {
             if (!(otherpin is ISubObjectSourcePin)) return false;
             ISubObjectSourcePin otherobjectpin = (ISubObjectSourcePin)otherpin;
@@ -284,7 +282,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// ISubObjectSourcePin makes the cast throw. cnxcount is tracked separately from the
         /// connections list.
         /// </summary>
-        public void Connect(API.IDataPinInstance otherpin)
+        public void Connect(IDataPinInstance otherpin)
         {
             this.cnxcount++;
             ISubObjectSourcePin otherobjectpin = (ISubObjectSourcePin)otherpin;
@@ -297,7 +295,7 @@ namespace SeldaVik.DX11.SceneGraph
 
         }
 
-        public void Disconnect(API.IDataPinInstance otherpin)
+        public void Disconnect(IDataPinInstance otherpin)
         {
             // This decrements even if the pin was never connected, and List.Remove drops only the
             // first matching entry.
@@ -315,7 +313,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// <summary>
         /// Any sub-object sink is accepted here; type filtering happens on the sink side.
         /// </summary>
-        public override bool CanConnect(SeldaVik.API.IDataPinInstance otherpin)
+        public override bool CanConnect(IDataPinInstance otherpin, bool replace)
         {
             return otherpin is SubObjectSinkPin;
         }

@@ -9,6 +9,8 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Model;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {
@@ -30,7 +32,9 @@ namespace SeldaVik.DX11.SceneGraph
         {
             SceneGraphNodeContainer container = containerFactory(SceneManager);
             // Initialize runs before SetTitle on whatever the delegate returns.
-            container.Initialize(node, context, metadata);
+            var pinfactory = new SceneGraphPinFactory();
+            pinfactory.SetNode(node);
+            container.Construct(node.Id, pinfactory, context, new NodeInstanceCreationArguments(metadata));
             container.SetTitle(name);
             return container;
         }

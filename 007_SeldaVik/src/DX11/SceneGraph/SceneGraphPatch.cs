@@ -11,6 +11,8 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.Nodes.DX11;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {
@@ -44,7 +46,7 @@ namespace SeldaVik.DX11.SceneGraph
 
         }
 
-        public override void Evaluate()
+        protected override void DoEvaluate()
         {
             // The frame begins on the child processor before any root node renders. Root nodes
             // then render in the order they were created.
@@ -57,35 +59,34 @@ namespace SeldaVik.DX11.SceneGraph
 
         public void CreateProxy(Node node)
         {
-            Node nw = new Node(node.Name, (int)node.PositionX, (int)node.PositionY);
+            Node nw = new Node(new NodeCreationArgs(node.Name, (int)node.PositionX, (int)node.PositionY));
             this.CreateProxyNode(nw, node);
         }
 
         public void CreateProxyNode(Node proxy, Node parentnode)
         {
-            proxy.IsProxy = true;
-            proxy.ProxyParent = parentnode;
-
             var container = this.cntFac(manager);
             container.SetTitle(parentnode.Name);
 
-            proxy.Initialize(container, container.Instance, this, parentnode.Metadata);
+            proxy.Initialize(new NodeRuntimeArgs(container, container.Instance, this, parentnode.CreationArguments));
             proxy.InvalidatePins();
 
-            this.AddNode(proxy);
+            this.AddNode(this, proxy);
         }
 
-        protected override void CreateNode(Node node, INodeMetadata metadata)
+        protected override void CreateNode(Node node, NodeInstanceCreationArguments args)
         {
             var container = this.cntFac(manager);
-            container.SetTitle(metadata.Name);
-            container.Initialize(node, this.Context, metadata);
+            container.SetTitle(args.Metadata.Name);
+            var pinfactory = new SceneGraphPinFactory();
+            pinfactory.SetNode(node);
+            container.Construct(node.Id, pinfactory, this.Context, args);
 
-            node.Initialize(container, container.Instance, this, metadata);
+            node.Initialize(new NodeRuntimeArgs(container, container.Instance, this, args));
 
-            if (node.NodeInstance is IInletNode)
+            if (node.NodeInstance is IInletNode<IRootPatchPinFactory>)
             {
-                IInletNode inlet = (IInletNode)node.NodeInstance;
+                var inlet = (IInletNode<IRootPatchPinFactory>)node.NodeInstance;
                 // This assumes the parent container implements IRootNodeContainer, since inlets
                 // take their sub pin factory from it.
                 IRootNodeContainer rootcn = (IRootNodeContainer)this.ParentContainer;
@@ -114,7 +115,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// </summary>
         internal void AddAssembledNode(Node n)
         {
-            base.AddNode(n);
+            base.AddNode(this, n);
         }
     }
 

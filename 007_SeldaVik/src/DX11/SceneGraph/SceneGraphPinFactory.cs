@@ -4,6 +4,7 @@ using SeldaVik.API.Graph;
 using SeldaVik.Core.Model;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Model;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {
@@ -30,7 +31,7 @@ namespace SeldaVik.DX11.SceneGraph
             {
                 // Created once, on the first call; later calls only replace the state pin it reads
                 // visibility from.
-                eventpin = new EventPin("EventSource", this.Node, 5, 8, (IEventPinInstance)pin, false, true);
+                eventpin = new EventPin(this.Node, 5, 8, (IEventPinInstance)pin, false, true);
                 this.Node.AddPin(eventpin);
             }            
         }
@@ -66,7 +67,7 @@ namespace SeldaVik.DX11.SceneGraph
         public SubObjectSourcePin<T> BindInterface<T>()
         {
             if (this.ossource == null)
-                this.ossource = this.CreatePin<SubObjectSourcePin<T>>("SubObjectSource", ePinDirection.Output, false);
+                this.ossource = this.CreatePin<SubObjectSourcePin<T>>("SubObjectSource", PinDirection.Source, 0, false);
 
             return (SubObjectSourcePin<T>)this.ossource;
         }
@@ -74,7 +75,7 @@ namespace SeldaVik.DX11.SceneGraph
         public SubObjectSinkPin CreateSubSink()
         {
             if (this.ossink == null)
-                this.ossink = this.CreatePin<SubObjectSinkPin>("SubObjectSink", ePinDirection.Input, false);
+                this.ossink = this.CreatePin<SubObjectSinkPin>("SubObjectSink", PinDirection.Sink, 0, false);
 
             return this.ossink;
         }
@@ -82,7 +83,7 @@ namespace SeldaVik.DX11.SceneGraph
         public RenderObjectSourcePin CreateRenderObjectSource()
         {
             if (this.rosource == null)
-                this.rosource = this.CreatePin<RenderObjectSourcePin>("RenderObjectSource", ePinDirection.Output, true);
+                this.rosource = this.CreatePin<RenderObjectSourcePin>("RenderObjectSource", PinDirection.Source, 0, true);
 
             return this.rosource;
         }
@@ -90,7 +91,7 @@ namespace SeldaVik.DX11.SceneGraph
         public RenderObjectSinkPin CreateRenderObjectSink()
         {
             if (this.rosink == null)
-                this.rosink = this.CreatePin<RenderObjectSinkPin>("RenderObjectSink", ePinDirection.Input, true);
+                this.rosink = this.CreatePin<RenderObjectSinkPin>("RenderObjectSink", PinDirection.Sink, 0, true);
 
             return this.rosink;
         }
@@ -99,18 +100,18 @@ namespace SeldaVik.DX11.SceneGraph
         /// Positions are offsets from the node's graphical size, so this must run again after the
         /// node is resized.
         /// </summary>
-        public override void ReorderPins()
+        public void ReorderPins()
         {
             var osource = this.FindPin("SubObjectSource");
 
             if (osource != null)
-                osource.Move(this.Node.GWidth()/2, 3);
+                ((Pin)osource).Move((int)this.Node.Width/2, 3);
 
             var osink = this.FindPin("SubObjectSink");
 
             if (osink != null)
             {
-                osink.Move(this.Node.GWidth()/2, this.Node.GHeight() - 3);
+                ((Pin)osink).Move((int)this.Node.Width/2, (int)this.Node.Height - 3);
 
                 // With no sink created through CreateSubSink, a pin found by name stays hidden;
                 // otherwise it shows only while it has an allowed object.
@@ -122,11 +123,11 @@ namespace SeldaVik.DX11.SceneGraph
 
             var rosourcep = this.FindPin("RenderObjectSource");
             if (rosourcep != null)
-                rosourcep.Move(3, this.Node.GHeight()/2);
+                ((Pin)rosourcep).Move(3, (int)this.Node.Height/2);
 
             var rosinkp = this.FindPin("RenderObjectSink");
             if (rosinkp != null)
-                rosinkp.Move(this.Node.GWidth() - 3, this.Node.GHeight() / 2);
+                ((Pin)rosinkp).Move((int)this.Node.Width - 3, (int)this.Node.Height / 2);
 
             // The event pin only exists after SetStatePin, so statepin is set whenever this runs.
             if (this.eventpin != null)
