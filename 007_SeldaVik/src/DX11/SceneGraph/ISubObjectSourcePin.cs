@@ -6,6 +6,7 @@ using SeldaVik.DX11.Interfaces;
 using SeldaVik.API;
 
 using SeldaVik.Graph.Model;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {

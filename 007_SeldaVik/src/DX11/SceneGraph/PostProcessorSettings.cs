@@ -79,14 +79,14 @@ namespace SeldaVik.DX11.SceneGraph
             
         }
 
-        void Sink_OnDisconnect(API.IDataPinInstance other)
+        void Sink_OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
             // The child list is rebuilt from the sink on every connect or disconnect rather than
             // patched.
             this.children = this.container.Sink.FindSources<IPostProcessingObject>();
         }
 
-        void Sink_OnConnect(API.IDataPinInstance other)
+        void Sink_OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
             this.children = this.container.Sink.FindSources<IPostProcessingObject>();   
         }

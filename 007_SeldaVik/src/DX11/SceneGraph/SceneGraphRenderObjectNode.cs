@@ -5,6 +5,7 @@ using FeralTic.DX11;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {

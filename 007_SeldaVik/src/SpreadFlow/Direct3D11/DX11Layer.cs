@@ -3,6 +3,7 @@ using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.SpreadFlow.Direct3D11
 {
