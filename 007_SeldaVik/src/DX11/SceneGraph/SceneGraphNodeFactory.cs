@@ -5,11 +5,12 @@ using SharpDX.DXGI;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.DX11.Resources;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Model;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.DX11.SceneGraph
 {
@@ -31,7 +32,9 @@ namespace SeldaVik.DX11.SceneGraph
         {
             SceneGraphNodeContainer container = containerFactory(SceneManager);
             // Initialize runs before SetTitle on whatever the delegate returns.
-            container.Initialize(node, context, metadata);
+            var pinfactory = new SceneGraphPinFactory();
+            pinfactory.SetNode(node);
+            container.Construct(node.Id, pinfactory, context, new NodeInstanceCreationArguments(metadata));
             container.SetTitle(name);
             return container;
         }
