@@ -92,7 +92,7 @@ namespace SeldaVik.Graphics.Direct3D11
             graphicsContext.ResourceBindings.AttachTextureReadView(displacementMapTexture, 0, ResourceBindingStageFlags.Domain);
             // Point sampling reads exact texels at the mip level named in Factors, without
             // filtering between them.
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Point), 0, ResourceBindingStageFlags.Domain);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointWrap), 0, ResourceBindingStageFlags.Domain);
         }
 
         /// <summary>

@@ -79,6 +79,8 @@ namespace SharpDX.Direct3D11
 
         public void SetTargets(DepthStencilView depthStencilView, params RenderTargetView[] renderTargetViews) { }
 
+        public void SetTargets(RenderTargetView renderTargetView, int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts) { }
+
         public void SetBlendState(BlendState blendState, RawColor4? blendFactor = null, int sampleMask = -1) { }
 
         public void SetDepthStencilState(DepthStencilState depthStencilState, int stencilReference = 0)

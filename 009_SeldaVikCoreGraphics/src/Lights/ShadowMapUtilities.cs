@@ -27,6 +27,33 @@ namespace SeldaVik.Core.Graphics.Lights
             Fit(direction, new BoundingFrustum(viewProjection).GetCorners(), inflate, out view, out projection);
         }
 
+        /// <summary>
+        /// A camera holding the orthographic shadow view and projection fitted around the frustum
+        /// of a camera's view-projection (as FromViewProjection).
+        /// </summary>
+        public static Camera CreateOrthographicShadowCamera(Vector3 direction, Matrix viewProjection, float inflate)
+        {
+            return CreateCamera(direction, new BoundingFrustum(viewProjection).GetCorners(), inflate);
+        }
+
+        /// <summary>
+        /// A camera holding the orthographic shadow view and projection fitted around a box.
+        /// </summary>
+        public static Camera CreateOrthographicShadowCamera(Vector3 direction, BoundingBox boundingBox, float inflate)
+        {
+            return CreateCamera(direction, boundingBox.GetCorners(), inflate);
+        }
+
+        static Camera CreateCamera(Vector3 direction, Vector3[] corners, float inflate)
+        {
+            Fit(direction, corners, inflate, out var view, out var projection);
+            var bounds = LightSpaceBounds(corners, view, inflate);
+            var camera = new Camera();
+            camera.SetCustomView(view);
+            camera.SetCustomProjection(projection, bounds.Minimum.Z, bounds.Maximum.Z);
+            return camera;
+        }
+
         static void Fit(Vector3 direction, Vector3[] corners, float inflate, out Matrix view, out Matrix projection)
         {
             var center = Vector3.Zero;

@@ -59,7 +59,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
             // With MSAA, drawing goes to the multisampled target and readView reads the
             // single-sample resolve target, which EndPass fills.
-            if (sampleCount > MsaaSampleCount.Off)
+            if (sampleCount > MsaaSampleCount.One)
             {
                 renderTargetMsaa = RenderTarget2d.WithMsaa(graphicsDevice, targetSize, sampleCount, format);
                 renderTarget = RenderTarget2d.MsaaResolveTarget(renderTargetMsaa, tracker);
@@ -71,12 +71,12 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
                 {
                     // A typeless depth format allows the depth to be both bound as depth and read
                     // as R24 through a shader view.
-                    depthStencil = DepthStencil2d.FromTextureReadWrite(renderTargetMsaa, tracker, TypelessDepthFormat.R24G8_Typeless);
+                    depthStencil = DepthStencil2d.FromTextureReadWrite(renderTargetMsaa, tracker, TypelessDepthFormat.d24s8);
                     depthReadView = depthStencil.AcquireReadView(Format.R24_UNorm_X8_Typeless);
                 }
                 else
                 {
-                    depthStencil = DepthStencil2d.FromTextureWriteOnly(renderTargetMsaa, tracker, DepthFormat.D24_UNorm_S8_UInt);
+                    depthStencil = DepthStencil2d.FromTextureWriteOnly(renderTargetMsaa, tracker, DepthFormat.d24s8);
                 }
 
                 depthView = depthStencil.AcquireDepthView();
@@ -94,12 +94,12 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
                 if (allowDepthRead)
                 {
-                    depthStencil = DepthStencil2d.FromTextureReadWrite(renderTarget, tracker, TypelessDepthFormat.R24G8_Typeless);
+                    depthStencil = DepthStencil2d.FromTextureReadWrite(renderTarget, tracker, TypelessDepthFormat.d24s8);
                     depthReadView = depthStencil.AcquireReadView(Format.R24_UNorm_X8_Typeless);
                 }
                 else
                 {
-                    depthStencil = DepthStencil2d.FromTextureWriteOnly(renderTarget, tracker, DepthFormat.D24_UNorm_S8_UInt);
+                    depthStencil = DepthStencil2d.FromTextureWriteOnly(renderTarget, tracker, DepthFormat.d24s8);
                 }
 
                 depthView = depthStencil.AcquireDepthView();
@@ -135,7 +135,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
             if (clearDepthValue!=null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, 0);
             }
         }
 
@@ -149,7 +149,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
             if (clearDepthValue != null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, 0);
             }
         }
 

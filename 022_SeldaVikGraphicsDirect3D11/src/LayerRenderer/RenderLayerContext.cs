@@ -9,6 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
     using SeldaVik.Core;
     using SeldaVik.Core.Graphics;
     using SeldaVik.Core.Graphics.Interop;
+    using Utilities = SeldaVik.Core.Utilities;
 
     /// <summary>
     /// Holds per-layer render state for shaders. Camera and opacity are stacks whose bottom entry
@@ -56,7 +57,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             this.opacityBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer(4, (System.IntPtr)(&opacityConstant));
             this.textureSizeBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector4>();
 
-            renderPhase = RenderPhaseType.Color;
+            renderPhase = RenderPhaseType.Forward;
         }
 
         public RenderPhaseType RenderPhase

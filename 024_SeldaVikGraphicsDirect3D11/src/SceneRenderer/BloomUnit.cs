@@ -76,7 +76,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             descriptor.Kind = ScenePostProcessorKind.Bloom;
 
-            additive = this.graphicsDevice.RenderStates.Combined.GetState( Core.Graphics.RenderStatePreset.BlendAdditive );
+            additive = this.graphicsDevice.RenderStates.Combined.GetState( Core.Graphics.RenderStatePreset.AddAll );
 
             stencilStates = new StencilTestStates( graphicsDevice );
         }
@@ -87,8 +87,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             context.AttachNullLayout( SharpDX.Direct3D.PrimitiveTopology.TriangleList );
 
-            context.ResourceBindings.AttachConstantBuffer( this.constantBuffer, 0, Graphics.ResourceBindingStageFlags.Pixel );
-            context.ResourceBindings.AttachSampler( graphicsDevice.RenderStates.Sampler.GetState( Core.Graphics.SamplerStatePreset.ClampLinear ), 0, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachConstantBuffer( this.constantBuffer, 0, ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachSampler( graphicsDevice.RenderStates.Sampler.GetState( Core.Graphics.SamplerStatePreset.LinearClamp ), 0, ResourceBindingStageFlags.Pixel );
 
             // MipChainSliceAccess is only needed for the per-mip passes of Tent and
             // GaussianSeparable; Simple builds the mips in one call.
@@ -128,7 +128,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 if( processorContext.IsSharedResourceAvailable( ScenePostProcessorSharedResourceKind.HdrLuminanceMap ) )
                 {
                     var luminanceView = processorContext.GetSharedResource( ScenePostProcessorSharedResourceKind.HdrLuminanceMap );
-                    context.ResourceBindings.AttachTextureReadView( luminanceView, 3, Graphics.ResourceBindingStageFlags.Pixel );
+                    context.ResourceBindings.AttachTextureReadView( luminanceView, 3, ResourceBindingStageFlags.Pixel );
 
                     if( this.EffectProperties.BrightPassMode == BrightPassMode.Binary )
                     {
@@ -151,8 +151,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     }
                 }
 
-                context.ResourceBindings.AttachTextureReadView( input, 0, Graphics.ResourceBindingStageFlags.Pixel );
-                context.ResourceBindings.AttachTextureReadView( processorContext.StencilTexture, 2, Graphics.ResourceBindingStageFlags.Pixel );
+                context.ResourceBindings.AttachTextureReadView( input, 0, ResourceBindingStageFlags.Pixel );
+                context.ResourceBindings.AttachTextureReadView( processorContext.StencilTexture, 2, ResourceBindingStageFlags.Pixel );
             }
 
             context.PushState( stencilStates.GlowPassEnabled );
@@ -163,13 +163,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             context.PopState();
 
-            context.ResourceBindings.DetachResourceReadView( 2, Graphics.ResourceBindingStageFlags.Pixel );
-            context.ResourceBindings.DetachResourceReadView( 3, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.DetachResourceReadView( 2, ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.DetachResourceReadView( 3, ResourceBindingStageFlags.Pixel );
 
             if( this.EffectProperties.AddEmissive && processorContext.EmissiveTexture != null )
             {
-                context.ResourceBindings.AttachTextureReadView( processorContext.EmissiveTexture, 0, Graphics.ResourceBindingStageFlags.Pixel );
-                context.PushState( this.graphicsDevice.RenderStates.Combined.GetState( Core.Graphics.RenderStatePreset.BlendAdditive ) );
+                context.ResourceBindings.AttachTextureReadView( processorContext.EmissiveTexture, 0, ResourceBindingStageFlags.Pixel );
+                context.PushState( this.graphicsDevice.RenderStates.Combined.GetState( Core.Graphics.RenderStatePreset.AddAll ) );
                 context.SetPipelineState( blitShaders.BlitTexture() );
                 context.DrawPoints( 3 );
                 context.PopState();
@@ -179,7 +179,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             // The input stays in slot 0 for the composite, which reads it together with the
             // blurred mips.
-            context.ResourceBindings.AttachTextureReadView( input, 0, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachTextureReadView( input, 0, ResourceBindingStageFlags.Pixel );
 
             // GaussianSeparable matches neither branch, so it writes no output here.
             if( this.EffectProperties.BlurMode == BloomMode.Simple )
@@ -188,8 +188,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                 context.PushFrameBuffer( outputFrameBuffer );
 
-                context.ResourceBindings.AttachTextureReadView( input, 0, Graphics.ResourceBindingStageFlags.Pixel );
-                context.ResourceBindings.AttachTextureReadView( mipTexture.Resource.ReadView, 1, Graphics.ResourceBindingStageFlags.Pixel );
+                context.ResourceBindings.AttachTextureReadView( input, 0, ResourceBindingStageFlags.Pixel );
+                context.ResourceBindings.AttachTextureReadView( mipTexture.Resource.ReadView, 1, ResourceBindingStageFlags.Pixel );
 
                 context.SetPipelineState( shaders.GetPipelineState_Composite() );
                 context.DrawPoints( 3 );
@@ -217,7 +217,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     context.WriteConstantBuffer<Settings>( this.constantBuffer, ref settings );
 
                     context.PushFrameBuffer( FrameBufferView.FromRenderViews( mips[ i ] ) );
-                    context.ResourceBindings.AttachTextureReadView( mipsReadView[ i - 1 ], 1, Graphics.ResourceBindingStageFlags.Pixel );
+                    context.ResourceBindings.AttachTextureReadView( mipsReadView[ i - 1 ], 1, ResourceBindingStageFlags.Pixel );
 
                     context.DrawPoints( 3 );
                     context.PopFrameBuffer();
@@ -233,7 +233,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     context.WriteConstantBuffer<Settings>( this.constantBuffer, ref settings );
 
                     context.PushFrameBuffer( FrameBufferView.FromRenderViews( mips[ i ] ) );
-                    context.ResourceBindings.AttachTextureReadView( mipsReadView[ i + 1 ], 1, Graphics.ResourceBindingStageFlags.Pixel );
+                    context.ResourceBindings.AttachTextureReadView( mipsReadView[ i + 1 ], 1, ResourceBindingStageFlags.Pixel );
 
                     context.DrawPoints( 3 );
 
@@ -243,15 +243,15 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                 context.SetPipelineState( tentCompositPass );
                 context.PushFrameBuffer( outputFrameBuffer );
-                context.ResourceBindings.AttachTextureReadView( mipTexture.Resource.ReadView, 1, Graphics.ResourceBindingStageFlags.Pixel );
+                context.ResourceBindings.AttachTextureReadView( mipTexture.Resource.ReadView, 1, ResourceBindingStageFlags.Pixel );
 
                 context.DrawPoints( 3 );
 
                 context.PopFrameBuffer();
             }
 
-            context.ResourceBindings.DetachResourceReadView( 0, Graphics.ResourceBindingStageFlags.Pixel );
-            context.ResourceBindings.DetachResourceReadView( 1, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.DetachResourceReadView( 0, ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.DetachResourceReadView( 1, ResourceBindingStageFlags.Pixel );
 
             // Mip 0 has been read by the composite, so the pooled texture can return to the cache.
             mipTexture.Unlock();

@@ -76,17 +76,17 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             {
                 argumentBuffer = this.graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                     sizeof( Core.Graphics.DrawInstancedArgs ),
-                    new Graphics.RawBufferBinding( Graphics.RawBufferReadFlags.DrawIndirect | Graphics.RawBufferReadFlags.ShaderResource,
-                        Graphics.RawBufferWriteMode.Accumulate ),
+                    new RawBufferBinding( RawBufferReadFlags.IndirectArgument | RawBufferReadFlags.ShaderView,
+                        RawBufferWriteMode.UnorderedView ),
                     stream );
             }
 
             renderState = this.graphicsDevice.RenderStates.Default.Clone();
-            renderState.Blend = this.graphicsDevice.RenderStates.Blend.GetState( Core.Graphics.BlendStatePreset.BlendColorAdditive );
-            renderState.Rasterizer = this.graphicsDevice.RenderStates.Rasterizer.GetState( Core.Graphics.RasterizerStatePreset.CullNoneNoClip );
+            renderState.Blend = this.graphicsDevice.RenderStates.Blend.GetState( Core.Graphics.BlendStatePreset.Additive );
+            renderState.Rasterizer = this.graphicsDevice.RenderStates.Rasterizer.GetState( Core.Graphics.RasterizerStatePreset.NoDepthClip );
             // Depth is enabled with an always-pass test, so sprites overlap freely without being
             // hidden by scene depth.
-            renderState.DepthStencil = this.graphicsDevice.RenderStates.DepthStencil.GetState( Core.Graphics.DepthStencilStatePreset.AlwaysDepthEnable );
+            renderState.DepthStencil = this.graphicsDevice.RenderStates.DepthStencil.GetState( Core.Graphics.DepthStencilStatePreset.WriteOnly );
         }
 
         public void Apply( IScenePostProcessorContext processorContext, Texture2dReadView input, FrameBufferView outputFrameBuffer )
@@ -116,11 +116,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             context.AttachNullLayout( SharpDX.Direct3D.PrimitiveTopology.TriangleList );
             context.ResourceBindings.AttachConstantBuffer( this.constantBuffer, 0,
-                Graphics.ResourceBindingStageFlags.Vertex | Graphics.ResourceBindingStageFlags.Hull | Graphics.ResourceBindingStageFlags.Domain |
-                Graphics.ResourceBindingStageFlags.Geometry | Graphics.ResourceBindingStageFlags.Pixel );
+                ResourceBindingStageFlags.Vertex | ResourceBindingStageFlags.Hull | ResourceBindingStageFlags.Domain |
+                ResourceBindingStageFlags.Geometry | ResourceBindingStageFlags.Pixel );
 
-            context.ResourceBindings.AttachSampler( graphicsDevice.RenderStates.Sampler.GetState( Core.Graphics.SamplerStatePreset.BorderColorBlackNoMip ), 0, Graphics.ResourceBindingStageFlags.Pixel );
-            context.ResourceBindings.AttachSampler( graphicsDevice.RenderStates.Sampler.GetState( Core.Graphics.SamplerStatePreset.ClampLinear ), 1, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachSampler( graphicsDevice.RenderStates.Sampler.GetState( Core.Graphics.SamplerStatePreset.LinearBlackBorder ), 0, ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachSampler( graphicsDevice.RenderStates.Sampler.GetState( Core.Graphics.SamplerStatePreset.LinearClamp ), 1, ResourceBindingStageFlags.Pixel );
 
             var uav = new UnorderedAccessView[] { appendBuffer.Resource.WriteView.View };
             // The raw device context is used because the output merger must bind a render target
@@ -129,11 +129,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             devCtx.OutputMerger.SetTargets( outputFrameBuffer.RenderTargets[ 0 ], 1, uav, new int[] { 0 } );
             devCtx.Rasterizer.SetViewport( (RawViewportF)outputFrameBuffer.Viewport );
 
-            context.ResourceBindings.AttachTextureReadView( input, 0, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachTextureReadView( input, 0, ResourceBindingStageFlags.Pixel );
             // LinearDepth and CircleOfConfusion must have been registered this frame by earlier
             // units, or GetSharedResource throws.
-            context.ResourceBindings.AttachTextureReadView( processorContext.GetSharedResource( ScenePostProcessorSharedResourceKind.LinearDepth ), 1, Graphics.ResourceBindingStageFlags.Pixel );
-            context.ResourceBindings.AttachTextureReadView( processorContext.GetSharedResource( ScenePostProcessorSharedResourceKind.CircleOfConfusion ), 2, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachTextureReadView( processorContext.GetSharedResource( ScenePostProcessorSharedResourceKind.LinearDepth ), 1, ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachTextureReadView( processorContext.GetSharedResource( ScenePostProcessorSharedResourceKind.CircleOfConfusion ), 2, ResourceBindingStageFlags.Pixel );
 
             context.SetPipelineState( shaders.GetPipelineState_AppendSprites() );
             context.DrawPoints( 3 );
@@ -151,16 +151,16 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             context.PushState( this.renderState );
             context.SetPipelineState( shaders.GetPipelineState_RenderSprites() );
 
-            context.ResourceBindings.AttachBufferReadView( appendBuffer.Resource.ReadView, 0, Graphics.ResourceBindingStageFlags.Vertex );
-            context.ResourceBindings.AttachTextureReadView( this.EffectProperties.BokehTexture, 0, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.AttachBufferReadView( appendBuffer.Resource.ReadView, 0, ResourceBindingStageFlags.Vertex );
+            context.ResourceBindings.AttachTextureReadView( this.EffectProperties.BokehTexture, 0, ResourceBindingStageFlags.Pixel );
 
             context.DrawInstancedIndirect( argumentBuffer, 0 );
 
             context.PopFrameBuffer();
             context.PopState();
 
-            context.ResourceBindings.DetachResourceReadView( 0, Graphics.ResourceBindingStageFlags.Vertex );
-            context.ResourceBindings.DetachResourceReadViews( 0, 3, Graphics.ResourceBindingStageFlags.Pixel );
+            context.ResourceBindings.DetachResourceReadView( 0, ResourceBindingStageFlags.Vertex );
+            context.ResourceBindings.DetachResourceReadViews( 0, 3, ResourceBindingStageFlags.Pixel );
 
             appendBuffer.Unlock();
         }

@@ -50,7 +50,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         public void Dispose()
         {
-            vs.SafeDisposeAll();
+            Core.Utilities.SafeDisposeAll(vs);
         }
     }
 }

@@ -88,27 +88,27 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 // One texture serves both as the depth-stencil storage with R24G8 typeless views
                 // and as the diffuse target; the using block disposes only the local handle after
                 // the views have been taken.
-                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, formatPreferSize))
+                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, formatPreferSize, false, MsaaSampleCount.One))
                 {
-                    depthStencil = DepthStencil2d.FromTextureReadWrite(tex, graphicsDevice.ResourceFactory.ResourceTracker, TypelessDepthFormat.R24G8_Typeless);
+                    depthStencil = DepthStencil2d.FromTextureReadWrite(tex, graphicsDevice.ResourceFactory.ResourceTracker, TypelessDepthFormat.d24s8);
                     // Depth and stencil get separate read views because one SRV cannot expose both
                     // planes of R24G8.
                     depthReadView = depthStencil.AcquireReadView(Format.R24_UNorm_X8_Typeless);
                     stencilReadView = depthStencil.AcquireReadView(Format.X24_Typeless_G8_UInt);
                     depthView = depthStencil.AcquireDepthView();
-                    diffuseRough = RenderTargetWithReadView.FromRenderTarget(tex);
+                    diffuseRough = RenderTargetWithReadView.FromRenderTarget(tex, false);
                 }
-                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, Format.R16G16B16A16_Float))
+                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, Format.R16G16B16A16_Float, false, MsaaSampleCount.One))
                 {
-                    normalOcc = RenderTargetWithReadView.FromRenderTarget(tex);
+                    normalOcc = RenderTargetWithReadView.FromRenderTarget(tex, false);
                 }
-                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, formatPreferSize))
+                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, formatPreferSize, false, MsaaSampleCount.One))
                 {
-                    specRefl = RenderTargetWithReadView.FromRenderTarget(tex);
+                    specRefl = RenderTargetWithReadView.FromRenderTarget(tex, false);
                 }
-                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, formatPreferSize))
+                using (var tex = graphicsDevice.ResourceFactory.CreateRenderTarget(targetSize, formatPreferSize, false, MsaaSampleCount.One))
                 {
-                    emissive = RenderTargetWithReadView.FromRenderTarget(tex);
+                    emissive = RenderTargetWithReadView.FromRenderTarget(tex, false);
                 }
 
                 frameBuffer = FrameBufferView.FromDepthAndRenderViews(this.depthView, new Texture2dRenderView[]
@@ -164,7 +164,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // Clear depth
             if (clearDepthValue != null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, 0);
             }
         }
 
@@ -175,7 +175,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // Clear depth
             if (clearDepthValue != null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, 0);
             }
         }
 

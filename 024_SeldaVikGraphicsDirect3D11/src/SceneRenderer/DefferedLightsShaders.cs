@@ -126,7 +126,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// Environment
         /// </summary>
         [ShaderDescriptor(baseEffectPath + "Environment.fx", "PS", ShaderByteCodeType.PixelShader)]
-        [ShaderBoolMacro("ENABLE_IRRADIANCE")]
+        [ShaderBoolMacro("ENABLE_IRRADIANCE", ShaderBoolMacro.Mode.Define)]
         protected PixelShaderResource[] ps_environment;
 
         /// <summary>

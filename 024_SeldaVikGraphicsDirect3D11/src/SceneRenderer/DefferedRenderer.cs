@@ -11,6 +11,7 @@ using SeldaVik.Core.Graphics;
 using D3D = SharpDX.Direct3D;
 using SharpDX.Direct3D;
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
@@ -158,7 +159,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// </summary>
         public void BeginGBufferPass(Direct3D11GraphicsContext graphicsContext,  RenderLayerContext layerContext, Camera camera)
         {
-            layerContext.RenderPhase = RenderPhaseType.Opaque;
+            layerContext.RenderPhase = RenderPhaseType.GBuffer;
 
             layerContext.SetFrameBufferSize(graphicsContext, frameBuffer.Size);
 
@@ -187,10 +188,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// </summary>
         public void SetupLightMaps(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.AttachConstantBuffer(lightMapConstantBuffer, 8, ResourceBindingStageFlags.ComputePixelShaderStage);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(lightConstantBuffer, 0, ResourceBindingStageFlags.ComputePixelShaderStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(lightMapConstantBuffer, 8, ResourceBindingStageFlags.Compute | ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(lightConstantBuffer, 0, ResourceBindingStageFlags.Compute | ResourceBindingStageFlags.Pixel);
 
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrapShadows), 15, ResourceBindingStageFlags.ComputePixelShaderStage);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap), 15, ResourceBindingStageFlags.Compute | ResourceBindingStageFlags.Pixel);
         }
 
         /// <summary>
@@ -198,8 +199,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// </summary>
         public void SetupShadowLights(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.AttachConstantBuffer(shadowSettingsBuffer, 9, ResourceBindingStageFlags.ComputePixelShaderStage);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(volumetricConstantBuffer, 1, ResourceBindingStageFlags.ComputePixelShaderStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(shadowSettingsBuffer, 9, ResourceBindingStageFlags.Compute | ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(volumetricConstantBuffer, 1, ResourceBindingStageFlags.Compute | ResourceBindingStageFlags.Pixel);
 
         }
 
@@ -227,7 +228,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                         if (li[j].LightType != LightType.Point && li[j].CastShadows == true)
                         {
                             /*Prepare shadow map process*/
-                            if (li[j].LightType == LightType.SpotLight)
+                            if (li[j].LightType == LightType.Spot)
                             {
                                 // Same 0.5 argument as the light-map camera below, so both spot
                                 // projections match.
@@ -236,10 +237,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                                 ShadowmapRenderPass shd = new ShadowmapRenderPass(graphicsDevice, li[j], spotCam);
                                 shadowPass.Add(shd);
                             }
-                            if (li[j].LightType == LightType.DirectionalLight)
+                            if (li[j].LightType == LightType.Directional)
                             {
                                 Camera cam;
-                                if (li[j].ShadowMapSettings.FitMode == ShadowFitMode.FitForward || li[j].ShadowMapSettings.FitMode == ShadowFitMode.FitToCamera)
+                                if (li[j].ShadowMapSettings.FitMode == ShadowFitMode.Camera || li[j].ShadowMapSettings.FitMode == ShadowFitMode.Camera)
                                 {
                                     // In the camera-fit modes the orthographic shadow volume is
                                     // fitted to the view camera's view-projection. The other modes
@@ -280,15 +281,15 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             {
                 var li = mapLights[i];
 
-                if (li.LightType == LightType.SpotLight)
+                if (li.LightType == LightType.Spot)
                 {
                     Camera spotCam = li.GetSpotLightCamera(0.5f);
                     lightmapviewprojection.Add(spotCam.ViewMatrix * spotCam.ProjectionMatrix);
                 }
-                if (li.LightType == LightType.DirectionalLight)
+                if (li.LightType == LightType.Directional)
                 {
                     Camera cam;
-                    if (li.ShadowMapSettings.FitMode == ShadowFitMode.FitForward || li.ShadowMapSettings.FitMode == ShadowFitMode.FitToCamera)
+                    if (li.ShadowMapSettings.FitMode == ShadowFitMode.Camera || li.ShadowMapSettings.FitMode == ShadowFitMode.Camera)
                     {
                         cam = ShadowMapUtilities.CreateOrthographicShadowCamera(li.Direction, layerContext.Camera.ViewMatrix * layerContext.Camera.ProjectionMatrix, li.ShadowMapSettings.InflateBounds);
                     }
@@ -346,7 +347,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             graphicsContext.WriteConstantBuffer(shadowSettingsBuffer, ref data);
 
-            if (li.LightType == LightType.DirectionalLight)
+            if (li.LightType == LightType.Directional)
             {
                 var dirlight = li.GetDirectionalForInterop();
                 graphicsContext.WriteConstantBuffer(lightConstantBuffer, ref dirlight);
@@ -367,7 +368,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     };
 
                     graphicsContext.WriteConstantBuffer(lightMapConstantBuffer, ref lData);
-                    graphicsContext.ResourceBindings.AttachTextureReadView(map, 0, ResourceBindingStageFlags.PixelShaderStage);
+                    graphicsContext.ResourceBindings.AttachTextureReadView(map, 0, ResourceBindingStageFlags.Pixel);
                     graphicsContext.SetPipelineState(lightShaders.DirectionalLightMap_Shadow(li.IntensityMapSettings.Mode, li.ShadowMapSettings.Filter));
 
                 }
@@ -394,7 +395,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                     graphicsContext.WriteConstantBuffer(lightMapConstantBuffer, ref lData);
 
-                    graphicsContext.ResourceBindings.AttachTextureReadView(map, 0, ResourceBindingStageFlags.PixelShaderStage);
+                    graphicsContext.ResourceBindings.AttachTextureReadView(map, 0, ResourceBindingStageFlags.Pixel);
                     graphicsContext.SetPipelineState(lightShaders.SpotLightMap_Shadow(li.IntensityMapSettings.Mode, li.ShadowMapSettings.Filter));
 
                 }
@@ -407,29 +408,29 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             }
 
             /* Select the sampler */
-            if (li.ShadowMapSettings.Filter == ShadowFilter.BorderMapping)
+            if (li.ShadowMapSettings.Filter == ShadowFilter.None)
             {
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.ShadowBorder), 0, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 0, ResourceBindingStageFlags.Pixel);
             }
-            else if (li.ShadowMapSettings.Filter == ShadowFilter.PCF3x3_Optimized5Tap)
+            else if (li.ShadowMapSettings.Filter == ShadowFilter.PcfGather3x3)
             {
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClampPCF), 0, ResourceBindingStageFlags.PixelShaderStage);
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClampShadow), 1, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointComparisonShadowSampler), 0, ResourceBindingStageFlags.Pixel);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 1, ResourceBindingStageFlags.Pixel);
             }
 
-            else if (li.ShadowMapSettings.Filter == ShadowFilter.PCSS || li.ShadowMapSettings.Filter == ShadowFilter.PCSS_Poisson || li.ShadowMapSettings.Filter == ShadowFilter.PCSS_Uniform || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening)
+            else if (li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening)
             {
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClampShadows), 0, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 0, ResourceBindingStageFlags.Pixel);
             }
 
             else
             {
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.PixelShaderStage);
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.ShadowBorder), 1, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Pixel);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 1, ResourceBindingStageFlags.Pixel);
             }
 
             // The shadow map always goes into pixel-shader texture slot 90.
-            graphicsContext.ResourceBindings.AttachTextureReadView(sm, 90, ResourceBindingStageFlags.PixelShaderStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(sm, 90, ResourceBindingStageFlags.Pixel);
 
 
 
@@ -445,7 +446,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             currentState.Restore(graphicsContext);
 
             /* Apply baked Volumetric Lights */
-            if (li.VolumetricSettings.Enabled && li.LightType == LightType.DirectionalLight)
+            if (li.VolumetricSettings.Enabled && li.LightType == LightType.Directional)
             {
                 VolumetricData vdata = new VolumetricData();
                 vdata.densityVolumeFactor = li.VolumetricSettings.DensityVolumeFactor;
@@ -454,7 +455,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 vdata.lightIntensityModifier = li.VolumetricSettings.LightIntensityModifier;
 
                 graphicsContext.WriteConstantBuffer(volumetricConstantBuffer, ref vdata);
-                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.ShadowBorder), 0, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 0, ResourceBindingStageFlags.Pixel);
                 bool volDensity = li.VolumetricSettings.EnableDensityVolume && densityVolumes.SliceCount > 0;
                 if (volDensity)
                 {
@@ -462,7 +463,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     var vol = densityVolumes[li.VolumetricSettings.DensityVolumeIndex];
                     if (vol != null)
                     {
-                        graphicsContext.ResourceBindings.AttachTextureReadView(vol, 0, ResourceBindingStageFlags.PixelShaderStage);
+                        graphicsContext.ResourceBindings.AttachTextureReadView(vol, 0, ResourceBindingStageFlags.Pixel);
                     }
                     else
                     {
@@ -472,14 +473,14 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 }
                 var vStep = li.VolumetricSettings.rayStepCount;
 
-                graphicsContext.SetPipelineState(lightShadersRayDepth.Directional(volDensity, vStep));
+                graphicsContext.SetPipelineState(lightShadersRayDepth.Directional(volDensity, (DefferedLightsShadersRayDepth.StepCount)vStep));
                 // Volumetric blending is pushed only for this draw and popped right after.
-                graphicsContext.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Volumetric)); 
+                graphicsContext.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.AddAll)); 
                 graphicsContext.DrawPoints(3,0);
                 graphicsContext.PopState();
 
                 // Frees texture slot 0 so the density volume is not left bound for the next light.
-                graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 
             }
         }
@@ -501,15 +502,15 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             };
 
             graphicsContext.WriteConstantBuffer(lightMapConstantBuffer, ref lData);
-            graphicsContext.ResourceBindings.AttachTextureReadView(map, 0, ResourceBindingStageFlags.PixelShaderStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(map, 0, ResourceBindingStageFlags.Pixel);
 
-            if (li.LightType == LightType.DirectionalLight)
+            if (li.LightType == LightType.Directional)
             {
                 var dirlight = li.GetDirectionalForInterop();
                 graphicsContext.WriteConstantBuffer(lightConstantBuffer, ref dirlight);
                 graphicsContext.SetPipelineState(lightShaders.DirectionalLightMap(li.IntensityMapSettings.Mode));
             }
-            else if (li.LightType == LightType.SpotLight)
+            else if (li.LightType == LightType.Spot)
             {
                 var spotilight = li.GetSpotLightForInterop();
                 graphicsContext.WriteConstantBuffer(lightConstantBuffer, ref spotilight);
@@ -525,7 +526,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.DrawPoints(3, 0);
 
             // Unbinds the light-map texture from slot 0 before the next light binds its own.
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 
             currentState.Restore(graphicsContext);
         }

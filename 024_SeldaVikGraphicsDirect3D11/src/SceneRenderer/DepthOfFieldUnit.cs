@@ -85,7 +85,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // attach empty layout
             graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
 
-            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             #region Calculate linear depth
             /*
@@ -108,18 +108,18 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 Size = input.Size
             });
 
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler[SamplerStatePreset.MinMagMipPointClamp],
-                0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp),
+                0, ResourceBindingStageFlags.Pixel);
 
             // use linear depth for depth sampling in blur
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler[SamplerStatePreset.MinMagMipLinearClamp],
-                1, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
+                1, ResourceBindingStageFlags.Pixel);
 
             // apply effect as independant pass
             graphicsContext.PushFrameBuffer(FrameBufferView.FromRenderViews(renderTarget.Resource.RenderView, targetCoc.Resource.RenderView));
 
             // attach depth target
-            graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.DepthTexture, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.DepthTexture, 0, ResourceBindingStageFlags.Pixel);
 
             // Must run before the blur state is set, because the blur passes read both targets
             // written here from slots 1 and 2.
@@ -158,8 +158,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.WriteConstantBuffer(constantBuffer, ref targetSizeBuf);
             // Slot 0 still holds the depth texture at this point; each blur pass rebinds slot 0 to
             // its own source image.
-            graphicsContext.ResourceBindings.AttachTextureReadView(renderTarget.Resource.ReadView, 1, ResourceBindingStageFlags.PixelStage);
-            graphicsContext.ResourceBindings.AttachTextureReadView(targetCoc.Resource.ReadView, 2, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(renderTarget.Resource.ReadView, 1, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachTextureReadView(targetCoc.Resource.ReadView, 2, ResourceBindingStageFlags.Pixel);
 
             #region Blur
 
@@ -193,7 +193,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             #endregion
 
             // clear depth texture reference
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             context.PushFrameBuffer(frameBuffer);
 
             // attach source image
-            context.ResourceBindings.AttachTextureReadView(readView, 0, ResourceBindingStageFlags.PixelStage);
+            context.ResourceBindings.AttachTextureReadView(readView, 0, ResourceBindingStageFlags.Pixel);
 
             // Same three-point full-screen draw as the depth/COC pass.
             context.DrawPoints(3, 0);

@@ -80,10 +80,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             context.PushFrameBuffer(outputFrameBuffer.WithDepthBuffer(processorContext.ReadOnlyDepthTextureView));
             // Depth test stays on against the scene depth, but depth writes are off, so
             // transparent surfaces do not hide each other.
-            context.PushState(graphicsDevice.RenderStates.Combined[RenderStatePreset.OpaqueNoZWrite]);
+            context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Default3dReadonly));
 
             // set rendering context property
-            this.RenderLayerContext.RenderPhase = RenderPhaseType.Transparent;
+            this.RenderLayerContext.RenderPhase = RenderPhaseType.Alpha;
 
             // The render phase is set to Transparent just above so the layers can choose the
             // matching path.

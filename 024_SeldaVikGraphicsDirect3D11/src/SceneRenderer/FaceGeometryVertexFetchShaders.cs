@@ -43,7 +43,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         public void Dispose()
         {
-            vs.SafeDisposeAll();
+            Core.Utilities.SafeDisposeAll(vs);
         }
     }
 }

@@ -127,22 +127,22 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             var graphicsContext = processorContext.GraphicsContext;
 
             graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             // OtherSettings is copied into the buffer every frame, so changes show up on the next
             // Apply.
             graphicsContext.WriteConstantBuffer<Settings>(constantBuffer, ref EffectProperties.OtherSettings);
 
             // DensityMapSampler defaults to null and is bound as is when it is not set.
-            graphicsContext.ResourceBindings.AttachSampler(EffectProperties.DensityMapSampler, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachSampler(EffectProperties.DensityMapSampler, 0, ResourceBindingStageFlags.Pixel);
             
             graphicsContext.PushFrameBuffer(outputFrameBuffer);
 
-            graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.PixelStage);
-            graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.DepthTexture, 1, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.DepthTexture, 1, ResourceBindingStageFlags.Pixel);
             // Slot 2 may be null; the pipeline variant picked below depends on whether a density
             // map is present.
-            graphicsContext.ResourceBindings.AttachTextureReadView(EffectProperties.DensityMapTexture, 2, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(EffectProperties.DensityMapTexture, 2, ResourceBindingStageFlags.Pixel);
 
             // The shader variant is chosen from the sun, plane and density-map flags, so unused
             // features cost nothing.
@@ -158,7 +158,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.PopFrameBuffer();
 
             // Clears pixel read slots 0 through 3, which covers the three views bound above.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Pixel);
         }
 
         public void Dispose()

@@ -11,7 +11,6 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     using Color4 = Color4;
     using DepthStencilState = SharpDX.Direct3D11.DepthStencilState;
     using Buffer = SharpDX.Direct3D11.Buffer;
-    using Texture2D = Core.Graphics.Texture2d;
 
     /// <summary>
     /// Forward renderer that manages a frame buffer and binds the camera for an opaque pass.
@@ -72,7 +71,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// </summary>
         public void BeginOpaquePass( RenderLayerContext layerContext , Core.Graphics.Camera camera )
         {
-            layerContext.RenderPhase = RenderPhaseType.Opaque ;
+            layerContext.RenderPhase = RenderPhaseType.Forward ;
             
             // Prepare frame buffer
             

@@ -103,7 +103,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // attach empty layout
             graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
 
-            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             var data = new Settings();
             // Reciprocal of the input size, so one texel is one step in UV. For example, 1920x1080
@@ -116,13 +116,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.WriteConstantBuffer(constantBuffer, ref data);
 
             // Linear filtering lets the shader sample between texels.
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler[SamplerStatePreset.MinMagMipLinearClamp],
-                0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
+                0, ResourceBindingStageFlags.Pixel);
 
             graphicsContext.PushFrameBuffer(outputFrameBuffer);
 
             // attach original image as texture 2d to pipeline
-            graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.Pixel);
 
             // The shader variant depends on the quality level, so changing Quality takes effect on
             // the next Apply.
@@ -133,7 +133,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.PopFrameBuffer();
 
             // clear texture
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
         }
 
         public void Dispose()

@@ -70,10 +70,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         public void Dispose()
         {
-            vs_posNorm.SafeDisposeAll();
-            vs_posNormUv.SafeDisposeAll();
-            vs_posNormUvTangent.SafeDisposeAll();
-            vs_posNormUvTangentTessel.SafeDisposeAll();
+            Core.Utilities.SafeDisposeAll(vs_posNorm);
+            Core.Utilities.SafeDisposeAll(vs_posNormUv);
+            Core.Utilities.SafeDisposeAll(vs_posNormUvTangent);
+            Core.Utilities.SafeDisposeAll(vs_posNormUvTangentTessel);
         }
     }
 }

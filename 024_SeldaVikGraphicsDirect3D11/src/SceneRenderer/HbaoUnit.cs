@@ -233,7 +233,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             // Bound to both the pixel and compute stages because the depth, HBAO, blur and
             // composite passes all read it.
-            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.PixelStage | ResourceBindingStageFlags.ComputeStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel | ResourceBindingStageFlags.Compute);
 
             #region Prepare depth buffer
 
@@ -252,13 +252,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             var sceneDepthLinear = depthTarget;
 
             // Point sampling so that depth values are not blended across edges.
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler[SamplerStatePreset.PointClamp],
-                0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp),
+                0, ResourceBindingStageFlags.Pixel);
 
             graphicsContext.PushFrameBuffer(depthTarget.Resource.FrameBuffer);
 
             // attach depth target
-            graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.DepthTexture, 0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.DepthTexture, 0, ResourceBindingStageFlags.Pixel);
 
             // Multisampled depth needs a separate shader variant to read its samples.
             if (processorContext.DepthTexture.ParentTexture.Description.SampleDescription.Count > 1)
@@ -276,7 +276,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.PopFrameBuffer();
 
             // The depth view must be unbound before the linear target is read later.
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 
             // downsample
             if (!EffectProperties.FullResolution)
@@ -293,7 +293,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 graphicsContext.PushFrameBuffer(depthTarget.Resource.FrameBuffer);
 
                 // attach depth target
-                graphicsContext.ResourceBindings.AttachTextureReadView(sceneDepthLinear.Resource.ReadView, 0, ResourceBindingStageFlags.PixelStage);
+                graphicsContext.ResourceBindings.AttachTextureReadView(sceneDepthLinear.Resource.ReadView, 0, ResourceBindingStageFlags.Pixel);
 
                 graphicsContext.SetPipelineState(shaders.GetDownsampleDepthPipelineState());
 
@@ -302,7 +302,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 // clear view
                 graphicsContext.PopFrameBuffer();
 
-                graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelStage);
+                graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
             }
 
             #endregion
@@ -350,19 +350,19 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // Thread group width used for the HBAO and blur dispatches.
             int BlockWidth = 320;
 
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler[SamplerStatePreset.PointClamp],
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp),
                 0,
-                ResourceBindingStageFlags.ComputeStage);
+                ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler[SamplerStatePreset.MinMagMipLinearClamp],
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                 1,
-                ResourceBindingStageFlags.ComputeStage);
+                ResourceBindingStageFlags.Compute);
 
             // run hbao X-pass first
 
             // 1) calculate Ambient Occlusion from depth target
             graphicsContext.SetComputeState(shaders.GetHBAOXCompute(EffectProperties.StepSize));
-            graphicsContext.ResourceBindings.AttachTextureReadView(depthTarget.Resource.ReadView, 0, ResourceBindingStageFlags.ComputeStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(depthTarget.Resource.ReadView, 0, ResourceBindingStageFlags.Compute);
             graphicsContext.ResourceBindings.AttachComputeTextureWriteView(aoRaw0.Resource.UnorderedView, 0);
             // Runs along rows, with each dispatch covering a 320 by 1 strip.
             graphicsContext.DispatchXY(depthTarget.Resource.ReadView.Size, new Size2(BlockWidth, 1));
@@ -371,7 +371,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // we prepare intermediate AO target
             graphicsContext.SetComputeState(shaders.GetHBAOYCompute(EffectProperties.StepSize));
             graphicsContext.ResourceBindings.AttachComputeTextureWriteView(aoRaw1.Resource.UnorderedView, 0);
-            graphicsContext.ResourceBindings.AttachTextureReadView(aoRaw0.Resource.ReadView, 1, ResourceBindingStageFlags.ComputeStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(aoRaw0.Resource.ReadView, 1, ResourceBindingStageFlags.Compute);
             // Width and height are swapped because the Y pass works on the transposed image.
             graphicsContext.DispatchXY(new Size2(depthTarget.Resource.ReadView.Size.Height, depthTarget.Resource.ReadView.Size.Width), new Size2(BlockWidth, 1));
             // Detaches write slot 1, while aoRaw1 was bound to slot 0.
@@ -390,14 +390,14 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // run blur passes
 
             graphicsContext.ResourceBindings.AttachComputeTextureWriteView(aoBlur0.Resource.UnorderedView, 0);
-            graphicsContext.ResourceBindings.AttachTextureReadView(aoRaw1.Resource.ReadView, 0, ResourceBindingStageFlags.ComputeStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(aoRaw1.Resource.ReadView, 0, ResourceBindingStageFlags.Compute);
 
             // Dispatched over the input size, not the AO size.
             graphicsContext.DispatchXY(input.Size, new Size2(BlockWidth, 1));
 
             graphicsContext.SetComputeState(shaders.GetBlurYCompute(EffectProperties.BlurRadius));
             graphicsContext.ResourceBindings.AttachComputeTextureWriteView(aoBlur1.Resource.UnorderedView, 0);
-            graphicsContext.ResourceBindings.AttachTextureReadView(aoBlur0.Resource.ReadView, 0, ResourceBindingStageFlags.ComputeStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(aoBlur0.Resource.ReadView, 0, ResourceBindingStageFlags.Compute);
             // Transposed size again for the vertical blur.
             graphicsContext.DispatchXY(new Size2(input.Size.Height, input.Size.Width), new Size2(BlockWidth, 1));
             graphicsContext.ResourceBindings.DetachWriteViewCompute(0);
@@ -407,14 +407,14 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             graphicsContext.PushFrameBuffer(outputFrameBuffer);
 
             // attach original image                 
-            graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.PixelStage);
-            graphicsContext.ResourceBindings.AttachTextureReadView(aoBlur1.Resource.ReadView, 1, ResourceBindingStageFlags.PixelStage);
+            graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachTextureReadView(aoBlur1.Resource.ReadView, 1, ResourceBindingStageFlags.Pixel);
 
             // The factor composite runs only when it is enabled and a normal texture exists.
             if (EffectProperties.UseAOFactor && processorContext.NormalTexture != null)
             {
                 graphicsContext.SetPipelineState(shaders.GetCompositeFactorPipelineState());
-                graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.NormalTexture, 2, ResourceBindingStageFlags.PixelStage);
+                graphicsContext.ResourceBindings.AttachTextureReadView(processorContext.NormalTexture, 2, ResourceBindingStageFlags.Pixel);
             }
             else
             {
@@ -429,7 +429,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             // Clears read slots 0 through 2 on both stages, which covers everything bound during
             // this call.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.PixelStage | ResourceBindingStageFlags.ComputeStage);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.Pixel | ResourceBindingStageFlags.Compute);
 
             /*
              * Return temporary targets to cache

@@ -11,7 +11,7 @@ public class LinearDepthCocBuilder {
 
 		// Shaders are created once here from the same device the builder keeps, so one builder
 		// always uses one device.
-		shaders = LinearDepthCOCShaders.Create (graphicsDevice);
+		shaders = shaderCollectionFactory.CreateShaderCollection(() => new LinearDepthCOCShaders(graphicsDevice));
 	}
 
 	public void Build_SOA (

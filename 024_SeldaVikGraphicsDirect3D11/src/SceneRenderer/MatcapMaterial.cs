@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics.RenderPipeline;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
@@ -98,7 +99,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             this.graphicsDevice = graphicsDevice ?? throw new ArgumentNullException(nameof(graphicsDevice));
 
             // Bound to pixel shader slot 0; Prepare attaches it to that default slot.
-            this.materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<matData>(0, ResourceBindingStageFlags.PixelShader);
+            this.materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<matData>(0, ResourceBindingStageFlags.Pixel);
 
             // Shared collection from the factory; Dispose must hand it back through Release
             // instead of disposing it.
@@ -115,13 +116,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 FlatNormalsEnabled = false,
                 PerformsClipping = false,
 
-                ShadingModel = ShadingModel.PBR,
+                ShadingModel = Core.Graphics.Lights.ShadingModel.PbrMetallic,
 
                 NormalVector = FeatureRequirement.Required,
                 WorldPosition = FeatureRequirement.Required,
 
-                TangentSpace = FeatureRequirement.None,
-                TextureCoordinates = FeatureRequirement.None,
+                TangentSpace = FeatureRequirement.Disabled,
+                TextureCoordinates = FeatureRequirement.Disabled,
                 VertexColor = FeatureRequirement.Optional,
 
                 WritesCustomDepth = false
@@ -155,9 +156,9 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                 // The sampler and texture use slot 0. With no texture set, nothing is bound and
                 // whatever already occupies slot 0 stays there.
-                c.ResourceBindings.AttachSampler(this.InputSampler, 0, ResourceBindingStageFlags.PixelShader);
+                c.ResourceBindings.AttachSampler(this.InputSampler, 0, ResourceBindingStageFlags.Pixel);
 
-                c.ResourceBindings.AttachTextureReadView(this.InputTexture, 0, ResourceBindingStageFlags.PixelShader);
+                c.ResourceBindings.AttachTextureReadView(this.InputTexture, 0, ResourceBindingStageFlags.Pixel);
             }
         }
 
@@ -167,7 +168,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             if (this.InputTexture != null)
             {
                 layerContext.GraphicsContext.ResourceBindings.DetachResourceReadView(0,
-                    ResourceBindingStageFlags.PixelShader);
+                    ResourceBindingStageFlags.Pixel);
             }
         }
 

@@ -65,18 +65,18 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 // Screen space has no camera, so layers draw in screen coordinates.
                 overlayCamera = null;
             }
-            else if (renderData.overlayLayerRenderSpace == RenderSpace.BoundedQuad)
+            else if (renderData.overlayLayerRenderSpace == RenderSpace.Projection)
             {
                 this.overlayCamera.AspectRatio = 1;
                 overlayCamera = this.overlayCamera;
             }
-            else if (renderData.overlayLayerRenderSpace == RenderSpace.AspectRatio)
+            else if (renderData.overlayLayerRenderSpace == RenderSpace.ScreenWithAspect)
             {
                 // For example, a 1920 by 1080 render size gives an aspect ratio of about 1.778.
                 this.overlayCamera.AspectRatio = renderData.RenderSize.Width / (float)renderData.RenderSize.Height;
                 overlayCamera = this.overlayCamera;
             }
-            else if (renderData.overlayLayerRenderSpace == RenderSpace.Camera)
+            else if (renderData.overlayLayerRenderSpace == RenderSpace.Default)
             {
                 // Takes the scene camera's projection properties but uses an identity view, so
                 // layers are placed relative to the camera.
@@ -87,7 +87,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             // With multisampling on, the current image is first copied into the MSAA target so the
             // overlay draws on top of the scene.
-            if (renderData.overlaySampleCount != MsaaSampleCount.SamplesNone)
+            if (renderData.overlaySampleCount != MsaaSampleCount.One)
             {
                 var desk = new MsaaRenderTargetDesc
                 {
@@ -110,7 +110,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 graphicsContext.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.Pixel);
                 graphicsContext.PopFrameBuffer();
         
-                var pass = new LayerRenderPass(graphicsDevice, msaaResource.Resource.FrameBuffer, Core.Graphics.RenderPhaseType.Overlay, overlayCamera, renderData.overlayLayers, null);
+                var pass = new LayerRenderPass(graphicsDevice, msaaResource.Resource.FrameBuffer, Core.Graphics.RenderPhaseType.Editor, overlayCamera, renderData.overlayLayers, null);
                 pass.Apply(graphicsDevice.GraphicsContext, layerContext);
 
                 // Resolve writes the multisampled result back into the current target, replacing
@@ -120,7 +120,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             }
             else
             {
-                var pass = new LayerRenderPass(graphicsDevice, currentFrameBuffer, Core.Graphics.RenderPhaseType.Overlay, overlayCamera, renderData.overlayLayers, null);
+                var pass = new LayerRenderPass(graphicsDevice, currentFrameBuffer, Core.Graphics.RenderPhaseType.Editor, overlayCamera, renderData.overlayLayers, null);
                 pass.Apply(graphicsDevice.GraphicsContext, layerContext);
             }
         }

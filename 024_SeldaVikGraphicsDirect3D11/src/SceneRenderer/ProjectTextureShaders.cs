@@ -61,8 +61,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             graphicsDevice.ShaderCollectionFactory.Release(triShaders);
 
-            ps_default.SafeDisposeAll();
-            ps_ndl.SafeDisposeAll();
+            Core.Utilities.SafeDisposeAll(ps_default);
+            Core.Utilities.SafeDisposeAll(ps_ndl);
         }
     }
 }

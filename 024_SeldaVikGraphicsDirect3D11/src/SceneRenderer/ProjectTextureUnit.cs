@@ -87,7 +87,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             context.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.Pixel);
             context.DrawPoints(3, 0);
 
-            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp));
+            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 
             // Slot 0 is rebound from the blit input to the depth texture, so the projection pass
             // never samples the input image.

@@ -75,7 +75,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // preset used while the geometry buffers are filled.
             defaultState = this.graphicsDevice.RenderStates.Default.Clone();
             defaultState.DepthStencil =
-                this.graphicsDevice.RenderStates.DepthStencil.GetState( DepthStencil.AcceptOnlyLitFragment );
+                this.graphicsDevice.RenderStates.DepthStencil.GetState( DepthStencil.NoDepthStencilEqual );
             defaultState.DepthStencilReference = 1 ;
 
             overlayPass = new OverlayRenderPass( this.graphicsDevice );
@@ -158,8 +158,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 var singlePassFrameBuffer = FrameBufferView.FromDepthAndRenderViews( GBuffers.DepthWriteView ,new []{alphaMaskTarget.Resource.RenderView});
                 layerContext.GraphicsContext.ClearRenderTarget( alphaMaskTarget.Resource.RenderView , Color4.White );
                 var alphaMaskPass = new LayerRenderPass( graphicsDevice ,singlePassFrameBuffer 
-                    ,RenderPhaseType.AlphaMask
-                    ,camera , renderData.alphaMaskLayers ,graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.NoAlpha ));
+                    ,RenderPhaseType.Alpha
+                    ,camera , renderData.alphaMaskLayers ,graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.Default3d ));
 
                 alphaMaskPass.Apply( this.graphicsDevice.GraphicsContext ,layerContext );
                 
@@ -259,7 +259,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             if( renderData.IsEditorLayerEnabled )
             {
                 var singlePass = new LayerRenderPass( graphicsDevice ,this.editorFrameBuffer 
-                    ,RenderPhaseType.UI ,null , renderData.editorLayers ,null );
+                    ,RenderPhaseType.Editor ,null , renderData.editorLayers ,null );
                 
                 singlePass.Apply( this.graphicsDevice.GraphicsContext ,layerContext );
             }

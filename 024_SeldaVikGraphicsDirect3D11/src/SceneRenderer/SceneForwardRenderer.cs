@@ -124,7 +124,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 lightProcessor.Attach( ctx );
                 lightProcessor.Write( ctx );
                 
-                var forwardShadowSampler = graphicsDevice.RenderStates.Sampler.GetState( SamplerStatePreset.ShadowSampler );
+                var forwardShadowSampler = graphicsDevice.RenderStates.Sampler.GetState( SamplerStatePreset.PointComparisonShadowSampler );
                 
                 // The shadow sampler goes in slot 15, and the environment and irradiance maps in
                 // 80 and 81. The End Opaque command detaches the maps from the same slots.
@@ -149,7 +149,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 // The pre-pass writes only depth, cleared to 1, using the OpaqueModel phase.
                 frameBuffer.BeginDepthPass( layerContext.GraphicsContext, 1.0f );
 
-                layerContext.RenderPhase = RenderPhaseType.OpaqueModel;
+                layerContext.RenderPhase = RenderPhaseType.DepthPrepass;
 
                 renderData.opaqueLayers.RenderAll(graphicsDevice.CommandEncoder, layerContext);
                 
@@ -168,13 +168,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 // The equal-depth state makes the opaque pass shade only fragments that match the
                 // pre-pass depth. It is popped in the End Opaque command under the same condition.
                 graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Render Forward - Depth pre pass states" , ctx => {
-                    ctx.PushState( graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.OpaqueEqualDepth ) );
+                    ctx.PushState( graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.Default3dReadonly ) );
                 });
             }
                 // Opaque
             frameBuffer.BeginPass( layerContext.GraphicsContext , renderData.clearColor ,clearDepth );
 
-            layerContext.RenderPhase = RenderPhaseType.Opaque;
+            layerContext.RenderPhase = RenderPhaseType.Forward;
 
             
             this.graphicsDevice.CommandEncoder.PushGroupNameOnly("Opaque");
@@ -255,7 +255,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 this.graphicsDevice.CommandEncoder.PushGroupNameOnly("Editor");
 
                 var singlePass = new LayerRenderPass( graphicsDevice ,this.editorFrameBuffer 
-                    ,RenderPhaseType.UI ,null , renderData.editorLayers ,null );
+                    ,RenderPhaseType.Editor ,null , renderData.editorLayers ,null );
                 
                 singlePass.Apply( this.graphicsDevice.GraphicsContext ,layerContext );
                 

@@ -65,10 +65,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             // Structured buffer slots are 82 for directional, 83 for point and 84 for spot lights,
             // and constant buffer slot 10 holds the counts.
-            graphicsContext.ResourceBindings.AttachBufferReadView(pointLightsBufferView, 83, ResourceBindingStageFlags.Any);
-            graphicsContext.ResourceBindings.AttachBufferReadView(spotLightsBufferView, 84, ResourceBindingStageFlags.Any);
-            graphicsContext.ResourceBindings.AttachBufferReadView(directionalLightsBufferView, 82, ResourceBindingStageFlags.Any);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(lightCount, 10, ResourceBindingStageFlags.Any);
+            graphicsContext.ResourceBindings.AttachBufferReadView(pointLightsBufferView, 83, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachBufferReadView(spotLightsBufferView, 84, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachBufferReadView(directionalLightsBufferView, 82, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(lightCount, 10, ResourceBindingStageFlags.All);
         }
 
         /// <summary>
@@ -100,9 +100,9 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// <param name="graphicsContext">The graphics context for the cleanup.</param>
         public void Detach(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.DetachResourceReadView(83, ResourceBindingStageFlags.Any);
-            graphicsContext.ResourceBindings.DetachResourceReadView(84, ResourceBindingStageFlags.Any);
-            graphicsContext.ResourceBindings.DetachResourceReadView(82, ResourceBindingStageFlags.Any);
+            graphicsContext.ResourceBindings.DetachResourceReadView(83, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.DetachResourceReadView(84, ResourceBindingStageFlags.All);
+            graphicsContext.ResourceBindings.DetachResourceReadView(82, ResourceBindingStageFlags.All);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             this.currentRenderer = this.forwardRenderer;
 
-            if (renderData.renderOptions.PrefferedRenderPath == RenderPath.DefferedRender)
+            if (renderData.renderOptions.PrefferedRenderPath == RenderPath.Deferred)
             {
                 this.currentRenderer = this.defferedRenderer;
             }
@@ -66,7 +66,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // also works when PrepareScene was not called first.
             this.currentRenderer = this.forwardRenderer;
 
-            if (renderData.renderOptions.PrefferedRenderPath == RenderPath.DefferedRender)
+            if (renderData.renderOptions.PrefferedRenderPath == RenderPath.Deferred)
             {
                 this.currentRenderer = this.defferedRenderer;
             }

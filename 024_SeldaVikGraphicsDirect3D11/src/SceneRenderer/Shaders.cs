@@ -1,5 +1,6 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Lights = SeldaVik.Core.Graphics.Lights;
 using System;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
@@ -163,7 +164,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             PixelShaderResource[] shaders;
             // Only Specular selects the specular array; any other shading model falls through to
             // the metallic variants.
-            if (rendererOptions.ShadingModel == Lights.ShadingModel.Specular)
+            if (rendererOptions.ShadingModel == Lights.ShadingModel.PbrSpecular)
                 shaders = ps_specular;
             else
                 shaders = ps_metallic;
@@ -197,7 +198,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             VertexShaderResource vertexShader = vertexFetcher.GetVertexfetcher(rendererOptions);
 
             PixelShaderResource[] shaders;
-            if (rendererOptions.ShadingModel == Lights.ShadingModel.Specular)
+            if (rendererOptions.ShadingModel == Lights.ShadingModel.PbrSpecular)
                 shaders = ps_specular;
             else
                 shaders = ps_metallic;
@@ -279,7 +280,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         public PixelShaderResource GetPixelShader(GeometryRendererOptions rendererOptions, TextureMapOptions mapOptions)
         {
             PixelShaderResource[] shaders;
-            if (rendererOptions.ShadingModel == Lights.ShadingModel.Specular)
+            if (rendererOptions.ShadingModel == Lights.ShadingModel.PbrSpecular)
                 shaders = ps_specular;
             else
                 shaders = ps_metallic;
@@ -305,7 +306,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             VertexShaderResource vertexShader = vertexFetcher.GetVertexfetcher(rendererOptions);
 
             PixelShaderResource[] shaders;
-            if (rendererOptions.ShadingModel == Lights.ShadingModel.Specular)
+            if (rendererOptions.ShadingModel == Lights.ShadingModel.PbrSpecular)
                 shaders = ps_specular;
             else
                 shaders = ps_metallic;
@@ -391,7 +392,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             VertexShaderResource vertexShader = triShaders.VS_FullScreenTriangle_Position_UV;
             PixelShaderResource[] shaders;
-            if (shadingModel == Lights.ShadingModel.Metalness)
+            if (shadingModel == Lights.ShadingModel.PbrMetallic)
             {
                 if (is_gbuffer)
                     shaders = ps_metallic_deffered;
@@ -423,7 +424,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             VertexShaderResource vertexShader = triShaders.VS_FullScreenTriangle_Position_UV;
             PixelShaderResource[] shaders;
-            if (shadingModel == Lights.ShadingModel.Metalness)
+            if (shadingModel == Lights.ShadingModel.PbrMetallic)
             {
                 if (is_gbuffer)
                     shaders = ps_metallic_deffered;

@@ -25,7 +25,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // 32-bit float depth buffer.
             shadowMapResource = graphicsDevice.ResourceCache.LockDepthStencil(new DepthBufferDesc
             {
-                Format = DepthFormat.D32_Float,
+                Format = DepthFormat.d32,
                 Size = new Size2(light.ShadowMapSettings.ShadowMapWidth, light.ShadowMapSettings.ShadowMapWidth)
             });
         }
@@ -50,7 +50,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             layerContext.PushCamera(gc, this.camera);
             layerContext.SetFrameBufferSize(gc, shadowMapResource.Resource.ReadView.Size);
             // The phase stays ShadowMapping after this method returns.
-            layerContext.RenderPhase = Core.Graphics.RenderPhaseType.ShadowMapping;
+            layerContext.RenderPhase = Core.Graphics.RenderPhaseType.ShadowMap;
 
             // Assumes a Direct3D11GraphicsContext. Any other type yields null, and the next call
             // throws.
@@ -58,7 +58,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             d3dGC.PushFrameBuffer(shadowMapResource.Resource.FrameBuffer);
             // Cleared before the layers draw, so depth left from an earlier use of the pooled
             // buffer is not kept.
-            d3dGC.ClearDepth(shadowMapResource.Resource.DepthView);
+            d3dGC.ClearDepth(shadowMapResource.Resource.DepthView, 1.0f, 0);
             opaqueLayers.RenderAll(commandEncoder, layerContext);
 
             layerContext.PopCamera(gc);

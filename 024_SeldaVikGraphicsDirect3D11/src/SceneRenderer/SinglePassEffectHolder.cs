@@ -19,7 +19,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         public SinglePassEffectHolder( Direct3D11GraphicsDevice graphicsDevice )
         {
             this.graphicsDevice = graphicsDevice;
-            this.renderState = graphicsDevice.RenderStates.Combined.GetState( Core.Graphics.RenderStatePreset.BlitNoEdgeClamp );
+            this.renderState = graphicsDevice.RenderStates.Combined.GetState( Core.Graphics.RenderStatePreset.Solid2d );
         }
 
         public void Clear( SharpDX.Color4 color )
@@ -75,12 +75,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             else
                 graphicsContext.PushState( this.renderState );
 
-            graphicsContext.ResourceBindings.AttachTextureReadView( inputView, 0, Graphics.ResourceBindingStageFlags.Pixel );
+            graphicsContext.ResourceBindings.AttachTextureReadView( inputView, 0, ResourceBindingStageFlags.Pixel );
 
             // Three vertices with no vertex buffer form a single full-screen triangle.
             graphicsContext.DrawPoints( 3 );
 
-            graphicsContext.ResourceBindings.DetachResourceReadView( 0, Graphics.ResourceBindingStageFlags.Pixel );
+            graphicsContext.ResourceBindings.DetachResourceReadView( 0, ResourceBindingStageFlags.Pixel );
 
             graphicsContext.PopFrameBuffer();
             graphicsContext.PopState();

@@ -71,10 +71,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             Utilities.SafeDispose(ref vs);
             Utilities.SafeDispose(ref hs);
-            ds_grid_fixed.SafeDisposeAll();
-            ds_offset.SafeDisposeAll();
-            ds_grid_count.SafeDisposeAll();
-            gs.SafeDisposeAll();
+            Core.Utilities.SafeDisposeAll(ds_grid_fixed);
+            Core.Utilities.SafeDisposeAll(ds_offset);
+            Core.Utilities.SafeDisposeAll(ds_grid_count);
+            Core.Utilities.SafeDisposeAll(gs);
         }
 
         /// <summary>

@@ -61,8 +61,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
         public void Dispose()
         {
-            vs.SafeDisposeAll();
-            gs.SafeDisposeAll();
+            Core.Utilities.SafeDisposeAll(vs);
+            Core.Utilities.SafeDisposeAll(gs);
         }
     }
 }

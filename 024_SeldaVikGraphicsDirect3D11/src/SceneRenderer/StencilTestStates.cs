@@ -3,6 +3,7 @@ using SharpDX;
 using SharpDX.Mathematics.Interop;
 using static SeldaVik.Core.Utilities;
 using DepthStencil = SharpDX.Direct3D11.DepthStencilStateDescription;
+using SeldaVik.Core.Graphics;
 using Device = SharpDX.Direct3D11.Device;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
@@ -28,18 +29,18 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             #region unlit
 
-            noBlendWithUnlit = graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.OpaqueNoBlend ).Clone();
+            noBlendWithUnlit = graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.Default3d ).Clone();
 
             
             noBlendWithUnlitDisabled =
-                graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.OpaqueNoBlend ).Clone();
+                graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.Default3d ).Clone();
             
             additiveWithUnlitDisabled =
-                graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.OpaqueAdditive ).Clone();
+                graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.AddAll ).Clone();
 
             
             
-            glowPassEnabled = graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.OpaqueAdditive ).Clone();
+            glowPassEnabled = graphicsDevice.RenderStates.Combined.GetState( RenderStatePreset.AddAll ).Clone();
             
             #endregion
 
@@ -116,10 +117,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         /// </summary>
         public void Dispose()
         {
-            SafeDispose(ref noBlendWithUnlit.DepthStencil );
-            SafeDispose(ref noBlendWithUnlitDisabled.DepthStencil );
-            SafeDispose(ref additiveWithUnlitDisabled.DepthStencil );
-            SafeDispose(ref glowPassEnabled.DepthStencil );
+            noBlendWithUnlit.DepthStencil?.Dispose();
+            noBlendWithUnlitDisabled.DepthStencil?.Dispose();
+            additiveWithUnlitDisabled.DepthStencil?.Dispose();
+            glowPassEnabled.DepthStencil?.Dispose();
         }
     }
 }

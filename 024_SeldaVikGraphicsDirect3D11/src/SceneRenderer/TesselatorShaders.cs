@@ -47,7 +47,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     domainShader = ds_phong;
                     break;
 
-                case TesselationMode.PN:
+                case TesselationMode.PlaneNormal:
                     hullShader = hs_pn;
                     domainShader = ds_pn;
                     break;
@@ -69,7 +69,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 case TesselationMode.Phong:
                     return hs_phong;
 
-                case TesselationMode.PN:
+                case TesselationMode.PlaneNormal:
                     return hs_pn;
             }
         }
@@ -85,7 +85,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 case TesselationMode.Phong:
                     return ds_phong;
 
-                case TesselationMode.PN:
+                case TesselationMode.PlaneNormal:
                     return ds_pn;
             }
         }

@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics.RenderPipeline;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
@@ -46,11 +47,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             this.materialBuffer = this.graphicsDevice.ResourceFactory
                 .CreateDynamicConstantBufferWithData<MaterialData>(0,
-                    ResourceBindingStageFlags.PixelShader);
+                    ResourceBindingStageFlags.Pixel);
 
             this.unlitShaders =
-                graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage
-                    .InternalStatic);
+                graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         /// <summary>
@@ -63,13 +63,13 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 FlatNormalsEnabled = false,
                 PerformsClipping = true,
 
-                ShadingModel = ShadingModel.PBR,
+                ShadingModel = Core.Graphics.Lights.ShadingModel.PbrMetallic,
 
                 NormalVector = FeatureRequirement.Required,
                 WorldPosition = FeatureRequirement.Required,
 
-                TangentSpace = FeatureRequirement.None,
-                TextureCoordinates = FeatureRequirement.None,
+                TangentSpace = FeatureRequirement.Disabled,
+                TextureCoordinates = FeatureRequirement.Disabled,
                 VertexColor = FeatureRequirement.Optional,
 
                 WritesCustomDepth = false

@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics.RenderPipeline;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
@@ -55,7 +56,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             this.graphicsDevice = graphicsDevice ?? throw new ArgumentNullException(nameof(graphicsDevice));
 
             this.materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<Color4>(0,
-    ResourceBindingStageFlags.PixelShader);
+    ResourceBindingStageFlags.Pixel);
 
             this.unlitShaders =
         graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage.PreferShared);
@@ -72,12 +73,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 FlatNormalsEnabled = false,
                 PerformsClipping = false,
 
-                ShadingModel = ShadingModel.PBR,
+                ShadingModel = Core.Graphics.Lights.ShadingModel.PbrMetallic,
 
                 NormalVector = FeatureRequirement.Required,
                 WorldPosition = FeatureRequirement.Required,
 
-                TangentSpace = FeatureRequirement.None,
+                TangentSpace = FeatureRequirement.Disabled,
                 TextureCoordinates = FeatureRequirement.Optional,
                 VertexColor = FeatureRequirement.Optional,
 
@@ -115,10 +116,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                     this.InputSampler = this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointWrap);
                 }
 
-                c.ResourceBindings.AttachSampler(this.InputSampler, 0, ResourceBindingStageFlags.PixelShader);
+                c.ResourceBindings.AttachSampler(this.InputSampler, 0, ResourceBindingStageFlags.Pixel);
 
                 // Texture and sampler share slot 0; Clean detaches the texture only.
-                c.ResourceBindings.AttachTextureReadView(this.InputTexture, 0, ResourceBindingStageFlags.PixelShader);
+                c.ResourceBindings.AttachTextureReadView(this.InputTexture, 0, ResourceBindingStageFlags.Pixel);
             }
         }
 
@@ -129,7 +130,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             if (this.InputTexture != null)
             {
                 layerContext.GraphicsContext.ResourceBindings.DetachResourceReadView(0,
-                    ResourceBindingStageFlags.PixelShader);
+                    ResourceBindingStageFlags.Pixel);
             }
         }
 

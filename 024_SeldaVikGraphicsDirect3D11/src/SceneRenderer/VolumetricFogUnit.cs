@@ -84,11 +84,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // pass, not only the density map.
             if (this.EffectProperties.DensityMapSampler != null)
             {
-                context.ResourceBindings.AttachSampler(this.EffectProperties.DensityMapSampler);
+                context.ResourceBindings.AttachSampler(this.EffectProperties.DensityMapSampler, 0, ResourceBindingStageFlags.Pixel);
             }
             else
             {
-                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp));
+                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
             }
 
             context.PushFrameBuffer(outputFrameBuffer);

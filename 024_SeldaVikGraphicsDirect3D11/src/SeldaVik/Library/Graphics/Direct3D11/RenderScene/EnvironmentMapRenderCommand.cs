@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.RenderScene
                 .AddSamplerEntry(slot: 15, count: 1, ResourceBindingStageFlags.Pixel);
 
             resourceTable = tableBuilder.Build();
-            resourceTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(Core.Graphics.SamplerStatePreset.Trilinear).NativePointer);
+            resourceTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(Core.Graphics.SamplerStatePreset.LinearWrap).NativePointer);
         }
 
         /// <inheritdoc/>
