@@ -1,0 +1,145 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Lights;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.LayerRenderer;
+using SeldaVik.Graphics.Direct3D11.SceneRenderer;
+using SharpDX;
+using SharpDX.DXGI;
+using Xunit;
+using SceneRendererClass = SeldaVik.Graphics.Direct3D11.SceneRenderer.SceneRenderer;
+
+namespace SeldaVik.Tests.Graphics
+{
+    /// <summary>
+    /// Part 024 on the device stand-in (shader bytecode named by path and entry point, as in
+    /// Direct3D11DeviceReadbackTests): scene rendering (job 19), lights (job 24) and post units
+    /// (job 25).
+    /// </summary>
+    public class SceneRendererTests
+    {
+        static RenderTargetWithReadView CreateTarget(Direct3D11GraphicsDevice device, int width, int height, Format format)
+            => RenderTargetWithReadView.FromRenderTarget(device.ResourceFactory.CreateRenderTarget(new Size2(width, height), format, false, MsaaSampleCount.One), false);
+
+        /// <summary>Job 19: the deferred path's buffers are made for the requested render size.</summary>
+        [Fact]
+        public void DeferredSceneTargetsAreMadeForTheRenderSize()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var data = new SceneRenderData
+            {
+                RenderSize = new Size2(320, 200),
+                renderOptions = new SceneRenderOptions { PrefferedRenderPath = RenderPath.Deferred, ForceUnlit = true },
+                opaqueLayers = new Spread<RenderLayerItem>(),
+                alphaMaskLayers = new Spread<RenderLayerItem>(),
+                transparentLayers = new Spread<RenderLayerItem>(),
+                overlayLayers = new Spread<RenderLayerItem>(),
+                editorLayers = new Spread<RenderLayerItem>(),
+                lights = new List<Spread<Light>>(),
+                densityVolumes = new Spread<Texture3dReadView>(),
+                lightMaps = new Spread<Texture2dReadView>(),
+                postProcessors = new List<ScenePostProcessorDelegate>()
+            };
+
+            var renderer = new SceneRendererClass(device);
+            renderer.PrepareScene(data);
+            renderer.RenderScene(data);
+
+            Assert.Equal(new Size2(320, 200), renderer.GetTexture(SceneTextureKind.Depth).Size);
+            Assert.Equal(new Size2(320, 200), renderer.GetTexture(SceneTextureKind.Emissive).Size);
+            renderer.Dispose();
+        }
+
+        /// <summary>
+        /// Job 24: disabled lights are skipped and point lights wholly outside the camera frustum
+        /// are culled; directional lights always stay.
+        /// </summary>
+        [Fact]
+        public void LightProcessorCullsLightsOutsideTheFrustum()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var frustum = new BoundingFrustum(Matrix.LookAtLH(Vector3.Zero, Vector3.UnitZ, Vector3.UnitY) * Matrix.PerspectiveFovLH(MathUtil.PiOverTwo, 1f, 0.1f, 100f));
+            var lights = new List<Light>
+            {
+                new Light { Enabled = true, LightType = LightType.Point, Position = new Vector3(0, 0, 10), Radius = 1 },
+                new Light { Enabled = true, LightType = LightType.Point, Position = new Vector3(0, 0, -50), Radius = 1 },
+                new Light { Enabled = false, LightType = LightType.Point, Position = new Vector3(0, 0, 10), Radius = 1 },
+                new Light { Enabled = true, LightType = LightType.Spot, Position = new Vector3(0, 0, 20), Radius = 5 },
+                new Light { Enabled = true, LightType = LightType.Directional },
+            };
+
+            using (var processor = new SceneLightProcessor(device))
+            {
+                processor.ApplyCulledLights(lights, frustum);
+                processor.Write(device.GraphicsContext);
+
+                Assert.Equal(1, processor.PointLightCount);
+                Assert.Equal(1, processor.SpotLightCount);
+                Assert.Equal(1, processor.DirectionalLightCount);
+            }
+        }
+
+        /// <summary>
+        /// Job 25: post units applied to the scene colour get outputs of its size; tonemapping picks
+        /// an 8-bit output and the antialiasing after it keeps the format it is given.
+        /// </summary>
+        [Fact]
+        public void PostUnitsWriteTargetsOfTheSceneSizeInTheFormatsTheyPick()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var sceneColor = CreateTarget(device, 64, 32, Format.R16G16B16A16_Float);
+            var register = new ScenePostProcessorRegisterContext();
+            register.Register(new TonemapUnit(device));
+            register.Register(new FxaaUnit(device));
+
+            var context = new ScenePostProcessorContext(device);
+            context.SetSceneResult(new Camera(), sceneColor.ReadView, null, null, null, null);
+            context.Apply(device.GraphicsContext, register.Commands, false);
+
+            Assert.Equal(Format.R8G8B8A8_UNorm, context.CurrentTexture.Format);
+            Assert.Equal(new Size2(64, 32), context.CurrentTexture.Size);
+        }
+
+        /// <summary>
+        /// Smart ordering runs units only (one a kind); context commands run only in the
+        /// registered order.
+        /// </summary>
+        [Fact]
+        public void SmartOrderingDropsContextCommands()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var sceneColor = CreateTarget(device, 16, 16, Format.R8G8B8A8_UNorm);
+            int runs = 0;
+            var register = new ScenePostProcessorRegisterContext();
+            register.AttachCommand(c => runs++);
+
+            var context = new ScenePostProcessorContext(device);
+            context.SetSceneResult(new Camera(), sceneColor.ReadView, null, null, null, null);
+            context.Apply(device.GraphicsContext, register.Commands, true);
+            Assert.Equal(0, runs);
+
+            context.Apply(device.GraphicsContext, register.Commands, false);
+            Assert.Equal(1, runs);
+        }
+
+        /// <summary>
+        /// The PBR pixel shader variants: eight bool macros give 256 combinations, the first
+        /// declared macro the highest bit, as PbrShadersSelector.GetPixelShader indexes them
+        /// (vertex colour + diffuse texture + normal map = 128 + 16 + 2).
+        /// </summary>
+        [Fact]
+        public void PbrBoolMacrosGiveOneVariantPerBitPattern()
+        {
+            var field = typeof(PbrShadersSelector).GetField("ps_specular", BindingFlags.Instance | BindingFlags.NonPublic);
+            var combinations = ShaderPermutationGenerator.Generate(field.GetCustomAttributes().ToArray());
+
+            Assert.Equal(256, combinations.Count);
+            var set = combinations[146].Skip(combinations[146].Length - 8).Where(m => m.Definition == "1").Select(m => m.Name).ToArray();
+            Assert.Equal(new[] { "ENABLE_COLOR", "ENABLE_DIFFUSE_TEXTURE", "ENABLE_NORMAL_MAP" }, set);
+            Assert.Contains(combinations[146], m => m.Name == "SHADING_WORKFLOW");
+        }
+    }
+}
