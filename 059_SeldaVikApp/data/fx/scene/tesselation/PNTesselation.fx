@@ -1,0 +1,34 @@
+// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+
+struct VSOut
+{
+    float4 position : SV_Position;
+};
+
+struct PatchConstants
+{
+    float edges[3] : SV_TessFactor;
+    float inside : SV_InsideTessFactor;
+};
+
+PatchConstants PatchConstantsOfHS(InputPatch<VSOut, 3> patch)
+{
+    PatchConstants output = (PatchConstants)1;
+    return output;
+}
+
+[domain("tri")]
+[partitioning("integer")]
+[outputtopology("triangle_cw")]
+[outputcontrolpoints(3)]
+[patchconstantfunc("PatchConstantsOfHS")]
+VSOut HS(InputPatch<VSOut, 3> patch, uint pointId : SV_OutputControlPointID)
+{
+    return patch[pointId];
+}
+
+[domain("tri")]
+VSOut DS(PatchConstants constants, float3 location : SV_DomainLocation, const OutputPatch<VSOut, 3> patch)
+{
+    return patch[0];
+}

@@ -1,0 +1,36 @@
+// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+
+struct VSOut
+{
+    float4 position : SV_Position;
+};
+
+VSOut VS(uint vertexId : SV_VertexID)
+{
+    VSOut output = (VSOut)0;
+    return output;
+}
+
+VSOut VS_Position(uint vertexId : SV_VertexID)
+{
+    VSOut output = (VSOut)0;
+    return output;
+}
+
+VSOut VS_Textured(uint vertexId : SV_VertexID)
+{
+    VSOut output = (VSOut)0;
+    return output;
+}
+
+VSOut VS_TexturedTangent(uint vertexId : SV_VertexID)
+{
+    VSOut output = (VSOut)0;
+    return output;
+}
+
+VSOut VS_TexturedTangent_Tesselation(uint vertexId : SV_VertexID)
+{
+    VSOut output = (VSOut)0;
+    return output;
+}
