@@ -26,15 +26,12 @@ namespace SeldaVik.Tests.Graphics
         static RenderTargetWithReadView CreateTarget(Direct3D11GraphicsDevice device, int width, int height, Format format)
             => RenderTargetWithReadView.FromRenderTarget(device.ResourceFactory.CreateRenderTarget(new Size2(width, height), format, false, MsaaSampleCount.One), false);
 
-        /// <summary>Job 19: the deferred path's buffers are made for the requested render size.</summary>
-        [Fact]
-        public void DeferredSceneTargetsAreMadeForTheRenderSize()
+        static SceneRenderData CreateSceneData(RenderPath path)
         {
-            var device = Direct3D11DeviceReadbackTests.CreateDevice();
-            var data = new SceneRenderData
+            return new SceneRenderData
             {
                 RenderSize = new Size2(320, 200),
-                renderOptions = new SceneRenderOptions { PrefferedRenderPath = RenderPath.Deferred, ForceUnlit = true },
+                renderOptions = new SceneRenderOptions { PrefferedRenderPath = path, ForceUnlit = true },
                 opaqueLayers = new Spread<RenderLayerItem>(),
                 alphaMaskLayers = new Spread<RenderLayerItem>(),
                 transparentLayers = new Spread<RenderLayerItem>(),
@@ -45,6 +42,14 @@ namespace SeldaVik.Tests.Graphics
                 lightMaps = new Spread<Texture2dReadView>(),
                 postProcessors = new List<ScenePostProcessorDelegate>()
             };
+        }
+
+        /// <summary>Job 19: the deferred path's buffers are made for the requested render size.</summary>
+        [Fact]
+        public void DeferredSceneTargetsAreMadeForTheRenderSize()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var data = CreateSceneData(RenderPath.Deferred);
 
             var renderer = new SceneRendererClass(device);
             renderer.PrepareScene(data);
@@ -52,6 +57,25 @@ namespace SeldaVik.Tests.Graphics
 
             Assert.Equal(new Size2(320, 200), renderer.GetTexture(SceneTextureKind.Depth).Size);
             Assert.Equal(new Size2(320, 200), renderer.GetTexture(SceneTextureKind.Emissive).Size);
+            renderer.Dispose();
+        }
+
+        /// <summary>
+        /// Any path but Deferred renders forward: one frame buffer of the render size, with no
+        /// emissive target.
+        /// </summary>
+        [Fact]
+        public void OtherRenderPathsRenderForwardWithoutAnEmissiveTarget()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var data = CreateSceneData(RenderPath.Forward);
+
+            var renderer = new SceneRendererClass(device);
+            renderer.PrepareScene(data);
+            renderer.RenderScene(data);
+
+            Assert.Equal(new Size2(320, 200), renderer.GetTexture(SceneTextureKind.Depth).Size);
+            Assert.Null(renderer.GetTexture(SceneTextureKind.Emissive));
             renderer.Dispose();
         }
 
