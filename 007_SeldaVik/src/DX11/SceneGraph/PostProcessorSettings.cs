@@ -5,7 +5,6 @@ using FeralTic.DX11.Geometry;
 using FeralTic.DX11.Resources;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
 using System.Collections.Generic;
 
 namespace SeldaVik.DX11.SceneGraph
@@ -80,14 +79,14 @@ namespace SeldaVik.DX11.SceneGraph
             
         }
 
-        void Sink_OnDisconnect(API.IDataPinInstance other)
+        void Sink_OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
             // The child list is rebuilt from the sink on every connect or disconnect rather than
             // patched.
             this.children = this.container.Sink.FindSources<IPostProcessingObject>();
         }
 
-        void Sink_OnConnect(API.IDataPinInstance other)
+        void Sink_OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
             this.children = this.container.Sink.FindSources<IPostProcessingObject>();   
         }
