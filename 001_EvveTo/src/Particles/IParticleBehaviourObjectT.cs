@@ -1,0 +1,7 @@
+namespace EvveTo.Particles
+{
+    public interface IParticleBehaviourObject<T> : IParticleBehaviourObject
+    {
+        T Properties { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvveTo.Particles
+{
+    public enum eParticleColliderType
+    {
+        Plane,
+        Sphere,
+        Box,
+        Sdf
+    }
+}
