@@ -3,6 +3,7 @@ using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
 using System;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.API.DX11
 {

@@ -2,6 +2,8 @@ using SeldaVik.API.Graph;
 using SeldaVik.Graph.Model;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.API.DX11
 {

@@ -1,7 +1,6 @@
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
-using FeralTic.DX11.Utils;
 using FeralTic.DX11.Resources;
 
 using SeldaVik.DX11.SceneGraph;

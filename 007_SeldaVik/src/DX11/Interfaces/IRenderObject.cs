@@ -2,7 +2,6 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using FeralTic.DX11;
-using FeralTic.DX11.Utils;
 
 using SeldaVik.DX11.SceneGraph;
 

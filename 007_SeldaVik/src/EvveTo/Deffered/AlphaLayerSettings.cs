@@ -1,7 +1,6 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Stages;
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

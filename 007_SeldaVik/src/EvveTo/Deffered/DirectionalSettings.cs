@@ -5,6 +5,7 @@ using SharpDX;
 using SharpDX.Direct3D;
 using EvveTo.PostProcessing.Lights;
 using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Core.Graphics.Lights;
 
 namespace EvveTo.Deffered
 {

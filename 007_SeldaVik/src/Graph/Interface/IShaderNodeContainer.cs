@@ -1,8 +1,5 @@
 using EvveTo;
 using FeralTic.DX11;
-using FeralTic.Resources.Events.Patches;
-using FeralTic.Resources.Shader;
-using FeralTic.Serialization;
 using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Patches;

@@ -1,5 +1,4 @@
 using FeralTic.DX11;
-using FeralTic.DX11.Utils;
 using SeldaVik.API;
 
 namespace SeldaVik.Graph.Interface

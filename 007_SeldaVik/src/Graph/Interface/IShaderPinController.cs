@@ -1,6 +1,5 @@
-using FeralTic.Resources.Shader.Semantics;
 using SeldaVik.API;
-using SeldaVik.Rendering.Entities;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface
 {

@@ -10,6 +10,7 @@ using SeldaVik.API;
 using FeralTic.DX11;
 using System.Windows.Forms;
 using System.CodeDom.Compiler;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Graph.Interface
 {

@@ -5,10 +5,11 @@ using FeralTic.DX11.Resources;
 using SeldaVik.Core.Graph.Interface;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Model;
-using SeldaVik.Runtime.Serialization.Typeconverter;
 using SeldaVik.API;
 using SeldaVik.API.Graph;
 using SeldaVik.Nodes.DX11.Shader;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface
 {

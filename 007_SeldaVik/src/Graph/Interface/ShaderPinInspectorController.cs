@@ -4,6 +4,7 @@ using SeldaVik.Core.Graph.Interface;
 using SeldaVik.Runtime.Serialization;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API.Graph;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface
 {

@@ -1,5 +1,4 @@
 using FeralTic.DX11;
-using FeralTic.Resources;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 

@@ -11,6 +11,8 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Nodes.DX11.Shader;
 using SharpDX;
 using SharpDX.Direct3D11;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Graph.Model
 {

@@ -3,6 +3,7 @@ using SeldaVik.API;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Model
 {

@@ -1,7 +1,4 @@
 using FeralTic.DX11;
-using FeralTic.Resources;
-using FeralTic.Resources.Geometry;
-using FeralTic.Resources.Shader;
 using SeldaVik.API;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;

@@ -13,6 +13,8 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Interface.RootPatch;
 using SeldaVik.Graph.Model;
+using SeldaVik.Core.Application;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Nodes.DX11
 {

@@ -6,6 +6,7 @@ using SeldaVik.API;
 using SeldaVik.Patches.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Patches;
+using SeldaVik.Runtime.Scripting;
 
 namespace SeldaVik.Nodes.SceneGraph
 {

@@ -9,9 +9,7 @@ using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 
 using FeralTic.DX11.Geometry;
-using FeralTic.DX11.States;
 using FeralTic.DX11;
-using FeralTic.Core.Metrics.Bindings;
 
 using SharpDX.Direct3D11;
 using SharpDX;

@@ -6,10 +6,8 @@ using SeldaVik.API.DX11;
 namespace SeldaVik.Patches.DX11
 {
     using SeldaVik.DX11.SceneGraph;
-    using FeralTic.DX11.States;
     using FeralTic.DX11.Geometry;
     using FeralTic.DX11;
-    public delegate void SubShaderCompiledDelegate(EffectInstance instance);
     /// <summary>
     /// Builds an effect from host code plus the connected sub-shader's handler, and recreates
     /// Shader whenever the sub-shader changes.

@@ -1,5 +1,6 @@
 using EvveTo.PostProcessing.Lights;
 using System;
+using SeldaVik.Core.Graphics.Lights;
 
 namespace SeldaVik.DX11.Interfaces.Lights
 {

@@ -6,7 +6,7 @@ using FeralTic.DX11.Resources;
 using SharpDX.DXGI;
 using FeralTic.DX11;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Common.Graph;
+using SeldaVik.API;
 
 namespace SeldaVik.Graph.Interface.RootPatch
 {

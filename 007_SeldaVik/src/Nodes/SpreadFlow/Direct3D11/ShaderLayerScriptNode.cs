@@ -5,7 +5,6 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Serialization;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime.Graph;

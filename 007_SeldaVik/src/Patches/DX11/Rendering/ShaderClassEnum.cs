@@ -20,6 +20,7 @@ namespace SeldaVik.Patches.DX11.Rendering
             get { return elements; }
             private set { elements = value; }
         }
+        IReadOnlyList<string> IEnum.Elements { get { return elements; } }
 
         /// <summary>
         /// Needs a string annotation "bindas" that equals varname exactly; the comparison is

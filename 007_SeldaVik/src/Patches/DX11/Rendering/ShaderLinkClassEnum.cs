@@ -2,6 +2,7 @@ using SeldaVik.Core;
 using SharpDX.Direct3D11;
 using System;
 using System.Text;
+using System.Collections.Generic;
 
 namespace SeldaVik.Patches.DX11.Rendering
 {
@@ -17,6 +18,7 @@ namespace SeldaVik.Patches.DX11.Rendering
             get { return elements; }
             private set { elements = value; }
         }
+        IReadOnlyList<string> IEnum.Elements { get { return elements; } }
 
         public void Initialize(EffectInterfaceVariable variable)
         {

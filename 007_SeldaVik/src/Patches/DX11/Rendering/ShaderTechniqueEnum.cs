@@ -1,5 +1,6 @@
 using SeldaVik.Core;
 using FeralTic.DX11;
+using System.Collections.Generic;
 
 namespace SeldaVik.Patches.DX11.Rendering
 {
@@ -10,6 +11,7 @@ namespace SeldaVik.Patches.DX11.Rendering
     public class ShaderTechniqueEnum : IEnum
     {
         public string[] Elements { get; private set; }
+        IReadOnlyList<string> IEnum.Elements { get { return Elements; } }
         public string Name
         {
             get
