@@ -149,6 +149,12 @@ namespace SharpDX.Direct3D11
             Classification = InputClassification.PerVertexData; InstanceDataStepRate = 0;
         }
 
+        public InputElement(string name, int index, Format format, int offset, int slot, InputClassification slotClass, int stepRate)
+        {
+            SemanticName = name; SemanticIndex = index; Format = format; AlignedByteOffset = offset; Slot = slot;
+            Classification = slotClass; InstanceDataStepRate = stepRate;
+        }
+
         public string SemanticName;
         public int SemanticIndex;
         public Format Format;

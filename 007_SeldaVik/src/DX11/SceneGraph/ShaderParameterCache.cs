@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using FeralTic.DX11;
 using SeldaVik.API;
@@ -16,6 +17,11 @@ namespace SeldaVik.DX11.SceneGraph
     {
         protected INodeContainer container;
         private readonly List<IShaderParameter> parameters = new List<IShaderParameter>();
+
+        /// <summary>Whether a change of a parameter's value raises ParamChanged.</summary>
+        public bool RegisterEvents { get; set; }
+
+        public event EventHandler ParamChanged;
 
         public void SetContainer(INodeContainer container)
         {
@@ -49,6 +55,10 @@ namespace SeldaVik.DX11.SceneGraph
                     container.RemoveParameter(parameter.RawParameter.Name);
                 }
             }
+            foreach (var parameter in parameters)
+            {
+                parameter.RawParameter.ValueChanged -= Parameter_ValueChanged;
+            }
             parameters.Clear();
 
             BeforeUpdate(instance);
@@ -69,6 +79,7 @@ namespace SeldaVik.DX11.SceneGraph
                     continue;
                 }
                 parameter.SetVariable(variable);
+                parameter.RawParameter.ValueChanged += Parameter_ValueChanged;
                 parameters.Add(parameter);
             }
 
@@ -96,6 +107,14 @@ namespace SeldaVik.DX11.SceneGraph
                 parameter.Apply(instance);
             }
             OnApply(instance);
+        }
+
+        private void Parameter_ValueChanged(object sender, EventArgs e)
+        {
+            if (RegisterEvents && ParamChanged != null)
+            {
+                ParamChanged(sender, e);
+            }
         }
 
         protected virtual void BeforeUpdate(EffectInstance instance)

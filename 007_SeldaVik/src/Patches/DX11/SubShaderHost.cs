@@ -2,6 +2,8 @@ using System;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;
+using SeldaVik.DX11;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Patches.DX11
 {
@@ -102,7 +104,7 @@ namespace SeldaVik.Patches.DX11
         {
             // In renderer mode no source is compiled here. effect is whatever BindShader last
             // loaded, so BindShader must run before a sub-shader connects.
-            if (container.Context.AppMode != eAppMode.Renderer)
+            if (container.Context.AppMode != AppMode.Embedded)
             {
                 String code = ShaderManager.Instance.GetShaderHostCode(shaderhostpath);
                 effect = DX11Effect.CompileFromString(code, subshader.Handler, null);

@@ -14,7 +14,7 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11
     /// Texture node whose HLSL effect source is edited as a script and rendered into a texture.
     /// </summary>
     [RootPatchNode(Name = "TextureShader", Category = "DX11.Texture", Author = "daldetro", SystemName = "flt.spreadflow.direct3d11.textureshader", Header = "CodeFile")]
-    [Content("Texture", SeldaVik.Runtime.ContentAttributeType.Binary)]
+    [Content("Texture", SeldaVik.Runtime.ContentAttributeType.Texture)]
     public class TextureShaderScriptNode : IRootNodeInstance, IScriptNodeInstance, IBinarySerializable
     {
         readonly RenderDevice device;
