@@ -70,6 +70,17 @@ namespace SharpDX.Direct3D11
 
         public void SetViewport(RawViewportF viewport) { this.viewport = viewport; }
 
+        /// <summary>The viewport last set, as ViewportF, Viewport or RawViewportF.</summary>
+        public T[] GetViewports<T>() where T : struct
+        {
+            object value = viewport;
+            if (typeof(T) == typeof(ViewportF))
+                value = new ViewportF(viewport.X, viewport.Y, viewport.Width, viewport.Height, viewport.MinDepth, viewport.MaxDepth);
+            else if (typeof(T) == typeof(Viewport))
+                value = new Viewport((int)viewport.X, (int)viewport.Y, (int)viewport.Width, (int)viewport.Height, viewport.MinDepth, viewport.MaxDepth);
+            return new[] { (T)value };
+        }
+
         public void SetScissorRectangles<T>(params T[] scissorRectangles) where T : struct { }
     }
 

@@ -1,7 +1,6 @@
 using SeldaVik.DX11.SceneGraph;
 using EvveTo;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Interfaces;
 
 namespace SeldaVik.Core.DX11
 {

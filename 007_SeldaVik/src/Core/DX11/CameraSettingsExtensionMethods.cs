@@ -28,7 +28,7 @@ namespace SeldaVik.Core.DX11
             data.NearPlane = camera.Near;
             data.FarPlane = camera.Far;
 
-            cameraConstantBuffer.Update(context.Context, ref data);
+            cameraConstantBuffer.Update(context, ref data);
         }
 
         /// <summary>

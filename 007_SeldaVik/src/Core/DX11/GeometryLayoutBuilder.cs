@@ -47,7 +47,7 @@ namespace SeldaVik.Core.DX11
                 // The old layout is disposed first, so layouts handed out earlier are no longer
                 // valid.
                 this.SafeDisposeLayout();
-                this.isvalid = geometry.ValidateLayout(this.pass.Description.Signature, out this.layout);
+                this.isvalid = geometry.ValidateLayout(this.pass.Description.Signature, ref this.layout);
                 this.currentgeometry = geometry;
             }
 

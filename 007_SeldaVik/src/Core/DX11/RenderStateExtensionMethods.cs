@@ -12,17 +12,17 @@ public static class RenderStateExtensionMethods {
     /// looks up the state on every call so later changes to the parameter take effect.
     /// </summary>
     public static Func<BlendState> CreateBlendParameter(this INodeContainer container, string name, RenderDevice device, string? defaultMode = null) {
-        var param = container.CreateParameter(name, BlendStatePreset.Opaque);
+        var param = container.CreateParameter(name, BlendStatePreset.NoBlending);
         return () => device.RenderStates.Blend.GetState(param.Value);
     }
 
     public static Func<DepthStencilState> CreateDepthParameter(this INodeContainer container, string name, RenderDevice device, string? defaultMode = null) {
-        var param = container.CreateParameter(name, DepthStencilStatePreset.Default);
+        var param = container.CreateParameter(name, DepthStencilStatePreset.LessEqualReadWrite);
         return () => device.RenderStates.DepthStencil.GetState(param.Value);
     }
 
     public static Func<RasterizerState> CreateRasterizerParameter(this INodeContainer container, string name, RenderDevice device, string? defaultMode = null) {
-        var param = container.CreateParameter(name, RasterizerStatePreset.Default);
+        var param = container.CreateParameter(name, RasterizerStatePreset.BackCull);
         return () => device.RenderStates.Rasterizer.GetState(param.Value);
     }
 

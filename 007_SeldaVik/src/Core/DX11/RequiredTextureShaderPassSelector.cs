@@ -33,7 +33,7 @@ namespace SeldaVik.Core.DX11
                 // The old layout belongs to this selector and must be released before a new one
                 // overwrites the field.
                 SafeDisposeLayout();
-                isValid = geometry.ValidateLayout(texturedPass.Description.Signature, out layout);
+                isValid = geometry.ValidateLayout(texturedPass.Description.Signature, ref layout);
                 currentgeometry = geometry;
             }
 

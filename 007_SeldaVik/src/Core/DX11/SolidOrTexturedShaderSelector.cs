@@ -44,8 +44,8 @@ namespace SeldaVik.Core.DX11
 
                 // The solid layout is assumed to validate; its result is not checked and it is the
                 // fallback for every other case.
-                geometry.ValidateLayout(solidPass.Description.Signature, out solidLayout);
-                isTexturedAllowed = geometry.ValidateLayout(texturedPass.Description.Signature, out texturedLayout);
+                geometry.ValidateLayout(solidPass.Description.Signature, ref solidLayout);
+                isTexturedAllowed = geometry.ValidateLayout(texturedPass.Description.Signature, ref texturedLayout);
                 
                 currentgeometry = geometry;
             }

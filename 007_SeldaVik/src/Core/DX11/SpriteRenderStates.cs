@@ -54,7 +54,7 @@ namespace SeldaVik.Core.DX11
                     desc.RenderTarget[0] = this.SetAlphaMode(desc.RenderTarget[0], aMode);
                     // The order of creation, colour outer and alpha inner, must match the index
                     // formula in GetBlendState. Otherwise a lookup would return the wrong state.
-                    blendStates[index++] = new BlendState(device.Device, desc);
+                    blendStates[index++] = new BlendState(device, desc);
                 }
             }
         }

@@ -77,6 +77,43 @@ namespace FeralTic.DX11.Resources
             File.WriteAllBytes(path, Encode(context, texture, FormatOfPath(path)));
         }
 
+        /// <summary>A 1D texture is saved as an image one texel high; the format comes from the path's extension.</summary>
+        public static void SaveToFile(RenderDevice device, RenderContext context, DX11Texture1D texture, string path)
+        {
+            if (texture == null)
+                throw new ArgumentNullException("texture");
+            var data = new TextureData(texture.Format, texture.Width, 1, 1, 1);
+            var description = texture.Resource.Description;
+            description.Usage = ResourceUsage.Staging;
+            description.BindFlags = BindFlags.None;
+            description.CpuAccessFlags = CpuAccessFlags.Read;
+            using (var staging = new Texture1D(texture.Resource.Device, description))
+            {
+                var deviceContext = context.Context;
+                lock (deviceContext)
+                {
+                    deviceContext.CopyResource(texture.Resource, staging);
+                    DataStream stream;
+                    deviceContext.MapSubresource(staging, 0, MapMode.Read, MapFlags.None, out stream);
+                    using (stream)
+                    {
+                        data.Subresources[0] = stream.ReadRange<byte>((int)stream.Length);
+                    }
+                    deviceContext.UnmapSubresource(staging, 0);
+                }
+            }
+            var format = FormatOfPath(path);
+            if (format == eImageFormat.Dds)
+            {
+                File.WriteAllBytes(path, DdsFile.Write(data, false));
+                return;
+            }
+            using (var image = data.ToBitmap())
+            {
+                image.Save(path, ImageFormatOf(format));
+            }
+        }
+
         /// <summary>Encodes the texture in memory and hands the encoded bytes to apply.</summary>
         public static void SaveToMemoryAndApply(RenderDevice device, RenderContext context, IDxTexture2D texture, eImageFormat format, Action<DataStream> apply)
         {

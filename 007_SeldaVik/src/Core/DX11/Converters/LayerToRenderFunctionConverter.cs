@@ -20,7 +20,7 @@ public class LayerToRenderFunctionConverter : ITypeConverterFactory
         public string WarnMessage => "";
         private DX11RenderSettings renderSettings = new();
 
-        public Converter(DxDevice device)
+        public Converter(RenderDevice device)
         {
             // One render context per converter, created on the device given to the factory.
             renderContext = new RenderContext(device);
@@ -46,8 +46,8 @@ public class LayerToRenderFunctionConverter : ITypeConverterFactory
 
     
 
-    private readonly DxDevice device;
-    public LayerToRenderFunctionConverter(DxDevice device) {
+    private readonly RenderDevice device;
+    public LayerToRenderFunctionConverter(RenderDevice device) {
         this.device = device;
     }
 

@@ -63,7 +63,7 @@ public class TextureToViewConverter : ITypeConverterFactory
             var texture2d = (IDxTexture2D)from;
 
             return Texture2DReadView.FromNative(
-                              texture2d.Texture,
+                              texture2d.Resource,
                               texture2d.ShaderView);
         }
 

@@ -126,7 +126,7 @@ namespace SeldaVik.Core.Model.Timeliner
 
         T[] GetData<T>(Track<T> track, float timestep = 1f / 60f)
             {
-            ITrackEvaluator<T> e = clips.FindEvaluator(track);
+            ITrackEvaluator<T> e = clips.FindEvaluator<T>(track);
             // Last() throws InvalidOperationException when the track has no keyframes. Sampling
             // stops before the last key time; 1 second at 1/60 gives about 60 samples.
             float maxtime = track.KeyFrames.Last().Time;

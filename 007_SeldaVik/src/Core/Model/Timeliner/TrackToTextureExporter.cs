@@ -123,7 +123,7 @@ namespace SeldaVik.Core.Model.Timeliner
                 // range.
                 for (int i = 0; i < real_data.Length; i++)
                     {
-                    real_data[i] = real_data[i].MapClamp(mindata, maxdata, 0.05f, 0.95f);
+                    real_data[i] = ValueMap.MapClamp(real_data[i], mindata, maxdata, 0.05f, 0.95f);
                     }
                 
                     return GetTexture(real_data, 1);
@@ -195,7 +195,7 @@ namespace SeldaVik.Core.Model.Timeliner
             // supplies one. Both paths sample identically.
             if (timeline.HasEvaluator(track))
                 {
-                ITrackEvaluator<T> e = timeline.GetEvaluator(track);
+                ITrackEvaluator<T> e = timeline.GetEvaluator<T>(track);
                 // Last() throws when the track has no keyframes; samples run from 0 up to, not
                 // including, the last key time.
                 float maxtime = track.KeyFrames.Last().Time;
@@ -208,7 +208,7 @@ namespace SeldaVik.Core.Model.Timeliner
                 }
             else
                 {
-                ITrackEvaluator<T> e = clips.FindEvaluator(track);
+                ITrackEvaluator<T> e = clips.FindEvaluator<T>(track);
                 float maxtime = track.KeyFrames.Last().Time;
                 List<T> list = new List<T>();
                 for (float i = 0; i < maxtime; i += timestep)

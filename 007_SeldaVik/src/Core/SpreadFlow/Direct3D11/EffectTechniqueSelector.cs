@@ -1,6 +1,7 @@
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 using System;
+using System.Linq;
 
 namespace SeldaVik.Core.SpreadFlow.Direct3D11;
 
