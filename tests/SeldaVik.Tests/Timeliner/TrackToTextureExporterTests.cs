@@ -1,0 +1,65 @@
+using Autofac;
+using FeralTic.DX11;
+using SeldaVik.API;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.Core.Model.Timeliner;
+using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Timeliner;
+using SharpDX;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using Xunit;
+
+namespace SeldaVik.Tests.Timeliner
+{
+    public class TrackToTextureExporterTests
+    {
+        [Fact]
+        public void TimelineTrackIsBakedIntoAFloatTextureOneTexelASample()
+        {
+            using (var container = SeldaVik.Tests.Core.ProjectLoadTests.Compose())
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            {
+                var context = new RenderContext(device);
+                container.Resolve<IGlobalNodeLister>().TryFindBySystemName("test.source", out var meta);
+                var root = (IInternalPatch)container.Resolve<Project>().MainGraph.RootPatch;
+                var node = (Node)root.CreateNode(null, new NodeCreationArgs("S", 0, 0), new NodeInstanceCreationArguments(meta));
+                var timeline = container.Resolve<TimelineManagerBase>();
+                var track = (Track<float>)timeline.RegisterTrack(node, (INodeParameter<float>)node.NodeContainer.GetParameter("Value"), false);
+                track.AddKeyFrame(0, 0);
+                track.AddKeyFrame(1, 10);
+
+                var exporter = new TrackToTextureExporter(device, context, timeline, container.Resolve<ClipManagerBase>());
+                Assert.True(exporter.CanExport(track));
+                using (var texture = exporter.ExportTrack(track, 0.25f))
+                {
+                    // Samples at 0, 0.25, 0.5 and 0.75: the last key's time is not sampled.
+                    Assert.Equal(4, texture.Width);
+                    Assert.Equal(Format.R32_Float, texture.Format);
+                    Assert.Equal(new[] { 0f, 2.5f, 5f, 7.5f }, ReadTexels(context, texture.Resource, 4));
+                }
+            }
+        }
+
+        static float[] ReadTexels(RenderContext context, Texture1D texture, int count)
+        {
+            var description = texture.Description;
+            description.Usage = ResourceUsage.Staging;
+            description.BindFlags = BindFlags.None;
+            description.CpuAccessFlags = CpuAccessFlags.Read;
+            using (var staging = new Texture1D(texture.Device, description))
+            {
+                context.Context.CopyResource(texture, staging);
+                context.Context.MapSubresource(staging, 0, MapMode.Read, MapFlags.None, out DataStream stream);
+                using (stream)
+                {
+                    var texels = stream.ReadRange<float>(count);
+                    context.Context.UnmapSubresource(staging, 0);
+                    return texels;
+                }
+            }
+        }
+    }
+}
