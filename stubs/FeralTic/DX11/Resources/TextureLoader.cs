@@ -15,7 +15,7 @@ namespace FeralTic.DX11.Resources
 {
     public static class TextureLoader
     {
-        public static DX11Texture2D LoadFromFile(RenderDevice device, string path, bool mips)
+        public static DX11Texture2D LoadFromFile(DxDevice device, string path, bool mips)
         {
             return new DX11Texture2D(Decode(File.ReadAllBytes(path)).WithMips(mips).CreateTexture(device, ResourceOptionFlags.None));
         }
@@ -75,6 +75,43 @@ namespace FeralTic.DX11.Resources
             if (texture == null)
                 throw new ArgumentNullException("texture");
             File.WriteAllBytes(path, Encode(context, texture, FormatOfPath(path)));
+        }
+
+        /// <summary>A 1D texture is saved as an image one texel high; the format comes from the path's extension.</summary>
+        public static void SaveToFile(RenderDevice device, RenderContext context, DX11Texture1D texture, string path)
+        {
+            if (texture == null)
+                throw new ArgumentNullException("texture");
+            var data = new TextureData(texture.Format, texture.Width, 1, 1, 1);
+            var description = texture.Resource.Description;
+            description.Usage = ResourceUsage.Staging;
+            description.BindFlags = BindFlags.None;
+            description.CpuAccessFlags = CpuAccessFlags.Read;
+            using (var staging = new Texture1D(texture.Resource.Device, description))
+            {
+                var deviceContext = context.Context;
+                lock (deviceContext)
+                {
+                    deviceContext.CopyResource(texture.Resource, staging);
+                    DataStream stream;
+                    deviceContext.MapSubresource(staging, 0, MapMode.Read, MapFlags.None, out stream);
+                    using (stream)
+                    {
+                        data.Subresources[0] = stream.ReadRange<byte>((int)stream.Length);
+                    }
+                    deviceContext.UnmapSubresource(staging, 0);
+                }
+            }
+            var format = FormatOfPath(path);
+            if (format == eImageFormat.Dds)
+            {
+                File.WriteAllBytes(path, DdsFile.Write(data, false));
+                return;
+            }
+            using (var image = data.ToBitmap())
+            {
+                image.Save(path, ImageFormatOf(format));
+            }
         }
 
         /// <summary>Encodes the texture in memory and hands the encoded bytes to apply.</summary>
