@@ -94,6 +94,13 @@ namespace SharpDX.Direct3D11
         {
             if (unorderedAccessView != null && uavInitialCount != -1) unorderedAccessView.Counter = uavInitialCount;
         }
+
+        /// <summary>Views bound from startSlot on; each initial count other than -1 sets that view's hidden counter.</summary>
+        public void SetUnorderedAccessViews(int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts)
+        {
+            for (int i = 0; i < unorderedAccessViews.Length; i++)
+                SetUnorderedAccessView(startSlot + i, unorderedAccessViews[i], uavInitialCounts[i]);
+        }
     }
 
     public class DeviceContext : DeviceChild

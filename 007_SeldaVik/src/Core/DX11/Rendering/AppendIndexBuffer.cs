@@ -24,7 +24,7 @@ namespace SeldaVik.Core.DX11.Rendering
 			// Four uints receive the hidden append counter through CopyStructureCount, so shaders
 			// and indirect argument generation can read it.
 			this.indexcountbuffer = DX11RawBuffer.CreateWriteable(device, 
-				sizeof(uint) * 4, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.CopyStructureCount });
+				sizeof(uint) * 4, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.Counter });
 		}
 		public DX11StructuredBuffer IndexReadBuffer
 		{

@@ -114,7 +114,7 @@ namespace SeldaVik.Core.DX11.Rendering
 			
 			// Raw uint buffer that compute shaders can write and the input assembler can bind as
 			// an index buffer. MaxIndexCount 65536 gives 262144 bytes.
-			this.rawindexbuffer = DX11RawBuffer.CreateWriteable(device,properties.MaxIndexCount*sizeof(uint),new RawBufferBindings() { AllowIndexBuffer = true,WriteMode = eRawBufferWriteMode.IndirectUAV });
+			this.rawindexbuffer = DX11RawBuffer.CreateWriteable(device,properties.MaxIndexCount*sizeof(uint),new RawBufferBindings() { AllowIndexBuffer = true,WriteMode = eRawBufferWriteMode.Default });
 			this.indexbuffer = DX11IndexBuffer.CreateFromRawBuffer(device,this.rawindexbuffer);
 			this.Index = properties.Index;
 		}
