@@ -1,5 +1,4 @@
 using FeralTic.DX11;
-using FeralTic.DX11.Utils;
 using FeralTic.DX11.Resources;
 
 using SeldaVik.DX11.SceneGraph;

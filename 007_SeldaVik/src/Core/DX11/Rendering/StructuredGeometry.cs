@@ -2,7 +2,6 @@ namespace SeldaVik.Core.DX11.Rendering
 {
 	using FeralTic.DX11;
 	using FeralTic.DX11.Resources;
-	using FeralTic.DX11.Utils;
 	using SeldaVik.DX11.SceneGraph;
 	using SeldaVik.DX11.SceneGraph.Nodes;
 	using SharpDX;

@@ -5,7 +5,6 @@ namespace SeldaVik.Core.DX11.Rendering.Misc {
     using SharpDX.Direct3D11;
     using SharpDX;
     using SeldaVik.Core.DX11.Rendering.PointClouds;
-    using FeralTic.Addons.Effects;
 
     public class TextureQueueProcessor {
         readonly RenderDevice device;
