@@ -101,19 +101,19 @@ namespace FeralTic.DX11
         }
 
         /// <summary>Sets the full screen triangle's shaders to draw the texture's luma, scaled.</summary>
-        public void ApplyFullTriLuma(RenderContext context, ShaderResourceView texture, float luma)
+        public void ApplyFullTriLuma(RenderContext context, IDxTexture2D texture, float luma)
         {
             Apply(context, lumaPixelShader, texture);
         }
 
         /// <summary>Sets the full screen triangle's shaders to draw the texture in gray.</summary>
-        public void ApplyFullTriGray(RenderContext context, ShaderResourceView texture)
+        public void ApplyFullTriGray(RenderContext context, IDxTexture2D texture)
         {
             Apply(context, grayPixelShader, texture);
         }
 
         /// <summary>Sets the full screen triangle's shaders to write the texture's alpha only.</summary>
-        public void ApplyFullTriAlphaSet(RenderContext context, ShaderResourceView texture)
+        public void ApplyFullTriAlphaSet(RenderContext context, IDxTexture2D texture)
         {
             Apply(context, alphaSetPixelShader, texture);
         }
@@ -127,6 +127,11 @@ namespace FeralTic.DX11
             lumaPixelShader.Dispose();
             copyPixelShader.Dispose();
             fullTriVertexShader.Dispose();
+        }
+
+        private void Apply(RenderContext context, PixelShader shader, IDxTexture2D texture)
+        {
+            Apply(context, shader, texture.ShaderView);
         }
 
         private void Apply(RenderContext context, PixelShader shader, ShaderResourceView texture)

@@ -24,9 +24,6 @@ namespace FeralTic.DX11
             this.context = context;
         }
 
-        /// <summary>The number of pushed entries.</summary>
-        public int Count { get { return stack.Count; } }
-
         public void Push(params IDxRenderTarget[] targets)
         {
             Push(null, false, targets);
@@ -69,6 +66,12 @@ namespace FeralTic.DX11
             var top = stack.Count > 0 ? stack.Peek() : new Entry { Targets = new RenderTargetView[0] };
             stack.Push(new Entry { Depth = top.Depth, Targets = top.Targets, Viewport = viewport });
             Apply();
+        }
+
+        /// <summary>Pops what PushViewport pushed.</summary>
+        public void PopViewport()
+        {
+            Pop();
         }
 
         public void Pop()

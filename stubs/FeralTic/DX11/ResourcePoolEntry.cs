@@ -17,7 +17,19 @@ namespace FeralTic.DX11
 
         object ResourcePool.IEntry.Element { get { return Element; } }
 
-        public bool IsLocked { get; internal set; }
+        internal bool IsLocked { get; set; }
+
+        /// <summary>Where the resource is asked for, the entry gives the resource it lends.</summary>
+        public static implicit operator T(ResourcePoolEntry<T> entry)
+        {
+            return entry.Element;
+        }
+
+        /// <summary>Keeps the resource lent (again), so the pool won't lend it to another.</summary>
+        public void Lock()
+        {
+            IsLocked = true;
+        }
 
         /// <summary>Hands the resource back to the pool, for the next lock of the same kind.</summary>
         public void UnLock()

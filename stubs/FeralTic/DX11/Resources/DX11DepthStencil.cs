@@ -18,7 +18,6 @@ namespace FeralTic.DX11.Resources
                 case eDepthFormat.D32_Float: typeless = Format.R32_Typeless; depth = Format.D32_Float; read = Format.R32_Float; break;
                 default: typeless = Format.R24G8_Typeless; depth = Format.D24_UNorm_S8_UInt; read = Format.R24_UNorm_X8_Typeless; break;
             }
-            DepthFormat = format;
             Resource = new Texture2D(device.Device, new Texture2DDescription
             {
                 Width = width,
@@ -46,15 +45,22 @@ namespace FeralTic.DX11.Resources
             };
             shader.Texture2D.MipLevels = 1;
             ShaderView = new ShaderResourceView(device.Device, Resource, shader);
+            if (format == eDepthFormat.D24)
+            {
+                var stencil = new ShaderResourceViewDescription { Format = Format.X24_Typeless_G8_UInt, Dimension = shader.Dimension };
+                stencil.Texture2D.MipLevels = 1;
+                Stencil = DX11Texture2D.FromReference(Resource, new ShaderResourceView(device.Device, Resource, stencil));
+            }
         }
 
         public Texture2D Resource { get; private set; }
 
-        public eDepthFormat DepthFormat { get; private set; }
-
         public int Width { get { return Resource.Description.Width; } }
 
         public int Height { get { return Resource.Description.Height; } }
+
+        /// <summary>The format the depth is read in through the shader view.</summary>
+        public Format Format { get { return ShaderView.Description.Format; } }
 
         public DepthStencilView DepthView { get; private set; }
 
@@ -62,6 +68,9 @@ namespace FeralTic.DX11.Resources
         public DepthStencilView ReadOnlyView { get; private set; }
 
         public ShaderResourceView ShaderView { get; private set; }
+
+        /// <summary>The stencil bits read as a texture (D24 only; null otherwise).</summary>
+        public DX11Texture2D Stencil { get; private set; }
 
         public void Clear(RenderContext context, bool clearDepth = true, bool clearStencil = true, float depth = 1.0f, byte stencil = 0)
         {
@@ -72,6 +81,7 @@ namespace FeralTic.DX11.Resources
 
         public void Dispose()
         {
+            if (Stencil != null) Stencil.ShaderView.Dispose();
             ShaderView.Dispose();
             ReadOnlyView.Dispose();
             DepthView.Dispose();
