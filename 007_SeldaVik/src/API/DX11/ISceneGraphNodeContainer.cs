@@ -2,6 +2,7 @@ using FeralTic.DX11;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Runtime.Graph;
 using System;
 
 namespace SeldaVik.API.DX11

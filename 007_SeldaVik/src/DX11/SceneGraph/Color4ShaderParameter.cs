@@ -1,3 +1,4 @@
+using FeralTic.DX11;
 using SeldaVik.API;
 using SharpDX;
 using SharpDX.Direct3D11;

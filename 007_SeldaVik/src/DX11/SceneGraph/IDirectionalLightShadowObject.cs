@@ -1,5 +1,6 @@
 using EvveTo;
 using EvveTo.PostProcessing.Lights;
+using SeldaVik.Core.Graphics.Lights;
 
 namespace SeldaVik.DX11.SceneGraph
 {

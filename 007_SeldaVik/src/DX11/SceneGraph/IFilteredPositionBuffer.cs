@@ -1,6 +1,4 @@
 using System;
-using FeralTic.Resources;
-using FeralTic.Resources.Shader;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.DX11.Interfaces;

@@ -1,5 +1,3 @@
-using FeralTic.Resources;
-using FeralTic.Resources.Shader;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.DX11.Interfaces;

@@ -1,4 +1,5 @@
 using EvveTo.PostProcessing.Lights;
+using SeldaVik.Core.Graphics.Lights;
 using System;
 
 namespace SeldaVik.DX11.SceneGraph

@@ -1,6 +1,4 @@
-using FeralTic.Addons.Settings;
 using FeralTic.DX11;
-using FeralTic.DX11.Effects;
 using FeralTic.DX11.Geometry;
 using FeralTic.DX11.Resources;
 using SeldaVik.API.DX11;

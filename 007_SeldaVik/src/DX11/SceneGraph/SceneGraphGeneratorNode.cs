@@ -1,5 +1,6 @@
 using System;
 using FeralTic.DX11.Geometry;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Interfaces;
 
@@ -13,7 +14,7 @@ namespace SeldaVik.DX11.SceneGraph
         ISceneGraphNodeInstance,
         IGeometryGenerator
         where TBuilder : IGeometryBuilder<TPrim>,new()
-        where TPrim : AbstractPrimitiveDescriptor,new()
+        where TPrim : PrimitiveDescriptorBase,new()
     {
          TBuilder builder;
          TPrim descriptor;

@@ -10,14 +10,14 @@ namespace SeldaVik.DX11.SceneGraph
     using FeralTic.DX11.Geometry;
     using FeralTic.DX11.Resources;
     using FeralTic.DX11;
-    using FeralTic.DX11.States.Descriptors;
     using SharpDX;
-    using FeralTic.DX11.States;
     using SharpDX.Direct3D11;
     using SharpDX.D3DCompiler;
     using SharpDX.Direct3D;
     using System.Reflection;
     using SeldaVik.Runtime.Reflection;
+    using SeldaVik.Core.Attributes;
+    using SeldaVik.Core.Graphics.Geometry;
 
     /// <summary>
     /// Defines the <see cref="SceneGraphGeometryNode" />
@@ -197,7 +197,7 @@ namespace SeldaVik.DX11.SceneGraph
     /// Defines the <see cref="SceneGraphGeometryNode{T}" />
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    public class SceneGraphGeometryNode<T> : SceneGraphGeometryNode where T : AbstractPrimitiveDescriptor, new()
+    public class SceneGraphGeometryNode<T> : SceneGraphGeometryNode where T : PrimitiveDescriptorBase, new()
     {
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// <summary>
         /// Gets or sets a value indicating whether IsEnabled
         /// </summary>
-        [PropertyName("Enabled")]
+        [Name("Enabled")]
         public bool IsEnabled
         {
             get { return isEnabled; }

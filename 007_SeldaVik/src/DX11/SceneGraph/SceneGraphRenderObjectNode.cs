@@ -18,7 +18,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// <summary>
         /// Gets a value indicating whether AllowControllers
         /// </summary>
-        protected abstract bool AllowControllers { get; }
+        protected virtual bool AllowControllers { get { return false; } }
 
         /// <summary>
         /// Defines the doupdate
@@ -102,7 +102,7 @@ namespace SeldaVik.DX11.SceneGraph
         /// </summary>
         /// <param name="parent">The parent<see cref="IRenderObject"/></param>
         /// <param name="settings">The settings<see cref="SceneGraphSettings"/></param>
-        protected abstract void OnAfterRender(IRenderObject parent, SceneGraphSettings settings);
+        protected virtual void OnAfterRender(IRenderObject parent, SceneGraphSettings settings) { }
 
         /// <summary>
         /// The OnRender

@@ -1,8 +1,6 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Geometry;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.States;
-using FeralTic.DX11.States.Descriptors;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Renderer;
 using SharpDX;

@@ -6,11 +6,11 @@ namespace SeldaVik.DX11.SceneGraph
     /// </summary>
     public class ShadowDirectionalLights
     {
-        EvveTo.PostProcessing.Lights.DirectionalLight[] lights;
+        SeldaVik.Core.Graphics.Lights.DirectionalLight[] lights;
         SharpDX.Matrix[] views;
         SharpDX.Matrix[] projections;
 
-        public EvveTo.PostProcessing.Lights.DirectionalLight[] Lights
+        public SeldaVik.Core.Graphics.Lights.DirectionalLight[] Lights
         {
             get
             {
@@ -59,11 +59,11 @@ namespace SeldaVik.DX11.SceneGraph
     /// </summary>
     public class ShadowSpotLights
     {
-        EvveTo.PostProcessing.Lights.SpotLight[] lights;
+        SeldaVik.Core.Graphics.Lights.SpotLight[] lights;
         SharpDX.Matrix[] views;
         SharpDX.Matrix[] projections;
 
-        public EvveTo.PostProcessing.Lights.SpotLight[] Lights
+        public SeldaVik.Core.Graphics.Lights.SpotLight[] Lights
         {
             get
             {

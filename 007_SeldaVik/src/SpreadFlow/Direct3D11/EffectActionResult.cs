@@ -3,7 +3,6 @@ using SeldaVik.Core.Collections;
 using System;
 using SharpDX;
 using SharpDX.Direct3D11;
-using FeralTic.Resources;
 
 namespace SeldaVik.SpreadFlow.Direct3D11
 {

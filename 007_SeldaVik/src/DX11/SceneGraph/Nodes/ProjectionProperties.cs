@@ -1,6 +1,7 @@
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {
 	using SeldaVik.API;
+	using SeldaVik.Core.Attributes;
 	using SharpDX;
 	/// <summary>
 	/// Camera settings for a perspective projection; the matrix is rebuilt from the four values on
@@ -26,13 +27,13 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 			get;
 			set;
 		}
-		[PropertyName("Near Plane")]
+		[Name("Near Plane")]
 		public float NearPlane
 		{
 			get;
 			set;
 		}
-		[PropertyName("Far Plane")]
+		[Name("Far Plane")]
 		public float FarPlane
 		{
 			get;
@@ -79,13 +80,13 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 			get;
 			set;
 		}
-		[PropertyName("Near Plane")]
+		[Name("Near Plane")]
 		public float NearPlane
 		{
 			get;
 			set;
 		}
-		[PropertyName("Far Plane")]
+		[Name("Far Plane")]
 		public float FarPlane
 		{
 			get;

@@ -4,6 +4,7 @@ using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
 using SeldaVik.API;
+using SeldaVik.Core.Attributes;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {
