@@ -1,6 +1,7 @@
 using System;
 using FeralTic.DX11.Geometry;
 using SeldaVik.Core.Graphics.Geometry;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Interfaces;
 

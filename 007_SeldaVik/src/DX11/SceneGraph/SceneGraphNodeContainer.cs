@@ -130,9 +130,19 @@ namespace SeldaVik.DX11.SceneGraph
         }
     }
 
-    public class RenderObjectSinkPin : GenericDataMultiSinkPin<DX11.Interfaces.IRenderObject>
+    /// <summary>
+    /// Takes any number of render objects; OnConnect and OnDisconnect hand over the source pin.
+    /// </summary>
+    public class RenderObjectSinkPin : GenericSinkCollectorPin<DX11.Interfaces.IRenderObject>
     {
+        public event DataPinConnectionDelegate OnConnect;
+        public event DataPinConnectionDelegate OnDisconnect;
 
+        public RenderObjectSinkPin()
+        {
+            SourceAttached += (s, e) => OnConnect?.Invoke((IDataPinInstance)e.Data);
+            SourceDetaching += (s, e) => OnDisconnect?.Invoke((IDataPinInstance)e.Data);
+        }
     }
 
     /// <summary>

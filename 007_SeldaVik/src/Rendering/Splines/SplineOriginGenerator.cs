@@ -39,7 +39,7 @@ namespace SeldaVik.Rendering.Splines
             indirectDispatchBuffer = new DispatchIndirectBuffer(device);
 
             // Sixteen bytes hold the structure count that is copied in from the append buffer.
-            countbuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.Append });
+            countbuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.Counter });
         }
         public DispatchIndirectBuffer IndirectDispatchBuffer
         {

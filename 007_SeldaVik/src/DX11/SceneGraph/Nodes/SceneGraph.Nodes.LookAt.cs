@@ -5,6 +5,7 @@ using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
 using SeldaVik.API;
 using SeldaVik.Core.Attributes;
+using SeldaVik.Core.Maths;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {
@@ -36,7 +37,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 // The aim point mixes Target and Position per axis by AxisLock, then shifts by
                 // Offset, so Offset moves where the camera looks but not where it sits.
-                var t = MatrixExtensions.Lerp(Target, Position, AxisLock) + Offset;
+                var t = MathUtils.Lerp(Target, Position, AxisLock) + Offset;
                 // The result is degenerate if the aim point equals Position or Up is parallel to
                 // the line of sight.
                 return Matrix.LookAtLH(this.Position, t, this.Up);
