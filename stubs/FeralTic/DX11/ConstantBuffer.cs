@@ -21,6 +21,7 @@ namespace FeralTic.DX11
 
         public Buffer Buffer { get; private set; }
 
+        /// <summary>A RenderContext converts to its device context, so either may be passed.</summary>
         public void Update(DeviceContext context, ref T data)
         {
             context.UpdateSubresource(ref data, Buffer);

@@ -15,8 +15,17 @@ namespace FeralTic.DX11
             return ShaderBytecode.Compile(code, "lib_5_0");
         }
 
+        /// <summary>Compiles an HLSL file (its includes through the handler); a failed compile throws.</summary>
+        public static ShaderBytecode CompileFromFile(string path, string profile, string entryPoint, Include include = null, ShaderMacro[] defines = null)
+        {
+            var result = ShaderBytecode.Compile(System.IO.File.ReadAllText(path), entryPoint, profile, ShaderFlags.None, EffectFlags.None, defines, include, path);
+            if (result.HasErrors)
+                throw new CompilationException(result.Message);
+            return result.Bytecode;
+        }
+
         /// <summary>The stage prefix and the shader model of the device, e.g. "ps_5_0" on level 11.</summary>
-        public static string GetShaderProfile<T>(DxDevice device) where T : DeviceChild
+        public static string GetShaderProfile<T>(DxDevice device) where T : class
         {
             string stage;
             if (typeof(T) == typeof(VertexShader)) stage = "vs";
@@ -32,19 +41,19 @@ namespace FeralTic.DX11
             return stage + "_" + model;
         }
 
-        public static T GetShaderInstance<T>(DxDevice device, ShaderBytecode bytecode) where T : DeviceChild
+        public static T GetShaderInstance<T>(DxDevice device, ShaderBytecode bytecode) where T : class
         {
             if (bytecode == null)
                 throw new ArgumentNullException("bytecode");
 
             var d3d = device.Device;
             object shader;
-            if (typeof(T) == typeof(VertexShader)) shader = new VertexShader(d3d);
-            else if (typeof(T) == typeof(HullShader)) shader = new HullShader(d3d);
-            else if (typeof(T) == typeof(DomainShader)) shader = new DomainShader(d3d);
-            else if (typeof(T) == typeof(GeometryShader)) shader = new GeometryShader(d3d);
-            else if (typeof(T) == typeof(PixelShader)) shader = new PixelShader(d3d);
-            else if (typeof(T) == typeof(ComputeShader)) shader = new ComputeShader(d3d);
+            if (typeof(T) == typeof(VertexShader)) shader = new VertexShader(d3d, bytecode);
+            else if (typeof(T) == typeof(HullShader)) shader = new HullShader(d3d, bytecode);
+            else if (typeof(T) == typeof(DomainShader)) shader = new DomainShader(d3d, bytecode);
+            else if (typeof(T) == typeof(GeometryShader)) shader = new GeometryShader(d3d, bytecode);
+            else if (typeof(T) == typeof(PixelShader)) shader = new PixelShader(d3d, bytecode);
+            else if (typeof(T) == typeof(ComputeShader)) shader = new ComputeShader(d3d, bytecode);
             else throw new NotSupportedException(typeof(T).Name + " is no shader stage");
             return (T)shader;
         }
