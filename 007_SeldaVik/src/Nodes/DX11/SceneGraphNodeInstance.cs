@@ -69,25 +69,25 @@ namespace SeldaVik.Nodes.DX11
 
         protected override void EventPinConnected(IEventPinInstance pin)
         {
-            Node parent = project.RootPatch.FindParentNode(pin);
+            Node parent = ((AbstractPatch)project.MainGraph.RootPatch).FindParentNode(pin);
             StateNodeInfo info = this.patch.GetInfo(parent.Id);
             Node statenode;
             // With no stored info for the parent, the state node starts at 0,0 without a stored
             // id. Otherwise it takes the stored position and id.
             if (info == null)
             {
-                statenode = new Node(pin.Name, 0, 0);
+                statenode = new Node(new NodeCreationArgs(pin.Name, 0, 0));
             }
             else
             {
-                statenode = new Node(pin.Name, info.X, info.Y,info.Id);
+                statenode = new Node(new NodeCreationArgs(pin.Name, info.X, info.Y,info.Id));
             }
             // The state instance and the source pin below are both closed over the input's
             // InnerType, so they hold the same value type.
             Type t = typeof(SceneGraphStateInstance<>);
             var gt = t.MakeGenericType(pin.InnerType);
             var container = containerFactory.CreateContainer(renderer, statenode, Container.Context,gt,pin.Name);
-            statenode.Initialize(container, container.Instance, Patch, null);
+            statenode.Initialize(new NodeRuntimeArgs(container, container.Instance, Patch, null));
             statenode.IsState = true;
             statenode.StateParent = parent;
             statenode.IsReadOnly = true;
@@ -101,8 +101,8 @@ namespace SeldaVik.Nodes.DX11
             src.SetRawState(((IEventSourcePin)pin).RawState);
 
 
-            statenode.AddPin(new EventPin("pin", statenode,
-                                          statenode.GWidth() - 5,
+            statenode.AddPin(new EventPin(statenode,
+                                          (int)statenode.Width - 5,
                                           8,
                                           src,
                                           false,
@@ -125,7 +125,7 @@ namespace SeldaVik.Nodes.DX11
             // The indexer throws KeyNotFoundException for a pin that never went through
             // EventPinConnected.
             Node stnode = statenodes[pin];
-            Patch.RemoveNode(stnode);
+            patch.RemoveNode(this, stnode);
             statenodes.Remove(pin);
             st.Remove(pin);
             src.Remove(pin);

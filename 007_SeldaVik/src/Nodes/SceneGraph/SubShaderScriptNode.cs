@@ -11,10 +11,10 @@ using SeldaVik.Runtime.Scripting;
 namespace SeldaVik.Nodes.SceneGraph
 {
     [SceneGraphNode(Name = "SubShader", Category = "Scripts", SystemName = "flt.dx11.sg.scripts.subshader")]
-    public class SubShaderScriptNode : ISceneGraphNodeInstance, ISubShaderScriptObject
+    public class SubShaderScriptNode : ISceneGraphNodeInstance, ISubShaderScriptObject, IScriptNodeInstance
     {
         private IScriptEditor editor;
-        private readonly Graph.Model.Project p;
+        private readonly SeldaVik.Core.Application.Project p;
 
         public event EventHandler ParamChanged;
 
@@ -38,7 +38,7 @@ namespace SeldaVik.Nodes.SceneGraph
         /// </summary>
         public void Flush()
         {
-            var onode = p.FindNode(Container.NodeId);
+            var onode = p.MainGraph.FindNode(Container.NodeId);
             foreach (var key in cache.Keys)
             {
                 Container.SetParameter(key, cache[key]);
@@ -46,7 +46,7 @@ namespace SeldaVik.Nodes.SceneGraph
                 if (isexposed)
                 {
                     var param = Container.GetParameter(key);
-                    p.ExposeParameter(onode, param, true);
+                    onode.ParentPatch.ExposeParameter(onode, param);
                 }
             }
             // Clearing happens after the loop because changing the dictionary inside the foreach
@@ -65,7 +65,7 @@ namespace SeldaVik.Nodes.SceneGraph
 
         SubShaderCache shaderparams = new SubShaderCache();
 
-        public SubShaderScriptNode(IScriptEditor editor, Graph.Model.Project project)
+        public SubShaderScriptNode(IScriptEditor editor, SeldaVik.Core.Application.Project project)
         {
             p = project;
             this.editor = editor;

@@ -64,5 +64,10 @@ namespace SeldaVik.Runtime.Scripting
         /// </summary>
         /// <param name="error"></param>
         void FindError(CompilerError error);
+
+        /// <summary>
+        /// Brings the editor's window up for the user.
+        /// </summary>
+        void ShowEditor();
     }
 }
