@@ -33,7 +33,7 @@ namespace SeldaVik.Graph.Interface
         public bool CollectData { get; set; }
 
 
-        public override IEnumerable<INodeParameter> Parameters
+        public override IReadOnlyList<INodeParameter> Parameters
         {
             get
             {
@@ -75,17 +75,17 @@ namespace SeldaVik.Graph.Interface
             this.Evaluated = false;
         }
 
-        protected override IShaderPatchPinFactory CreatePinFactory(Node node)
+        protected IShaderPatchPinFactory CreatePinFactory(Node node)
         {
             ShaderPatchPinFactory spc = new ShaderPatchPinFactory();
             spc.SetNode(node);
             return spc;
         }
 
-        protected override INodeInstance CreateNodeInstance(INodeMetadata metadata)
+        protected override INodeInstance CreateNodeInstance(Guid id, NodeInstanceCreationArguments args)
         {
             // The builder must return an IShaderNodeInstance, otherwise the cast throws.
-            rootinstance = (IShaderNodeInstance)metadata.NodeBuilder.CreateNode(metadata, this);
+            rootinstance = (IShaderNodeInstance)args.Metadata.NodeBuilder.CreateNode(id, args);
             rootinstance.AssignContainer(this);
             return rootinstance;
         }
@@ -94,7 +94,7 @@ namespace SeldaVik.Graph.Interface
 
         public bool MustEvaluate()
         {
-            if (Instance is SeldaVik.Core.Graph.Interface.OutputNode)
+            if (Instance is SeldaVik.Core.Graph.Interface.ShaderOutputNode)
             {
                 return true;
             }

@@ -105,7 +105,16 @@ namespace SeldaVik.Graph.Interface
             {
                 return "Pin";
             }
+            set
+            {
+            }
         }
+
+        public bool MarkedAsConnected { get { return pin.IsConnected; } }
+
+        private PropertyMetadata metadata;
+
+        public PropertyMetadata Metadata => metadata ?? (metadata = new PropertyMetadata(pin.Name, 0));
 
         public string Name
         {

@@ -13,6 +13,8 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Scripting;
+using System.Linq;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Model
 {
@@ -50,7 +52,7 @@ namespace SeldaVik.Graph.Model
 
         public int TextureCount { get; set; }
 
-        public override void Evaluate()
+        protected override void DoEvaluate()
         {
             // Created lazily because RenderContext is only assigned after construction.
             if (hiddenBuffer == null)
@@ -186,10 +188,10 @@ namespace SeldaVik.Graph.Model
             }
 
           
-            foreach (var pin in n.Node.Pins)
+            foreach (var pin in nodedic.First(e => e.Value == n).Key.Pins)
             {
                 Pin p = (Pin)pin;
-                if (p.Direction == ePinDirection.Inbound)
+                if (p.Direction == PinDirection.Sink)
                 {
                     var link = FindLink(p);
                     if (link != null)
@@ -221,23 +223,25 @@ namespace SeldaVik.Graph.Model
             return null;
         }
 
-        protected override void CreateNode(Node node, INodeMetadata m)
+        protected override void CreateNode(Node node, NodeInstanceCreationArguments args)
         {
             ShaderNodeContainer cont = new ShaderNodeContainer();
             cont.ShaderPatch = this;
 
-            cont.SetTitle(m.Name);
-            cont.Initialize(node, this.Context, m);
-            node.Initialize(cont, cont.Instance, this, m);
+            cont.SetTitle(args.Metadata.Name);
+            var pinfactory = new ShaderPatchPinFactory();
+            pinfactory.SetNode(node);
+            cont.Construct(node.Id, pinfactory, this.Context, args);
+            node.Initialize(new NodeRuntimeArgs(cont, cont.Instance, this, args));
 
             if (node.IsPatch)
             {
                 node.AsPatch.Initialize();
             }
 
-            if (node.NodeInstance is IInletNode)
+            if (node.NodeInstance is IInletNode<IRootPatchPinFactory>)
             {
-                IInletNode inlet = (IInletNode)node.NodeInstance;
+                var inlet = (IInletNode<IRootPatchPinFactory>)node.NodeInstance;
                 IRootNodeContainer ic = (IRootNodeContainer)ParentContainer;
                 inlet.SetSubPinFactory(ic.PinFactory);
             }
@@ -264,14 +268,14 @@ namespace SeldaVik.Graph.Model
             invalidate = true;
         }
 
-        protected override void OnLinkAdded(Link link)
+        protected override void OnLinkAdded(ILink link)
         {
             invalidate = true;
-            if (link.Converter != null)
+            if (((Link)link).Converter != null)
             {
-                if (link.Converter is IConfigurableTypeConverter)
+                if (((Link)link).Converter is IConfigurableTypeConverter)
                 {
-                    IConfigurableTypeConverter ic = (IConfigurableTypeConverter)link.Converter;
+                    IConfigurableTypeConverter ic = (IConfigurableTypeConverter)((Link)link).Converter;
                     foreach (IParameter p in ic.Parameters)
                     {
                         // Converter parameter edits alter the generated code, so each change
@@ -282,7 +286,7 @@ namespace SeldaVik.Graph.Model
             }
         }
 
-        protected override void OnLinkRemoved(Link link)
+        protected override void OnLinkRemoved(ILink link)
         {
             invalidate = true;
         }

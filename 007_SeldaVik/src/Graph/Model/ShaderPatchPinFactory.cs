@@ -15,20 +15,20 @@ namespace SeldaVik.Graph.Model
         public GenericDataSourcePin<T> CreateGenericSourcePin<T>(string name)
         {
             return this.CreatePin<GenericDataSourcePin<T>>(name,
-                ePinDirection.Outbound, true);
+                PinDirection.Source, 0, true);
         }
 
         public GenericDataSinkPin<T> CreateGenericSinkPin<T>(string name)
         {
             return this.CreatePin<GenericDataSinkPin<T>>(name,
-                ePinDirection.Inbound, true);
+                PinDirection.Sink, 0, true);
         }
 
         public IDataPinInstance FindInput(IDataPinInstance pin)
         {
             // Matches by pin instance identity; returns null when the pin is not one of this
             // node's inputs.
-            DataPin result = this.inputs.Where(dp => dp.Instance == pin).FirstOrDefault();
+            DataPin result = this.inputs.OfType<DataPin>().Where(dp => dp.Instance == pin).FirstOrDefault();
             if (result != null)
             {
                 return result.Instance;

@@ -7,6 +7,8 @@ using SharpDX.DXGI;
 using FeralTic.DX11;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.API;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Core;
 
 namespace SeldaVik.Graph.Interface.RootPatch
 {
@@ -17,7 +19,7 @@ namespace SeldaVik.Graph.Interface.RootPatch
     public class ShaderPatchNodeInstance : BasePatchNodeInstance<ShaderPatch>
     {
         private FeralTic.DX11.RenderContext dxcontext;
-        private GenericDataSourcePin<IDxTexture2D> texture;
+        private IDataSource<IDxTexture2D> texture;
 
         public ShaderPatchNodeInstance(FeralTic.DX11.RenderContext context)
         {
@@ -26,7 +28,7 @@ namespace SeldaVik.Graph.Interface.RootPatch
 
         protected override void CreateControl()
         {
-            texture = Container.PinFactory.CreateDataSource<IDxTexture2D>("Output");
+            texture = Container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
             patch.RenderContext = this.dxcontext;
             // Fixed 1024 by 768 RGBA8 target with no multisampling; the Output pin always returns
             // this same texture.
