@@ -93,5 +93,29 @@ namespace SeldaVik.Tests.Effects
                 EffectManager.Instance.EffectCache = new EmptyEffectCache();
             }
         }
+
+        [Fact]
+        public void ShaderManagerTakesAShaderFromTheEmbeddedShaderCache()
+        {
+            var compiled = ShaderManager.Instance.GetShader("lights.ps.Directional", DirectionalDefines);
+            var files = new MemoryFiles();
+            files.Files["cache\\files.json"] = Encoding.UTF8.GetBytes(
+                "[{\"ShaderPath\":\"cached.shader\",\"Shaders\":[{\"ShaderPath\":\"cached.shader\",\"HasDefines\":false,\"Defines\":null,\"CompiledEffectPath\":\"b.fxc\"}]}]");
+            files.Files["cache\\bytecode\\b.fxc"] = compiled.ByteCode;
+
+            ShaderManager.Instance.ShaderCache = new EmbeddedShaderCache(files);
+            try
+            {
+                using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+                {
+                    var instance = ShaderManager.Instance.GetShaderInstance(device, "cached.shader");
+                    Assert.Equal(new[] { "Directional" }, instance.Techniques);
+                }
+            }
+            finally
+            {
+                ShaderManager.Instance.ShaderCache = new EmptyShaderCache();
+            }
+        }
     }
 }
