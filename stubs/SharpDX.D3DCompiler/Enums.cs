@@ -23,6 +23,18 @@ namespace SharpDX.D3DCompiler
         UInt = 19
     }
 
+    public enum ResourceReturnType
+    {
+        UNorm = 1,
+        SNorm = 2,
+        SInt = 3,
+        UInt = 4,
+        Float = 5,
+        Mixed = 6,
+        Double = 7,
+        Continued = 8
+    }
+
     public enum ShaderInputType
     {
         ConstantBuffer = 0,

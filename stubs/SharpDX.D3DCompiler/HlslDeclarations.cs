@@ -263,6 +263,18 @@ namespace SharpDX.D3DCompiler
             return null;
         }
 
+        /// <summary>The element type of a typed texture (float4 when none is given).</summary>
+        static ResourceReturnType ReturnTypeOf(string argument)
+        {
+            var element = (argument ?? "").Trim();
+            if (element.StartsWith("unorm")) return ResourceReturnType.UNorm;
+            if (element.StartsWith("snorm")) return ResourceReturnType.SNorm;
+            if (element.StartsWith("uint")) return ResourceReturnType.UInt;
+            if (element.StartsWith("int")) return ResourceReturnType.SInt;
+            if (element.StartsWith("double")) return ResourceReturnType.Double;
+            return ResourceReturnType.Float;
+        }
+
         static bool TryResource(string typeName, string argument, HlslDeclarations declarations, out InputBindingDescription binding, out char register)
         {
             binding = new InputBindingDescription { BindCount = 1, Dimension = ShaderResourceViewDimension.Unknown };
@@ -292,6 +304,7 @@ namespace SharpDX.D3DCompiler
                     register = texture.Groups[1].Success ? 'u' : 't';
                     binding.Dimension = (ShaderResourceViewDimension)Enum.Parse(typeof(ShaderResourceViewDimension), "Texture" + texture.Groups[2].Value);
                     binding.NumSamples = -1;
+                    binding.ReturnType = ReturnTypeOf(argument);
                     return true;
             }
             binding.Dimension = ShaderResourceViewDimension.Buffer;

@@ -78,6 +78,16 @@ namespace SharpDX.D3DCompiler
             return Parameters[index];
         }
 
+        public ConstantBuffer GetConstantBufferByIndex(int index)
+        {
+            return ConstantBuffers[index];
+        }
+
+        public void GetResourceBindingDescription(int index, out InputBindingDescription description)
+        {
+            description = ResourceBindings[index];
+        }
+
         public InputBindingDescription GetResourceBindingDescription(string name)
         {
             foreach (var binding in ResourceBindings)

@@ -122,6 +122,11 @@ namespace SharpDX.D3DCompiler
         {
             return result?.Bytecode?.Data;
         }
+
+        public static implicit operator ShaderBytecode(CompilationResult result)
+        {
+            return result?.Bytecode;
+        }
     }
 
     public class CompilationException : Exception

@@ -17,6 +17,7 @@ namespace SharpDX.D3DCompiler
         public int BindPoint;
         public int BindCount;
         public ShaderResourceViewDimension Dimension;
+        public ResourceReturnType ReturnType;
         public int NumSamples;
     }
 

@@ -47,7 +47,7 @@ namespace SeldaVik.Core.DX11
         {
             albedotexture = device.ResourcePool.LockRenderTarget(size.Width, size.Height, Format.R16G16B16A16_Float).Element;
             normalstexture = device.ResourcePool.LockRenderTarget(size.Width, size.Height, Format.R16G16B16A16_Float).Element;
-            depthstencil = device.ResourcePool.LockDepth(size.Width, size.Height, new SampleDescription(1, 0), eDepthFormat.d24s8).Element;
+            depthstencil = device.ResourcePool.LockDepth(size.Width, size.Height, new SampleDescription(1, 0), eDepthFormat.D24).Element;
             // Scene settings take their target size from the texture that was actually locked.
             rendersettings.TargetWidth = albedotexture.Width;
             rendersettings.TargetHeight = albedotexture.Height;

@@ -88,7 +88,7 @@ namespace SeldaVik.Core.DX11
 
 
             this.controllers = new RenderControllerHandler(container,renderable);
-            this.layoutBuilder = new SeldaVik.DX11.GeometryLayoutBuilder(renderable.ShaderInstance);
+            this.layoutBuilder = new SeldaVik.Core.DX11.GeometryLayoutBuilder(renderable.ShaderInstance);
 
         }
 

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ShaderManager = SeldaVik.DX11.ShaderManager;
 using FeralTic.DX11;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Core.DX11
 {
@@ -122,7 +123,7 @@ namespace SeldaVik.Core.DX11
         private void CompileShader()
         {
             // Console mode never compiles, so ShaderInstance stays null and Apply does nothing.
-            if (container.Context.AppMode == eAppMode.ConsoleApplication) return;
+            if (container.Context.AppMode == AppMode.Server) return;
 
             // The old instance is dropped before compiling, so if the new effect fails to compile
             // no stale instance is left bound.

@@ -14,8 +14,8 @@ namespace SeldaVik.Core.DX11
 
         public RenderControllerHandler(ISceneGraphNodeContainer container , IDrawableObject drawable)
         {
-            // int.MaxValue is passed as the limit, so any number of controllers can be connected.
-            this.controllers = new MultipleGenericHandler<IRenderableControllerObject>(container, null, int.MaxValue);
+            // No limit is passed, so any number of controllers can be connected.
+            this.controllers = new MultipleGenericHandler<IRenderableControllerObject>(container, null);
             this.drawable = drawable;
         }
 

@@ -83,7 +83,7 @@ namespace SeldaVik.Core.DX11
     {
         private List<T> children = new List<T>();
 
-        public IEnumerable<T> Children
+        public IReadOnlyList<T> Children
         {
             get { return children; }
         }

@@ -64,5 +64,7 @@ namespace SeldaVik.Runtime.Scripting
         /// </summary>
         /// <param name="error"></param>
         void FindError(CompilerError error);
+
+        void ShowEditor();
     }
 }

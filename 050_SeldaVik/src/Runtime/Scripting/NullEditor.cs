@@ -73,5 +73,9 @@ namespace SeldaVik.Runtime.Scripting
         public void SetTemplate(string path)
         {
         }
+
+        public void ShowEditor()
+        {
+        }
     }
 }

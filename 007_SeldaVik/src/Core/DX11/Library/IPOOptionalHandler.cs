@@ -47,7 +47,7 @@ namespace SeldaVik.Core.DX11.Library
                 {
                     if (handler.Interface != null)
                     {
-                        handler.Interface.Update();
+                        handler.Interface.Update(null, null);
 
                         var rt = handler.Interface.Resource;
                         if (rt != null)
@@ -103,7 +103,7 @@ namespace SeldaVik.Core.DX11.Library
                 {
                     if (handler.Interface != null)
                     {
-                        handler.Interface.Update();
+                        handler.Interface.Update(null, null);
 
                         var rt = handler.Interface.Resource;
                         if (rt != null)

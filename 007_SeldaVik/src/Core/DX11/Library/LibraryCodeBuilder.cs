@@ -83,7 +83,7 @@ namespace SeldaVik.Core.DX11.Library
                 }
             }
 
-            if(container.Context.AppMode != eAppMode.Runtime)
+            if(container.Context.AppMode != AppMode.Embedded)
             {
                 if (function != null)
                 {
@@ -209,7 +209,7 @@ namespace SeldaVik.Core.DX11.Library
         {
             this.functionMetadata = fm;
 
-            if (container.Context.AppMode == eAppMode.Runtime)
+            if (container.Context.AppMode == AppMode.Embedded)
             {
                 CreateFromMetaData();
             }

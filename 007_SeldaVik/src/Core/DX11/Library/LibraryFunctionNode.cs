@@ -8,6 +8,7 @@ using SeldaVik.API.Graph;
 using SeldaVik.API.DX11;
 
 using SharpDX.D3DCompiler;
+using SeldaVik.Runtime;
 
 
 namespace SeldaVik.Core.DX11.Library
@@ -36,7 +37,7 @@ namespace SeldaVik.Core.DX11.Library
             this.container = container;
             this.device = container.RenderDevice;
 
-            if(container.Context.AppMode == eAppMode.Runtime)
+            if(container.Context.AppMode == AppMode.Embedded)
             {
                 codebuilder = createFunc();
             }
@@ -66,7 +67,7 @@ namespace SeldaVik.Core.DX11.Library
             FunctionMetadata fm = JsonConvert.DeserializeObject<FunctionMetadata>(data);
             // The data is deserialized in every mode but applied only at runtime; in the editor,
             // inputs come from reflection instead.
-            if (container.Context.AppMode == eAppMode.Runtime)
+            if (container.Context.AppMode == AppMode.Embedded)
             {
                 codebuilder.SetMetadata(fm);
             }
