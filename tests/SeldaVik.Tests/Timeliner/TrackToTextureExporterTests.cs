@@ -1,3 +1,4 @@
+using System.Linq;
 using Autofac;
 using FeralTic.DX11;
 using SeldaVik.API;
@@ -23,13 +24,7 @@ namespace SeldaVik.Tests.Timeliner
             using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
             {
                 var context = new RenderContext(device);
-                container.Resolve<IGlobalNodeLister>().TryFindBySystemName("test.source", out var meta);
-                var root = (IInternalPatch)container.Resolve<Project>().MainGraph.RootPatch;
-                var node = (Node)root.CreateNode(null, new NodeCreationArgs("S", 0, 0), new NodeInstanceCreationArguments(meta));
-                var timeline = container.Resolve<TimelineManagerBase>();
-                var track = (Track<float>)timeline.RegisterTrack(node, (INodeParameter<float>)node.NodeContainer.GetParameter("Value"), false);
-                track.AddKeyFrame(0, 0);
-                track.AddKeyFrame(1, 10);
+                var (timeline, track) = TimelineTrack(container, 0, 10);
 
                 var exporter = new TrackToTextureExporter(device, context, timeline, container.Resolve<ClipManagerBase>());
                 Assert.True(exporter.CanExport(track));
@@ -41,6 +36,37 @@ namespace SeldaVik.Tests.Timeliner
                     Assert.Equal(new[] { 0f, 2.5f, 5f, 7.5f }, ReadTexels(context, texture.Resource, 4));
                 }
             }
+        }
+
+        [Fact]
+        public void MappedFloatTrackIsRescaledFromItsOwnSampledRange()
+        {
+            using (var container = SeldaVik.Tests.Core.ProjectLoadTests.Compose())
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            {
+                var context = new RenderContext(device);
+                var (timeline, track) = TimelineTrack(container, 2, 6);
+
+                var exporter = new TrackToTextureExporter(device, context, timeline, container.Resolve<ClipManagerBase>());
+                using (var texture = exporter.ExportMappedTrack(track, 0.25f))
+                {
+                    // Samples 2, 3, 4, 5 span 2..5, mapped onto 0.05..0.95.
+                    var texels = ReadTexels(context, texture.Resource, 4);
+                    Assert.Equal(new[] { 0.05f, 0.35f, 0.65f, 0.95f }, texels.Select(t => (float)System.Math.Round(t, 4)));
+                }
+            }
+        }
+
+        static (TimelineManagerBase, Track<float>) TimelineTrack(IContainer container, float first, float last)
+        {
+            container.Resolve<IGlobalNodeLister>().TryFindBySystemName("test.source", out var meta);
+            var root = (IInternalPatch)container.Resolve<Project>().MainGraph.RootPatch;
+            var node = (Node)root.CreateNode(null, new NodeCreationArgs("S", 0, 0), new NodeInstanceCreationArguments(meta));
+            var timeline = container.Resolve<TimelineManagerBase>();
+            var track = (Track<float>)timeline.RegisterTrack(node, (INodeParameter<float>)node.NodeContainer.GetParameter("Value"), false);
+            track.AddKeyFrame(0, first);
+            track.AddKeyFrame(1, last);
+            return (timeline, track);
         }
 
         static float[] ReadTexels(RenderContext context, Texture1D texture, int count)
