@@ -132,6 +132,11 @@ namespace SharpDX.Direct3D11
         public int Offset;
     }
 
+    /// <summary>A stream output target (no caller makes one: they clear the targets with null).</summary>
+    public struct StreamOutputBufferBinding
+    {
+    }
+
     public struct InputElement : System.IEquatable<InputElement>
     {
         /// <summary>An offset that follows the previous element of the slot.</summary>

@@ -62,6 +62,14 @@ namespace SharpDX.Direct3D11
         public void SetVertexBuffers(int firstSlot, params VertexBufferBinding[] vertexBufferBindings) { }
     }
 
+    /// <summary>Stream output targets: setting them does nothing more (nothing is drawn).</summary>
+    public class StreamOutputStage
+    {
+        public void SetTarget(Buffer buffer, int offsets) { }
+
+        public void SetTargets(StreamOutputBufferBinding[] bufferBindings) { }
+    }
+
     public class RasterizerStage
     {
         private RawViewportF viewport;
@@ -122,6 +130,7 @@ namespace SharpDX.Direct3D11
         public ComputeShaderStage ComputeShader { get; } = new ComputeShaderStage();
         public OutputMergerStage OutputMerger { get; } = new OutputMergerStage();
         public InputAssemblerStage InputAssembler { get; } = new InputAssemblerStage();
+        public StreamOutputStage StreamOutput { get; } = new StreamOutputStage();
         public RasterizerStage Rasterizer { get; } = new RasterizerStage();
 
         public void Draw(int vertexCount, int startVertexLocation) { }
