@@ -98,6 +98,8 @@ namespace SharpDX.Direct3D11
 
         public void SetTargets(DepthStencilView depthStencilView, params RenderTargetView[] renderTargetViews) { }
 
+        public void SetTargets(RenderTargetView renderTargetView, int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts) { }
+
         public void SetBlendState(BlendState blendState, RawColor4? blendFactor = null, int sampleMask = -1) { }
 
         public void SetDepthStencilState(DepthStencilState depthStencilState, int stencilReference = 0)
@@ -115,6 +117,13 @@ namespace SharpDX.Direct3D11
         public void SetUnorderedAccessView(int slot, UnorderedAccessView unorderedAccessView, int uavInitialCount)
         {
             if (unorderedAccessView != null && uavInitialCount != -1) unorderedAccessView.Counter = uavInitialCount;
+        }
+
+        /// <summary>Views bound from startSlot on; each initial count other than -1 sets that view's hidden counter.</summary>
+        public void SetUnorderedAccessViews(int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts)
+        {
+            for (int i = 0; i < unorderedAccessViews.Length; i++)
+                SetUnorderedAccessView(startSlot + i, unorderedAccessViews[i], uavInitialCounts[i]);
         }
     }
 

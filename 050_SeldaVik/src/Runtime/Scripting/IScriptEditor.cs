@@ -65,6 +65,9 @@ namespace SeldaVik.Runtime.Scripting
         /// <param name="error"></param>
         void FindError(CompilerError error);
 
+        /// <summary>
+        /// Brings the editor's window up for the user.
+        /// </summary>
         void ShowEditor();
     }
 }
