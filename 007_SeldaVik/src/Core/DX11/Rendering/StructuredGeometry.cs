@@ -3,7 +3,6 @@ namespace SeldaVik.Core.DX11.Rendering
 	using FeralTic.DX11;
 	using FeralTic.DX11.Resources;
 	using SeldaVik.DX11.SceneGraph;
-	using SeldaVik.DX11.SceneGraph.Nodes;
 	using SharpDX;
 	using SharpDX.Direct3D;
 	using SharpDX.Direct3D11;
