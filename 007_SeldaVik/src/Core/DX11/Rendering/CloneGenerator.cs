@@ -42,7 +42,7 @@ namespace SeldaVik.Core.DX11.Rendering
             this.shader.ApplyPass(context, 0);
             // The group count comes from the source's dispatch arguments buffer, so the CPU never
             // needs the vertex count.
-            context.Context.DispatchIndirect(this.source.VertexDispatcher.Buffer,0);
+            context.Context.DispatchIndirect(this.source.VertexDispatcher.ArgumentBuffer,0);
             context.CleanUpCS();
         }
 
@@ -54,7 +54,7 @@ namespace SeldaVik.Core.DX11.Rendering
             this.shader.SetBySemantic("INITIALINDEXBUFFER", this.source.Indices.IndexReadBuffer.ShaderView);
             this.shader.SetBySemantic("RWAPPENDINDEXBUFFER", indexBuffer.UnorderedView);
             this.shader.ApplyPass(context, 0);
-            context.Context.DispatchIndirect(this.source.IndexDispatcher.Buffer, 0);
+            context.Context.DispatchIndirect(this.source.IndexDispatcher.ArgumentBuffer, 0);
             context.CleanUpCS();
         }
 

@@ -89,9 +89,9 @@ namespace SeldaVik.Core.DX11.Rendering
                 this.VolumeWidth = instance.GetVariableBySemantic("VOLUMEWIDTH").AsScalar();
                 this.VolumeHeight = instance.GetVariableBySemantic("VOLUMEHEIGHT").AsScalar();
                 this.InvVolumeSize = instance.GetVariableBySemantic("INVVOLUMESIZE").AsVector();
-                this.GenerateVertices = instance.GetTechniqueByName("GenerateVertices").GetPassByIndex(0);
-                this.GenerateNormals = instance.GetTechniqueByName("GenerateNormals").GetPassByIndex(0);
-                this.GenerateIndices = instance.GetTechniqueByName("GenerateIndices").GetPassByIndex(0);
+                this.GenerateVertices = instance.Effect.GetTechniqueByName("GenerateVertices").GetPassByIndex(0);
+                this.GenerateNormals = instance.Effect.GetTechniqueByName("GenerateNormals").GetPassByIndex(0);
+                this.GenerateIndices = instance.Effect.GetTechniqueByName("GenerateIndices").GetPassByIndex(0);
                 this.RWNormalBuffer = instance.GetVariableBySemantic("RWVERTEXNORMALBUFFER").AsUnorderedAccessView();
                 this.PositionBuffer = instance.GetVariableBySemantic("VERTEXPOSITIONBUFFER").AsShaderResource();
                 this.PositionCountBuffer = instance.GetVariableBySemantic("VERTEXCOUNTBUFFER").AsShaderResource();
