@@ -4,7 +4,6 @@ namespace SeldaVik.Core.DX11.Rendering.Misc {
     using FeralTic.DX11.Resources;
     using SharpDX.Direct3D11;
     using SharpDX;
-    using SeldaVik.Core.DX11.Rendering.PointClouds;
 
     public class TextureQueueProcessor {
         readonly RenderDevice device;
