@@ -87,7 +87,7 @@ namespace SeldaVik.Core.DX11.Rendering
         {
             this.selector = selector;
             vertexcountbuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings {
-                WriteMode=eRawBufferWriteMode.Append
+                WriteMode=eRawBufferWriteMode.Counter
             }); ;
             vertexIndirectDispatch = new DispatchIndirectBuffer(device);
         }

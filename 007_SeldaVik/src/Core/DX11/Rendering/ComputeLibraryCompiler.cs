@@ -25,7 +25,7 @@ namespace SeldaVik.Core.DX11.Rendering
             // Copies the caller's list so added macros never change it.
             List<ShaderMacro> macroadd = new List<ShaderMacro>(macros);
             macroadd.AddRange(processed.Item2);
-            string id = node.Id;
+            var id = node.Id;
 
             // The node id acts as the shader key, so each node gets its own compiled variant.
             var shader = ShaderManager.Instance.GetHostShader(id, hostPath, processed.Item1, macroadd.ToArray());

@@ -90,7 +90,7 @@ namespace SeldaVik.Core.DX11.Rendering
             }
 
             shader.SetByName("ControlPointPerSpline", SplineGenerator.Splines.ControlPointPerSpline);
-            shader.SetByName("ControlPointBuffer",SplineGenerator.Splines.Position);
+            shader.SetByName("ControlPointBuffer",SplineGenerator.Splines.PositionBuffer.ShaderView);
             shader.SetByName("Radius", this.Properties.Radius);
             
 

@@ -81,13 +81,13 @@ namespace SeldaVik.Core.DX11.Rendering
             
             cache.Radius.Set(Properties.Radius);
 
-            cache.ControlPointBuffer.SetResource(SplineGenerator.Splines.Position);
+            cache.ControlPointBuffer.SetResource(SplineGenerator.Splines.PositionBuffer.ShaderView);
 
             // A per-point radius buffer selects the radius technique; otherwise the single Radius
             // value is used.
             if (SplineGenerator.Splines.UseRadius)
             {
-                cache.RadiusBuffer.SetResource(SplineGenerator.Splines.Radius);
+                cache.RadiusBuffer.SetResource(SplineGenerator.Splines.RadiusBuffer.ShaderView);
                 cache.BuildSplinesRadiusPass.Apply(context);
             }
             else
