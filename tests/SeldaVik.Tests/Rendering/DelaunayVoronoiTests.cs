@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.Core.Graphics.Geometry;
 using SharpDX;
+using SharpDX.Direct3D11;
 using Xunit;
 
 namespace SeldaVik.Tests.Rendering
@@ -72,6 +75,66 @@ namespace SeldaVik.Tests.Rendering
                 vertices += count + 1;
             }
             Assert.Equal(vertices, appender.TotalVertexCount);
+        }
+            [Fact]
+        public void VoronoiPointsSitInTheFourthColumnEachAsFarFromThreeInputPointsAndNeedThreePoints()
+        {
+            var builder = new VoronoiPointBuilder();
+            builder.SetGenerator(TriangleWithCentre);
+
+            var matrices = builder.Construct();
+
+            Assert.NotEmpty(matrices);
+            var input = TriangleWithCentre.Generate();
+            foreach (var m in matrices)
+            {
+                Assert.Equal(0f, m.M41);
+                var nearest = input.Select(p => Vector2.Distance(p, new Vector2(m.M14, m.M24))).OrderBy(d => d).ToList();
+                Assert.Equal(nearest[0], nearest[2], 3);
+            }
+
+            builder.SetGenerator(new FixedPoints(new Vector2(0, 0), new Vector2(1, 0)));
+            Assert.Empty(builder.Construct());
+        }
+
+        private static T[] ReadBack<T>(RenderContext context, DX11StructuredBuffer buffer) where T : struct
+        {
+            using (var staging = buffer.AsStaging())
+            {
+                context.Context.CopyResource(buffer.Buffer, staging.Buffer);
+                return staging.ReadData<T>(context);
+            }
+        }
+
+        [Fact]
+        public void CellGeometryUploadsEachCellsCornerIdsAfterTheRunningSumOfTheEarlierCounts()
+        {
+            var geometry = new TriangleNet.Geometry.InputGeometry();
+            foreach (var p in TriangleWithCentre.Generate())
+                geometry.AddPoint(p.X, p.Y);
+            var mesh = new TriangleNet.Mesh();
+            mesh.Triangulate(geometry);
+            var voronoi = new TriangleNet.Tools.Voronoi(mesh);
+
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            using (var cells = new Cell2dGeometry(device))
+            {
+                cells.Build(voronoi);
+
+                var counts = ReadBack<uint>(context, cells.CellPointCountBuffer);
+                var offsets = ReadBack<uint>(context, cells.CellPointOffsetBuffer);
+                var corners = ReadBack<uint>(context, cells.CellDataBuffer);
+                Assert.Equal(voronoi.Points.Length, cells.VertexCount);
+                Assert.NotEmpty(counts);
+                Assert.Equal(voronoi.Regions.Count, counts.Length);
+                for (int i = 0; i < counts.Length; i++)
+                {
+                    Assert.Equal((uint)counts.Take(i).Sum(c => c), offsets[i]);
+                    var ids = voronoi.Regions[i].Vertices.Select(v => (uint)v.ID);
+                    Assert.Equal(ids, corners.Skip((int)offsets[i]).Take((int)counts[i]));
+                }
+            }
         }
     }
 }
