@@ -110,7 +110,7 @@ namespace SeldaVik.DX11.SceneGraph
         private EffectInstance GetShader(String name)
         {
             // Shaders are looked up by name under a fixed streamout prefix followed by ShaderName.
-            var effect = ShaderManager.Instance.GetShader("modifiers.streamout." + name, null);
+            var effect = ShaderManager.Instance.GetShader("modifiers.streamout." + name);
             return new EffectInstance(RenderContext.Device, effect);
         }
 

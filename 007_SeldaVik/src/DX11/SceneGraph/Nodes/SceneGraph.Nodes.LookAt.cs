@@ -71,7 +71,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             get
             {
                 // Direction must be non-zero and not parallel to Up.
-                return MatrixExtensions.LookToLH(this.Position, this.Direction, this.Up);
+                return MathUtils.LookToLH(this.Position, this.Direction, this.Up);
 
             }
         }
