@@ -4,6 +4,7 @@ using SeldaVik.Core.Graph.Interface;
 using SeldaVik.Runtime.Serialization;
 using SeldaVik.Graph.Interface;
 using SeldaVik.API.Graph;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Graph.Interface
 {
@@ -104,7 +105,16 @@ namespace SeldaVik.Graph.Interface
             {
                 return "Pin";
             }
+            set
+            {
+            }
         }
+
+        public bool MarkedAsConnected { get { return pin.IsConnected; } }
+
+        private PropertyMetadata metadata;
+
+        public PropertyMetadata Metadata => metadata ?? (metadata = new PropertyMetadata(pin.Name, 0));
 
         public string Name
         {
