@@ -100,6 +100,12 @@ namespace SharpDX.Direct3D11
 
         public void SetTargets(RenderTargetView renderTargetView, int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts) { }
 
+        /// <summary>Views bound from startSlot on (as SetUnorderedAccessViews) next to the render targets.</summary>
+        public void SetTargets(int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts, params RenderTargetView[] renderTargetViews)
+        {
+            SetUnorderedAccessViews(startSlot, unorderedAccessViews, uavInitialCounts);
+        }
+
         public void SetBlendState(BlendState blendState, RawColor4? blendFactor = null, int sampleMask = -1) { }
 
         public void SetDepthStencilState(DepthStencilState depthStencilState, int stencilReference = 0)
@@ -251,7 +257,7 @@ namespace SharpDX.Direct3D11
         }
 
         /// <summary>Copies a box of the source subresource (all of it when null) to a point of the destination's.</summary>
-        public void CopySubresourceRegion(Resource source, int sourceSubresource, ResourceRegion? sourceRegion, Resource destination, int destinationSubResource, int dstX, int dstY, int dstZ)
+        public void CopySubresourceRegion(Resource source, int sourceSubresource, ResourceRegion? sourceRegion, Resource destination, int destinationSubResource, int dstX = 0, int dstY = 0, int dstZ = 0)
         {
             var region = sourceRegion ?? source.FullRegion(sourceSubresource);
             var bytes = source.Subresources[sourceSubresource];

@@ -5,7 +5,6 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using System;
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 namespace EvveTo.Particles
 {
     /// <summary>

@@ -5,7 +5,6 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using System;
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 using SeldaVik.Core.Maths.Generators;
 namespace EvveTo.Particles
 {
@@ -77,7 +76,7 @@ namespace EvveTo.Particles
             particles.BindForRead(bindCache, ParticleAttribute.Age);
             // The written attribute sets combine flags: with Rotate, ForceAccumulator and
             // Orientation; otherwise Force and Velocity.
-            particles.BindForWrite(bindCache, Rotate ? ParticleAttribute.ForceAccumulator | ParticleAttribute.Orientation : ParticleAttribute.Force | ParticleAttribute.Velocity, false);
+            particles.BindForWrite(bindCache, Rotate ? ParticleAttribute.RotationForce | ParticleAttribute.RotationVelocity : ParticleAttribute.Force | ParticleAttribute.Velocity, false);
 
             shader.SetBySemantic("COLORTEXTURE", this.Properties.Curve.ShaderView);
             shader.SetBySemantic("AGESPEED", this.Properties.Speed);

@@ -3,7 +3,6 @@ using SharpDX;
 using SharpDX.Direct3D11;
 
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 namespace EvveTo.Particles
 {
     /// <summary>

@@ -2,7 +2,6 @@ using FeralTic.DX11.Resources;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 namespace EvveTo.Particles
 {
     /// <summary>
@@ -53,7 +52,7 @@ namespace EvveTo.Particles
 
             particles.ApplyCountBuffer(particleBindCache, shader);
             particles.BindForRead(particleBindCache, ParticleAttribute.Age);
-            particles.BindForWrite(particleBindCache, Rotate ? ParticleAttribute.Orientation : ParticleAttribute.Force, false);
+            particles.BindForWrite(particleBindCache, Rotate ? ParticleAttribute.RotationForce : ParticleAttribute.Force, false);
 
             shader.SetBySemantic("COLORTEXTURE", this.Properties.Curve.ShaderView);
             shader.SetBySemantic("AGESPEED", this.Properties.Speed);

@@ -1,7 +1,6 @@
 using SharpDX;
 using SharpDX.Direct3D11;
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 using FeralTic.DX11.Resources;
 namespace EvveTo.Particles
 {    

@@ -1,6 +1,5 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using latest.Utils;
 using System;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -114,7 +113,7 @@ namespace EvveTo.Particles
             context.Context.CopyStructureCount(this.counterbuffer.Buffer, 0, emitbuffer.UnorderedView);
 
 
-            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Aging;
+            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Age;
             
             if (emitterContext.HasAttribute(ParticleAttribute.Color))
             {

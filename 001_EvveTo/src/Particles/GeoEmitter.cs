@@ -1,6 +1,5 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
 using SharpDX;
 using SharpDX.Direct3D11;
 

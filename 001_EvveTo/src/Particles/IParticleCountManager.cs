@@ -2,7 +2,7 @@ using FeralTic.DX11;
 
 namespace EvveTo.Particles
 {
-    public interface IParticleCountManager
+    public interface IParticleCountManager : System.IDisposable
     {
         SharpDX.Direct3D11.Buffer EmitDataBuffer { get; }
 

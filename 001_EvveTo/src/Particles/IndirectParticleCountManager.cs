@@ -58,7 +58,7 @@ namespace EvveTo.Particles
             emitBuffer = DX11StructuredBuffer.CreateWriteable<EmitData>(device, 1);
             // The 16-byte raw buffer holds the count from an emitter's append UAV or from a buffer
             // offset, so a shader can add it to the total.
-            lastEmitBuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings(false, false, eRawBufferWriteMode.Uav));
+            lastEmitBuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings(false, false, eRawBufferWriteMode.Default));
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using FeralTic.DX11;
-using FeralTic.Resources;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;

@@ -18,7 +18,7 @@ namespace EvveTo.Particles
             this.selectionBuffer = DX11StructuredBuffer.CreateAppend<int>(this.device, maxElementCount);
             // 16 bytes holds the count copied by CopyStructureCount, which writes a single 32-bit
             // value at offset 0.
-            this.selectionCountBuffer = DX11RawBuffer.CreateWriteable(this.device, 16, new RawBufferBindings(false, false, eRawBufferWriteMode.Structured));
+            this.selectionCountBuffer = DX11RawBuffer.CreateWriteable(this.device, 16, new RawBufferBindings(false, false, eRawBufferWriteMode.Default));
         }
 
         internal DX11StructuredBuffer SelectionBuffer

@@ -39,7 +39,7 @@ namespace EvveTo.Particles
 
                 selection.BindAppend(shader, resetFlag);
                 pass.Apply(context.Context);
-                region.DispatchAll(context);
+                region.DispatchAll(context, 64);
 
                 // Unbinds compute resources so the append view is not still bound when the next
                 // region rebinds it.

@@ -76,7 +76,7 @@ namespace EvveTo.Particles
         {
             this.handler.ApplySelector(context, this.selectorContext);
             this.selection.UpdateCounter(context);
-            this.dispatcher.UpdateDispatcher(context, this.selection);
+            this.dispatcher.UpdateDispatcher(context, this.selection, 64);
         }
 
         public void ProcessAccumulators(RenderContext context, float dt)

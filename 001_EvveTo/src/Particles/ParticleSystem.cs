@@ -169,7 +169,7 @@ namespace EvveTo.Particles
 
             this.emitterContext = new ParticleEmitterContext(this.particleData, this.counterHandler.CountManager);
             this.colliderContext = new ParticleColliderContext(this.particleData, this.counterHandler.CountManager, collisionBuffer);
-            this.behaviourContext = new ParticleBehaviourContext(particleData, counterHandler.CountManager);
+            this.behaviourContext = new ParticleBehaviourContext(particleData, counterHandler.CountManager, null);
             this.readerContext = new ParticleReaderContext(particleData, this.properties.ParticleCount, this.nullDrawer, this.counterHandler.CountManager);
 
             this.integrator = new Modules.Particles.DefaultParticleIntegrator(this.shader);
@@ -225,7 +225,7 @@ namespace EvveTo.Particles
             if (gridhash != null)
             {
                 // Rebuilt after emitting so the hash includes the particles spawned this frame.
-                gridhash.ApplyParticle(context, particleData.GetBuffer(ParticleAttribute.Position), properties.ParticleCount, readerContext);
+                gridhash.Apply(context, particleData.GetBuffer(ParticleAttribute.Position), properties.ParticleCount, properties.ParticleCount);
             }
 
             readerContext.GridHash = gridhash;

@@ -208,7 +208,7 @@ namespace EvveTo.Particles
 
             this.particleData = new ParticleDataStore(this.device, properties);
             this.effectBinder = new ParticleEffectBinder(particleData);
-            this.collisionBuffer = DX11StructuredBuffer.CreateWriteable(this.device, properties.ParticleCount, 20, eDxBufferMode.Structured);
+            this.collisionBuffer = DX11StructuredBuffer.CreateWriteable(this.device, properties.ParticleCount, 20, eDxBufferMode.Default);
 
             this.first = true;
 

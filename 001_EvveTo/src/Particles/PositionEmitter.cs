@@ -178,7 +178,7 @@ namespace EvveTo.Particles
                 UploadBuffers(context);
             }
 
-            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Aging;
+            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Age;
             // The colour bit in the mask must agree with the pass applied below, EmitColor or
             // Emit.
             attributeMask |= emitterContext.HasAttribute(ParticleAttribute.Color) ? ParticleAttribute.Color : 0;

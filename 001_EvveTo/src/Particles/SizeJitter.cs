@@ -3,7 +3,6 @@ using FeralTic.DX11.Resources;
 using SharpDX.Direct3D11;
 using System;
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 namespace EvveTo.Particles
 {
     /// <summary>

@@ -190,7 +190,7 @@ namespace EvveTo.Particles
             pos.WriteData(context, posarray);
             vel.WriteData(context, velarray);
 
-            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Aging;
+            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Age;
 
             // The colour technique and the colour bit in the mask must be chosen together. The
             // bound outputs have to match what the selected pass writes.

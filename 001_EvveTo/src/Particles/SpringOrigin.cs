@@ -2,7 +2,6 @@ using FeralTic.DX11.Resources;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System.ComponentModel.Composition;
-using EvveTo.SData;
 namespace EvveTo.Particles
 {
     /// <summary>

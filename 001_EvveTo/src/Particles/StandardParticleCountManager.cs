@@ -27,7 +27,7 @@ namespace EvveTo.Particles
         {
             cbEmitBuffer = new ConstantBuffer<EmitData>(device);
             // A 16-byte scratch buffer for reading back a single counter value.
-            rawTempBuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings(false, false, eRawBufferWriteMode.StructureCounted));
+            rawTempBuffer = DX11RawBuffer.CreateWriteable(device, 16, new RawBufferBindings(false, false, eRawBufferWriteMode.Counter));
             rawStagingBuffer = DX11RawBuffer.CreateStaging(rawTempBuffer);
         }
 

@@ -1,6 +1,5 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using latest.Utils;
 using System;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -111,7 +110,7 @@ namespace EvveTo.Particles
 
 
             //Emit
-            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Aging;
+            ParticleAttribute attributeMask = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Age;
 
             if (emitterContext.HasAttribute(ParticleAttribute.Color))
             {

@@ -67,9 +67,9 @@ namespace EvveTo.Particles
             public ShaderVariableCache(EffectInstance e)
             {
 
-                this.ThresholdPass =  e.GetTechniqueByName("Threshold").GetPassByIndex(0);
-                this.UpdateDispatchCallPass = e.GetTechniqueByName("UpdateDispatchCall").GetPassByIndex(0);
-                this.EmitPass =  e.GetTechniqueByName("Emit").GetPassByIndex(0);
+                this.ThresholdPass =  e.Effect.GetTechniqueByName("Threshold").GetPassByIndex(0);
+                this.UpdateDispatchCallPass = e.Effect.GetTechniqueByName("UpdateDispatchCall").GetPassByIndex(0);
+                this.EmitPass =  e.Effect.GetTechniqueByName("Emit").GetPassByIndex(0);
 
                 this.RWEmitBuffer = e.GetVariableBySemantic("RWEMITBUFFER").AsUnorderedAccessView();
                 this.Texture = e.GetVariableBySemantic("TEXTURE").AsShaderResource();
@@ -116,7 +116,7 @@ namespace EvveTo.Particles
         /// </summary>
         protected override void OnInitialize()
         {
-            counterbuffer = DX11RawBuffer.CreateWriteable(this.device, 16, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.CountUpdate });
+            counterbuffer = DX11RawBuffer.CreateWriteable(this.device, 16, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.Counter });
             dispatchBuffer = new DispatchIndirectBuffer(this.device);
             cache = this.GetCache<ShaderVariableCache>((e) => new ShaderVariableCache(e));
         }

@@ -139,7 +139,7 @@ namespace EvveTo.PostProcessing
 
             // Each pixel can append at most one 28-byte sprite, so width*height elements never
             // overflow.
-            DX11StructuredBuffer spriteBuffer = Device.ResourcePool.LockStructuredBuffer(28, width * height, eDxBufferMode.WriteableCounted).Element;
+            DX11StructuredBuffer spriteBuffer = Device.ResourcePool.LockStructuredBuffer(28, width * height, eDxBufferMode.Counter).Element;
             DX11RenderTarget2D rt = Device.ResourcePool.LockRenderTarget(width, height, this.InputTexture.Format, false).Element;
 
             var inuav = new UnorderedAccessView[] { spriteBuffer.UnorderedView };

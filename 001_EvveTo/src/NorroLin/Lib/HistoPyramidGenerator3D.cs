@@ -276,7 +276,7 @@ namespace NorroLin.Lib
             UnorderedAccessView[] uav = new UnorderedAccessView[] { this.elementcountbuffer.UnorderedView, this.elementstartoffsetbuffer.UnorderedView };
             // UAVs bind from slot 0 with initial counts of 0; the writer draw then fills both
             // buffers through the pixel stage.
-            context.Context.OutputMerger.SetTargets(0, uav, new int[] { 0, 0 });
+            context.Context.OutputMerger.SetUnorderedAccessViews(0, uav, new int[] { 0, 0 });
             drawAction.Invoke(context);
 
 

@@ -40,6 +40,12 @@ namespace FeralTic.DX11.Resources
             context.CopyStructureCount(ArgumentBuffer, 0, view);
         }
 
+        /// <summary>The first uint of the buffer becomes the vertex count.</summary>
+        public void CopyVertexCount(DeviceContext context, Buffer buffer)
+        {
+            context.CopySubresourceRegion(buffer, 0, new ResourceRegion(0, 0, 0, 4, 1, 1), ArgumentBuffer, 0);
+        }
+
         /// <summary>The view's hidden counter becomes the instance count.</summary>
         public void CopyInstanceCount(DeviceContext context, UnorderedAccessView view)
         {

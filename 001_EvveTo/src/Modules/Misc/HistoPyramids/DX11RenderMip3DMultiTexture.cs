@@ -92,7 +92,7 @@ namespace EvveTo.Modules.Misc.HistoPyramids
             }
 
             // Texture and ShaderView are aliases of level 0, which is the full resolution level.
-            this.Texture = Slices[0].Texture;
+            this.Texture = Slices[0].Resource;
             this.ShaderView = Slices[0].ShaderView;
 
         }

@@ -2,7 +2,6 @@
 
 using EvveTo.PostProcessing;
 using EvveTo.PostProcessing.Lights;
-using EvveTo.Rendering.Shadow;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.Core.Collections;

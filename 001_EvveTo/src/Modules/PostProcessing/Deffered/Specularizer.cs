@@ -1,4 +1,3 @@
-using EvveTo.Helpers;
 using EvveTo.Modules.PostProcessing.Deffered;
 using EvveTo.PostProcessing;
 using System;
@@ -64,7 +63,7 @@ namespace EvveTo.Modules.PostProcessing.Deffered
         /// </summary>
         public override DX11RenderTarget2D Process(FeralTic.DX11.RenderContext context)
         {
-            DeviceContext2 imContext;
+            DeviceContext imContext;
             imContext = context.Context;
 
             Matrix projection = Camera.Projection;

@@ -65,8 +65,8 @@ namespace NorroLin.Lib.LinkedList
             if (this.gridcount != gridcellcount || this.elemcnt != elementcount)
             {
                 DisposeTextures();
-                LinkBuffer = DX11StructuredBuffer.CreateWriteable(device, elementcount, 8, eDxBufferMode.RW_InitialCounter);
-                OffsetBuffer = DX11StructuredBuffer.CreateWriteable(device, gridcellcount * gridcellcount * gridcellcount, 4, eDxBufferMode.RW_InitialCounter);
+                LinkBuffer = DX11StructuredBuffer.CreateWriteable(device, elementcount, 8, eDxBufferMode.Counter);
+                OffsetBuffer = DX11StructuredBuffer.CreateWriteable(device, gridcellcount * gridcellcount * gridcellcount, 4, eDxBufferMode.Counter);
                 this.gridcount = gridcellcount;
                 this.elemcnt = elementcount;
             }
