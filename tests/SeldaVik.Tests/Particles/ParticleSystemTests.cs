@@ -1,0 +1,95 @@
+using EvveTo.Particles;
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using SeldaVik.DX11;
+using SeldaVik.Tests.Effects;
+using SharpDX;
+using SharpDX.Direct3D11;
+using Xunit;
+
+namespace SeldaVik.Tests.Particles
+{
+    public class ParticleSystemTests
+    {
+        public ParticleSystemTests()
+        {
+            ProgramDataFolder.Use();
+        }
+
+        private static EmitData ReadEmitData(RenderDevice device, RenderContext context, ParticleSystem system)
+        {
+            var description = new BufferDescription { SizeInBytes = 32, Usage = ResourceUsage.Staging, CpuAccessFlags = CpuAccessFlags.Read };
+            using (var staging = new SharpDX.Direct3D11.Buffer(device.Device, description))
+            {
+                context.Context.CopyResource(system.ReaderContext.EmitDataBuffer, staging);
+                context.Context.MapSubresource(staging, 0, MapMode.Read, MapFlags.None, out DataStream stream);
+                var data = stream.Read<EmitData>();
+                context.Context.UnmapSubresource(staging, 0);
+                return data;
+            }
+        }
+
+        private static SphereEmitter Emitter(RenderDevice device, int count, bool enabled)
+        {
+            var emitter = new SphereEmitter();
+            emitter.Initialize(device, EffectManager.Instance);
+            emitter.Properties.Count = count;
+            emitter.Properties.Enabled = enabled;
+            return emitter;
+        }
+
+        [Fact]
+        public void SystemEmitsWithABehaviourAndAColliderIntoBuffersOfItsParticleCount()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var system = new ParticleSystem(device, EffectManager.Instance);
+                var gravity = new Gravity();
+                gravity.Initialize(device, EffectManager.Instance);
+                gravity.Properties.Enabled = true;
+                var plane = new PlaneCollider();
+                plane.Initialize(device, EffectManager.Instance);
+                plane.Properties.Enabled = true;
+                system.RegisterEmitter(Emitter(device, 40, true));
+                system.RegisterBehaviour(gravity);
+                system.RegisterCollider(plane);
+
+                system.Reset(context, new ParticleSystemProperties { ParticleCount = 1000, EnableAge = true, EnableColor = true });
+                system.Update(context, 0.016f, true);
+                system.Update(context, 0.016f, true);
+
+                Assert.Equal(1000, ((DX11StructuredBuffer)system.ParticleData.GetBuffer(ParticleAttribute.Position)).ElementCount);
+                Assert.True(system.ParticleData.HasAttribute(ParticleAttribute.Color));
+                Assert.False(system.ParticleData.HasAttribute(ParticleAttribute.Rotation));
+                var emitData = ReadEmitData(device, context, system);
+                Assert.Equal(80u, emitData.EmitCount);
+                Assert.Equal(40u, emitData.ThisFrameCount);
+                Assert.Equal(40u, emitData.ThisFrameStartOffset);
+                system.Dispose();
+            }
+        }
+
+        [Fact]
+        public void EmitCountStopsAtTheParticleCountWhileTheOffsetWrapsAndADisabledEmitterAddsNothing()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var system = new ParticleSystem(device, EffectManager.Instance);
+                system.RegisterEmitter(Emitter(device, 70, true));
+                system.RegisterEmitter(Emitter(device, 500, false));
+                system.Reset(context, new ParticleSystemProperties { ParticleCount = 100, EnableAge = true });
+
+                system.Update(context, 0.016f, true);
+                system.Update(context, 0.016f, true);
+
+                var emitData = ReadEmitData(device, context, system);
+                Assert.Equal(100u, emitData.EmitCount);
+                Assert.Equal(40u, emitData.EmitOffset);
+                Assert.Equal(70u, emitData.ThisFrameCount);
+                system.Dispose();
+            }
+        }
+    }
+}
