@@ -2,6 +2,7 @@
 
 using EvveTo.PostProcessing;
 using EvveTo.PostProcessing.Lights;
+using EvveTo.Rendering.Shadow;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.Core.Collections;
