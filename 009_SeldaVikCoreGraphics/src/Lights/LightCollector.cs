@@ -15,6 +15,11 @@ namespace SeldaVik.Core.Graphics.Lights
 
         public StructList<DirectionalLight> DirectionalLights { get; } = new StructList<DirectionalLight>();
 
+        /// <summary>
+        /// Spot lights that cast shadows, each with its shadow map settings.
+        /// </summary>
+        public StructSettingsList<SpotLight, ShadowMapSettings> ShadowSpotLights { get; } = new StructSettingsList<SpotLight, ShadowMapSettings>();
+
         public void Add(ref PointLight light) => this.PointLights.Add(light);
 
         public void Add(ref SpotLight light) => this.SpotLights.Add(light);
@@ -26,6 +31,7 @@ namespace SeldaVik.Core.Graphics.Lights
             this.PointLights.Clear();
             this.SpotLights.Clear();
             this.DirectionalLights.Clear();
+            this.ShadowSpotLights.Clear();
         }
 
         /// <summary>

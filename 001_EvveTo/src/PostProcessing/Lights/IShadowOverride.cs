@@ -14,5 +14,7 @@ namespace EvveTo.PostProcessing.Lights
 
         bool OverrideWidth { get; }
         float Width { get; }
+
+        SharpDX.Size2 Size { get; }
     }
 }

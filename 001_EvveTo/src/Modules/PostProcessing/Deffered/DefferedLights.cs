@@ -533,7 +533,7 @@ namespace EvveTo.Modules.PostProcessing.Deffered
 				// buffer cbLightData or from the structured buffer.
 				if (this.Properties.CBuffer)
 				{
-					cbPoints.WriteData<PointLight>((DeviceContext2)context, lp.InternalArray, lp.Count);
+					cbPoints.WriteData<PointLight>(context.Context, lp.InternalArray, lp.Count);
 					// The "add" variant is compiled with LIGHT_ACCUMULATE and expects
 					// ACCUMULATIONTEXTURE to be bound; the plain variant starts from the surface
 					// data alone.
@@ -684,7 +684,7 @@ namespace EvveTo.Modules.PostProcessing.Deffered
 		/// </summary>
 		private DX11DepthStencil RenderShadowMap(RenderContext context, int w, int h, ICameraObject camera)
 		{
-			DX11DepthStencil stencil = Device.ResourcePool.LockDepth(w, h, new SampleDescription(1, 0)).Element;
+			DX11DepthStencil stencil = Device.ResourcePool.LockDepth(w, h, new SampleDescription(1, 0), eDepthFormat.D32_Float).Element;
 			stencil.Clear(context, true, true);
 			context.RenderTargetStack.Push(stencil, false);
 			// A default render state is used so the additive blend and disabled depth of the
