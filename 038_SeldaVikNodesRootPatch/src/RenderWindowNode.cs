@@ -6,7 +6,6 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Desktop;
-using SeldaVik.NET;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SharpDX;
@@ -31,7 +30,7 @@ namespace SeldaVik.Nodes.RootPatch {
 
         FlareControl flareControl;
 
-        System.Windows.Forms.FormWindowState oldstate;
+        global::System.Windows.Forms.FormWindowState oldstate;
 
 		public string Name => container.Title.Value;
 		public IntPtr ControlHandle => renderWindow.RenderForm.Handle;
@@ -69,7 +68,7 @@ namespace SeldaVik.Nodes.RootPatch {
             // fields stay null.
             if (!renderWindow.IgnorePosition) {
                 form.Text = "SeldaVik";
-                form.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
+                form.Icon = global::System.Drawing.Icon.ExtractAssociatedIcon(global::System.Windows.Forms.Application.ExecutablePath);
                 form.ShowIcon = false;
                 container.RegisterProperty(form, () => form.Text, "Title");
                 container.RegisterProperty(form, () => form.TopMost, "Top Most");
@@ -124,13 +123,13 @@ namespace SeldaVik.Nodes.RootPatch {
                 // icon is taken; if both fail, the host executable's icon is used, so a bad or
                 // empty path never leaves the window without an icon.
                 try {
-                    var ic = new System.Drawing.Icon(iconPath.Value);
+                    var ic = new global::System.Drawing.Icon(iconPath.Value);
                     form.Icon = ic;
                 } catch {
                     try {
-                        form.Icon = System.Drawing.Icon.ExtractAssociatedIcon(iconPath.Value);
+                        form.Icon = global::System.Drawing.Icon.ExtractAssociatedIcon(iconPath.Value);
                     } catch {
-                        form.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
+                        form.Icon = global::System.Drawing.Icon.ExtractAssociatedIcon(global::System.Windows.Forms.Application.ExecutablePath);
                     }
                 }
             }
@@ -142,9 +141,9 @@ namespace SeldaVik.Nodes.RootPatch {
             if (!renderWindow.IgnorePosition) {
                 var form = renderWindow.RenderForm;
                 if (borders.Value)
-                    form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Sizable;
+                    form.FormBorderStyle = global::System.Windows.Forms.FormBorderStyle.Sizable;
                 else
-                    form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+                    form.FormBorderStyle = global::System.Windows.Forms.FormBorderStyle.None;
                 // Changing the border style changes the client area, so the render surface is
                 // resized to match.
                 renderWindow.Resize();
