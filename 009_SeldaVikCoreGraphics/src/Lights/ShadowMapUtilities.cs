@@ -27,6 +27,33 @@ namespace SeldaVik.Core.Graphics.Lights
             Fit(direction, new BoundingFrustum(viewProjection).GetCorners(), inflate, out view, out projection);
         }
 
+        /// <summary>
+        /// A camera holding the orthographic shadow view and projection fitted around the frustum
+        /// of a camera's view-projection (as FromViewProjection).
+        /// </summary>
+        public static Camera CreateOrthographicShadowCamera(Vector3 direction, Matrix viewProjection, float inflate)
+        {
+            return CreateCamera(direction, new BoundingFrustum(viewProjection).GetCorners(), inflate);
+        }
+
+        /// <summary>
+        /// A camera holding the orthographic shadow view and projection fitted around a box.
+        /// </summary>
+        public static Camera CreateOrthographicShadowCamera(Vector3 direction, BoundingBox boundingBox, float inflate)
+        {
+            return CreateCamera(direction, boundingBox.GetCorners(), inflate);
+        }
+
+        static Camera CreateCamera(Vector3 direction, Vector3[] corners, float inflate)
+        {
+            Fit(direction, corners, inflate, out var view, out var projection);
+            var bounds = LightSpaceBounds(corners, view, inflate);
+            var camera = new Camera();
+            camera.SetCustomView(view);
+            camera.SetCustomProjection(projection, bounds.Minimum.Z, bounds.Maximum.Z);
+            return camera;
+        }
+
         static void Fit(Vector3 direction, Vector3[] corners, float inflate, out Matrix view, out Matrix projection)
         {
             var center = Vector3.Zero;
@@ -39,6 +66,15 @@ namespace SeldaVik.Core.Graphics.Lights
             var up = System.Math.Abs(Vector3.Dot(forward, Vector3.UnitY)) > 0.99f ? Vector3.UnitZ : Vector3.UnitY;
             view = Matrix.LookAtLH(center - forward, center, up);
 
+            var bounds = LightSpaceBounds(corners, view, inflate);
+            projection = Matrix.OrthoOffCenterLH(bounds.Minimum.X, bounds.Maximum.X, bounds.Minimum.Y, bounds.Maximum.Y, bounds.Minimum.Z, bounds.Maximum.Z);
+        }
+
+        /// <summary>
+        /// The bounds of the corners in light space (after view), with inflate added on every side.
+        /// </summary>
+        internal static BoundingBox LightSpaceBounds(Vector3[] corners, Matrix view, float inflate)
+        {
             var min = new Vector3(float.MaxValue);
             var max = new Vector3(float.MinValue);
             foreach (var corner in corners)
@@ -47,9 +83,7 @@ namespace SeldaVik.Core.Graphics.Lights
                 min = Vector3.Min(min, p);
                 max = Vector3.Max(max, p);
             }
-            min -= new Vector3(inflate);
-            max += new Vector3(inflate);
-            projection = Matrix.OrthoOffCenterLH(min.X, max.X, min.Y, max.Y, min.Z, max.Z);
+            return new BoundingBox(min - new Vector3(inflate), max + new Vector3(inflate));
         }
     }
 }

@@ -4,6 +4,7 @@ using SeldaVik.Graphics.Direct3D11.Effects;
 using SeldaVik.Runtime.Graph;
 using SharpDX.Direct3D11;
 using System;
+using EffectPass = SeldaVik.Graphics.Direct3D11.Effects.EffectPass;
 using System.Collections.Generic;
 namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
     /// <summary>
@@ -57,7 +58,7 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
                 // using block, so the views alone keep the allocation.
                 using (var buffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(outputSize.Value, outputStride.Value)) {
                     readView = buffer.AcquireReadView();
-                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.AppendAndConsume);
+                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.Append);
                 }
             }
             var gc = graphicsDevice.GraphicsContext;
