@@ -86,13 +86,13 @@ namespace SeldaVik.Nodes.RootPatch {
             if (!renderWindow.IgnorePosition) {
                 container.RegisterProperty(renderWindow, () => renderWindow.Bounds, "Bounds");
 
-                show = container.CreateParameter("Show", false).SetBoolBehaviour(BoolBehaviour.Button);
+                show = container.CreateParameter("Show", false).SetBoolBehaviour(BoolBehaviour.Press);
                 // Show is a button parameter, so each press calls Show on the form.
                 show.ValueChanged += (s, e) => form.Show();
                 container.RegisterProperty(form, () => form.ShowInTaskbar, "Show In Task bar");
                 container.RegisterProperty(form, () => form.ShowIcon, "Show Icon");
 
-                iconPath = container.CreateParameter("Icon", "").SetStringType(StringType.Filename);
+                iconPath = container.CreateParameter("Icon", "").SetStringType(StringType.File);
                 iconPath.ValueChanged += IconPath_ValueChanged;
             }
             vsync = container.CreateParameter("Vertical Sync", false);
@@ -103,9 +103,9 @@ namespace SeldaVik.Nodes.RootPatch {
             // collectors always receive a live window.
             windowCollector.AttachOutputWindow(AttachedControl);
 
-            // Outside play mode the window is shown at once so it can be placed while editing; in
-            // play mode it stays hidden until Show is pressed.
-            if (container.Context.AppMode != AppMode.Play)
+            // Outside the embedded player the window is shown at once so it can be placed while editing; in
+            // the player it stays hidden until Show is pressed or the render loop shows it.
+            if (container.Context.AppMode != AppMode.Embedded)
                 if (!form.Visible)
                     form.Show();
         }

@@ -18,13 +18,16 @@ namespace SeldaVik.App.Bootstrapper
         private readonly FlareApplicationContext applicationContext;
         private readonly MainGraph mainGraph;
         private readonly TimelineManagerBase timelineManager;
+        private readonly ApplicationPresenter presenter;
 
         private Stopwatch sw = Stopwatch.StartNew();
 
         public AppMainLoop(FlareApplicationContext applicationContext,
             TimelineManagerBase timelineManager,
-            MainGraph mainGraph)
+            MainGraph mainGraph,
+            ApplicationPresenter presenter)
         {
+            this.presenter = presenter;
             this.applicationContext = applicationContext;
             this.timelineManager = timelineManager;
             this.mainGraph = mainGraph;
@@ -68,6 +71,8 @@ namespace SeldaVik.App.Bootstrapper
         public void End()
         {
             applicationContext.EndFrame();
+            // The frame's windows are presented once the frame's queued work has run.
+            presenter.Present();
         }
     }
 }

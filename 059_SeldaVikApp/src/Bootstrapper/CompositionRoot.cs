@@ -5,6 +5,7 @@ using SeldaVik.Core.Application;
 using SeldaVik.Core.Engine;
 using SeldaVik.Core.Input;
 using SeldaVik.Core.IO;
+using SeldaVik.Core.Graphics.Presentation;
 using SeldaVik.Core.Model.Timeliner;
 using SeldaVik.Core.Reflection;
 using SeldaVik.Graph.Model.Root;
@@ -67,6 +68,9 @@ namespace SeldaVik.App.Bootstrapper
             containerBuilder.RegisterType<PointerDeviceCollector>().SingleInstance();
             containerBuilder.RegisterType<MouseEventCollector>().SingleInstance();
             containerBuilder.RegisterType<Project>().SingleInstance();
+            containerBuilder.RegisterType<PresentationService>().SingleInstance();
+            containerBuilder.RegisterType<ProjectPatchEventListener>().SingleInstance();
+            containerBuilder.RegisterType<ApplicationPresenter>().SingleInstance();
             containerBuilder.RegisterType<ProjectLoader>().SingleInstance();
             containerBuilder.RegisterType<MainGraphFactory>().SingleInstance();
             containerBuilder.RegisterType<MainGraph>().SingleInstance();

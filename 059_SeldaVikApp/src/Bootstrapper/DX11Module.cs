@@ -3,6 +3,7 @@ using SharpDX.DXGI;
 using Autofac;
 using FeralTic.DX11;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.Desktop;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct2D;
 using System.IO;
@@ -70,6 +71,8 @@ namespace SeldaVik.App.Bootstrapper
                 }
             })
            .SingleInstance();
+
+            builder.RegisterType<RenderWindowFactory>().As<IRenderWindowFactory>().SingleInstance();
 
             builder.Register(c => c.Resolve<DxDevice>().DWriteFactory).As<SharpDX.DirectWrite.Factory1>()
                 .SingleInstance();

@@ -61,7 +61,7 @@ namespace SeldaVik.Tests.Core
 
         // The registrations of CompositionRoot for the pieces that compile, with the player's
         // per-node child-scope factory as the instance provider.
-        internal static IContainer Compose()
+        internal static IContainer Compose(Action<ContainerBuilder> register = null)
         {
             var lister = new AssemblyLister();
             lister.AddDomain();
@@ -82,6 +82,7 @@ namespace SeldaVik.Tests.Core
             builder.RegisterType<CompositeLogger>().As<ILogger>().SingleInstance();
             builder.RegisterType<NullVersionRenamer>().As<IVersionRenamer>();
             builder.RegisterType<NullSystemNotification>().As<ISystemNotification>();
+            register?.Invoke(builder);
             var container = builder.Build();
             container.Resolve<GlobalNodeLister>().Scan();
             return container;

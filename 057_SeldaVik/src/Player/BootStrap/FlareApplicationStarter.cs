@@ -44,6 +44,8 @@ namespace SeldaVik.Player.BootStrap
             EffectManager.Instance.EffectCache = compositionRoot.RootContainer.Resolve<SeldaVik.Core.DX11.Utils.IEffectCache>();
             TypeConverterRegistry.Registry = compositionRoot.RootContainer.Resolve<TypeConverterRegistry>();
             project.CreatePatch();
+            // Made on the new root patch before loading, so each presentable node loaded is attached.
+            var presenter = compositionRoot.RootContainer.Resolve<ApplicationPresenter>();
 
             string filename = "root.flt";
 
@@ -51,7 +53,7 @@ namespace SeldaVik.Player.BootStrap
             loader.Load(embeddedFileSystem, filename);
 
             // Built after Load, so it is handed the main graph that the loaded project populated.
-            mainloop = new AppMainLoop(applicationContext, compositionRoot.RootContainer.Resolve<SeldaVik.Runtime.Timeliner.TimelineManagerBase>(), project.MainGraph);
+            mainloop = new AppMainLoop(applicationContext, compositionRoot.RootContainer.Resolve<SeldaVik.Runtime.Timeliner.TimelineManagerBase>(), project.MainGraph, presenter);
         }
 
         /// <summary>
