@@ -132,6 +132,11 @@ namespace SharpDX.Direct3D11
         public int Offset;
     }
 
+    /// <summary>A stream output target (no caller makes one: they clear the targets with null).</summary>
+    public struct StreamOutputBufferBinding
+    {
+    }
+
     public struct InputElement : System.IEquatable<InputElement>
     {
         /// <summary>An offset that follows the previous element of the slot.</summary>
@@ -147,6 +152,12 @@ namespace SharpDX.Direct3D11
         {
             SemanticName = name; SemanticIndex = index; Format = format; AlignedByteOffset = offset; Slot = slot;
             Classification = InputClassification.PerVertexData; InstanceDataStepRate = 0;
+        }
+
+        public InputElement(string name, int index, Format format, int offset, int slot, InputClassification slotClass, int stepRate)
+        {
+            SemanticName = name; SemanticIndex = index; Format = format; AlignedByteOffset = offset; Slot = slot;
+            Classification = slotClass; InstanceDataStepRate = stepRate;
         }
 
         public string SemanticName;

@@ -62,6 +62,14 @@ namespace SharpDX.Direct3D11
         public void SetVertexBuffers(int firstSlot, params VertexBufferBinding[] vertexBufferBindings) { }
     }
 
+    /// <summary>Stream output targets: setting them does nothing more (nothing is drawn).</summary>
+    public class StreamOutputStage
+    {
+        public void SetTarget(Buffer buffer, int offsets) { }
+
+        public void SetTargets(StreamOutputBufferBinding[] bufferBindings) { }
+    }
+
     public class RasterizerStage
     {
         private RawViewportF viewport;
@@ -69,6 +77,17 @@ namespace SharpDX.Direct3D11
         public RasterizerState State { get; set; }
 
         public void SetViewport(RawViewportF viewport) { this.viewport = viewport; }
+
+        /// <summary>The viewport last set, as ViewportF, Viewport or RawViewportF.</summary>
+        public T[] GetViewports<T>() where T : struct
+        {
+            object value = viewport;
+            if (typeof(T) == typeof(ViewportF))
+                value = new ViewportF(viewport.X, viewport.Y, viewport.Width, viewport.Height, viewport.MinDepth, viewport.MaxDepth);
+            else if (typeof(T) == typeof(Viewport))
+                value = new Viewport((int)viewport.X, (int)viewport.Y, (int)viewport.Width, (int)viewport.Height, viewport.MinDepth, viewport.MaxDepth);
+            return new[] { (T)value };
+        }
 
         public void SetScissorRectangles<T>(params T[] scissorRectangles) where T : struct { }
     }
@@ -99,6 +118,13 @@ namespace SharpDX.Direct3D11
         {
             if (unorderedAccessView != null && uavInitialCount != -1) unorderedAccessView.Counter = uavInitialCount;
         }
+
+        /// <summary>Views bound from startSlot on; each initial count other than -1 sets that view's hidden counter.</summary>
+        public void SetUnorderedAccessViews(int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts)
+        {
+            for (int i = 0; i < unorderedAccessViews.Length; i++)
+                SetUnorderedAccessView(startSlot + i, unorderedAccessViews[i], uavInitialCounts[i]);
+        }
     }
 
     public class DeviceContext : DeviceChild
@@ -124,6 +150,7 @@ namespace SharpDX.Direct3D11
         public ComputeShaderStage ComputeShader { get; } = new ComputeShaderStage();
         public OutputMergerStage OutputMerger { get; } = new OutputMergerStage();
         public InputAssemblerStage InputAssembler { get; } = new InputAssemblerStage();
+        public StreamOutputStage StreamOutput { get; } = new StreamOutputStage();
         public RasterizerStage Rasterizer { get; } = new RasterizerStage();
 
         public void Draw(int vertexCount, int startVertexLocation) { }

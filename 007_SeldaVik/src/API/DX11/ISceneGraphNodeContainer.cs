@@ -2,7 +2,9 @@ using FeralTic.DX11;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Runtime.Graph;
 using System;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.API.DX11
 {

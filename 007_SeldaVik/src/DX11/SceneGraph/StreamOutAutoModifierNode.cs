@@ -1,8 +1,6 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Geometry;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.States;
-using FeralTic.DX11.States.Descriptors;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Renderer;
 using SharpDX;
@@ -112,7 +110,7 @@ namespace SeldaVik.DX11.SceneGraph
         private EffectInstance GetShader(String name)
         {
             // Shaders are looked up by name under a fixed streamout prefix followed by ShaderName.
-            var effect = ShaderManager.Instance.GetShader("modifiers.streamout." + name, null);
+            var effect = ShaderManager.Instance.GetShader("modifiers.streamout." + name);
             return new EffectInstance(RenderContext.Device, effect);
         }
 
