@@ -4,6 +4,7 @@ using SeldaVik.Graphics.Direct3D11.Effects;
 using SeldaVik.Runtime.Graph;
 using SharpDX.Direct3D11;
 using System;
+using EffectPass = SeldaVik.Graphics.Direct3D11.Effects.EffectPass;
 using System.Collections.Generic;
 namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
     /// <summary>
@@ -50,7 +51,7 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
                 // buffer is rebuilt.
                 using (var buffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(outputSize.Value, sizeof(int))) {
                     readView = buffer.AcquireReadView();
-                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.UnorderedWithCounter);
+                    writeView = buffer.AcquireWriteView(StructuredBufferWriteViewOption.Counter);
                 }
                 // A new counter source is published only on reallocation, so it always wraps the
                 // current writeView.
