@@ -66,8 +66,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		private void AddTableEntries(ResourceBindingTableBuilder builder)
 		{
 			textureBindingEntry = builder.ShaderResourceCount;
-			builder.AddStaticSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear), 0, ResourceBindingStageFlags.ComputeShader);
-			builder.AddShaderResourcesEntry(1, 1, ResourceBindingStageFlags.ComputeShader);
+			builder.AddStaticSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Compute);
+			builder.AddShaderResourcesEntry(1, 1, ResourceBindingStageFlags.Compute);
 		}
 
 		/// <summary>

@@ -7,26 +7,26 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// <summary>
 	/// Apply curve
 	/// </summary>
-	[ShaderCollection("Apply Curve")]
+	[ShaderCollection("Apply Curve", SchaderCollectionStorage.Default)]
 	public class ApplyCurveShaders : IDisposable
 	{
 		/// <summary>
 		/// Buffer is expected to be single float - will output single float
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Single", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Single", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource csfloat;
 
 		/// <summary>
 		/// Buffer is expected to be two floats - will output first float
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Single", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Single", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float2")]
 		private ComputeShaderResource csfloat2;
 
 		/// <summary>
 		/// Buffer is expected to be single float4 - will output first float
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Single", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Single", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float4")]
 		private ComputeShaderResource csfloat4;
 

@@ -7,20 +7,20 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// <summary>
 	/// Apply curve array
 	/// </summary>
-	[ShaderCollection("Apply Curve Array")]
+	[ShaderCollection("Apply Curve Array", SchaderCollectionStorage.Default)]
 	public class ApplyCurveArrayShaders : IDisposable
 	{
 		/// <summary>
 		/// Same effect file and entry point; only the DATATYPE macro differs between variants.
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Array", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Array", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource csfloat;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Array", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Array", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float2")]
 		private ComputeShaderResource csfloat2;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Array", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/ApplyCurve.fx", "CS_Apply_Array", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float4")]
 		private ComputeShaderResource csfloat4;
 

@@ -8,22 +8,22 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// <summary>
 	/// Access to copy compute shader collection
 	/// </summary>
-	[ShaderCollection("Compute buffers copy operations")]
+	[ShaderCollection("Compute buffers copy operations", SchaderCollectionStorage.Default)]
 	public class CopyShaders : IDisposable
 	{
 		/// <summary>
 		/// One entry point per copy width, selected by Copy1 to Copy4.
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_1", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_1", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs1;
 
-		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_2", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_2", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs2;
 
-		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_3", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_3", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs3;
 
-		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_4", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//copy/CopyByteAddress.fx", "CS_4", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs4;
 
 

@@ -131,9 +131,9 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		/// </summary>
 		public void Attach(Direct3D11GraphicsContext graphicsContext)
 		{
-			graphicsContext.ResourceBindings.AttachBufferReadView(geometry.IndexBufferView.Value.ShaderReadView, 0, ResourceBindingStageFlags.ComputeShader);
-			graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 1, ResourceBindingStageFlags.ComputeShader);
-			graphicsContext.ResourceBindings.AttachBufferReadView(normalBuffer, 2, ResourceBindingStageFlags.ComputeShader);
+			graphicsContext.ResourceBindings.AttachBufferReadView(geometry.IndexBufferView.Value.ShaderReadView, 0, ResourceBindingStageFlags.Compute);
+			graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 1, ResourceBindingStageFlags.Compute);
+			graphicsContext.ResourceBindings.AttachBufferReadView(normalBuffer, 2, ResourceBindingStageFlags.Compute);
 
 			graphicsContext.ResourceBindings.AttachComputeTextureWriteView(distanceWriteView, 0);
 			if (idWriteView != null)
@@ -146,7 +146,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 				graphicsContext.SetComputeState(shaders.ShaderPosition());
 			}
 
-			graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+			graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Compute);
 		}
 
 
@@ -183,7 +183,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		/// </summary>
 		public void Detach(Direct3D11GraphicsContext graphicsContext, bool doFlush)
 		{
-			graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.ComputeShader);
+			graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.Compute);
 			graphicsContext.ResourceBindings.DetachWriteViewCompute(0);
 			if (idWriteView != null)
 			{

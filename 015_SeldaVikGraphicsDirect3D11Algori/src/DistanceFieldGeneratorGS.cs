@@ -59,7 +59,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			{
 				cb.SliceCount = sliceCount;
 				graphicsContext.WriteConstantBuffer<cbuffer>(constantBuffer, ref cb);
-				graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.GeometryShader);
+				graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Geometry);
 
 				// The render state is pushed so that no-culling applies only to this draw, and it
 				// is popped afterwards.

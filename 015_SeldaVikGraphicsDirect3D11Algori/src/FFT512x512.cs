@@ -37,7 +37,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             // elements.
             using (WriteableStructuredBuffer b = this.graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer<Vector2>(512 * slices * 512))
             {
-                tempBuffer = ReadWriteStructuredBuffer.FromBuffer(b, StructuredBufferWriteViewOption.Structured);
+                tempBuffer = ReadWriteStructuredBuffer.FromBuffer(b, StructuredBufferWriteViewOption.Default);
             }
 
             CreateCBuffers();
@@ -223,17 +223,17 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     }
 
 
-    [ShaderCollection("Compute FFT", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Compute FFT", SchaderCollectionStorage.PreferShared)]
     public class FFTShaders : IDisposable
     {
         /// <summary>
         /// Radix1 serves passes with input stride above 1; Radix2 serves only the stride-1 final
         /// pass.
         /// </summary>
-        [ShaderDescriptor("/fx/algorithms//fft/fft_512x512_sm4.fx", "Radix008A_CS", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//fft/fft_512x512_sm4.fx", "Radix008A_CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs1;
 
-        [ShaderDescriptor("/fx/algorithms//fft/fft_512x512_sm4.fx", "Radix008A_CS2", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//fft/fft_512x512_sm4.fx", "Radix008A_CS2", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs2;
 
         public ComputeShaderResource Radix1()

@@ -7,31 +7,31 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     /// Every entry point comes from one effect file. Each field is filled through its descriptor
     /// attribute rather than assigned in code.
     /// </summary>
-    [ShaderCollection("Fluid solver 3d", SchaderCollectionStorage.Embedded)]
+    [ShaderCollection("Fluid solver 3d", SchaderCollectionStorage.Default)]
     public class Fluid3dShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Advect_Velocity", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Advect_Velocity", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource advectVelocity;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Advect_Temperature", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Advect_Temperature", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource advectTemperature;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Advect_Density", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Advect_Density", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource advectDensity;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Buoyancy", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Buoyancy", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource buoyancy;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_SubtractGradient", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_SubtractGradient", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource gradient;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Jacobi", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Jacobi", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource jacobi;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Divergence", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Divergence", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource divergrence;
 
-        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Emit", ShaderByteCodeType.PlatformSpecific)]
+        [ShaderDescriptor("/fx/algorithms//fluids/Fluid3d.fx", "CS_Emit", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource emit;
 
 

@@ -86,8 +86,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		{
 			this.graphicsDevice = graphicsDevice;
 			this.shaders = shaders;
-			standard = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Standard);
-			additive = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Additive);
+			standard = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d);
+			additive = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.AddAll);
 
 			dataBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbData>();
 		}
@@ -126,31 +126,31 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			{
 				// The intermediate render target is disposed after wrapping;
 				// RenderTargetWithReadView is expected to hold its own reference to the resource.
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, stdFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, stdFormat, false, MsaaSampleCount.One, false))
 					velocity1 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, stdFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, stdFormat, false, MsaaSampleCount.One, false))
 					velocity2 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.One, false))
 					temperature1 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.One, false))
 					temperature2 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.One, false))
 					density1 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.One, false))
 					density2 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.One, false))
 					pressure1 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, signedFormat, false, MsaaSampleCount.One, false))
 					pressure2 = RenderTargetWithReadView.FromRenderTarget(target, false);
 
-				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, divFormat, false, MsaaSampleCount.None, false))
+				using (var target = graphicsDevice.ResourceFactory.CreateRenderTarget(size, divFormat, false, MsaaSampleCount.One, false))
 					divergence = RenderTargetWithReadView.FromRenderTarget(target, false);
 			}
 
@@ -235,7 +235,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			// Advect.
 			graphicsContext.SetViewport(new ViewportF(0, 0, velocity2.ReadView.Size.Width, velocity2.ReadView.Size.Height));
 			graphicsContext.SetPipelineState(shaders.Advect());
-			d3Context.OutputMerger.SetRenderTargets(velocity2.RenderView);
+			d3Context.OutputMerger.SetRenderTargets(null, velocity2.RenderView);
 
 			// Advect velocity.
 			data.Dissipation = VelocityDissipation;
@@ -252,7 +252,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			SharpDX.Utilities.Swap(ref velocity1, ref velocity2);
 
 			// Advect temperature.
-			d3Context.OutputMerger.SetRenderTargets(temperature2.RenderView);
+			d3Context.OutputMerger.SetRenderTargets(null, temperature2.RenderView);
 			data.Dissipation = TemperatureDissipation;
 			graphicsContext.WriteConstantBuffer(dataBuffer, ref data);
 			AttachVelocity(graphicsContext);
@@ -261,7 +261,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			SharpDX.Utilities.Swap(ref temperature1, ref temperature2);
 
 			// Advect density.
-			d3Context.OutputMerger.SetRenderTargets(density2.RenderView);
+			d3Context.OutputMerger.SetRenderTargets(null, density2.RenderView);
 			data.Dissipation = DensityDissipation;
 			graphicsContext.WriteConstantBuffer(dataBuffer, ref data);
 			AttachVelocity(graphicsContext);
@@ -273,7 +273,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			if (Buyoancy == true)
 			{
 				graphicsContext.SetPipelineState(shaders.Buoyancy());
-				d3Context.OutputMerger.SetRenderTargets(velocity2.RenderView);
+				d3Context.OutputMerger.SetRenderTargets(null, velocity2.RenderView);
 				AttachVelocity(graphicsContext);
 				AttachDensity(graphicsContext);
 				AttachTemperature(graphicsContext);
@@ -309,7 +309,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			// Apply current divergece field.
 			graphicsContext.SetPipelineState(shaders.Divergence());
 
-			d3Context.OutputMerger.SetRenderTargets(divergence.RenderView);
+			d3Context.OutputMerger.SetRenderTargets(null, divergence.RenderView);
 			AttachVelocity(graphicsContext);
 			graphicsContext.DrawPoints(3, 0);
 
@@ -318,7 +318,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			// Pressure starts from zero each step rather than reusing last step's solution.
 			graphicsContext.ClearRenderTarget(pressure1.RenderView, Color4.Black);
 
-			d3Context.OutputMerger.SetRenderTargets(pressure2.RenderView);
+			d3Context.OutputMerger.SetRenderTargets(null, pressure2.RenderView);
 			AttachDivergence(graphicsContext);
 
 			// Each iteration reads pressure1 and writes pressure2, then swaps, so after the loop
@@ -326,7 +326,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			// sees the cleared, all-black pressure.
 			for (int i = 0; i < Iterations; i++)
 			{
-				d3Context.OutputMerger.SetRenderTargets(pressure2.RenderView);
+				d3Context.OutputMerger.SetRenderTargets(null, pressure2.RenderView);
 				AttachPressure(graphicsContext);
 				graphicsContext.DrawPoints(3, 0);
 				SharpDX.Utilities.Swap(ref pressure1, ref pressure2);
@@ -338,7 +338,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 			// Apply pressure to velocity.
 			graphicsContext.SetPipelineState(shaders.SubtractGradient());
-			d3Context.OutputMerger.SetRenderTargets(velocity2.RenderView);
+			d3Context.OutputMerger.SetRenderTargets(null, velocity2.RenderView);
 			AttachVelocity(graphicsContext);
 			AttachPressure(graphicsContext);
 			graphicsContext.DrawPoints(3, 0);
@@ -373,7 +373,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// Shared storage means one instance can serve several solvers; the shader fields are filled
 	/// from the attributes on the fields below.
 	/// </summary>
-	[ShaderCollectionAttribute("Fluid solver 2d", SchaderCollectionStorage.Shared)]
+	[ShaderCollectionAttribute("Fluid solver 2d", SchaderCollectionStorage.PreferShared)]
 	public class Fluid2dShaders : IDisposable
 	{
 		Direct3D11GraphicsDevice graphicsDevice;
@@ -382,25 +382,25 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		FullScreenTriangleShaders		triShaders;
 		VertexShaderResource			fulltri;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Advect", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Advect", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				advect;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Buoyancy", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Buoyancy", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				buoyancy;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_SubtractGradient", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_SubtractGradient", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				gradient;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Jacobi", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Jacobi", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				jacobi;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Divergence", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Divergence", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				divergrence;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Emit_SOA", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Emit_SOA", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				emitsoa;
 
-		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Emit_Packed", ShaderByteCodeType.HighLevelD3D11)]
+		[ShaderDescriptor("/fx/algorithms//fluids/Fluid2d.fx", "PS_Emit_Packed", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource				emitpacked;
 
 		public PipelineState Advect() => PipelineState.VSPS(fulltri, advect);

@@ -275,7 +275,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             //the constant buffer:
             graphicsContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Compute);
             // Linear filtering on slot 0 interpolates the values advection samples between cells.
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear), 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Compute);
 
 
             // Velocity is advected first, and by its own pre-step value, which is read from

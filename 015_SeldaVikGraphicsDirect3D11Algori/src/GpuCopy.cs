@@ -41,13 +41,13 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		public void Copy1(Direct3D11GraphicsContext graphicsContext, RawBufferReadView source, RawBufferWriteView destination)
 		{
 			// Source goes to t0, destination to u0 and constants to b0.
-			graphicsContext.ResourceBindings.AttachBufferReadView(source, 0, ResourceBindingStageFlags.ComputeShader);
+			graphicsContext.ResourceBindings.AttachBufferReadView(source, 0, ResourceBindingStageFlags.Compute);
 			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(destination, 0);
-			graphicsContext.ResourceBindings.AttachConstantBuffer(cbdata, 0, ResourceBindingStageFlags.ComputeShader);
+			graphicsContext.ResourceBindings.AttachConstantBuffer(cbdata, 0, ResourceBindingStageFlags.Compute);
 
 			// Both views are detached after the call so neither buffer stays bound to the compute
 			// stage.
-			graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.ComputeShader);
+			graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Compute);
 			graphicsContext.ResourceBindings.DetachWriteViewCompute(0);
 		}
 	}

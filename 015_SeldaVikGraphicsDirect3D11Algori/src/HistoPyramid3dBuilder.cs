@@ -91,12 +91,12 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
             using (var offsetStructBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(actualCellCount, sizeof(uint) * 2))
             {
-                offsetWriteBuffer = offsetStructBuffer.AcquireWriteView();
+                offsetWriteBuffer = offsetStructBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
                 offsetReadBuffer = offsetStructBuffer.AcquireReadView();
             }
 
             writeCountFrameBufffer = new FrameBufferView(CountTextureRenderView);
-            renderState = graphicsDevice.RenderStates.Combined.GetState(SeldaVik.Core.Graphics.RenderStatePreset.VolumeRenderPoints);
+            renderState = graphicsDevice.RenderStates.Combined.GetState(SeldaVik.Core.Graphics.RenderStatePreset.AddAll);
         }
 
         /// <summary>
@@ -184,11 +184,11 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             SeldaVik.Core.Utilities.SafeDispose(ref offsetVolume);
             SeldaVik.Core.Utilities.SafeDispose(ref CountTextureRenderView);
 
-            CountTexturesMipReadViews.SafeDisposeAll();
-            OffsetTexturesMipReadViews.SafeDisposeAll();
+            SeldaVik.Core.Utilities.SafeDisposeAll(CountTexturesMipReadViews);
+            SeldaVik.Core.Utilities.SafeDisposeAll(OffsetTexturesMipReadViews);
 
-            CountTexturesMipWriteViews.SafeDisposeAll();
-            OffsetTexturesMipWriteViews.SafeDisposeAll();
+            SeldaVik.Core.Utilities.SafeDisposeAll(CountTexturesMipWriteViews);
+            SeldaVik.Core.Utilities.SafeDisposeAll(OffsetTexturesMipWriteViews);
 
             SeldaVik.Core.Utilities.SafeDispose(ref countWriteBuffer);
             SeldaVik.Core.Utilities.SafeDispose(ref countReadBuffer);

@@ -1,13 +1,12 @@
 using System;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
-using SeldaVik.Core.Content;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
 
-    [ShaderCollection("Histopyramids")]
+    [ShaderCollection("Histopyramids", SchaderCollectionStorage.Default)]
     public class HistoPyramidShaders:IDisposable
     {
         //count histo...

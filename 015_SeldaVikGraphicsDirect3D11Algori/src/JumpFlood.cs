@@ -66,7 +66,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             this.cb.width = inputTexture.Size.Width;
 
             graphicsContext.AttachNullLayout(PrimitiveTopology.TriangleList);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(this.constantBuffer, 0, ResourceBindingStageFlags.PixelShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(this.constantBuffer, 0, ResourceBindingStageFlags.Pixel);
             graphicsContext.WriteConstantBuffer(this.constantBuffer, ref this.cb);
 
             // Only Unsigned and Edge run passes; for TwoPass the result target is locked but never
@@ -75,7 +75,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             {
                 // Init.
                 graphicsContext.PushFrameBuffer(tempB.Resource.FrameBuffer);
-                graphicsContext.ResourceBindings.AttachTextureReadView(inputTexture, 0, ResourceBindingStageFlags.PixelShader);
+                graphicsContext.ResourceBindings.AttachTextureReadView(inputTexture, 0, ResourceBindingStageFlags.Pixel);
                 if (mode == Mode.Edge)
                 {
                     graphicsContext.SetPipelineState(this.shaders.GetPipelineState_Edge());
@@ -104,20 +104,20 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
                     // currentIter changes every pass, so the constant buffer is rewritten before
                     // each draw.
                     graphicsContext.WriteConstantBuffer(this.constantBuffer, ref this.cb);
-                    graphicsContext.ResourceBindings.AttachTextureReadView(tempA.Resource.ReadView, 1, ResourceBindingStageFlags.PixelShader);
+                    graphicsContext.ResourceBindings.AttachTextureReadView(tempA.Resource.ReadView, 1, ResourceBindingStageFlags.Pixel);
                     graphicsContext.PushFrameBuffer(tempB.Resource.FrameBuffer);
                     graphicsContext.SetPipelineState(this.shaders.GetPipelineState_JumpFlood());
                     graphicsContext.DrawPoints(3, 0);
                     graphicsContext.PopFrameBuffer();
                     // Slot 1 is unbound before the swap, so the texture just read can serve as the
                     // render target on the next pass without being bound twice.
-                    graphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.PixelShader);
+                    graphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Pixel);
                     SeldaVik.Core.Utilities.Swap(ref tempB, ref tempA);
                 }
 
                 // Get.
                 graphicsContext.PushFrameBuffer(this.result.Resource.FrameBuffer);
-                graphicsContext.ResourceBindings.AttachTextureReadView(tempA.Resource.ReadView, 1, ResourceBindingStageFlags.PixelShader);
+                graphicsContext.ResourceBindings.AttachTextureReadView(tempA.Resource.ReadView, 1, ResourceBindingStageFlags.Pixel);
                 if (mode == Mode.Edge)
                 {
                     graphicsContext.SetPipelineState(this.shaders.GetPipelineState_Get_Signed_Edge());
@@ -135,7 +135,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
             // Clears pixel-shader read slots 0 to 2, including the input bound at slot 0 during
             // the init pass.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.PixelShader);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.Pixel);
 
             return this.result.Resource.ReadView;
         }

@@ -87,7 +87,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
             using (var offsetStructBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(actualCellCount, sizeof(uint) * 2))
             {
-                offsetWriteBuffer = offsetStructBuffer.AcquireWriteView();
+                offsetWriteBuffer = offsetStructBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
                 offsetReadBuffer = offsetStructBuffer.AcquireReadView();
             }
         }

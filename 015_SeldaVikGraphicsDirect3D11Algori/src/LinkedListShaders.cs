@@ -8,15 +8,15 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     /// Both resources load the same file and entry point, so Structured() and Raw() hand out
     /// shaders built from one source.
     /// </summary>
-    [ShaderCollection("Linkes list spatial grid", SchaderCollectionStorage.Singleton)]
+    [ShaderCollection("Linkes list spatial grid", SchaderCollectionStorage.PreferShared)]
     public class LinkedListShaders : IDisposable
     {
         [ShaderDescriptor("/fx/algorithms//linkedlist/BuildLinkedList3d.fx", "CS",
-            ShaderByteCodeType.CompiledHash)]
+            ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource build3dStructured;
 
         [ShaderDescriptor("/fx/algorithms//linkedlist/BuildLinkedList3d.fx", "CS",
-            ShaderByteCodeType.CompiledHash)]
+            ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource build3dRaw;
 
         public ComputeShaderResource Structured()

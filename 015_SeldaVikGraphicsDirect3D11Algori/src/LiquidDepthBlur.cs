@@ -62,7 +62,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
             dataBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbData>();
 
-            standard = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.DefaultDepthCheckDisable);
+            standard = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d);
         }
 
         /// <summary>
@@ -78,10 +78,10 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             }
             if (depthResult == null)
             {
-                using (var depthTemp = graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R32_Float))
-                    depthResult = RenderTargetWithReadView.FromRenderTarget(depthTemp);
-                using (var colorTemp = graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R8G8B8A8_UNorm))
-                    colorResult = RenderTargetWithReadView.FromRenderTarget(colorTemp);
+                using (var depthTemp = graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R32_Float, false, MsaaSampleCount.One))
+                    depthResult = RenderTargetWithReadView.FromRenderTarget(depthTemp, false);
+                using (var colorTemp = graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R8G8B8A8_UNorm, false, MsaaSampleCount.One))
+                    colorResult = RenderTargetWithReadView.FromRenderTarget(colorTemp, false);
             }
         }
 
@@ -98,7 +98,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             //the constant buffer:
             graphicsContext.WriteConstantBuffer(dataBuffer, ref data);
             graphicsContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Pixel);
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear), 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 
             // No vertex buffer is bound: the full-screen triangle shader builds its three vertices
             // from the vertex index.

@@ -5,7 +5,7 @@ using System;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
-    [ShaderCollection("Depth blur liquid", SchaderCollectionStorage.Embedded)]
+    [ShaderCollection("Depth blur liquid", SchaderCollectionStorage.Default)]
     public class LiquidDepthShaders:IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
@@ -17,8 +17,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
         /// SpecializeBothStates compiles one variant with ENABLE_COLOR off and one with it on, into
         /// ps.
         /// </summary>
-        [ShaderDescriptor( "/fx/algorithms//fluids/LiquidDepthBlur.fx", "PS", ShaderByteCodeType.Generic)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.SpecializeBothStates)]
+        [ShaderDescriptor( "/fx/algorithms//fluids/LiquidDepthBlur.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Both)]
         PixelShaderResource[] ps;
 
 

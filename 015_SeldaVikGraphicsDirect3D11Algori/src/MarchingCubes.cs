@@ -84,11 +84,11 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			dataBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbData>();
 
 			var counterBinding = new RawBufferBinding(
-				RawBufferReadFlags.ShaderRead | RawBufferReadFlags.IndirectArgument | RawBufferReadFlags.RawData,
-				RawBufferWriteMode.WriteOnly);
+				RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndirectArgument,
+				RawBufferWriteMode.UnorderedView);
 			// 512 bytes is far more than the counters need; the last offset used is
 			// DispatchLocation plus 12, ending at byte 36.
-			counterBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(512, counterBinding);
+			counterBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(512, counterBinding, null);
 			counterReadView = counterBuffer.AcquireReadView();
 			counterWriteView = counterBuffer.AcquireWriteView();
 		}
@@ -113,17 +113,17 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 				// Bind flag
 				var vertexBinding = new RawBufferBinding(
-					RawBufferReadFlags.ShaderRead | RawBufferReadFlags.RawData,
-					RawBufferWriteMode.WriteOnly);
+					RawBufferReadFlags.ShaderView,
+					RawBufferWriteMode.UnorderedView);
 				var indexBinding = new RawBufferBinding(
-					RawBufferReadFlags.ShaderRead | RawBufferReadFlags.IndexBuffer,
-					RawBufferWriteMode.WriteOnly);
+					RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndexBuffer,
+					RawBufferWriteMode.UnorderedView);
 
-				positionBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(bufferSize, vertexBinding);
-				normalsBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(bufferSize, vertexBinding);
+				positionBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(bufferSize, vertexBinding, null);
+				normalsBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(bufferSize, vertexBinding, null);
 				// The index buffer uses the same byte size, which is room for three 32-bit indices
 				// per cell.
-				indexBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(bufferSize, indexBinding);
+				indexBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(bufferSize, indexBinding, null);
 
 				positionReadView = positionBuffer.AcquireReadView();
 				positionWriteView = positionBuffer.AcquireWriteView();
@@ -134,7 +134,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 				// for vertex lookup table buffer.
 				using (var buffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer<uint>(volumeSize*3))
-					vertexLookup = new ReadWriteStructuredBuffer(buffer.AcquireReadView(), buffer.AcquireWriteView());
+					vertexLookup = new ReadWriteStructuredBuffer(buffer.AcquireReadView(), buffer.AcquireWriteView(StructuredBufferWriteViewOption.Default));
 
 				data.VolumeSize = size;
 				// The shader uses these to turn cell coordinates into 0..1 texture coordinates; a
@@ -143,7 +143,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 				{
 					// index buffer read view
-					var layout = GeometryLayout.AsPreset(VertexLayoutPreset.PositionNormal);
+					var layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3);
 					var bindingId = graphicsDevice.GeometryBindingCache.GetBindingId(layout);
 					// Index count comes from the GPU counter at DrawLocation, so draws use exactly
 					// as many indices as the shaders emitted.

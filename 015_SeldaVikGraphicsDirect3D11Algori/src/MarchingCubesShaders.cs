@@ -9,34 +9,34 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// Shader fields are filled by the collection loader through the descriptor attributes below;
 	/// this class only hands them out and disposes them.
 	/// </summary>
-	[ShaderCollection("Marchind cubes", SchaderCollectionStorage.Assets)]
+	[ShaderCollection("Marchind cubes", SchaderCollectionStorage.Default)]
 	public class MarchingCubesShaders:IDisposable
 	{
 		/// <summary>
 		/// All five entry points come from one effect file; each accessor below returns the
 		/// matching stage of the marching cubes pipeline.
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx", "CS_ClearCounter", DirectCompute5_0)]
+		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx", "CS_ClearCounter", ComputeShader)]
 		private ComputeShaderResource clearCounter;
 
 
-		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx", "CS_GenerateVertices", DirectCompute5_0)]
+		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx", "CS_GenerateVertices", ComputeShader)]
 		private ComputeShaderResource generateVertices;
 
 
 
 		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx",
-			"CS_GenerateIndices", DirectCompute5_0)]
+			"CS_GenerateIndices", ComputeShader)]
 		private ComputeShaderResource generateIndices;
 
 
 		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx",
-			"CS_GenerateNormals", DirectCompute5_0)]
+			"CS_GenerateNormals", ComputeShader)]
 		private ComputeShaderResource generateNormals;
 
 
 		[ShaderDescriptor("/fx/algorithms//meshing/MarchingCubes.fx",
-			"CS_BuildDispatch", DirectCompute5_0)]
+			"CS_BuildDispatch", ComputeShader)]
 		private ComputeShaderResource buildDispatch;
 
 

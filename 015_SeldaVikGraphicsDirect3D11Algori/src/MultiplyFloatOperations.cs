@@ -8,16 +8,16 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// <summary>
 	/// Basic float operations - add, subtract, multiply - can operate on 1/2/4d values
 	/// </summary>
-	[ShaderCollection("Compute basic float operations")]
+	[ShaderCollection("Compute basic float operations", SchaderCollectionStorage.Default)]
 	public class SimpleFloatOpsShaders : IDisposable
 	{
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/floatBasicOperations.fx", "CS_Add", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/floatBasicOperations.fx", "CS_Add", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource add;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/floatBasicOperations.fx", "CS_Subtract", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/floatBasicOperations.fx", "CS_Subtract", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource subtract;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/floatBasicOperations.fx", "CS_Multiply", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/floatBasicOperations.fx", "CS_Multiply", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource multiply;
 
 		public ComputeShaderResource Add => add;

@@ -8,7 +8,7 @@ using SharpDX.Direct3D11;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
-	[ShaderCollection("Ocean simulator", SchaderCollectionStorage.Assets)]
+	[ShaderCollection("Ocean simulator", SchaderCollectionStorage.Default)]
 	public class OceanSimulationShaders:IDisposable
 	{
 		Direct3D11GraphicsDevice graphicsDevice;
@@ -19,15 +19,15 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 		/// the shared full-screen triangle.
 		/// </summary>
 		[ShaderDescriptor("/fx/algorithms//simulations/ocean/SimulateOceanCS.fx",
-			"CS_UpdateSpectrum", DirectCompute5_0)]
+			"CS_UpdateSpectrum", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource updateSpectrum;
 
 		[ShaderDescriptor("/fx/algorithms//simulations/ocean/SimulateOceanPS.fx",
-			"PS_UpdateDisplacement", PixelShader5_0)]
+			"PS_UpdateDisplacement", ShaderByteCodeType.PixelShader)]
 		private PixelShaderResource updateDisplacement;
 
 		[ShaderDescriptor("/fx/algorithms//simulations/ocean/SimulateOceanPS.fx",
-			"PS_GenerateGradientFolding", PixelShader5_0)]
+			"PS_GenerateGradientFolding", ShaderByteCodeType.PixelShader)]
 		private PixelShaderResource generateGradient;
 
 		public ComputeShaderResource UpdateSpectrum => updateSpectrum;

@@ -64,11 +64,11 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 			// Render target outout
 			using (var dmap = graphicsDevice.ResourceFactory.CreateRenderTarget(
-				new Size2(hmap_dim, hmap_dim), Format.R32G32B32A32_Float))
+				new Size2(hmap_dim, hmap_dim), Format.R32G32B32A32_Float, false, MsaaSampleCount.One))
 				displacementMap = RenderTargetWithReadView.FromRenderTarget(dmap, false);
 
 			using (var dmap = graphicsDevice.ResourceFactory.CreateRenderTarget(
-				new Size2(hmap_dim, hmap_dim), Format.R16G16B16A16_Float))
+				new Size2(hmap_dim, hmap_dim), Format.R16G16B16A16_Float, false, MsaaSampleCount.One))
 				gradientMap = RenderTargetWithReadView.FromRenderTarget(dmap, false);
 
 			// displacement optimization.
@@ -124,7 +124,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			graphicsContext.ResourceBindings.AttachBufferReadView(bufferH0, 0, ResourceBindingStageFlags.Compute);
 			graphicsContext.ResourceBindings.AttachBufferReadView(bufferOmega, 1, ResourceBindingStageFlags.Compute);
 
-			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(bufferHt.WriteView, 0);
+			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(bufferHt.WriteView, 0, -1);
 			// With 16x16 threads per group this gives 32x32 groups.
 			graphicsContext.DispatchXY(fftScale, new Size2(16, 16));
 

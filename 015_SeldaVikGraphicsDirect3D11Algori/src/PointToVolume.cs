@@ -61,7 +61,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
         public void Apply(Direct3D11GraphicsContext graphicsContext, StructuredBufferReadView positionBuffer, Matrix transform, float power, bool blur, Action<Direct3D11GraphicsContext> drawAction)
         {
-            var state = this.graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.NoDepthRender);
+            var state = this.graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.AddAll);
             // The temporary volume comes from the shared cache and must be unlocked at the end of
             // Apply.
             var volumeTemp = graphicsDevice.ResourceCache.LockVolume(
@@ -69,7 +69,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
                 {
                     Format = Format.R32_Float,
                     Size = this.volumeSize,
-                    WriteMode = VolumeWriteMode.Staged,
+                    WriteMode = VolumeWriteMode.Both,
                 });
 
             // Cleared to zero first, because the splats are drawn on top of this value.
@@ -81,8 +81,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 
             graphicsContext.WriteConstantBuffer(this.constantBuffer, ref this.cb);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(this.constantBuffer, 0, ResourceBindingStageFlags.VertexAndGeometryShader | ResourceBindingStageFlags.Compute);
-            graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.VertexShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(this.constantBuffer, 0, ResourceBindingStageFlags.Vertex | ResourceBindingStageFlags.Geometry | ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.Vertex);
             graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
             graphicsContext.SetPipelineState(this.shaders.Render());
             graphicsContext.PushState(state);
@@ -93,7 +93,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             drawAction(graphicsContext);
             graphicsContext.PopState();
 
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.VertexShader);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
 
             graphicsContext.PopFrameBuffer();
 

@@ -7,25 +7,25 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// <summary>
 	/// Repeat buffer - can operate on 1/2/3/4d values
 	/// </summary>
-	[ShaderCollection("Repeat")]
+	[ShaderCollection("Repeat", SchaderCollectionStorage.Default)]
 	public class RepeatShaders : IDisposable
 	{
 		/// <summary>
 		/// Variants differ only in the DATATYPE macro; the first one uses the shader's own default
 		/// type.
 		/// </summary>
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource csfloat;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float2")]
 		private ComputeShaderResource csfloat2;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float3")]
 		private ComputeShaderResource csfloat3;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/Repeat.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		[ShaderMacro("DATATYPE", "float4")]
 		private ComputeShaderResource csfloat4;
 

@@ -44,8 +44,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 				currentSize = size;
 				for (int i = 0; i < 3; ++i)
 				{
-					using (var rt = graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R32_Float))
-						resources[i] = RenderTargetWithReadView.FromRenderTarget(rt);
+					using (var rt = graphicsDevice.ResourceFactory.CreateRenderTarget(size, Format.R32_Float, false, MsaaSampleCount.One))
+						resources[i] = RenderTargetWithReadView.FromRenderTarget(rt, false);
 				}
 			}
 		}

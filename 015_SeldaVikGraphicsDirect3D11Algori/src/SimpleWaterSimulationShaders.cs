@@ -8,7 +8,7 @@ using static SeldaVik.Core.Graphics.ShaderByteCodeType;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
-	[ShaderCollection("Water simulator", SchaderCollectionStorage.Assets)]
+	[ShaderCollection("Water simulator", SchaderCollectionStorage.Default)]
 	public class SimpleWaterSimulationShaders :IDisposable
 	{
 		Direct3D11GraphicsDevice graphicsDevice;
@@ -16,8 +16,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 		[ShaderDescriptor(
 		  "/fx/algorithms//simulations/WaterSimulation.fx",
-		  "PS", PixelShader5_0)]
-		[ShaderBoolMacro("ENABLE_EMITTER", ShaderBoolMacro.Mode.DefineIf)]
+		  "PS", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("ENABLE_EMITTER", ShaderBoolMacro.Mode.Define)]
 		private PixelShaderResource[] ps;
 
 		public PipelineState Pipeline(bool enableEmitter)

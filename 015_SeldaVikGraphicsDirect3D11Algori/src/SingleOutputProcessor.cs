@@ -46,9 +46,9 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			// Inputs go to t0..t(InputCount-1), the output to u0, data to b0 and counts to b1.
 			// Extra entries come after these, so their indices start past the default ones.
 			var builder = new ResourceBindingTableBuilder()
-				.AddShaderResourcesEntry(0, options.InputCount, ResourceBindingStageFlags.ComputeShader)
+				.AddShaderResourcesEntry(0, options.InputCount, ResourceBindingStageFlags.Compute)
 				.AddComputeWriteEntry(0, 1)
-				.AddConstantBufferEntry(0, 2, ResourceBindingStageFlags.ComputeShader);
+				.AddConstantBufferEntry(0, 2, ResourceBindingStageFlags.Compute);
 
 			if (additionalBindingsAction != null)
 			{

@@ -1,13 +1,12 @@
 using System;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
-using SeldaVik.Core.Content;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System.Diagnostics;
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
-    [ShaderCollection("Bitonic sort")]
+    [ShaderCollection("Bitonic sort", SchaderCollectionStorage.Default)]
     public class SortShaders:IDisposable
     {
         /// <summary>
@@ -71,7 +70,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     /// Shaders that fill a key/value buffer with a sentinel and then write camera depth keys into
     /// it.
     /// </summary>
-    [ShaderCollection("Build key from camera depth")]
+    [ShaderCollection("Build key from camera depth", SchaderCollectionStorage.Default)]
     public class ZKeyBuildShaders:IDisposable
     {
         [ShaderDescriptor("/fx/algorithms//sort/BuildZKey.fx", "CS_Build", ShaderByteCodeType.ComputeShader)]
@@ -196,20 +195,20 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             using (var structuredBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(maxElements, sizeof(uint) * 2))
             {
                 pgrid0ReadView = structuredBuffer.AcquireReadView();
-                pgrid0WriteView = structuredBuffer.AcquireWriteView();
+                pgrid0WriteView = structuredBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
             }
 
             using (var structuredBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(maxElements, sizeof(uint) * 2))
             {
                 pgrid1ReadView = structuredBuffer.AcquireReadView();
-                pgrid1WriteView = structuredBuffer.AcquireWriteView();
+                pgrid1WriteView = structuredBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
             }
 
             // One uint per element: the value half of each sorted pair.
             using (var structuredBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(maxElements, sizeof(uint)))
             {
                 indexTableReadView = structuredBuffer.AcquireReadView();
-                indexTableWriteView = structuredBuffer.AcquireWriteView();
+                indexTableWriteView = structuredBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
             }
         }
 

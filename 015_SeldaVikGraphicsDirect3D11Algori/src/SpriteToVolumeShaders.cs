@@ -10,17 +10,17 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     /// Both fields compile the same entry point; cs_id adds the STORE_ID_VOLUME macro, giving a
     /// second variant of the shader.
     /// </summary>
-    [ShaderCollection("Distance field generators", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Distance field generators", SchaderCollectionStorage.PreferShared)]
     public class DistanceFieldGeneratorShaders : IDisposable
     {
         // Data.
-        [ShaderDescriptor("/fx/algorithms//distancefields/SignedDistanceField_RayTriangle.fx", "CS", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/SignedDistanceField_RayTriangle.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs;
 
         /// <summary>
         /// Same shader file and entry point as cs, built with STORE_ID_VOLUME defined as 1.
         /// </summary>
-        [ShaderDescriptor("/fx/algorithms//distancefields/SignedDistanceField_RayTriangle.fx", "CS", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/SignedDistanceField_RayTriangle.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("STORE_ID_VOLUME", "1")]
         private ComputeShaderResource cs_id;
 
@@ -45,13 +45,13 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     /// Shares a vertex and geometry shader while the caller supplies the pixel shader for each
     /// pipeline.
     /// </summary>
-    [ShaderCollection("Distance field generator : GS", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Distance field generator : GS", SchaderCollectionStorage.PreferShared)]
     public class DistanceFieldGeneratorGSShaders : IDisposable
     {
         // Data.
-        [ShaderDescriptor("/fx/algorithms//distancefields/DistanceField_GS.fx", "VS", ShaderByteCodeType.VsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/DistanceField_GS.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource vs;
-        [ShaderDescriptor("/fx/algorithms//distancefields/DistanceField_GS.fx", "GS", ShaderByteCodeType.GsT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/DistanceField_GS.fx", "GS", ShaderByteCodeType.GeometryShader)]
         private GeometryShaderResource gs;
 
         /// <summary>
@@ -74,18 +74,18 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
     }
 
     // Draw Metaballs to Volume
-    [ShaderCollection("Metaballs to volume", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Metaballs to volume", SchaderCollectionStorage.PreferShared)]
     public class DrawMetaballsShaders : IDisposable
     {
         // Data.
 
-        [ShaderDescriptor("/fx/algorithms//distancefields/MetaBallsToVolume.fx", "CSBlob", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/MetaBallsToVolume.fx", "CSBlob", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_blob;
         /// <summary>
         /// The two entry points sit in the same effect file; DrawMetaballs picks one using its
         /// cubic flag.
         /// </summary>
-        [ShaderDescriptor("/fx/algorithms//distancefields/MetaBallsToVolume.fx", "CS_Cubic", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/MetaBallsToVolume.fx", "CS_Cubic", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_cubic;
 
         public ComputeShaderResource Blob()
@@ -109,26 +109,26 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 
     // JumpFlood
-    [ShaderCollection("Distance field generator : GS", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Distance field generator : GS", SchaderCollectionStorage.PreferShared)]
     public class JumpFloodShaders : IDisposable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;
 
         private FullScreenTriangleShaders fullScreenTriangleShaders;
 
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Edge", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Edge", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_edge;
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Init", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Init", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_init;
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Init_Invert", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Init_Invert", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_init_invert;
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_JumpFlood", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_JumpFlood", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_jumpflood;
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Get_Unsigned", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Get_Unsigned", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_get_unsigned;
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Get_Signed_TwoPass", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Get_Signed_TwoPass", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_get_signed_twopass;
-        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Get_Signed_Edge", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/JumpFlood.fx", "PS_Get_Signed_Edge", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_get_signed_edge;
 
 
@@ -192,19 +192,19 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 
     // Sprite to Volume
-    [ShaderCollection("Sprites to volume", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Sprites to volume", SchaderCollectionStorage.PreferShared)]
     public class SpriteToVolumeShaders : IDisposable
     {
         // Data.
 
-        [ShaderDescriptor("/fx/algorithms//distancefields/BlurVolume.fx", "CS", ShaderByteCodeType.FxT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/BlurVolume.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource cs_blur;
 
-        [ShaderDescriptor("/fx/algorithms//distancefields/PointListToVolume.fx", "VS", ShaderByteCodeType.VsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/PointListToVolume.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource vs;
-        [ShaderDescriptor("/fx/algorithms//distancefields/PointListToVolume.fx", "GS", ShaderByteCodeType.GsT5)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/PointListToVolume.fx", "GS", ShaderByteCodeType.GeometryShader)]
         private GeometryShaderResource gs;
-        [ShaderDescriptor("/fx/algorithms//distancefields/PointListToVolume.fx", "PS", ShaderByteCodeType.PsT4)]
+        [ShaderDescriptor("/fx/algorithms//distancefields/PointListToVolume.fx", "PS", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps;
 
         public ComputeShaderResource Blur()

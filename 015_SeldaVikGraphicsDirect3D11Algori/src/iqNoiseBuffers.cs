@@ -10,13 +10,13 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 	/// <summary>
 	/// Access to iq noises compute shaders
 	/// </summary>
-	[ShaderCollection("Iq noise buffers")]
+	[ShaderCollection("Iq noise buffers", SchaderCollectionStorage.Default)]
 	public class iqNoiseBufferShaders : IDisposable
 	{
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/iqNoise2d.fx", "CS", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/iqNoise2d.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs2d;
 
-		[ShaderDescriptor("/fx/algorithms//buffers/processors/iqNoise3d.fx", "CS", ShaderByteCodeType.CS_Direct3D11_5)]
+		[ShaderDescriptor("/fx/algorithms//buffers/processors/iqNoise3d.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs3d;
 
 		public ComputeShaderResource CS2D => cs2d;

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SharpDX;
 using SharpDX.DXGI;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
@@ -56,7 +57,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             this.shaders = shaders;
             this.cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbData>();
             this.table = new ResourceBindingTableBuilder()
-                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.ComputeShader)
+                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Compute)
                 .AddComputeWriteEntry(0, 1).Build();
             // The constant buffer never changes, so it is bound to slot 0 once here and not in
             // every Process call.

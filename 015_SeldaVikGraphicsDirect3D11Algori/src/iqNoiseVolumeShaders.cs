@@ -4,14 +4,14 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.Algorithms
 {
-    [ShaderCollection("Iq noise volume", SchaderCollectionStorage.Singleton)]
+    [ShaderCollection("Iq noise volume", SchaderCollectionStorage.PreferShared)]
     public class iqNoiseVolumeShaders : IDisposable
     {
         /// <summary>
         /// One compiled variant per VolumeNoiseMode value, built by setting OPERATION_MODE over the
         /// enum range.
         /// </summary>
-        [ShaderDescriptor("/fx/algorithms//volumes/iqFbm_Volume.fx", "CS", ShaderByteCodeType.CompiledHash)]
+        [ShaderDescriptor("/fx/algorithms//volumes/iqFbm_Volume.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderEnumMacroRange("OPERATION_MODE", typeof(VolumeNoiseMode))]
         private ComputeShaderResource[] cs;
 

@@ -11,18 +11,18 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     public class BuildTubeShaders : IDisposable
 	{
 		[ShaderMacro("TUBE_RESOLUTION", "3")]
-		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/BuildTube.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/BuildTube.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs3;
 
 		[ShaderMacro("TUBE_RESOLUTION", "4")]
-		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/BuildTube.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/BuildTube.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs4;
 
 		[ShaderMacro("TUBE_RESOLUTION", "6")]
-		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/BuildTube.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/BuildTube.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs6;
 
 		public void Dispose()
@@ -73,18 +73,18 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 	public class BuildTubeShadersQuad : IDisposable
 	{
 		[ShaderMacro("TUBE_RESOLUTION", "3")]
-		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/BuildTubeQuad.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/BuildTubeQuad.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs3;
 
 		[ShaderMacro("TUBE_RESOLUTION", "4")]
-		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/BuildTubeQuad.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/BuildTubeQuad.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs4;
 
 		[ShaderMacro("TUBE_RESOLUTION", "6")]
-		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/BuildTubeQuad.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("PRESERVE_OLD_FACE", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/BuildTubeQuad.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs6;
 
 		public void Dispose()

@@ -9,10 +9,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// Shared shader for building the per-vertex connection lists used by the normal and tangent
     /// passes.
     /// </summary>
-    [ShaderCollection("Build vertex connection", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("Build vertex connection", SchaderCollectionStorage.PreferShared)]
     public class BuildVertexConnectionShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/BuildVertexConnections.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/BuildVertexConnections.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs;
 
 		public void Dispose()

@@ -28,9 +28,9 @@ public class FaceModifier
         var dataStore = modifierContext.geometryData;
 
         modifierContext.GraphicsContext.SetComputeState(computeShader);
-        modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(dataStore.readCountBuffer.ReadView, 0);
-        modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(dataStore.ReadIndexBufferView, 1);
-        modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(dataStore.ReadGenerationBufferView, 2);
+        modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(dataStore.readCountBuffer.ReadView, 0, ResourceBindingStageFlags.Compute);
+        modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(dataStore.ReadIndexBufferView, 1, ResourceBindingStageFlags.Compute);
+        modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(dataStore.ReadGenerationBufferView, 2, ResourceBindingStageFlags.Compute);
 
 
         // In read-only mode the vertices are only read, and the index and generation outputs move
@@ -39,9 +39,9 @@ public class FaceModifier
         if (ReadOnlyVertex)
         {
             modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(
-                dataStore.GetVertexBuffer(GeometryVertexAttribute.Position).ReadView, PositionReadSlot);
+                dataStore.GetVertexBuffer(GeometryVertexAttribute.Position).ReadView, PositionReadSlot, ResourceBindingStageFlags.Compute);
             modifierContext.GraphicsContext.ResourceBindings.AttachBufferReadView(
-                dataStore.GetVertexBuffer(GeometryVertexAttribute.Normal).ReadView, NormalReadSlot);
+                dataStore.GetVertexBuffer(GeometryVertexAttribute.Normal).ReadView, NormalReadSlot, ResourceBindingStageFlags.Compute);
 
             modifierContext.GraphicsContext.ResourceBindings.AttachBufferWriteViewCompute(dataStore.WriteIndexBufferView,
                 1);
@@ -65,7 +65,7 @@ public class FaceModifier
 
         // Every write slot from 0 to 5 is cleared in either mode, so no view stays bound when
         // UpdatePostDispatch rebinds the buffers.
-        modifierContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 3);
+        modifierContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.Compute);
         modifierContext.GraphicsContext.ResourceBindings.DetachComputeResourceWriteView(0);
         modifierContext.GraphicsContext.ResourceBindings.DetachComputeResourceWriteView(1);
         modifierContext.GraphicsContext.ResourceBindings.DetachComputeResourceWriteView(2);
@@ -73,7 +73,7 @@ public class FaceModifier
         modifierContext.GraphicsContext.ResourceBindings.DetachComputeResourceWriteView(4);
         modifierContext.GraphicsContext.ResourceBindings.DetachComputeResourceWriteView(5);
         if (ReadOnlyVertex)
-            modifierContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(PositionReadSlot, 2);
+            modifierContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(PositionReadSlot, 2, ResourceBindingStageFlags.Compute);
 
 
         // Swaps read and write after the pass, so the output of this modifier becomes the input of

@@ -67,7 +67,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 			this.graphicsDevice = graphicsDevice;
 			this.partsAssembler = partsAssembler;
 			this.faceHost = new FaceModifierHost(this.graphicsDevice, partsAssembler, 
-				uniqueIdProvider, new ShaderDescriptor(hostPath, ShaderByteCodeType.CompilationTarget_cs_5_0, "CS"), hasUvSupport);
+				uniqueIdProvider, new ShaderDescriptor(hostPath, ShaderByteCodeType.ComputeShader, "CS"), hasUvSupport);
 		}
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SeldaVik.Core;
 using SeldaVik.Core.D3DCompiler.Reflection;
-using SeldaVik.Core.Extensions;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11.Functional;
 using SharpDX.Direct3D;
@@ -220,7 +219,7 @@ public class FaceModifierHost : IDisposable
                 validVariables.AddRange(directionDunction.Variables);
 
             bindingHost = new ShaderBindingHost(graphicsDevice,
-                ResourceBindingStageFlags.ComputeShader, reflection, validVariables);
+                ResourceBindingStageFlags.Compute, reflection, validVariables);
         }
         catch
         {

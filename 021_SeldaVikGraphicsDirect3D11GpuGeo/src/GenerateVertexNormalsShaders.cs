@@ -8,10 +8,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// <summary>
     /// Shared shader for vertex normals, entry point CS_Uniform in ComputeNormals.fx.
     /// </summary>
-    [ShaderCollection("vertex normals", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("vertex normals", SchaderCollectionStorage.PreferShared)]
     public class GenerateVertexNormalsShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/ComputeNormals.fx", "CS_Uniform", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/ComputeNormals.fx", "CS_Uniform", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs;
 
 		public void Dispose()

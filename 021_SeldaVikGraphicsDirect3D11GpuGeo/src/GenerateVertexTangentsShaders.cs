@@ -8,10 +8,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// <summary>
     /// Shared shader for vertex tangents, compiled from ComputeTangents.fx.
     /// </summary>
-    [ShaderCollection("vertex tangents", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("vertex tangents", SchaderCollectionStorage.PreferShared)]
     public class GenerateVertexTangentsShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/ComputeTangents.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/ComputeTangents.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs;
 
 		public void Dispose()

@@ -107,14 +107,14 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             resourceTable = new ResourceBindingTable(3, 1, 0, 3);
 
             // init constant buffer
-            resourceTable.InitConstantBuffer(0, COMMON_SETTINGS_SLOT, 1, ResourceBindingStageFlags.ComputeStage);
+            resourceTable.InitConstantBuffer(0, COMMON_SETTINGS_SLOT, 1, ResourceBindingStageFlags.Compute);
 
             // init table 0 - common
-            resourceTable.InitShaderView(0, COMMON_START_SLOT, 1, ResourceBindingStageFlags.ComputeStage);
+            resourceTable.InitShaderView(0, COMMON_START_SLOT, 1, ResourceBindingStageFlags.Compute);
             // init table 1 - face buffers
-            resourceTable.InitShaderView(1, INDEX_START_SLOT, 3, ResourceBindingStageFlags.ComputeStage);
+            resourceTable.InitShaderView(1, INDEX_START_SLOT, 3, ResourceBindingStageFlags.Compute);
             // init table 2 - vertex
-            resourceTable.InitShaderView(2, VERTEX_START_SLOT, 9, ResourceBindingStageFlags.ComputeStage);
+            resourceTable.InitShaderView(2, VERTEX_START_SLOT, 9, ResourceBindingStageFlags.Compute);
 
             // write views
             resourceTable.InitWriteView(0, COMMON_START_SLOT, 1);

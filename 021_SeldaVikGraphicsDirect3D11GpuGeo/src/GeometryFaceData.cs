@@ -39,12 +39,12 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
             this.indexBuffer = new ReadWriteRawBuffer(graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                 description.MaxIndexCount * SharpDX.Utilities.SizeOf<int>(),
-                new RawBufferBinding(RawBufferReadFlags.Index | RawBufferReadFlags.Shader, RawBufferWriteMode.AppendConsume),
+                new RawBufferBinding(RawBufferReadFlags.IndexBuffer | RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView),
                 null));
 
             this.generationBuffer = new ReadWriteRawBuffer(graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                 (description.MaxIndexCount / numIndexShapes) * SharpDX.Utilities.SizeOf<int>(),
-                new RawBufferBinding(RawBufferReadFlags.Shader, RawBufferWriteMode.AppendConsume),
+                new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView),
                 null));
         }
 

@@ -5,6 +5,7 @@ using SeldaVik.Core.Maths;
 using SharpDX;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry;
 
@@ -329,15 +330,15 @@ public class CopyShaders : IDisposable
 {
 
     [ShaderDescriptor("/fx/modifiers/Copy.fx",
-        "CS_GenerateCountBuffer", ShaderByteCodeType.Compute)]
+        "CS_GenerateCountBuffer", ShaderByteCodeType.ComputeShader)]
     ComputeShaderResource cs_generatecall;
 
     [ShaderDescriptor("/fx/modifiers/Copy.fx",
-       "CS_Copy_Vertices", ShaderByteCodeType.Compute)]
+       "CS_Copy_Vertices", ShaderByteCodeType.ComputeShader)]
     ComputeShaderResource cs_vertex;
 
     [ShaderDescriptor("/fx/modifiers/Copy.fx",
-        "CS_Copy_Indices", ShaderByteCodeType.Compute)]
+        "CS_Copy_Indices", ShaderByteCodeType.ComputeShader)]
     ComputeShaderResource cs_index;
     public void Dispose()
     {

@@ -48,7 +48,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             {
                 indexWeightBuffers[i] = new ReadWriteRawBuffer(graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                 (description.MaxIndexCount / numIndexShapes) * SharpDX.Utilities.SizeOf<float>(),
-                new RawBufferBinding(RawBufferReadFlags.Shader, RawBufferWriteMode.AppendConsume),
+                new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView),
                 null));
             }
 
@@ -61,7 +61,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
                 numFaces *= 6;
                 this.triangleFaceBuffer = new ReadWriteRawBuffer(graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                     numFaces * SharpDX.Utilities.SizeOf<int>(),
-                    new RawBufferBinding(RawBufferReadFlags.Index | RawBufferReadFlags.Shader, RawBufferWriteMode.AppendConsume),
+                    new RawBufferBinding(RawBufferReadFlags.IndexBuffer | RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView),
                     null));
             }
         }

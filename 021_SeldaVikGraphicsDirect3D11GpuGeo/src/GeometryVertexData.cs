@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.Core.Maths;
 using System.Collections.Generic;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
@@ -100,7 +101,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             // add buffers to list
             vertexBuffers[vertexIndex] = new ReadWriteRawBuffer(graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                     description.MaxVertexCount * vertexAttribute.GetVertexSize(),
-                    new RawBufferBinding(RawBufferReadFlags.Vertex | RawBufferReadFlags.Shader, RawBufferWriteMode.AppendConsume),
+                    new RawBufferBinding(RawBufferReadFlags.VertexBuffer | RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView),
                     null));
         }
 

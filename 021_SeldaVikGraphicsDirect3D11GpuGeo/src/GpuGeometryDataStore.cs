@@ -1,7 +1,5 @@
 using System;
 using SeldaVik.Core;
-using SeldaVik.DataContainers;
-using SeldaVik.Graphics.Direct3D11.GpuGeometry.Data;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders;
 using SharpDX.Direct3D11;
 
@@ -44,7 +42,7 @@ public class GpuGeometryDataStore : IDisposable
     /// </summary>
     public ReadWriteRawBuffer readCountBuffer;
 
-    private readonly BaseShaders baseShaders;
+    private readonly Shaders.BaseShaders baseShaders;
 
     /// <summary>
     ///     Storage of geometry data(Index/Weight/Patch).
@@ -68,7 +66,7 @@ public class GpuGeometryDataStore : IDisposable
     public readonly Dispatcher vertexDispatcher;
 
     public GpuGeometryDataStore(Direct3D11GraphicsDevice graphicsDevice,
-        GpuGeometryDescription description, BaseShaders baseShaders, GpuGeometryPrimitiveKind primitiveKind)
+        GpuGeometryDescription description, Shaders.BaseShaders baseShaders, GpuGeometryPrimitiveKind primitiveKind)
     {
         this.primitiveKind = primitiveKind;
         this.description = description;
@@ -80,30 +78,30 @@ public class GpuGeometryDataStore : IDisposable
         // compute dispatches and the indexed draw.
         readCountBuffer =
             new ReadWriteRawBuffer(graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(ThreadGroupSize,
-                new RawBufferBinding(RawBufferReadFlags.ShaderResource | RawBufferReadFlags.DrawIndirectArgs,
-                    RawBufferWriteMode.Raw), null));
+                new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndirectArgument,
+                    RawBufferWriteMode.UnorderedView), null));
         // 16 bytes holds four 32-bit counters; IndexAccumulatorLocation and
         // ObjectAccumulatorLocation both fall inside this range.
         accumulatorBuffer =
             new ReadWriteRawBuffer(
                 graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(16,
-                    new RawBufferBinding(RawBufferReadFlags.ShaderResource | RawBufferReadFlags.DrawIndirectArgs,
-                        RawBufferWriteMode.Raw), null));
+                    new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndirectArgument,
+                        RawBufferWriteMode.UnorderedView), null));
 
         vertexData = new GeometryVertexData(graphicsDevice, description);
         faceData = new GeometryReadWriteData(graphicsDevice, description, primitiveKind);
 
-        var preset = VertexLayoutPreset.Position;
+        var preset = VertexLayoutPreset.Position3;
         // Object id takes precedence: when it is enabled it replaces any texcoord or tangent
         // preset chosen here.
         if (description.EnableTexCoord)
             if (description.EnableTangentFrame)
-                preset = VertexLayoutPreset.PositionTextureTangentNormal;
+                preset = VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array;
             else
-                preset = VertexLayoutPreset.PositionTexture;
+                preset = VertexLayoutPreset.Position3_Normal3_UV2;
 
         if (description.EnableObjectId)
-            preset = VertexLayoutPreset.PositionTextureNormalColorObjectID;
+            preset = VertexLayoutPreset.Position3_Normal3_ObjectId;
 
         var layout = GeometryLayout.AsPreset(preset);
         var layoutIndex = graphicsDevice.GeometryBindingCache.GetBindingId(layout);
@@ -146,11 +144,11 @@ public class GpuGeometryDataStore : IDisposable
         }
 
         geometryRead =
-            new Geometry(SharpDX.Direct3D.PrimitiveTopology.TriangleList, layout, layoutIndex, readView,
-                vertexBuffers: vertexViews);
+            new Geometry(SharpDX.Direct3D.PrimitiveTopology.TriangleList, layout, layoutIndex, readView, null,
+                vertexViews);
         geometryWrite =
-            new Geometry(SharpDX.Direct3D.PrimitiveTopology.TriangleList, layout, layoutIndex, writeView,
-                vertexBuffers: vertexViews);
+            new Geometry(SharpDX.Direct3D.PrimitiveTopology.TriangleList, layout, layoutIndex, writeView, null,
+                vertexViews);
 
         vertexDispatcher = new Dispatcher(readCountBuffer.Buffer, DispatchVertexLocation);
         lastPassVertexDispatcher = new Dispatcher(readCountBuffer.Buffer, DispatchLastPassVertexLocation);
@@ -335,13 +333,13 @@ public class GpuGeometryDataStore : IDisposable
 
         // A single thread group turns the accumulator counters into dispatch and draw arguments in
         // readCountBuffer. The accumulator must be written before this call.
-        graphicsContext.ResourceBindings.AttachBufferReadView(accumulatorBuffer.ReadView, 0);
+        graphicsContext.ResourceBindings.AttachBufferReadView(accumulatorBuffer.ReadView, 0, ResourceBindingStageFlags.Compute);
         graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(readCountBuffer.WriteView, 0);
         graphicsContext.DispatchX(1);
         // Detaching afterwards lets readCountBuffer be bound as indirect arguments and
         // accumulatorBuffer be written again without a read/write hazard.
         graphicsContext.ResourceBindings.DetachWriteViewCompute(0);
-        graphicsContext.ResourceBindings.DetachResourceReadView(0);
+        graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Compute);
     }
 
     public void DispatchPerVertex(Direct3D11GraphicsContext graphicsContext)
@@ -375,7 +373,7 @@ public class GpuGeometryDataStore : IDisposable
 
     public void ClearGenerationBuffer(Direct3D11GraphicsContext graphicsContext)
     {
-        graphicsContext.ClearWriteView(faceData.ReadData.GenerationBuffer.WriteView);
+        graphicsContext.ClearWriteView(faceData.ReadData.GenerationBuffer.WriteView, 0);
     }
 
     public void Triangulate(Direct3D11GraphicsContext graphicsContext)
@@ -383,8 +381,8 @@ public class GpuGeometryDataStore : IDisposable
         // First pass: expands the read index quads into triangles in TriangleFaceBuffer, one
         // thread per face.
         graphicsContext.SetComputeState(baseShaders.TriangulateQuad());
-        graphicsContext.ResourceBindings.AttachBufferReadView(readCountBuffer.ReadView, 0);
-        graphicsContext.ResourceBindings.AttachBufferReadView(faceData.ReadData.IndexBuffer.ReadView, 1);
+        graphicsContext.ResourceBindings.AttachBufferReadView(readCountBuffer.ReadView, 0, ResourceBindingStageFlags.Compute);
+        graphicsContext.ResourceBindings.AttachBufferReadView(faceData.ReadData.IndexBuffer.ReadView, 1, ResourceBindingStageFlags.Compute);
         graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(faceData.TriangleFaceBuffer.WriteView, 0);
         indexDispatcher.Dispatch(graphicsContext);
 
@@ -392,7 +390,7 @@ public class GpuGeometryDataStore : IDisposable
         // triangulated output. The read views are detached first because the same buffer is now
         // bound for writing.
         graphicsContext.SetComputeState(baseShaders.UpdateIndexCount());
-        graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2);
+        graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.Compute);
         graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(readCountBuffer.WriteView, 0);
         graphicsContext.DispatchX(1);
         graphicsContext.ResourceBindings.DetachComputeResourceWriteView(0);

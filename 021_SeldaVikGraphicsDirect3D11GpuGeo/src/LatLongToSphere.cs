@@ -28,7 +28,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
 			this.graphicsDevice = graphicsDevice;
 			this.shaders = shaders;
-			this.cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<float>(0, ResourceBindingStageFlags.CS);
+			this.cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<float>(0, ResourceBindingStageFlags.Compute);
 		}
 
         public void Apply(GeometryModifierContext modifierContext)
@@ -46,7 +46,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 			graphicsContext.SetComputeState(shaders.CS_LatLong());
 			// No input attributes are requested beyond the defaults, and both position and normal
 			// are written.
-			modifierContext.DispatchPerVertex(GeometryVertexAttributes.None, GeometryVertexAttributes.Position | GeometryVertexAttributes.Normal);
+			modifierContext.DispatchPerVertex(GeometryVertexAttributes.None, GeometryVertexAttributes.Position | GeometryVertexAttributes.Normal, null);
 
 			parentModifiers.ApplyAll(modifierContext);
 		}

@@ -9,13 +9,13 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// Holds two entry points of ObjectIdWeight.fx, one per vertex and one per face, each exposed
     /// by its own accessor.
     /// </summary>
-    [ShaderCollection("ObjectId to weight", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("ObjectId to weight", SchaderCollectionStorage.PreferShared)]
     public class ObjectIdWeightShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/ObjectIdWeight.fx", "CS_Vertex", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/ObjectIdWeight.fx", "CS_Vertex", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs_vertex;
 
-		[ShaderDescriptor("/fx/modifiers/ObjectIdWeight.fx", "CS_Face", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/ObjectIdWeight.fx", "CS_Face", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs_face;
 
 		public void Dispose()

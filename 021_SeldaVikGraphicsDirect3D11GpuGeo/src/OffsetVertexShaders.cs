@@ -8,10 +8,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// <summary>
     /// Shared MoveVertex.fx shader used by OffsetVertices.
     /// </summary>
-    [ShaderCollection("Offset Vertex", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("Offset Vertex", SchaderCollectionStorage.PreferShared)]
     public class OffsetVertexShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/MoveVertex.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/MoveVertex.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs;
 
 		public void Dispose()

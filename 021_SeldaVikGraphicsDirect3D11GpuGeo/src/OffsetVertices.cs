@@ -48,14 +48,14 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 
 			graphicsContext.WriteConstantBuffer(cbuffer, ref bufferSize);
 			graphicsContext.ResourceBindings.AttachBufferReadView(OffsetBuffer,
-				(int)ComputeBindSlot.SlotOffsetBuffer, ResourceBindingStageFlags.CS);
-			graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.CS);
+				(int)ComputeBindSlot.SlotOffsetBuffer, ResourceBindingStageFlags.Compute);
+			graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 			graphicsContext.SetComputeState(shaders.CS());
 
-			modifierContext.DispatchPerVertex();
+			modifierContext.DispatchPerVertex(false, null);
 			// The offset slot is unbound after the dispatch so a later pass doesn't find the view
 			// still attached.
-			graphicsContext.ResourceBindings.DetachResourceReadViews((int)ComputeBindSlot.SlotOffsetBuffer, 1, ResourceBindingStageFlags.CS);
+			graphicsContext.ResourceBindings.DetachResourceReadViews((int)ComputeBindSlot.SlotOffsetBuffer, 1, ResourceBindingStageFlags.Compute);
 
 			parentModifiers.ApplyAll(modifierContext);
 		}

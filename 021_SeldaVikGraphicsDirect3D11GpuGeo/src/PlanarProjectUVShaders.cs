@@ -5,14 +5,14 @@ using static SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 {
-    [ShaderCollection("Planar UV Project", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("Planar UV Project", SchaderCollectionStorage.PreferShared)]
     public class PlanarProjectUVShaders : IDisposable
     {
 		/// <summary>
 		/// One variant per PlaneAxis value through the PLANE_MODE macro range, so the array index
 		/// equals the enum's integer value.
 		/// </summary>
-		[ShaderDescriptor("/fx/modifiers/ProjectUVPlanar.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/ProjectUVPlanar.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		[ShaderEnumMacroRange("PLANE_MODE", typeof(PlaneAxis))]
 		ComputeShaderResource[] cs;
 

@@ -58,10 +58,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 			// Packed as (minX, minY, maxX, maxY) in a single Vector4 constant.
 			var cb = new Vector4(minBounds.X, minBounds.Y, maxBounds.X, maxBounds.Y);
 			graphicsContext.WriteConstantBuffer(cbuffer, ref cb);
-			graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.CS);
+			graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
 			graphicsContext.SetComputeState(shaders.CS(Axis));
-			modifierContext.DispatchPerVertex(GeometryVertexAttributes.Position, GeometryVertexAttributes.Texcoord);
+			modifierContext.DispatchPerVertex(GeometryVertexAttributes.Position, GeometryVertexAttributes.Texcoord, null);
 
 			parentModifiers.ApplyAll(modifierContext);
 		}

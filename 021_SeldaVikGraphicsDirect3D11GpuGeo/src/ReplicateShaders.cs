@@ -8,13 +8,13 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// <summary>
     /// Exposes separate vertex and index passes from Replicate.fx as public fields.
     /// </summary>
-    [ShaderCollection("Replicate", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("Replicate", SchaderCollectionStorage.PreferShared)]
     public class ReplicateShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/Replicate.fx", "CS_Vertices", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/Replicate.fx", "CS_Vertices", ShaderByteCodeType.ComputeShader)]
 		public ComputeShaderResource cs_vertices;
 
-		[ShaderDescriptor("/fx/modifiers/Replicate.fx", "CS_Indices", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/Replicate.fx", "CS_Indices", ShaderByteCodeType.ComputeShader)]
 		public ComputeShaderResource cs_indices;
 
 		public void Dispose()

@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// </summary>
     public class SlicePlaneShaders : IDisposable
 	{
-		[ShaderDescriptor("/fx/modifiers/SlicePlane.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/SlicePlane.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs;
 
         public void Dispose()

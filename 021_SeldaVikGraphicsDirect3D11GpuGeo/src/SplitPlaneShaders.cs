@@ -10,8 +10,8 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// </summary>
     public class SplitPlaneShaders : IDisposable
 	{
-		[ShaderBoolMacro("RESET_GENERATION", ShaderBoolMacro.Mode.BooleanDefine)]
-		[ShaderDescriptor("/fx/modifiers/SplitPlane.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderBoolMacro("RESET_GENERATION", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/modifiers/SplitPlane.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource[] cs;
 
         public void Dispose()

@@ -9,13 +9,13 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
     /// Holds the affine transform shader and the lat-long-to-sphere shader, shared by
     /// TransformVertices and LatLongToSphere.
     /// </summary>
-    [ShaderCollection("Transform vertex", SchaderCollectionStorage.SharedCollection)]
+    [ShaderCollection("Transform vertex", SchaderCollectionStorage.PreferShared)]
     public class TransformVertexShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/TransformVertex.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/TransformVertex.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs;
 
-		[ShaderDescriptor("/fx/modifiers/LatLongToSpherical.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/LatLongToSpherical.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource cs_latlong;
 
 		public void Dispose()

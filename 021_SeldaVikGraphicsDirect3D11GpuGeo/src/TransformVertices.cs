@@ -46,9 +46,9 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 			// The matrix has to be written before binding and dispatch; later changes to it take
 			// effect only on the next Apply.
 			graphicsContext.WriteConstantBuffer(cbuffer, ref matrix);
-			graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.CS);
+			graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 			graphicsContext.SetComputeState(shaders.CS());
-			modifierContext.DispatchPerVertex(GeometryVertexAttributes.None, GeometryVertexAttributes.Position | GeometryVertexAttributes.Normal);
+			modifierContext.DispatchPerVertex(GeometryVertexAttributes.None, GeometryVertexAttributes.Position | GeometryVertexAttributes.Normal, null);
 
 			parentModifiers.ApplyAll(modifierContext);
 		}

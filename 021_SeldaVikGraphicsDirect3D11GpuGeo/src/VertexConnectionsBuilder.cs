@@ -16,16 +16,16 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
 			// them; stale counts would carry over.
 			graphicsContext.ClearWriteView(connectionCountBufferView, 0);
 			graphicsContext.SetComputeState(shaders.CS());
-			graphicsContext.ResourceBindings.AttachBufferReadView(geometryData.readCountBuffer.ReadView, 0, ResourceBindingStageFlags.CS);
-			graphicsContext.ResourceBindings.AttachBufferReadView(geometryData.ReadIndexBufferView, 1, ResourceBindingStageFlags.CS);
+			graphicsContext.ResourceBindings.AttachBufferReadView(geometryData.readCountBuffer.ReadView, 0, ResourceBindingStageFlags.Compute);
+			graphicsContext.ResourceBindings.AttachBufferReadView(geometryData.ReadIndexBufferView, 1, ResourceBindingStageFlags.Compute);
 
 			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(connectionCountBufferView, 0, 0);
 			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(connectBufferView, 1, 0);
-			geometryData.DispatchPerFace(graphicsContext);
+			geometryData.DispatchPerFace(graphicsContext, false);
 
 			// Both read slots and both write slots are released so later passes can rebind these
 			// buffers.
-			graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.CS);
+			graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.Compute);
 			graphicsContext.ResourceBindings.DetachWriteViewCompute(0);
 			graphicsContext.ResourceBindings.DetachWriteViewCompute(1);
 		}

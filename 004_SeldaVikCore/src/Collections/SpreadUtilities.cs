@@ -205,6 +205,24 @@ namespace SeldaVik.Core.Collections
         }
 
         /// <summary>
+        /// The counts at startIndex .. startIndex + count - 1 of the array, by the same rule: none gives 1,
+        /// any zero gives 0, otherwise the largest.
+        /// </summary>
+        public static int SpreadMax(int[] counts, int startIndex, int count)
+        {
+            if (count == 0)
+                return 1;
+            int max = int.MinValue;
+            for (int i = startIndex; i < startIndex + count; i++)
+            {
+                if (counts[i] == 0)
+                    return 0;
+                max = Math.Max(max, counts[i]);
+            }
+            return max;
+        }
+
+        /// <summary>
         /// Any zero slice count gives 0; otherwise the largest count wins. The same rule holds for
         /// every overload below.
         /// </summary>

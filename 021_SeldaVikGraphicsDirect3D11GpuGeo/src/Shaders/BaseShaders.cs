@@ -10,23 +10,23 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders
     /// </summary>
     public class BaseShaders : IDisposable
     {
-		[ShaderDescriptor("/fx/modifiers/GenerateDispatchCalls.fx", "CS_GenerateDispatchCalls", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/GenerateDispatchCalls.fx", "CS_GenerateDispatchCalls", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource generateDispatchCalls;
 
 		/// <summary>
 		/// This is the index-only variant of dispatch generation from the same file.
 		/// </summary>
-		[ShaderDescriptor("/fx/modifiers/GenerateDispatchCalls.fx", "CS_GenerateDispatchCalls_IndexOnly", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/GenerateDispatchCalls.fx", "CS_GenerateDispatchCalls_IndexOnly", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource generateDispatchCallsIndex;
 
-		[ShaderDescriptor("/fx/modifiers/TriangulateQuad.fx", "CS", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/TriangulateQuad.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource triangulateQuad; 
 
 		/// <summary>
 		/// The index-count update entry point lives alongside the quad triangulation pass in
 		/// TriangulateQuad.fx.
 		/// </summary>
-		[ShaderDescriptor("/fx/modifiers/TriangulateQuad.fx", "CS_UpdateIndexCount", ShaderByteCodeType.CompilationTarget_cs_5_0)]
+		[ShaderDescriptor("/fx/modifiers/TriangulateQuad.fx", "CS_UpdateIndexCount", ShaderByteCodeType.ComputeShader)]
 		ComputeShaderResource quadUpdateIndex;
 
 		public ComputeShaderResource GenerateDispatchCalls()

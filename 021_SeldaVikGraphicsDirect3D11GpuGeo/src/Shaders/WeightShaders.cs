@@ -10,10 +10,10 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders
     /// </summary>
     public class WeightShaders : IDisposable 
     {
-        [ShaderDescriptor("/fx/modifiers/BlendWeights.fx", "CS_Index_TwoWay", ShaderByteCodeType.CSO)]
+        [ShaderDescriptor("/fx/modifiers/BlendWeights.fx", "CS_Index_TwoWay", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource twoWay;
 
-        [ShaderDescriptor("/fx/modifiers/BlendWeights.fx", "CS_Index_ThreeWay", ShaderByteCodeType.CSO)]
+        [ShaderDescriptor("/fx/modifiers/BlendWeights.fx", "CS_Index_ThreeWay", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource threeWay;
 
         public void Dispose()
