@@ -1,0 +1,11 @@
+// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+
+[numthreads(1, 1, 1)]
+void CS_Sort(uint3 id : SV_DispatchThreadID)
+{
+}
+
+[numthreads(1, 1, 1)]
+void CS_Transpose(uint3 id : SV_DispatchThreadID)
+{
+}
