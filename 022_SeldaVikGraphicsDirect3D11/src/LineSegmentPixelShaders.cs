@@ -6,6 +6,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
@@ -13,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Holds the four pixel shader variants that LineSegmentRenderer chooses from by color and
     /// gradient usage.
     /// </summary>
-    [ShaderCollection("Line segment tube extruders", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Line segment tube extruders", SchaderCollectionStorage.PreferShared)]
     public sealed class LineSegmentPixelShaders : IDisposable
     {
         const string basePS = "/fx/base/PS/";

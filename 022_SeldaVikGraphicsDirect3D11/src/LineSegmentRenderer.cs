@@ -7,6 +7,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
@@ -82,7 +83,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
             // The collection comes from the device factory, so it must be handed back through the
             // same factory rather than disposed directly.
-            pixelShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<LineSegmentPixelShaders>(SchaderCollectionStorage.None);
+            pixelShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<LineSegmentPixelShaders>(SchaderCollectionStorage.Default);
         }
 
         public void Dispose()
@@ -152,22 +153,22 @@ namespace SeldaVik.Graphics.Direct3D11
             // 1. Slot 0 is kept for the color buffer.
             if (renderConfig.GenerateTexCoord)
             {
-                context.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.Pixel);
             
                 // Use separate sampler state if configured otherwise use default
                 if (gradientSampler != null)
                 {
-                    context.ResourceBindings.AttachSampler(gradientSampler, 0, ResourceBindingStageFlags.PixelShader);
+                    context.ResourceBindings.AttachSampler(gradientSampler, 0, ResourceBindingStageFlags.Pixel);
                 }
                 else
                 {
-                    context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.ClampLinear), 0, ResourceBindingStageFlags.PixelShader);
+                    context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
                 }
 
                 // Render offset constant buffer
                 context.WriteConstantBuffer(textureOffsetBuffer, ref gradientOffset);
                 // The offset is written before binding so the shader reads this draw's value.
-                context.ResourceBindings.AttachConstantBuffer(textureOffsetBuffer, 1, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachConstantBuffer(textureOffsetBuffer, 1, ResourceBindingStageFlags.Pixel);
             }
 
             // Source pass
@@ -185,7 +186,7 @@ namespace SeldaVik.Graphics.Direct3D11
             // Color constant
             context.WriteConstantBuffer(colorBuffer, ref color);
             // Color is always bound at slot 0, also for the gradient shaders.
-            context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             // Draw source
             source.Draw(layerContext);

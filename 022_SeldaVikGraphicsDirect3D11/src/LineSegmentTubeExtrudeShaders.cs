@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
@@ -12,21 +13,21 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Tube extruder geometry shaders, one variant for each combination of radius, color and
     /// texcoord.
     /// </summary>
-    [ShaderCollection("Line segment tube extruders", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Line segment tube extruders", SchaderCollectionStorage.PreferShared)]
     public sealed class LineSegmentTubeExtrudeShaders : IDisposable
     {
         const string baseGS = "/fx/base/GS/";
 
         [ShaderDescriptor(baseGS + "/" + "Segment3d_Tube.fx", "GS_Line", ShaderByteCodeType.GeometryShader)]
-        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.ZeroOne)]
         GeometryShaderResource[] gs_line;
 
         [ShaderDescriptor(baseGS + "/" + "Segment3d_Tube.fx", "GS_PointFromTo", ShaderByteCodeType.GeometryShader)]
-        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_RADIUS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_TEXCOORD", ShaderBoolMacro.Mode.ZeroOne)]
         GeometryShaderResource[] gs_pointFromTo;
 
 

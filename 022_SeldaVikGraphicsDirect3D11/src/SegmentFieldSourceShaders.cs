@@ -5,13 +5,14 @@ using SharpDX.Direct3D11;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
     /// <summary>
     /// Shaders for line segments generated from a 2D field source.
     /// </summary>
-    [ShaderCollection("Line from field renderer", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Line from field renderer", SchaderCollectionStorage.PreferShared)]
     public sealed class SegmentFieldSourceShaders : IDisposable
     {
         const string baseVS = "/fx/base/VS/";

@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
@@ -12,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Vertex and geometry shader variants for buffer-sourced segments; each vertex shader array
     /// holds one variant per FetchMode.
     /// </summary>
-    [ShaderCollection("Line segment renderers", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Line segment renderers", SchaderCollectionStorage.PreferShared)]
     public sealed class SegmentShaders : IDisposable
     {
         const string baseVS = "/fx/base/VS/";

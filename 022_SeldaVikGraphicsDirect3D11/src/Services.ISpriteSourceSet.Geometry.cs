@@ -27,7 +27,7 @@ namespace SeldaVik.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             shaderSelector = new SpriteShaderSelector(graphicsDevice);
-            vertexShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SpriteShadersVS_GeometrySource>(SeldaVik.Core.Graphics.SchaderCollectionStorage.Context);
+            vertexShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SpriteShadersVS_GeometrySource>(SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferIsolated);
         }
 
         public bool Enabled => Geometry != null;
@@ -124,14 +124,14 @@ namespace SeldaVik.Graphics.Direct3D11
                 {
                     // The 2D vertex texture goes to vertex stage slot 0.
                     context.ResourceBindings.AttachTextureReadView(VertexTexture, 0, ResourceBindingStageFlags.Vertex);
-                    context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SeldaVik.Core.Graphics.SamplerStatePreset.ClampLinearNoMip), 0, ResourceBindingStageFlags.Vertex);
+                    context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SeldaVik.Core.Graphics.SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Vertex);
                 }
 
                 if (textureCubeColor)
                 {
                     // The cube vertex texture goes to vertex stage slot 1.
                     context.ResourceBindings.AttachTextureReadView(VertexTexture, 1, ResourceBindingStageFlags.Vertex);
-                    context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SeldaVik.Core.Graphics.SamplerStatePreset.ClampLinearNoMip), 0, ResourceBindingStageFlags.Vertex);
+                    context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SeldaVik.Core.Graphics.SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Vertex);
                 }
 
                 // The geometry and pixel shaders depend on shaderOptions, so this must run after

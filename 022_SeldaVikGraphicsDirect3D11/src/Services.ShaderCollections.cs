@@ -5,7 +5,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Pixel shaders for flat sprites used in most renderers.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Flat spirte pixel shaders", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Flat spirte pixel shaders", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersPS : IDisposable
     {
         const string basePS = "/fx/base/PS/";
@@ -15,21 +15,21 @@ namespace SeldaVik.Graphics.Direct3D11
         /// weights the flags in the same order as these attributes, with the first macro as the
         /// highest bit.
         /// </summary>
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS+"/Sprites3d.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS+"/Sprites3d.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_solidcolor;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/Sprites3d.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/Sprites3d.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("ENABLE_TEXTURE", "1")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_texture;
         
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/Sprites3d.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/Sprites3d.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("ENABLE_TEXTURE_ARRAY", "1")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_texture_array;
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Pixel shaders for flat sprites that are used in deferred renderer.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Sprites to gbuffers", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Sprites to gbuffers", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersPSGBuffers : IDisposable
     {
         const string basePS = "/fx/scene/materials/";
@@ -78,27 +78,27 @@ namespace SeldaVik.Graphics.Direct3D11
         /// RENDER_PATH is fixed to 2 for the G-buffer output. Three bool macros give 8 variants for
         /// each texture mode.
         /// </summary>
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("RENDER_PATH","2")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_solidcolor;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("ENABLE_TEXTURE", "1")]
         [SeldaVik.Core.Graphics.ShaderMacro("RENDER_PATH", "2")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_texture;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("ENABLE_TEXTURE_ARRAY", "1")]
         [SeldaVik.Core.Graphics.ShaderMacro("RENDER_PATH", "2")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_texture_array;
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Pixel shaders for flat sprites that have simple shading and optional fog applied.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Sprites with simple shading", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Sprites with simple shading", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersPSShading : IDisposable
     {
         const string basePS = "/fx/scene/materials/";
@@ -142,27 +142,27 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <summary>
         /// Four bool macros give 16 variants for each texture mode, with fog as the highest bit.
         /// </summary>
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS+"/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_FOG", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS+"/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_FOG", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_solidcolor;
         
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("ENABLE_TEXTURE", "1")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_FOG", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_FOG", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_texture;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledPixelShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(basePS + "/SpritesSimpleShading.fx", "PS", SeldaVik.Core.Graphics.ShaderByteCodeType.PixelShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("ENABLE_TEXTURE_ARRAY", "1")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_FOG", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_FOG", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_ALPHACLIP", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INPUT_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         PixelShaderResource[] ps_texture_array;
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Vertex shaders that fetch sprite data from buffers.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Sprite buffers fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Sprite buffers fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersVS_BufferSource : IDisposable
     {
         /// <summary>
@@ -218,40 +218,40 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Five bool macros give 32 variants for each slice mode, which makes 128 vertex shaders in
         /// this collection.
         /// </summary>
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS+"/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS+"/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "0")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_noslice;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "1")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_slicevertexid;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "2")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_slicemanual;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "3")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("FETCH_USE_MODULO", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_INDEXLOOKUPTABLE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_sliceage;
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Vertex shaders that fetch sprite data from geometry bounded resources.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Sprites geometry fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Sprites geometry fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersVS_GeometrySource : IDisposable
     {
         const string baseVS = "/fx/base/VS/";
@@ -298,11 +298,11 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Four bool macros give 16 variants. These carry a binding context because the caller
         /// binds mesh attributes through it.
         /// </summary>
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_VERTEX_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_TEXTURE_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_TEXTURE_CUBE", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_VERTEX_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_VERTEX_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_TEXTURE_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_TEXTURE_CUBE", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_VERTEX_NORMAL", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderWithBindingContext[] vs;
         
         /// <summary>
@@ -329,7 +329,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Vertex shaders that fetch geometry directly as sprite buffers without any translation, from GraphicsResource.Buffer_ID buffers or system memory vertex buffers.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Sprites raw buffer fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Sprites raw buffer fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersVS_RawBufferSource : IDisposable
     {
         public enum SliceMode
@@ -344,24 +344,24 @@ namespace SeldaVik.Graphics.Direct3D11
         /// <summary>
         /// Three bool macros give 8 variants for each slice mode.
         /// </summary>
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_RawSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_RawSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_noslice;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_RawSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_RawSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "1")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_slicevertexid;
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_RawSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_RawSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
         [SeldaVik.Core.Graphics.ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "2")]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_NORMAL_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_COLOR_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_SIZE_BUFFER", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs_slicemanual;
 
         /// <summary>
@@ -394,13 +394,13 @@ namespace SeldaVik.Graphics.Direct3D11
     /// <summary>
     /// Vertex shaders for world map emulation using point list topology.
     /// </summary>
-    [SeldaVik.Core.Graphics.ShaderCollection("Sprites world map fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.Global)]
+    [SeldaVik.Core.Graphics.ShaderCollection("Sprites world map fetch", SeldaVik.Core.Graphics.SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersVS_WorldMapSource : IDisposable
     {
         const string baseVS = "/fx/base/VS/";
 
-        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_WorldMapSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.CompiledVertexShader)]
-        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_VERTEX_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.PlusOne)]
+        [SeldaVik.Core.Graphics.ShaderDescriptor(baseVS + "/Sprites3d_WorldMapSource.fx", "VS", SeldaVik.Core.Graphics.ShaderByteCodeType.VertexShader)]
+        [SeldaVik.Core.Graphics.ShaderBoolMacro("ENABLE_VERTEX_COLOR", SeldaVik.Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
         VertexShaderResource[] vs;
 
         /// <summary>

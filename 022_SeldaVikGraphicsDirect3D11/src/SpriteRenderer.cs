@@ -83,7 +83,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
                 // Geometry sampler slot 0 serves the screen-space maps bound below.
                 context.ResourceBindings.AttachSampler(
-                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TrilinearClamp),
+                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                     0, ResourceBindingStageFlags.Geometry);
 
                 // The colour map goes to geometry slot 1 and the size map to slot 0; the flags set
@@ -111,10 +111,10 @@ namespace SeldaVik.Graphics.Direct3D11
                 if (textureReadView != null)
                 {
                     context.ResourceBindings.AttachTextureReadView(
-                        textureReadView, 0, ResourceBindingStageFlags.PixelShader);
+                        textureReadView, 0, ResourceBindingStageFlags.Pixel);
                     context.ResourceBindings.AttachSampler(
-                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TrilinearClamp),
-                    0, ResourceBindingStageFlags.PixelShader);
+                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
+                    0, ResourceBindingStageFlags.Pixel);
 
 
                     // For texture arrays the slice count is written instead of the clip value, so
@@ -125,19 +125,19 @@ namespace SeldaVik.Graphics.Direct3D11
                         // The slice count is written as an int into a buffer created for a float;
                         // both are four bytes.
                         context.WriteConstantBuffer(sliceInfoBuffer, ref size);
-                        context.ResourceBindings.AttachConstantBuffer(sliceInfoBuffer, 2, ResourceBindingStageFlags.PixelShader);
+                        context.ResourceBindings.AttachConstantBuffer(sliceInfoBuffer, 2, ResourceBindingStageFlags.Pixel);
                     }
                     else if (enableAlphaClip)
                     {
                         context.WriteConstantBuffer(clipValueBuffer, ref alphaClipValue);
-                        context.ResourceBindings.AttachConstantBuffer(clipValueBuffer, 1, ResourceBindingStageFlags.PixelShader);
+                        context.ResourceBindings.AttachConstantBuffer(clipValueBuffer, 1, ResourceBindingStageFlags.Pixel);
                     }
                 }
 
                 if (enableFog)
                 {
                     context.WriteConstantBuffer(fogBuffer, ref fogSettings);
-                    context.ResourceBindings.AttachConstantBuffer(fogBuffer, 3, ResourceBindingStageFlags.PixelShader);
+                    context.ResourceBindings.AttachConstantBuffer(fogBuffer, 3, ResourceBindingStageFlags.Pixel);
                 }
 
                 layerContext.SetWorldMatrix(layerContext.GraphicsContext, ref transform);
@@ -145,7 +145,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 context.ResourceBindings.AttachConstantBuffer(radiusBuffer, 0, ResourceBindingStageFlags.Geometry);
 
                 context.WriteConstantBuffer(colorBuffer, ref color);
-                context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.Pixel);
 
                 // Constant buffers and world matrix must be bound before the source issues its
                 // draw.
@@ -154,7 +154,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
                 // detach color and size maps.
                 context.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.Geometry);
-                context.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.Pixel);
 
                 if (renderState!=null)
                 {

@@ -6,38 +6,39 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
     /// <summary>
     /// Sprite geometry shaders indexed by four flag bits, 16 variants per table.
     /// </summary>
-    [ShaderCollection("Sprite Geometry Shaders", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Sprite Geometry Shaders", SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersGS : IDisposable
     {
         const string baseGS = "/fx/base/GS/";
 
         [ShaderDescriptor(baseGS + "/" + "Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("OUTPUT_TEXCOORD", "0")]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
         GeometryShaderResource[] gs_no_uv;
 
         [ShaderDescriptor(baseGS + "/" + "Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
         GeometryShaderResource[] gs_uv;
 
         [ShaderDescriptor(baseGS + "/" + "Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
         GeometryShaderResource[] gs_uv_slice;
 
         /// <summary>

@@ -6,6 +6,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11
 {
@@ -13,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11
     /// Like SpriteShadersGS but with a world position output and a fifth normal bit, 32 variants
     /// per table.
     /// </summary>
-    [ShaderCollection("Sprite geometry shaders (with normals)", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Sprite geometry shaders (with normals)", SchaderCollectionStorage.PreferShared)]
     public sealed class SpriteShadersGSShading : IDisposable
     {
         const string baseGS = "/fx/base/GS/";
@@ -21,30 +22,30 @@ namespace SeldaVik.Graphics.Direct3D11
         [ShaderDescriptor(baseGS + "/" + "Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("OUTPUT_TEXCOORD", "0")]
         [ShaderMacro("OUTPUT_WORLDPOSITION", "1")]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_NORMAL", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         GeometryShaderResource[] gs_no_uv;
 
         [ShaderDescriptor(baseGS + "/" + "Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_NORMAL", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("OUTPUT_WORLDPOSITION", "1")]
         GeometryShaderResource[] gs_uv;
 
         // texture array shader
         [ShaderDescriptor(baseGS + "/" + "Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ByIndexBit)]
-        [ShaderBoolMacro("ENABLE_NORMAL", ShaderBoolMacro.Mode.ByIndexBit)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SCREEN_SPACE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_SIZE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("ENABLE_NORMAL", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("OUTPUT_WORLDPOSITION", "1")]
         GeometryShaderResource[] gs_uv_slice;
 

@@ -261,7 +261,7 @@ namespace SeldaVik.Graphics.Direct3D11.Effects {
             if (effectVar.TypeName == "float3") {
                 if (effectVar.Semantic == "BOUNDINGCENTER") {
                     // Geometry without a bounding box binds zero vectors, not stale values.
-                    return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Center ?? Vector3.Zero);
+                    return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Center() ?? Vector3.Zero);
                 }
                 if (effectVar.Semantic == "BOUNDINGMIN") {
                     return (layer, obj) => effectVar.TrySetVector3(obj.Geometry.BoundingBox?.Minimum ?? Vector3.Zero);

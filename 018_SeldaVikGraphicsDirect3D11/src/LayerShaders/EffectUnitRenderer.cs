@@ -13,6 +13,7 @@ using System;
 using SharpDX.D3DCompiler;
 using R = SharpDX.Direct3D11;
 using SeldaVik.Core.D3DCompiler.Reflection;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.LayerShaders
 {
@@ -93,10 +94,10 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
 
             pixelShaders = new PixelShaderResource[splittedShaders.Count];
             pixelShaders[0] = this.graphicsDevice.ResourceFactory.CreatePixelShader(
-                new ShaderByteCode(ShaderByteCodeType.Dxbc, splittedShaders[0]));
+                new ShaderByteCode(ShaderByteCodeType.PixelShader, splittedShaders[0]));
 
             pixelShaders[1] = this.graphicsDevice.ResourceFactory.CreatePixelShader(
-              new ShaderByteCode(ShaderByteCodeType.Dxbc, splittedShaders[1]));
+              new ShaderByteCode(ShaderByteCodeType.PixelShader, splittedShaders[1]));
         }
 
         public void Dispose()

@@ -60,8 +60,8 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
             var inAttribs = (ParticleAttribute)BitConverter.ToInt32(bytecodes[0], 0);
             var outAttribs = (ParticleAttribute)BitConverter.ToInt32(bytecodes[1], 0);
 
-            this.computeShaders[0] = this.graphicsDevice.ResourceFactory.CreateComputeShader(new ShaderByteCode(ShaderByteCodeType.Compute, bytecodes[2]));
-            this.computeShaders[1] = this.graphicsDevice.ResourceFactory.CreateComputeShader(new ShaderByteCode(ShaderByteCodeType.Compute, bytecodes[3]));
+            this.computeShaders[0] = this.graphicsDevice.ResourceFactory.CreateComputeShader(new ShaderByteCode(ShaderByteCodeType.ComputeShader, bytecodes[2]));
+            this.computeShaders[1] = this.graphicsDevice.ResourceFactory.CreateComputeShader(new ShaderByteCode(ShaderByteCodeType.ComputeShader, bytecodes[3]));
 
             // Only the full shader is reflected, so both variants must declare the same inputs for
             // the pins to bind correctly.

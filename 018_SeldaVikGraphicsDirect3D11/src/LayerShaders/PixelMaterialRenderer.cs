@@ -47,7 +47,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
 
             this.output.Value = this;
 
-            this.pixelShader = this.graphicsDevice.ResourceFactory.CreatePixelShader(new ShaderByteCode(ShaderByteCodeType.Pixel, shaderByteCode));
+            this.pixelShader = this.graphicsDevice.ResourceFactory.CreatePixelShader(new ShaderByteCode(ShaderByteCodeType.PixelShader, shaderByteCode));
 
             var reflection = ShaderReflectionBuilder.ReflectShaderBytecode(shaderByteCode);
 
@@ -64,15 +64,15 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
             {
                 FlatNormalsEnabled = false,
                 PerformsClipping = false,
-                ShadingModel = ShadingModel.BlinnPhong,
+                ShadingModel = ShadingModel.Simple,
 
-                NormalVector = inputSemantics.Contains("NORMAL") ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
-                WorldPosition = inputSemantics.Contains("POSITIONWORLD") ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
-                TangentSpace = (inputSemantics.Contains("TANGENT") || inputSemantics.Contains("BINORMAL")) ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
-                TextureCoordinates = inputSemantics.Contains("TEXCOORD") ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
-                VertexColor = inputSemantics.Contains("COLOR") ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
-                ObjectId = inputSemantics.Contains("OBJECTID") ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
-                MaterialId = inputSemantics.Contains("MATERIALID") ? FeatureRequirement.Required : FeatureRequirement.NotRequired,
+                NormalVector = inputSemantics.Contains("NORMAL") ? FeatureRequirement.Required : FeatureRequirement.Disabled,
+                WorldPosition = inputSemantics.Contains("POSITIONWORLD") ? FeatureRequirement.Required : FeatureRequirement.Disabled,
+                TangentSpace = (inputSemantics.Contains("TANGENT") || inputSemantics.Contains("BINORMAL")) ? FeatureRequirement.Required : FeatureRequirement.Disabled,
+                TextureCoordinates = inputSemantics.Contains("TEXCOORD") ? FeatureRequirement.Required : FeatureRequirement.Disabled,
+                VertexColor = inputSemantics.Contains("COLOR") ? FeatureRequirement.Required : FeatureRequirement.Disabled,
+                ObjectId = inputSemantics.Contains("OBJECTID") ? FeatureRequirement.Required : FeatureRequirement.Disabled,
+                MaterialId = inputSemantics.Contains("MATERIALID") ? FeatureRequirement.Required : FeatureRequirement.Disabled,
                 WritesCustomDepth = outputSemantics.Contains("SV_Depth")
             };
 

@@ -8,6 +8,7 @@ using SeldaVik.Runtime.Graph;
 using SharpDX;
 using System;
 using System.Collections.Generic;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.LayerShaders
 {

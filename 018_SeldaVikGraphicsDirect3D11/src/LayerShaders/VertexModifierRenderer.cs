@@ -53,7 +53,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
 
             this.output.Value = Apply;
 
-            this.computeShader = this.graphicsDevice.ResourceFactory.CreateComputeShader(new ShaderByteCode(ShaderByteCodeType.Compute, shaderByteCode));
+            this.computeShader = this.graphicsDevice.ResourceFactory.CreateComputeShader(new ShaderByteCode(ShaderByteCodeType.ComputeShader, shaderByteCode));
 
             // Reflect reference types
             var reflection = ShaderReflectionBuilder.ReflectShader(new ShaderReflection(shaderByteCode));

@@ -4,6 +4,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
     using SharpDX.DXGI;
 
     using SeldaVik.Core;
+    using Utilities = SeldaVik.Core.Utilities;
 
     /// <summary>
     /// Offscreen target with two colour outputs, the image in the given format and a 32-bit
@@ -120,14 +121,14 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             // directly.
             if (allowDepthRead)
             {
-                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureReadWrite((SharpDX.Direct3D11.Texture2D)this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, TypelessDepthFormat.R24G8Typeless);
+                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureReadWrite((SharpDX.Direct3D11.Texture2D)this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, TypelessDepthFormat.d24s8);
                 // Reads the 24-bit depth part of the R24G8 layout; the 8 stencil bits are ignored
                 // by this view.
                 this.depthReadView = this.depthStencil.AcquireReadView(SharpDX.DXGI.Format.R24_UNorm_X8_Typeless);
             }
             else
             {
-                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureWriteOnly((SharpDX.Direct3D11.Texture2D)this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, DepthFormat.D24UNorm_S8UInt);
+                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureWriteOnly((SharpDX.Direct3D11.Texture2D)this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, DepthFormat.d24s8);
             }
 
             this.depthView = this.depthStencil.AcquireDepthView();
@@ -168,7 +169,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             if (clearDepthValue != null)
             {
                 // Stencil is reset to zero together with depth.
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, stencilClearValue: 0);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, stencil: 0);
             }
         }
 
@@ -181,7 +182,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
             if (clearDepthValue != null)
             {
-                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, stencilClearValue: 0);
+                graphicsContext.ClearDepth(depthView, clearDepthValue.Value, stencil: 0);
             }
         }
 

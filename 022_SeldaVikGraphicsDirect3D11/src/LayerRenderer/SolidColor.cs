@@ -35,13 +35,13 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             // rewrites its contents.
             bindingTable = new ResourceBindingTableBuilder().
                 AddStaticConstantBufferEntry(colorBuffer.NativePointer, 0, 
-                ResourceBindingStageFlags.PixelShader).
+                ResourceBindingStageFlags.Pixel).
                 Build();
         }
         /// <summary>
         /// Draws a geometry with a given transform and constant color
         /// </summary>
-        public void Draw(RenderLayerContext layerContext, RenderState renderState, Core.Graphics.Geometry geometry, Matrix transform, Color4 color)
+        public void Draw(RenderLayerContext layerContext, RenderState renderState, Geometry geometry, Matrix transform, Color4 color)
         {
             if (geometry != null)
             {

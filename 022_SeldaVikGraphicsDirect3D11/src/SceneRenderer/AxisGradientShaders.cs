@@ -1,6 +1,5 @@
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Maths;
 
 namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 {
@@ -8,19 +7,19 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Pixel shaders that colour geometry along one axis, sharing a single position-only vertex
     /// shader.
     /// </summary>
-    [ShaderCollection("Axis gradients", SchaderCollectionStorage.Shared)]
+    [ShaderCollection("Axis gradients", SchaderCollectionStorage.PreferShared)]
     public class AxisGradientShaders : System.IDisposable
     {
-        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_Position", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_Position", ShaderByteCodeType.PixelShader)]
         protected VertexShaderWithBindingContext vs;
 
-        [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_X", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_X", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_x;
 
-        [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_Y", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_Y", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_y;
 
-        [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_Z", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_Z", ShaderByteCodeType.PixelShader)]
         protected PixelShaderResource ps_z;
 
         public GeometryBindingContext BindingContext => vs.BindingContext;

@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// <summary>
     /// Checkerboard generator pixel shader, drawn over a full-screen triangle.
     /// </summary>
-    [ShaderCollection("Checkerboard", SchaderCollectionStorage.App)]
+    [ShaderCollection("Checkerboard", SchaderCollectionStorage.PreferShared)]
     public sealed class CheckerBoardShaders : IDisposable
     {
         private Direct3D11GraphicsDevice graphicsDevice;
@@ -24,7 +24,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// </summary>
         const string baseEffectPath = "/fx/compositing/generators/";
 
-        [ShaderDescriptor(baseEffectPath + "/Checkerboard.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Checkerboard.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps;
 
         public CheckerBoardShaders(Direct3D11GraphicsDevice graphicsDevice)

@@ -49,7 +49,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             // Holds one Matrix, i.e. 64 bytes of floats, for the pixel shader on slot 0.
             this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new ColorMatrixShader(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new ColorMatrixShader(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             this.descriptor = new EffectUnitDescriptor();
             this.EffectProperties = new Properties();

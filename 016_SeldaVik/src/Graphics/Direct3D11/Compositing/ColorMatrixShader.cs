@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Pixel shaders for the color matrix effect, plain and masked, sharing the full screen
     /// triangle vertex shader.
     /// </summary>
-    [ShaderCollection("Color matrix compositing", SchaderCollectionStorage.LocalSource)]
+    [ShaderCollection("Color matrix compositing", SchaderCollectionStorage.Default)]
     public sealed class ColorMatrixShader: IDisposable
     {
         private const string baseEffectPath = "/fx/compositing/effects/";
@@ -17,10 +17,10 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + @"/ColorMatrix.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + @"/ColorMatrix.fx", "PS", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps;
 
-        [ShaderDescriptor(baseEffectPath + @"/ColorMatrix.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + @"/ColorMatrix.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("USE_MASK", "1")]
         private PixelShaderResource ps_mask;
 
@@ -39,7 +39,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             this.graphicsDevice = graphicsDevice;
             // The triangle vertex shaders come from a shared collection and are released, not
             // disposed, in Dispose.
-            this.triShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.EmbeddedSource);
+            this.triShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Default);
         }
         public void Dispose()
         {

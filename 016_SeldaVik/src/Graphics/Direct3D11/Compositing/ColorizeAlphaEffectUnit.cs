@@ -46,7 +46,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             // The buffer is sized for a Vector2 but a Color4 is written into it in Apply.
             this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new ColorizeAlphaShaders(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new ColorizeAlphaShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             this.descriptor = new EffectUnitDescriptor();
             this.EffectProperties = new Properties();

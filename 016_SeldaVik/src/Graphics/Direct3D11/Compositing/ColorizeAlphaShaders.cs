@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Pixel shader set for alpha colorizing; each array holds the variants of the two static bool
     /// macros.
     /// </summary>
-    [ShaderCollection("Colorize alpha", SchaderCollectionStorage.LocalSource)]
+    [ShaderCollection("Colorize alpha", SchaderCollectionStorage.Default)]
     public sealed class ColorizeAlphaShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/compositing/effects/";
@@ -17,15 +17,15 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + @"/ColorizeAlpha.fx", "PS", ShaderByteCodeType.HLSL)]
-        [ShaderBoolMacro("APPLY_LUMINANCE_ALPHA", ShaderBoolMacro.Mode.Static)]
-        [ShaderBoolMacro("MULTIPLY_LUMINANCE", ShaderBoolMacro.Mode.Static)]
+        [ShaderDescriptor(baseEffectPath + @"/ColorizeAlpha.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("APPLY_LUMINANCE_ALPHA", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("MULTIPLY_LUMINANCE", ShaderBoolMacro.Mode.ZeroOne)]
         private PixelShaderResource[] pixelShaders;
 
-        [ShaderDescriptor(baseEffectPath + @"/ColorizeAlpha.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + @"/ColorizeAlpha.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("USE_MASK", "1")]
-        [ShaderBoolMacro("APPLY_LUMINANCE_ALPHA", ShaderBoolMacro.Mode.Static)]
-        [ShaderBoolMacro("MULTIPLY_LUMINANCE", ShaderBoolMacro.Mode.Static)]
+        [ShaderBoolMacro("APPLY_LUMINANCE_ALPHA", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("MULTIPLY_LUMINANCE", ShaderBoolMacro.Mode.ZeroOne)]
         private PixelShaderResource[] pixelShaders_mask;
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         public ColorizeAlphaShaders(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.triShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.EmbeddedSource);
+            this.triShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Default);
         }
 
         public void Dispose()

@@ -6,14 +6,14 @@ using SeldaVik.Core.Graphics;
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     /// <summary> 알파 채널의 경우 따로 블렌딩하는 CombineScene Shaders </summary>
-    [ShaderCollection("Combine scenes", SchaderCollectionStorage.HLSL)]
+    [ShaderCollection("Combine scenes", SchaderCollectionStorage.Default)]
     public sealed class CombineSceneShaders : IDisposable
     {
         const string basePath = "/fx/compositing/";
 
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VS_5)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         VertexShaderResource vs;
-        [ShaderDescriptor(basePath + "/CombineScenes.fx", "PS_Blend", ShaderByteCodeType.PS_5)]
+        [ShaderDescriptor(basePath + "/CombineScenes.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps;
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             this.renderCommand.AddCallback(WriteData);
 
             this.renderCommand.ResourceTable.SetConstantBuffer(this.dryWetTableIndex, 0, drywetcbuffer.NativePointer);
-            this.renderCommand.ResourceTable.SetSampler(this.maskSamplerIndex, 0, this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear_Clamp).NativePointer);
+            this.renderCommand.ResourceTable.SetSampler(this.maskSamplerIndex, 0, this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer);
             if (this.defaultConstantBuffer != null)
             {
                 this.renderCommand.ResourceTable.SetConstantBuffer(this.defaultConstantBufferIndex, 0, defaultConstantBuffer.NativePointer);

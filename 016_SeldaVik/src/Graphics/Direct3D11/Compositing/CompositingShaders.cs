@@ -9,20 +9,20 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 	/// variants chosen from the effect's options. Every GetPipelineState call builds a new pipeline
 	/// state around shaders this object owns, so it must not be used after Dispose.
 	/// </summary>
-	[ShaderCollection("Disc blur", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Disc blur", SchaderCollectionStorage.PreferShared)]
 	public sealed class DiscBlurShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/DiscBlur.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/DiscBlur.fx", "PS", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps;
 		
 		/// <summary>
 		/// Same entry point as ps, compiled with USE_MASK set to 1.
 		/// </summary>
-		[ShaderDescriptor(baseEffectPath + "/DiscBlur.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/DiscBlur.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderMacro("USE_MASK", "1")]
 		PixelShaderResource ps_mask;
 
@@ -58,19 +58,19 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 	
-	[ShaderCollection("Displacement map", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Displacement map", SchaderCollectionStorage.PreferShared)]
 	public sealed class DisplacementMapShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/DisplacementMap.fx", "PS_Raw", ShaderByteCodeType.ShaderModel4_0)]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderDescriptor(baseEffectPath + "/DisplacementMap.fx", "PS_Raw", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] psRaw;
 
-		[ShaderDescriptor(baseEffectPath + "/DisplacementMap.fx", "PS_Blend", ShaderByteCodeType.ShaderModel4_0)]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderDescriptor(baseEffectPath + "/DisplacementMap.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] psBlend;
 
 		/// <summary>
@@ -99,18 +99,18 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Extract channels", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Extract channels", SchaderCollectionStorage.PreferShared)]
 	public sealed class ExtractChannelShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/ExtractChannel.fx", "PS_AllChannels", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/ExtractChannel.fx", "PS_AllChannels", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("EXTRACT_CHANNEL_INDEX", typeof(ColorChannel))]
 		PixelShaderResource[] pixelShaders_allchannels;
 		
-		[ShaderDescriptor(baseEffectPath + "/ExtractChannel.fx", "PS_SingleChannel", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/ExtractChannel.fx", "PS_SingleChannel", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("EXTRACT_CHANNEL_INDEX", typeof(ColorChannel))]
 		PixelShaderResource[] pixelShaders_singleChannels;
 
@@ -137,7 +137,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Fast blur", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Fast blur", SchaderCollectionStorage.PreferShared)]
 	public sealed class FastPixelizeOrBlurShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
@@ -148,10 +148,10 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		/// The plain and masked variants come from the same entry point. Only the USE_MASK macro
 		/// differs.
 		/// </summary>
-		[ShaderDescriptor(baseEffectPath + "/FastPixelizeOrBlur.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/FastPixelizeOrBlur.fx", "PS", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps;
 		
-		[ShaderDescriptor(baseEffectPath + "/FastPixelizeOrBlur.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/FastPixelizeOrBlur.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderMacro("USE_MASK", "1")]
 		PixelShaderResource ps_mask;
 
@@ -175,7 +175,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-    [ShaderCollection("Fxaa", SchaderCollectionStorage.Application)]
+    [ShaderCollection("Fxaa", SchaderCollectionStorage.PreferShared)]
 	public sealed class FxaaShaders : IDisposable {
 		const string baseEffectPath = "/fx/scene/postprocessing/";
 
@@ -195,7 +195,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/fxaa.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/fxaa.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("FXAA_PRESET", typeof(FxaaQuality))]
 		PixelShaderResource[] pixelShaders;
 
@@ -216,7 +216,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Generate Normal Map", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Generate Normal Map", SchaderCollectionStorage.PreferShared)]
 	public sealed class GenerateNormalMapShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
@@ -226,11 +226,11 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		/// <summary>
 		/// One multi-channel variant per ColorChannel value, built from CHANNEL_MODE.
 		/// </summary>
-		[ShaderDescriptor(baseEffectPath + "/GenerateNormalMap.fx", "PS_MultiChannel", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/GenerateNormalMap.fx", "PS_MultiChannel", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("CHANNEL_MODE", typeof(ColorChannel))]
 		PixelShaderResource[] pixelShaders_multichannel;
 		
-		[ShaderDescriptor(baseEffectPath + "/GenerateNormalMap.fx", "PS_SingleChannel", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/GenerateNormalMap.fx", "PS_SingleChannel", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource pixelShader_singleChannel;
 
 		public GenerateNormalMapShaders (Direct3D11GraphicsDevice graphicsDevice) {
@@ -255,7 +255,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("God rays", SchaderCollectionStorage.Application)]
+	[ShaderCollection("God rays", SchaderCollectionStorage.PreferShared)]
 	public sealed class GodRaysShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 
@@ -269,7 +269,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/GodRays.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/GodRays.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("NUM_SAMPLES", typeof(SampleCount))]
 		PixelShaderResource[] ps;
 
@@ -301,7 +301,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Gradient 1d", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Gradient 1d", SchaderCollectionStorage.PreferShared)]
 	public sealed class Gradient1dShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
@@ -312,16 +312,16 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		/// Four separate entry points in one file, each with its own getter. None of them has a
 		/// masked variant.
 		/// </summary>
-		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_PerChannel", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_PerChannel", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps_perchannel;
 		
-		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_Luminance", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_Luminance", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps_luminance;
 		
-		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_SingleChannel", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_SingleChannel", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps_singlechannel;
 		
-		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_SingleChannel_ToColor", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/Gradient1d.fx", "PS_SingleChannel_ToColor", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps_singlechannel_tocolor; 
 
 		public PipelineState GetPipelineState_PerChannel () {
@@ -354,7 +354,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("HSCB", SchaderCollectionStorage.Application)]
+	[ShaderCollection("HSCB", SchaderCollectionStorage.PreferShared)]
 	public sealed class HSCBShader : IDisposable  {
 		const string baseEffectPath = "/fx/compositing/effects/";
 
@@ -372,10 +372,10 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/HSCB.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/HSCB.fx", "PS", ShaderByteCodeType.PixelShader)]
 		PixelShaderResource ps;
 		
-		[ShaderDescriptor(baseEffectPath + "/HSCB.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/HSCB.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderMacro("USE_MASK", "1")]
 		PixelShaderResource ps_mask;
 
@@ -399,7 +399,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Invert", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Invert", SchaderCollectionStorage.PreferShared)]
 	public sealed class InvertShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 
@@ -416,9 +416,9 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/Invert.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/Invert.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("INVERT_MODE", typeof(Mode))]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] ps;
 
 		public PipelineState GetPipelineState (Mode mode, bool useMask) {
@@ -441,7 +441,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Normalize", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Normalize", SchaderCollectionStorage.PreferShared)]
 	public sealed class NormalizeShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 
@@ -456,9 +456,9 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/Normalize.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/Normalize.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("NORMALIZE_MODE", typeof(Mode))]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] ps;
 
 		public PipelineState GetPipelineState (Mode mode, bool useMask) {
@@ -485,15 +485,15 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Premultiply", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Premultiply", SchaderCollectionStorage.PreferShared)]
 	public sealed class PremultiplyShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/Premultiply.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderDescriptor(baseEffectPath + "/Premultiply.fx", "PS", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] ps;
 
 		/// <summary>
@@ -518,14 +518,14 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Shift RGB", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Shift RGB", SchaderCollectionStorage.PreferShared)]
 	public sealed class ShiftRGBShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/ShiftRgb.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/ShiftRgb.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderEnumMacroRange("CONTROL_TEXTURE_MODE", typeof(ShiftRGBControlMode))]
 		PixelShaderResource[] ps;
 		
@@ -533,7 +533,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		/// The fixed USE_MASK macro gives every control mode a masked twin. ps_mask[i] matches
 		/// ps[i] for the same mode.
 		/// </summary>
-		[ShaderDescriptor(baseEffectPath + "/ShiftRgb.fx", "PS", ShaderByteCodeType.ShaderModel4_0)]
+		[ShaderDescriptor(baseEffectPath + "/ShiftRgb.fx", "PS", ShaderByteCodeType.PixelShader)]
 		[ShaderMacro("USE_MASK", "1")]
 		[ShaderEnumMacroRange("CONTROL_TEXTURE_MODE", typeof(ShiftRGBControlMode))]
 		PixelShaderResource[] ps_mask;
@@ -562,23 +562,23 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing {
 		}
 	}
 
-	[ShaderCollection("Sobel", SchaderCollectionStorage.Application)]
+	[ShaderCollection("Sobel", SchaderCollectionStorage.PreferShared)]
 	public sealed class SobelShaders : IDisposable {
 		const string baseEffectPath = "/fx/compositing/effects/";
 		
 		Direct3D11GraphicsDevice graphicsDevice;
 		FullScreenTriangleShaders triShaders;
 		
-		[ShaderDescriptor(baseEffectPath + "/Sobel.fx", "PS_ControlTexture", ShaderByteCodeType.ShaderModel4_0)]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderDescriptor(baseEffectPath + "/Sobel.fx", "PS_ControlTexture", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] ps_controlTexture;
 		
-		[ShaderDescriptor(baseEffectPath + "/Sobel.fx", "PS_SelfAlpha", ShaderByteCodeType.ShaderModel4_0)]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderDescriptor(baseEffectPath + "/Sobel.fx", "PS_SelfAlpha", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] ps_setalpha;
 		
-		[ShaderDescriptor(baseEffectPath + "/Sobel.fx", "PS_SelfLuminance", ShaderByteCodeType.ShaderModel4_0)]
-		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.OffOn)]
+		[ShaderDescriptor(baseEffectPath + "/Sobel.fx", "PS_SelfLuminance", ShaderByteCodeType.PixelShader)]
+		[ShaderBoolMacro("USE_MASK", ShaderBoolMacro.Mode.ZeroOne)]
 		PixelShaderResource[] ps_selfluminance;
 
 		/// <summary>

@@ -36,7 +36,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             // Create effect base.
             this.effectHolder = new CompositingEffectHolder(this.graphicsDevice, tableBuilder, "Disc Blur", SharpDX.Utilities.SizeOf<Vector4>());
-            this.effectHolder.BindingTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear_Clamp).NativePointer);
+            this.effectHolder.BindingTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer);
         }
 
         public Texture2dReadView Apply(Texture2dReadView input, EffectUnitMaskProperties maskProperties, float width, float dryWet)

@@ -42,7 +42,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector4>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new DiscBlurShaders(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new DiscBlurShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             this.descriptor = new EffectUnitDescriptor();
             this.EffectProperties = new Properties();

@@ -47,7 +47,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<float>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new DisplacementMapShaders(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new DisplacementMapShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             this.descriptor = new EffectUnitDescriptor();
             this.EffectProperties = new Properties();

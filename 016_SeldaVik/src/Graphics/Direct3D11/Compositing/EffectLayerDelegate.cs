@@ -1,6 +1,5 @@
 using SharpDX;
 using SeldaVik.Core.Graphics;
-using static SeldaVik.Core.RuntimeErrors;
 using SharpDX.DXGI;
 using System.Runtime.CompilerServices;
 using SeldaVik.Core;

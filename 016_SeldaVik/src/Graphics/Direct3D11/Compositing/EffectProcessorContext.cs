@@ -76,7 +76,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                 case OpacityOperationMode.Multiply:
                     this.dryWet *= dryWet;
                     break;
-                case OpacityOperationMode.Write:
+                case OpacityOperationMode.Replace:
                     this.dryWet = dryWet;
                     break;
             }
@@ -105,7 +105,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                 case OpacityOperationMode.Multiply:
                     this.strength *= strength;
                     break;
-                case OpacityOperationMode.Write:
+                case OpacityOperationMode.Replace:
                     this.strength = strength;
                     break;
             }
@@ -128,10 +128,10 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             // Stacks are cleared first so an unbalanced push from an earlier run cannot leak into
             // this one; the Write push then leaves one entry to pop back to.
             this.dryWetStack.Clear();
-            this.PushDryWet(dryWet, OpacityOperationMode.Write);
+            this.PushDryWet(dryWet, OpacityOperationMode.Replace);
 
             this.strengthStack.Clear();
-            this.PushStrength(strength, OpacityOperationMode.Write);
+            this.PushStrength(strength, OpacityOperationMode.Replace);
 
             // Slots 10 and 9 stay attached for the whole chain, so every effect shader can read
             // dry/wet, strength and output size without rebinding.
@@ -201,7 +201,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                 }
                 // Context actions run in the same order as effect units, so they can change
                 // dry/wet or strength only for the units after them.
-                if (command.CommandType == EffectCommandType.ProcessAction)
+                if (command.CommandType == EffectCommandType.ContextCommand)
                     command.ContextAction(this);
             }
 

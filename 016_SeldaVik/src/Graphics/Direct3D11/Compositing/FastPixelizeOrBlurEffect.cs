@@ -51,12 +51,13 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             // The mip generation is queued before the effect pass so the chain exists when the
             // pass reads it.
             this.mipRenderer.SetProperties(input);
-            this.graphicsDevice.CommandEncoder.PushCommand(new GraphicsCommand()
+            var generateMipsCommand = new GraphicsCommand()
             {
                 Id = Guid.Empty,
                 Name = "Generate Mips",
                 Task = this.mipRenderer.Process
-            });
+            };
+            this.graphicsDevice.CommandEncoder.PushCommand(ref generateMipsCommand);
 
             this.effectHolder.SetPipelineState(shaders.GetPipelineState());
             this.effectHolder.SetMaskProperties(maskProperties, this.shaders.GetPipelineStateMask());
@@ -65,11 +66,11 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             {
                 // Linear sampling between mip texels gives a blur; point sampling keeps hard
                 // blocks for pixelation.
-                this.effectHolder.BindingTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear_Clamp).NativePointer);
+                this.effectHolder.BindingTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer);
             }
             else
             {
-                this.effectHolder.BindingTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Point_Clamp).NativePointer);
+                this.effectHolder.BindingTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp).NativePointer);
             }
 
             // Amount is the only value in the per-effect buffer, sized for one float.

@@ -44,7 +44,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new FastPixelizeOrBlurShaders(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new FastPixelizeOrBlurShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             // RequiresMipChain makes the processor run the mip renderer so input has several mip
             // levels.

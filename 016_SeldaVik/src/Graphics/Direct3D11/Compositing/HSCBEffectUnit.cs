@@ -48,7 +48,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             // that struct before writing.
             this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<HSCBShader.cbuffer>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new HSCBShader(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new HSCBShader(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             this.descriptor = new EffectUnitDescriptor();
             this.EffectProperties = new Properties();

@@ -37,7 +37,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             this.graphicsDevice = graphicsDevice;
 
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
-                (() => new InvertShaders(this.graphicsDevice), SchaderCollectionStorage.Global);
+                (() => new InvertShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
             this.descriptor = new EffectUnitDescriptor();
             this.EffectProperties = new Properties();
         }

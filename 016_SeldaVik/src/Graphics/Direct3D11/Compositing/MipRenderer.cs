@@ -74,7 +74,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             graphicsContext.PushState(this.graphicsDevice.RenderStates.Default);
 
             graphicsContext.ResourceBindings.AttachTextureReadView(this.readView, 0, ResourceBindingStageFlags.Pixel);
-            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Point_Clamp), 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Pixel);
             // Three vertices with a null layout draw a full screen triangle generated in the
             // vertex shader.
             graphicsContext.DrawPoints(3, 0);
@@ -107,7 +107,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             graphicsContext.PushState(this.graphicsDevice.RenderStates.Default);
 
             graphicsContext.ResourceBindings.AttachTextureReadView(input, 0, ResourceBindingStageFlags.Pixel);
-            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Point_Clamp), 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Pixel);
             graphicsContext.DrawPoints(3, 0);
             graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 

@@ -7,12 +7,11 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.Mathematics;
-using VirtualTexture;
 using BufferDescription = SharpDX.Direct3D11.BufferDescription;
 using Half = SharpDX.Half;
 using SharpDX.Direct3D;
 using SeldaVik.Library.Graphics.Direct3D11;
-using SeldaVik.Core.Graphics.Utility;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
@@ -57,12 +56,12 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             textureTransformBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
             constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
             blitShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection( () => new BlitShaders(this.graphicsDevice),
-                SchaderCollectionStorage.None);
-            blendShaders_Basic = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders>(SchaderCollectionStorage.None);
-            blendShaders_Mask = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_Mask>(SchaderCollectionStorage.None);
-            blendShaders_Lookup = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_Lookup>(SchaderCollectionStorage.None);
-            blendShaders_LookupMask = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_LookupMask>(SchaderCollectionStorage.None);
-            blendShaders_LookupMaskPacked = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_LookupPacked>(SchaderCollectionStorage.None);
+                SchaderCollectionStorage.Default);
+            blendShaders_Basic = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders>(SchaderCollectionStorage.Default);
+            blendShaders_Mask = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_Mask>(SchaderCollectionStorage.Default);
+            blendShaders_Lookup = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_Lookup>(SchaderCollectionStorage.Default);
+            blendShaders_LookupMask = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_LookupMask>(SchaderCollectionStorage.Default);
+            blendShaders_LookupMaskPacked = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TypedLoadUAVShaders_LookupPacked>(SchaderCollectionStorage.Default);
         }
 
         public void Dispose()
@@ -128,29 +127,29 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             // No vertex buffer is used. Three points with a null layout form a fullscreen
             // triangle.
             context.AttachNullLayout(PrimitiveTopology.TriangleList);
-            context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.OPaque));
-            context.ResourceBindings.AttachConstantBuffer(textureTransformBuffer, 0, ResourceBindingStageFlags.VS);
-            context.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.PS);
+            context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d));
+            context.ResourceBindings.AttachConstantBuffer(textureTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
+            context.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             // Transposed because the shader expects the opposite matrix layout from SharpDX.
             var matrix = Matrix.Transpose(filtered[0].Properties.TexTransform);
             context.WriteConstantBuffer(textureTransformBuffer, ref matrix);
             context.SetPipelineState(blitShaders.BlitTextureTexTransform());
             context.PushFrameBuffer(frameBuffer);
-            context.ResourceBindings.AttachTextureReadView(first.InputTexture, 0, ResourceBindingStageFlags.PS);
+            context.ResourceBindings.AttachTextureReadView(first.InputTexture, 0, ResourceBindingStageFlags.Pixel);
 
             var sampler = first.Properties.Sampler;
             if (sampler != null)
             {
-                context.ResourceBindings.AttachSampler(sampler, 0, ResourceBindingStageFlags.PS);
+                context.ResourceBindings.AttachSampler(sampler, 0, ResourceBindingStageFlags.Pixel);
             }
             else
             {
                 // A layer without its own sampler falls back to point sampling with clamp.
-                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.PS);
+                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Pixel);
             }
             // Slot 1 is always linear clamp for the lookup and mask textures.
-            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 1, ResourceBindingStageFlags.PS);
+            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 1, ResourceBindingStageFlags.Pixel);
             context.DrawPoints(3, 0);
             // The base layer must be finished and its render target unbound before the same
             // texture is bound as a UAV, since Direct3D does not allow it in both roles at once.
@@ -184,20 +183,20 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                     bool lookupEnabled = second.LookupMaskSource.IsLayoutEnabled
                         && second.Properties.EnableLookupTexture;
 
-                    context.ResourceBindings.AttachTextureReadView(second.InputTexture, 0, ResourceBindingStageFlags.PS);
+                    context.ResourceBindings.AttachTextureReadView(second.InputTexture, 0, ResourceBindingStageFlags.Pixel);
                     if(second.Properties.Sampler != null)
                     {
-                        context.ResourceBindings.AttachSampler(second.Properties.Sampler, 0, ResourceBindingStageFlags.PS);
+                        context.ResourceBindings.AttachSampler(second.Properties.Sampler, 0, ResourceBindingStageFlags.Pixel);
                     }
                     else
                     {
-                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.PS);
+                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Pixel);
                     }
 
                     if (maskEnabled && lookupEnabled)
                     { // use both
-                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.LayoutTexture, 1, ResourceBindingStageFlags.PS);
-                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.MaskTexture, 2, ResourceBindingStageFlags.PS);
+                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.LayoutTexture, 1, ResourceBindingStageFlags.Pixel);
+                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.MaskTexture, 2, ResourceBindingStageFlags.Pixel);
 
                         if(second.LookupMaskSource.IsLayoutPacked)
                         { // packed + mask
@@ -213,7 +212,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                     }
                     else if (lookupEnabled)
                     { // use lookup only
-                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.LayoutTexture, 1, ResourceBindingStageFlags.PS);
+                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.LayoutTexture, 1, ResourceBindingStageFlags.Pixel);
 
                         if(second.LookupMaskSource.IsLayoutPacked)
                         { // packed, no mask
@@ -234,7 +233,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                         var pipeline = blendShaders_Mask.GetPipelineState(second.Properties.BlendMode, second.Properties.AlphaChannel);
                         context.SetPipelineState(pipeline);
 
-                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.MaskTexture, 2, ResourceBindingStageFlags.PS);
+                        context.ResourceBindings.AttachTextureReadView(second.LookupMaskSource.MaskTexture, 2, ResourceBindingStageFlags.Pixel);
                     }
                     else
                     { // normal
@@ -261,9 +260,9 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
             }
             // Slots 0–2 are cleared so that no input stays bound when a texture is later written
             // by another pass.
-            context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PS);
-            context.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.PS);
-            context.ResourceBindings.DetachResourceReadView(2, ResourceBindingStageFlags.PS);
+            context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
+            context.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Pixel);
+            context.ResourceBindings.DetachResourceReadView(2, ResourceBindingStageFlags.Pixel);
             context.PopState();
         }
     }

@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// <summary>
     /// Noise generators in four output kinds, each compiled once per Mode value.
     /// </summary>
-    [ShaderCollection("Noises", SchaderCollectionStorage.App)]
+    [ShaderCollection("Noises", SchaderCollectionStorage.PreferShared)]
     public sealed class NoisesShaders : IDisposable
     {
         /// <summary>
@@ -38,19 +38,19 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// <summary>
         /// One variant per Mode, so the array length equals the number of Mode members (seven).
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS_SingleChannel", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS_SingleChannel", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("NOISE_MODE", typeof(Mode))]
         PixelShaderResource[] ps_singleChannel;
 
-        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("NOISE_MODE", typeof(Mode))]
         PixelShaderResource[] ps_multiChannel;
 
-        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS_Gradient", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS_Gradient", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("NOISE_MODE", typeof(Mode))]
         PixelShaderResource[] ps_gradient;
 
-        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS_GradientAlpha", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Noises.fx", "PS_GradientAlpha", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("NOISE_MODE", typeof(Mode))]
         PixelShaderResource[] ps_gradientAlpha;
 

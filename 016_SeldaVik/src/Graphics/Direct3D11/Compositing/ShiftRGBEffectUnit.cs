@@ -108,7 +108,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             // Border black sampling makes pixels shifted in from outside the image come out black
             // rather than repeating the edge.
-            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear_Border_Black), 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearBlackBorder), 0, ResourceBindingStageFlags.Pixel);
 
             // Update single usage constant buffer.
             graphicsContext.WriteConstantBuffer(this.constantBuffer, ref this.constantBufferStruct);

@@ -6,19 +6,19 @@ using SeldaVik.Core.Graphics;
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
     /// <summary> 단순 블렌딩 Shaders입니다. </summary>
-    [ShaderCollection("Simple blends", SchaderCollectionStorage.Compiled)]
+    [ShaderCollection("Simple blends", SchaderCollectionStorage.Default)]
     public sealed class SimpleBlendShaders : IDisposable
     {
         const string basePath = "/fx/compositing/";
         const string baseBlendPath = "/fx/compositing/blends/";
 
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VS_5)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         VertexShaderResource fullScreenTriangle;
-        [ShaderDescriptor(baseBlendPath + "/SimpleBlender.fx", "PS_Blend", ShaderByteCodeType.PS_5), ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
+        [ShaderDescriptor(baseBlendPath + "/SimpleBlender.fx", "PS_Blend", ShaderByteCodeType.PixelShader), ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_constant;
-        [ShaderDescriptor(baseBlendPath + "/SimpleBlender.fx", "PS_Blend_First", ShaderByteCodeType.PS_5), ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
+        [ShaderDescriptor(baseBlendPath + "/SimpleBlender.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader), ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_previous;
-        [ShaderDescriptor(baseBlendPath + "/SimpleBlender.fx", "PS_Blend_Second", ShaderByteCodeType.PS_5), ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
+        [ShaderDescriptor(baseBlendPath + "/SimpleBlender.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader), ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_self;
         
         public VertexShaderResource VS_FullScreenTriangle => fullScreenTriangle;

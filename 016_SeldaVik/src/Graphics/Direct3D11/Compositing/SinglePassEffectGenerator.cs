@@ -13,13 +13,13 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         Direct3D11GraphicsDevice graphicsDevice;
         Texture2dRenderView renderView = null;
         Texture2dReadView readView = null;
-        FrameBuffer frameBuffer;
+        FrameBufferView frameBuffer;
         RenderState renderState;
 
         public SinglePassEffectGenerator(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.BitmapPointWrap);
+            renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d);
         }
 
         public void Clear(Color4 color)
@@ -57,7 +57,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
                 {
                     readView = renderTarget.AcquireReadView();
                     renderView = renderTarget.AcquireRenderView();
-                    frameBuffer = new FrameBuffer(renderView);
+                    frameBuffer = new FrameBufferView(renderView);
                 }
             }
             
@@ -70,9 +70,9 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             // Slot 0 is detached after the draw so the texture does not stay bound as a shader
             // input.
-            context.ResourceBindings.AttachTextureReadView(readView, 0, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.AttachTextureReadView(readView, 0, ResourceBindingStageFlags.Pixel);
             context.DrawPoints(3, 0);
-            context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 
             // Pops run after the draw so the caller's frame buffer and state return unchanged.
             context.PopFrameBuffer();

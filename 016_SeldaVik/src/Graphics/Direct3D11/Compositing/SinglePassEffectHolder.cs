@@ -10,6 +10,7 @@ using Rendertarget2dExtensionMethods = SeldaVik.Graphics.Direct3D11.Rendertarget
 using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using Utilities = SeldaVik.Core.Utilities;
+using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
@@ -43,7 +44,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         {
             this.graphicsDevice = graphicsDevice;
             // Used when no custom render state is given.
-            this.renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.DrawNone);
+            this.renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core;
 using System.Collections.Generic;
 using Utilities = SeldaVik.Core.Utilities;
+using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.Compositing
 {
@@ -56,7 +57,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         {
             this.graphicsDevice = graphicsDevice;
             this.name = name;
-            this.defaultRenderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.DrawNone);
+            this.defaultRenderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d);
             // The built table is owned by this command and disposed with it.
             this.resourceTable = resourceTableBuilder.Build();
         }

@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Pixel shaders for thresholding against one reference channel, compiled as one variant per
     /// reference channel and threshold mode pair.
     /// </summary>
-    [ShaderCollection("Threshold", SchaderCollectionStorage.App)]
+    [ShaderCollection("Threshold", SchaderCollectionStorage.PreferShared)]
     public sealed class ThresholdShaders : IDisposable
     {
         public enum ReferenceChannel
@@ -42,7 +42,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + "/Threshold.fx", "PS_MultiChannel", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Threshold.fx", "PS_MultiChannel", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("REFERENCE_MODE", typeof(ReferenceChannel))]
         [ShaderEnumMacroRange("THRESHOLD_MODE", typeof(ThresholdMode))]
         PixelShaderResource[] pixelShaders_allchannels;

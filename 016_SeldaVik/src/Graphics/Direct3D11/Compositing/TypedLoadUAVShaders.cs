@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Three pixel shader arrays share one vertex shader; the arrays differ only in entry point,
     /// which picks where the blend takes its alpha from.
     /// </summary>
-    [ShaderCollection("Blenders basic", SchaderCollectionStorage.CurrentUser )]
+    [ShaderCollection("Blenders basic", SchaderCollectionStorage.PreferShared )]
     public sealed class TypedLoadUAVShaders : IDisposable
     {
         private const string basePath = "/fx/compositing/";
@@ -18,23 +18,23 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// No code in this class assigns this field or the arrays below, so Dispose must tolerate
         /// them being null or unset.
         /// </summary>
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource fullScreenTriangle;
 
         /// <summary>
         /// The BLEND_MODE macro range over ColorBlendMode implies one compiled variant per enum
         /// value, and GetPipelineState indexes the array by the enum's integer value.
         /// </summary>
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
 
         PixelShaderResource[] ps_standardblend_constant;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_previous;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_self;
 
@@ -79,28 +79,28 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Same layout as TypedLoadUAVShaders, but every pixel variant is also compiled with
     /// LOOKUP_TEXTURE, so callers must bind the UV lookup input as well.
     /// </summary>
-    [ShaderCollection("Blenders with UV mapping", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("Blenders with UV mapping", SchaderCollectionStorage.PreferShared)]
     public sealed class TypedLoadUAVShaders_Lookup : IDisposable
     {
         private const string basePath = "/fx/compositing/";
         private const string baseBlendPath = "/fx/compositing/blends/";
 
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource fullScreenTriangle;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("LOOKUP_TEXTURE")]
+        [ShaderMacro("LOOKUP_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_constant;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("LOOKUP_TEXTURE")]
+        [ShaderMacro("LOOKUP_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_previous;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("LOOKUP_TEXTURE")]
+        [ShaderMacro("LOOKUP_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_self;
 
         public VertexShaderResource VS_FullScreenTriangle => fullScreenTriangle;
@@ -137,31 +137,31 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Every variant defines both ALPHAMASK_TEXTURE and LOOKUP_TEXTURE, so both the mask and the UV
     /// lookup inputs are expected.
     /// </summary>
-    [ShaderCollection("Blenders with uv map and mask", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("Blenders with uv map and mask", SchaderCollectionStorage.PreferShared)]
     public sealed class TypedLoadUAVShaders_LookupMask : IDisposable
     {
         private const string basePath = "/fx/compositing/";
         private const string baseBlendPath = "/fx/compositing/blends/";
 
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource fullScreenTriangle;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("ALPHAMASK_TEXTURE")]
-        [ShaderMacro("LOOKUP_TEXTURE")]
+        [ShaderMacro("ALPHAMASK_TEXTURE", "1")]
+        [ShaderMacro("LOOKUP_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_constant;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("ALPHAMASK_TEXTURE")]
-        [ShaderMacro("LOOKUP_TEXTURE")]
+        [ShaderMacro("ALPHAMASK_TEXTURE", "1")]
+        [ShaderMacro("LOOKUP_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_previous;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("ALPHAMASK_TEXTURE")]
-        [ShaderMacro("LOOKUP_TEXTURE")]
+        [ShaderMacro("ALPHAMASK_TEXTURE", "1")]
+        [ShaderMacro("LOOKUP_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_self;
 
         public VertexShaderResource VS_FullScreenTriangle => fullScreenTriangle;
@@ -197,24 +197,24 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Unlike the other blender collections, this one compiles TypedLoadBlender2.fx with no extra
     /// macros; whatever lookup or mask handling it does comes from that shader file alone.
     /// </summary>
-    [ShaderCollection("Blenders with uv map and mask (packed)", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("Blenders with uv map and mask (packed)", SchaderCollectionStorage.PreferShared)]
     public sealed class TypedLoadUAVShaders_LookupPacked : IDisposable
     {
         private const string basePath = "/fx/compositing/";
         private const string baseBlendPath = "/fx/compositing/blends/";
 
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource fullScreenTriangle;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_constant;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend_First", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_previous;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend_Second", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender2.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
         PixelShaderResource[] ps_standardblend_self;
 
@@ -251,28 +251,28 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// <summary>
     /// Opacity mask only: ALPHAMASK_TEXTURE is defined and LOOKUP_TEXTURE is not.
     /// </summary>
-    [ShaderCollection("Blenders with opacity mask support", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("Blenders with opacity mask support", SchaderCollectionStorage.PreferShared)]
     public sealed class TypedLoadUAVShaders_Mask : IDisposable
     {
         private const string basePath = "/fx/compositing/";
         private const string baseBlendPath = "/fx/compositing/blends/";
 
-        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(basePath + "/VertexTransform.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource fullScreenTriangle;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("ALPHAMASK_TEXTURE")]
+        [ShaderMacro("ALPHAMASK_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_constant;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_First", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("ALPHAMASK_TEXTURE")]
+        [ShaderMacro("ALPHAMASK_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_previous;
 
-        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseBlendPath + "/TypedLoadBlender.fx", "PS_Blend_Second", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("BLEND_MODE", typeof(ColorBlendMode))]
-        [ShaderMacro("ALPHAMASK_TEXTURE")]
+        [ShaderMacro("ALPHAMASK_TEXTURE", "1")]
         PixelShaderResource[] ps_standardblend_self;
 
         public VertexShaderResource VS_FullScreenTriangle => fullScreenTriangle;
@@ -310,14 +310,14 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Unlike the blenders, this collection borrows its vertex shader from a shared
     /// FullScreenTriangleShaders instance taken from the device factory.
     /// </summary>
-    [ShaderCollection("bgr and flipy y", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("bgr and flipy y", SchaderCollectionStorage.PreferShared)]
     public sealed class BgrConverterShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/converters/";
         Direct3D11GraphicsDevice graphicsDevice;
         FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + "/RgbToFlippedBGR.fx", "PS", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseEffectPath + "/RgbToFlippedBGR.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps_rgb;
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         }
     }
 
-    [ShaderCollection("HapQ support", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("HapQ support", SchaderCollectionStorage.PreferShared)]
     public sealed class HapConverterShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/converters/";
@@ -357,11 +357,11 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// <summary>
         /// No macros are defined for the RGB entry point; the RGBA entry point adds USE_MASK.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/HapConverter.fx", "PS_RGB", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseEffectPath + "/HapConverter.fx", "PS_RGB", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps_rgb;
 
-        [ShaderDescriptor(baseEffectPath + "/HapConverter.fx", "PS_RGBA", ShaderByteCodeType.Pixel)]
-        [ShaderMacro("USE_MASK")]
+        [ShaderDescriptor(baseEffectPath + "/HapConverter.fx", "PS_RGBA", ShaderByteCodeType.PixelShader)]
+        [ShaderMacro("USE_MASK", "1")]
         PixelShaderResource ps_rgba;
 
         public PipelineState GetPipelineState_RGB() { return PipelineState.VSPS(triShaders.VS_FullScreenTriangle_Position_UV, ps_rgb); }
@@ -388,7 +388,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         }
     }
 
-    [ShaderCollection("rgb to yuv", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("rgb to yuv", SchaderCollectionStorage.PreferShared)]
     public sealed class RGBAToYUVShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/converters/";
@@ -399,11 +399,11 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// The 4:4:4 variant has no macros, while the 4:2:2 variant below is compiled with
         /// USE_MASK.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/RGB2YUV.fx", "PS_444", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseEffectPath + "/RGB2YUV.fx", "PS_444", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps444;
 
-        [ShaderDescriptor(baseEffectPath + "/RGB2YUV.fx", "PS_422", ShaderByteCodeType.Pixel)]
-        [ShaderMacro("USE_MASK")]
+        [ShaderDescriptor(baseEffectPath + "/RGB2YUV.fx", "PS_422", ShaderByteCodeType.PixelShader)]
+        [ShaderMacro("USE_MASK", "1")]
         PixelShaderResource ps_422;
 
         public PipelineState GetPipelineState_444() { return PipelineState.VSPS(triShaders.VS_FullScreenTriangle_Position_UV, ps444); }
@@ -431,7 +431,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         }
     }
 
-    [ShaderCollection("YUV to rgb", SchaderCollectionStorage.CurrentUser)]
+    [ShaderCollection("YUV to rgb", SchaderCollectionStorage.PreferShared)]
     public sealed class YUVToRGBAShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/converters/";
@@ -441,11 +441,11 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
         /// <summary>
         /// This mirrors RGBAToYUVShaders: 4:4:4 without macros and 4:2:2 with USE_MASK.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_444", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_444", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps444;
 
-        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_422", ShaderByteCodeType.Pixel)]
-        [ShaderMacro("USE_MASK")]
+        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_422", ShaderByteCodeType.PixelShader)]
+        [ShaderMacro("USE_MASK", "1")]
         PixelShaderResource ps_422;
 
         public PipelineState GetPipelineState_444() { return PipelineState.VSPS(triShaders.VS_FullScreenTriangle_Position_UV, ps444); }

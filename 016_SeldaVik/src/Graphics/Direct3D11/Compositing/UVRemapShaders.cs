@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// <summary>
     /// Pixel shader that remaps UVs, drawn over a full-screen triangle.
     /// </summary>
-    [ShaderCollection("UV Remap", SchaderCollectionStorage.App)]
+    [ShaderCollection("UV Remap", SchaderCollectionStorage.PreferShared)]
     public sealed class UVRemapShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/compositing/effects/";
@@ -21,7 +21,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + "/UVRemap.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/UVRemap.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps;
 
         public PipelineState GetPipelineState()

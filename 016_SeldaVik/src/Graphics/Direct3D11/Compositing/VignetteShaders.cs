@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// <summary>
     /// Vignette pixel shader in two variants, with and without a mask input.
     /// </summary>
-    [ShaderCollection("Vignette", SchaderCollectionStorage.App)]
+    [ShaderCollection("Vignette", SchaderCollectionStorage.PreferShared)]
     public sealed class VignetteShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/compositing/effects/";
@@ -21,13 +21,13 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + "/Vignette.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Vignette.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps;
 
         /// <summary>
         /// Same entry point as ps, compiled with USE_MASK set to 1.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/Vignette.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Vignette.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("USE_MASK", "1")]
         PixelShaderResource ps_mask;
 

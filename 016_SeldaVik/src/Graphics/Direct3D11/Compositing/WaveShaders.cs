@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Procedural wave and pattern shaders, one variant per Mode, with a second set compiled with
     /// APPLY_ALPHA.
     /// </summary>
-    [ShaderCollection("Waves", SchaderCollectionStorage.App)]
+    [ShaderCollection("Waves", SchaderCollectionStorage.PreferShared)]
     public sealed class WaveShaders : IDisposable
     {
         /// <summary>
@@ -47,13 +47,13 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + "/Waves.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Waves.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("PATTERN_MODE", typeof(Mode))]
         PixelShaderResource[] ps;
         /// <summary>
         /// Same entry point and modes as ps, with APPLY_ALPHA set to 1.
         /// </summary>
-        [ShaderDescriptor(baseEffectPath + "/Waves.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/Waves.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderEnumMacroRange("PATTERN_MODE", typeof(Mode))]
         [ShaderMacro("APPLY_ALPHA", "1")]
         PixelShaderResource[] ps_alpha;

@@ -17,12 +17,12 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         Direct3D11GraphicsDevice graphicsDevice;
 
-        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_444")]
-        PixelShader ps444 = null;
+        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_444", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps444 = null;
 
-        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_422")]
+        [ShaderDescriptor(baseEffectPath + "/YUV2RGB.fx", "PS_422", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("USE_MASK", "1")]
-        PixelShader ps_422 = null;
+        PixelShaderResource ps_422 = null;
 
         YUVShaders()
         {

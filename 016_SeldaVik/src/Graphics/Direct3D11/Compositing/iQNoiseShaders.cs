@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
     /// Noise generator shaders: a base variant and a ridged variant from separate entry points in
     /// the same file.
     /// </summary>
-    [ShaderCollection("fbm texture", SchaderCollectionStorage.App)]
+    [ShaderCollection("fbm texture", SchaderCollectionStorage.PreferShared)]
     public sealed class iQNoiseShaders : IDisposable
     {
         private const string baseEffectPath = "/fx/compositing/generators/";
@@ -22,10 +22,10 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
         private FullScreenTriangleShaders triShaders;
 
-        [ShaderDescriptor(baseEffectPath + "/iQNoise.fx", "PS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/iQNoise.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps;
 
-        [ShaderDescriptor(baseEffectPath + "/iQNoise.fx", "PS_Ridge", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor(baseEffectPath + "/iQNoise.fx", "PS_Ridge", ShaderByteCodeType.PixelShader)]
         PixelShaderResource ps_ridge;
 
         public PipelineState GetPipelineState()

@@ -73,9 +73,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Slot 0 holds the input and slot 1 the gradient; one sampler and a constant buffer
             // are bound at slot 0.
             resourceTable = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.PixelShader)
-                .AddSamplerEntry(0, 1, ResourceBindingStageFlags.PixelShader)
-                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelShader)
+                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.Pixel)
+                .AddSamplerEntry(0, 1, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 

@@ -2,7 +2,6 @@ using System;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using System.Runtime.InteropServices;
-using SeldaVik.Library.Graphics.Compositing;
 using SharpDX;
 using SharpDX.DXGI;
 
@@ -59,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             ResourceBindingTableBuilder builder = new ResourceBindingTableBuilder()
-                        .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.PixelShader);
+                        .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Pixel);
 
             renderCommand = new SinglePassRenderCommand(this.graphicsDevice, builder, "Checkerboard");
             renderCommand.SetPipelineState(shaders.GetPipelineState());

@@ -45,7 +45,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             var rtable = new ResourceBindingTableBuilder()
-                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.PixelShader);
+                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Pixel);
 
             // The constant buffer is exactly one Matrix; inputMatrix is written into it on every
             // Apply.

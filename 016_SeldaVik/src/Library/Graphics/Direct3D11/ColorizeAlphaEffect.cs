@@ -48,7 +48,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // The point-clamp sampler is static in the table; the effect holder adds the input and
             // constant buffer itself.
             var rtable = new ResourceBindingTableBuilder()
-                                                    .AddStaticSamplerPreset(graphicsDevice, SamplerStatePreset.PointClamp);
+                                                    .AddStaticSamplerPreset(graphicsDevice, SamplerStatePreset.PointClamp, 0, ResourceBindingStageFlags.Pixel);
 
             // The constant buffer holds one Color4, which matches the WriteDefaultBufferData call
             // in Apply.

@@ -66,9 +66,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // The FXAA clamp sampler is fixed at construction, and only the input slot changes per
             // frame.
             resourceTable = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.PixelShader)
-                .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.FxaaClamp).NativePointer, 0, ResourceBindingStageFlags.PixelShader)
-                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelShader)
+                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel)
+                .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 

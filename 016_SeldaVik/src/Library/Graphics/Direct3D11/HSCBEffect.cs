@@ -3,7 +3,6 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SharpDX.DXGI;
-using SeldaVik.Core.Framework;
 using SharpDX;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

@@ -77,7 +77,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 // The render target is wrapped and the local reference disposed; FromRenderTarget
                 // is passed false, so the wrapper keeps what it needs after this using block ends.
-                using (var dst = graphicsDevice.ResourceFactory.CreateRenderTarget(inputRGB.Size, Format.R8G8B8A8_UNorm))
+                using (var dst = graphicsDevice.ResourceFactory.CreateRenderTarget(inputRGB.Size, Format.R8G8B8A8_UNorm, false, MsaaSampleCount.One))
                 {
                     renderTarget = RenderTargetWithReadView.FromRenderTarget(dst, false);
                 }
@@ -94,7 +94,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 if (inputAlpha != null)
                 {
                     GraphicsContext.SetPipelineState(shaders.GetPipelineState_RGBS());
-                    GraphicsContext.ResourceBindings.AttachTextureReadView(inputAlpha, 1, ResourceBindingStageFlags.PixelShader);
+                    GraphicsContext.ResourceBindings.AttachTextureReadView(inputAlpha, 1, ResourceBindingStageFlags.Pixel);
                 }
                 else
                 {
@@ -107,11 +107,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 GraphicsContext.PushFrameBuffer(renderTarget.FrameBuffer);
 
-                GraphicsContext.ResourceBindings.AttachTextureReadView(inputRGB, 0, ResourceBindingStageFlags.PixelShader);
+                GraphicsContext.ResourceBindings.AttachTextureReadView(inputRGB, 0, ResourceBindingStageFlags.Pixel);
                 GraphicsContext.ResourceBindings.AttachSampler(
                         graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 
                         0, 
-                        ResourceBindingStageFlags.PixelShader);
+                        ResourceBindingStageFlags.Pixel);
 
                 GraphicsContext.DrawPoints(3, 0);
 
@@ -120,8 +120,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 // Both slots are detached even when slot 1 was never bound, so no input stays
                 // attached to a later pass.
-                GraphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShader);
-                GraphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.PixelShader);
+                GraphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
+                GraphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Pixel);
             });
 
             // The returned view is reused on the next call with the same size, so its contents are

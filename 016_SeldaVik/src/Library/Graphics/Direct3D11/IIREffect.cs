@@ -51,12 +51,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Alpha blending onto the existing target is what gives the feedback accumulation; an
             // opaque state would overwrite it.
-            renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.AlphaBlend);
+            renderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Default2d);
 
             resourceTable = new ResourceBindingTableBuilder()
-                        .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.PixelShader)
-                        .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer, 0, ResourceBindingStageFlags.PixelShader)
-                        .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelShader)
+                        .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel)
+                        .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                        .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
                         .Build();
         }
 
@@ -79,13 +79,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.WriteConstantBuffer(constantBuffer, ref settings);
 
-            graphicsContext.ResourceBindings.AttachTable(resourceTable);
+            graphicsContext.ResourceBindings.AttachTable(ref resourceTable);
 
             effectHolder.Apply(graphicsContext);
 
             // Detaching after the draw keeps the input view from staying bound when the texture is
             // later used as a render target.
-            graphicsContext.ResourceBindings.DetachTable(resourceTable);
+            graphicsContext.ResourceBindings.DetachTable(ref resourceTable);
         }
         public void Dispose()
         {

@@ -3,7 +3,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.IO;
-using VirtualTexture;
 using SeldaVik.Library.Graphics;
 using SharpDX;
 using SharpDX.DXGI;
@@ -47,10 +46,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // "Noises" shader must match.
             constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbuffer>();
             shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(
-                () => new NoisesShaders(graphicsDevice), SchaderCollectionStorage.None);
+                () => new NoisesShaders(graphicsDevice), SchaderCollectionStorage.Default);
 
             var bindingTableBuilder = new ResourceBindingTableBuilder()
-                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.PS);
+                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Pixel);
             renderCommand = new SinglePassRenderCommand(this.graphicsDevice, bindingTableBuilder, "Noises");
             // Binds constant buffer slot 0 once here, and WriteData refreshes its contents each
             // time the command runs.

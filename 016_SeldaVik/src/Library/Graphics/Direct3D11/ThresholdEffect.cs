@@ -65,9 +65,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             resourceTable = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.PixelShader)
-                .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer, 0, ResourceBindingStageFlags.PixelShader)
-                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelShader)
+                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel)
+                .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 
@@ -101,13 +101,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.WriteConstantBuffer(constantBuffer, ref data);
 
-            graphicsContext.ResourceBindings.AttachTable(resourceTable);
+            graphicsContext.ResourceBindings.AttachTable(ref resourceTable);
 
             // Constants are written just before the draw, so values from the latest Prepare are
             // the ones used.
             effectHolder.Apply(graphicsContext);
 
-            graphicsContext.ResourceBindings.DetachTable(resourceTable);
+            graphicsContext.ResourceBindings.DetachTable(ref resourceTable);
         }
         public void Dispose()
         {

@@ -49,9 +49,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             resourceTable = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.PixelShader)
-                .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Bilinear).NativePointer, 0, ResourceBindingStageFlags.PixelShader)
-                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelShader)
+                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.Pixel)
+                .AddStaticSamplerEntry(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp).NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 
@@ -92,11 +92,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.WriteConstantBuffer(constantBuffer, ref cbufferData);
 
-            graphicsContext.ResourceBindings.AttachTable(resourceTable);
+            graphicsContext.ResourceBindings.AttachTable(ref resourceTable);
 
             effectHolder.Apply(graphicsContext);
 
-            graphicsContext.ResourceBindings.DetachTable(resourceTable);
+            graphicsContext.ResourceBindings.DetachTable(ref resourceTable);
         }
         public void Dispose()
         {

@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SharpDX;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.IO;
-using VirtualTexture;
 using SeldaVik.Library.Graphics;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -29,10 +28,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbuffer>();
             shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(
-                () => new WaveShaders(this.graphicsDevice), SchaderCollectionStorage.None);
+                () => new WaveShaders(this.graphicsDevice), SchaderCollectionStorage.Default);
 
             var bindingTableBuilder = new ResourceBindingTableBuilder()
-                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.PS);
+                .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Pixel);
             renderCommand = new SinglePassRenderCommand(this.graphicsDevice, bindingTableBuilder, "Wave");
             renderCommand.ResourceTable.SetConstantBuffer(0, 0, constantBuffer.NativePointer);
             renderCommand.AddCallback(WriteData);

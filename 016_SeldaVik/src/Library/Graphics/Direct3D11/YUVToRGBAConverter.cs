@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             effectHolder = new SinglePassEffectHolder(this.graphicsDevice);
 
             resourceTable = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.PixelShader)
+                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 

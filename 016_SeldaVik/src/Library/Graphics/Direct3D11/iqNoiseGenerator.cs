@@ -3,7 +3,6 @@ using System;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using System.Runtime.InteropServices;
-using SeldaVik.Library.Graphics.Compositing;
 using SeldaVik.Core.Graphics;
 using SharpDX;
 using SharpDX.DXGI;
@@ -62,7 +61,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             ResourceBindingTableBuilder builder = new ResourceBindingTableBuilder()
-                        .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.PixelShader);
+                        .AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Pixel);
 
             renderCommand = new SinglePassRenderCommand(this.graphicsDevice, builder, "iqNoise");
             // No pipeline is set here; Apply always sets one, so Apply must run before the command
