@@ -28,14 +28,14 @@ namespace SeldaVik.Tests.Graphics
             public string ResolveShaderPath(ShaderDescriptor d) => d.Path;
         }
 
-        internal static Direct3D11GraphicsDevice CreateDevice()
+        internal static Direct3D11GraphicsDevice CreateDevice(IShaderByteCodeBuilder byteCodeBuilder = null)
         {
             var d3dDevice = new Device(DriverType.Hardware, DeviceCreationFlags.BgraSupport, FeatureLevel.Level_11_1, FeatureLevel.Level_11_0);
             var device = new Device1(d3dDevice.NativePointer);
             SharpDX.DXGI.Factory factory;
             using (var dxgiDevice = device.QueryInterface<SharpDX.DXGI.Device>())
                 factory = dxgiDevice.GetParent<SharpDX.DXGI.Adapter>().GetParent<SharpDX.DXGI.Factory>();
-            return new Direct3D11GraphicsDevice(factory, device, new NamedByteCodeBuilder(), new GraphicsDeviceConfiguration());
+            return new Direct3D11GraphicsDevice(factory, device, byteCodeBuilder ?? new NamedByteCodeBuilder(), new GraphicsDeviceConfiguration());
         }
 
         [Fact]
