@@ -10,7 +10,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     [ShaderCollection("Axis gradients", SchaderCollectionStorage.PreferShared)]
     public class AxisGradientShaders : System.IDisposable
     {
-        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_Position", ShaderByteCodeType.PixelShader)]
+        [ShaderDescriptor("/fx/scene/vertexfetch/SingleGeometryFetch.fx", "VS_Position", ShaderByteCodeType.VertexShader)]
         protected VertexShaderWithBindingContext vs;
 
         [ShaderDescriptor("/fx/scene/materials/AxisColorGradient.fx", "PS_X", ShaderByteCodeType.PixelShader)]

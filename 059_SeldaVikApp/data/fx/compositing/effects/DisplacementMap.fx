@@ -1,0 +1,16 @@
+// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+
+struct VSOut
+{
+    float4 position : SV_Position;
+};
+
+float4 PS_Blend(VSOut input) : SV_Target
+{
+    return 0;
+}
+
+float4 PS_Raw(VSOut input) : SV_Target
+{
+    return 0;
+}

@@ -1,0 +1,11 @@
+// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+
+struct VSOut
+{
+    float4 position : SV_Position;
+};
+
+float4 PS(VSOut input) : SV_Target
+{
+    return 0;
+}

@@ -1,0 +1,21 @@
+// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+
+struct VSOut
+{
+    float4 position : SV_Position;
+};
+
+float4 PS_ControlTexture(VSOut input) : SV_Target
+{
+    return 0;
+}
+
+float4 PS_SelfAlpha(VSOut input) : SV_Target
+{
+    return 0;
+}
+
+float4 PS_SelfLuminance(VSOut input) : SV_Target
+{
+    return 0;
+}
