@@ -69,19 +69,19 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
             }
             if (reflection.ShaderResources.Where((sr) => sr.Name == "VertexNormalBuffer").Any())
             {
-                this.readAttributes |= GeometryVertexAttributes.Normals;
+                this.readAttributes |= GeometryVertexAttributes.Normal;
             }
             if (reflection.ShaderResources.Where((sr) => sr.Name == "RWVertexNormalBuffer").Any())
             {
-                this.readWriteAttributes |= GeometryVertexAttributes.Normals;
+                this.readWriteAttributes |= GeometryVertexAttributes.Normal;
             }
             if (reflection.ShaderResources.Where((sr) => sr.Name == "VertexTexCoordBuffer").Any())
             {
-                this.readAttributes |= GeometryVertexAttributes.TexCoords;
+                this.readAttributes |= GeometryVertexAttributes.Texcoord;
             }
             if (reflection.ShaderResources.Where((sr) => sr.Name == "RWVertexTexCoordBuffer").Any())
             {
-                this.readWriteAttributes |= GeometryVertexAttributes.TexCoords;
+                this.readWriteAttributes |= GeometryVertexAttributes.Texcoord;
             }
 
             // Creates pins for the remaining shader inputs; the predicate decides which resources
