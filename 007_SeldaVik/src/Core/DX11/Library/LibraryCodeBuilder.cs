@@ -8,6 +8,7 @@ using SharpDX.D3DCompiler;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
+using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 
 using SeldaVik.API;
 
