@@ -153,7 +153,9 @@ namespace SeldaVik.Tests.Network
                 dropped.Close();
                 // Edits go on until a write to the closed client fails and it is dropped.
                 int gain = 0;
-                CommandNetworkTests.Until(() => p.Dispatcher.ConnectedClients.Count == 0, () =>
+                // Until a failed write drops it, the closed client's RemoteEndPoint may throw (as
+                // TcpServerDispatchOnly.ConnectedClients warns): that read counts as not yet dropped.
+                CommandNetworkTests.Until(() => { try { return p.Dispatcher.ConnectedClients.Count == 0; } catch (SocketException) { return false; } }, () =>
                 {
                     node.FindParameter("Gain").SetValueAsString((gain++).ToString());
                     p.Dispatcher.Flush();
