@@ -16,6 +16,7 @@ using SeldaVik.API.DX11;
 
 using Newtonsoft.Json;
 using SeldaVik.Runtime;
+using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 
 
 namespace SeldaVik.Core.DX11.Library

@@ -9,8 +9,6 @@ using Buffer = SharpDX.Direct3D11.Buffer;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.API.Reflection;
-using SeldaVik.API.Reflection.Filters;
 using SeldaVik.Core.DX11.Resources;
 
 using FeralTic.DX11;
@@ -20,7 +18,6 @@ using FeralTic.DX11.Resources;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.RenderPipeline;
 
 namespace SeldaVik.Nodes.DX11.SceneGraph
 {
@@ -102,8 +99,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
             
             
             // Size 2 spans -1..1, covering the whole target in clip space.
-            quad = device.Primitives.QuadNormals(new Quad() { Size = new Vector2(2.0f) });
-            quad.ValidateLayout(effect.GetPass(0).Description.Signature, out layout);
+            quad = device.Primitives.QuadNormals(new SeldaVik.Core.Graphics.Geometry.Quad() { Size = new Vector2(2.0f) });
+            quad.ValidateLayout(effect.GetPass(0).Description.Signature, ref layout);
 
         }
 

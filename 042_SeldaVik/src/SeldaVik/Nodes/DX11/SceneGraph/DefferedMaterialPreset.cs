@@ -1,7 +1,7 @@
 using SeldaVik.API;
 using SharpDX;
+using SeldaVik.Core.Attributes;
 using SeldaVik.API.DX11;
-using SeldaVik.DX11.Nodes;
 
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.D3DCompiler;
@@ -19,7 +19,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
         public float Roughness { get; set; }
         public float Reflectivity { get; set; }
 
-        [PropertyName("InvNorm")]
+        [Name("InvNorm")]
         public bool InvertNormals { get; set; }
 
         public DefferedMaterialPreset(SeldaVik.API.INodeContainer container)

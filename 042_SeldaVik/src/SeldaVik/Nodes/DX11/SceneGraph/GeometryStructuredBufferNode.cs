@@ -3,7 +3,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph {
 
     using FeralTic.DX11;
     using FeralTic.DX11.Resources;
-    using FeralTic.StateMachine;
     using SeldaVik.API;
     using SeldaVik.API.DX11;
     using SeldaVik.Core;

@@ -49,7 +49,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph {
         /// </summary>
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory) {
             this.rootPinFactory = pinfactory;
-            this.rootTextureOutput = pinfactory.CreateDataSource<IDxTexture2D>("Texture Output");
+            this.rootTextureOutput = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Texture Output"));
         }
 
         public void Render() {
@@ -65,7 +65,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph {
         /// are otherwise null.
         /// </summary>
         public void Dispose() {
-            this.rootPinFactory.DeletePin(this.rootTextureOutput);
+            this.rootPinFactory.DeletePin((IPinInstance)this.rootTextureOutput);
         }
     }
 }

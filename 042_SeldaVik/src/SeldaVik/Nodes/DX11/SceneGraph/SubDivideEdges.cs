@@ -1,19 +1,14 @@
 using System;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Plugins;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.Exceptions;
-using SeldaVik.Core.DX11.Data;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.Direct3D;
-using SeldaVik.Core.DX11.SceneGraph.Compute;
 using SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS;
 
 namespace SeldaVik.Nodes.DX11.SceneGraph

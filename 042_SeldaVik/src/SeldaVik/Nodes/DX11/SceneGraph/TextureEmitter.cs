@@ -1,7 +1,6 @@
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 
@@ -100,7 +99,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
             this.effect = SeldaVik.DX11.ShaderManager.Instance.GetShaderInstance(container.RenderDevice, "misc.FluidTextureEmitter");
 
             // A quad of size 2 fills clip space so every fluid texel is reached.
-            this.quad = device.Primitives.QuadNormals(new FeralTic.DX11.Geometry.Quad() { Size = new SharpDX.Vector2(2.0f) });
+            this.quad = device.Primitives.QuadNormals(new SeldaVik.Core.Graphics.Geometry.Quad() { Size = new SharpDX.Vector2(2.0f) });
 
             this.quad.ValidateLayout(this.effect.GetPass(0).Description.Signature, ref layout);
         }

@@ -4,7 +4,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph {
     using SeldaVik.Core.Graphics;
     using SeldaVik.DX11.Interfaces;
     using SeldaVik.Runtime;
-    using SeldaVik.Runtime.Types;
 
     using SharpDX;
 

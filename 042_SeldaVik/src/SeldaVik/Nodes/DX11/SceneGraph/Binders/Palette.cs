@@ -5,7 +5,6 @@ using SeldaVik.DX11.Interfaces;
 using SeldaVik.Core;
 using FeralTic.DX11;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.Core.DX11.Rendering.Frame;
 using SharpDX.Direct3D;
 
 namespace SeldaVik.Nodes.DX11.SceneGraph.Binders

@@ -9,8 +9,6 @@ using SharpDX.Direct3D11;
 
 using SeldaVik.Patches.DX11;
 using SharpDX.DXGI;
-using SeldaVik.Effects.Common;
-using FeralTic.DX11.Utils;
 using SeldaVik.API.DX11;
 
 

@@ -67,8 +67,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Csg
                     metaballs = new Vector4[count.Value];
                 }
 
-                Vector3[] pos = SeldaVik.Core.Maths.RandomGenerator.GenerateVector3(count.Value, posseed.Value, positiondev.Value, position.Value);
-                float[] rad = SeldaVik.Core.Maths.RandomGenerator.GenerateFloat(count.Value, radseed.Value, radiusdev.Value, radius.Value);
+                Vector3[] pos = SeldaVik.Core.Maths.Generators.RandomGenerator.GenerateVector3(count.Value, posseed.Value, positiondev.Value, position.Value);
+                float[] rad = SeldaVik.Core.Maths.Generators.RandomGenerator.GenerateFloat(count.Value, radseed.Value, radiusdev.Value, radius.Value);
 
                 // Loops over pos.Length rather than the array length; both come from count.Value,
                 // so they match as long as the generator returns exactly count items.

@@ -8,7 +8,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Csg {
     using SeldaVik.Core.Graphics;
     using SeldaVik.Core.Graphics.Lights;
     using SeldaVik.Core.Maths.Filters;
-    using SeldaVik.Core.Types;
     using SeldaVik.DX11.Interfaces;
     using SeldaVik.DX11.SceneGraph;
 

@@ -68,7 +68,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Misc
             scale = container.CreateParameter("Scale", new Vector3(16));
             grid = container.CreateParameter("Grid", 64);
             computeavg = container.CreateParameter("Do Average", false);
-            histo = new NorroLin.Lib.HistoPyramidGenerator3D(Container.RenderDevice, SeldaVik.DX11.ShaderManager.Instance);
+            histo = new NorroLin.Lib.HistoPyramidGenerator3D(Container.RenderDevice, SeldaVik.DX11.EffectManager.Instance);
         }
 
 
@@ -79,7 +79,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Misc
         public void Apply(FeralTic.DX11.RenderContext context, FeralTic.DX11.IDxUnorderedResource positionbuffer, int ElementCount, int ProcessCount)
         {
             histo.SetSize(context,grid.Value,ElementCount,computeavg.Value);
-            histo.Apply(context, positionbuffer, Transform, ProcessCount);
+            histo.Apply(context, positionbuffer, Transform, ctx => ctx.Context.Draw(ProcessCount, 0));
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Misc
             Container.BindInterface<IGridHashObject>(this);
             scale = container.CreateParameter("Scale", new Vector3(16));
             grid = container.CreateParameter("Grid", 64);
-            ll.Initialize(container.RenderDevice, SeldaVik.DX11.ShaderManager.Instance);
+            ll.Initialize(container.RenderDevice, SeldaVik.DX11.EffectManager.Instance);
         }
 
 
@@ -160,7 +160,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Misc
         public void Apply(FeralTic.DX11.RenderContext context, FeralTic.DX11.IDxUnorderedResource positionbuffer, int ElementCount, int ProcessCount)
         {
             ll.SetSize(grid.Value, ElementCount);
-            ll.Apply(context, positionbuffer, Transform, ProcessCount);
+            ll.Apply(context, positionbuffer, Transform, ctx => ctx.DispatchX(ProcessCount, 64));
         }
 
         public void ApplyGrid(EffectInstance shader)

@@ -10,7 +10,6 @@ using SharpDX;
 using FeralTic.DX11.Resources;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.DX11.Shader;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
 

@@ -8,7 +8,6 @@ using SeldaVik.API.DX11;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using SeldaVik.DX11.RenderPipeline;
 using SeldaVik.DX11.Interfaces;
 namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
 {

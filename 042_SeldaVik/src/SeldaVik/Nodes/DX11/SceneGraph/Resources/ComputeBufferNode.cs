@@ -3,6 +3,7 @@ using System.Linq;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.Maths;
@@ -11,8 +12,6 @@ using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Editors;
-using SeldaVik.Runtime.FileOperations;
 using SeldaVik.Runtime.Scripting;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D11;
@@ -182,7 +181,7 @@ Additional field usage: [Size] [Stride]
         private void CompileShader()
         {
             // Player mode never compiles, so instance stays null and nothing is dispatched.
-            if (this.container.Context.AppMode == AppMode.Player) return;
+            if (this.container.Context.AppMode == AppMode.Embedded) return;
 
             scriptManager.CompileShader(container.Title.Value);
 

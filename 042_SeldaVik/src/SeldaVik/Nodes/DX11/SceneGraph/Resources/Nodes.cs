@@ -13,7 +13,6 @@ using SharpDX.Direct3D11;
 using FeralTic.DX11;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Core.Model.Timeliner;
-using SeldaVik.Core.Graphics.Animation.ClipExtensions;
 
 
 namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
@@ -103,7 +102,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
             
             rate = container.CreateParameter<float>("Rate", 60);
             this.rebuild = container.CreateParameter("Rebuild", false)
-                .SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.Action);
+                .SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.Bang);
             // Rebuild is an action pin that shares the name handler, so pressing it re-resolves
             // the track and forces a fresh export.
             this.rebuild.ValueChanged += new EventHandler(name_ValueChanged);

@@ -12,8 +12,6 @@ using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Editors;
-using SeldaVik.Runtime.FileOperations;
 using SeldaVik.Runtime.Scripting;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -169,7 +167,7 @@ Additional field usage: [Size] [Stride]
         private void CompileShader()
         {
             // Player mode never compiles, so instance stays null there and Update draws nothing.
-            if (this.container.Context.AppMode == AppMode.Player) return;
+            if (this.container.Context.AppMode == AppMode.Embedded) return;
 
             scriptManager.CompileShader(container.Title.Value);
 
@@ -281,7 +279,7 @@ Additional field usage: [Size] [Stride]
             // size changes of the input every frame.
             if (this.renderTargetPoolEntry != null)
                 this.renderTargetPoolEntry.UnLock();
-            this.renderTargetPoolEntry = this.renderDevice.ResourcePool.LockRenderTarget(initialTexture, mips.Value);
+            this.renderTargetPoolEntry = this.renderDevice.ResourcePool.LockRenderTarget(initialTexture.Width, initialTexture.Height, initialTexture.Format, mips.Value);
 
             var hiddenVariables = this.scriptManager.ScriptEditor.HiddenVariables;
             if (hiddenVariables != null)

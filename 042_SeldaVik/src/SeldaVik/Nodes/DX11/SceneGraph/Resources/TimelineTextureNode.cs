@@ -11,7 +11,6 @@ using SeldaVik.DX11.Interfaces;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.Utils;
 
 using SeldaVik.Core.Model.Timeliner;
 

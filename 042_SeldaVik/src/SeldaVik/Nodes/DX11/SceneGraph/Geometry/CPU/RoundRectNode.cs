@@ -2,6 +2,7 @@ using FeralTic.DX11;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.SceneGraph;
 using FeralTic.DX11.Geometry;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.API.Graph;
@@ -12,7 +13,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.CPU
   /// RoundRect primitive; the generic base class supplies all of its behaviour.
   /// </summary>
   [SceneGraphNode(Name = "RoundRect", Category = "Geometry", SubCategory = "Standard", SystemName = "flt.dx11.sg.stdgeom.RoundRect")]
-  public class RoundRectNode : SceneGraphGeometryNode<RoundRect>
+  public class RoundRectNode : SceneGraphGeometryNode<RoundRectangle>
   {
   }
 }

@@ -2,6 +2,7 @@ using FeralTic.DX11;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.SceneGraph;
 using FeralTic.DX11.Geometry;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
 using SeldaVik.API.Graph;

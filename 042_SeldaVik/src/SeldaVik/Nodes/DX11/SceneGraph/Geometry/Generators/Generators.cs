@@ -4,7 +4,7 @@ using SeldaVik.API.DX11;
 using SeldaVik.API;
 
 using FeralTic.DX11.Geometry;
-using SeldaVik.Core.DX11.Helpers;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Resources;
 
 using SharpDX;
 using SharpDX.Direct3D11;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Resources;
+using SeldaVik.DX11;
 
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -94,7 +94,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                 connectionShader.ApplyPass(context, 0);
                 // The dispatch size comes from the index dispatcher buffer, so the thread count
                 // follows the GPU-side index count without a readback.
-                context.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
 
                 // Unbinds the connection UAVs so the same buffers can be bound as shader views in
                 // the smoothing passes.
@@ -119,7 +119,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                     normalsShader.SetBySemantic("POSITIONBUFFER", parent.Geometry.Vertices.PositionBuffer.ShaderView);
                     normalsShader.SetBySemantic("RWPOSITIONBUFFER", tempBuffer.Element.UnorderedView);
                     normalsShader.ApplyPass(context, 0);
-                    context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.Buffer, 0);
+                    context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.ArgumentBuffer, 0);
 
                     // Required between the passes: tempBuffer is written through a UAV here and
                     // read through a shader view next.
@@ -135,7 +135,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                     normalsShader.SetBySemantic("POSITIONBUFFER", tempBuffer.Element.ShaderView);
                     normalsShader.SetBySemantic("RWPOSITIONBUFFER", parent.Geometry.Vertices.PositionBuffer.UnorderedView);
                     normalsShader.ApplyPass(context, 0);
-                    context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.Buffer, 0);
+                    context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.ArgumentBuffer, 0);
 
                     context.CleanUpCS();
                 }

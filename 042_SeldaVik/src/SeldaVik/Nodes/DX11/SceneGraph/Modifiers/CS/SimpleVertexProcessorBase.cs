@@ -1,5 +1,4 @@
 using SeldaVik.Core.DX11.Resources;
-using SeldaVik.Core.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using FeralTic.DX11;
 using SeldaVik.API;

@@ -102,7 +102,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 
                 // Dispatch size comes from the index dispatcher buffer, so it follows the current
                 // index count without a CPU readback.
-                context.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
                 // Unbinds the UAVs so the same buffers can be bound as shader views in the next
                 // pass.
                 context.CleanUpCS();
@@ -122,7 +122,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                 normalsShader.ApplyPass( context, 0);
 
                 // The second pass runs once per vertex, sized by the vertex dispatcher.
-                context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.ArgumentBuffer, 0);
                 context.CleanUpCS();
 
                 // The pooled buffers go back only after both dispatches have been recorded.

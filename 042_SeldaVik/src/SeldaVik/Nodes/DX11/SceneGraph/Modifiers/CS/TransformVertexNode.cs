@@ -1,9 +1,7 @@
 using SeldaVik.API;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Helper;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Patches.DX11;
 using SharpDX;

@@ -111,7 +111,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 
                 this.instance.ApplyPass(this.context, 0);
                 // The first pass runs once per index entry, sized by the index dispatcher.
-                context.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
                 // This unbinds the UAVs so the same buffers can be read as SRVs in the next pass.
                 context.CleanUpCS();
                 this.instance.SelectTechnique("AccumulateNormals");
@@ -122,7 +122,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                 
                 this.instance.ApplyPass(this.context, 0);
                 // The second pass runs once per vertex and writes the final normals.
-                context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.ArgumentBuffer, 0);
                 context.CleanUpCS();
                 // The pooled buffers are released only after both dispatches have been issued.
                 cnt.UnLock();

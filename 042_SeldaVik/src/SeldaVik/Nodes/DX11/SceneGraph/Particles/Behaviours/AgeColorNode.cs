@@ -1,8 +1,6 @@
 using SeldaVik.API.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Nodes;
-using SeldaVik.DX11.Resources;
 using SeldaVik.DX11.SceneGraph;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;

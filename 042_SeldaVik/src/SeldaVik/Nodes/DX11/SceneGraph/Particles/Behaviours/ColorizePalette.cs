@@ -1,7 +1,6 @@
 using SeldaVik.Core.DX11.Rendering;
 using FeralTic.DX11.Geometry;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources.Geometry;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;

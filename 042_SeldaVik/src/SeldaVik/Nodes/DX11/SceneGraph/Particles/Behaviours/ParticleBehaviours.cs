@@ -4,7 +4,6 @@ using SeldaVik.API.Graph;
 using SeldaVik.Core;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;
 
 using FeralTic.DX11;

@@ -1,9 +1,7 @@
 using System;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
-using SeldaVik.DX11.Internal;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.API.IO;
 using SeldaVik.Core.Services;
 using SharpDX;
 using SharpDX.Direct3D11;
