@@ -13,7 +13,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.CPU
   /// Segment primitive; the generic base class does all the work.
   /// </summary>
   [SceneGraphNode(Name = "Segment", Category = "Geometry", SubCategory = "Standard", SystemName = "flt.dx11.sg.stdgeom.Segment")]
-  public class SegmentNode : SceneGraphGeometryNode<Segment>
+  public class SegmentNode : SceneGraphGeometryNode<Disc>
   {
   }
 }

@@ -13,7 +13,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.CPU
   /// SegmentZ primitive; the generic base class supplies all of its behaviour.
   /// </summary>
   [SceneGraphNode(Name = "SegmentZ", Category = "Geometry", SubCategory = "Standard", SystemName = "flt.dx11.sg.stdgeom.SegmentZ")]
-  public class SegmentZNode : SceneGraphGeometryNode<SegmentZ>
+  public class SegmentZNode : SceneGraphGeometryNode<DiscZ>
   {
   }
 }

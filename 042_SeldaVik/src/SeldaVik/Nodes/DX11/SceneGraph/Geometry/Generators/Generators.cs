@@ -70,7 +70,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.Generators
        Category = "Geometry",
        SubCategory = "Generator",
        SystemName = "flt.dx11.sg.generator.Segment")]
-    public class SegmentGeneratorNode : SeldaVik.DX11.SceneGraph.SceneGraphGeneratorNode<SegmentBuilder, Segment>
+    public class SegmentGeneratorNode : SeldaVik.DX11.SceneGraph.SceneGraphGeneratorNode<DiscBuilder, Disc>
     { }
 
     [SceneGraphNodeAttribute(Name = "Sphere",
