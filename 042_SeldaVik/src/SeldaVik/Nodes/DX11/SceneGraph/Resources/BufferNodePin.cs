@@ -1,4 +1,5 @@
 using System;
+using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;

@@ -13,6 +13,7 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 
 using SeldaVik.Core.Model.Timeliner;
+using SeldaVik.Runtime.Timeliner;
 
 namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
 {
@@ -64,7 +65,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
             this.rate = container.CreateParameter<float>("Rate", 60);
 
             this.rebuild = container.CreateParameter<bool>("Rebuild", false).
-                SetBoolBehaviour(eBoolType.Trigger);
+                SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.Bang);
             // The Rebuild trigger reuses the name handler, so pressing it looks the track up again
             // and exports it afresh.
             rebuild.ValueChanged += new EventHandler(name_ValueChanged);
