@@ -4,7 +4,7 @@ using SeldaVik.API.DX11;
 using SeldaVik.API;
 
 using FeralTic.DX11.Geometry;
-using SeldaVik.Core.DX11.Helpers;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 
@@ -70,7 +70,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Geometry.Generators
        Category = "Geometry",
        SubCategory = "Generator",
        SystemName = "flt.dx11.sg.generator.Segment")]
-    public class SegmentGeneratorNode : SeldaVik.DX11.SceneGraph.SceneGraphGeneratorNode<SegmentBuilder, Segment>
+    public class SegmentGeneratorNode : SeldaVik.DX11.SceneGraph.SceneGraphGeneratorNode<DiscBuilder, Disc>
     { }
 
     [SceneGraphNodeAttribute(Name = "Sphere",
