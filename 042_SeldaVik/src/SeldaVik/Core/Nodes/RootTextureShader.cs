@@ -1,5 +1,6 @@
 using FeralTic.DX11;
 using SeldaVik.API;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;

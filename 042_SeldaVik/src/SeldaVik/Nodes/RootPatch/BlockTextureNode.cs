@@ -1,11 +1,13 @@
 using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using FeralTic.DX11;
 
 namespace SeldaVik.Nodes.RootPatch
 {
-    [RootPatchNode("Block", "Routing", Unique = false,AlwaysRun=false,SystemName="flt.root.dx11.block")]
-    public class BlockTextureNode : IRootNodeInstance
+    [RootPatchNode(Name = "Block", Category = "Routing", Unique = false,AlwaysRun=false,SystemName="flt.root.dx11.block")]
+    public class BlockTextureNode : IRootNodeInstance, ILazyEvaluator
     {
         IRootNodeContainer container;
         INodeParameter<bool> enabled;
@@ -46,12 +48,12 @@ namespace SeldaVik.Nodes.RootPatch
     
         }
 
-        public bool IsLazy(IPinInstance pin)
+        public bool IsLazy(object pin)
         {
             return true;
         }
 
-        public bool NeedSync(IPinInstance pin)
+        public bool NeedsUpdate(object pin)
         {
             // When disabled the input is not synced, so the upstream branch is not evaluated at
             // all.

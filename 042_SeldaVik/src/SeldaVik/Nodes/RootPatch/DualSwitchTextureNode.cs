@@ -1,13 +1,15 @@
 using System;
 using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using FeralTic.DX11;
 using SharpDX;
 
 namespace SeldaVik.Nodes.RootPatch
 {
-    [RootPatchNode("DualSwitch", "Routing", Unique = false,AlwaysRun=true,SystemName="flt.root.dx11.dualswitch")]
-    public class DualSwitchTextureNode : IRootNodeInstance
+    [RootPatchNode(Name = "DualSwitch", Category = "Routing", Unique = false,AlwaysRun=true,SystemName="flt.root.dx11.dualswitch")]
+    public class DualSwitchTextureNode : IRootNodeInstance, ILazyEvaluator
     {
         IRootNodeContainer container;
 
@@ -76,12 +78,12 @@ namespace SeldaVik.Nodes.RootPatch
             this.selectedpin2 = this.tinput.Pins[pindex2.Value % this.tinput.Pins.Count];
         }
 
-        public bool IsLazy(IPinInstance pin)
+        public bool IsLazy(object pin)
         {
             return true;
         }
 
-        public bool NeedSync(IPinInstance pin)
+        public bool NeedsUpdate(object pin)
         {
             // An input is pulled only if it is one of the two selected pins. The others stay
             // unevaluated.

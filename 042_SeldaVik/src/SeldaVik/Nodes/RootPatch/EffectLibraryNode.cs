@@ -6,6 +6,7 @@ using SeldaVik.Core.DX11.ShaderGraph.Layouts;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime.Graph;
 using SharpDX;
@@ -13,7 +14,6 @@ using SharpDX.D3DCompiler;
 using SharpDX.Direct3D11;
 using System;
 using System.Collections.Generic;
-using SeldaVik.Core.DX11.ShaderGraph.Utils;
 
 namespace SeldaVik.Nodes.RootPatch
 {
@@ -22,7 +22,7 @@ namespace SeldaVik.Nodes.RootPatch
     public class EffectLibraryNode : IRootNodeInstance
     {
         private RenderDevice renderDevice;
-        private RenderContext renderContext;
+        private FeralTic.DX11.RenderContext renderContext;
         private Direct3D11GraphicsDevice graphicsDevice;
         private IRootNodeContainer container;
         private IShaderByteCodeBuilder builder;
@@ -45,7 +45,7 @@ namespace SeldaVik.Nodes.RootPatch
         private ResourcePoolEntry<DX11RenderTarget2D> renderTarget;
         private List<PixelShader> pixelShaders = new List<PixelShader>();
 
-        public EffectLibraryNode(Direct3D11GraphicsDevice graphicsDevice, RenderDevice renderDevice, RenderContext renderContext, IShaderByteCodeBuilder builder)
+        public EffectLibraryNode(Direct3D11GraphicsDevice graphicsDevice, RenderDevice renderDevice, FeralTic.DX11.RenderContext renderContext, IShaderByteCodeBuilder builder)
         {
             this.graphicsDevice = graphicsDevice;
             this.renderContext = renderContext;

@@ -1,5 +1,7 @@
 using FeralTic.DX11;
 using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
 using SharpDX.Direct3D11;
@@ -12,7 +14,7 @@ namespace SeldaVik.Nodes.RootPatch
     /// upstream.
     /// </summary>
     [RootPatchNode(Name = "Switch", Category = "Routing", Unique = false, AlwaysRun = false, SystemName ="flt.root.dx11.switch")]
-    public class SwitchTextureNode : IRootNodeInstance, ILazyNodeInstance
+    public class SwitchTextureNode : IRootNodeInstance, ILazyEvaluator
     {
         INodeParameter<int> pcount;
         INodeParameter<int> pindex;
@@ -92,7 +94,7 @@ namespace SeldaVik.Nodes.RootPatch
         /// In pin mode the index pin stays eager, because its value must be known to choose an
         /// input; in parameter mode every pin is lazy.
         /// </summary>
-        public bool IsLazy(IPinInstance pin)
+        public bool IsLazy(object pin)
         {
             if (usepin.Value)
             {
@@ -108,7 +110,7 @@ namespace SeldaVik.Nodes.RootPatch
         /// <summary>
         /// Only the selected input is synced; the others may hold stale values.
         /// </summary>
-        public bool NeedSync(IPinInstance pin)
+        public bool NeedsUpdate(object pin)
         {
             return pin == selectedpin;
         }

@@ -1,7 +1,7 @@
 using System;
+using SeldaVik.Runtime.Scripting;
 using SeldaVik.API;
 using SeldaVik.Graph.Model;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.API.DX11;

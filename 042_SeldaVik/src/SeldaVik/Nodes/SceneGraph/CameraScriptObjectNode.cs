@@ -1,7 +1,7 @@
+using SeldaVik.DX11;
 using System;
 using SeldaVik.API;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.API.DX11;
 using SeldaVik.Graph.Model;

@@ -8,7 +8,6 @@ using SeldaVik.Core.DX11.Resources;
 
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Renderer;
 namespace SeldaVik.Nodes.SceneGraph
 {
     [SceneGraphNode(Name = "FFTTexture", Category = "Resources", SystemName = "flt.dx11.sg.res.fft")]

@@ -15,7 +15,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.Utils;
 
 
 using SeldaVik.Core.DX11;

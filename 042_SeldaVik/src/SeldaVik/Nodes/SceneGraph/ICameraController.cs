@@ -1,3 +1,4 @@
+using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX;
 namespace SeldaVik.Nodes.SceneGraph

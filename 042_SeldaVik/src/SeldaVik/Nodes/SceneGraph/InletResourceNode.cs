@@ -8,11 +8,11 @@ using Newtonsoft.Json;
 using SeldaVik.DX11.Interfaces;
 
 using SeldaVik.API;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.Utils;
 
 
 using SeldaVik.Core.DX11;
@@ -28,7 +28,7 @@ namespace SeldaVik.Nodes.SceneGraph
     /// made by the root pin factory.
     /// </summary>
     [SceneGraphNode(Name = "Inlet", SystemName = "flt.dx11.sg.res.inlet", Category = "Resources")]
-    public class InletResourceNode : ISceneGraphNodeInstance, IResourceKeyObject, IInletNode
+    public class InletResourceNode : ISceneGraphNodeInstance, IResourceKeyObject, IInletNode<IRootPatchPinFactory>
     {
         INodeParameter<string> name;
         ISceneGraphNodeContainer container;

@@ -1,7 +1,7 @@
 using System;
+using SeldaVik.Runtime.Scripting;
 using SharpDX;
 using SharpDX.Direct3D11;
-using FeralTic.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using SeldaVik.API;

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Scripting;
 namespace SeldaVik.Nodes.SceneGraph
 {
     using System;
@@ -6,7 +7,6 @@ namespace SeldaVik.Nodes.SceneGraph
     using SeldaVik.Core;
     using SeldaVik.DX11.Interfaces;
     using SeldaVik.DX11.SceneGraph;
-    using SeldaVik.DX11.Shaders;
     using SharpDX;
     using SharpDX.Direct3D;
     using SharpDX.Direct3D11;

@@ -5,7 +5,6 @@ using SeldaVik.API.DX11;
 using FeralTic.DX11;
 using EvveTo.Modules.SubShaders;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.Core.DX11.SceneGraph;
 using SeldaVik.Core.DX11.Resources;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API;

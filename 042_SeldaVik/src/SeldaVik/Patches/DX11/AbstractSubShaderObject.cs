@@ -7,7 +7,6 @@ using EvveTo;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Core.DX11;
-using EvveTo.Modules;
 using FeralTic.DX11;
 
 namespace SeldaVik.Patches.DX11

@@ -8,7 +8,6 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.Core.DX11.SceneGraph;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;
@@ -22,7 +21,6 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SharpDX;
 
-using FeralTic.DX11.Utils;
 using FeralTic.Addons.Effects.Topology;
 
 using Newtonsoft.Json;

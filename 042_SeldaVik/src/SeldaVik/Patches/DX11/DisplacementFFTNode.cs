@@ -4,7 +4,6 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Core.DX11;
 
 using EvveTo;
-using SeldaVik.Common.Analayzers;
 
 namespace SeldaVik.Patches.DX11 {
     /// <summary>

@@ -2,7 +2,6 @@ using EvveTo;
 using EvveTo.Modules.SubShaders;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.DX11.SceneGraph.Modules;
 using SharpDX;
 
 namespace SeldaVik.Patches.DX11

@@ -4,7 +4,6 @@ using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
-using SeldaVik.DX11.SceneGraph.Modules;
 using SharpDX;
 
 namespace SeldaVik.Patches.DX11

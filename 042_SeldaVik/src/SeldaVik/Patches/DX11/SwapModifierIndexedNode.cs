@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FeralTic.DX11.Resources;
-using FeralTic.Plugins;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.Exceptions;
 using SeldaVik.Patches.DX11;
 
 namespace SeldaVik.Patches.DX11

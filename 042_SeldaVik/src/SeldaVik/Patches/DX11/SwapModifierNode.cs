@@ -1,12 +1,8 @@
 using SeldaVik.API;
 using FeralTic.DX11;
-using FeralTic.Resources;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Library;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.Core.DX11.Rendering.ComputeGeometry.Procedural;
-using SeldaVik.DX11.Parameters;
-using SeldaVik.DX11.Rendering.ComputeGeometry.Operations;
 using SeldaVik.DX11.SceneGraph;
 using Newtonsoft.Json;
 using SharpDX.Direct3D;

@@ -1,7 +1,6 @@
 using SeldaVik.API.DX11;
 using SharpDX.Direct3D;
 using FeralTic.DX11;
-using FeralTic.DX11.Effect;
 using FeralTic.DX11.Geometry;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API;

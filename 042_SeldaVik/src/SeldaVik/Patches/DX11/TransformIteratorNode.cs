@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using D3D11 = SharpDX.Direct3D11;
 using System.Windows.Forms;
-using FeralTic.Core.DX11;
-using SeldaVik.TecticAPI;
-using SeldaVik.DX11.Commands;
-using SeldaVik.Interfaces;
 using SharpDX.Direct3D11;
 using SharpDX;
-using FeralTic.DX11.Utils;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;

@@ -1,14 +1,11 @@
 using SharpDX;
 using System.Windows.Forms;
 using SeldaVik.Core.DX11;
-using SeldaVik.Interfaces;
-using SeldaVik.TecticAPI;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 using System.Drawing.Design;
-using SeldaVik.Core.DX11.Controllers;
 using System.Linq.Expressions;
 
 namespace SeldaVik.Patches.DX11

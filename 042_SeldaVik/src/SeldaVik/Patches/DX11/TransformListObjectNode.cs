@@ -1,4 +1,3 @@
-using SeldaVik.Runtime.DX11.IO;
 using System.Collections.Generic;
 
 using SharpDX;

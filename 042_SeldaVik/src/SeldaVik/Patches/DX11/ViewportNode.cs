@@ -4,7 +4,6 @@ using SharpDX.Direct3D11;
 using FeralTic.DX11.Resources;
 using FeralTic.DX11;
 
-using SeldaVik.Runtime.DX11.IO;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
 

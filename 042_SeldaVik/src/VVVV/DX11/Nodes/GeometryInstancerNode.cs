@@ -4,7 +4,6 @@ using SeldaVik.DX11.Interfaces;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
 using SeldaVik.Core.DX11;
-using SeldaVik.Runtime.DX11.IO;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SharpDX;

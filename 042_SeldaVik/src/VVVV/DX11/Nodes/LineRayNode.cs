@@ -7,7 +7,6 @@ using FeralTic.DX11.Resources;
 using FeralTic.DX11;
 using SeldaVik.DX11.Interfaces;
 using SharpDX;
-using SeldaVik.Runtime.DX11.IO;
 
 
 namespace VVVV.DX11.Nodes

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using SeldaVik.API.DX11;
 
 using FeralTic.DX11;
-using FeralTic.DX11.Queries;
 using SharpDX.Direct3D11;
 
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core;
 
-using FeralTic.DX11.Queries;
 
 
 namespace SeldaVik.Nodes.Automaton.String

@@ -1,12 +1,11 @@
 using System;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Patches.DX11.Rendering.Scene;
 using System.IO;
 
 namespace SeldaVik.Patches.DX11.RootPatch
 {
-    [RootPatchNode("SceneLayout", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.scenelayout")]
+    [RootPatchNode(Name = "SceneLayout", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.scenelayout")]
     public class SceneLayoutNode : IRootNodeInstance
     {
 

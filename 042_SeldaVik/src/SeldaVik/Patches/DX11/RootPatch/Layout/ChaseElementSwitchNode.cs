@@ -158,7 +158,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
     /// Gives each client one of two switch values depending on whether its slot is lit in a small
     /// or large module pattern. OtherId receives the opposite value.
     /// </summary>
-    [RootPatchNode("ChaseElement", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseelement")]
+    [RootPatchNode(Name = "ChaseElement", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseelement")]
     public class ChaseElementSwitchNode : IRootNodeInstance
     {
 

@@ -8,7 +8,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
     /// Outputs 0 or 1 per client from one of six three-layer chase patterns. The layer depends on
     /// the client id.
     /// </summary>
-    [RootPatchNode("LayoutChase", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaselayout")]
+    [RootPatchNode(Name = "LayoutChase", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaselayout")]
     public class ChaseLayoutNode :IRootNodeInstance
     {
         IRootNodeContainer container;

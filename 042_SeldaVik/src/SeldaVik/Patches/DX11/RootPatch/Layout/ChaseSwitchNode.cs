@@ -4,7 +4,7 @@ using SeldaVik.Graph.Interface;
 
 namespace SeldaVik.Patches.DX11.RootPatch.Layout
 {
-    [RootPatchNode("ChaseSwitch", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseswitch")]
+    [RootPatchNode(Name = "ChaseSwitch", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseswitch")]
     public class ChaseSwitchNode:IRootNodeInstance
     {
         IRootNodeContainer container;

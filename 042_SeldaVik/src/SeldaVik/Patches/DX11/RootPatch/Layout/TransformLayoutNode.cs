@@ -3,11 +3,10 @@ using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 using SharpDX;
 
-using SeldaVik.Patches.DX11.Rendering.Scene;
 
 namespace SeldaVik.Patches.DX11.RootPatch.Layout
 {
-    [RootPatchNode("TransformLayout", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.trlayout")]
+    [RootPatchNode(Name = "TransformLayout", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.trlayout")]
     public class TransformLayoutNode : IRootNodeInstance
     {
         IRootNodeContainer container;
