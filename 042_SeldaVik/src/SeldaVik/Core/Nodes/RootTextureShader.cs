@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using FeralTic.DX11;
 using SeldaVik.API;
 using SeldaVik.Runtime.Graph;
@@ -17,8 +18,8 @@ namespace SeldaVik.Core.Nodes
     /// </summary>
     public class RootTexturePin
     {
-        private GenericDataSinkPin<IDxTexture2D> pin;
-        public GenericDataSinkPin<IDxTexture2D> Pin
+        private IDataSink<IDxTexture2D> pin;
+        public IDataSink<IDxTexture2D> Pin
         {
             get { return pin; }
             set { pin = value; }
@@ -57,14 +58,14 @@ namespace SeldaVik.Core.Nodes
         private List<RootTexturePin> textures = new List<RootTexturePin>();
         private List<EffectShaderResourceVariable> texturesemantic = new List<EffectShaderResourceVariable>();
 
-        private GenericDataSourcePin<IDxTexture2D> outputtexture;
-        public GenericDataSourcePin<IDxTexture2D> OutputTexture
+        private IDataSource<IDxTexture2D> outputtexture;
+        public IDataSource<IDxTexture2D> OutputTexture
         {
             get { return outputtexture; }
             protected set { outputtexture = value; }
         }
-        private GenericDataSinkPin<IDxTexture2D> inputtexture;
-        public GenericDataSinkPin<IDxTexture2D> InputTexture
+        private IDataSink<IDxTexture2D> inputtexture;
+        public IDataSink<IDxTexture2D> InputTexture
         {
             get { return inputtexture; }
             protected set { inputtexture = value; }
@@ -118,9 +119,9 @@ namespace SeldaVik.Core.Nodes
             ForcesRes = container.CreateParameter<bool>("Force Res", false);
           
 
-            Enabled = ParameterPresetExtensions.PresetEnabledToggle(container, true);
-            InputTexture = PinFactory.CreateDataSink<IDxTexture2D>("Input");
-            OutputTexture = PinFactory.CreateDataSource<IDxTexture2D>("Output");
+            Enabled = ParameterPresetExtensionMethods.PresetEnabledToggle(container, true);
+            InputTexture = PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input"));
+            OutputTexture = PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
 
             
         }
@@ -146,7 +147,7 @@ namespace SeldaVik.Core.Nodes
             {
                 RootTexturePin cache = new RootTexturePin();
                 cache.Variable = variable.AsShaderResource();
-                cache.Pin = PinFactory.CreateDataSink<IDxTexture2D>(variable.Description.Name);
+                cache.Pin = PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata(variable.Description.Name));
                 textures.Add(cache);
             }
         }

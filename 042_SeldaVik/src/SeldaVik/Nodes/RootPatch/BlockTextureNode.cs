@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using SeldaVik.API;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
@@ -12,17 +13,17 @@ namespace SeldaVik.Nodes.RootPatch
         IRootNodeContainer container;
         INodeParameter<bool> enabled;
         
-        GenericDataSinkPin<IDxTexture2D> tinput;
-        GenericDataSourcePin<IDxTexture2D> touput;
+        IDataSink<IDxTexture2D> tinput;
+        IDataSource<IDxTexture2D> touput;
 
-        IPinInstance selectedpin;
+        object selectedpin;
 
         public void AssignContainer(IRootNodeContainer container)
         {
             this.container = container;
             enabled = container.CreateParameter<bool>("Enabled", true);
-            tinput = container.PinFactory.CreateDataSink<IDxTexture2D>("Input");
-            touput = container.PinFactory.CreateDataSource<IDxTexture2D>("Output");
+            tinput = container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input"));
+            touput = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
         }
 
         public void Evaluate()

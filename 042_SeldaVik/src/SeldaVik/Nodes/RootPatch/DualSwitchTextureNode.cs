@@ -1,5 +1,6 @@
 using System;
 using SeldaVik.API;
+using SeldaVik.Core;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
@@ -17,13 +18,13 @@ namespace SeldaVik.Nodes.RootPatch
         INodeParameter<int> pindex1;
         INodeParameter<int> pindex2;
 
-        PinGroup<GenericDataSinkPin<IDxTexture2D>> tinput;
+        PinGroup<IDataSink<IDxTexture2D>> tinput;
 
-        GenericDataSourcePin<IDxTexture2D> touput1;
-        GenericDataSourcePin<IDxTexture2D> touput2;
+        IDataSource<IDxTexture2D> touput1;
+        IDataSource<IDxTexture2D> touput2;
 
-        IPinInstance selectedpin1;
-        IPinInstance selectedpin2;
+        object selectedpin1;
+        object selectedpin2;
 
         public void AssignContainer(IRootNodeContainer container)
         {
@@ -36,19 +37,18 @@ namespace SeldaVik.Nodes.RootPatch
             pindex2 = container.CreateParameter<int>("Index 2", 0).SetLimit(0, 1000);
 
             
-            tinput = new PinGroup<GenericDataSinkPin<IDxTexture2D>>((IPinFactory)container.PinFactory);
-            this.tinput.CreatePin = CreatePin;
+            tinput = new PinGroup<IDataSink<IDxTexture2D>>(container.PinFactory, CreatePin);
 
-            touput1 = container.PinFactory.CreateDataSource<IDxTexture2D>("Output 1");
-            touput2 = container.PinFactory.CreateDataSource<IDxTexture2D>("Output 2");
+            touput1 = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output 1"));
+            touput2 = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output 2"));
             // This sizes the group once at startup. Later count changes resize it through
             // pcount_ValueChanged.
             this.tinput.Resize(this.pcount.Value);
         }
 
-        private GenericDataSinkPin<IDxTexture2D> CreatePin(int i)
+        private IDataSink<IDxTexture2D> CreatePin(int i)
         {
-            return container.PinFactory.CreateDataSink<IDxTexture2D>("Input "+(i+1).ToString());
+            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input "+(i+1).ToString()));
         }
 
         public void Evaluate()

@@ -84,7 +84,7 @@ namespace SeldaVik.Nodes.RootPatch
             width = container.CreateParameter<float>("Width", 400);
             height = container.CreateParameter<float>("Height", 300);
 
-            output = container.PinFactory.CreateDataSource<ViewportF>("Output");
+            output = container.PinFactory.CreateDataSource<ViewportF>(new PropertyMetadata("Output"));
         }
 
         public void Evaluate()

@@ -1,5 +1,6 @@
 using FeralTic.DX11;
 using SeldaVik.API;
+using SeldaVik.Core;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
@@ -19,13 +20,13 @@ namespace SeldaVik.Nodes.RootPatch
         INodeParameter<int> pcount;
         INodeParameter<int> pindex;
         INodeParameter<bool> usepin;
-        GenericDataSinkPin<int> pinidx;
+        IDataSink<int> pinidx;
 
 
 
-        GenericDataSourcePin<IDxTexture2D> touput;
+        IDataSource<IDxTexture2D> touput;
         IRootNodeContainer container;
-        PinGroup<GenericDataSinkPin<IDxTexture2D>> tinput;
+        PinGroup<IDataSink<IDxTexture2D>> tinput;
         /// <summary>
         /// Input count is held between 2 and 20, so the modulo used to pick a pin never divides by
         /// zero.
@@ -37,25 +38,24 @@ namespace SeldaVik.Nodes.RootPatch
             pcount.ValueChanged += pcount_ValueChanged;
             pindex = this.container.CreateParameter<int>("Index", 0).SetLimit(0, 1000);
             usepin = this.container.CreateParameter<bool>("Use Pin", false);
-            pinidx = container.PinFactory.CreateDataSink<int>("Pin Index");
+            pinidx = container.PinFactory.CreateDataSink<int>(new PropertyMetadata("Pin Index"));
 
-            tinput = new PinGroup<GenericDataSinkPin<IDxTexture2D>>(container.PinFactory);
-            tinput.CreatePin = CreatePin;
+            tinput = new PinGroup<IDataSink<IDxTexture2D>>(container.PinFactory, CreatePin);
 
-            touput = container.PinFactory.CreateDataSource<IDxTexture2D>("Output");
+            touput = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
 
             tinput.Resize(pcount.Value);
         }
 
-        IPinInstance selectedpin;
+        object selectedpin;
 
         /// <summary>
         /// Pin names are one-based: index 0 shows as "Input 1".
         /// </summary>
-        GenericDataSinkPin<IDxTexture2D> CreatePin(int i)
+        IDataSink<IDxTexture2D> CreatePin(int i)
         {
             int index = i + 1;
-            return container.PinFactory.CreateDataSink<IDxTexture2D>("Input " + index.ToString());            
+            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input " + index.ToString()));            
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using System.ComponentModel;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -40,7 +41,7 @@ namespace SeldaVik.Nodes.SceneGraph
         /// <summary>
         /// Created only in SetSubPinFactory, so Update and Dispose rely on that call coming first.
         /// </summary>
-        GenericDataSinkPin<IDxTexture2D> texturein;
+        IDataSink<IDxTexture2D> texturein;
 
 
 
@@ -59,7 +60,7 @@ namespace SeldaVik.Nodes.SceneGraph
         {
             // Removes the pin this node added to the parent patch, so it disappears from the patch
             // when the node goes.
-            this.rootfactory.DeletePin(texturein);
+            this.rootfactory.DeletePin((IPinInstance)texturein);
 
             //dispose resources..
             if (texture != null)
@@ -101,7 +102,7 @@ namespace SeldaVik.Nodes.SceneGraph
         {
             this.rootfactory = pinfactory;
             //CreatePins
-            this.texturein = pinfactory.CreateDataSink<IDxTexture2D>("Input");
+            this.texturein = pinfactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input"));
 
         }
 

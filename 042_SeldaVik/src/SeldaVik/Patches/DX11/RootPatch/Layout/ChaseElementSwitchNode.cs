@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -259,8 +260,8 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             switch2 = container.CreateParameter<int>("Switch 2", 0);
 
 
-            chaseid = container.PinFactory.CreateDataSource<int>("ChaseId");
-            otherid = container.PinFactory.CreateDataSource<int>("OtherId");
+            chaseid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("ChaseId"));
+            otherid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("OtherId"));
 
             // Offset defaults to 0, so by default every client takes the large-module branch.
             offset = container.CreateParameter<int>("Offset", 0);

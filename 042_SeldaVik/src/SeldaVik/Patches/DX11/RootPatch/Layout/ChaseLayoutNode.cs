@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -95,7 +96,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             chaseindex = container.CreateParameter<int>("Chase", 0);
 
 
-            chaseid = container.PinFactory.CreateDataSource<int>("ChaseId");
+            chaseid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("ChaseId"));
         }
 
         public void Dispose()

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -89,7 +90,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             switch2 = container.CreateParameter<int>("Switch 2", 0);
 
 
-            chaseid = container.PinFactory.CreateDataSource<int>("ChaseId");
+            chaseid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("ChaseId"));
         }
 
         public void Dispose()
