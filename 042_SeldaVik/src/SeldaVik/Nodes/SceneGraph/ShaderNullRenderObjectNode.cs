@@ -1,3 +1,5 @@
+using SeldaVik.Core;
+using SeldaVik.Runtime;
 using System;
 using SeldaVik.Runtime.Scripting;
 using SharpDX;
@@ -79,7 +81,7 @@ namespace SeldaVik.Nodes.SceneGraph
             this.topology.SetEnum<PrimitiveTopology>();
             this.topology.Value = (int)PrimitiveTopology.TriangleList;
 
-            this.applytopo = Container.CreateParameter<bool>("Apply Topology", false).SetBoolBehaviour(eBoolType.Toggle);
+            this.applytopo = Container.CreateParameter<bool>("Apply Topology", false).SetBoolBehaviour(BoolBehaviour.Toggle);
             this.applytopo.ValueChanged += (s, e) =>
             {
                 // Parses the enum's display string back to PrimitiveTopology, so the names must
