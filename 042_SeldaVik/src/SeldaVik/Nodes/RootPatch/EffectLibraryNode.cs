@@ -53,7 +53,7 @@ namespace SeldaVik.Nodes.RootPatch
             this.builder = builder;
             // The base template supplies the strength, fetch and amount functions plus the texture
             // and sampler bindings that every compiled effect shares.
-            var code = builder.GetByteCode(new Core.Graphics.ShaderDescriptor("/fx/mixmachine/EffectLinkGraph.fx", ShaderByteCodeType.FunctionLibrary, ""));
+            var code = builder.GetByteCode(new Core.Graphics.ShaderDescriptor("/fx/mixmachine/EffectLinkGraph.fx", ShaderByteCodeType.Library, ""));
             this.libraryModuleBase = code.Data;
             // Holds strength in x and amount in y, matching the order written in Evaluate.
             this.cbSettings = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
@@ -128,7 +128,7 @@ namespace SeldaVik.Nodes.RootPatch
                     var shNode5 = new ShaderNode(new ShaderFunction(mod.Library, functionName));
 
 
-                    var bdg0 = new LibraryModuleBinding(modBase.Library, LibraryModuleBindingType.Texture, 0, 0, 0);
+                    var bdg0 = new LibraryModuleBinding(modBase.Library, LibraryModuleBindingType.ShaderResourceView, 0, 0, 0);
                     var bdg1 = new LibraryModuleBinding(modBase.Library, LibraryModuleBindingType.Sampler, 0, 0, 0);
 
                     var graph = new ShaderGraphBuilder(shNode0, shNode1);
@@ -192,10 +192,10 @@ namespace SeldaVik.Nodes.RootPatch
             {
                 // The lock is held across frames so the texture published as output stays valid
                 // until the next Evaluate.
-                this.renderTarget = this.renderDevice.ResourcePool.LockRenderTarget(input.Value, false, 1);
+                this.renderTarget = this.renderDevice.ResourcePool.LockRenderTarget(input.Value.Width, input.Value.Height, input.Value.Format, false, 1);
                 this.renderContext.RenderTargetStack.Push(this.renderTarget.Element);
                 // Index wraps in both directions; with 3 shaders, index 4 picks 1 and -1 picks 2.
-                var ind = Utilities.InfiniteModIndexer(index.Value, this.pixelShaders.Count);
+                var ind = SeldaVik.Core.Utilities.InfiniteModIndexer(index.Value, this.pixelShaders.Count);
                 this.renderContext.ClearPipelineStages();
                 renderDevice.Primitives.ApplyFullTriVS(this.renderContext);
                 this.renderContext.Context.PixelShader.Set(this.pixelShaders[ind]);
@@ -204,7 +204,7 @@ namespace SeldaVik.Nodes.RootPatch
                 // template.
                 var value = new Vector2(strength.Value, amount.Value);
                 this.graphicsDevice.GraphicsContext.WriteConstantBuffer(this.cbSettings, ref value);
-                this.graphicsDevice.GraphicsContext.ResourceBindings.AttachConstantBuffer(this.cbSettings, 0, ResourceBindingStageFlags.PixelShaderStage);
+                this.graphicsDevice.GraphicsContext.ResourceBindings.AttachConstantBuffer(this.cbSettings, 0, ResourceBindingStageFlags.Pixel);
                 // A single full-screen triangle needs three vertices and no vertex buffer.
                 renderContext.Context.Draw(3, 0);
                 this.renderContext.RenderTargetStack.Pop();
