@@ -1,26 +1,29 @@
+using SeldaVik.Core;
 using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using FeralTic.DX11;
 
 namespace SeldaVik.Nodes.RootPatch
 {
-    [RootPatchNode("Block", "Routing", Unique = false,AlwaysRun=false,SystemName="flt.root.dx11.block")]
-    public class BlockTextureNode : IRootNodeInstance
+    [RootPatchNode(Name = "Block", Category = "Routing", Unique = false,AlwaysRun=false,SystemName="flt.root.dx11.block")]
+    public class BlockTextureNode : IRootNodeInstance, ILazyEvaluator
     {
         IRootNodeContainer container;
         INodeParameter<bool> enabled;
         
-        GenericDataSinkPin<IDxTexture2D> tinput;
-        GenericDataSourcePin<IDxTexture2D> touput;
+        IDataSink<IDxTexture2D> tinput;
+        IDataSource<IDxTexture2D> touput;
 
-        IPinInstance selectedpin;
+        object selectedpin;
 
         public void AssignContainer(IRootNodeContainer container)
         {
             this.container = container;
             enabled = container.CreateParameter<bool>("Enabled", true);
-            tinput = container.PinFactory.CreateDataSink<IDxTexture2D>("Input");
-            touput = container.PinFactory.CreateDataSource<IDxTexture2D>("Output");
+            tinput = container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input"));
+            touput = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
         }
 
         public void Evaluate()
@@ -46,12 +49,12 @@ namespace SeldaVik.Nodes.RootPatch
     
         }
 
-        public bool IsLazy(IPinInstance pin)
+        public bool IsLazy(object pin)
         {
             return true;
         }
 
-        public bool NeedSync(IPinInstance pin)
+        public bool NeedsUpdate(object pin)
         {
             // When disabled the input is not synced, so the upstream branch is not evaluated at
             // all.

@@ -1,13 +1,16 @@
 using System;
 using SeldaVik.API;
+using SeldaVik.Core;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using FeralTic.DX11;
 using SharpDX;
 
 namespace SeldaVik.Nodes.RootPatch
 {
-    [RootPatchNode("DualSwitch", "Routing", Unique = false,AlwaysRun=true,SystemName="flt.root.dx11.dualswitch")]
-    public class DualSwitchTextureNode : IRootNodeInstance
+    [RootPatchNode(Name = "DualSwitch", Category = "Routing", Unique = false,AlwaysRun=true,SystemName="flt.root.dx11.dualswitch")]
+    public class DualSwitchTextureNode : IRootNodeInstance, ILazyEvaluator
     {
         IRootNodeContainer container;
 
@@ -15,13 +18,13 @@ namespace SeldaVik.Nodes.RootPatch
         INodeParameter<int> pindex1;
         INodeParameter<int> pindex2;
 
-        PinGroup<GenericDataSinkPin<IDxTexture2D>> tinput;
+        PinGroup<IDataSink<IDxTexture2D>> tinput;
 
-        GenericDataSourcePin<IDxTexture2D> touput1;
-        GenericDataSourcePin<IDxTexture2D> touput2;
+        IDataSource<IDxTexture2D> touput1;
+        IDataSource<IDxTexture2D> touput2;
 
-        IPinInstance selectedpin1;
-        IPinInstance selectedpin2;
+        object selectedpin1;
+        object selectedpin2;
 
         public void AssignContainer(IRootNodeContainer container)
         {
@@ -34,19 +37,18 @@ namespace SeldaVik.Nodes.RootPatch
             pindex2 = container.CreateParameter<int>("Index 2", 0).SetLimit(0, 1000);
 
             
-            tinput = new PinGroup<GenericDataSinkPin<IDxTexture2D>>((IPinFactory)container.PinFactory);
-            this.tinput.CreatePin = CreatePin;
+            tinput = new PinGroup<IDataSink<IDxTexture2D>>(container.PinFactory, CreatePin);
 
-            touput1 = container.PinFactory.CreateDataSource<IDxTexture2D>("Output 1");
-            touput2 = container.PinFactory.CreateDataSource<IDxTexture2D>("Output 2");
+            touput1 = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output 1"));
+            touput2 = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output 2"));
             // This sizes the group once at startup. Later count changes resize it through
             // pcount_ValueChanged.
             this.tinput.Resize(this.pcount.Value);
         }
 
-        private GenericDataSinkPin<IDxTexture2D> CreatePin(int i)
+        private IDataSink<IDxTexture2D> CreatePin(int i)
         {
-            return container.PinFactory.CreateDataSink<IDxTexture2D>("Input "+(i+1).ToString());
+            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input "+(i+1).ToString()));
         }
 
         public void Evaluate()
@@ -76,12 +78,12 @@ namespace SeldaVik.Nodes.RootPatch
             this.selectedpin2 = this.tinput.Pins[pindex2.Value % this.tinput.Pins.Count];
         }
 
-        public bool IsLazy(IPinInstance pin)
+        public bool IsLazy(object pin)
         {
             return true;
         }
 
-        public bool NeedSync(IPinInstance pin)
+        public bool NeedsUpdate(object pin)
         {
             // An input is pulled only if it is one of the two selected pins. The others stay
             // unevaluated.

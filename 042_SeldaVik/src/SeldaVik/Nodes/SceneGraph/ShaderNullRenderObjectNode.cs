@@ -1,7 +1,9 @@
+using SeldaVik.Core;
+using SeldaVik.Runtime;
 using System;
+using SeldaVik.Runtime.Scripting;
 using SharpDX;
 using SharpDX.Direct3D11;
-using FeralTic.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
@@ -79,7 +81,7 @@ namespace SeldaVik.Nodes.SceneGraph
             this.topology.SetEnum<PrimitiveTopology>();
             this.topology.Value = (int)PrimitiveTopology.TriangleList;
 
-            this.applytopo = Container.CreateParameter<bool>("Apply Topology", false).SetBoolBehaviour(eBoolType.Toggle);
+            this.applytopo = Container.CreateParameter<bool>("Apply Topology", false).SetBoolBehaviour(BoolBehaviour.Toggle);
             this.applytopo.ValueChanged += (s, e) =>
             {
                 // Parses the enum's display string back to PrimitiveTopology, so the names must

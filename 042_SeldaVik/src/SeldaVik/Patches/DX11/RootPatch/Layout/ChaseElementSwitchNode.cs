@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -158,7 +159,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
     /// Gives each client one of two switch values depending on whether its slot is lit in a small
     /// or large module pattern. OtherId receives the opposite value.
     /// </summary>
-    [RootPatchNode("ChaseElement", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseelement")]
+    [RootPatchNode(Name = "ChaseElement", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseelement")]
     public class ChaseElementSwitchNode : IRootNodeInstance
     {
 
@@ -259,8 +260,8 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             switch2 = container.CreateParameter<int>("Switch 2", 0);
 
 
-            chaseid = container.PinFactory.CreateDataSource<int>("ChaseId");
-            otherid = container.PinFactory.CreateDataSource<int>("OtherId");
+            chaseid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("ChaseId"));
+            otherid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("OtherId"));
 
             // Offset defaults to 0, so by default every client takes the large-module branch.
             offset = container.CreateParameter<int>("Offset", 0);

@@ -1,10 +1,11 @@
+using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 
 namespace SeldaVik.Patches.DX11.RootPatch.Layout
 {
-    [RootPatchNode("ChaseSwitch", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseswitch")]
+    [RootPatchNode(Name = "ChaseSwitch", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaseswitch")]
     public class ChaseSwitchNode:IRootNodeInstance
     {
         IRootNodeContainer container;
@@ -89,7 +90,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             switch2 = container.CreateParameter<int>("Switch 2", 0);
 
 
-            chaseid = container.PinFactory.CreateDataSource<int>("ChaseId");
+            chaseid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("ChaseId"));
         }
 
         public void Dispose()
