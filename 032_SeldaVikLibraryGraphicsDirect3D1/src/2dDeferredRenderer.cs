@@ -43,8 +43,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.renderers.sceneForwardRenderer", "RenderForward", "Direct3D11", SubCategory = "Scene", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
-        [Content("Output", ContentAttributeType.Resource)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderSceneToTexture(
             Spread<RenderLayerItem> opaqueLayers,
             Spread<RenderLayerItem> transparentLayers,
@@ -54,7 +54,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             [Default(720)] int height,
             [Default(new float[4] { 0, 0, 0, 1 })] Color4 clearColor,
             [Default(true)] bool autoAspect,
-            [Default(MsaaSampleCount.None)] MsaaSampleCount sampleCount,
+            [Default(MsaaSampleCount.One)] MsaaSampleCount sampleCount,
             SceneRenderOptions renderOptions,
             Camera camera,
             [DataCollector] IReadOnlyList<Spread<Light>> lights,
@@ -160,8 +160,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.renderers.sceneRenderer", "RenderScene", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
-        [Content("Output", ContentAttributeType.Resource)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderSceneToTexture(
             SceneRenderOptions renderOptions,
             Spread<RenderLayerItem> opaqueLayers,
@@ -174,8 +174,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             [Default(true)] bool autoAspect,
             Camera camera,
             [Default(new float[4] { 0, 0, 0, 1 })] Color4 clearColor,
-            [Default(MsaaSampleCount.None)] MsaaSampleCount sampleCount,
-            [Default(MsaaSampleCount.None)] MsaaSampleCount overlaySampleCount,
+            [Default(MsaaSampleCount.One)] MsaaSampleCount sampleCount,
+            [Default(MsaaSampleCount.One)] MsaaSampleCount overlaySampleCount,
             RenderSpace overlayRenderSpace,
             [DataCollector] IReadOnlyList<Spread<Light>> lights,
             Texture2dReadView environmentMap,
@@ -274,7 +274,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.textures.color1d", "ColorTexture1D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [FlowControl("Apply")]
         public Texture1dReadView Create(Spread<Color4> data)
         {
@@ -322,7 +322,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.textures.color2d", "ColorTexture2D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [FlowControl("Apply")]
         public Texture2dReadView Create(Spread<Color4> data, int width = 16, int height = 16)
         {
@@ -375,7 +375,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.textures.crosstocube", "CrossToCube", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [FlowControl("Apply")]
         public Texture2dReadView Create(
             Texture2dReadView input,
@@ -501,7 +501,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.textures.float", "FloatTexture2D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [FlowControl("Apply")]
         public Texture2dReadView Create(Spread<float> data, int width = 16, int height = 16)
         {
@@ -549,7 +549,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.textures.fresnelramp", "FresnelRamp", "Direct3D11", SubCategory = "Texture1D", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [FlowControl("Apply")]
         public Texture1dReadView Create(
             int width = 256,
@@ -594,7 +594,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     public static class InfoTextures
     {
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.texture.info.2s", "Info", "Direct3D11", SubCategory = "Texture2D", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [Slicewise(false)]
         public static void Info2(
             Texture2dReadView input,
@@ -623,7 +623,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.texture.info.pixelcount", "PixelCount", "Direct3D11", SubCategory = "Texture2D", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [Slicewise(false)]
         public static int PixelCount(Texture2dReadView input)
         {
@@ -634,7 +634,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.texture.info.3d", "Info", "Direct3D11", SubCategory = "Texture3D", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [Slicewise(false)]
         public static void Info3(
             Texture3dReadView input,
@@ -681,7 +681,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [SeldaVik.Runtime.Attributes.Metadata("flt.library.graphics.direct3d11.textures.memory", "MemoryTexture2D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
-        [SeldaVik.Runtime.Attributes.Operator(IsStateful = false)]
+        [SeldaVik.Runtime.Attributes.Operator(false)]
         [FlowControl("Apply")]
         public Texture2dReadView Create(byte[] data)
         {

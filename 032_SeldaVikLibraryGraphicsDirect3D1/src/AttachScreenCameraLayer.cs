@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.screenCamera", "ScreenCamera", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem Do(Spread<RenderLayerItem> parentLayers, float scale = 1, bool widthOtho = true, bool aspect = true)
         {
             this.scale = scale;

@@ -3,7 +3,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Impl;
 using System;
 using Viewport = SharpDX.ViewportF;
 using DeviceContext = SharpDX.Direct3D11.DeviceContext;

@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         Spread<Matrix> transform;
 
         Spread<Texture1dReadView> textureReadView;
-        Spread<Axis> axis;
+        Spread<SeldaVik.Core.Graphics.Axis> axis;
         Spread<float> offset;
         Spread<float> scale;
 
@@ -70,7 +70,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Spread<Matrix> transform,
             Spread<Texture1dReadView> textureView,
             SamplerState samplerState,
-            Spread<Axis> axis,
+            Spread<SeldaVik.Core.Graphics.Axis> axis,
             [DefaultAttribute(0f)]
             Spread<float> offset,
             [DefaultAttribute(1f)]

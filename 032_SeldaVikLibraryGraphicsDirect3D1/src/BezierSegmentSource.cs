@@ -60,7 +60,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.beziersegmentsource", "BezierSource", "Direct3D11", SubCategory = "LineSegment", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public ISegmentSource This(StructuredBufferReadView bufferView, StructuredBufferReadView colorBuffer, bool isCubic = false, float tesselationFactor = 16)
         {
             this.bufferView = bufferView;

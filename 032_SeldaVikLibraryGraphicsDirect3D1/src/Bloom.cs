@@ -41,8 +41,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             float Strength = 1,
             float MinimumBrightness = 0.5f,
             float BlurWidth = 1.0f,
-            BloomUnit.BloomMode bloomMode = BloomUnit.BloomMode.Default,
-            BloomUnit.BrightPassMode brightPassMode = BloomUnit.BrightPassMode.Default,
+            BloomUnit.BloomMode bloomMode = BloomUnit.BloomMode.Simple,
+            BloomUnit.BrightPassMode brightPassMode = BloomUnit.BrightPassMode.Binary,
             bool addEmissive = false
         )
         {

@@ -82,7 +82,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Operator(false)]
         public ISpriteSource This(StructuredBufferReadView positionBuffer, StructuredBufferReadView colorBuffer,
             StructuredBufferReadView sizeBuffer, StructuredBufferReadView textureIndexBuffer, StructuredBufferReadView idLookupBuffer,
-            SpriteSortMode sortMode=SpriteSortMode.NoSort, bool useCustomSpriteCount=false,int customSpriteCount=0,bool useModulo=false)
+            SpriteSortMode sortMode=SpriteSortMode.NoSorting, bool useCustomSpriteCount=false,int customSpriteCount=0,bool useModulo=false)
         {
             this.positionBuffer = positionBuffer;
             this.colorBufferView = colorBuffer;
@@ -125,7 +125,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             if (positionBuffer!=null)
             {
-                if (sortMode!= SpriteSortMode.NoSort)
+                if (sortMode!= SpriteSortMode.NoSorting)
                 {
                     // The sorter is sized to the position count, so it is rebuilt whenever that
                     // count changes, e.g. from 1000 to 1200 sprites.
@@ -190,7 +190,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 bool sourceProvidesIdLookup = false;
                 // When sorting, the sorted index buffer takes slot 4 and any user id lookup buffer
                 // is ignored.
-                if (sortMode!= SpriteSortMode.NoSort)
+                if (sortMode!= SpriteSortMode.NoSorting)
                 {
                     sourceProvidesIdLookup = true;
                     context.ResourceBindings.AttachBufferReadView(sorter.SortedIndexBuffer, 4);

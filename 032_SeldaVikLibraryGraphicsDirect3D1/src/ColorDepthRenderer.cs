@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Impl;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
@@ -80,7 +79,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     textureSize,
                     Format.R8G8B8A8_UNorm,
                     false,
-                    MsaaSampleCount.None))
+                    MsaaSampleCount.One))
                 {
                     this.colorView = RenderTargetWithReadView.FromRenderTarget(colorRT);
                 }
@@ -88,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     textureSize,
                     Format.R32_Float,
                     false,
-                    MsaaSampleCount.None))
+                    MsaaSampleCount.One))
                 {
                     this.linearDepthView = RenderTargetWithReadView.FromRenderTarget(linearDepthRT);
                 }

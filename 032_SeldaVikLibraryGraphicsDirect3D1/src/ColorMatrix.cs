@@ -4,6 +4,7 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime.Attributes;
 using System;
 using SeldaVik.Core.Attributes;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -34,8 +35,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            Author = "daldetro",
            Help = ""
            )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             EffectUnitMaskProperties maskProperties,

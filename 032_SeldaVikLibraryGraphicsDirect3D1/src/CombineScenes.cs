@@ -60,7 +60,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.combinescenes", "CombineScenes", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Resouce)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(Texture2dReadView input1, Texture2dReadView input2, Texture2dReadView depth1, Texture2dReadView depth2)
         {
             // A missing scene passes the other through unchanged, so no draw happens and the depth

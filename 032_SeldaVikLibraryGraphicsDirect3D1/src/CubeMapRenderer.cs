@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Impl;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
@@ -155,7 +154,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             [Default(512)] int width,
             [DataCollector] IReadOnlyList<Light> lights,
             [Default(Format.R8G8B8A8_UNorm)] Format format,
-            [Default(MsaaSampleCount.None)] MsaaSampleCount sampleCount,
+            [Default(MsaaSampleCount.One)] MsaaSampleCount sampleCount,
             Camera camera)
         {
             // allowDepthRead is always false here; enableDepth and sampleCount are passed but not

@@ -7,23 +7,14 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Core.Graphics.RenderPipeline;
-using SeldaVik.Core.Graphics.RenderPipeline.Requirements;
-using SeldaVik.Core.IO.FileSystems;
-using SeldaVik.Core.IO.FileSystems.Local;
-using SeldaVik.Core.IO.Streams;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Shapes;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Graphics.Direct3D11.ShadowRendering;
-using SeldaVik.Graphics.Direct3D11.VertexSources;
-using SeldaVik.Graphics.Model;
-using SeldaVik.Library.Core.IO.FileSystems;
 using SeldaVik.Library.Maths;
-using SeldaVik.Library.Maths.Transforms;
+using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime.Attributes;
 
 using SharpDX;
@@ -84,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         private CurveRepeaterVertexFetchShaders shaders;
         private StructuredBufferReadView defaultScaleRate;
 
-        private Geometry geometry;
+        private SeldaVik.Graphics.Direct3D11.Geometry geometry;
         private Matrix worldTransform;
         private int instanceCount;
 
@@ -123,8 +114,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             SubCategory = "VertexSource",
             Author = "daldetro",
             Help = "")]
-        [Operator(isStateful: false)]
-        public IDirect3D11VertexSource Self(Geometry geometry,
+        [Operator(false)]
+        public IDirect3D11VertexSource Self(SeldaVik.Graphics.Direct3D11.Geometry geometry,
             Matrix worldTransform, 
             [Default(4)] int instanceCount,
             Vector3 initialPosition,

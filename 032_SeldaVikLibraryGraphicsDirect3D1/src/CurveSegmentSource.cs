@@ -62,7 +62,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.curvesegmentsource", "CurveSource", "Direct3D11", SubCategory = "LineSegment", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public ISegmentSource This(StructuredBufferReadView fromBufferView, StructuredBufferReadView toBufferView, StructuredBufferReadView lengthBufferView, StructuredBufferReadView colorBufferView, Texture1dReadView lengthTextureView, int elementCount = 32, float tesselationFactor = 16)
         {
             this.fromBufferView = fromBufferView;

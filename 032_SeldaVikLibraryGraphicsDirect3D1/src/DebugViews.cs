@@ -9,7 +9,6 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces;
 
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -88,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.compositing.viewarraySlice2d", "ViewArraySlice", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ViewArraySlice2d(
 			[Default(true)]bool enabled,
 			Texture2dReadView input, int sliceIndex)
@@ -112,7 +111,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.compositing.viewsdf2d", "ViewDistanceField2d", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ViewDistanceField2d(
 			[Default(true)]bool enabled,
 			Texture2dReadView input, float referenceValue = 0f, float scale = 1f)
@@ -138,7 +137,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.compositing.viewsdf3d", "ViewDistanceField3d", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ViewDistanceField3d(
 			[Default(true)]bool enabled,
 			Texture3dReadView input, float slice = 0f, float referenceValue = 0f, float scale = 1f)
@@ -163,7 +162,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.compositing.viewvolume3d", "ViewVolumeSlice3d", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ViewVolume3d(
 			[Default(true)]bool enabled,
 			Texture3dReadView input, float slice, [Default(1f)]Vector4 scale)

@@ -72,7 +72,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public RenderLayerItem SolidColor(
             bool flipNormals,
             Color4 emissiveColor,
-            [Default(1f, 1f, 1f, 1f)]Color4 diffuseColor,
+            [Default(new float[] { 1f, 1f, 1f, 1f })]Color4 diffuseColor,
             float metalness,
             float roughness,
             float reflectionIntensity,

@@ -56,7 +56,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			"Direct3D11"
 			, SubCategory = "PixelMaterials", Author = "node_author",
 			Help = "")]
-		public IDirect3D11PixelMaterial DepthMap(bool flipNormals,Color4 emissiveColor, [Default(1, 1, 1, 1)] Color4 diffuseColor, float metalness,float roughness, float reflectionIntensity, float ambientIntensity, float aoFactor)
+		public IDirect3D11PixelMaterial DepthMap(bool flipNormals,Color4 emissiveColor, [Default(new float[] { 1, 1, 1, 1 })] Color4 diffuseColor, float metalness,float roughness, float reflectionIntensity, float ambientIntensity, float aoFactor)
 		{
 			this.flipNormals = flipNormals;
 			this.emissiveColor = emissiveColor;

@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Runtime.Impl;
 using SharpDX;
 using SharpDX.DXGI;
 using SeldaVik.Runtime.Attributes;

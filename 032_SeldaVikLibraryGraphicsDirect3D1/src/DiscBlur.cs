@@ -5,7 +5,7 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.Compositing.ThresholdShaders;
+using static SeldaVik.Graphics.Direct3D11.Compositing.ThresholdShaders;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 
 

@@ -18,7 +18,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private IReadOnlyList<Spread<DiscAppenderDelegate>> discAppenders;
 
         [Metadata("flt.library.graphics.direct3d11.discs.collector", "Collector", "Disc", SubCategory = "Descriptor", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public DiscAppenderDelegate Group(
             [ViewportTool(ViewportToolType.Position)] Vector3 position,
             [DataCollector] IReadOnlyList<Spread<DiscAppenderDelegate>> discAppenders)

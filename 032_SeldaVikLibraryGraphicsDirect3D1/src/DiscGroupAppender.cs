@@ -16,7 +16,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private Spread<DiscAppenderDelegate>[] parentLayers;
 
         [Metadata("flt.library.graphics.direct3d11.discs.group", "Group", "Disc", SubCategory = "Descriptor", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public DiscAppenderDelegate Group(Vector3 position, params Spread<DiscAppenderDelegate>[] parentLayers)
         {
             this.position = position;

@@ -9,7 +9,6 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces;
 
 using SharpDX;
 using SharpDX.DXGI;

@@ -4,7 +4,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 {
     using SeldaVik.Core.Attributes;
     using SeldaVik.Core.Graphics;
-    using SeldaVik.Core.Material;
     using SeldaVik.Graphics.Direct3D11;
     using SeldaVik.Graphics.Direct3D11.SceneRenderer;
     using SeldaVik.Runtime.Attributes;
@@ -43,7 +42,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Help = "")]
         [OperatorAttribute(false)]
         public IDirect3D11Tesselator Flat(
-            [Default(TesselationMode.FlatTriangles)]
+            [Default(TesselationMode.Flat)]
             TesselationMode tesselationMode,
             float tesselationFactor = 1,
             float mipLevel = 0.1f,

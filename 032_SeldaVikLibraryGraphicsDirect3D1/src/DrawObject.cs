@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Core.Graphics.Display;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
 

@@ -31,7 +31,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.multimixerdual",  "DualMultiMixer", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Resouce)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply([Default(1280)] int width, [Default(720)] int height, [Default(1280)] int previewWidth, [Default(720)] int previewHeight, bool swapBank,
             [DataCollector] IReadOnlyList<BlendUnit> blendUnits1, [DataCollector] IReadOnlyList<BlendUnit> blendUnits2, out Texture2dReadView preview)
         {

@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Texture2dReadView localMaskTexture, 
             bool enabled = false,
             bool invert = false,
-            EffectUnitMaskProperties.MaskSelectionMode maskMode = EffectUnitMaskProperties.MaskSelectionMode.SelectRegion)
+            EffectUnitMaskProperties.MaskSelectionMode maskMode = EffectUnitMaskProperties.MaskSelectionMode.Local)
         {
             // Masking is off by default even when a texture is connected.
             props.UseMask = enabled;

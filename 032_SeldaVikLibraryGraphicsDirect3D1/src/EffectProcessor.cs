@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.renderers.effectProcessor", "EffectProcessor", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Resouce)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView ApplyEffects(Spread<EffectLayerDelegate> effectLayers, Texture2dReadView input, Texture2dReadView maskTexture,
                                               [Default(true)]bool enabled, [Default(true)]bool useInputSize,
                                               int width = 1280, int height = 720, 

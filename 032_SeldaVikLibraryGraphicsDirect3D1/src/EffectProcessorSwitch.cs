@@ -7,6 +7,7 @@ using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
 using System.Collections.Generic;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -42,8 +43,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            Author = "daldetro",
            Help = ""
            )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView ApplyEffects(
            Texture2dReadView input,
            Texture2dReadView maskTexture,

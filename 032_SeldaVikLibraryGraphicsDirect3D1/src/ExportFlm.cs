@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces;
 
 using SharpDX;
 
@@ -30,14 +29,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Operator(true)]
 		[FlowControl("Apply")]
 		public bool ObjExporter(
-			[StringType(StringType.SaveFile)] string path,
+			[StringType(StringType.FileSave)] string path,
 			Spread<Geometry> geometry,
 			Spread<Int3> tag,
-			FlareMeshWriter.AttributeGeneration normalsMode = FlareMeshWriter.AttributeGeneration.Generate,
-			FlareMeshWriter.AttributeGeneration texcoordMode = FlareMeshWriter.AttributeGeneration.Padding,
-			FlareMeshWriter.AttributeGeneration tangentMode = FlareMeshWriter.AttributeGeneration.Padding,
-			FlareMeshWriter.Compressor compressor = FlareMeshWriter.Compressor.Off,
-			MeshProcUtils.NormalsFlags normalFlags = MeshProcUtils.NormalsFlags.AreaWeighting)
+			FlareMeshWriter.AttributeGeneration normalsMode = FlareMeshWriter.AttributeGeneration.GenerateIfMissing,
+			FlareMeshWriter.AttributeGeneration texcoordMode = FlareMeshWriter.AttributeGeneration.UseExistingOrIgnore,
+			FlareMeshWriter.AttributeGeneration tangentMode = FlareMeshWriter.AttributeGeneration.UseExistingOrIgnore,
+			FlareMeshWriter.Compressor compressor = FlareMeshWriter.Compressor.None,
+			MeshProcUtils.NormalsFlags normalFlags = MeshProcUtils.NormalsFlags.Area)
 		{
 			// Returns false without writing a file when there is no geometry spread.
 			if(geometry != null)

@@ -29,10 +29,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.geometry.exportobj", "ObjExporter", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = true)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
-        public unsafe bool ObjExporter([StringType(StringType.Filename)] string path, Geometry geometry, bool exportNormals = true,
-            bool exportTexCoord = true, bool flipFaces = true, bool genNormals = false, MeshProcUtils.NormalsFlags normalFlags = MeshProcUtils.NormalsFlags.IGNOREBACKFACING)
+        public unsafe bool ObjExporter([StringType(StringType.FileSave)] string path, Geometry geometry, bool exportNormals = true,
+            bool exportTexCoord = true, bool flipFaces = true, bool genNormals = false, MeshProcUtils.NormalsFlags normalFlags = MeshProcUtils.NormalsFlags.Angle)
         {
             if (geometry == null)
                 return false;

@@ -3,6 +3,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime.Attributes;
 using System;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -32,8 +33,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = ""
             )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Pixelize(
             [Default(true)] bool enabled, 
             Texture2dReadView input, 
@@ -56,8 +57,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            Author = "daldetro",
            Help = ""
            )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Blur(
           [Default(true)] bool enabled,
           Texture2dReadView input,

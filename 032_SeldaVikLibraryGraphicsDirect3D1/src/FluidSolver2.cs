@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[Metadata("flt.library.graphics.direct3d11.generators.fluidssolver2d", "FluidSolver2d", "Direct3D11", SubCategory="Generators", Author="jdoe", Help="")]
 		[Operator]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public void Apply(
 			out Texture2dReadView density,
 			out Texture2dReadView temperature,

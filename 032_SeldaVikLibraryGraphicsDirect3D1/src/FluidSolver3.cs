@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[Metadata("flt.library.graphics.direct3d11.generators.fluidssolver3d", "FluidSolver3d", "Direct3D11", SubCategory="Generators", Author="jdoe", Help="")]
 		[Operator]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public void Apply(
 			out Texture3dReadView density,
 			out Texture3dReadView temperature,

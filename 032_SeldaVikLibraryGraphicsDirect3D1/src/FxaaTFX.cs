@@ -4,6 +4,7 @@ using System;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using static SeldaVik.Graphics.Direct3D11.Compositing.FxaaShaders;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -35,12 +36,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = ""
             )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input,
-            FxaaQuality quality = FxaaQuality.Normal,
+            FxaaQuality quality = FxaaQuality.Medium,
             bool preserveAlpha = true
             ) 
         {
