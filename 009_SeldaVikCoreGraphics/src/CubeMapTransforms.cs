@@ -43,5 +43,10 @@ namespace SeldaVik.Core.Graphics
             var target = position + LookAtVectors[viewIndex];
             return Matrix.LookAtLH(position, target, UpVectors[viewIndex]);
         }
+
+        public static Matrix ProjectionLH(float nearPlane, float farPlane)
+        {
+            return Matrix.PerspectiveFovLH(MathUtil.PiOverTwo, 1.0f, nearPlane, farPlane);
+        }
     }
 }

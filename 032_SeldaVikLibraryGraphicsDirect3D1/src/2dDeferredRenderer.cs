@@ -225,7 +225,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     renderData = controller.ChangeRenderData(renderData);
                 }
                 var result = customRenderer.RenderScene(renderData);
-                depthTexture = customRenderer.GetTexture(SceneTextureKind.DepthStencil);
+                depthTexture = customRenderer.GetTexture(SceneTextureKind.Depth);
                 stencilTexture = customRenderer.GetTexture(SceneTextureKind.Stencil);
                 emissiveTexture = customRenderer.GetTexture(SceneTextureKind.Emissive);
                 return result;
@@ -241,7 +241,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 var result = renderer.RenderScene(renderData);
                 // All three extra outputs are looked up by texture kind on the renderer that
                 // actually drew the frame.
-                depthTexture = renderer.GetTexture(SceneTextureKind.DepthStencil);
+                depthTexture = renderer.GetTexture(SceneTextureKind.Depth);
                 stencilTexture = renderer.GetTexture(SceneTextureKind.Stencil);
                 emissiveTexture = renderer.GetTexture(SceneTextureKind.Emissive);
                 return result;

@@ -58,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Parameters are set before the render command is enqueued, because the command only
             // runs later and reads the prepared state.
             this.effect.Prepare(input, gradient, samplerState, scale, bias);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("Apply Gradient LUT", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Apply Gradient LUT", this.effect.Apply);
 
             // The returned view belongs to the effect and is reused on each call, so it stays
             // valid only until this node's next evaluation or disposal.

@@ -45,7 +45,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             this.graphicsDevice = graphicsDevice;
 
-            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<AxisGradientShaders>(SchaderCollectionStorage.Resource);
+            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<AxisGradientShaders>(SchaderCollectionStorage.Default);
             // Holds (scale, offset) for the pixel shader, in that order.
             dataBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
             
@@ -101,16 +101,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             
             Direct3D11GraphicsContext ctx = layerContext.GraphicsContext;
 
-            ctx.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.PixelStage);
+            ctx.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Pixel);
             
             // With no sampler given, mirrored clamp addressing is used for the gradient lookup.
             if (samplerState != null)
             {
-                ctx.ResourceBindings.AttachSampler(samplerState, 0, ResourceBindingStageFlags.PixelStage);
+                ctx.ResourceBindings.AttachSampler(samplerState, 0, ResourceBindingStageFlags.Pixel);
             }
             else
             {                
-                ctx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearMirroredClamp), 0, ResourceBindingStageFlags.PixelStage);
+                ctx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearMirror), 0, ResourceBindingStageFlags.Pixel);
             }
             
             for (int i = 0; i < drawCount; i++)
@@ -134,7 +134,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     Vector2 data = new Vector2(scale[i], offset[i]);
                     ctx.WriteConstantBuffer(dataBuffer, ref data);
 
-                    ctx.ResourceBindings.AttachTextureReadView(textureReadView[i], 0, ResourceBindingStageFlags.PixelStage);
+                    ctx.ResourceBindings.AttachTextureReadView(textureReadView[i], 0, ResourceBindingStageFlags.Pixel);
                     
                     geometry[i].Draw(ctx);
 

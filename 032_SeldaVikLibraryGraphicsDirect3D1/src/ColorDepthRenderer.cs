@@ -81,7 +81,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     false,
                     MsaaSampleCount.One))
                 {
-                    this.colorView = RenderTargetWithReadView.FromRenderTarget(colorRT);
+                    this.colorView = RenderTargetWithReadView.FromRenderTarget(colorRT, false);
                 }
                 using (var linearDepthRT = this.graphicsDevice.ResourceFactory.CreateRenderTarget(
                     textureSize,
@@ -89,16 +89,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     false,
                     MsaaSampleCount.One))
                 {
-                    this.linearDepthView = RenderTargetWithReadView.FromRenderTarget(linearDepthRT);
+                    this.linearDepthView = RenderTargetWithReadView.FromRenderTarget(linearDepthRT, false);
                 }
                 // The depth stencil is built against the color texture, so it shares its size and
                 // sample count.
                 using (var depthStencil = DepthStencil2d.FromTextureReadWrite(
                     colorView.ReadView.ParentTexture,
                     this.graphicsDevice.ResourceFactory.ResourceTracker,
-                    TypelessDepthFormat.R24G8_Typeless))
+                    TypelessDepthFormat.d24s8))
                 {
-                    this.depthBufferView = DepthBufferWithReadView.FromDepthStencil(depthStencil, DepthFormat.D24_UNorm_S8_UInt);
+                    this.depthBufferView = DepthBufferWithReadView.FromDepthStencil(depthStencil, DepthFormat.d24s8);
                 }
                 // Order of render views sets the output slots: color is slot 0, linear depth is
                 // slot 1.

@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
             shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<CombineSceneShaders>(0);
 
-            table.InitShaderView(0, 0, 4, ResourceBindingStageFlags.PixelStage);
+            table.InitShaderView(0, 0, 4, ResourceBindingStageFlags.Pixel);
         }
 
         /// <summary>

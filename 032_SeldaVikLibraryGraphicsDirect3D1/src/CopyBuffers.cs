@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
             this.graphicsDevice = graphicsDevice;
-            rawBuffer = this.graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(sizeInBytes: 4, rawBufferBinding: new RawBufferBinding(RawBufferReadFlags.ByteAddress));
+            rawBuffer = this.graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(sizeInBytes: 4, rawBufferBinding: new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView));
             readView = rawBuffer.AcquireReadView();
         }
 

@@ -77,7 +77,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 cubeTarget = graphicsDevice.ResourceFactory.CreateRenderTargetCube(width, format, true);
 
                 cubeDepth = DepthStencilCube.FromTextureReadWrite(cubeTarget, graphicsDevice.ResourceFactory.ResourceTracker,
-                    TypelessDepthFormat.R24G8_Typeless);
+                    TypelessDepthFormat.d24s8);
                 // Fills the six-entry arrays with one depth view and one render view per face;
                 // both arrays must keep length 6 to match the loop.
                 cubeDepth.AquireSliceRenderViews(depthViews);
@@ -112,9 +112,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // Slots 80 and 81 are unbound from the pixel shader before drawing into this
                     // face.
                     ctx.ResourceBindings.DetachResourceReadView(80,
-                       ResourceBindingStageFlags.PixelShaderStage);
+                       ResourceBindingStageFlags.Pixel);
                     ctx.ResourceBindings.DetachResourceReadView(81,
-                      ResourceBindingStageFlags.PixelShaderStage);
+                      ResourceBindingStageFlags.Pixel);
 
                     ctx.ClearRenderTarget(renderViews[sliceIndex], clearColor);
                     ctx.ClearDepth(depthViews[sliceIndex], 1, 0);
@@ -124,7 +124,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 });
                 // Set at queue time, not inside a delegate, so every face's layers are queued with
                 // the Cube phase.
-                layerContext.RenderPhase = RenderPhaseType.Cube;
+                layerContext.RenderPhase = RenderPhaseType.Environment;
                 this.graphicsDevice.CommandEncoder.PushGroupNameOnly("Render Texture - Layers");
                 renderLayers.RenderAll(this.graphicsDevice.CommandEncoder, layerContext);
                 this.graphicsDevice.CommandEncoder.PopGroup();
@@ -172,8 +172,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             SafeDispose(ref cubeTarget);
             SafeDispose(ref cubeDepth);
             SafeDispose(ref readView);
-            renderViews.SafeDisposeAll();
-            depthViews.SafeDisposeAll();
+            SeldaVik.Core.Utilities.SafeDisposeAll(renderViews);
+            SeldaVik.Core.Utilities.SafeDisposeAll(depthViews);
         }
 
         public void Dispose()

@@ -57,7 +57,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Two pixel-stage shader resource slots starting at 0: slot 0 holds the depth map and
             // slot 1 the optional diffuse map.
-            var builder = new ResourceBindingTableBuilder().AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.PixelStage);
+            var builder = new ResourceBindingTableBuilder().AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.Pixel);
             texturesTable = builder.Build();
         }
 
@@ -108,10 +108,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             var context = layerContext.GraphicsContext;
             var resBinds = context.ResourceBindings;
 
-            resBinds.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.PixelStage);
+            resBinds.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
             resBinds.AttachSampler(
                     graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Filter_Linear_Clamp),
-                    0, ResourceBindingStageFlags.PixelStage);
+                    0, ResourceBindingStageFlags.Pixel);
             // Without a depth map nothing is drawn and no state beyond the constant buffer and
             // sampler is bound.
             if (depthMapTexture != null)
@@ -135,7 +135,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 context.WriteConstantBuffer(materialBuffer, ref material);
                 // The pipeline variant is chosen by the forward or deferred phase, the normal
                 // flip, and whether a diffuse map is present.
-                var pipe = shaders.GetPipeline(Core.Graphics.Lights.ShadingModel.PhysicallyBasedMR,
+                var pipe = shaders.GetPipeline(Core.Graphics.Lights.ShadingModel.PbrMetallic,
                     layerContext.RenderPhase == Core.Graphics.RenderPhaseType.Forward,
                     flipNormals,
                     diffuseMapTexture != null);

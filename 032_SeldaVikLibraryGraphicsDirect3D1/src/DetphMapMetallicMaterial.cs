@@ -48,7 +48,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() =>
 			{
 				return new DepthMapShaders(this.graphicsDevice);
-			}, SchaderCollectionStorage.SceneShader);
+			}, SchaderCollectionStorage.PreferShared);
 		}
 
 		[OperatorAttribute(false)]
@@ -75,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		/// </summary>
 		public PixelShaderResource GetPixelShader(ref VertexSourceResult vertexSourceResult, RenderPhaseType renderPhase)
 		{
-			return shaders.GetPixelShader(ShadingModel.Metallic, renderPhase == RenderPhaseType.DepthPrepass, flipNormals, false);
+			return shaders.GetPixelShader(ShadingModel.PbrMetallic, renderPhase == RenderPhaseType.DepthPrepass, flipNormals, false);
 		}
 
 		public void Prepare(RenderLayerContext layerContext)
@@ -84,7 +84,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			// Slot 0 of both the constant buffer and the sampler must match the pixel shader's
 			// registers.
 			context.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
-			context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Default), 0, ResourceBindingStageFlags.Pixel);
+			context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 
 			cbMaterial cb;
 			cb = new cbMaterial();
@@ -113,15 +113,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			return new PixelMaterialOptions()
 			{
 				FlatNormalsEnabled = false,
-				MaterialId = FeatureRequirement.Supported,
-				NormalVector = FeatureRequirement.Supported,
-				ObjectId = FeatureRequirement.Supported,
+				MaterialId = FeatureRequirement.Optional,
+				NormalVector = FeatureRequirement.Optional,
+				ObjectId = FeatureRequirement.Optional,
 				PerformsClipping = true,
-				ShadingModel = ShadingModel.Metallic,
-				TangentSpace = FeatureRequirement.Supported,
-				TextureCoordinates = FeatureRequirement.Forbidden,
-				VertexColor = FeatureRequirement.Supported,
-				WorldPosition = FeatureRequirement.Supported,
+				ShadingModel = ShadingModel.PbrMetallic,
+				TangentSpace = FeatureRequirement.Optional,
+				TextureCoordinates = FeatureRequirement.Disabled,
+				VertexColor = FeatureRequirement.Optional,
+				WorldPosition = FeatureRequirement.Optional,
 				WritesCustomDepth = true
 			};
 		}

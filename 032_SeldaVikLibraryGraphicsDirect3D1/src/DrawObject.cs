@@ -91,7 +91,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (disableFaceCulling)
 				{
 
-					var state = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.CullNone);
+					var state = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.NoCull);
 					layerContext.GraphicsContext.State.Rasterizer = state;
 				}
 

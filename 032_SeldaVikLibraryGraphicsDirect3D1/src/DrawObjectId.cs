@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException("graphicsDevice");
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ObjectIDShaders>(SchaderCollectionStorage.NoCaching);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ObjectIDShaders>(SchaderCollectionStorage.PreferIsolated);
             this.pipeline = this.shaders.Single(out this.bindingContext);
             // Both calls write bindingContext, so the one from AttributeObject is the one kept and
             // used for every geometry.
@@ -64,11 +64,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Without geometry or transform nothing is drawn and no state is pushed.
             if (this.geometry != null && this.transform != null)
             {
-                var maxCount = geometry.SpreadMax(this.transform);
+                var maxCount = SpreadUtilities.SpreadMax(geometry, this.transform);
 
                 var context = layerContext.GraphicsContext;
 
-                context.ResourceBindings.AttachConstantBuffer(this.idBuffer, 0, ResourceBindingStageFlags.VertexShader);
+                context.ResourceBindings.AttachConstantBuffer(this.idBuffer, 0, ResourceBindingStageFlags.Vertex);
 
                 // Pushed once around the whole loop here, unlike the per-element push of the
                 // textured layer.

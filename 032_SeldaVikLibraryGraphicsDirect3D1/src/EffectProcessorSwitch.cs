@@ -67,7 +67,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (effectLayers == null || effectLayers.Count == 0) return input;
             // The raw index is reduced against the collection count before lookup, so the caller's
             // index is never used directly.
-            int _index = Utilities.InfiniteModIndexer(index, effectLayers.Count);
+            int _index = SeldaVik.Core.Utilities.InfiniteModIndexer(index, effectLayers.Count);
             var _layerCollection = effectLayers[_index];
             if (_layerCollection.SliceCount == 0) return input;
 

@@ -34,11 +34,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // The collection is created through the device factory with permanent storage and must
             // be released through the same factory in Dispose.
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new ExtractChannelShaders(this.graphicsDevice), SchaderCollectionStorage.Permanent);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection(() => new ExtractChannelShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
             this.effectHolder = new SinglePassEffectHolder(this.graphicsDevice);
             // One pixel-stage shader resource slot, filled with the input texture on each call.
-            this.resourceTable = new ResourceBindingTableBuilder().AddShaderResourcesEntry(0,1, ResourceBindingStageFlags.PixelStage).Build();
+            this.resourceTable = new ResourceBindingTableBuilder().AddShaderResourcesEntry(0,1, ResourceBindingStageFlags.Pixel).Build();
         }
 
         [Metadata(
@@ -69,7 +69,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             var context = this.graphicsDevice.GraphicsContext;
             // Each channel selects its own pipeline state from the collection.
-            var pipeline = this.shaders.GetPipelineState(colorChannel);
+            var pipeline = this.shaders.GetPipelineState(colorChannel, false);
 
             context.SetPipelineState(pipeline);
 

@@ -69,7 +69,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Slot 1 of the vertex shader constant buffers holds the per-slice tiling, object id
             // and material frequency; slot 0 is left to the layer context.
             graphicsContext.ResourceBindings.AttachConstantBuffer(this.texTilingBuffer, 1,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
 
             // Write data back to GPU step
             cbuf cbuffer = new cbuf();
@@ -92,7 +92,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
 
                 graphicsContext.ResourceBindings.AttachBufferReadView(indexBufferView, 0,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
                 if (!geom.TryGetReadView("POSITION", out RawBufferReadView positionBufferView))
                 {
@@ -100,7 +100,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
 
                 graphicsContext.ResourceBindings.AttachBufferReadView(positionBufferView, 1,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
                 if (!geom.TryGetReadView("NORMAL", out RawBufferReadView normalVectorBufferView))
                 {
@@ -108,7 +108,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
 
                 graphicsContext.ResourceBindings.AttachBufferReadView(normalVectorBufferView, 2,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
                 // Texture coordinates are needed only when the matched pipeline asked for them;
                 // otherwise slot 3 is left unbound and a missing TEXCOORD view does not stop
@@ -121,7 +121,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
 
                     graphicsContext.ResourceBindings.AttachBufferReadView(textureCoordinateBufferView, 3,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
                 }
 
                 // Normal mapping needs both tangent and binormal; if either is missing the loop
@@ -134,14 +134,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
 
                     graphicsContext.ResourceBindings.AttachBufferReadView(tangentBufferView, 4,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
                     if (!geom.TryGetReadView("BINORMAL", out RawBufferReadView binormalBufferView))
                     {
                         break;
                     }
 
                     graphicsContext.ResourceBindings.AttachBufferReadView(binormalBufferView, 5,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
                 }
 
                 // The face material buffer is shared by all slices; materialFrequency in the
@@ -154,7 +154,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
 
                     graphicsContext.ResourceBindings.AttachBufferReadView(faceMaterialBuffer, 6,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
                 }
 
                 // The shader variant is picked from the options set in CheckPixelMaterialOptions,
@@ -185,7 +185,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Unbinds read view slots 0 through 6 so the buffers are not still bound to the vertex
             // shader for later passes.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 7, ResourceBindingStageFlags.VertexShader);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 7, ResourceBindingStageFlags.Vertex);
         }
 
         public void Clean(RenderLayerContext layerContext)
@@ -204,7 +204,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 NormalVector = FeatureRequirement.Required,
                 TangentSpace = FeatureRequirement.Optional,
                 TextureCoordinates = FeatureRequirement.Optional,
-                VertexColor = FeatureRequirement.Discard,
+                VertexColor = FeatureRequirement.Disabled,
                 WorldPosition = FeatureRequirement.Required,
                 ObjectId = FeatureRequirement.Optional,
                 MaterialId = FeatureRequirement.Optional

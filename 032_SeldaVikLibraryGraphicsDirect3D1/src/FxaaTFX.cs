@@ -50,7 +50,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Quality and preserveAlpha are captured before enqueueing, because Apply runs later.
             this.effect.Prepare(input, quality, preserveAlpha);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("Fxaa", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Fxaa", this.effect.Apply);
 
             // This view is the effect's own target and is returned before the command has
             // executed.

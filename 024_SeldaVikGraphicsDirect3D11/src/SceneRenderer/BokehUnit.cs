@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// Bokeh: bright out-of-focus pixels are appended as sprites, then drawn as textured,
     /// additively blended points.
     /// </summary>
-    public class BokehUnit : IScenePostProcessorUnit
+    public class BokehUnit : IScenePostProcessorUnit, IDisposable
     {
         [System.Runtime.InteropServices.StructLayout( System.Runtime.InteropServices.LayoutKind.Sequential )]
         private struct cbuffer

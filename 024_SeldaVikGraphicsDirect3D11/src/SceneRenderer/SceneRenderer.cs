@@ -8,7 +8,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// <summary>
     /// Direct3D11 场景渲染程序
     /// </summary>
-    public class SceneRenderer : ISceneRenderer
+    public class SceneRenderer : ISceneRenderer, IDisposable
     {
         /// <summary>
         /// Not disposed here; the caller owns the device and must keep it alive until this renderer
