@@ -20,5 +20,21 @@ namespace SeldaVik.Core.Graphics
                     return new Vector3(x, y, 0);
             }
         }
+
+        /// <summary>
+        /// As RemapFromXY(x, y), with the elevation on the plane's normal axis.
+        /// </summary>
+        public static Vector3 RemapFromXY(this PlaneAxis axis, float x, float y, float elevation)
+        {
+            switch (axis)
+            {
+                case PlaneAxis.XZ:
+                    return new Vector3(x, elevation, y);
+                case PlaneAxis.YZ:
+                    return new Vector3(elevation, x, y);
+                default:
+                    return new Vector3(x, y, elevation);
+            }
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
             this.graphicsDevice = graphicsDevice;
-            rawBuffer = this.graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(sizeInBytes: 4, rawBufferBinding: new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView));
+            rawBuffer = this.graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(4, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView), null);
             readView = rawBuffer.AcquireReadView();
         }
 

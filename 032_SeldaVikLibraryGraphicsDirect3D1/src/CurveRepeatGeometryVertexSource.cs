@@ -103,7 +103,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
             // A single-element buffer of Vector3.One, used when no scale-rate buffer is connected.
             // The read view is kept and the buffer itself is disposed right away.
-            using(var b = this.graphicsDevice.ResourceFactory.CreateImmutableStructuredBuffer<Vector3>(Vector3.One)) {
+            using(var b = this.graphicsDevice.ResourceFactory.CreateImmutableStructuredBuffer<Vector3>(new[] { Vector3.One })) {
                 defaultScaleRate = b.AcquireReadView();
             }
         }
@@ -187,21 +187,21 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             // Both constant buffers are written on every Prepare, because Self may have changed
             // them since the last frame.
             gpuContext.WriteConstantBuffer(dataBuffer, ref data);
-            gpuContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.VS);
+            gpuContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Vertex);
 
             gpuContext.WriteConstantBuffer(texTilingBuffer, ref tiling);
-            gpuContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.VS);
+            gpuContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 
-            layerContext.GraphicsContext.ResourceBindings.AttachTextureReadView(shiftTexture, 0, ResourceBindingStageFlags.VS);
-            layerContext.GraphicsContext.ResourceBindings.AttachTextureReadView(scaleTexture, 1, ResourceBindingStageFlags.VS);
-            layerContext.GraphicsContext.ResourceBindings.AttachTextureReadView(normalizeFactorTexture, 2, ResourceBindingStageFlags.VS);
+            layerContext.GraphicsContext.ResourceBindings.AttachTextureReadView(shiftTexture, 0, ResourceBindingStageFlags.Vertex);
+            layerContext.GraphicsContext.ResourceBindings.AttachTextureReadView(scaleTexture, 1, ResourceBindingStageFlags.Vertex);
+            layerContext.GraphicsContext.ResourceBindings.AttachTextureReadView(normalizeFactorTexture, 2, ResourceBindingStageFlags.Vertex);
 
             // Slot 3 always gets a buffer, so the shader never reads an unbound structured buffer.
             if(scaleInstanceRate != null) {
-                layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(scaleInstanceRate, 3, ResourceBindingStageFlags.VS);
+                layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(scaleInstanceRate, 3, ResourceBindingStageFlags.Vertex);
             } 
             else {
-                layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(defaultScaleRate, 3, ResourceBindingStageFlags.VS);
+                layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(defaultScaleRate, 3, ResourceBindingStageFlags.Vertex);
             }
             var bindingContext = shaders.GetBindingContext(options);
             // Drawing is skipped when the geometry cannot attach with this layout, but the slots
@@ -214,12 +214,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             }
             // Detaches slots 0 to 3, the three textures and the scale-rate buffer, right after the
             // draw.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.VS);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Vertex);
 
         }
 
         public void Clean(RenderLayerContext layerContext) {            
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.VS);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
         }
 
         /// <summary>
@@ -228,11 +228,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         /// </summary>
         public bool CheckPixelMaterialOptions(ref PixelMaterialOptions pixelMaterialOptions, out VertexSourceResult result) {
             var vertexSourceOptions = new VertexSourceOptions() {
-                NormalVector = FeatureRequirement.Compulsory,
-                TangentSpace = FeatureRequirement.NotNeeded,
+                NormalVector = FeatureRequirement.Required,
+                TangentSpace = FeatureRequirement.Disabled,
                 TextureCoordinates = FeatureRequirement.Optional,
-                VertexColor = FeatureRequirement.NotNeeded,
-                WorldPosition = FeatureRequirement.Compulsory,
+                VertexColor = FeatureRequirement.Disabled,
+                WorldPosition = FeatureRequirement.Required,
                 ObjectId = FeatureRequirement.Optional,
             };
             var success = RenderPipelineUtilities.TryMatchPipeline(ref vertexSourceOptions, ref pixelMaterialOptions, out result);
@@ -256,9 +256,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         /// </summary>
         public void Dispose() {
             graphicsDevice.ShaderCollectionFactory.Release(shaders);
-            Utilities.SafeDispose(ref texTilingBuffer);
-            Utilities.SafeDispose(ref dataBuffer);
-            Utilities.SafeDispose(ref defaultScaleRate);
+            SeldaVik.Core.Utilities.SafeDispose(ref texTilingBuffer);
+            SeldaVik.Core.Utilities.SafeDispose(ref dataBuffer);
+            SeldaVik.Core.Utilities.SafeDispose(ref defaultScaleRate);
         }
 
         #endregion

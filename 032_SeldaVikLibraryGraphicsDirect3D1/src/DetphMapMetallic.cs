@@ -110,7 +110,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             resBinds.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
             resBinds.AttachSampler(
-                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Filter_Linear_Clamp),
+                    graphicsDevice.RenderStates.Sampler.GetState(SeldaVik.Core.Graphics.SamplerStatePreset.LinearClamp),
                     0, ResourceBindingStageFlags.Pixel);
             // Without a depth map nothing is drawn and no state beyond the constant buffer and
             // sampler is bound.
