@@ -42,22 +42,22 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			this.pixelMaterial = pixelMaterial;
 			this.disableFaceCulling = disableFaceCulling;
 			// Every draw starts with IS_DOMINANT; the option flags are OR-ed on top.
-			this.stencil = StencilMaterialBits.IS_DOMINANT;
+			this.stencil = StencilMaterialBits.PixelWrite;
 
 			// ATTRACT and REPEL are exclusive enum values, so at most one user mask is set.
-			if (glowMode == GlowPassMode.GLOW_ATTRACT)
-				stencil |= StencilMaterialBits.USER_1mask;
-			if (glowMode == GlowPassMode.GLOW_REPEL)
-				stencil |= StencilMaterialBits.USER_2mask;
+			if (glowMode == GlowPassMode.Force)
+				stencil |= StencilMaterialBits.ForceToGlowPass;
+			if (glowMode == GlowPassMode.Ignore)
+				stencil |= StencilMaterialBits.IgnoreInGlowPass;
 
 			if(!receiveShadow)
-				stencil |= StencilMaterialBits.RECEIVE_SHADOWS_BIT_OFF;
+				stencil |= StencilMaterialBits.DisableShadowReceive;
 
 			if (forceUnlit)
-				stencil |= StencilMaterialBits.FORCE_UNLIT;
+				stencil |= StencilMaterialBits.NoShading;
 
 			if (receivePlaneReflection)
-				stencil |= StencilMaterialBits.RECEIVE_PLANE_REFLECTION;
+				stencil |= StencilMaterialBits.AddPlanarReflection;
 
 			return RenderLayerItem.Command
 				("Draw Object", Draw);
@@ -92,7 +92,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				{
 
 					var state = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.NoCull);
-					layerContext.GraphicsContext.State.Rasterizer = state;
+					((SharpDX.Direct3D11.DeviceContext)layerContext.GraphicsContext).Rasterizer.State = state;
 				}
 
 				// The previous stencil reference is saved so the next draw in the layer sees it
