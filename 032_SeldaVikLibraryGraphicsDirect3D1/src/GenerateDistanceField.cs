@@ -11,9 +11,6 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Library.Core.Graphics;
-using SeldaVik.Library.Core.IO;
-using SeldaVik.Library.Core.Maths;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
@@ -56,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			bool flatNormals=false,
 			bool flipNormals=false,
 			int facePerBatch=1000,
-			[BoolBehaviour(BoolBehaviour.PushButton)]
+			[BoolBehaviour(BoolBehaviour.Press)]
 			bool reset=false,
 			bool apply=true)
 		{

@@ -1,6 +1,7 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 
@@ -33,8 +34,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            Author = "daldetro",
            Help = ""
            )]
-       [Operator(queueable: false)]
-       [Content("Output")]
+       [Operator(false)]
+       [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input,
@@ -48,7 +49,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Scale and the reference channel are stored on the effect first, because the enqueued
             // command reads them when it runs.
             this.effect.Prepare(input, referenceChannel, scale);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("NormalMap", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("NormalMap", this.effect.Apply);
 
             // The view is owned by the effect and is overwritten on the next evaluation.
             return this.effect.ReadView;

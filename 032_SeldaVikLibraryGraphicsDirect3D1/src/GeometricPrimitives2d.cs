@@ -36,9 +36,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.rectangle", "Rectangle", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
-        public Geometry Rectangle([Default(1f)] Vector2 size, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.PLANE_XY, bool buildTangents = false)
+        public Geometry Rectangle([Default(1f)] Vector2 size, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.XY, bool buildTangents = false)
         {
             // The previous mesh is released before a new one is built, so a returned Geometry
             // stays valid only until the next call.
@@ -50,9 +50,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.rectanglearray", "RectangleArray", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
-        public Geometry RectangleArray([Default(1f)] Vector2 size, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.PLANE_XY, int instanceCount = 1, bool buildTangents = false)
+        public Geometry RectangleArray([Default(1f)] Vector2 size, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.XY, int instanceCount = 1, bool buildTangents = false)
         {
             Dispose();
 
@@ -66,10 +66,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.grid", "Grid", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Geometry Grid([Default(1f)] Vector2 size, int resolutionX = 16,
-            int resolutionY = 16, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.PLANE_XY, SeldaVik.Core.Graphics.Geometry.Grid.PanelType panelType = SeldaVik.Core.Graphics.Geometry.Grid.PanelType.Separated, bool buildTangents = false)
+            int resolutionY = 16, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.XY, SeldaVik.Core.Graphics.Geometry.Grid.PanelType panelType = SeldaVik.Core.Graphics.Geometry.Grid.PanelType.Separated, bool buildTangents = false)
         {
             Dispose();
 
@@ -86,10 +86,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.icogrid", "IcoGrid", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Geometry IcoGrid([Default(1f)] Vector2 size, int resolutionX = 16, int resolutionY = 16,
-            SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.PLANE_XY, bool buildTangents = false)
+            SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.XY, bool buildTangents = false)
         {
             Dispose();
 
@@ -103,9 +103,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.disc", "Disc", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
-        public Geometry Disc([Default(1f)] float cycles, [Default(1f)] float outerRadius, float innerRadius, float phase, [Default(32)] int resolution, bool flatTexture, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.PLANE_XY, bool buildTangents = false)
+        public Geometry Disc([Default(1f)] float cycles, [Default(1f)] float outerRadius, float innerRadius, float phase, [Default(32)] int resolution, bool flatTexture, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.XY, bool buildTangents = false)
         {
             Dispose();
             SeldaVik.Core.Graphics.Geometry.Disc disc = new SeldaVik.Core.Graphics.Geometry.Disc();
@@ -124,7 +124,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.superformula2d", "Superformula2d", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
         public Geometry Superformula2d(
             [Default(1f)] float a,
@@ -165,9 +165,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.roundedrectangle", "RoundedRectangle", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [IfAnyChanged]
-        public Geometry RoundedRectangle(Vector2 innerRadius, float outerRadius = 1.0f, int cornerResolution = 8, bool enableCenter = true, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.PLANE_XY, bool buildTangents = false)
+        public Geometry RoundedRectangle(Vector2 innerRadius, float outerRadius = 1.0f, int cornerResolution = 8, bool enableCenter = true, SeldaVik.Core.Graphics.PlaneAxis planeAxis = SeldaVik.Core.Graphics.PlaneAxis.XY, bool buildTangents = false)
         {
             Dispose();
             RoundRectangle data = new RoundRectangle();
@@ -184,7 +184,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.bezierPatch2d", "BezierPatch", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         [FlowControl("Apply", true)]
         public Geometry BezierPatch(Spread<Vector2> controlPoints, int controlResolutionX = 2, int controlResolutionY = 2,
             int subDivisionLevelX = 16, int subDivisionLevelY = 16, bool absolute = false, bool buildTangents = false)
@@ -212,7 +212,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.primitives.bezierSurface", "BezierSurface", "Direct3D11", SubCategory = "Geometry",
             Author = "daldetro", Help = "")]
-        [Operator(EnablesLazyFlowControl = false)]
+        [Operator(false)]
         public Geometry BezierSurface(SeldaVik.Core.Maths.Surfaces.BicubicBezierSurface surface, bool buildTangents = false)
         {
             // The old mesh is freed even when surface is null, so a null input yields null and

@@ -73,7 +73,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.primitives.cylinder", "Cylinder", "Direct3D11", SubCategory = "Geometry", Author = "jdoe", Help = "")]
 		[Operator(false)]
 		[IfAnyChanged]
-		public Geometry Cylinder(float radius1 = 0.5f, float radius2 = 0.5f, float length = 1f, float cycles = 1f, bool caps = true, int resolutionX = 16, int resolutionY = 2, bool center = true, float offset = 0f, Axis axis = Axis.Y, bool buildTangents = false)
+		public Geometry Cylinder(float radius1 = 0.5f, float radius2 = 0.5f, float length = 1f, float cycles = 1f, bool caps = true, int resolutionX = 16, int resolutionY = 2, bool center = true, float offset = 0f, SeldaVik.Core.Graphics.Axis axis = SeldaVik.Core.Graphics.Axis.Y, bool buildTangents = false)
 		{
 			Dispose();
 			// All values are passed to the factory without range checks, so zero or negative
@@ -97,7 +97,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.primitives.cylinderlattice", "CylinderLattice", "Direct3D11", SubCategory = "Geometry", Author = "jdoe", Help = "")]
 		[Operator(false)]
 		[IfAnyChanged]
-		public Geometry CylinderLattice(float radius = 0.5f, float length = 1f, bool caps = true, int resolution = 16, int count = 2, bool center = true, float offset = 0f, float start = 0f, float repeatStep = 1f, Axis axis = Axis.Y, bool buildTangents = false)
+		public Geometry CylinderLattice(float radius = 0.5f, float length = 1f, bool caps = true, int resolution = 16, int count = 2, bool center = true, float offset = 0f, float start = 0f, float repeatStep = 1f, SeldaVik.Core.Graphics.Axis axis = SeldaVik.Core.Graphics.Axis.Y, bool buildTangents = false)
 		{
 			Dispose();
 			// Count and RepeatStep go to the factory as given; with the defaults, two cylinders

@@ -112,8 +112,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				{
 					// The vertex texture goes to vertex-shader slot 0, kept apart from the
 					// pixel-shader slot 0 that SpriteRenderer uses for the sprite texture.
-					graphicsContext.ResourceBindings.AttachTextureReadView(vertexTexture, 0, ResourceBindingStageFlags.VertexShader);
-					graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.VertexShader);
+					graphicsContext.ResourceBindings.AttachTextureReadView(vertexTexture, 0, ResourceBindingStageFlags.Vertex);
+					graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Vertex);
 				}
 				#endregion
 

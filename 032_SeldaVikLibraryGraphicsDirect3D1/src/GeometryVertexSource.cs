@@ -3,9 +3,7 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
-using SeldaVik.Core.Graphics.Shading;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
@@ -62,7 +60,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Bound to both stages so the pixel shader can also read the tiling and object id.
             graphicsContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1,
-                ResourceBindingStageFlags.VertexShader | ResourceBindingStageFlags.PixelShader);
+                ResourceBindingStageFlags.Vertex | ResourceBindingStageFlags.Pixel);
 
             // Write data back to GPU step
             GeometryBindingContext bindingContext =
@@ -109,7 +107,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 NormalVector = FeatureRequirement.Required,
                 TangentSpace = FeatureRequirement.Optional,
                 TextureCoordinates = FeatureRequirement.Optional,
-                VertexColor = FeatureRequirement.Discard,
+                VertexColor = FeatureRequirement.Disabled,
                 WorldPosition = FeatureRequirement.Required,
                 ObjectId = FeatureRequirement.Optional
             };

@@ -1,4 +1,5 @@
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
@@ -36,13 +37,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = ""
             )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input,
             [Default(new float[] { 0.5f, 0.5f })] Vector2 lightPosition,
-            GodRaysShaders.SampleCount sampleCount = GodRaysShaders.SampleCount.Sample32,
+            GodRaysShaders.SampleCount sampleCount = GodRaysShaders.SampleCount.ThirtyTwo,
             float illuminationDecay = 0.5f,
             float density = 0.1f,
             float weight = 0.2f,
@@ -57,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // All ray parameters are stored before enqueueing, because the command runs later with
             // this state.
             this.effect.Prepare(input, lightPosition, sampleCount, illuminationDecay, density, weight, decay, exposure);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("God Rays", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("God Rays", this.effect.Apply);
 
             // The returned target belongs to the effect and is filled only once the queued command
             // executes.

@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             // Compile shaders and create pipeline state
-            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Fragment);
+            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Default);
 
 
             // Both calls write bindingContext, so the field keeps the context from the last call;
@@ -91,9 +91,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // The texture transform goes to vertex-shader slot 0 and the clip data to
                 // pixel-shader slot 0; the two stages keep separate slot spaces, so the same index
                 // does not clash.
-                graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.VertexShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
 
-                graphicsContext.ResourceBindings.AttachConstantBuffer(clupBuffer, 0, ResourceBindingStageFlags.PixelShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(clupBuffer, 0, ResourceBindingStageFlags.Pixel);
 
 
                 // A render state is pushed only when given, and the matching pop below uses the
@@ -291,7 +291,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             // Compile shaders and create pipeline state
-            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Fragment);
+            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Default);
 
 
             // Each call writes bindingContext; the value from the last call is the one used for
@@ -355,9 +355,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     graphicsContext.SetPipelineState(y ? pipeliney : pipelinex);
                 }
 
-                graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.VertexShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
 
-                graphicsContext.ResourceBindings.AttachConstantBuffer(clupBuffer, 0, ResourceBindingStageFlags.PixelShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(clupBuffer, 0, ResourceBindingStageFlags.Pixel);
 
 
                 if (renderState != null)
@@ -452,7 +452,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             // Compile shaders and create pipeline state
-            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Fragment);
+            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Default);
 
 
             // bindingContext ends up holding the context from the second call and is shared by
@@ -527,9 +527,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // The screen flag chooses the pipeline; all four ranges are uploaded either way.
                 graphicsContext.SetPipelineState(screenSpace ? pipelineScreen : pipelineObject);
 
-                graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.VertexShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
 
-                graphicsContext.ResourceBindings.AttachConstantBuffer(clipBuffer, 0, ResourceBindingStageFlags.PixelShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(clipBuffer, 0, ResourceBindingStageFlags.Pixel);
 
 
                 if (renderState != null)
@@ -638,7 +638,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             // Compile shaders and create pipeline state
-            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Fragment);
+            uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>(SchaderCollectionStorage.Default);
 
 
             // bindingContext keeps the value from the second call.
@@ -692,9 +692,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     graphicsContext.SetPipelineState(pipelineAlpha);
 
-                    graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.VertexShader);
+                    graphicsContext.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
 
-                    graphicsContext.ResourceBindings.AttachConstantBuffer(psBuffer, 0, ResourceBindingStageFlags.PixelShader);
+                    graphicsContext.ResourceBindings.AttachConstantBuffer(psBuffer, 0, ResourceBindingStageFlags.Pixel);
 
                     Matrix texCoordTransform = textureTransform;
                     // Tiling is applied to the texture transform before the transpose, so it acts

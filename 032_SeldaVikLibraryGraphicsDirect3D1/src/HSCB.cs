@@ -1,5 +1,6 @@
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 using SeldaVik.Core.Attributes;
@@ -33,8 +34,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            Author = "daldetro",
            Help = ""
            )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input,

@@ -38,11 +38,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             [Default(true)] bool enabled,
             float Radius = 10f,
             float AngleBias = 10f,
-            HbaoShaders.StepSize StepSize = HbaoShaders.StepSize.StepSize4,
+            HbaoShaders.StepSize StepSize = HbaoShaders.StepSize.Four,
             float Strength = 1,
             float PowerExponent = 1,
             bool FullResolution = true,
-            HbaoShaders.KernelRadius BlurRadius = HbaoShaders.KernelRadius.KernelRadius8,
+            HbaoShaders.KernelRadius BlurRadius = HbaoShaders.KernelRadius.Eight,
             float BlurSharpness = 1.0f,
             bool useAoFactor = false)
         {

@@ -1,4 +1,5 @@
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 using SeldaVik.Core.Attributes;
@@ -33,8 +34,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = ""
             )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input, 
@@ -48,7 +49,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // The amount is stored before the command is enqueued, and the command reads it when
             // executed.
             this.effect.Prepare(input, amount);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("IIR", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("IIR", this.effect.Apply);
 
             // The output view is owned by the effect and is reused across frames.
             return this.effect.ReadView;

@@ -39,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 
                 // The Nothing preset declares no vertex attributes. Shaders must derive everything
                 // from the index and vertex ID.
-                var layout = GeometryLayout.AsPreset(VertexLayoutPreset.Nothing);
+                var layout = GeometryLayout.AsPreset(VertexLayoutPreset.Null);
                 var id = graphicsDevice.GeometryBindingCache.GetBindingId(layout);
                 geoemtry = new SeldaVik.Graphics.Direct3D11.Geometry(PrimitiveTopology.TriangleList, 
                                                                     layout, 

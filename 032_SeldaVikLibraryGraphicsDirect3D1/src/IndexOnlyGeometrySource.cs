@@ -2,9 +2,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
-using SeldaVik.Core.Graphics.Shading;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
@@ -68,7 +66,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.WriteConstantBuffer(texTilingBuffer, this.textureTiling);
             graphicsContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
 
             // A null layout, because vertex attributes are fetched from the bound buffers instead
             // of an input layout.
@@ -84,16 +82,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsContext.WriteConstantBuffer(texTilingBuffer, this.textureTiling);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
             layerContext.SetWorldMatrix(graphicsContext, ref transform);
 
             // Slots 0 to 2 hold positions, normals and uvs, matching the range that Clean unbinds.
             layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 0,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
             layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(normalBuffer, 1,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
             layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(uvBuffer, 2,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
 
             // The draw uses the geometry's own count, so the position, normal and uv buffers must
             // have at least as many elements as the geometry indexes.
@@ -107,7 +105,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Clean(RenderLayerContext layerContext)
         {
             layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 3,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
         }
 
         public bool CheckPixelMaterialOptions(ref PixelMaterialOptions pixelMaterialOptions,
@@ -118,11 +116,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             VertexSourceOptions options = new VertexSourceOptions
             {
                 NormalVector = FeatureRequirement.Required,
-                TangentSpace = FeatureRequirement.Discard,
+                TangentSpace = FeatureRequirement.Disabled,
                 TextureCoordinates = FeatureRequirement.Optional,
-                VertexColor = FeatureRequirement.Discard,
+                VertexColor = FeatureRequirement.Disabled,
                 WorldPosition = FeatureRequirement.Required,
-                ObjectId = FeatureRequirement.Discard
+                ObjectId = FeatureRequirement.Disabled
             };
 
             bool found = RenderPipelineUtilities.TryMatchPipeline(ref options, ref pixelMaterialOptions, out result);

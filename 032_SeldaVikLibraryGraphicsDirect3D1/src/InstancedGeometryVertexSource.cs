@@ -3,9 +3,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
-using SeldaVik.Core.Graphics.Shading;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
@@ -70,7 +68,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // it before the draw.
             graphicsContext.WriteConstantBuffer(texTilingBuffer, textureTiling);
             graphicsContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
 
             GeometryBindingContext bindingContext = vertexFetchShaders.GetBindingContext(options);
 
@@ -89,14 +87,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 cbuffer.objectId = (uint) startObjectId;
                 graphicsContext.WriteConstantBuffer(texTilingBuffer, ref cbuffer);
                 graphicsContext.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
                 // This single world matrix applies to every instance, together with the
                 // per-instance transforms read from the buffer in slot 0.
                 layerContext.SetWorldMatrix(graphicsContext, ref worldTransform);
 
                 layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(readView, 0,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
                 // With useBufferSizeForInstances set, the count is the element count of the world
                 // buffer, e.g. a buffer of 64 matrices draws 64 instances. If the flag is off, or
                 // no buffer is given, instanceCount is used.
@@ -113,7 +111,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Clean(RenderLayerContext layerContext)
         {
             layerContext.GraphicsContext.ResourceBindings.DetachResourceReadView(0,
-                ResourceBindingStageFlags.VertexShader);
+                ResourceBindingStageFlags.Vertex);
         }
 
         /// <summary>
@@ -128,7 +126,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 NormalVector = FeatureRequirement.Required,
                 TangentSpace = FeatureRequirement.Optional,
                 TextureCoordinates = FeatureRequirement.Optional,
-                VertexColor = FeatureRequirement.Discard,
+                VertexColor = FeatureRequirement.Disabled,
                 WorldPosition = FeatureRequirement.Required,
                 ObjectId = FeatureRequirement.Optional
             };

@@ -29,7 +29,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[Metadata("flt.library.graphics.direct3d11.generators.sdfjumpflood", "DistanceField", "Direct3D11", SubCategory="JumpFlood", Author="jdoe", Help="")]
 		[Operator]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply(
 			[Default(true)]
 			bool enabled,

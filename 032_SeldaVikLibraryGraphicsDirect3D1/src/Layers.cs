@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Metadata("flt.library.graphics.direct3d11.layers.drywet", "DryWet", "Direct3D11", SubCategory = "EffectGroup", Author = "daldetro", HeaderKey = "layers")]
         [Operator(false)]
         public EffectLayerDelegate DryWet(Spread<EffectLayerDelegate> parentLayers,
-            [Default(1.0f)] float dryWet, [Default(OpacityOperationMode.SourceOpacity)] OpacityOperationMode mode)
+            [Default(1.0f)] float dryWet, [Default(OpacityOperationMode.Multiply)] OpacityOperationMode mode)
         {
             this.dryWet = dryWet;
             this.mode = mode;
@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Metadata("flt.library.graphics.direct3d11.layers.strength", "Strength", "Direct3D11", SubCategory = "EffectGroup", Author = "daldetro", HeaderKey = "layers")]
         [Operator(false)]
         public EffectLayerDelegate Strength(Spread<EffectLayerDelegate> parentLayers,
-            [Default(1.0f)] float strength, [Default(OpacityOperationMode.SourceOpacity)] OpacityOperationMode mode)
+            [Default(1.0f)] float strength, [Default(OpacityOperationMode.Multiply)] OpacityOperationMode mode)
         {
             this.dryWet = strength;
             this.mode = mode;

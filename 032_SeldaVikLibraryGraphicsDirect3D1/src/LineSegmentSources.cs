@@ -82,11 +82,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // No vertex buffer is bound: the vertex shader fetches from the buffers by vertex
                 // index.
                 context.AttachNullLayout(D3D.PrimitiveTopology.PointList);
-                context.ResourceBindings.AttachBufferReadView(this.fromBufferView, 0, ResourceBindingStageFlags.VertexShader);
-                context.ResourceBindings.AttachBufferReadView(this.toBufferView, 1, ResourceBindingStageFlags.VertexShader);
+                context.ResourceBindings.AttachBufferReadView(this.fromBufferView, 0, ResourceBindingStageFlags.Vertex);
+                context.ResourceBindings.AttachBufferReadView(this.toBufferView, 1, ResourceBindingStageFlags.Vertex);
                 if (this.colorBufferView != null)
                 {
-                    context.ResourceBindings.AttachBufferReadView(this.colorBufferView, 2, ResourceBindingStageFlags.VertexShader);
+                    context.ResourceBindings.AttachBufferReadView(this.colorBufferView, 2, ResourceBindingStageFlags.Vertex);
                 }
 
                 // Four pipeline variants: with or without color, each with or without gradient
@@ -180,13 +180,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             var context = layerContext.GraphicsContext;
 
             context.AttachNullLayout(D3D.PrimitiveTopology.PointList);
-            context.ResourceBindings.AttachBufferReadView(this.positionView, 0, ResourceBindingStageFlags.VertexShader);
+            context.ResourceBindings.AttachBufferReadView(this.positionView, 0, ResourceBindingStageFlags.Vertex);
             // Index buffers use slots 5 and 6, apart from position in slot 0 and color in slot 2.
-            context.ResourceBindings.AttachBufferReadView(this.fromIndexView, 5, ResourceBindingStageFlags.VertexShader);
-            context.ResourceBindings.AttachBufferReadView(this.toIndexView, 6, ResourceBindingStageFlags.VertexShader);
+            context.ResourceBindings.AttachBufferReadView(this.fromIndexView, 5, ResourceBindingStageFlags.Vertex);
+            context.ResourceBindings.AttachBufferReadView(this.toIndexView, 6, ResourceBindingStageFlags.Vertex);
             if (this.colorBufferView != null)
             {
-                context.ResourceBindings.AttachBufferReadView(this.colorBufferView, 2, ResourceBindingStageFlags.VertexShader);
+                context.ResourceBindings.AttachBufferReadView(this.colorBufferView, 2, ResourceBindingStageFlags.Vertex);
             }
 
             if (options.GenerateTexCoord)
@@ -300,8 +300,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             context.AttachNullLayout(D3D.PrimitiveTopology.PointList);
 
-            context.ResourceBindings.AttachTextureReadView(this.fieldView, 0, ResourceBindingStageFlags.VertexShader);
-            context.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.VertexShader);
+            context.ResourceBindings.AttachTextureReadView(this.fieldView, 0, ResourceBindingStageFlags.Vertex);
+            context.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.Vertex);
             // The data is written after binding, in the same Attach, so the shader sees this
             // frame's values.
             context.WriteConstantBuffer(this.cbuffer, ref this.data);

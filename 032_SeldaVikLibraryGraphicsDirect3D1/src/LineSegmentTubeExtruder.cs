@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
@@ -23,7 +24,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException("graphicsDevice");
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<LineSegmentTubeExtrudeShaders>(SchaderCollectionStorage.NoCaching);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<LineSegmentTubeExtrudeShaders>(SchaderCollectionStorage.PreferIsolated);
             this.cbuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<float>();
         }
 
@@ -45,7 +46,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // Line lists and from/to points need different geometry shaders; the option flags
             // select the variant.
-            if (sourceOptions.OutputTopology == LineSegmentSourceOutputTopology.LineList)
+            if (sourceOptions.OutputTopology == LineSegmentSourceOutputTopology.Line)
                 return this.shaders.GS_Line(sourceOptions.AllowRadius, sourceOptions.EnableColor, rendererOptions.GenerateTexCoord);
             else
                 return this.shaders.GS_PointFromTo(sourceOptions.AllowRadius, sourceOptions.EnableColor, rendererOptions.GenerateTexCoord);
@@ -55,7 +56,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // Written on every Attach, so a radius change takes effect on the next draw.
             graphicsContext.WriteConstantBuffer(this.cbuffer, ref this.radius);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.GeometryShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.Geometry);
         }
         /// <summary>
         /// Nothing to undo: the constant buffer binding is left for the next pass to replace.

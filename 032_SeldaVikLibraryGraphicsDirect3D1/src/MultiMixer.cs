@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.multimixer",  "MultiMixer", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Resouce)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply([Default(1280)] int width, [Default(720)] int height,
             [DataCollector] IReadOnlyList<BlendUnit> blendUnits)
         {

@@ -1,4 +1,5 @@
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 using SeldaVik.Core.Attributes;
@@ -36,8 +37,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
              Author = "daldetro",
              Help = ""
              )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply
             (
             [Default(true)] bool enabled,

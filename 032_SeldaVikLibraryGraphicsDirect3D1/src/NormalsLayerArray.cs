@@ -39,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             this.graphicsDevice = graphicsDevice;
 
-            this.normalsShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<NormalsShaders>(SchaderCollectionStorage.Resource);
+            this.normalsShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<NormalsShaders>(SchaderCollectionStorage.Default);
 
             this.normalsDrawer = new NormalsDrawer(this.graphicsDevice, this.normalsShaders);
         }

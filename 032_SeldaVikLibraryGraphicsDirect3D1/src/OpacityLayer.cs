@@ -2,7 +2,6 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Impl;
 using System;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -30,7 +29,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
         [Operator(false)]
         public RenderLayerItem Do(Spread<RenderLayerItem> parentLayers, 
-            float opacity = 1, OpacityOperationMode mode = OpacityOperationMode.SourceOpacity)
+            float opacity = 1, OpacityOperationMode mode = OpacityOperationMode.Multiply)
         {
             this.parentLayers = parentLayers;
             this.opacity = opacity;

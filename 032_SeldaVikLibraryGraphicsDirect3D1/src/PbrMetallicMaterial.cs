@@ -7,10 +7,7 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Core.Graphics.RenderPipeline;
-using SeldaVik.Core.Graphics.RenderPipeline.Requirements;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Shapes;
-using SeldaVik.Core.Runtime;
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
@@ -24,13 +21,7 @@ using SharpDX.Direct2D1;
 using SharpDX.Direct3D;
 
 using D3D = SharpDX.Direct3D11;
-using SeldaVik.Library.Maths.Transforms;
-using SeldaVik.Core.IO.Streams;
-using SeldaVik.Core.IO.FileSystems;
-using SeldaVik.Core.IO.FileSystems.Local;
 using SeldaVik.Core.IO;
-using SeldaVik.Graphics.Direct3D11.ShadowRendering;
-using SeldaVik.Graphics.Direct3D11.VertexSources;
 
 namespace SeldaVik.Library.Graphics.Direct3D11 {
 
@@ -201,7 +192,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             SubCategory = "PixelMaterials",
             Author = "daldetro",
             Help = "")]
-        [Operator(isStateful: false)]
+        [Operator(false)]
         public IDirect3D11PixelMaterial Self(
                 bool flatNormals,
                 bool flipNormals,

@@ -68,13 +68,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             shaders = graphicsDevice.ShaderCollectionFactory.
-                CreateShaderCollection<PbrShadersSelector>(SchaderCollectionStorage.Global);
+                CreateShaderCollection<PbrShadersSelector>(SchaderCollectionStorage.PreferShared);
 
             vertexFetch = graphicsDevice.ShaderCollectionFactory.
-               CreateShaderCollection<GeometryVertexFetchShaders>(SchaderCollectionStorage.Global);
+               CreateShaderCollection<GeometryVertexFetchShaders>(SchaderCollectionStorage.PreferShared);
 
             deferredShaders = graphicsDevice.ShaderCollectionFactory.
-                CreateShaderCollection<GBufferWriteShaders>(SchaderCollectionStorage.Global);
+                CreateShaderCollection<GBufferWriteShaders>(SchaderCollectionStorage.PreferShared);
 
 
             // One table of five pixel shader resources starting at register 0, filled per item in
@@ -168,7 +168,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 ResourceBindingStageFlags.Vertex);
 
             context.ResourceBindings.AttachSampler(
-                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear),
+                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                 0, ResourceBindingStageFlags.Pixel);
 
             // With no geometry, only the constant buffers and sampler are attached; the table,
@@ -185,7 +185,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 if (disableFaceCulling)
                 {
                     RasterizerState noneCulled = graphicsDevice.RenderStates.Rasterizer.GetState(
-                        RasterizerStatePreset.NoneCulled);
+                        RasterizerStatePreset.NoCull);
 
                     layerContext.GraphicsContext.Rasterizer.State = noneCulled;
                 }
@@ -213,7 +213,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     geomOptions.NormalMappingEnabled = normalView != IntPtr.Zero && enableNormalMap;
 
                     geomOptions.FlipNormals = flipNormals;
-                    geomOptions.ShadingModel = ShadingModel.Gltf;
+                    geomOptions.ShadingModel = ShadingModel.PbrMetallic;
                     geomOptions.FlatNormalsEnabled = flatNormals;
                     geomOptions.ObjectIdEnabled = false;
                     geomOptions.TesselationEnabled = tesselator != null && tesselator.Enabled;
@@ -239,7 +239,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // The GBuffer phase uses the deferred writer shaders, every other phase uses
                     // the forward selector.
-                    if (layerContext.RenderPhase == RenderPhaseType.DeferredGBuffer)
+                    if (layerContext.RenderPhase == RenderPhaseType.GBuffer)
                     {
                         psoTemplate = deferredShaders.GetPipeline(vertexFetch, geomOptions, texOptions);
                     }
@@ -259,7 +259,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // These phases need depth only, so the pixel shader is turned off after the
                     // pipeline is set.
-                    if (layerContext.RenderPhase == RenderPhaseType.ToneMapping ||
+                    if (layerContext.RenderPhase == RenderPhaseType.DepthPrepass ||
                         layerContext.RenderPhase == RenderPhaseType.ShadowMap)
                     {
                         context.DisablePixelShader();                

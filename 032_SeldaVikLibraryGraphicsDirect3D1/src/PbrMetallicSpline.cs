@@ -204,17 +204,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			var context = layerContext.GraphicsContext;
 
 			context.ResourceBindings.AttachConstantBuffer(materialBuffer, 0);
-			context.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.VertexShaderStage);
+			context.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 
-			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Solid));
+			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp));
 
 			// resource texture binding
-			context.ResourceBindings.AttachConstantBuffer(fetchBuffer, 0, ResourceBindingStageFlags.HullShaderStage | ResourceBindingStageFlags.DomainShaderStage);
+			context.ResourceBindings.AttachConstantBuffer(fetchBuffer, 0, ResourceBindingStageFlags.Hull | ResourceBindingStageFlags.Domain);
 			context.WriteConstantBuffer(fetchBuffer, ref fect);
 
-			context.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.DomainShaderStage);
-			context.ResourceBindings.AttachTextureReadView(radiusTexture, 1, ResourceBindingStageFlags.DomainShaderStage);
-			context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Point), 0, ResourceBindingStageFlags.DomainShaderStage);
+			context.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.Domain);
+			context.ResourceBindings.AttachTextureReadView(radiusTexture, 1, ResourceBindingStageFlags.Domain);
+			context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Domain);
 
 			// Without a position buffer nothing is drawn, although the constant buffers and
 			// samplers above are still bound.
@@ -237,7 +237,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						FlipNormals = flipNormals,
 						SourceProvidesColor = false,
 						TesselationEnabled = false,
-						ShadingModel = ShadingModel.Metallic,
+						ShadingModel = ShadingModel.PbrMetallic,
 						FlatNormalsEnabled = flatNormals
 					};
 
@@ -265,7 +265,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 					// The G-buffer pass uses the deferred pixel shader, every other pass the
 					// forward one; the tessellated fetch pipeline is the same in both.
-					if (layerContext.RenderPhase == RenderPhaseType.DeferredGBuffer) {
+					if (layerContext.RenderPhase == RenderPhaseType.GBuffer) {
 						var shaderGBuffer = deferredShaders.GetPixelShader(SShader, mask);
 						pso = splineFetch.GetPipeline_Grid_Fixed(false, useRadiusTexture, SShader, shaderGBuffer);
 					}
@@ -279,7 +279,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// Occluder and shadow passes only need depth, so the pixel shader is removed
 					// after the pipeline is set. Doing it earlier would be overwritten by
 					// SetPipelineState.
-					if (layerContext.RenderPhase == RenderPhaseType.OccluderMask || layerContext.RenderPhase == RenderPhaseType.Shadows)
+					if (layerContext.RenderPhase == RenderPhaseType.DepthPrepass || layerContext.RenderPhase == RenderPhaseType.ShadowMap)
 						context.DisablePixelShader();
 
 					cbMaterial mat = new cbMaterial();
@@ -312,10 +312,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					context.RestoreState();
 
 				// remove this to keep slots for IBL / Shadows
-				context.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.DomainShaderStage);
+				context.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.Domain);
 				// Clears the five material texture slots and the domain stage position and radius
 				// views so they are not left bound for the next layer.
-				context.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.PixelShaderStage);
+				context.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
 			}
 		}
 	}

@@ -140,13 +140,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Slots set once for all items: material in pixel-shader slot 0, tiling in
             // vertex-shader slot 1, default sampler in slot 0. These must match the shader
             // register layout.
-            imd.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.PixelShaderStage);
-            imd.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.VertexShader);
+            imd.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
+            imd.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 
             imd.ResourceBindings.AttachSampler(
-                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Default),
+                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                 0,
-                ResourceBindingStageFlags.PixelShaderStage);
+                ResourceBindingStageFlags.Pixel);
 
             if (geometry != null)
             {
@@ -161,7 +161,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // by RestoreState after the loop; both steps hang on the same flag.
                 if (disableFaceCulling)
                 {
-                    var rasterizerState = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.TwoSided);
+                    var rasterizerState = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.NoCull);
                     ((SharpDX.Direct3D11.DeviceContext)layerContext.GraphicsContext).Rasterizer.State = rasterizerState;
                 }
 
@@ -176,33 +176,33 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // hull and domain stages are added only when it is enabled.
                     geometryRenderOptions.TesselationEnabled = tesselator != null;
 
-                    geometryRenderOptions.ShadingModel = SeldaVik.Core.Graphics.Lights.ShadingModel.PBRSpecular;
+                    geometryRenderOptions.ShadingModel = SeldaVik.Core.Graphics.Lights.ShadingModel.PbrSpecular;
 
                     // Texture slots 0 to 4 are diffuse, specular, roughness, normal map and
                     // emissive; the detach after the loop clears exactly these five.
                     imd.ResourceBindings.AttachTextureReadView(diffuseTexture[i],
                         0,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
 
                     imd.ResourceBindings.AttachTextureReadView(specularTexture[i],
                         1,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
 
                     imd.ResourceBindings.AttachTextureReadView(roughnessTexture[i],
                         2,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
 
                     imd.ResourceBindings.AttachTextureReadView(normalMapTexture[i],
                         3,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
 
                     imd.ResourceBindings.AttachTextureReadView(emissiveTexture[i],
                         4,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
 
                     imd.ResourceBindings.AttachTextureReadView(normalMapTexture[i],
                         3,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
 
                     // The binding context is fetched before TexturingEnabled is set below, so it
                     // is built from options without that flag.
@@ -227,7 +227,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // The geometry-write phase takes the G-buffer shader set and every other phase
                     // the forward PBR set; both share the same vertex fetch.
-                    var pipeline = layerContext.RenderPhase == RenderPhaseType.GeometryWrite ?
+                    var pipeline = layerContext.RenderPhase == RenderPhaseType.GBuffer ?
                         deferredShaders.GetPipeline(vertexFetch, geometryRenderOptions, texmapopt) :
                         shaders.GetPipeline(vertexFetch, geometryRenderOptions, texmapopt);
 
@@ -242,7 +242,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // after the pipeline is set; the order matters because SetPipelineState would
                     // rebind it.
                     if (layerContext.RenderPhase == RenderPhaseType.Editor ||
-                        layerContext.RenderPhase == RenderPhaseType.Shadow)
+                        layerContext.RenderPhase == RenderPhaseType.ShadowMap)
                     {
                         imd.DisablePixelShader();
                     }
@@ -298,7 +298,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 imd.ResourceBindings.DetachResourceReadViews(
                     0,
                     5,
-                    ResourceBindingStageFlags.PixelShaderStage);
+                    ResourceBindingStageFlags.Pixel);
             }
 
         }

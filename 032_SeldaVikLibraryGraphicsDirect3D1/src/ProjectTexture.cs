@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[OperatorAttribute(false)]
 		[MetadataAttribute("flt.library.graphics.direct3d11.scene.postprocessing.projecttexture", "ProjectTexture", "Direct3D11",
 			Author = "node_author", HeaderKey = "layers", SubCategory = "Scene.PostProcessor")]
-		public ScenePostProcessorDelegate Apply(Spread<ScenePostProcessorDelegate> postProcessors, [Default(true)] bool enabled,RenderState renderState, Texture2dReadView inputTexture, Camera camera, bool clampBorder, Color4 clampBorderColor, [Default(0, -1, 0)] Vector3 customDirection, bool useNormalTexture=false, float NormalAttenuationFactor=0f,bool useCustomDirection=false,bool flipCameraDirection=false, float maximumZ=100)
+		public ScenePostProcessorDelegate Apply(Spread<ScenePostProcessorDelegate> postProcessors, [Default(true)] bool enabled,RenderState renderState, Texture2dReadView inputTexture, Camera camera, bool clampBorder, Color4 clampBorderColor, [Default(new float[] { 0.0f, -1.0f, 0.0f })] Vector3 customDirection, bool useNormalTexture=false, float NormalAttenuationFactor=0f,bool useCustomDirection=false,bool flipCameraDirection=false, float maximumZ=100)
 		{
 			
 			this.enabled = enabled;

@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.quadprimitives.rectangle", "Rectangle", "Direct3D11", SubCategory = "Geometry.Quad", Author = "jdoe", Help = "")]
 		[Operator(false)]
 		[IfAnyChanged]
-		public QuadGeometry Rectangle([Default(1f)] Vector2 size, PlaneAxis planeAxis = PlaneAxis.ZX)
+		public QuadGeometry Rectangle([Default(1f)] Vector2 size, PlaneAxis planeAxis = PlaneAxis.XZ)
 		{
 			// Release the previous quad geometry before the out parameter below replaces the
 			// field.
@@ -57,7 +57,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.quadprimitives.grid", "Grid", "Direct3D11", SubCategory = "Geometry.Quad", Author = "jdoe", Help = "")]
 		[Operator(false)]
 		[IfAnyChanged]
-		public QuadGeometry Grid([Default(1f)] Vector2 size, int resolutionX = 16, int resolutionY = 16, PlaneAxis planeAxis = PlaneAxis.ZX, Grid.PanelType panelType = SeldaVik.Core.Graphics.Geometry.Grid.PanelType.OneToOne)
+		public QuadGeometry Grid([Default(1f)] Vector2 size, int resolutionX = 16, int resolutionY = 16, PlaneAxis planeAxis = PlaneAxis.XZ, Grid.PanelType panelType = SeldaVik.Core.Graphics.Geometry.Grid.PanelType.OneToOne)
 		{
 			Dispose();
 			// panelType selects the Grid.PanelType; the default is OneToOne.

@@ -8,6 +8,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     using SeldaVik.Runtime.Attributes;
     using SharpDX;
     using System;
+    using Utilities = SeldaVik.Core.Utilities;
 
     /// <summary>
     /// Renders layers into a GPU raw buffer through a compute write view and returns a read view
@@ -38,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.renderers.rawbufferrenderer", "RenderRawBuffer", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RawBufferReadView Apply(Spread<RenderLayerItem> renderLayers, int size = 1024)
         {
             // A size change rebuilds the buffer; the views are disposed before the buffer they
@@ -52,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             if (writeView == null)
             {
-                rawBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(size, new RawBufferBinding(RawBufferReadFlags.Default, RawBufferWriteMode.Default));
+                rawBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(size, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView));
                 writeView = rawBuffer.AcquireWriteView();
                 readView = rawBuffer.AcquireReadView();
             }

@@ -42,7 +42,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             shaders = this.graphicsDevice.ShaderCollectionFactory
                 .CreateShaderCollection<DensityVolumeShaders>(
-                SchaderCollectionStorage.Global);
+                SchaderCollectionStorage.PreferShared);
 
             // The quad is created with size 2 and its cleanup handle is kept apart from the
             // geometry; Dispose releases that handle, not the geometry.
@@ -102,7 +102,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 ResourceBindingStageFlags.Pixel);
 
             context.ResourceBindings.AttachSampler(
-                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear),
+                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                 0, ResourceBindingStageFlags.Pixel);
 
             context.ResourceBindings.AttachTextureReadView(readView, 0, 

@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Impl;
 using System;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

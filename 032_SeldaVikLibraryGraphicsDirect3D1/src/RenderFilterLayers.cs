@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.shadowonly", "ShadowsOnly", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem DepthOnly(Spread<RenderLayerItem> parentLayers, bool castShadows = true)
         {
             this.parentLayers = parentLayers;
@@ -49,7 +49,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.castshadows", "CastShadows", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem CastShadows(Spread<RenderLayerItem> parentLayers, bool castShadows = true)
         {
             this.parentLayers = parentLayers;
@@ -61,25 +61,25 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.castreflections", "CastReflections", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem CastReflections(Spread<RenderLayerItem> parentLayers, bool castReflections = true)
         {
             this.parentLayers = parentLayers;
             this.enabled = castReflections;
 
-            phaseType = RenderPhaseType.ReflectionMap;
+            phaseType = RenderPhaseType.Reflection;
 
             return RenderLayerItem.Group("Cast Reflection Filter", this.Apply);
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.castenvironment", "CastEnvironment", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem CastEnvironment(Spread<RenderLayerItem> parentLayers, bool castEnvironment = true)
         {
             this.parentLayers = parentLayers;
             this.enabled = castEnvironment;
 
-            phaseType = RenderPhaseType.EnvironmentMap;
+            phaseType = RenderPhaseType.Environment;
 
             return RenderLayerItem.Group("Cast Environment Filter", this.Apply);
         }

@@ -27,7 +27,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.group", "Group", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem Group(params Spread<RenderLayerItem>[] parentLayers)
         {
             this.parentLayers = parentLayers;

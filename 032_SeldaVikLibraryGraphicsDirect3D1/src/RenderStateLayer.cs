@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.renderstate", "RenderState", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Operator(ProcessAllSlices = false)]
+        [Operator(false)]
         public RenderLayerItem SolidColor(Spread<RenderLayerItem> parentLayers, RenderState renderState)
         {
             this.parentLayers = parentLayers;

@@ -29,7 +29,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[OperatorAttribute(false)]
 		[MetadataAttribute("flt.library.graphics.direct3d11.scene.postprocessing.resetalpha", "ResetAlpha", "Direct3D11",
 			Author = "node_author", HeaderKey = "layers", SubCategory = "Scene.PostProcessor")]
-		public ScenePostProcessorDelegate Apply(Spread<ScenePostProcessorDelegate> postProcessors, [Default(true)] bool enabled,ResetAlphaUnit.Mode mode=ResetAlphaUnit.Mode.STENCIL_CLEAR, float depthReference=1,int stencilReference=0)
+		public ScenePostProcessorDelegate Apply(Spread<ScenePostProcessorDelegate> postProcessors, [Default(true)] bool enabled,ResetAlphaUnit.Mode mode=ResetAlphaUnit.Mode.Stencil, float depthReference=1,int stencilReference=0)
 		{
 			this.enabled = enabled;
 			this.postProcessors = postProcessors;

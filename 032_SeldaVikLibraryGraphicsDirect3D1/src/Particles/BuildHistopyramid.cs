@@ -18,7 +18,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 		public BuildHistopyramid(Direct3D11GraphicsDevice graphicsDevice)
 		{
 			this.graphicsDevice = graphicsDevice;
-			shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<HistoPyramidShaders>(SchaderCollectionStorage.Global);
+			shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<HistoPyramidShaders>(SchaderCollectionStorage.PreferShared);
 		}
 
 		public void Dispose()

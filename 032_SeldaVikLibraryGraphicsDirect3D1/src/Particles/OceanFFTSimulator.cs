@@ -8,8 +8,7 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
-using Blend = SeldaVik.Graphics.Direct3D11.Blend;
-using BufferMode = SeldaVik.Graphics.Direct3D11.BufferMode;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {
@@ -60,7 +59,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         public void This(
             out Texture2dReadView displacementTexture,
             out Texture2dReadView gradientTexture,
-            [BoolBehaviour(BoolBehaviour.Edge)]
+            [BoolBehaviour(BoolBehaviour.Bang)]
             bool reset,
             Vector2 windDirection,
             float deltaTime = 0.01f,

@@ -1,11 +1,11 @@
 using System;
 using SharpDX;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
-using Blend = SeldaVik.Graphics.Direct3D11.Blend;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {
@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             int width,
             [Default(1024)]
             int height,
-            [BoolBehaviour(BoolBehaviour.Edge)]
+            [BoolBehaviour(BoolBehaviour.Bang)]
             bool reset,
             Texture2dReadView emitterTexture,
             [Default(1)]

@@ -29,7 +29,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 				{
 					return new BlitShaders(this.graphicsDevice);
 				},
-				SchaderCollectionStorage.Global);
+				SchaderCollectionStorage.PreferShared);
 		}
 
 		
@@ -65,14 +65,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 				{
 					context.SetPipelineStateRef(ref localStateRef);
 
-					context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.NoThingTestOrCulling));
+					context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d));
 					context.AttachNullLayout(PrimitiveTopology.TriangleList);
-					context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.FilterLinear), 0, ResourceBindingStageFlags.PixelShader);
+					context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 					for (int i = 0; i < input.Length; i++)
 					{
 						var fb = FrameBufferView.FromRenderViews(slicesRenderViews[i]);
 						context.PushFrameBuffer(fb);
-						context.ResourceBindings.AttachTextureReadView(input[i], 0, ResourceBindingStageFlags.PixelShader);
+						context.ResourceBindings.AttachTextureReadView(input[i], 0, ResourceBindingStageFlags.Pixel);
 						// Three points with a null layout draw one triangle the blit shader
 						// expands to cover the slice.
 						context.DrawPoints(3, 0);
@@ -83,7 +83,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 					context.PopState();
 					// Unbinds the source texture so it can be written again elsewhere without a
 					// read/write conflict.
-					context.ResourceBindings.DetachResourceReadView(0,ResourceBindingStageFlags.PixelShader);
+					context.ResourceBindings.DetachResourceReadView(0,ResourceBindingStageFlags.Pixel);
 					if (doMips)
 					{
 						// Mips are built after all slices are written so every level reflects the
@@ -122,21 +122,21 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 				{
 					context.SetPipelineStateRef(ref localStateRef);
 
-					context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.NoThingTestOrCulling));
+					context.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Solid2d));
 					context.AttachNullLayout(PrimitiveTopology.TriangleList);
-					context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.FilterLinear), 0, ResourceBindingStageFlags.PixelShader);
+					context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 					for (int i = 0; i < input.SliceCount; i++)
 					{
 						var fb = FrameBufferView.FromRenderViews(slicesRenderViews[i]);
 						context.PushFrameBuffer(fb);
-						context.ResourceBindings.AttachTextureReadView(input[i], 0, ResourceBindingStageFlags.PixelShader);
+						context.ResourceBindings.AttachTextureReadView(input[i], 0, ResourceBindingStageFlags.Pixel);
 						context.DrawPoints(3, 0);
 						context.PopFrameBuffer();
 
 					}
 
 					context.PopState();
-					context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShader);
+					context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 					if (doMips)
 					{
 						context.BuildMipChain(readView);

@@ -21,26 +21,26 @@ namespace SeldaVik.Graphics.Direct3D11
         private const string baseDS = "/fx/base/DS/";
         private const string basePS = "/fx/base/PS/";
 
-        [ShaderDescriptor(baseVS + "/VertexID.fx", "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(baseVS + "/VertexID.fx", "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource vs;
 
-        [ShaderDescriptor(baseHS + "/LineTesselation.fx", "HS", ShaderByteCodeType.Hull)]
+        [ShaderDescriptor(baseHS + "/LineTesselation.fx", "HS", ShaderByteCodeType.HullShader)]
         private HullShaderResource hs;
 
-        [ShaderDescriptor(baseDS + "/CurveTesselation.fx", "DS", ShaderByteCodeType.Domain)]
-        [ShaderBoolMacro("OUTPUT_CLIP_SPACE", ShaderBoolMacro.Mode.PresenceOnly)]
-        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.PresenceOnly)]
-        [ShaderBoolMacro("OUTPUT_TEXCOORD", ShaderBoolMacro.Mode.PresenceOnly)]
+        [ShaderDescriptor(baseDS + "/CurveTesselation.fx", "DS", ShaderByteCodeType.DomainShader)]
+        [ShaderBoolMacro("OUTPUT_CLIP_SPACE", ShaderBoolMacro.Mode.Define)]
+        [ShaderBoolMacro("ENABLE_COLOR", ShaderBoolMacro.Mode.Define)]
+        [ShaderBoolMacro("OUTPUT_TEXCOORD", ShaderBoolMacro.Mode.Define)]
         private DomainShaderResource[] ds_screen;
 
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_constant;
 
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.Pixel)]
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource ps_attribute_constant_multiply;
 
-        [ShaderDescriptor(basePS + "/Textured_Gradient1d.fx", "PS", ShaderByteCodeType.Pixel)]
-        [ShaderBoolMacro("USE_COLOR_ATTRIBUTE", ShaderBoolMacro.Mode.PresenceOnly)]
+        [ShaderDescriptor(basePS + "/Textured_Gradient1d.fx", "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("USE_COLOR_ATTRIBUTE", ShaderBoolMacro.Mode.Define)]
         private PixelShaderResource[] ps_textured;
 
 

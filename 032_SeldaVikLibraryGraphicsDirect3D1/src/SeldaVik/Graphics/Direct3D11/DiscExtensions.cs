@@ -3,13 +3,10 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Collections.ObjectCache;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Sorting;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.Enums;
 
 namespace SeldaVik.Graphics.Direct3D11
 {

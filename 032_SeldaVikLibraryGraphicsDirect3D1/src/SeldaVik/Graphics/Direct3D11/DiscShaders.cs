@@ -20,31 +20,31 @@ namespace SeldaVik.Graphics.Direct3D11
 
         private const string shader = "/fx/scene/misc/DiscRenderer.fx";
 
-        [ShaderDescriptor(shader, "VS", ShaderByteCodeType.Vertex)]
+        [ShaderDescriptor(shader, "VS", ShaderByteCodeType.VertexShader)]
         private VertexShaderResource vs;
 
-        [ShaderDescriptor(shader, "HS", ShaderByteCodeType.Hull)]
+        [ShaderDescriptor(shader, "HS", ShaderByteCodeType.HullShader)]
         private HullShaderResource hs;
 
         /// <summary>
         /// One presence-only macro gives two permutations, indexed 0 without clipping and 1 with
         /// clipping.
         /// </summary>
-        [ShaderDescriptor(shader, "DS", ShaderByteCodeType.Domain)]
-        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.PresenceOnly)]
+        [ShaderDescriptor(shader, "DS", ShaderByteCodeType.DomainShader)]
+        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.Define)]
         private DomainShaderResource[] ds;
 
-        [ShaderDescriptor(shader, "DS", ShaderByteCodeType.Domain)]
+        [ShaderDescriptor(shader, "DS", ShaderByteCodeType.DomainShader)]
         [ShaderMacro("COLOR_RGBA", "1")]
-        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.PresenceOnly)]
+        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.Define)]
         private DomainShaderResource[] ds_rgba;
 
-        [ShaderDescriptor(shader, "GS", ShaderByteCodeType.Geometry)]
-        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.PresenceOnly)]
+        [ShaderDescriptor(shader, "GS", ShaderByteCodeType.GeometryShader)]
+        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.Define)]
         private GeometryShaderResource[] gs;
 
-        [ShaderDescriptor(shader, "PS", ShaderByteCodeType.Pixel)]
-        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.PresenceOnly)]
+        [ShaderDescriptor(shader, "PS", ShaderByteCodeType.PixelShader)]
+        [ShaderBoolMacro("ENABLE_CLIPPING", ShaderBoolMacro.Mode.Define)]
         private PixelShaderResource[] ps;
         
         

@@ -1,6 +1,5 @@
 using SeldaVik.Core.Graphics;
 using SharpDX.Direct3D11;
-using SeldaVik.Core.Graphics.StateObjects;
 using SeldaVik.Core.Maths;
 
 namespace SeldaVik.Graphics.Direct3D11
@@ -19,10 +18,10 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Position-only vertex stage. Every vertex variant below compiles this same file and entry
         /// point and differs only by macros.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         VertexShader vs_position;
 
-        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         VertexShader vs_position_color;
 
@@ -31,19 +30,19 @@ namespace SeldaVik.Graphics.Direct3D11
         /// *_Indexed properties swap in these vertex stages and keep the same geometry and pixel
         /// stages.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("SEGMENT_FETCH_MODE", "3")]
         VertexShader vs_position_indexed;
 
-        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Segment3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         [ShaderMacro("SEGMENT_FETCH_MODE", "3")]
         VertexShader vs_position_color_indexed;
 
-        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GeometryShader)]
         GeometryShader gs_position;
 
-        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_COLOR", "1")]
         GeometryShader gs_position_color;
 
@@ -51,25 +50,25 @@ namespace SeldaVik.Graphics.Direct3D11
         /// Emits texture coordinates along the segment, which the gradient pixel stages sample
         /// from.
         /// </summary>
-        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("OUTPUT_TEXCOORD", "1")]
         GeometryShader gs_position_uv;
 
-        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Segment3d_Line.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_COLOR", "1")]
         [ShaderMacro("OUTPUT_TEXCOORD", "1")]
         GeometryShader gs_position_color_uv;
 
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PS)]
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PixelShader)]
         PixelShader ps_constant;
 
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
         PixelShader ps_attribute_constant_multiply;
 
-        [ShaderDescriptor(basePS + "/Textured_Gradient1d.fx", "PS", ShaderByteCodeType.PS)]
+        [ShaderDescriptor(basePS + "/Textured_Gradient1d.fx", "PS", ShaderByteCodeType.PixelShader)]
         PixelShader ps_gradient;
 
-        [ShaderDescriptor(basePS + "/Textured_Gradient1d.fx", "PS", ShaderByteCodeType.PS)]
+        [ShaderDescriptor(basePS + "/Textured_Gradient1d.fx", "PS", ShaderByteCodeType.PixelShader)]
         [ShaderMacro("USE_COLOR_ATTRIBUTE", "1")]
         PixelShader ps_attribute_gradient_multiply;
 

@@ -1,5 +1,4 @@
 using SharpDX.Direct3D11;
-using SeldaVik.Core.Graphics.StateObjects;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Graphics;
 
@@ -14,21 +13,21 @@ namespace SeldaVik.Graphics.Direct3D11
     {
         const string baseVS = "/fx/base/VS/", baseGS = "/fx/base/GS/", basePS = "/fx/base/PS/";
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
-        VertexShader vs_position;
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
+        VertexShaderResource vs_position;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
-        VertexShader vs_position_color;
+        VertexShaderResource vs_position_color;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_SIZE_BUFFER", "1")]
-        VertexShader vs_position_size;
+        VertexShaderResource vs_position_size;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         [ShaderMacro("ENABLE_SIZE_BUFFER", "1")]
-        VertexShader vs_position_color_size;
+        VertexShaderResource vs_position_color_size;
 
 
         /// <summary>
@@ -36,46 +35,46 @@ namespace SeldaVik.Graphics.Direct3D11
         /// *_IDBuffer properties. Both modes feed the ENABLE_TEXTUREINDEX geometry stages and the
         /// texture-array pixel stages.
         /// </summary>
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "1")]
-        VertexShader vs_position_sliceVertexID;
+        VertexShaderResource vs_position_sliceVertexID;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "1")]
-        VertexShader vs_position_color_sliceVertexID;
+        VertexShaderResource vs_position_color_sliceVertexID;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_SIZE_BUFFER", "1")]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "1")]
-        VertexShader vs_position_size_sliceVertexID;
+        VertexShaderResource vs_position_size_sliceVertexID;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         [ShaderMacro("ENABLE_SIZE_BUFFER", "1")]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "1")]
-        VertexShader vs_position_color_size_sliceVertexID;
+        VertexShaderResource vs_position_color_size_sliceVertexID;
 
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "2")]
-        VertexShader vs_position_sliceIDBuffer;
+        VertexShaderResource vs_position_sliceIDBuffer;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "2")]
-        VertexShader vs_position_color_sliceIDBuffer;
+        VertexShaderResource vs_position_color_sliceIDBuffer;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_SIZE_BUFFER", "1")]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "2")]
-        VertexShader vs_position_size_sliceIDBuffer;
+        VertexShaderResource vs_position_size_sliceIDBuffer;
 
-        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor(baseVS + "/Sprites3d_BufferSource.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("ENABLE_COLOR_BUFFER", "1")]
         [ShaderMacro("ENABLE_SIZE_BUFFER", "1")]
         [ShaderMacro("TEXTURESLICE_OUTPUT_MODE", "2")]
-        VertexShader vs_position_color_size_sliceIDBuffer;
+        VertexShaderResource vs_position_color_size_sliceIDBuffer;
 
 
         /// <summary>
@@ -83,62 +82,62 @@ namespace SeldaVik.Graphics.Direct3D11
         /// macros, and ENABLE_TEXTUREINDEX carries the slice through to the texture-array pixel
         /// stages.
         /// </summary>
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        GeometryShader gs_position;
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
+        GeometryShaderResource gs_position;
 
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_COLOR", "1")]
-        GeometryShader gs_position_color;
+        GeometryShaderResource gs_position_color;
 
         /// <summary>
         /// The *_only variants set OUTPUT_TEXCOORD to 0. They are used only with the solid-colour
         /// pixel stages, which take no texture coordinates, while the textured properties use the
         /// variants without this macro.
         /// </summary>
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_COLOR", "1")]
         [ShaderMacro("OUTPUT_TEXCOORD", "0")]
-        GeometryShader gs_position_color_only;
+        GeometryShaderResource gs_position_color_only;
 
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_SIZE", "1")]
-        GeometryShader gs_position_size;
+        GeometryShaderResource gs_position_size;
 
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        [ShaderMacro("ENABLE_SIZE", "1")]
-        [ShaderMacro("OUTPUT_TEXCOORD", "0")]
-        GeometryShader gs_position_size_only;
-
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        [ShaderMacro("ENABLE_COLOR", "1")]
-        [ShaderMacro("ENABLE_SIZE", "1")]
-        GeometryShader gs_position_color_size;
-
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        [ShaderMacro("ENABLE_COLOR", "1")]
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_SIZE", "1")]
         [ShaderMacro("OUTPUT_TEXCOORD", "0")]
-        GeometryShader gs_position_color_size_only;
+        GeometryShaderResource gs_position_size_only;
 
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
-        GeometryShader gs_position_slice;
-
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        [ShaderMacro("ENABLE_COLOR", "1")]
-        [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
-        GeometryShader gs_position_color_slice;
-
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
-        [ShaderMacro("ENABLE_SIZE", "1")]
-        [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
-        GeometryShader gs_position_size_slice;
-
-        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_COLOR", "1")]
         [ShaderMacro("ENABLE_SIZE", "1")]
+        GeometryShaderResource gs_position_color_size;
+
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
+        [ShaderMacro("ENABLE_COLOR", "1")]
+        [ShaderMacro("ENABLE_SIZE", "1")]
+        [ShaderMacro("OUTPUT_TEXCOORD", "0")]
+        GeometryShaderResource gs_position_color_size_only;
+
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
         [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
-        GeometryShader gs_position_color_size_slice;
+        GeometryShaderResource gs_position_slice;
+
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
+        [ShaderMacro("ENABLE_COLOR", "1")]
+        [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
+        GeometryShaderResource gs_position_color_slice;
+
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
+        [ShaderMacro("ENABLE_SIZE", "1")]
+        [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
+        GeometryShaderResource gs_position_size_slice;
+
+        [ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
+        [ShaderMacro("ENABLE_COLOR", "1")]
+        [ShaderMacro("ENABLE_SIZE", "1")]
+        [ShaderMacro("ENABLE_TEXTUREINDEX", "1")]
+        GeometryShaderResource gs_position_color_size_slice;
 
 
         /// <summary>
@@ -146,33 +145,33 @@ namespace SeldaVik.Graphics.Direct3D11
         /// stages that carry no colour attribute, and PS_Vertex_Constant_Multiply goes with the
         /// colour-buffer stages.
         /// </summary>
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PS)]
-        PixelShader ps_constant;
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_constant;
 
-        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_attribute_constant_multiply;
+        [ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_attribute_constant_multiply;
 
-        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_texture_constant_multiply;
+        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_texture_constant_multiply;
 
-        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_texture_attribute_constant_multiply;
+        [ShaderDescriptor(basePS + "/Textured.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_texture_attribute_constant_multiply;
 
         /// <summary>
         /// Alpha-clip variants use the same entry points as Textured.fx. The *_AlphaClip properties
         /// differ from their plain counterparts only in this pixel stage.
         /// </summary>
-        [ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_texture_constant_multiply_alphaclip;
+        [ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_texture_constant_multiply_alphaclip;
 
-        [ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_texture_attribute_constant_multiply_alphaclip;
+        [ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_texture_attribute_constant_multiply_alphaclip;
 
-        [ShaderDescriptor(basePS + "/Textured_Array.fx", "PS_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_texturearray_constant_multiply;
+        [ShaderDescriptor(basePS + "/Textured_Array.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_texturearray_constant_multiply;
 
-        [ShaderDescriptor(basePS + "/Textured_Array.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PS)]
-        PixelShader ps_texturearray_attribute_constant_multiply;
+        [ShaderDescriptor(basePS + "/Textured_Array.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+        PixelShaderResource ps_texturearray_attribute_constant_multiply;
 
         /// <summary>
         /// Each property calls VS_GS_PS on every read, so callers that need it per frame can keep

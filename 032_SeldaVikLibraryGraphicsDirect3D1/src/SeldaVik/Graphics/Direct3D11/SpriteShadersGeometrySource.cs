@@ -22,18 +22,18 @@ namespace SeldaVik.Graphics.Direct3D11
 		/// Each field is filled by InjectShaders from its descriptor and macros. Fields that share
 		/// a file differ only in the macros set, so one source file yields several variants.
 		/// </summary>
-		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.Vertex)]
+		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.VertexShader)]
 		VertexShaderWithBindingContext vs_position;
 
-		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.Vertex)]
+		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.VertexShader)]
 		[ShaderMacro("ENABLE_VERTEX_COLOR", "1")]
 		VertexShaderWithBindingContext vs_position_vertexColor;
 
-		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.Vertex)]
+		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.VertexShader)]
 		[ShaderMacro("ENABLE_TEXTURE_COLOR", "1")]
 		VertexShaderWithBindingContext vs_position_textureColor;
 
-		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.Vertex)]
+		[ShaderDescriptor(baseVS + "/Sprites3d_GeometrySource.fx", "VS", ShaderByteCodeType.VertexShader)]
 		[ShaderMacro("ENABLE_VERTEX_COLOR", "1")]
 		[ShaderMacro("ENABLE_TEXTURE_COLOR", "1")]
 		VertexShaderWithBindingContext vs_position_vertexColor_textureColor;
@@ -42,41 +42,41 @@ namespace SeldaVik.Graphics.Direct3D11
 		/// The geometry shader takes the point list bound by the sprite source and emits sprite
 		/// geometry for each point, using the radius bound at geometry-shader slot 0.
 		/// </summary>
-		[ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.Geometry)]
-		GeometryShader gs_position;
+		[ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
+		GeometryShaderResource gs_position;
 
-		[ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.Geometry)]
+		[ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
 		[ShaderMacro("ENABLE_COLOR", "1")]
-		GeometryShader gs_position_color;
+		GeometryShaderResource gs_position_color;
 
 		/// <summary>
 		/// OUTPUT_TEXCOORD=0 drops texture coordinates from the output, so this variant may only be
 		/// paired with pixel shaders that do not sample a texture.
 		/// </summary>
-		[ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.Geometry)]
+		[ShaderDescriptor(baseGS + "/Sprites3d.fx", "GS", ShaderByteCodeType.GeometryShader)]
 		[ShaderMacro("ENABLE_COLOR", "1")]
 		[ShaderMacro("OUTPUT_TEXCOORD", "0")]
-		GeometryShader gs_position_color_only;
+		GeometryShaderResource gs_position_color_only;
 		#endregion
 
 		#region PixelShaders
-		[ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.Pixel)]
-		PixelShader ps_constant;
+		[ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Constant", ShaderByteCodeType.PixelShader)]
+		PixelShaderResource ps_constant;
 
-		[ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.Pixel)]
-		PixelShader ps_attribute_constant_multiply;
+		[ShaderDescriptor(basePS + "/SolidColor.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+		PixelShaderResource ps_attribute_constant_multiply;
 
-		[ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.Pixel)]
-		PixelShader ps_texture_constant_multiply;
+		[ShaderDescriptor(basePS + "/Textured.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+		PixelShaderResource ps_texture_constant_multiply;
 
-		[ShaderDescriptor(basePS + "/Textured.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.Pixel)]
-		PixelShader ps_texture_attribute_constant_multiply;
+		[ShaderDescriptor(basePS + "/Textured.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+		PixelShaderResource ps_texture_attribute_constant_multiply;
 
-		[ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Constant_Multiply", ShaderByteCodeType.Pixel)]
-		PixelShader ps_texture_constant_multiply_alphaclip;
+		[ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+		PixelShaderResource ps_texture_constant_multiply_alphaclip;
 
-		[ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.Pixel)]
-		PixelShader ps_texture_attribute_constant_multiply_alphaclip;
+		[ShaderDescriptor(basePS + "/TexturedPS_AlphaClip.fx", "PS_Vertex_Constant_Multiply", ShaderByteCodeType.PixelShader)]
+		PixelShaderResource ps_texture_attribute_constant_multiply_alphaclip;
 		#endregion
 
 		#region [ Exported Context ]

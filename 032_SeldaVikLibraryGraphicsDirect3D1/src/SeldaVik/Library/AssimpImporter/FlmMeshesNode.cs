@@ -1,3 +1,6 @@
+using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.IO;
@@ -57,7 +60,7 @@ namespace SeldaVik.Library.AssimpImporter
 
             file = container.CreateDataSink<string>(new PropertyMetadata("File", 0));
 
-            reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Button);
+            reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Press);
             reload.ValueChanged += File_ValueChanged;
 
             // The output spreads are created once here and then emptied and refilled on every

@@ -1,3 +1,6 @@
+using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.IO;
@@ -7,6 +10,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using System;
 using System.Diagnostics;
+using Zio;
 
 namespace SeldaVik.Library.AssimpImporter
 {
@@ -47,10 +51,10 @@ namespace SeldaVik.Library.AssimpImporter
             outputTag = container.CreateDataSource<Spread<Int3>>(new PropertyMetadata("Output Tag", 0));
             loadTime = container.CreateDataSource<float>(new PropertyMetadata("Load Time", 0));
 
-            file = container.CreateParameter("File", "").SetStringType(StringType.FilePath);
+            file = container.CreateParameter("File", "").SetStringType(StringType.File);
             file.ValueChanged += File_ValueChanged;
             
-            reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Button);
+            reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Press);
             reload.ValueChanged += File_ValueChanged;
 
             outputs.Value = new Spread<Geometry>();

@@ -1,3 +1,6 @@
+using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Core;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.IO;
@@ -57,10 +60,10 @@ namespace SeldaVik.Library.AssimpImporter
             outputTag = container.CreateDataSource<Spread<Int3>>(new PropertyMetadata("Output Tag", 0));
             loadTime = container.CreateDataSource<float>(new PropertyMetadata("Load Time", 0));
 
-            folder = container.CreateParameter("Folder", "").SetStringType(StringType.Directory);
+            folder = container.CreateParameter("Folder", "").SetStringType(StringType.Folder);
             folder.ValueChanged += File_ValueChanged;
             
-            reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Button);
+            reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Press);
             reload.ValueChanged += File_ValueChanged;
 
            
