@@ -153,7 +153,7 @@ namespace SeldaVik.Graphics.Direct3D11
             long contentSize = CalculateContentSize(data);
             // Compressed data is validated only by its decompressed size, because its length in
             // the file says nothing about how much content it holds.
-            if (head.Compressor == lzf)
+            if (head.Compressor == lzf || head.Compressor == snappy)
             {
                 if (contentSize + Utilities.SizeOf<MeshData>() > int.MaxValue)
                     throw new ArgumentException("Invalid file");
@@ -173,6 +173,12 @@ namespace SeldaVik.Graphics.Direct3D11
                 // Decompresses straight into the heap, which is sized by CalculateMeshSize and so
                 // also covers the MeshData bytes.
                 lzfCodec.DecompressUnsafe((byte*)dataPtr, (int)loc.Length - Utilities.SizeOf<MeshData>(), (byte*)uncompressedHeap.DataPointer, uncompressedHeap.Capacity);
+                dataPtr = uncompressedHeap.DataPointer;
+            }
+            else if (head.Compressor == snappy)
+            {
+                uncompressedHeap = new HeapMemory(CalculateMeshSize(data));
+                SnappyCodec.DecompressUnsafe((byte*)dataPtr, (int)loc.Length - Utilities.SizeOf<MeshData>(), (byte*)uncompressedHeap.DataPointer, uncompressedHeap.Capacity);
                 dataPtr = uncompressedHeap.DataPointer;
             }
 

@@ -184,8 +184,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 }
                 else if (exportOptions.compressor == Compressor.Snappy)
                 {
-                    // The header records no Snappy marker; only Lzf is marked and anything else is
-                    // written as uncompressed.
+                    // The header records the Snappy marker, so the reader decompresses it.
                     SnappyCodec.GetMaximumCompressedLength(meshSize);
                     var buff = SnappyCodec.Compress(meshes[i], 0, meshSize);
                     meshes[i] = buff;
@@ -214,7 +213,7 @@ namespace SeldaVik.Graphics.Direct3D11
 
                 Header head;
                 head.Magic = fcc;
-                head.Compressor = exportOptions.compressor == Compressor.Lzf ? lzf : nocomp;
+                head.Compressor = exportOptions.compressor == Compressor.Lzf ? lzf : exportOptions.compressor == Compressor.Snappy ? snappy : nocomp;
                 head.MeshCount = meshCount;
                 head.MeshLocationTable = Utilities.SizeOf<Header>();
                 dataStream.Write(head);

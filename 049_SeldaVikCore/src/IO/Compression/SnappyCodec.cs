@@ -23,5 +23,14 @@ namespace SeldaVik.Core.IO.Compression
         {
             return Snappy.CompressToArray(new ReadOnlySpan<byte>(input, offset, length));
         }
+
+        /// <summary>
+        /// Decompresses inputLength bytes at input into the output buffer of outputCapacity bytes;
+        /// returns the decompressed size.
+        /// </summary>
+        public static unsafe int DecompressUnsafe(byte* input, int inputLength, byte* output, int outputCapacity)
+        {
+            return Snappy.Decompress(new ReadOnlySpan<byte>(input, inputLength), new Span<byte>(output, outputCapacity));
+        }
     }
 }
