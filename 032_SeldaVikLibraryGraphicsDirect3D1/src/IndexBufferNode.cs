@@ -44,7 +44,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 geoemtry = new SeldaVik.Graphics.Direct3D11.Geometry(PrimitiveTopology.TriangleList, 
                                                                     layout, 
                                                                     id, 
-                                                                    (IndexBufferReadView)indexBuffer);
+                                                                    (IndexBufferReadView)indexBuffer, null);
             }
 
             return geoemtry;

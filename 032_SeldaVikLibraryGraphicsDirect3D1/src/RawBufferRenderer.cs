@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             if (writeView == null)
             {
-                rawBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(size, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView));
+                rawBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(size, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView), null);
                 writeView = rawBuffer.AcquireWriteView();
                 readView = rawBuffer.AcquireReadView();
             }

@@ -35,7 +35,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // The element count is taken from the view, so T must match the buffer's
                     // stride.
                     var array = new T[readView.ElementCount];
-                    stagingBuffer.ReadData(graphicsDevice.GraphicsContext, array);
+                    stagingBuffer.ReadData((SharpDX.Direct3D11.DeviceContext)graphicsDevice.GraphicsContext, array);
                     return new Spread<T>(array, array.Length);
                 }
             }
@@ -56,7 +56,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // The raw buffer is sized in bytes. For example, 4 bytes read as int yields 1
                     // element. Leftover bytes that do not fill a T are dropped.
                     var array = new T[readView.ParentBuffer.Description.SizeInBytes / SharpDX.Utilities.SizeOf<T>()];
-                    stagingBuffer.ReadData(graphicsDevice.GraphicsContext, array);
+                    stagingBuffer.ReadData((SharpDX.Direct3D11.DeviceContext)graphicsDevice.GraphicsContext, array);
                     return new Spread<T>(array, array.Length);
                 }
             }

@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// <summary>
     /// Matcap 渲染物质
     /// </summary>
-    public class MatcapMaterial : IDirect3D11PixelMaterial
+    public class MatcapMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         /// <summary>
         /// Used again in Prepare to fetch a default sampler and in Dispose to release the shader
