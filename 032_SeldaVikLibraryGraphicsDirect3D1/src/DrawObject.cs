@@ -4,7 +4,6 @@ using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
-using SeldaVik.Core.Graphics.Display;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
 
@@ -92,7 +91,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (disableFaceCulling)
 				{
 
-					var state = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.CullNone);
+					var state = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.NoCull);
 					layerContext.GraphicsContext.State.Rasterizer = state;
 				}
 
