@@ -78,7 +78,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Stage)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderSceneToTexture(
             Spread<RenderLayerDelegate> opaqueLayers,
             Spread<RenderLayerDelegate> transparentLayers,

@@ -108,7 +108,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             sceneRenderData.postProcessors = postProcessors;
             sceneRenderData.renderOptions = renderOptions;
             sceneRenderData.RenderSize = new Size2(width, height);
-            sceneRenderData.SampleCount = MsaaSampleCount.None;
+            sceneRenderData.SampleCount = MsaaSampleCount.One;
             sceneRenderData.transparentLayers = transparentLayers;
 
             // PrepareScene must run before RenderScene on the same data.

@@ -61,11 +61,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[Metadata("flt.library.graphics.direct3d11.renderers.sceneForwardRenderer", "RenderForward", "Direct3D11", SubCategory = "Scene", Author = "daldetro", Help = "")]
 		[Operator(false)]
-		[Content("Output", ContentAttributeType.Object)]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView RenderSceneToTexture(Spread<RenderLayerDelegate> opaqueLayers, Spread<RenderLayerDelegate> transparentLayers, Spread<RenderLayerDelegate> editorLayers,
 			[Default(1280)] int width, [Default(720)] int height,
 			[Default(true)] bool autoAspect,
-			[Default(MsaaSampleCount.None)] MsaaSampleCount sampleCount,
+			[Default(MsaaSampleCount.One)] MsaaSampleCount sampleCount,
 			SceneRenderOptions renderOptions, 
 			Camera? camera,
 			[DataCollector] IReadOnlyList<Light> lights,

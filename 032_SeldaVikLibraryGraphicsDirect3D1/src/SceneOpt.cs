@@ -16,7 +16,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[OperatorAttribute(false)]
 		[MetadataAttribute("flt.library.graphics.direct3d11.scene.options", "SceneOptions", "Direct3D11",
 			SubCategory = "", Author = "node_author", HeaderKey = "layers")]
-		public static void Scene(ref SceneRenderOptions output, RenderPath renderPath=RenderPath.ForwardPlus, bool enableDepthPrePass=false, bool preferHdr=false, bool forceUnlit=false)
+		public static void Scene(ref SceneRenderOptions output, RenderPath renderPath=RenderPath.Forward, bool enableDepthPrePass=false, bool preferHdr=false, bool forceUnlit=false)
 		{
 			output.EnableDepthPrepass = enableDepthPrePass;
 			output.PreferHdr = preferHdr;

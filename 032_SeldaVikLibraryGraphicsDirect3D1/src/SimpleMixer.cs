@@ -79,11 +79,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.simplemixer",  "SimpleMixer", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Resouce)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(Texture2dReadView input1, Texture2dReadView input2, 
             bool swapInputs, 
-            ColorBlendMode blendMode = ColorBlendMode.SourceOver,
-            AlphaFetchMode alphaMode = AlphaFetchMode.DestinationColor,
+            ColorBlendMode blendMode = ColorBlendMode.Normal,
+            AlphaFetchMode alphaMode = AlphaFetchMode.Previous,
             float opacity = 0.0f )
         {
             if (input1 == null && input2 == null)

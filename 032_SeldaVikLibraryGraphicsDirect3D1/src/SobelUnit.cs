@@ -4,7 +4,6 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
-using SeldaVik.Graphics.Direct3D11.Compositing.Converter;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
@@ -34,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.sobelunit" , "Sobel" , "Direct3D11" , SubCategory = "EffectUnit", Author = "daldetro", HeaderKey = "layers")]
         [Operator(false)]
-        public EffectLayerDelegate Apply(Spread<EffectLayerDelegate> parentEffects, [Default(true)] bool enabled , float threshold = 2.0f, SobelEffectUnit.Mode mode = SobelEffectUnit.Mode.Red, Texture2dReadView controlTexture = null , EffectUnitMaskProperties maskProperties = null)
+        public EffectLayerDelegate Apply(Spread<EffectLayerDelegate> parentEffects, [Default(true)] bool enabled , float threshold = 2.0f, SobelEffectUnit.Mode mode = SobelEffectUnit.Mode.Luminance, Texture2dReadView controlTexture = null , EffectUnitMaskProperties maskProperties = null)
         {
             // These fields are read by Call, so the values from the most recent Apply are what
             // every later invocation of the returned delegate uses.

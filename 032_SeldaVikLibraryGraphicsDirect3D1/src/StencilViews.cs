@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces;
 
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -59,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.compositing.stencilcheck", "ViewStencil", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Stencil(
 			[Default(true)]bool enabled,
 			Texture2dReadView input, uint referenceValue, bool checkBit)

@@ -8,7 +8,6 @@ using SeldaVik.Core.Attributes;
 using SharpDX;
 using SharpDX.Direct3D;
 using SeldaVik.Core.Maths;
-using SceneRenderer = SeldaVik.Graphics.Direct3D11.SceneRenderer;
 
 
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -21,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     {
         public bool Enabled;
         public PrimitiveTopology Topology;
-        public SceneRenderer.TesselationMode TesselationMode;
+        public TesselationMode TesselationMode;
         public PipelineState pipelineState;
         public Action<Direct3D11GraphicsContext> SetupAction;
         public Action<Direct3D11GraphicsContext> TearDownAction;
@@ -65,7 +64,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = "")]
         [Operator(false)]
-        public Tesselator Flat([Default(SceneRenderer.TesselationMode.Flat)] SceneRenderer.TesselationMode tesselationMode, float tesselationFactor=1f ,float mipLevel=0.1f, float scale=1f, 
+        public Tesselator Flat([Default(TesselationMode.Flat)] TesselationMode tesselationMode, float tesselationFactor=1f ,float mipLevel=0.1f, float scale=1f, 
             [Order(5)]Texture2dReadView displacementMapTexture=null, 
             [Order(6)]bool enabled=true)
         {

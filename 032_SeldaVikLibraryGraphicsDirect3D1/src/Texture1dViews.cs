@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces;
 
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -58,7 +57,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.debug.viewgradient1d", "Gradient1d", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply(
 			[Default(true)]bool enabled,
 			Texture1dReadView input, bool useCustomWidth, [Default(128)]int width, [Default(32)]int height, [Default(new float[] {1f,1f,1f,1f })]SharpDX.Color4 colorScale)
@@ -99,7 +98,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.debug.viewplot1d", "Plot1d", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Apply(
 			[Default(true)]bool enabled,
 			Texture1dReadView input, bool useCustomWidth, [Default(128)]int width, [Default(32)]int height, float scale=1f, float offset=0f)
@@ -127,7 +126,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.debug.viewplot1darray", "Plot1dArray", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView ApplyPlotArray(
 			[Default(true)]bool enabled,
 			Texture1dReadView input, bool useCustomWidth, [Default(128)]int width, [Default(32)]int height, int index = 0, float scale = 1f, float offset = 0f)

@@ -170,9 +170,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Operator]
         [Metadata("flt.library.graphics.direct3d11.renderers.textureRenderer", "RenderTexture", "Direct3D11",  SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Content("Output", ContentAttributeType.Render)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTexture(Spread<RenderLayerItem> renderLayers, [Default(true)] bool clear,[Default(new float[] { 0f, 0f, 0f, 1f })] Color4 clearColor ,[Default(true)]bool enableDepth, [Default(1280)] int width
-            , [Default(720)] int height, [Default(true)]bool autoAspect, [Default(Format.R8G8B8A8_UNorm)]  Format format, [Default(MsaaSampleCount.Msaa1)]MsaaSampleCount sampleCount,Camera camera)
+            , [Default(720)] int height, [Default(true)]bool autoAspect, [Default(Format.R8G8B8A8_UNorm)]  Format format, [Default(MsaaSampleCount.One)]MsaaSampleCount sampleCount,Camera camera)
         {
             // The plain color variant passes false for allowDepthRead, so no depth read view is
             // requested.
@@ -182,9 +182,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Operator]
         [Metadata("flt.library.graphics.direct3d11.renderers.textureRendererWithDepth", "RenderTextureDepth", "Direct3D11",  SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Content("Output", ContentAttributeType.Render)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTextureWithDepthRead(Spread<RenderLayerItem> renderLayers, [Default(true)] bool clear, [Default(new float[] { 0f, 0f, 0f, 1f })] Color4 clearColor, [Default(true)] bool enableDepth, [Default(1280)] int width
-            , [Default(720)] int height, [Default(true)] bool autoAspect, [Default(Format.R8G8B8A8_UNorm)] Format format, [Default(MsaaSampleCount.Msaa1)] MsaaSampleCount sampleCount, Camera camera,out Texture2dReadView depthBufferView)
+            , [Default(720)] int height, [Default(true)] bool autoAspect, [Default(Format.R8G8B8A8_UNorm)] Format format, [Default(MsaaSampleCount.One)] MsaaSampleCount sampleCount, Camera camera,out Texture2dReadView depthBufferView)
         {
             // Requests a readable depth buffer so DepthReadView can be returned as an out value.
             Render(renderLayers, clear, clearColor, enableDepth, true, width, height, autoAspect, format, sampleCount, camera);
@@ -194,25 +194,25 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Operator]
         [Metadata("flt.library.graphics.direct3d11.renderers.lookupRenderer", "RenderLookupTexture", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Content("Output", ContentAttributeType.Render)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTextureLookup(Spread<RenderLayerItem> renderLayers, [Default(new float[] { 0f, 0f, 0f, 1f })] Color4 clearColor, [Default(true)] bool enableDepth, [Default(1280)] int width
             , [Default(720)] int height, [Default(true)] bool autoAspect, Camera camera)
         {
             // Lookup output never clears, so clearColor has no effect. It always uses 32-bit float
             // RGBA without multisampling.
-            Render(renderLayers, false, clearColor, enableDepth,false, width, height, autoAspect, Format.R32G32B32A32_Float, MsaaSampleCount.Msaa1, camera);
+            Render(renderLayers, false, clearColor, enableDepth,false, width, height, autoAspect, Format.R32G32B32A32_Float, MsaaSampleCount.One, camera);
             return this.frameBuffer.ReadView;
         }
 
 
         [Operator]
         [Metadata("flt.library.graphics.direct3d11.renderers.lookupRendererWithDepth", "RenderLookupTextureDepth", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Content("Output", ContentAttributeType.Render)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTextureLookupWithDepthRead(Spread<RenderLayerItem> renderLayers, [Default(new float[] { 0f, 0f, 0f, 1f })] Color4 clearColor, [Default(true)] bool enableDepth, [Default(1280)] int width
             , [Default(720)] int height, [Default(true)] bool autoAspect, Camera camera,out Texture2dReadView depthBufferView)
         {
             // Same as the lookup variant, but with a readable depth buffer.
-            Render(renderLayers, false, clearColor, enableDepth, true, width, height, autoAspect, Format.R32G32B32A32_Float, MsaaSampleCount.Msaa1, camera);
+            Render(renderLayers, false, clearColor, enableDepth, true, width, height, autoAspect, Format.R32G32B32A32_Float, MsaaSampleCount.One, camera);
             depthBufferView = this.frameBuffer.DepthReadView;
             return this.frameBuffer.ReadView;
         }
@@ -220,13 +220,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Operator]
         [Metadata("flt.library.graphics.direct3d11.renderers.idRenderer", "RenderId", "Direct3D11", SubCategory = "RenderLayers", Author = "daldetro", Help = "")]
-        [Content("Output", ContentAttributeType.Render)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderId(Spread<RenderLayerItem> renderLayers, [Default(new float[] { 0f, 0f, 0f, 1f })] Color4 clearColor, [Default(true)] bool enableDepth, [Default(1280)] int width
             , [Default(720)] int height, [Default(true)] bool autoAspect, Camera camera, out Texture2dReadView depthBufferView)
         {
             // Id output uses a single 32-bit unsigned channel with a readable depth buffer, and it
             // never clears.
-            Render(renderLayers, false, clearColor, enableDepth, true, width, height, autoAspect, Format.R32_UInt, MsaaSampleCount.Msaa1, camera);
+            Render(renderLayers, false, clearColor, enableDepth, true, width, height, autoAspect, Format.R32_UInt, MsaaSampleCount.One, camera);
             depthBufferView = this.frameBuffer.DepthReadView;
             return this.frameBuffer.ReadView;
         }

@@ -6,10 +6,9 @@ using SharpDX.DXGI;
 
 using SeldaVik.Core.Input;
 using SeldaVik.Core.IO;
-using SeldaVik.Core.IO.Assets;
+using SeldaVik.Runtime;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Mesh;
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
 
@@ -74,7 +73,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (frameBuffer == null)
             {
                 frameBuffer = new ForwardFrameBuffer(this.graphicsDevice, new Size2(width, height),
-                    MsaaSampleCount.samples1xQuality0,
+                    MsaaSampleCount.One,
                     allowDepthRead,
                     format);
             }
@@ -150,11 +149,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = "")]
         [OperatorAttribute(false)]
-        [ContentAttribute("Output")]
+        [ContentAttribute("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTexture(
             Spread<RenderLayerItem> renderLayers,
             [Default(true)]bool clear,
-            [Default(0, 0, 0, 1)]Color4 clearColor,
+            [Default(new float[] { 0f, 0f, 0f, 1f })]Color4 clearColor,
             [Default(true)]bool enableDepth,
             [Default(1280)]int width, [Default(720)]int height,
             [Default(true)]bool autoAspect,
@@ -359,16 +358,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = "")]
         [OperatorAttribute(false)]
-        [ContentAttribute("Output")]
+        [ContentAttribute("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTexture(
             Spread<RenderLayerItem> renderLayers,
             [Default(true)]bool clear,
-            [Default(0, 0, 0, 1)]Color4 clearColor,
+            [Default(new float[] { 0f, 0f, 0f, 1f })]Color4 clearColor,
             [Default(true)]bool enableDepth,
             [Default(1280)]int width, [Default(720)]int height,
             [Default(true)]bool autoAspect,
             [Default(Format.R8G8B8A8_UNorm)]Format format,
-            [Default(MsaaSampleCount.samples1xQuality0)]MsaaSampleCount sampleCount,
+            [Default(MsaaSampleCount.One)]MsaaSampleCount sampleCount,
             Camera camera, 
             int iterationCount = 1,
             bool doAll = false,
@@ -433,7 +432,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             int height = 32,
             int depth = 32,
             Format format = Format.R8G8B8A8_UNorm,
-            VolumeWriteMode writeMode = VolumeWriteMode.CloneViaRenderTarget,
+            VolumeWriteMode writeMode = VolumeWriteMode.RenderTarget,
             bool attachAsRenderView = false)
         {
             // A change to format, any dimension or write mode releases all views, because the
@@ -470,7 +469,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // it is acquired only for CloneViaRenderTarget.
                     using (var rt = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new Size2(width, height), depth, format, writeMode != VolumeWriteMode.RenderTargetOnly))
                     {
-                        if (writeMode == VolumeWriteMode.CloneViaRenderTarget)
+                        if (writeMode == VolumeWriteMode.RenderTarget)
                             writeView = rt.AcquireUnorderedView();
                         renderView = rt.AcquireRenderView();
                         readView = rt.AcquireReadView();

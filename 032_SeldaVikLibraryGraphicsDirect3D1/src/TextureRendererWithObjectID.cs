@@ -9,7 +9,6 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 
 using SharpDX;
-using VMath = SeldaVik.Core.Maths.VMath;
 using DXGI = SharpDX.DXGI;
 using LayerRenderer = SeldaVik.Graphics.Direct3D11.LayerRenderer;
 

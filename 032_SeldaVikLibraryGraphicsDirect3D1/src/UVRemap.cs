@@ -10,7 +10,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Colors;
+using SeldaVik.Runtime;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
@@ -41,7 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.uvremap", "UVRemap", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Output)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)]bool enabled, 
             Texture2dReadView colorTexture, 

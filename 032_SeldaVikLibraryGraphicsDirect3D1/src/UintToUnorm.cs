@@ -1,6 +1,7 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.DXGI;
 using System;
@@ -37,7 +38,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.uintotunorm", "UintToUNorm", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Output)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)]bool enabled, 
             Texture2dReadView input)

@@ -4,13 +4,12 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Shapes;
-using SeldaVik.Core.Runtime;
+using SeldaVik.Runtime;
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.VertexSources;
+using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
@@ -41,7 +40,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             SubCategory = "PixelMaterials",
             Author = "daldetro",
             Help = "")]
-        [Operator(isStateful: false)]
+        [Operator(false)]
         public IDirect3D11PixelMaterial Self([Default(1.0f)] Color4 color, BoundingSphere boundingSphere) {
             // Colour and sphere are sent as one struct in a single assignment, so the material
             // never holds a new colour with an old sphere.

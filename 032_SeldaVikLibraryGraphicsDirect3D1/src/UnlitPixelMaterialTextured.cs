@@ -4,13 +4,12 @@ using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.RenderPipeline;
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Maths.Shapes;
-using SeldaVik.Core.Runtime;
+using SeldaVik.Runtime;
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.SceneRenderer;
-using SeldaVik.Graphics.Direct3D11.VertexSources;
+using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Maths;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
@@ -42,7 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             SubCategory = "PixelMaterials",
             Author = "daldetro",
             Help = "")]
-        [Operator(isStateful: false)]
+        [Operator(false)]
         public IDirect3D11PixelMaterial Self(Texture2dReadView readView, D3D.SamplerState samplerState, [Default(1.0f)]Color4 color) {
             // The read view and sampler belong to the upstream nodes. They are stored as
             // references for this frame only.

@@ -31,8 +31,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[OperatorAttribute(false)]
 		[MetadataAttribute("flt.library.graphics.direct3d11.scene.postprocessing.volumetricfog", "VolumetricFog", "Direct3D11",
 			Author = "node_author", HeaderKey = "layers", SubCategory = "Scene.PostProcessor")]
-		public ScenePostProcessorDelegate Apply(Spread<ScenePostProcessorDelegate> postProcessors, [Default(true)] bool enabled, [Default(FogShaders.StepCount.Step64)]FogShaders.StepCount StepCount,
-			[Default(0, 0, 0, 1)] Color4 FogColor, float FogStart,[Default(1.0f)]float FogDensity, [Default(1, 1, 0, 1)] Color4 SunColor, [Default(0, 1, 0)] Vector3 sunDirection, [Default(1f)] float volumdDensityFactor, Texture3dReadView densityMapTexture, SamplerState densityMapSampler,Matrix densityMapTransform)
+		public ScenePostProcessorDelegate Apply(Spread<ScenePostProcessorDelegate> postProcessors, [Default(true)] bool enabled, [Default(FogShaders.StepCount._64)]FogShaders.StepCount StepCount,
+			[Default(new float[] { 0f, 0f, 0f, 1f })] Color4 FogColor, float FogStart,[Default(1.0f)]float FogDensity, [Default(new float[] { 1f, 1f, 0f, 1f })] Color4 SunColor, [Default(new float[] { 0f, 1f, 0f })] Vector3 sunDirection, [Default(1f)] float volumdDensityFactor, Texture3dReadView densityMapTexture, SamplerState densityMapSampler,Matrix densityMapTransform)
 		{
 			this.enabled = enabled;
 			this.postProcessors = postProcessors;
