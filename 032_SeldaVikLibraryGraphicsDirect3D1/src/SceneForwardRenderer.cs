@@ -89,7 +89,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // disposed, and a new one is created below.
             if (frameBuffer is not null)			
 				if (frameBuffer.Size.Width != width || frameBuffer.Size.Height != height || frameBuffer.SampleCount != sampleCount || colorFormat != frameBuffer.Format)
-					Utilities.SafeDispose(ref frameBuffer);			
+					Core.Utilities.SafeDispose(ref frameBuffer);			
 
 			if (frameBuffer is null)
 				frameBuffer = new ForwardFrameBuffer(graphicsDevice, new Size2(width, height), sampleCount, true, colorFormat);
@@ -105,11 +105,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 			// Sampler slot 15 and texture slots 80 and 81 are bound for the opaque pass; slots 80
 			// and 81 are detached again before post-processing.
-			graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicFilterWrap), 15, ResourceBindingStageFlags.PixelStage);
+			graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicFilterWrap), 15, ResourceBindingStageFlags.Pixel);
 			if (environmentMap is not null)            
-				graphicsContext.ResourceBindings.AttachTextureReadView(environmentMap, 80, ResourceBindingStageFlags.PixelStage);            
+				graphicsContext.ResourceBindings.AttachTextureReadView(environmentMap, 80, ResourceBindingStageFlags.Pixel);            
 			if (irradianceMap is not null)			
-				graphicsContext.ResourceBindings.AttachTextureReadView(irradianceMap, 81, ResourceBindingStageFlags.PixelStage);
+				graphicsContext.ResourceBindings.AttachTextureReadView(irradianceMap, 81, ResourceBindingStageFlags.Pixel);
 
 			if (renderOptions.EnableDepthPrepass)
 			{
@@ -138,8 +138,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				graphicsContext.PopState();
 
 			lightProcessor.Detach(graphicsContext);
-			graphicsContext.ResourceBindings.DetachResourceReadView(80, ResourceBindingStageFlags.PixelStage);
-			graphicsContext.ResourceBindings.DetachResourceReadView(81, ResourceBindingStageFlags.PixelStage);
+			graphicsContext.ResourceBindings.DetachResourceReadView(80, ResourceBindingStageFlags.Pixel);
+			graphicsContext.ResourceBindings.DetachResourceReadView(81, ResourceBindingStageFlags.Pixel);
 
 			// When any post-processor is registered, the transparent layers are not drawn; editor
 			// layers are drawn over the post-processed result instead.
@@ -208,8 +208,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		public void Dispose()
 		{	
-			Utilities.SafeDispose(ref frameBuffer);
-            Utilities.SafeDispose(ref lightProcessor);
+			Core.Utilities.SafeDispose(ref frameBuffer);
+            Core.Utilities.SafeDispose(ref lightProcessor);
         }
 
 	}

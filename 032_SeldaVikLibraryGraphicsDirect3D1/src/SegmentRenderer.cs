@@ -96,7 +96,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     {
                         // Without a supplied sampler the gradient is sampled linearly with clamped
                         // addressing, so offsets past the ends take the edge colours.
-                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.MinMagMipLinearClamp), 0, ResourceBindingStageFlags.Pixel);
+                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
                     }
 
                     context.WriteConstantBuffer<float>(textureOffsetBuffer, ref gradientOffset);
@@ -110,7 +110,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // follows last so every binding is in place.
                 source.Attach(layerContext,useGradient);
                 
-                layerContext.SetWorldMatrix(ref transform);               
+                layerContext.SetWorldMatrix(context, ref transform);               
                 context.WriteConstantBuffer<Color4>(colorBuffer, ref color);
                 context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.Pixel);
                 

@@ -50,10 +50,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Slots 0 and 1 hold the two inputs; the texture transform is fixed at identity, and
             // sampling uses linear clamp.
             table = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.PixelStage)
-                .AddStaticConstantBufferEntry(textureTransformBuffer.NativePointer, 0, ResourceBindingStageFlags.VertexStage)
-                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelStage)
-                .AddStaticSamplerPreset(graphicsDevice, SamplerStatePreset.LinearClamp, 0, ResourceBindingStageFlags.PixelStage)
+                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(textureTransformBuffer.NativePointer, 0, ResourceBindingStageFlags.Vertex)
+                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                .AddStaticSamplerPreset(graphicsDevice, SamplerStatePreset.LinearClamp, 0, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 

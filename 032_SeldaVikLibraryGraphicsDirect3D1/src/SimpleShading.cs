@@ -184,8 +184,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsDevice.ShaderCollectionFactory.Release(shaders);
             graphicsDevice.ShaderCollectionFactory.Release(vertexFetchShaders);
 
-            Utilities.SafeDispose(ref materialBuffer);
-            Utilities.SafeDispose(ref texTilingBuffer);
+            Core.Utilities.SafeDispose(ref materialBuffer);
+            Core.Utilities.SafeDispose(ref texTilingBuffer);
         }
 
     }

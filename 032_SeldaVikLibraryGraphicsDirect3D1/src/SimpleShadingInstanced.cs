@@ -102,22 +102,22 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (imd.TryAttachGeometry(geometry, geomvs))
             {
                 imd.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.PixelShaderStage);
-                imd.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.VertexShader);
+                imd.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 
                 imd.ResourceBindings.AttachSampler(
-                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Default),
+                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                     0,
                     ResourceBindingStageFlags.PixelShaderStage);
 
                 imd.ResourceBindings.AttachBufferReadView(instanceBuffer,
                     0,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
                 if (colorBuffer != null)
                 {
                     imd.ResourceBindings.AttachBufferReadView(colorBuffer,
                         1,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
                 }
 
                 if (geometryRenderOptions.TexturingEnabled)
@@ -142,8 +142,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // Unbinding the read views keeps these buffers free for later passes that may
                 // write to them; detaching slot 1 when no colour buffer was bound clears an empty
                 // slot.
-                imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.VertexShader);
-                imd.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.VertexShader);
+                imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
+                imd.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Vertex);
                 imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
             }
         }
@@ -169,7 +169,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 imd.ResourceBindings.AttachBufferReadView(instanceBuffer,
                     0,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
                 var pipeline = shaders.GetPipeline(vertexFetchShaders, geometryRenderOptions);
 
@@ -177,7 +177,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 geometry.DrawInstanced(imd, instanceBuffer.ElementCount);
 
-                imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.VertexShader);
+                imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
             }
         }
 

@@ -41,17 +41,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             this.graphicsDevice = graphicsDevice;
 
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SolidColorShaders>(SchaderCollectionStorage.Resource);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SolidColorShaders>(SchaderCollectionStorage.Default);
 
             // The pipeline is built once and fills bindingContext, which then decides whether
             // geometry can be attached.
-            this.pipeline = shaders.GetPipelineState(ref bindingContext);
+            this.pipeline = shaders.GetPipelineState(out bindingContext);
 
             this.colorBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Color4>();
 
             // The colour buffer is fixed to pixel slot 0 through a prebuilt table, so Draw only
             // writes new contents into it.
-            var resourceTableBuilder = new ResourceBindingTableBuilder().AddStaticConstantBufferEntry(colorBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelStage);
+            var resourceTableBuilder = new ResourceBindingTableBuilder().AddStaticConstantBufferEntry(colorBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel);
             this.resourceTable = resourceTableBuilder.Build();
         }
 

@@ -51,9 +51,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             this.graphicsDevice = graphicsDevice;
 
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SolidColorBufferShaders>(SchaderCollectionStorage.Resource);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SolidColorBufferShaders>(SchaderCollectionStorage.Default);
 
-            pipelineModulo = shaders.GetPipelineState(ref bindingContext);
+            pipelineModulo = shaders.GetPipelineState(out bindingContext);
 
             this.elementCountBuffers = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Int4>();            
         }
@@ -116,9 +116,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
                     ctx.SetPipelineState(pipelineModulo);
 
-                    ctx.ResourceBindings.AttachConstantBuffer(elementCountBuffers, 1, ResourceBindingStageFlags.VertexStage);
-                    ctx.ResourceBindings.AttachBufferReadView(transformView, 0, ResourceBindingStageFlags.VertexStage);
-                    ctx.ResourceBindings.AttachBufferReadView(colorView, 1, ResourceBindingStageFlags.VertexStage);
+                    ctx.ResourceBindings.AttachConstantBuffer(elementCountBuffers, 1, ResourceBindingStageFlags.Vertex);
+                    ctx.ResourceBindings.AttachBufferReadView(transformView, 0, ResourceBindingStageFlags.Vertex);
+                    ctx.ResourceBindings.AttachBufferReadView(colorView, 1, ResourceBindingStageFlags.Vertex);
 
                     int instances = instanceCount;
 

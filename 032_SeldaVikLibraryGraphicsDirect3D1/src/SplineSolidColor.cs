@@ -56,8 +56,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             fetchBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbFetch>();
             materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Color4>();
 
-            splineFetch = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SplineVertexFetchShaders>(SchaderCollectionStorage.Resource);
-            pixelData = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage.Resource);
+            splineFetch = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SplineVertexFetchShaders>(SchaderCollectionStorage.Default);
+            pixelData = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<UnlitShaders>(SchaderCollectionStorage.Default);
         }
 
         public void Dispose()
@@ -134,10 +134,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             Direct3D11GraphicsContext ctx = layerContext.GraphicsContext;
 
-            ctx.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.PixelStage);
+            ctx.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
             ctx.WriteConstantBuffer(materialBuffer, ref color);
 
-            ctx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Default), 0, ResourceBindingStageFlags.PixelStage);
+            ctx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 
             // The fetch constants are only needed where the patches are expanded, so they go to
             // the hull and domain stages, not the vertex stage.
@@ -215,7 +215,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // Domain slots 0 to 3 cover the position, radius and colour views. Pixel slots
                     // are cleared as well, so later layers do not inherit these bindings.
                     ctx.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.DomainStage);
-                    ctx.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.PixelStage);
+                    ctx.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
                 }
             }
         }

@@ -66,8 +66,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Dispose()
         {
             graphicsDevice.ShaderCollectionFactory.Release(vertexFetchShaders);
-            Utilities.SafeDispose(ref fetchBuffer);
-            Utilities.SafeDispose(ref objectIdBuffer);
+            Core.Utilities.SafeDispose(ref fetchBuffer);
+            Core.Utilities.SafeDispose(ref objectIdBuffer);
         }
         [Metadata("flt.library.graphics.direct3d11.verterxsources.spline",
             "SplineVertexSource",
@@ -128,7 +128,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                 fetchBuffer, 0,
-                    ResourceBindingStageFlags.VertexShader |
+                    ResourceBindingStageFlags.Vertex |
                     ResourceBindingStageFlags.GeometryShader);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(

@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Dispose()
         {
             graphicsDevice.ShaderCollectionFactory.Release(vertexFetchShaders);
-            Utilities.SafeDispose(ref fetchBuffer);
+            Core.Utilities.SafeDispose(ref fetchBuffer);
         }
         [Metadata("flt.library.graphics.direct3d11.verterxsources.splineoffset",
             "SplineOffsetVertexSource",
@@ -113,7 +113,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                 fetchBuffer, 0,
-                    ResourceBindingStageFlags.VertexShader |
+                    ResourceBindingStageFlags.Vertex |
                     ResourceBindingStageFlags.GeometryShader);
 
 

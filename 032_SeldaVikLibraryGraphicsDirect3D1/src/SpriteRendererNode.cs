@@ -86,7 +86,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Dispose()
         {
-            Utilities.SafeDispose(ref renderer);
+            Core.Utilities.SafeDispose(ref renderer);
         }
     }
 }

@@ -61,8 +61,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Dispose()
         {
             graphicsDevice.ShaderCollectionFactory.Release(vertexFetchShaders);
-            Utilities.SafeDispose(ref fetchBuffer);
-            Utilities.SafeDispose(ref objectIdBuffer);
+            Core.Utilities.SafeDispose(ref fetchBuffer);
+            Core.Utilities.SafeDispose(ref objectIdBuffer);
 
         }
         [Metadata("flt.library.graphics.direct3d11.verterxsources.sprtie",
@@ -116,28 +116,28 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                 fetchBuffer, 0,
-                    ResourceBindingStageFlags.GeometryShader | ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.GeometryShader | ResourceBindingStageFlags.Vertex);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                  objectIdBuffer, 1,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
 
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 positionBuffer, 0,
-                    ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.Vertex);
             if (colorBuffer != null)
             {
                 graphicsContext.ResourceBindings.AttachBufferReadView(
                     colorBuffer, 1,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
             }
 
             if (radiusBuffer != null)
             {
                 graphicsContext.ResourceBindings.AttachBufferReadView(
                     radiusBuffer, 2,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
             }
             // The custom id buffer also uses vertex slot 1, so when both are supplied it replaces
             // the color buffer bound just above.
@@ -145,7 +145,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 graphicsContext.ResourceBindings.AttachBufferReadView(
                     customId, 1,
-                        ResourceBindingStageFlags.VertexShader);
+                        ResourceBindingStageFlags.Vertex);
             }
 
             var pipeline = vertexFetchShaders.GetVertexfetcher(this.customId != null, this.radiusBuffer != null, this.options, pixelShader);
@@ -172,7 +172,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Clean(RenderLayerContext layerContext)
         {
             layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 4,
-                    ResourceBindingStageFlags.GeometryShader | ResourceBindingStageFlags.VertexShader);
+                    ResourceBindingStageFlags.GeometryShader | ResourceBindingStageFlags.Vertex);
         }
 
         /// <summary>

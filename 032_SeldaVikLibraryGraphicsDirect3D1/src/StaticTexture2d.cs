@@ -35,9 +35,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		public void AssignContainer(IRootNodeContainer container)
 		{
 			current = container.CreateDataSource<Texture2dReadView>(new PropertyMetadata("Output"));
-			file = container.CreateParameter("File", "").SetStringType(StringType.Filename);
+			file = container.CreateParameter("File", "").SetStringType(StringType.File);
 			file.ValueChanged += File_ValueChanged;
-			reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Button);
+			reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Bang);
 			reload.ValueChanged += File_ValueChanged;
 			autoReload = container.CreateParameter("Auto Reload", false);
 		}
@@ -87,13 +87,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				}
 				catch (Exception ex)
 				{
-					error = new Notification(ex.Message, NotificationSeverity.Error, this.file.Value + " : " + ex.Message);
+					error = new Notification(NotificationSeverity.Error, this.file.Value + " : " + ex.Message);
 					systemNotification.AddNotification(this, error);
 				}
 			}
 			else
 			{
-				error = new Notification(file.Value + " does not exists", NotificationSeverity.Error, file.Value + " does not exists");
+				error = new Notification(NotificationSeverity.Error, file.Value + " does not exists");
 				systemNotification.AddNotification(this, error);
 			}
 		}

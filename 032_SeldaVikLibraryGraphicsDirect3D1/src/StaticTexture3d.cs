@@ -31,9 +31,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		public void AssignContainer(IRootNodeContainer container)
 		{
 			current = container.CreateDataSource<Texture3dReadView>(new PropertyMetadata("Output"));
-			file = container.CreateParameter("File", "").SetStringType(StringType.Filename);
+			file = container.CreateParameter("File", "").SetStringType(StringType.File);
 			file.ValueChanged += File_ValueChanged;
-			reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Button);
+			reload = container.CreateParameter("Reload", false).SetBoolBehaviour(BoolBehaviour.Bang);
 			reload.ValueChanged += File_ValueChanged;
 		}
 

@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		{
 			if (graphicsDevice == null) { throw new ArgumentNullException("graphicsDevice"); }
 			this.graphicsDevice = graphicsDevice;
-			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ShadersDebugViews>(() => new ShadersDebugViews(graphicsDevice), SchaderCollectionStorage.Static);
+			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ShadersDebugViews>(() => new ShadersDebugViews(graphicsDevice), SchaderCollectionStorage.PreferShared);
 
 			cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<uint>();
 
@@ -43,10 +43,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					.AddSamplerEntry(0, 1, ResourceBindingStageFlags.Pixel)
 				;
 
-			renderCommand = new SinglePassRenderCommand(this.graphicsDevice, bindingTableBuilder);
+			renderCommand = new SinglePassRenderCommand(this.graphicsDevice, bindingTableBuilder, "StencilViews");
 
 			renderCommand.ResourceTable.SetConstantBuffer(0, 0, cbuffer.NativePointer); ;
-			renderCommand.ResourceTable.SetSampler(0, 0, this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Default) .NativePointer); ;
+			renderCommand.ResourceTable.SetSampler(0, 0, this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp) .NativePointer); ;
 
 			renderCommand.AddCallback(WriteData);
 		}

@@ -83,7 +83,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // linear sampler only to the domain stage.
             context.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Hull | ResourceBindingStageFlags.Domain);
             context.ResourceBindings.AttachTextureReadView(displacementMapTexture, 0, ResourceBindingStageFlags.Domain);
-            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.MinMagMipLinearWrap), 0, ResourceBindingStageFlags.Domain);
+            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap), 0, ResourceBindingStageFlags.Domain);
         }
 
         void TearDown(Direct3D11GraphicsContext context)

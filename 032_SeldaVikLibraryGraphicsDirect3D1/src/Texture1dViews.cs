@@ -34,17 +34,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		{
 			if (graphicsDevice == null) { throw new ArgumentNullException("graphicsDevice"); }
 			this.graphicsDevice = graphicsDevice;
-			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ShadersDebugViews1d>(() => new ShadersDebugViews1d(graphicsDevice), SchaderCollectionStorage.Static);
+			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ShadersDebugViews1d>(() => new ShadersDebugViews1d(graphicsDevice), SchaderCollectionStorage.PreferShared);
 
 			cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector4>();
 
 			var bindingTableBuilder = new ResourceBindingTableBuilder()
 					.AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel)
 					.AddConstantBufferEntry(0, 1, ResourceBindingStageFlags.Pixel)
-					.AddStaticSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Linear), 0, ResourceBindingStageFlags.Pixel)
+					.AddStaticSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel)
 				;
 
-			renderCommand = new SinglePassRenderCommand(graphicsDevice, bindingTableBuilder);
+			renderCommand = new SinglePassRenderCommand(graphicsDevice, bindingTableBuilder, "Texture1dViews");
 
 			renderCommand.ResourceTable.SetConstantBuffer(0, 0, cbuffer.NativePointer); ;
 			renderCommand.AddCallback(WriteData);

@@ -130,10 +130,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         void ReleaseResources()
         {
-            this.slicesReadViews.Buffer.SafeDisposeAll();
-            this.slicesRenderViews.SafeDisposeAll();
-            Utilities.SafeDispose(ref renderView);
-            Utilities.SafeDispose(ref readView);
+            Core.Utilities.SafeDisposeAll(this.slicesReadViews.Buffer);
+            Core.Utilities.SafeDisposeAll(this.slicesRenderViews);
+            Core.Utilities.SafeDispose(ref renderView);
+            Core.Utilities.SafeDispose(ref readView);
             // The frame buffer only wraps renderView, so it is just dropped here.
             frameBuffer = null;
         }
@@ -141,7 +141,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Dispose()
         {
             this.ReleaseResources();
-            Utilities.SafeDispose(ref layerContext);
+            Core.Utilities.SafeDispose(ref layerContext);
         }
     }
 

@@ -89,8 +89,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
 
             // Both buffers use slot 0 but on different shader stages, so they do not collide.
-            context.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.VertexShader);
-            context.ResourceBindings.AttachConstantBuffer(psBuffer, 0, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.AttachConstantBuffer(texTransformBuffer, 0, ResourceBindingStageFlags.Vertex);
+            context.ResourceBindings.AttachConstantBuffer(psBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             for (int i = 0; i < sliceCount; i++)
             {

@@ -71,7 +71,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // The cube texture goes to pixel shader slot 0; a null view is passed through
                     // unchecked.
-                    context.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.PixelShader);
+                    context.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.Pixel);
 
                     this.geometry.Draw(context);
 

@@ -77,7 +77,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // allowDepthRead flag does not trigger a rebuild.
                 if(frameBuffer.Format != format || frameBuffer.Size.Width != width || frameBuffer.Size.Height != height || frameBuffer.SampleCount != sampleCount || frameBuffer.Format != format)
                 {
-                    Utilities.SafeDispose(ref frameBuffer);
+                    Core.Utilities.SafeDispose(ref frameBuffer);
                 }
             }
 
@@ -130,11 +130,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // without clearing.
                     if (clear)
                     {
-                        this.frameBuffer.BeginPass(ctx,clearColor);
+                        this.frameBuffer.BeginPass(ctx,clearColor, 1.0f);
                     }
                     else
                     {
-                        this.frameBuffer.BeginPass(ctx);
+                        this.frameBuffer.BeginPass(ctx, null, null);
                     }
                 }
             );
@@ -234,8 +234,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Dispose()
         {
             // The frame buffer is disposed before the layer context.
-            Utilities.SafeDispose(ref frameBuffer);
-            Utilities.SafeDispose(ref this.layerContext);
+            Core.Utilities.SafeDispose(ref frameBuffer);
+            Core.Utilities.SafeDispose(ref this.layerContext);
         }
     }
 }

@@ -311,7 +311,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // The opacity 1/(i+1) gives a running average: iteration 0 writes fully,
                     // iteration 1 blends at 0.5, iteration 3 at 0.25, so each of N samples ends up
                     // weighted 1/N.
-                    layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (i + 1));
+                    layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (i + 1), OpacityOperationMode.Replace);
                     layerContext.FrameIndex = i;
                     renderLayers.RenderAll(graphicsDevice.CommandEncoder, layerContext);
                     layerContext.PopOpacity(graphicsDevice.GraphicsContext);
@@ -326,7 +326,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 // Progressive mode renders one sample per call, with weight 1/(frameIndex+1), and
                 // then advances the counter, so the image converges over successive frames.
-                layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (frameIndex + 1));
+                layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (frameIndex + 1), OpacityOperationMode.Replace);
                 layerContext.FrameIndex = frameIndex;
                 renderLayers.RenderAll(graphicsDevice.CommandEncoder, layerContext);
                 layerContext.PopOpacity(graphicsDevice.GraphicsContext);
@@ -400,7 +400,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         Direct3D11GraphicsDevice graphicsDevice;
         Direct3D11GraphicsContext graphicsContext;
         RenderLayerContext layerContext;
-        VolumeWriteMode currentWriteMode = VolumeWriteMode.ReadViaUnOrdered;
+        VolumeWriteMode currentWriteMode = VolumeWriteMode.Compute;
         Texture3dUnorderedView writeView;
         Texture3dRenderView renderView;
         Texture3dReadView readView;
@@ -432,7 +432,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             int height = 32,
             int depth = 32,
             Format format = Format.R8G8B8A8_UNorm,
-            VolumeWriteMode writeMode = VolumeWriteMode.RenderTarget,
+            VolumeWriteMode writeMode = VolumeWriteMode.Both,
             bool attachAsRenderView = false)
         {
             // A change to format, any dimension or write mode releases all views, because the
@@ -453,7 +453,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             currentWriteMode = writeMode;
             if (readView == null)
             {
-                if (writeMode == VolumeWriteMode.ReadViaUnOrdered)
+                if (writeMode == VolumeWriteMode.Compute)
                 {
                     // In unordered mode there is no render view, so clearing and framebuffer
                     // attachment are skipped later.
@@ -467,9 +467,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     // An unordered view is requested for every mode except RenderTargetOnly, but
                     // it is acquired only for CloneViaRenderTarget.
-                    using (var rt = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new Size2(width, height), depth, format, writeMode != VolumeWriteMode.RenderTargetOnly))
+                    using (var rt = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new Size2(width, height), depth, format, writeMode != VolumeWriteMode.RenderTarget))
                     {
-                        if (writeMode == VolumeWriteMode.RenderTarget)
+                        if (writeMode == VolumeWriteMode.Both)
                             writeView = rt.AcquireUnorderedView();
                         renderView = rt.AcquireRenderView();
                         readView = rt.AcquireReadView();

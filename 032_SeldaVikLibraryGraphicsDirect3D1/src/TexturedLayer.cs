@@ -31,10 +31,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // The table fixes both constant buffers by native pointer at construction, so they
             // must outlive it; only the texture and sampler entries change per draw.
             this.resourceTable = new ResourceBindingTableBuilder()
-                .AddStaticConstantBufferEntry(this.colorBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelShader)
-                .AddStaticConstantBufferEntry(this.ttBuffer.NativePointer, 0, ResourceBindingStageFlags.VertexShader)
-                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.PixelShader)
-                .AddSamplerEntry(0, 1, ResourceBindingStageFlags.PixelShader)
+                .AddStaticConstantBufferEntry(this.colorBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(this.ttBuffer.NativePointer, 0, ResourceBindingStageFlags.Vertex)
+                .AddShaderResourcesEntry(0, 1, ResourceBindingStageFlags.Pixel)
+                .AddSamplerEntry(0, 1, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 

@@ -87,19 +87,19 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     temp.oy = this.offsetY;
                     context.WriteConstantBuffer<cbuffer>(this.colorBuffer, ref temp);
 
-                    context.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.PixelShader);
-                    context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.PixelShader);
+                    context.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.Pixel);
+                    context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.Pixel);
 
                     if (this.samplerState != null)
                     {
                         // A sampler is bound even though the pipeline loads texels; the wrap
                         // preset is the fallback when none is given.
-                        context.ResourceBindings.AttachSampler(this.samplerState, 0, ResourceBindingStageFlags.PixelShader);
+                        context.ResourceBindings.AttachSampler(this.samplerState, 0, ResourceBindingStageFlags.Pixel);
                         
                     }
                     else
                     {
-                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap), 0, ResourceBindingStageFlags.PixelShader);
+                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap), 0, ResourceBindingStageFlags.Pixel);
                     }
 
 

@@ -68,18 +68,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Buffers and the sampler are bound once for all slices; only their contents change
             // inside the loop.
-            context.ResourceBindings.AttachConstantBuffer(ttBuffer, 0, ResourceBindingStageFlags.VertexShader);
+            context.ResourceBindings.AttachConstantBuffer(ttBuffer, 0, ResourceBindingStageFlags.Vertex);
             context.ResourceBindings.AttachConstantBuffer(sliceBuffer, 0, ResourceBindingStageFlags.GeometryShader);
-            context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             if (this.samplerState != null)
             {
-                context.ResourceBindings.AttachSampler(this.samplerState, 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachSampler(this.samplerState, 0, ResourceBindingStageFlags.Pixel);
 
             }
             else
             {
-                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap), 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap), 0, ResourceBindingStageFlags.Pixel);
             }
 
 
@@ -121,7 +121,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 context.WriteConstantBuffer(this.ttBuffer, ref texTransform);
 
                 
-                context.ResourceBindings.AttachTextureReadView(textureReadView[i], 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachTextureReadView(textureReadView[i], 0, ResourceBindingStageFlags.Pixel);
 
                 if (drawToAllSlices)
                 {
@@ -150,7 +150,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
 
             // The texture is unbound from pixel slot 0 so it is not left bound for later layers.
-            context.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.Pixel);
 
             if (renderState != null)
             {

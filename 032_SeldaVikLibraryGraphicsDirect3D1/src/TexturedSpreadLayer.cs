@@ -77,18 +77,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             var context = layerContext.GraphicsContext;
             // Both constant buffers use slot 0 but in different stages, so they do not conflict.
-            context.ResourceBindings.AttachConstantBuffer(this.ttBuffer, 0, ResourceBindingStageFlags.VertexShader);
+            context.ResourceBindings.AttachConstantBuffer(this.ttBuffer, 0, ResourceBindingStageFlags.Vertex);
 
-            context.ResourceBindings.AttachConstantBuffer(this.colorBuffer, 0, ResourceBindingStageFlags.PixelShader);
+            context.ResourceBindings.AttachConstantBuffer(this.colorBuffer, 0, ResourceBindingStageFlags.Pixel);
             // Without a sampler input the linear clamp preset is used, so the texture is still
             // sampled.
             if (this.samplerState != null)
             {
-                context.ResourceBindings.AttachSampler(this.samplerState, 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachSampler(this.samplerState, 0, ResourceBindingStageFlags.Pixel);
             }
             else
             {
-                context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.PixelShader);
+                context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
             }
 
             for (int i = 0; i < maxCount; i++)
@@ -121,7 +121,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     context.WriteConstantBuffer(this.ttBuffer, ref textureTransform);
 
-                    context.ResourceBindings.AttachTextureReadView(this.textureReadView[i], 0, ResourceBindingStageFlags.PixelShader);
+                    context.ResourceBindings.AttachTextureReadView(this.textureReadView[i], 0, ResourceBindingStageFlags.Pixel);
                     geometry[i].Draw(context);
 
                     if (renderState != null)

@@ -77,7 +77,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 if(targetFormat != Format.Unknown)
                 {
-                    rt = graphicsDevice.ResourceFactory.CreateRenderTarget(input.Size, targetFormat, false);
+                    rt = graphicsDevice.ResourceFactory.CreateRenderTarget(input.Size, targetFormat, false, MsaaSampleCount.One, false);
                     readView = rt.AcquireReadView();
                     oldInputFormat = input.Format;
                 }

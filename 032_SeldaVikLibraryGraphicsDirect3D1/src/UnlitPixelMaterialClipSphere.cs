@@ -56,7 +56,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         public void Dispose() {
             // Disposes the owned material and clears the reference. The device is not owned here
             // and stays alive.
-            Utilities.SafeDispose(ref material);
+            Core.Utilities.SafeDispose(ref material);
         }
 
         #endregion

@@ -52,7 +52,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         #region IDisposable Support
         public void Dispose() {
             // SafeDispose also clears the field, so a repeated Dispose does nothing.
-            Utilities.SafeDispose(ref material);
+            Core.Utilities.SafeDispose(ref material);
         }
 
         #endregion

@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         public void Dispose() {
             // Only the material is disposed. The texture and sampler come from the inputs and
             // their owners release them.
-            Utilities.SafeDispose(ref material);
+            Core.Utilities.SafeDispose(ref material);
         }
 
         #endregion
