@@ -50,10 +50,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Slots 0 and 1 hold the two inputs; the texture transform is fixed at identity, and
             // sampling uses linear clamp.
             table = new ResourceBindingTableBuilder()
-                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.PixelStage)
-                .AddStaticConstantBufferEntry(textureTransformBuffer.NativePointer, 0, ResourceBindingStageFlags.VertexStage)
-                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.PixelStage)
-                .AddStaticSamplerPreset(graphicsDevice, SamplerStatePreset.LinearClamp, 0, ResourceBindingStageFlags.PixelStage)
+                .AddShaderResourcesEntry(0, 2, ResourceBindingStageFlags.Pixel)
+                .AddStaticConstantBufferEntry(textureTransformBuffer.NativePointer, 0, ResourceBindingStageFlags.Vertex)
+                .AddStaticConstantBufferEntry(constantBuffer.NativePointer, 0, ResourceBindingStageFlags.Pixel)
+                .AddStaticSamplerPreset(graphicsDevice, SamplerStatePreset.LinearClamp, 0, ResourceBindingStageFlags.Pixel)
                 .Build();
         }
 
@@ -79,11 +79,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.compositing.simplemixer",  "SimpleMixer", "Direct3D11", SubCategory = "Compositing", Author = "daldetro", Help = "")]
         [Operator(false)]
-        [Content("Output", ContentAttributeType.Resouce)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(Texture2dReadView input1, Texture2dReadView input2, 
             bool swapInputs, 
-            ColorBlendMode blendMode = ColorBlendMode.SourceOver,
-            AlphaFetchMode alphaMode = AlphaFetchMode.DestinationColor,
+            ColorBlendMode blendMode = ColorBlendMode.Normal,
+            AlphaFetchMode alphaMode = AlphaFetchMode.Previous,
             float opacity = 0.0f )
         {
             if (input1 == null && input2 == null)
