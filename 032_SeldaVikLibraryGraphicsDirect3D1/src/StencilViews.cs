@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Interfaces;
 
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -34,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		{
 			if (graphicsDevice == null) { throw new ArgumentNullException("graphicsDevice"); }
 			this.graphicsDevice = graphicsDevice;
-			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ShadersDebugViews>(() => new ShadersDebugViews(graphicsDevice), SchaderCollectionStorage.Static);
+			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ShadersDebugViews>(() => new ShadersDebugViews(graphicsDevice), SchaderCollectionStorage.PreferShared);
 
 			cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<uint>();
 
@@ -44,10 +43,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					.AddSamplerEntry(0, 1, ResourceBindingStageFlags.Pixel)
 				;
 
-			renderCommand = new SinglePassRenderCommand(this.graphicsDevice, bindingTableBuilder);
+			renderCommand = new SinglePassRenderCommand(this.graphicsDevice, bindingTableBuilder, "StencilViews");
 
 			renderCommand.ResourceTable.SetConstantBuffer(0, 0, cbuffer.NativePointer); ;
-			renderCommand.ResourceTable.SetSampler(0, 0, this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Default) .NativePointer); ;
+			renderCommand.ResourceTable.SetSampler(0, 0, this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp) .NativePointer); ;
 
 			renderCommand.AddCallback(WriteData);
 		}
@@ -59,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.compositing.stencilcheck", "ViewStencil", "Direct3D11", SubCategory = "DebugViews", Author = "devauthor", Help = "")]
 		[Operator(false)]
-		[Content("Output")]
+		[Content("Output", ContentAttributeType.Texture)]
 		public Texture2dReadView Stencil(
 			[Default(true)]bool enabled,
 			Texture2dReadView input, uint referenceValue, bool checkBit)

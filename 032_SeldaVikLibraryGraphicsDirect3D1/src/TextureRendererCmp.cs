@@ -6,10 +6,9 @@ using SharpDX.DXGI;
 
 using SeldaVik.Core.Input;
 using SeldaVik.Core.IO;
-using SeldaVik.Core.IO.Assets;
+using SeldaVik.Runtime;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Mesh;
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
 
@@ -74,7 +73,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (frameBuffer == null)
             {
                 frameBuffer = new ForwardFrameBuffer(this.graphicsDevice, new Size2(width, height),
-                    MsaaSampleCount.samples1xQuality0,
+                    MsaaSampleCount.One,
                     allowDepthRead,
                     format);
             }
@@ -150,11 +149,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = "")]
         [OperatorAttribute(false)]
-        [ContentAttribute("Output")]
+        [ContentAttribute("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTexture(
             Spread<RenderLayerItem> renderLayers,
             [Default(true)]bool clear,
-            [Default(0, 0, 0, 1)]Color4 clearColor,
+            [Default(new float[] { 0f, 0f, 0f, 1f })]Color4 clearColor,
             [Default(true)]bool enableDepth,
             [Default(1280)]int width, [Default(720)]int height,
             [Default(true)]bool autoAspect,
@@ -312,7 +311,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // The opacity 1/(i+1) gives a running average: iteration 0 writes fully,
                     // iteration 1 blends at 0.5, iteration 3 at 0.25, so each of N samples ends up
                     // weighted 1/N.
-                    layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (i + 1));
+                    layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (i + 1), OpacityOperationMode.Replace);
                     layerContext.FrameIndex = i;
                     renderLayers.RenderAll(graphicsDevice.CommandEncoder, layerContext);
                     layerContext.PopOpacity(graphicsDevice.GraphicsContext);
@@ -327,7 +326,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 // Progressive mode renders one sample per call, with weight 1/(frameIndex+1), and
                 // then advances the counter, so the image converges over successive frames.
-                layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (frameIndex + 1));
+                layerContext.PushOpacity(graphicsDevice.GraphicsContext, 1.0f / (frameIndex + 1), OpacityOperationMode.Replace);
                 layerContext.FrameIndex = frameIndex;
                 renderLayers.RenderAll(graphicsDevice.CommandEncoder, layerContext);
                 layerContext.PopOpacity(graphicsDevice.GraphicsContext);
@@ -359,16 +358,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = "")]
         [OperatorAttribute(false)]
-        [ContentAttribute("Output")]
+        [ContentAttribute("Output", ContentAttributeType.Texture)]
         public Texture2dReadView RenderToTexture(
             Spread<RenderLayerItem> renderLayers,
             [Default(true)]bool clear,
-            [Default(0, 0, 0, 1)]Color4 clearColor,
+            [Default(new float[] { 0f, 0f, 0f, 1f })]Color4 clearColor,
             [Default(true)]bool enableDepth,
             [Default(1280)]int width, [Default(720)]int height,
             [Default(true)]bool autoAspect,
             [Default(Format.R8G8B8A8_UNorm)]Format format,
-            [Default(MsaaSampleCount.samples1xQuality0)]MsaaSampleCount sampleCount,
+            [Default(MsaaSampleCount.One)]MsaaSampleCount sampleCount,
             Camera camera, 
             int iterationCount = 1,
             bool doAll = false,
@@ -401,7 +400,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         Direct3D11GraphicsDevice graphicsDevice;
         Direct3D11GraphicsContext graphicsContext;
         RenderLayerContext layerContext;
-        VolumeWriteMode currentWriteMode = VolumeWriteMode.ReadViaUnOrdered;
+        VolumeWriteMode currentWriteMode = VolumeWriteMode.Compute;
         Texture3dUnorderedView writeView;
         Texture3dRenderView renderView;
         Texture3dReadView readView;
@@ -433,7 +432,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             int height = 32,
             int depth = 32,
             Format format = Format.R8G8B8A8_UNorm,
-            VolumeWriteMode writeMode = VolumeWriteMode.CloneViaRenderTarget,
+            VolumeWriteMode writeMode = VolumeWriteMode.Both,
             bool attachAsRenderView = false)
         {
             // A change to format, any dimension or write mode releases all views, because the
@@ -454,7 +453,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             currentWriteMode = writeMode;
             if (readView == null)
             {
-                if (writeMode == VolumeWriteMode.ReadViaUnOrdered)
+                if (writeMode == VolumeWriteMode.Compute)
                 {
                     // In unordered mode there is no render view, so clearing and framebuffer
                     // attachment are skipped later.
@@ -468,9 +467,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     // An unordered view is requested for every mode except RenderTargetOnly, but
                     // it is acquired only for CloneViaRenderTarget.
-                    using (var rt = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new Size2(width, height), depth, format, writeMode != VolumeWriteMode.RenderTargetOnly))
+                    using (var rt = graphicsDevice.ResourceFactory.CreateVolumeRenderTarget(new Size2(width, height), depth, format, writeMode != VolumeWriteMode.RenderTarget))
                     {
-                        if (writeMode == VolumeWriteMode.CloneViaRenderTarget)
+                        if (writeMode == VolumeWriteMode.Both)
                             writeView = rt.AcquireUnorderedView();
                         renderView = rt.AcquireRenderView();
                         readView = rt.AcquireReadView();
