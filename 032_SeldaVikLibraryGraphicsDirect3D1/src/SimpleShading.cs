@@ -90,7 +90,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // The loop count is the largest length among geometry, transforms and diffuseColor.
             // textureTiling and diffuseTexture are read at the same index, so they are not part of
             // this count.
-            int n = geometry.SpreadMax(transforms, diffuseColor);
+            int n = SpreadUtilities.SpreadMax(geometry, transforms, diffuseColor);
 
             var context = layerContext.GraphicsContext;
 
@@ -98,7 +98,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // the registers used by the shaders in SimpleShadingShaders.
             context.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
             context.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
-            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Anisotropic), 0, ResourceBindingStageFlags.Pixel);
+            context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.Pixel);
 
             GeometryRendererOptions options = new GeometryRendererOptions();
 
@@ -143,7 +143,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// </summary>
         void DrawDepthOnly(RenderLayerContext layerContext)
         {
-            int n = geometry.SpreadMax(transforms, diffuseColor);
+            int n = SpreadUtilities.SpreadMax(geometry, transforms, diffuseColor);
             var context = layerContext.GraphicsContext;
 
             GeometryRendererOptions options = new GeometryRendererOptions();
@@ -151,7 +151,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             options.DepthOnlyRendering = true;
             options.TexturingEnabled = false;
             options.NormalMappingEnabled = false;
-            options.ShadingModel = ShadingModel.NoShading;
+            options.ShadingModel = ShadingModel.Unlit;
             options.SourceProvidesColor = false;
             options.TesselationEnabled = false;
             options.TexturingEnabled = false;

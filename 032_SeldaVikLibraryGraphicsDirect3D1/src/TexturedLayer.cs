@@ -108,7 +108,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     {
                         // With no sampler supplied, the device's wrap preset is used so texture
                         // coordinates beyond 0 to 1 repeat.
-                        this.resourceTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap).NativePointer);
+                        this.resourceTable.SetSampler(0, 0, graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap).NativePointer);
                     }
 
                     this.resourceTable.SetShaderResource(

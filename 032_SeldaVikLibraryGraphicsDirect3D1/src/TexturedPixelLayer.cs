@@ -99,7 +99,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
                     else
                     {
-                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap), 0, ResourceBindingStageFlags.Pixel);
+                        context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap), 0, ResourceBindingStageFlags.Pixel);
                     }
 
 

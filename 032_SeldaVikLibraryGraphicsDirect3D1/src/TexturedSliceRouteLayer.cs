@@ -69,7 +69,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Buffers and the sampler are bound once for all slices; only their contents change
             // inside the loop.
             context.ResourceBindings.AttachConstantBuffer(ttBuffer, 0, ResourceBindingStageFlags.Vertex);
-            context.ResourceBindings.AttachConstantBuffer(sliceBuffer, 0, ResourceBindingStageFlags.GeometryShader);
+            context.ResourceBindings.AttachConstantBuffer(sliceBuffer, 0, ResourceBindingStageFlags.Geometry);
             context.ResourceBindings.AttachConstantBuffer(colorBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             if (this.samplerState != null)
@@ -79,7 +79,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
             else
             {
-                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.TextureWrap), 0, ResourceBindingStageFlags.Pixel);
+                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap), 0, ResourceBindingStageFlags.Pixel);
             }
 
 

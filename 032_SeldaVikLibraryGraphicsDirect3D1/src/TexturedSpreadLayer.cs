@@ -43,7 +43,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // NoCaching gives this node its own shader collection, which Dispose hands back
             // through Release.
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexturedShaders>(SchaderCollectionStorage.NoCaching);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexturedShaders>(SchaderCollectionStorage.PreferIsolated);
             this.pipeline = this.shaders.GetPipelineState_Sample_Transform_UV(out this.bindingContext);
 
             this.colorBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Color4>();
@@ -73,7 +73,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Loop count is the largest of the spread counts; the spread indexer is relied on to
             // map any index below it to an element. The texture transform spread is not part of
             // this count.
-            var maxCount = this.geometry.SpreadMax(this.color, this.textureReadView, this.transform);
+            var maxCount = SpreadUtilities.SpreadMax(this.geometry, this.color, this.textureReadView, this.transform);
 
             var context = layerContext.GraphicsContext;
             // Both constant buffers use slot 0 but in different stages, so they do not conflict.

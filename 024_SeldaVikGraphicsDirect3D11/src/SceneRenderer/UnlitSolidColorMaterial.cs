@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// <summary>
     /// 无阴影单一颜色物质
     /// </summary>
-    public class UnlitSolidColorMaterial : IDirect3D11PixelMaterial
+    public class UnlitSolidColorMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         /// <summary>
         /// Kept so that Dispose can return the shader collection to the same device's factory.

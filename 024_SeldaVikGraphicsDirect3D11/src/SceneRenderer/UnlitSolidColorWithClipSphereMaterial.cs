@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// 无阴影单一颜色物质
     /// 带剔除球体
     /// </summary>
-    public class UnlitSolidColorWithClipSphereMaterial : IDirect3D11PixelMaterial
+    public class UnlitSolidColorWithClipSphereMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         /// <summary>
         /// Also used in Dispose to release the shader collection.

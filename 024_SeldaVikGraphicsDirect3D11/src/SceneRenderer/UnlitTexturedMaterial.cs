@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
     /// <summary>
     /// 无阴影贴图物质
     /// </summary>
-    public class UnlitTexturedMaterial : IDirect3D11PixelMaterial
+    public class UnlitTexturedMaterial : IDirect3D11PixelMaterial, IDisposable
     {
         /// <summary>
         /// Used for the fallback sampler and to release the shaders in Dispose.
