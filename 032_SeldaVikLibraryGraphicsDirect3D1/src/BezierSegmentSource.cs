@@ -14,7 +14,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     /// point patch per element, tessellated on the GPU.
     /// </summary>
     [ServiceImporter]
-    public class BezierSegmentSource : IDisposable, ISegmentSource
+    public class BezierSegmentSource : IDisposable, SeldaVik.Graphics.Direct3D11.ISegmentSource
     {
         private Direct3D11GraphicsDevice graphicsDevice;
 
@@ -39,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     EnableColor = this.colorBufferView != null,
                     AllowExtrusion = true,
 
-                    OutputTopology = LineSegmentSourceOutputTopology.Lines
+                    OutputTopology = LineSegmentSourceOutputTopology.Line
                 };
             }
         }
@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             this.graphicsDevice = graphicsDevice;
             // The shader collection is released in Dispose; it is not disposed directly.
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BezierSegmentShaders>(SchaderCollectionStorage.Saved);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BezierSegmentShaders>(SchaderCollectionStorage.Default);
 
             // Holds a Vector2: x is the tessellation factor and y is fixed at 1.
             this.cbFactor = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
@@ -61,7 +61,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.layers.beziersegmentsource", "BezierSource", "Direct3D11", SubCategory = "LineSegment", Author = "daldetro", Help = "")]
         [Operator(false)]
-        public ISegmentSource This(StructuredBufferReadView bufferView, StructuredBufferReadView colorBuffer, bool isCubic = false, float tesselationFactor = 16)
+        public SeldaVik.Graphics.Direct3D11.ISegmentSource This(StructuredBufferReadView bufferView, StructuredBufferReadView colorBuffer, bool isCubic = false, float tesselationFactor = 16)
         {
             this.bufferView = bufferView;
             this.colorBufferView = colorBuffer;
@@ -126,7 +126,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // Releases the shader collection and the constant buffer that the constructor created.
             graphicsDevice.ShaderCollectionFactory.Release(this.shaders);
-            Utilities.SafeDispose(ref this.cbFactor);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.cbFactor);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     /// buffer and a length texture, with one point patch per element.
     /// </summary>
     [ServiceImporter]
-    public class CurveSegmentSource : IDisposable, ISegmentSource
+    public class CurveSegmentSource : IDisposable, SeldaVik.Graphics.Direct3D11.ISegmentSource
     {
         private Direct3D11GraphicsDevice graphicsDevice;
 
@@ -42,7 +42,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     EnableColor = this.colorBufferView != null,
                     AllowExtrusion = true,
 
-                    OutputTopology = LineSegmentSourceOutputTopology.Lines
+                    OutputTopology = LineSegmentSourceOutputTopology.Line
                 };
             }
         }
@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<CurveSegmentShaders>(SchaderCollectionStorage.Saved);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<CurveSegmentShaders>(SchaderCollectionStorage.Default);
 
             // Holds a Vector2: x is the tessellation factor and y is fixed at 1.
             this.cbFactor = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
@@ -63,7 +63,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.layers.curvesegmentsource", "CurveSource", "Direct3D11", SubCategory = "LineSegment", Author = "daldetro", Help = "")]
         [Operator(false)]
-        public ISegmentSource This(StructuredBufferReadView fromBufferView, StructuredBufferReadView toBufferView, StructuredBufferReadView lengthBufferView, StructuredBufferReadView colorBufferView, Texture1dReadView lengthTextureView, int elementCount = 32, float tesselationFactor = 16)
+        public SeldaVik.Graphics.Direct3D11.ISegmentSource This(StructuredBufferReadView fromBufferView, StructuredBufferReadView toBufferView, StructuredBufferReadView lengthBufferView, StructuredBufferReadView colorBufferView, Texture1dReadView lengthTextureView, int elementCount = 32, float tesselationFactor = 16)
         {
             this.fromBufferView = fromBufferView;
             this.toBufferView = toBufferView;
@@ -108,7 +108,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // The length texture sits in slot 4 and is sampled with the wrap linear sampler in
                 // sampler slot 0.
                 graphicsContext.ResourceBindings.AttachTextureReadView(this.lengthTextureView, (4), ResourceBindingStageFlags.Pixel);
-                graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.WrapLinear), (0), ResourceBindingStageFlags.Pixel);
+                graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap), (0), ResourceBindingStageFlags.Pixel);
 
                 var pipelineState = shaders.GetPipeline(options, new CurveSegmentShaders.ShaderSelectionOptions()
                 {
@@ -133,7 +133,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // Releases the shader collection and the constant buffer that the constructor created.
             graphicsDevice.ShaderCollectionFactory.Release(this.shaders);
-            Utilities.SafeDispose(ref this.cbFactor);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.cbFactor);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Metadata("flt.library.graphics.direct3d11.discs.collector", "Collector", "Disc", SubCategory = "Descriptor", Author = "daldetro", Help = "")]
         [Operator(false)]
         public DiscAppenderDelegate Group(
-            [ViewportTool(ViewportToolType.Position)] Vector3 position,
+            [ViewportTool(ViewportToolType.Translate)] Vector3 position,
             [DataCollector] IReadOnlyList<Spread<DiscAppenderDelegate>> discAppenders)
         {
             this.position = position;

@@ -20,7 +20,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.layers.discdescriptor", "DiscDescriptor", "Geometry", SubCategory = "", Author = "jdoe", Help = "")]
 		[Operator(false)]
 		public DiscAppenderDelegate This(
-			[ViewportTool(ViewportToolType.Position3d)] Vector3 position, 
+			[ViewportTool(ViewportToolType.Translate)] Vector3 position, 
 			[DefaultAttribute(1f)] float scale,
 			[DefaultAttribute(1f)] float cycles,
 			float innerRadius,
