@@ -67,7 +67,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			// both with the new size; without this the upload could exceed the buffer.
 			if (discAppender != null)
 			{
-				if (discAppender.discs.Capacity != maxElements)
+				if (discAppender.discs.InternalArray.Length != maxElements)
 				{
 					Utilities.SafeDispose(ref this.dataBuffer);
 					Utilities.SafeDispose(ref this.dataBufferView);
@@ -126,12 +126,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 				graphicsContext.SetPipelineState(shaders.GetPipeline(ref SShader));
 
-				graphicsContext.ResourceBindings.AttachBufferReadView(dataBufferView, 0);
+				graphicsContext.ResourceBindings.AttachBufferReadView(dataBufferView, 0, ResourceBindingStageFlags.AllPipeline);
 				// The color buffer goes only to the domain stage, slot 1, and is detached after
 				// the draw so the view does not stay bound for later layers.
-				graphicsContext.ResourceBindings.AttachBufferReadView(colorBufferView, 1, ResourceBindingStageFlags.DomainShaderStage);
+				graphicsContext.ResourceBindings.AttachBufferReadView(colorBufferView, 1, ResourceBindingStageFlags.Domain);
 				graphicsContext.DrawPoints(discAppender.discs.Count, 0);
-				graphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.DomainShaderStage);
+				graphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Domain);
 			}
 		}
 
@@ -220,14 +220,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 else
                 {
 					graphicsContext.SetPipelineState(shaders.GetPipeline(ref SShader));
-					graphicsContext.ResourceBindings.AttachBufferReadView(colorBufferView, 1, ResourceBindingStageFlags.DomainShaderStage);
+					graphicsContext.ResourceBindings.AttachBufferReadView(colorBufferView, 1, ResourceBindingStageFlags.Domain);
 				}
 
-				graphicsContext.ResourceBindings.AttachBufferReadView(bufferReadView, 0);
+				graphicsContext.ResourceBindings.AttachBufferReadView(bufferReadView, 0, ResourceBindingStageFlags.AllPipeline);
 				
 
 				graphicsContext.DrawPoints(count, 0);
-				graphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.DomainShaderStage);
+				graphicsContext.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Domain);
 			}
 		}
 
