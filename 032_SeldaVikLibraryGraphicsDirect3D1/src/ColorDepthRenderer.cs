@@ -8,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.Impl;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
@@ -80,26 +79,26 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     textureSize,
                     Format.R8G8B8A8_UNorm,
                     false,
-                    MsaaSampleCount.None))
+                    MsaaSampleCount.One))
                 {
-                    this.colorView = RenderTargetWithReadView.FromRenderTarget(colorRT);
+                    this.colorView = RenderTargetWithReadView.FromRenderTarget(colorRT, false);
                 }
                 using (var linearDepthRT = this.graphicsDevice.ResourceFactory.CreateRenderTarget(
                     textureSize,
                     Format.R32_Float,
                     false,
-                    MsaaSampleCount.None))
+                    MsaaSampleCount.One))
                 {
-                    this.linearDepthView = RenderTargetWithReadView.FromRenderTarget(linearDepthRT);
+                    this.linearDepthView = RenderTargetWithReadView.FromRenderTarget(linearDepthRT, false);
                 }
                 // The depth stencil is built against the color texture, so it shares its size and
                 // sample count.
                 using (var depthStencil = DepthStencil2d.FromTextureReadWrite(
                     colorView.ReadView.ParentTexture,
                     this.graphicsDevice.ResourceFactory.ResourceTracker,
-                    TypelessDepthFormat.R24G8_Typeless))
+                    TypelessDepthFormat.d24s8))
                 {
-                    this.depthBufferView = DepthBufferWithReadView.FromDepthStencil(depthStencil, DepthFormat.D24_UNorm_S8_UInt);
+                    this.depthBufferView = DepthBufferWithReadView.FromDepthStencil(depthStencil, DepthFormat.d24s8);
                 }
                 // Order of render views sets the output slots: color is slot 0, linear depth is
                 // slot 1.

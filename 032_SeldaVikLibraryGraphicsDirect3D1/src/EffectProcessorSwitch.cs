@@ -7,6 +7,7 @@ using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using System;
 using System.Collections.Generic;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -42,8 +43,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
            Author = "daldetro",
            Help = ""
            )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView ApplyEffects(
            Texture2dReadView input,
            Texture2dReadView maskTexture,
@@ -66,7 +67,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (effectLayers == null || effectLayers.Count == 0) return input;
             // The raw index is reduced against the collection count before lookup, so the caller's
             // index is never used directly.
-            int _index = Utilities.InfiniteModIndexer(index, effectLayers.Count);
+            int _index = SeldaVik.Core.Utilities.InfiniteModIndexer(index, effectLayers.Count);
             var _layerCollection = effectLayers[_index];
             if (_layerCollection.SliceCount == 0) return input;
 
