@@ -81,7 +81,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Draw.
             var tableBuilder = new ResourceBindingTableBuilder()
                 .AddShaderResourcesEntry(
-                register: 0, size: 5, stages: ResourceBindingStageFlags.Pixel);
+                slot: 0, count: 5, flags: ResourceBindingStageFlags.Pixel);
 
             texturesTable = tableBuilder.Build();
         }
@@ -187,7 +187,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     RasterizerState noneCulled = graphicsDevice.RenderStates.Rasterizer.GetState(
                         RasterizerStatePreset.NoCull);
 
-                    layerContext.GraphicsContext.Rasterizer.State = noneCulled;
+                    ((SharpDX.Direct3D11.DeviceContext)layerContext.GraphicsContext).Rasterizer.State = noneCulled;
                 }
 
 

@@ -203,10 +203,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 			var context = layerContext.GraphicsContext;
 
-			context.ResourceBindings.AttachConstantBuffer(materialBuffer, 0);
+			context.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
 			context.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 
-			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp));
+			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Pixel);
 
 			// resource texture binding
 			context.ResourceBindings.AttachConstantBuffer(fetchBuffer, 0, ResourceBindingStageFlags.Hull | ResourceBindingStageFlags.Domain);
@@ -254,11 +254,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// enabled separately through the mask.
 					SShader.TexturingEnabled = mask.DiffuseEnabled || mask.EmissiveEnabled || mask.NormalMapEnabled || mask.RoughnessEnabled || mask.SpecularMetalEnabled;
 
-					context.ResourceBindings.AttachTextureReadView(diffuseTexture[i], 0);
-					context.ResourceBindings.AttachTextureReadView(metallicTexture[i], 1);
-					context.ResourceBindings.AttachTextureReadView(roughnessTexture[i], 2);
-					context.ResourceBindings.AttachTextureReadView(normalMapTexture[i], 3);
-					context.ResourceBindings.AttachTextureReadView(emissiveTexture[i], 4);
+					context.ResourceBindings.AttachTextureReadView(diffuseTexture[i], 0, ResourceBindingStageFlags.Pixel);
+					context.ResourceBindings.AttachTextureReadView(metallicTexture[i], 1, ResourceBindingStageFlags.Pixel);
+					context.ResourceBindings.AttachTextureReadView(roughnessTexture[i], 2, ResourceBindingStageFlags.Pixel);
+					context.ResourceBindings.AttachTextureReadView(normalMapTexture[i], 3, ResourceBindingStageFlags.Pixel);
+					context.ResourceBindings.AttachTextureReadView(emissiveTexture[i], 4, ResourceBindingStageFlags.Pixel);
 
 					PipelineState pso;
 					bool useRadiusTexture = radiusTexture != null;
@@ -304,7 +304,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			        context.SetPrimitiveTopology(SharpDX.Direct3D.PrimitiveTopology.PatchListWith1ControlPoints);
 					// Example: 10 splines with 64 vertices each issue 640 patch points in one
 					// draw.
-					context.DrawPoints(splineCount * fect.VertexPerSpline, startVertLocation: 0);
+					context.DrawPoints(splineCount * fect.VertexPerSpline, firstIndex: 0);
 				}
 
 				// Restores the rasterizer state changed above before later layers draw.

@@ -46,13 +46,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Data must be attached before the camera is pushed and layers render; each call
             // re-attaches on the same reused context.
-            layerContext.AttachData();
+            layerContext.AttachBuffers(graphicsContext);
             // The default camera is pushed around the layer pass and popped right after, so the
             // camera stack is left as it was found.
-            layerContext.PushCamera(defaultCamera);
+            layerContext.PushCamera(graphicsContext, defaultCamera);
 
-            renderLayers.RenderAll(layerContext);
-            layerContext.PopCamera();
+            for (int i = 0; i < renderLayers.SliceCount; i++) renderLayers[i](layerContext);
+            layerContext.PopCamera(graphicsContext);
           
             return Render;
             
