@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         bool enabled = false;
         RenderState renderState;
-        ISegmentSource source;
+        SeldaVik.Graphics.Direct3D11.ISegmentSource source;
         ISegmentExtruder extruder;
 
         public LineSegmentRendererNode(Direct3D11GraphicsDevice graphicsDevice)
@@ -36,7 +36,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         [Metadata("flt.library.graphics.direct3d11.layers.segments", "DrawLineSegments", "Direct3D11", SubCategory = "RenderLayers", Author = "jdoe", Help = "")]
         [Operator(false)]
-        public RenderLayerItem SolidColor([Default(true)] bool enabled, RenderState renderState, ISegmentSource source, ISegmentExtruder extruder, Matrix transform, Texture1dReadView gradientTexture, SamplerState gradientSampler, [Default(1f)] Color4 color, float gradientOffset)
+        public RenderLayerItem SolidColor([Default(true)] bool enabled, RenderState renderState, SeldaVik.Graphics.Direct3D11.ISegmentSource source, ISegmentExtruder extruder, Matrix transform, Texture1dReadView gradientTexture, SamplerState gradientSampler, [Default(1f)] Color4 color, float gradientOffset)
         {
             this.enabled = enabled;
             this.renderState = renderState;

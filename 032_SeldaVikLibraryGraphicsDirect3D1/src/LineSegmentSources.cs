@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 using SeldaVik.Core.Collections;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
@@ -18,7 +19,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     #region Segment Source
 
     [ServiceImporter]
-    public class FromToBufferSegmentSource : IDisposable, ISegmentSource
+    public class FromToBufferSegmentSource : IDisposable, SeldaVik.Graphics.Direct3D11.ISegmentSource
     {
         Direct3D11GraphicsDevice graphicsDevice;
         SegmentShaders shaders;
@@ -53,12 +54,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException("graphicsDevice");
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SegmentShaders>(SchaderCollectionStorage.NoCaching);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SegmentShaders>(SchaderCollectionStorage.PreferIsolated);
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.buffersegmentsource", "BufferSource", "Direct3D11", SubCategory = "LineSegment", Author = "jdoe", Help = "")]
         [Operator(false)]
-        public ISegmentSource This(StructuredBufferReadView fromBufferView, StructuredBufferReadView toBufferView, StructuredBufferReadView colorBuffer)
+        public SeldaVik.Graphics.Direct3D11.ISegmentSource This(StructuredBufferReadView fromBufferView, StructuredBufferReadView toBufferView, StructuredBufferReadView colorBuffer)
         {
             this.fromBufferView = fromBufferView;
             this.colorBufferView = colorBuffer;
@@ -94,16 +95,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 if (options.GenerateTexCoord)
                 {
                     if (this.colorBufferView != null)
-                        context.SetPipelineState(this.shaders.PositionColorGradient(SegmentShaders.FetchMode.ByVertexIndex, false, options.ExtrudeGeometryShader, options.PixelShader));
+                        context.SetPipelineState(this.shaders.PositionColorGradient(SegmentShaders.FetchMode.FromTo_SeparateBuffers, false, options.ExtrudeGeometryShader, options.PixelShader));
                     else
-                        context.SetPipelineState(this.shaders.PositionGradient(SegmentShaders.FetchMode.ByVertexIndex, false, options.ExtrudeGeometryShader, options.PixelShader));
+                        context.SetPipelineState(this.shaders.PositionGradient(SegmentShaders.FetchMode.FromTo_SeparateBuffers, false, options.ExtrudeGeometryShader, options.PixelShader));
                 }
                 else
                 {
                     if (this.colorBufferView != null)
-                        context.SetPipelineState(this.shaders.PositionColor(SegmentShaders.FetchMode.ByVertexIndex, false, options.ExtrudeGeometryShader, options.PixelShader));
+                        context.SetPipelineState(this.shaders.PositionColor(SegmentShaders.FetchMode.FromTo_SeparateBuffers, false, options.ExtrudeGeometryShader, options.PixelShader));
                     else
-                        context.SetPipelineState(this.shaders.PositionOnly(SegmentShaders.FetchMode.ByVertexIndex, false, options.ExtrudeGeometryShader, options.PixelShader));
+                        context.SetPipelineState(this.shaders.PositionOnly(SegmentShaders.FetchMode.FromTo_SeparateBuffers, false, options.ExtrudeGeometryShader, options.PixelShader));
 
                 }
             }
@@ -124,7 +125,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     }
 
     [ServiceImporter]
-    public class IndexedBufferSegmentSource : IDisposable, ISegmentSource
+    public class IndexedBufferSegmentSource : IDisposable, SeldaVik.Graphics.Direct3D11.ISegmentSource
     {
         Direct3D11GraphicsDevice graphicsDevice;
         SegmentShaders shaders;
@@ -154,11 +155,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException("graphicsDevice");
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SegmentShaders>(SchaderCollectionStorage.NoCaching);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SegmentShaders>(SchaderCollectionStorage.PreferIsolated);
         }
         [Metadata("flt.library.graphics.direct3d11.layers.indexbuffersegmentsource", "IndexedSource", "Direct3D11", SubCategory = "LineSegment", Author = "jdoe", Help = "")]
         [Operator(false)]
-        public ISegmentSource This(StructuredBufferReadView positionView, StructuredBufferReadView fromIndexView, StructuredBufferReadView toIndexView, StructuredBufferReadView colorBuffer)
+        public SeldaVik.Graphics.Direct3D11.ISegmentSource This(StructuredBufferReadView positionView, StructuredBufferReadView fromIndexView, StructuredBufferReadView toIndexView, StructuredBufferReadView colorBuffer)
         {
             this.positionView = positionView;
             this.fromIndexView = fromIndexView;
@@ -192,16 +193,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (options.GenerateTexCoord)
             {
                 if (this.colorBufferView != null)
-                    context.SetPipelineState(this.shaders.PositionColorGradient(SegmentShaders.FetchMode.IndexBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
+                    context.SetPipelineState(this.shaders.PositionColorGradient(SegmentShaders.FetchMode.FromTo_Indexed_SeparateBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
                 else
-                    context.SetPipelineState(this.shaders.PositionGradient(SegmentShaders.FetchMode.IndexBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
+                    context.SetPipelineState(this.shaders.PositionGradient(SegmentShaders.FetchMode.FromTo_Indexed_SeparateBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
             }
             else
             {
                 if (this.colorBufferView != null)
-                    context.SetPipelineState(this.shaders.PositionColor(SegmentShaders.FetchMode.IndexBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
+                    context.SetPipelineState(this.shaders.PositionColor(SegmentShaders.FetchMode.FromTo_Indexed_SeparateBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
                 else
-                    context.SetPipelineState(this.shaders.PositionOnly(SegmentShaders.FetchMode.IndexBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
+                    context.SetPipelineState(this.shaders.PositionOnly(SegmentShaders.FetchMode.FromTo_Indexed_SeparateBuffer, false, options.ExtrudeGeometryShader, options.PixelShader));
 
             }
         }
@@ -220,7 +221,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
     [ServiceImporter]
-    public class VelocityFieldSegmentSource : IDisposable, ISegmentSource
+    public class VelocityFieldSegmentSource : IDisposable, SeldaVik.Graphics.Direct3D11.ISegmentSource
     {
         Direct3D11GraphicsDevice graphicsDevice;
         SegmentFieldSourceShaders shaders;
@@ -266,13 +267,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException("graphicsDevice");
 
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SegmentFieldSourceShaders>(SchaderCollectionStorage.NoCaching);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SegmentFieldSourceShaders>(SchaderCollectionStorage.PreferIsolated);
             this.cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbData>();
         }
 
         [Metadata("flt.library.graphics.direct3d11.layers.field2dsegmentsource", "Field2dSource", "Direct3D11", SubCategory = "LineSegment", Author = "jdoe", Help = "")]
         [Operator(false)]
-        public ISegmentSource This(Texture2dReadView fieldView, float DirectionScale = 1, int resolutionX = 32, int resolutionY = 32)
+        public SeldaVik.Graphics.Direct3D11.ISegmentSource This(Texture2dReadView fieldView, float DirectionScale = 1, int resolutionX = 32, int resolutionY = 32)
         {
             this.fieldView = fieldView;
             this.rx = resolutionX;
