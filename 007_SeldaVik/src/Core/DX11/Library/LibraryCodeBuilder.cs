@@ -17,7 +17,6 @@ using SeldaVik.API.DX11;
 
 using Newtonsoft.Json;
 using SeldaVik.Runtime;
-using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 
 
 namespace SeldaVik.Core.DX11.Library
