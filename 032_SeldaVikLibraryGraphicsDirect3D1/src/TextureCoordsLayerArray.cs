@@ -24,9 +24,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.uvShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexcoordShaders>();
             // This pipeline is built but never selected in Draw, which only uses the alpha and
             // screen-space states.
-            this.pipeline = this.uvShaders.GetDrawUvPipelineState(ref this.bindingContext);
-            this.pipelineAlpha = this.uvShaders.GetDrawUvAlphaPipelineState(ref this.bindingContext);
-            this.pipelineScreenSpace = this.uvShaders.GetDrawUvAlpha_ScreenSpace_PipelineState(ref this.bindingContext);
+            this.pipeline = this.uvShaders.GetDrawUvPipelineState(out this.bindingContext);
+            this.pipelineAlpha = this.uvShaders.GetDrawUvAlphaPipelineState(out this.bindingContext);
+            this.pipelineScreenSpace = this.uvShaders.GetDrawUvAlpha_ScreenSpace_PipelineState(out this.bindingContext);
             this.texTransformBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Matrix>();
             this.psBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
         }

@@ -24,7 +24,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexturedShaders>();
-            this.pipeline = this.shaders.GetPipelineState_Sample_Transform_UV(ref this.bindingContext);
+            this.pipeline = this.shaders.GetPipelineState_Sample_Transform_UV(out this.bindingContext);
             this.colorBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Color4>();
             this.ttBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<SharpDX.Matrix>();
 

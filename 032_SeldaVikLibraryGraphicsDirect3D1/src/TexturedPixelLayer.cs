@@ -24,7 +24,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexturedShaders>();
-            this.pipeline = this.shaders.GetPipelineState_Load(ref this.bindingContext);
+            this.pipeline = this.shaders.GetPipelineState_Load(out this.bindingContext);
             this.colorBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbuffer>();
         }
 

@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice = graphicsDevice;
 
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TexturedShaders>();
-            this.pipeline = this.shaders.GetPipeline_Route_SliceIndex(ref this.bindingContext);
+            this.pipeline = this.shaders.GetPipeline_Route_SliceIndex(out this.bindingContext);
             this.colorBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Color4>();
             this.ttBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<SharpDX.Matrix>();
             this.sliceBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<int>();
