@@ -101,13 +101,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // so nothing needs detaching.
             if (imd.TryAttachGeometry(geometry, geomvs))
             {
-                imd.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.PixelShaderStage);
+                imd.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
                 imd.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
 
                 imd.ResourceBindings.AttachSampler(
                     graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                     0,
-                    ResourceBindingStageFlags.PixelShaderStage);
+                    ResourceBindingStageFlags.Pixel);
 
                 imd.ResourceBindings.AttachBufferReadView(instanceBuffer,
                     0,
@@ -125,7 +125,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     imd.ResourceBindings.AttachTextureReadView(
                         diffuseTexture,
                         0,
-                        ResourceBindingStageFlags.PixelShaderStage);
+                        ResourceBindingStageFlags.Pixel);
                 }
 
                 var pipeline = shaders.GetPipeline(vertexFetchShaders, geometryRenderOptions);
@@ -144,7 +144,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // slot.
                 imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
                 imd.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Vertex);
-                imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+                imd.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
             }
         }
 
@@ -158,7 +158,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             geometryRenderOptions.DepthOnlyRendering = true;
             geometryRenderOptions.TexturingEnabled = false;
             geometryRenderOptions.NormalMappingEnabled = false;
-            geometryRenderOptions.ShadingModel = ShadingModel.None;
+            geometryRenderOptions.ShadingModel = ShadingModel.Unlit;
             geometryRenderOptions.SourceProvidesColor = false;
             geometryRenderOptions.TesselationEnabled = false;
             geometryRenderOptions.TexturingEnabled = false;
