@@ -50,27 +50,27 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // The flags are ORed onto Default. CpuVertex and GpuPixelFullScreen each add their own
             // glow bit, and any other glow mode adds neither.
-            StencilMaterialBits material = StencilMaterialBits.Default;
+            StencilMaterialBits material = StencilMaterialBits.None;
 
-            if (options.GlowMode == GlowPassMode.CpuVertex)
+            if (options.GlowMode == GlowPassMode.Force)
             {
-                material |= StencilMaterialBits.GlowCpu;
+                material |= StencilMaterialBits.ForceToGlowPass;
             }
-            if (options.GlowMode == GlowPassMode.GpuPixelFullScreen)
+            if (options.GlowMode == GlowPassMode.Ignore)
             {
-                material |= StencilMaterialBits.GlowShader;
+                material |= StencilMaterialBits.IgnoreInGlowPass;
             }
             if (options.DisableShadowReceiver)
             {
-                material |= StencilMaterialBits.DisableShadowReceiver;
+                material |= StencilMaterialBits.DisableShadowReceive;
             }
             if (options.Unlit)
             {
-                material |= StencilMaterialBits.Unlit;
+                material |= StencilMaterialBits.NoShading;
             }
             if (options.EnablePlanarReflection)
             {
-                material |= StencilMaterialBits.PlanarReflection;
+                material |= StencilMaterialBits.AddPlanarReflection;
             }
 
             // The current reference is saved so that layers outside this group keep their own
