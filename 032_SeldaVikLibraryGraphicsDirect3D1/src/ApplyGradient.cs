@@ -3,6 +3,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Runtime.Attributes;
 using System;
 using SeldaVik.Core.Attributes;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -36,8 +37,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = ""
             )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input,
@@ -57,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Parameters are set before the render command is enqueued, because the command only
             // runs later and reads the prepared state.
             this.effect.Prepare(input, gradient, samplerState, scale, bias);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("Apply Gradient LUT", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Apply Gradient LUT", this.effect.Apply);
 
             // The returned view belongs to the effect and is reused on each call, so it stays
             // valid only until this node's next evaluation or disposal.

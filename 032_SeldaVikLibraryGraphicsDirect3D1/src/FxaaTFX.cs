@@ -4,6 +4,7 @@ using System;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using static SeldaVik.Graphics.Direct3D11.Compositing.FxaaShaders;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
 {
@@ -35,12 +36,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Author = "daldetro",
             Help = ""
             )]
-        [Operator(queueable: false)]
-        [Content("Output")]
+        [Operator(false)]
+        [Content("Output", ContentAttributeType.Texture)]
         public Texture2dReadView Apply(
             [Default(true)] bool enabled,
             Texture2dReadView input,
-            FxaaQuality quality = FxaaQuality.Normal,
+            FxaaQuality quality = FxaaQuality.Medium,
             bool preserveAlpha = true
             ) 
         {
@@ -49,7 +50,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Quality and preserveAlpha are captured before enqueueing, because Apply runs later.
             this.effect.Prepare(input, quality, preserveAlpha);
-            this.graphicsDevice.CommandEncoder.EnqueueRenderCommand("Fxaa", this.effect.Apply);
+            this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Fxaa", this.effect.Apply);
 
             // This view is the effect's own target and is returned before the command has
             // executed.
