@@ -10,7 +10,6 @@ using FeralTic.DX11.Resources;
 
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
-using SeldaVik.Runtime.DX11.IO;
 using SeldaVik.API;
 
 using SeldaVik.DX11.Interfaces;

@@ -7,6 +7,7 @@ using SharpDX;
 using SharpDX.D3DCompiler;
 
 using FeralTic.DX11;
+using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 using FeralTic.DX11.Resources;
 
 using SeldaVik.API;

@@ -1,6 +1,5 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.ShaderResources;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
@@ -222,7 +221,7 @@ namespace EvveTo.Nodes.Materials
                             // The layout is built once against pass 0's input signature of
                             // whatever technique is current, then reused until the geometry
                             // changes.
-                            geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, out layout);
+                            geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref layout);
                         }
                         geometry.Geometry.Bind(settings.RenderContext, layout);
                         CurrentGeometry = geometry.Geometry;
@@ -239,7 +238,7 @@ namespace EvveTo.Nodes.Materials
                     if (geometry.Geometry == null) return;
                     if (layout == null)
                     {
-                        geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, out layout);
+                        geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref layout);
                     }
                     geometry.Geometry.Bind(settings.RenderContext, layout);
                     CurrentGeometry = geometry.Geometry;
@@ -257,11 +256,11 @@ namespace EvveTo.Nodes.Materials
                 {
                     instance.SelectTechnique("RenderShadow");
                 }
-                else if (settings.RenderHint == eRenderHint.Forward || settings.RenderHint == eRenderHint.SelectionPass)
+                else if (settings.RenderHint == eRenderHint.Forward)
                 {
                     instance.SelectTechnique("RenderForward");
                 }
-                else if (settings.RenderHint == eRenderHint.Deffered)
+                else if (settings.RenderHint == eRenderHint.MRT)
                 {
                     instance.SelectTechnique("RenderMRT");
                 }

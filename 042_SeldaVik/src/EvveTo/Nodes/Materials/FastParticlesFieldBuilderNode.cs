@@ -7,7 +7,6 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.Core.DX11;
 using EvveTo.Particles;
-using SeldaVik.DX11.Csg;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11;
 using SeldaVik.API;

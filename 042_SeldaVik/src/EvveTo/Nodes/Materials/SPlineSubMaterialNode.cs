@@ -6,16 +6,12 @@ using FeralTic.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
-using SeldaVik.API.Core;
 using SeldaVik.API.Graph;
-using SeldaVik.DX11.Internal;
-using SeldaVik.API.IO;
 using SeldaVik.Nodes.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Core;
 using SeldaVik.Core.DX11.Rendering;
 using SharpDX.Direct3D;
-using SharpDX.Serialization;
 using FeralTic.DX11.Resources;
 
 namespace EvveTo.Nodes.Materials

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using System;
 using System.Linq;
 
@@ -5,7 +6,6 @@ using SharpDX;
 
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;

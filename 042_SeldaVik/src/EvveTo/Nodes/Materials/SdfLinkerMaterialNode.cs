@@ -1,8 +1,8 @@
+using SeldaVik.Runtime;
 using System;
 
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 

@@ -2,7 +2,6 @@ using FeralTic.DX11;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.SceneGraph.Modules;
 using SeldaVik.Patches.DX11;
 using SharpDX;
 using SeldaVik.DX11.Interfaces;

@@ -10,10 +10,8 @@ using FeralTic.DX11.Resources;
 using SeldaVik.Rendering;
 using SharpDX;
 using EvveTo;
-using EvveTo.Modules.SubShaders;
 using SeldaVik.Rendering.Splines;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.Common.Analayzers;
 
 namespace EvveTo.Nodes.Materials
 {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using FeralTic;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
 using SharpDX.Direct3D11;
 using SharpDX.Direct3D;
 using SharpDX;

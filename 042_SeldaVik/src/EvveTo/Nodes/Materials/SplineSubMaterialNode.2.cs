@@ -4,21 +4,15 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.JIT;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.Rendering.DX11.PrimitiveBuffers;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using SeldaVik.Common.Extensions;
-using SeldaVik.Rendering.Data.Indirect;
 using SeldaVik.Rendering;
 using SharpDX;
 using EvveTo;
-using EvveTo.Modules.SubShaders;
 using SeldaVik.Rendering.Splines;
-using SeldaVik.Common.Analayzers;
 
 namespace EvveTo.Nodes.Materials
 {

@@ -1,14 +1,11 @@
 using SeldaVik.API.DX11;
 using SeldaVik.API;
-using SeldaVik.DX11.Internal;
 using SharpDX.Direct3D11;
 using FeralTic.DX11.Geometry;
-using SeldaVik.API.IO;
 using SharpDX.Direct3D;
 using SharpDX;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.API.Core;
 using SeldaVik.Nodes.DX11.SceneGraph;
 using FeralTic.DX11.Resources;
 using FeralTic.DX11;

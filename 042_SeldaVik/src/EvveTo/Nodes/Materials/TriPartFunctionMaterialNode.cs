@@ -6,8 +6,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering.ComputeGeometry;
 using SeldaVik.Nodes.DX11.SceneGraph;
-using SeldaVik.Nodes.DX11.SceneGraph.Materials;
-using SeldaVik.Nodes.DX11.SceneGraph.Nodes;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;

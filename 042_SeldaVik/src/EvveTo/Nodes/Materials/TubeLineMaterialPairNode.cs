@@ -3,11 +3,7 @@ using FeralTic.DX11.Resources;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.Core.API;
 using SeldaVik.Core.DX11;
-using SeldaVik.API.DX11.SceneGraph;
-using SeldaVik.API.Node;
-using SeldaVik.API.Document;
 
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.DX11.Rendering;
 using SharpDX;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
@@ -15,8 +14,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     {
         protected override void Initialized()
         {
-            view = Container.CreateParameter<string>("View", "").SetStringType(Runtime.StringType.MultiLineET);
-            proj = Container.CreateParameter<string>("Proj", "").SetStringType(Runtime.StringType.MultiLineET);
+            view = Container.CreateParameter<string>("View", "").SetStringType(Runtime.StringType.Multiline);
+            proj = Container.CreateParameter<string>("Proj", "").SetStringType(Runtime.StringType.Multiline);
             view.ValueChanged += world_ValueChanged;
             proj.ValueChanged += world_ValueChanged;
 

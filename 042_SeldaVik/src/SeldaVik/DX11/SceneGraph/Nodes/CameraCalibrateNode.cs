@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.Interfaces;
@@ -33,8 +32,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             calibrator = new CameraCalibration();
             // World points are pipe-separated x|y|z triples; screen points are pipe-separated x|y
             // pairs, matched by index.
-            world = Container.CreateParameter<string>("World", "").SetStringType(eStringType.Long);
-            screen = Container.CreateParameter<string>("Screen", "").SetStringType(eStringType.Long);
+            world = Container.CreateParameter<string>("World", "").SetStringType(StringType.Multiline);
+            screen = Container.CreateParameter<string>("Screen", "").SetStringType(StringType.Multiline);
             world.ValueChanged += world_ValueChanged;
             // Either list changing marks the calibration stale; the solve itself waits until the
             // next SetCamera call.

@@ -3,7 +3,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Rendering;
 using SharpDX;
 using System;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.Interfaces;
@@ -9,7 +8,6 @@ using SeldaVik.API;
 using SharpDX;
 using SeldaVik.Common.Maths;
 using SeldaVik.API.DX11;
-using SeldaVik.Common.Maths.Curves;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {

@@ -1,4 +1,3 @@
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.Interfaces;
@@ -6,7 +5,6 @@ using SeldaVik.API;
 using SharpDX;
 using SeldaVik.Common.Maths;
 using SeldaVik.API.DX11;
-using SeldaVik.Common.Maths.Curves;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {
@@ -16,12 +14,12 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     [SceneGraphNode(Name = "LookAtCamera", Category="Controllers", SubCategory="Cameras", SystemName="flt.dx11.sg.lookatcamera")]
     public class CameraLookAtNode : AbstractCameraNode
     {
-        LookAtSettings lookat = new LookAtSettings();
+        LookAtAxisSettings lookat = new LookAtAxisSettings();
         ProjectionSettings projection = new ProjectionSettings();
 
         protected override void Initialized()
         {
-            Container.RegisterProperties<LookAtSettings>(lookat);
+            Container.RegisterProperties<LookAtAxisSettings>(lookat);
             Container.RegisterProperties<ProjectionSettings>(projection);
         }
 
@@ -43,12 +41,12 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     [SceneGraphNode(Name = "LookAtOrtho", Category="Controllers", SubCategory="Cameras", SystemName="flt.dx11.sg.lookatortho")]
     public class CameraLookAtOrthoNode : AbstractCameraNode
     {
-        LookAtSettings lookat = new LookAtSettings();
+        LookAtAxisSettings lookat = new LookAtAxisSettings();
         OrthoSettings projection = new OrthoSettings();
 
         protected override void Initialized()
         {
-            Container.RegisterProperties<LookAtSettings>(lookat);
+            Container.RegisterProperties<LookAtAxisSettings>(lookat);
             Container.RegisterProperties<OrthoSettings>(projection);
         }
 

@@ -1,4 +1,3 @@
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.Interfaces;

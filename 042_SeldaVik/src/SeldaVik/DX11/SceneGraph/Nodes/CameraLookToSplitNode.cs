@@ -1,4 +1,3 @@
-using SeldaVik.DX11.Rendering;
 using SharpDX;
 using SeldaVik.API;
 using SeldaVik.API.DX11;

@@ -3,7 +3,6 @@ using SharpDX;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Attributes;
 using SeldaVik.API.DX11;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.API;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes

@@ -1,9 +1,9 @@
-using SeldaVik.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.API;
 using SharpDX;
+using SeldaVik.DX11.Cameras;
 using SeldaVik.Common.Maths;
 using SeldaVik.API.DX11;
 
@@ -15,12 +15,12 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     [SceneGraphNode(Name = "PolarCamera", Category="Controllers", SubCategory="Cameras", SystemName="flt.dx11.sg.polarcamera")]
     public class CameraPolarNode : AbstractCameraNode
     {
-        PitchYawRollSettings view = new PitchYawRollSettings();
+        PitchYawRollView view = new PitchYawRollView();
         ProjectionSettings projection = new ProjectionSettings();
 
         protected override void Initialized()
         {
-            Container.RegisterProperties<PitchYawRollSettings>(view);
+            Container.RegisterProperties<PitchYawRollView>(view);
             Container.RegisterProperties<ProjectionSettings>(projection);
         }
 

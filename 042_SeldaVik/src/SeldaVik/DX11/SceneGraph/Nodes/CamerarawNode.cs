@@ -1,7 +1,6 @@
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.DX11.Rendering;
 using SharpDX;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes

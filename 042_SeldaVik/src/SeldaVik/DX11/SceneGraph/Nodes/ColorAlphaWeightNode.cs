@@ -6,7 +6,6 @@ using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.Runtime;
 using SharpDX;
-using SeldaVik.Graphics.Presentation;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {

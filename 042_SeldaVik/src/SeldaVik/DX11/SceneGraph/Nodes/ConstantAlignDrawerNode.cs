@@ -2,11 +2,8 @@ using SeldaVik;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
-using SeldaVik.DX11.Rendering;
-using SeldaVik.Graphics.Direct2D.Graph;
 using SeldaVik.Runtime;
 using SharpDX;
-using SeldaVik.Graphics.Presentation;
 using SeldaVik.Core.DX11;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes

@@ -1,7 +1,6 @@
 using System;
 using SharpDX;
 using SharpDX.Direct3D11;
-using FeralTic.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using SeldaVik.API;

@@ -1,6 +1,5 @@
 using SharpDX;
 using SharpDX.Direct3D11;
-using FeralTic.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using SeldaVik.API;

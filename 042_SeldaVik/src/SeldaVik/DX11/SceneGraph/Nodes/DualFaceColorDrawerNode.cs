@@ -4,11 +4,9 @@ using SeldaVik.Core;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.Graphics.Direct2D.Graph;
 using SeldaVik.Runtime;
 using SharpDX;
 using SharpDX.Direct3D11;
-using SeldaVik.Graphics.Presentation;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {

@@ -1,10 +1,10 @@
+using SeldaVik.Runtime.Graph;
 using System;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Parameters;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
@@ -19,7 +19,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 	/// connected it does nothing.
 	/// </summary>
 	[SceneGraphNodeAttribute(Name = "LayerInput", Category = "Renderers", SystemName = "flt.dx11.sg.layerinput")]
-    public class LayerInputNode : SceneGraphRenderObjectNode, IInletNode
+    public class LayerInputNode : SceneGraphRenderObjectNode, IInletNode<IRootPatchPinFactory>
     {
         private GenericDataSinkPin<IRenderObject> rootoutput;
 
@@ -80,7 +80,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     /// event source, so other patches can read the settings later.
     /// </summary>
     [SceneGraphNodeAttribute(Name = "CameraSource", Category = "Events", SystemName = "flt.dx11.sg.cameraEventSource")]
-    public class CameraEventNode : SceneGraphRenderObjectNode, IInletNode,ICameraObject
+    public class CameraEventNode : SceneGraphRenderObjectNode, IInletNode<IRootPatchPinFactory>,ICameraObject
     {
         private IEventSourcePin<ICameraObject> rootoutput;
 
@@ -206,7 +206,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 	/// render the content attached to it.
 	/// </summary>
 	[SceneGraphNodeAttribute(Name = "LayerOutput", Category = "Renderers", SystemName = "flt.dx11.sg.layeroutput")]
-    public class LayerOutputNode : SceneGraphRenderObjectNode, IInletNode
+    public class LayerOutputNode : SceneGraphRenderObjectNode, IInletNode<IRootPatchPinFactory>
     {
         private GenericDataSourcePin<IRenderObject> rootoutput;
 

@@ -1,3 +1,4 @@
+using SeldaVik.Core.Graphics.Lights;
 using SharpDX;
 
 using SeldaVik.DX11.Interfaces;

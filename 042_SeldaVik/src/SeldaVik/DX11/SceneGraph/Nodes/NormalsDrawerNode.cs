@@ -5,7 +5,6 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     using SeldaVik.Core;
     using SeldaVik.DX11.Interfaces;
     using SeldaVik.DX11.SceneGraph;
-    using SeldaVik.DX11.Shaders;
     using SharpDX;
     using SharpDX.Direct3D;
     using SharpDX.Direct3D11;
@@ -40,7 +39,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             Container.Sink.SubObjectConnected += new SubObjectConnectionDelegate(Sink_SubObjectConnected);
             Container.Sink.SubObjectDisconnected += new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
 
-            DX11Effect normals = ShaderManager.Instance.GetShader("forward.Normals", null);
+            DX11Effect normals = ShaderManager.Instance.GetShader("forward.Normals", (ShaderMacro[])null);
             cache.Initialize(normals);
 
             instance = new EffectInstance(RenderContext.Device, normals);

@@ -5,7 +5,6 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     using SeldaVik.Core;
     using SeldaVik.DX11.Interfaces;
     using SeldaVik.DX11.SceneGraph;
-    using SeldaVik.DX11.Shaders;
     using SharpDX;
     using SharpDX.Direct3D;
     using SharpDX.Direct3D11;

@@ -3,8 +3,6 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.SceneGraph.Base;
-using SeldaVik.Nodes.DX11.SceneGraph.Base;
 using SeldaVik.Runtime;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Graph;
 using System;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
@@ -5,11 +6,9 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
 using SeldaVik.Core.DX11;
-using SeldaVik.Core.DX11.Profiling;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Parameters;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
@@ -24,7 +23,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     /// post-processing on them, and publishes the textures on sub-patch pins.
     /// </summary>
     [SceneGraphNodeAttribute(Name = "Deffered", Category = "Renderers", SystemName = "flt.dx11.sg.deffered")]
-    public class SceneGraphDefferedNode : SceneGraphRenderObjectNode,IInletNode,ISceneGraphRootNode
+    public class SceneGraphDefferedNode : SceneGraphRenderObjectNode,IInletNode<IRootPatchPinFactory>,ISceneGraphRootNode
     {
         private enum eDefferedTextureOutput
         {
@@ -372,7 +371,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 	/// texture. It also acts as a camera object, always returning default camera settings.
 	/// </summary>
 	[SceneGraphNodeAttribute(Name = "WarpMesh", Category = "Renderers", SystemName = "flt.dx11.sg.meshwarping")]
-	public class SceneGraphWarpMeshNode : SceneGraphRenderObjectNode,IInletNode,ISceneGraphRootNode,ICameraObject
+	public class SceneGraphWarpMeshNode : SceneGraphRenderObjectNode,IInletNode<IRootPatchPinFactory>,ISceneGraphRootNode,ICameraObject
 	{
         private INodeParameter<Int32> width, height;
 		

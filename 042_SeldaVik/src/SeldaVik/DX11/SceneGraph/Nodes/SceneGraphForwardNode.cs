@@ -15,7 +15,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     /// publishes the result, after post-processing, on a patch output pin.
     /// </summary>
     [SceneGraphNode(Name = "RenderForward", Category="Renderers", SystemName="flt.dx11.sg.forward")]
-    public class SceneGraphForwardNode : SceneGraphRenderObjectNode, Graph.Interface.IInletNode, ISceneGraphRootNode
+    public class SceneGraphForwardNode : SceneGraphRenderObjectNode, IInletNode<SeldaVik.Runtime.Graph.IRootPatchPinFactory>, ISceneGraphRootNode
     {
         PostProcessorSettings post = new PostProcessorSettings();
         INodeParameter<int> width;
@@ -33,7 +33,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         Interfaces.ICameraObject cam;
 
         RenderState state;
-        Graph.Model.IRootPatchPinFactory rootfactory;
+        SeldaVik.Runtime.Graph.IRootPatchPinFactory rootfactory;
 
         protected override bool NeedParent
         {
@@ -143,7 +143,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
 
         /// <param name="pinfactory"></param>
-        public void SetSubPinFactory(Graph.Model.IRootPatchPinFactory pinfactory)
+        public void SetSubPinFactory(SeldaVik.Runtime.Graph.IRootPatchPinFactory pinfactory)
         {
             this.rootfactory = pinfactory;
             this.rootpintextureout = pinfactory.CreateDataSource<FeralTic.DX11.IDxTexture2D>("Texture");

@@ -1,3 +1,4 @@
+using FeralTic.DX11.Resources;
 using System;
 using EvveTo;
 using EvveTo.PostProcessing.Lights;

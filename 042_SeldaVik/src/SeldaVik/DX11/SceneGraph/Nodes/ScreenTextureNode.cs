@@ -1,8 +1,8 @@
+using SeldaVik.API;
 using SeldaVik.Runtime;
 
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.Nodes.DX11.SceneGraph.Base;
 using SeldaVik.API.DX11;
 using SharpDX;
 using SharpDX.Direct3D11;

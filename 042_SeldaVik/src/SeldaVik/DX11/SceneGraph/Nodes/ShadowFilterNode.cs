@@ -5,7 +5,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.Maths;
-using SeldaVik.Nodes.DX11.SceneGraph.Base;
 using SeldaVik.Runtime;
 using SharpDX;
 using System;

@@ -16,8 +16,6 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.SceneGraph.Nodes;
 using SeldaVik.Core.DX11.Resources;
 using FeralTic;
-using FeralTic.IO;
-using FeralTic.Resources;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 
@@ -163,7 +161,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
       }
       if (layout == null)
       {
-        geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, out this.layout);
+        geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref this.layout);
       }
       geometry.Geometry.Bind(this.RenderContext, layout);
 

@@ -1,5 +1,4 @@
 using FeralTic.DX11;
-using FeralTic.DX11.Geometries;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
@@ -496,7 +495,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 {
                     // The layout is validated against pass 0's input signature once and then
                     // reused until the geometry changes.
-                    geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, out layout);
+                    geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref layout);
                 }
                 geometry.Geometry.Bind(RenderContext, layout);
                 // Min and Max Edge default to 0 and 1. Their values are passed to the shader as
@@ -673,7 +672,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 {
                     // The layout is not rebuilt when the technique changes, so techniques are
                     // assumed to share pass 0's input signature.
-                    geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, out layout);
+                    geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref layout);
                 }
                 geometry.Geometry.Bind(RenderContext, layout);
                 instance.SetBySemantic("MINEDGELENGTH", minedge.Value);

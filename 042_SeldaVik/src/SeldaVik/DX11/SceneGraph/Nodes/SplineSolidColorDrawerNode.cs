@@ -3,11 +3,9 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.Graphics.Direct2D.Graph;
 using SeldaVik.Rendering.Splines;
 using SharpDX;
 using SharpDX.Direct3D11;
-using SeldaVik.Graphics.Presentation;
 using SeldaVik.Core.DX11;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes

@@ -1,5 +1,5 @@
+using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.Nodes.DX11.SceneGraph.Base;
 using SeldaVik.API.DX11;
 using SeldaVik.Runtime;
 using SharpDX;
@@ -7,7 +7,6 @@ using FeralTic.DX11;
 using SharpDX.Direct3D11;
 using SharpDX.Direct3D;
 using SeldaVik.Core.Model;
-using SeldaVik.Core.Memory;
 using FeralTic.DX11.Resources;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes

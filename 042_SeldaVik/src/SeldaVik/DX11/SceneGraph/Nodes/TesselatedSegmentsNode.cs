@@ -2,14 +2,12 @@ using SeldaVik;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.Graphics.Direct2D.Graph;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using FeralTic.DX11.Resources;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;
-using SeldaVik.Graphics.Presentation;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.Attributes;
 

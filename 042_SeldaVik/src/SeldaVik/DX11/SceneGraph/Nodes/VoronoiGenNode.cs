@@ -6,6 +6,7 @@ using FeralTic.DX11.Resources;
 using FeralTic.DX11.Geometry;
 
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
@@ -33,7 +34,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public void AssignContainer(ISceneGraphNodeContainer container)
         {
             container.BindInterface<IGeometryGenerator>(this);
-            rebuild = container.CreateParameter("Rebuild", false).SetBoolBehaviour(eBoolType.Button);
+            rebuild = container.CreateParameter("Rebuild", false).SetBoolBehaviour(BoolBehaviour.Bang);
             rebuild.ValueChanged += generator_InvalidateRequest;
             this.device = container.RenderDevice;
             mg = new MultipleGenericHandler<IPointGenerator2>(container);

@@ -6,8 +6,6 @@ using SharpDX.Direct3D;
 using SharpDX.Direct2D1;
 
 using FeralTic;
-using FeralTic.IO;
-using FeralTic.Resources;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 
@@ -153,7 +151,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         // geometry changes.
         if (layout == null)
         {
-          geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, out this.layout);
+          geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref this.layout);
         }
         geometry.Geometry.Bind(this.RenderContext, layout);
 
