@@ -1,3 +1,4 @@
+using SeldaVik.Core.Maths;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,6 +6,7 @@ using SeldaVik.DX11.SceneGraph;
 using SharpDX.Direct3D11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SharpDX;
 using SeldaVik.Common.Maths;
 using SeldaVik.API.DX11;
@@ -23,7 +25,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         protected override void Initialized()
         {
             // Each line of path data is one point in the form x;y;z.
-            pathData = Container.CreateParameter<string>("Path Data", "0;0;0").SetStringType(eStringType.Long);
+            pathData = Container.CreateParameter<string>("Path Data", "0;0;0").SetStringType(StringType.Multiline);
             pathData.ValueChanged += new EventHandler(pathData_ValueChanged);
             t = Container.CreateParameter<float>("T", 0);
             lookahead = Container.CreateParameter<float>("Look Ahead", 0.005f);

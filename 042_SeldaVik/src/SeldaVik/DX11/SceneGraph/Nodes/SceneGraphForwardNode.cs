@@ -25,8 +25,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         INodeParameter<bool> hideother;
         INodeParameter<bool> grayscale;
 
-        SeldaVik.Graph.Interface.GenericDataSourcePin<FeralTic.DX11.IDxTexture2D> rootpintextureout;
-        SeldaVik.Graph.Interface.GenericDataSourcePin<FeralTic.DX11.IDxTexture2D> rootpindepthout;
+        SeldaVik.Core.IDataSource<FeralTic.DX11.IDxTexture2D> rootpintextureout;
+        SeldaVik.Core.IDataSource<FeralTic.DX11.IDxTexture2D> rootpindepthout;
         DX11RenderTarget2D rendertarget;
         DX11DepthStencil depthstencil;
         SceneGraphSettings rendersettings;
@@ -85,7 +85,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 if (rootpindepthout != null)
                 {
-                    rootfactory.DeletePin(rootpindepthout);
+                    rootfactory.DeletePin((SeldaVik.Runtime.Graph.IPinInstance)rootpindepthout);
                     rootpindepthout = null;
                 }
             }
@@ -93,7 +93,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 if (rootpindepthout == null)
                 {
-                    rootpindepthout = rootfactory.CreateDataSource<FeralTic.DX11.IDxTexture2D>("Depth");
+                    rootpindepthout = rootfactory.CreateDataSource<FeralTic.DX11.IDxTexture2D>(new SeldaVik.Runtime.Graph.PropertyMetadata("Depth"));
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public void SetSubPinFactory(SeldaVik.Runtime.Graph.IRootPatchPinFactory pinfactory)
         {
             this.rootfactory = pinfactory;
-            this.rootpintextureout = pinfactory.CreateDataSource<FeralTic.DX11.IDxTexture2D>("Texture");
+            this.rootpintextureout = pinfactory.CreateDataSource<FeralTic.DX11.IDxTexture2D>(new SeldaVik.Runtime.Graph.PropertyMetadata("Texture"));
             SetOutputs();
         }
 
@@ -160,7 +160,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             rendertarget = RenderDevice.ResourcePool.LockRenderTarget(width.Value,height.Value, format).Element;
             // Depth is locked even when "Enable Depth" is off because post-processing and the
             // depth pin both receive it; it is only bound and cleared when enabled.
-            depthstencil = RenderDevice.ResourcePool.LockDepth(width.Value, height.Value,new SampleDescription(1,0),eDepthFormat.Depth).Element;
+            depthstencil = RenderDevice.ResourcePool.LockDepth(width.Value, height.Value,new SampleDescription(1,0),eDepthFormat.D24).Element;
 
             if (this.cam != null)
             this.rendersettings.Camera = this.cam.Camera;
@@ -221,7 +221,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             
             
             // Children are drawn with no render hint, whatever the incoming settings held.
-            settings.RenderHint = SceneGraph.eRenderHint.None;
+            settings.RenderHint = SceneGraph.eRenderHint.Forward;
             RenderContext.RenderStateStack.Push(state);
         }
 
@@ -233,10 +233,10 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         {
             base.Dispose();
             // Dispose assumes SetSubPinFactory has run; rootfactory is otherwise null.
-            rootfactory.DeletePin(this.rootpintextureout);
+            rootfactory.DeletePin((SeldaVik.Runtime.Graph.IPinInstance)this.rootpintextureout);
             if (rootpindepthout != null)
             {
-                rootfactory.DeletePin(this.rootpindepthout);
+                rootfactory.DeletePin((SeldaVik.Runtime.Graph.IPinInstance)this.rootpindepthout);
             }
         }
     }

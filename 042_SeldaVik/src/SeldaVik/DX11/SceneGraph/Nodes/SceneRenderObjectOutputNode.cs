@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using System;
 using SeldaVik.API;
 using SeldaVik.Runtime.Graph;
@@ -26,14 +27,14 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
         /// SetSubPinFactory must have been called first.
         /// </summary>
         private void OnRename(object sender, EventArgs e) {
-            rootoutput.Name = Container.Title.Value;
+            ((IPinInstance)rootoutput).Name = Container.Title.Value;
         }
 
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory) {
             rootfactory = pinfactory;
             // The pin is created only once, even if the factory is assigned again.
             if (rootoutput == null) {
-                rootoutput = rootfactory.CreateDataSource<IRenderObject>("Layer");
+                rootoutput = rootfactory.CreateDataSource<IRenderObject>(new PropertyMetadata("Layer"));
                 rootoutput.Value = this;
             }
         }
@@ -51,7 +52,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
         /// </summary>
         public override void Dispose() {
             base.Dispose();
-            rootfactory.DeletePin(rootoutput);
+            rootfactory.DeletePin((IPinInstance)rootoutput);
         }
     }
 
