@@ -9,6 +9,7 @@ using SharpDX.D3DCompiler;
 using FeralTic.DX11;
 using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 using FeralTic.DX11.Resources;
+using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 
 using SeldaVik.API;
 
