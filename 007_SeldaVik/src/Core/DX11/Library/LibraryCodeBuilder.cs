@@ -7,7 +7,6 @@ using SharpDX;
 using SharpDX.D3DCompiler;
 
 using FeralTic.DX11;
-using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 using FeralTic.DX11.Resources;
 using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 
@@ -18,7 +17,6 @@ using SeldaVik.API.DX11;
 
 using Newtonsoft.Json;
 using SeldaVik.Runtime;
-using ConstantBuffer = SharpDX.D3DCompiler.ConstantBuffer;
 
 
 namespace SeldaVik.Core.DX11.Library
