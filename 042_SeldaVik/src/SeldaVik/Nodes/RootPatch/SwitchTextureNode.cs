@@ -1,5 +1,8 @@
 using FeralTic.DX11;
 using SeldaVik.API;
+using SeldaVik.Core;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
 using SharpDX.Direct3D11;
@@ -12,18 +15,18 @@ namespace SeldaVik.Nodes.RootPatch
     /// upstream.
     /// </summary>
     [RootPatchNode(Name = "Switch", Category = "Routing", Unique = false, AlwaysRun = false, SystemName ="flt.root.dx11.switch")]
-    public class SwitchTextureNode : IRootNodeInstance, ILazyNodeInstance
+    public class SwitchTextureNode : IRootNodeInstance, ILazyEvaluator
     {
         INodeParameter<int> pcount;
         INodeParameter<int> pindex;
         INodeParameter<bool> usepin;
-        GenericDataSinkPin<int> pinidx;
+        IDataSink<int> pinidx;
 
 
 
-        GenericDataSourcePin<IDxTexture2D> touput;
+        IDataSource<IDxTexture2D> touput;
         IRootNodeContainer container;
-        PinGroup<GenericDataSinkPin<IDxTexture2D>> tinput;
+        PinGroup<IDataSink<IDxTexture2D>> tinput;
         /// <summary>
         /// Input count is held between 2 and 20, so the modulo used to pick a pin never divides by
         /// zero.
@@ -35,25 +38,24 @@ namespace SeldaVik.Nodes.RootPatch
             pcount.ValueChanged += pcount_ValueChanged;
             pindex = this.container.CreateParameter<int>("Index", 0).SetLimit(0, 1000);
             usepin = this.container.CreateParameter<bool>("Use Pin", false);
-            pinidx = container.PinFactory.CreateDataSink<int>("Pin Index");
+            pinidx = container.PinFactory.CreateDataSink<int>(new PropertyMetadata("Pin Index"));
 
-            tinput = new PinGroup<GenericDataSinkPin<IDxTexture2D>>(container.PinFactory);
-            tinput.CreatePin = CreatePin;
+            tinput = new PinGroup<IDataSink<IDxTexture2D>>(container.PinFactory, CreatePin);
 
-            touput = container.PinFactory.CreateDataSource<IDxTexture2D>("Output");
+            touput = container.PinFactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
 
             tinput.Resize(pcount.Value);
         }
 
-        IPinInstance selectedpin;
+        object selectedpin;
 
         /// <summary>
         /// Pin names are one-based: index 0 shows as "Input 1".
         /// </summary>
-        GenericDataSinkPin<IDxTexture2D> CreatePin(int i)
+        IDataSink<IDxTexture2D> CreatePin(int i)
         {
             int index = i + 1;
-            return container.PinFactory.CreateDataSink<IDxTexture2D>("Input " + index.ToString());            
+            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input " + index.ToString()));            
         }
 
         /// <summary>
@@ -92,7 +94,7 @@ namespace SeldaVik.Nodes.RootPatch
         /// In pin mode the index pin stays eager, because its value must be known to choose an
         /// input; in parameter mode every pin is lazy.
         /// </summary>
-        public bool IsLazy(IPinInstance pin)
+        public bool IsLazy(object pin)
         {
             if (usepin.Value)
             {
@@ -108,7 +110,7 @@ namespace SeldaVik.Nodes.RootPatch
         /// <summary>
         /// Only the selected input is synced; the others may hold stale values.
         /// </summary>
-        public bool NeedSync(IPinInstance pin)
+        public bool NeedsUpdate(object pin)
         {
             return pin == selectedpin;
         }

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -8,7 +9,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
     /// Outputs 0 or 1 per client from one of six three-layer chase patterns. The layer depends on
     /// the client id.
     /// </summary>
-    [RootPatchNode("LayoutChase", "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaselayout")]
+    [RootPatchNode(Name = "LayoutChase", Category = "Layout", Unique = false, AlwaysRun = true, SystemName = "flt.root.chaselayout")]
     public class ChaseLayoutNode :IRootNodeInstance
     {
         IRootNodeContainer container;
@@ -95,7 +96,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             chaseindex = container.CreateParameter<int>("Chase", 0);
 
 
-            chaseid = container.PinFactory.CreateDataSource<int>("ChaseId");
+            chaseid = container.PinFactory.CreateDataSource<int>(new PropertyMetadata("ChaseId"));
         }
 
         public void Dispose()
