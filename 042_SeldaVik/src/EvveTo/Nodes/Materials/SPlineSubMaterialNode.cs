@@ -6,6 +6,8 @@ using FeralTic.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
+using SeldaVik.Runtime;
+using SeldaVik.DX11;
 using SeldaVik.API.Graph;
 using SeldaVik.Nodes.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
@@ -152,7 +154,7 @@ namespace EvveTo.Nodes.Materials
         {
             // Only shader source is compiled here; in playback-only mode the effect comes from
             // LoadObject bytecode instead, and CompileShader just rebuilds the instance from it.
-            if (subshader != null && this.Container.Context.AppMode != eAppMode.AppRender)
+            if (subshader != null && this.Container.Context.AppMode != AppMode.Embedded)
             {
                 int restess;
                 // Enum index 0 maps to three tube sides, 1 to four, anything else to six; the
@@ -272,7 +274,7 @@ namespace EvveTo.Nodes.Materials
         {
             // Stored bytecode is used only in playback-only mode; in other modes the shader is
             // compiled from source.
-            if (this.Container.Context.AppMode == eAppMode.AppRender)
+            if (this.Container.Context.AppMode == AppMode.Embedded)
                 effect = DX11Effect.LoadFromByteCode(data);
         }
 

@@ -75,7 +75,7 @@ namespace EvveTo.Nodes.Materials
 
 
             // Size 2 spans clip space from -1 to 1, so each instance covers a whole slice.
-            this.quad = container.RenderDevice.Primitives.QuadNormals(new FeralTic.DX11.Geometry.Quad() { Size = new SharpDX.Vector2(2.0f) });
+            this.quad = container.RenderDevice.Primitives.QuadNormals(new SeldaVik.Core.Graphics.Geometry.Quad() { Size = new SharpDX.Vector2(2.0f) });
             // The layout is matched against pass 0 of the shader; the technique chosen later in
             // Update is assumed to share that input signature.
             this.quad.ValidateLayout(this.shader.GetPass(0).Description.Signature, ref this.quadlayout);

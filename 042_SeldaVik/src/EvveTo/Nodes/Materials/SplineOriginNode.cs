@@ -1,6 +1,7 @@
 using System;
 using SeldaVik;
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
@@ -196,7 +197,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         private void CompileShader()
         {
-            if (Container.Context.AppMode != eAppMode.Player)
+            if (Container.Context.AppMode != AppMode.Embedded)
             {
                 string code = ShaderManager.Instance.GetShaderHostCode("splines.SplineCSOrigin");
                 effect = DX11Effect.CompileFromString(code, subshader.Handler);

@@ -1,6 +1,7 @@
 using System;
 using SeldaVik;
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
@@ -219,7 +220,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         private void CompileShader()
         {
-            if (Container.Context.AppMode != eAppMode.Player)
+            if (Container.Context.AppMode != AppMode.Embedded)
             {
                 basecode = ShaderManager.Instance.GetShaderHostCode("splines.SplineCS");
                 effect = DX11Effect.CompileFromString(basecode, subshader.Handler);
