@@ -83,6 +83,14 @@ namespace FeralTic.DX11
         }
 
         /// <summary>A mesh of the builder's vertices and triangles; reverseWinding turns every triangle around.</summary>
+        /// <summary>
+        /// The mesh of any descriptor, built by the builder beside it (as Quad and Cylinder).
+        /// </summary>
+        public DX11IndexedGeometry FromDescriptor<TDescriptor>(TDescriptor descriptor)
+        {
+            return Build(FindBuilder(descriptor), descriptor, false);
+        }
+
         public DX11IndexedGeometry FromBuilder<TBuilder, TDescriptor>(TDescriptor descriptor, bool reverseWinding) where TBuilder : new()
         {
             return Build(new TBuilder(), descriptor, reverseWinding);

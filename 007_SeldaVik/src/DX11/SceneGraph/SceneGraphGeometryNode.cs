@@ -16,6 +16,7 @@ namespace SeldaVik.DX11.SceneGraph
     using SharpDX.Direct3D;
     using System.Reflection;
     using SeldaVik.Runtime.Reflection;
+    using SeldaVik.Core.Reflection;
     using SeldaVik.Core.Attributes;
     using SeldaVik.Core.Graphics.Geometry;
 
@@ -234,7 +235,7 @@ namespace SeldaVik.DX11.SceneGraph
                 {
                     // Geometry and InitialGeometry are given the same object, which makes it the
                     // unmodified base that each modifier pass starts from.
-                    geom = descriptor.GetGeometry(device);
+                    geom = device.Primitives.FromDescriptor(descriptor);
                     Geometry = geom;
                     InitialGeometry = geom;
                 });
@@ -498,7 +499,7 @@ namespace SeldaVik.DX11.SceneGraph
             }
             // Only a depth usage is accepted here, because the setter is typed for a depth stencil
             // and the settings hand over their depth texture.
-            if (ip.TextureUsage != EvveTo.PostProcessing.TextureImportAttribute.Usage.DepthTexture)
+            if (ip.TextureUsage != EvveTo.PostProcessing.TextureImportAttribute.Usage.Depth)
             {
                 return;
             }
@@ -523,18 +524,18 @@ namespace SeldaVik.DX11.SceneGraph
             // filled in.
             switch (ip.TextureUsage)
             {
-                case EvveTo.PostProcessing.TextureImportAttribute.Usage.LastTarget:
+                case EvveTo.PostProcessing.TextureImportAttribute.Usage.Input:
                     connectors.Add((p) => action(p.LastTarget));
                     break;
-                case EvveTo.PostProcessing.TextureImportAttribute.Usage.OriginalTexture:
+                case EvveTo.PostProcessing.TextureImportAttribute.Usage.Albedo:
                     connectors.Add((p) => action(p.InitialTexture));
                     break;
-                case EvveTo.PostProcessing.TextureImportAttribute.Usage.DepthTexture:
+                case EvveTo.PostProcessing.TextureImportAttribute.Usage.Depth:
                     // The depth texture is also routed through the 2D texture setter here, next to
                     // the separate depth stencil connector.
                     connectors.Add((p) => action(p.DepthTexture));
                     break;
-                case EvveTo.PostProcessing.TextureImportAttribute.Usage.NormalTexture:
+                case EvveTo.PostProcessing.TextureImportAttribute.Usage.Normals:
                     connectors.Add((p) => action(p.NormalsTexture));
                     break;
             }
