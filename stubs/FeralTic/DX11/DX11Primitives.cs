@@ -91,6 +91,34 @@ namespace FeralTic.DX11
             return Build(FindBuilder(descriptor), descriptor, false);
         }
 
+        /// <summary>
+        /// The descriptor class (an AbstractPrimitiveDescriptor of a loaded assembly) whose
+        /// PrimitiveType is the name given; null when there is none.
+        /// </summary>
+        public Type GetDescriptorType(string primitiveType)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types;
+                }
+                foreach (var type in types)
+                {
+                    if (type == null || type.IsAbstract || !typeof(AbstractPrimitiveDescriptor).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
+                        continue;
+                    if (((AbstractPrimitiveDescriptor)Activator.CreateInstance(type)).PrimitiveType == primitiveType)
+                        return type;
+                }
+            }
+            return null;
+        }
+
         public DX11IndexedGeometry FromBuilder<TBuilder, TDescriptor>(TDescriptor descriptor, bool reverseWinding) where TBuilder : new()
         {
             return Build(new TBuilder(), descriptor, reverseWinding);
