@@ -116,6 +116,26 @@ namespace SeldaVik.DX11.SceneGraph
         internal void AddAssembledNode(Node n)
         {
             base.AddNode(this, n);
+            if (n.IsState)
+            {
+                statenodes[n.StateParent.Id] = n;
+            }
+        }
+
+        private readonly Dictionary<Guid, Node> statenodes = new Dictionary<Guid, Node>();
+
+        /// <summary>
+        /// The id and current position of the last state node made for the given parent node, so
+        /// that a state node made again for it takes its place; null when there was none.
+        /// </summary>
+        public StateNodeInfo GetInfo(Guid parentId)
+        {
+            Node node;
+            if (!statenodes.TryGetValue(parentId, out node))
+            {
+                return null;
+            }
+            return new StateNodeInfo(node.Id, parentId) { X = (int)node.PositionX, Y = (int)node.PositionY };
         }
     }
 

@@ -44,6 +44,13 @@ namespace SeldaVik.Core.Model.Graph
 
         public bool IsReadOnly { get; set; }
 
+        /// <summary>
+        /// A state node: made by its patch for an event pin of StateParent, not by the user.
+        /// </summary>
+        public bool IsState { get; set; }
+
+        public Node StateParent { get; set; }
+
         public bool IsVisible { get; set; }
 
         public float PositionX { get; private set; }
