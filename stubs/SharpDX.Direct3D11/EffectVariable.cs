@@ -107,6 +107,8 @@ namespace SharpDX.Direct3D11
 
         public EffectUnorderedAccessViewVariable AsUnorderedAccessView() => new EffectUnorderedAccessViewVariable(this, Kind == EffectValueKind.UnorderedAccess);
 
+        public EffectSamplerVariable AsSampler() => new EffectSamplerVariable(this, Kind == EffectValueKind.Sampler);
+
         public EffectStringVariable AsString() => new EffectStringVariable(this, Kind == EffectValueKind.String);
 
         public EffectInterfaceVariable AsInterface() => new EffectInterfaceVariable(this, Kind == EffectValueKind.Interface);

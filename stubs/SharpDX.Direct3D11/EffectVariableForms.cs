@@ -154,6 +154,15 @@ namespace SharpDX.Direct3D11
         public ShaderResourceView GetResource() => ObjectAt<ShaderResourceView>(0);
     }
 
+    public class EffectSamplerVariable : EffectVariable
+    {
+        internal EffectSamplerVariable(EffectVariable variable, bool fits) : base(variable, fits) { }
+
+        public void SetSampler(int index, SamplerState sampler) => PutObject(index, sampler);
+
+        public SamplerState GetSampler(int index) => ObjectAt<SamplerState>(index);
+    }
+
     public class EffectUnorderedAccessViewVariable : EffectVariable
     {
         internal EffectUnorderedAccessViewVariable(EffectVariable variable, bool fits) : base(variable, fits) { }

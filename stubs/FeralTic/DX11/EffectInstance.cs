@@ -108,6 +108,7 @@ namespace FeralTic.DX11
         public void SetByName(string name, ShaderResourceView value) { Set(GetVariableByName(name), value); }
         public void SetByName(string name, ShaderResourceView[] value) { Set(GetVariableByName(name), value); }
         public void SetByName(string name, UnorderedAccessView value) { Set(GetVariableByName(name), value); }
+        public void SetByName(string name, SamplerState value) { GetVariableByName(name).AsSampler().SetSampler(0, value); }
 
         private static void Set(EffectVariable variable, float value) { variable.AsScalar().Set(value); }
         private static void Set(EffectVariable variable, int value) { variable.AsScalar().Set(value); }
