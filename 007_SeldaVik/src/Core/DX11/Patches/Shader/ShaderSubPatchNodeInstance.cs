@@ -78,13 +78,6 @@ namespace SeldaVik.Core.DX11.Patches.Shader
         {
             this.BeforeEvaluate();
 
-            var noAutomaton = !this.patch.AllowAutomaton;
-
-            if (!noAutomaton)
-            {
-                ((AbstractPatch)this.patch.LocalAutomaton.Patch).Evaluate();
-            }
-
             this.patch.Evaluate();
 
             this.AfterEvaluate();
