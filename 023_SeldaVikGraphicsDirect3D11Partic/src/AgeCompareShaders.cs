@@ -9,18 +9,18 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// Each array holds the compiled variants: index 0 is without selection and index 1 is with it,
 	/// per the TrueFalse bool macro.
 	/// </summary>
-	[ShaderCollection("Particles : age compare", SchaderCollectionStorage.FromFile)]
+	[ShaderCollection("Particles : age compare", SchaderCollectionStorage.Default)]
 	public class AgeCompareShaders : IDisposable {
 		
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
-		[ShaderDescriptor("/fx/particles/selectors//AgeCompare.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/particles/selectors//AgeCompare.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_younger;
 		/// <summary>
 		/// This is the same source as cs_younger, with OPERATOR set to "&gt;".
 		/// </summary>
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
 		[ShaderMacro("OPERATOR", ">")]
-		[ShaderDescriptor("/fx/particles/selectors//AgeCompare.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderDescriptor("/fx/particles/selectors//AgeCompare.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_older;
 		
 		/// <summary>

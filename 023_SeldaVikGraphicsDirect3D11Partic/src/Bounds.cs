@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using SharpDX;
 
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.Commands;
 
 using Utilities = SeldaVik.Core.Utilities;
 
@@ -111,7 +110,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // The buffer is uploaded before being attached to slot 0 for the dispatch.
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
             behaviourContext.DispatchAll(graphicsContext);
         }

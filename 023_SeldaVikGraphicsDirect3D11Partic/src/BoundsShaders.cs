@@ -9,7 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Bounds behaviour shaders.
     /// </summary>
-    [ShaderCollection("Particles : bounds", SchaderCollectionStorage.SeparatedFile)]
+    [ShaderCollection("Particles : bounds", SchaderCollectionStorage.Default)]
     public class BoundsShaders : IDisposable
     {
         /// <summary>
@@ -18,15 +18,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// </summary>
         [ShaderDescriptor(
             "/fx/particles/behaviours/postintegrate//Bounds.fx",
-            "CS_Warp", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.OptOut)]
+            "CS_Warp", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("PARTICLE_ENABLE_INITIALPOSITION", "0")]
         private ComputeShaderResource[] cs_warp;
 
         [ShaderDescriptor(
             "/fx/particles/behaviours/postintegrate//Bounds.fx",
-            "CS_Clamp", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.OptOut)]
+            "CS_Clamp", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("PARTICLE_ENABLE_INITIALPOSITION", "0")]
         private ComputeShaderResource[] cs_clamp;
 
@@ -36,8 +36,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// </summary>
         [ShaderDescriptor(
             "/fx/particles/behaviours/postintegrate//Bounds.fx",
-            "CS_Origin", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.OptOut)]
+            "CS_Origin", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("PARTICLE_ENABLE_INITIALPOSITION", "1")]
         private ComputeShaderResource[] cs_origin;
 

@@ -31,7 +31,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public BrownianForce(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BrownianForceShaders>(SchaderCollectionStorage.SingletonInstance);
+            shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BrownianForceShaders>(SchaderCollectionStorage.PreferShared);
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
 
             // The table holds 1 << 16 = 65536 vectors. Apply draws its offset from the same range,

@@ -7,10 +7,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Two variants of one entry point, compiled with PARTICLE_USE_SELECTION both off and on.
     /// </summary>
-    [ShaderCollection("Particles : brownian force", SchaderCollectionStorage.SingletonInstance)]
+    [ShaderCollection("Particles : brownian force", SchaderCollectionStorage.PreferShared)]
     public class BrownianForceShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/behaviours/force//BrownianForce.fx", "CS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//BrownianForce.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.Both)]
         ComputeShaderResource[] csPosition;
 

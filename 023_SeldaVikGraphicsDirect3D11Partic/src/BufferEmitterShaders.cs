@@ -7,15 +7,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Each ShaderBoolMacro doubles the variant array. Index 0 is macro off and 1 is on.
     /// </summary>
-    [ShaderCollection("Particles : buffer emitter", SchaderCollectionStorage.Global)]
+    [ShaderCollection("Particles : buffer emitter", SchaderCollectionStorage.PreferShared)]
     public class BufferEmitterShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/emitters//BufferEmitter.fx", "CS", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
+        [ShaderDescriptor("/fx/particles/emitters//BufferEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] simplePosition;
 
-        [ShaderDescriptor("/fx/particles/emitters//BufferEmitter.fx", "CS", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
+        [ShaderDescriptor("/fx/particles/emitters//BufferEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("PARTICLE_ENABLE_COLOR", "1")]
         ComputeShaderResource[] positionColor;
 

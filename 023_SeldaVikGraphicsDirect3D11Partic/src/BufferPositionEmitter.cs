@@ -1,7 +1,7 @@
 using SeldaVik.Core;
 using SharpDX;
 using System;
-using SeldaVik.Core.Graphics.Base;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -9,7 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// Variant arrays are ordered with the selection flag varying fastest, then the operator, then
 	/// the collided test.
 	/// </summary>
-	[ShaderCollection("Particles : collision detector", SchaderCollectionStorage.FromFile)]
+	[ShaderCollection("Particles : collision detector", SchaderCollectionStorage.Default)]
 	public class CollisionDataSelectorShaders : IDisposable {
 		
 		public enum HasCollidedTest {
@@ -29,15 +29,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 		/// </summary>
 		private const int CollisionCoutCompareLength = 4;
 		
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
 		[ShaderEnumMacroRange("HAS_COLLIDED_TEST", typeof(HasCollidedTest))]
-		[ShaderDescriptor("/fx/particles/selectors//CollisionDataSelectors.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderDescriptor("/fx/particles/selectors//CollisionDataSelectors.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_noCountTest;
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
 		[ShaderEnumMacroRange("HAS_COLLIDED_TEST", typeof(HasCollidedTest))]
 		[ShaderStringRange("OPERATOR", "==", "!=", ">", "<")]
 		[ShaderMacro("COLLISION_COUNT_TEST", "1")]
-		[ShaderDescriptor("/fx/particles/selectors//CollisionDataSelectors.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderDescriptor("/fx/particles/selectors//CollisionDataSelectors.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_CountTest;
 		
 		/// <summary>

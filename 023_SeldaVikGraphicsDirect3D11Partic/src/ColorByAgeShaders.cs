@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -13,7 +14,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : color by age",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class ColorByAgeShaders : IDisposable
     {
         public enum ColorWriteMode
@@ -26,16 +27,16 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//ColorByAge.fx",
             entryPoint: "CS_Curve",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderEnumMacroRange("COLOR_WRITE_MODE", typeof(ColorWriteMode))]
         private ComputeShaderResource[] cs_curve;
 
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//ColorByAge.fx",
             entryPoint: "CS_CurveArray",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderEnumMacroRange("COLOR_WRITE_MODE", typeof(ColorWriteMode))]
         private ComputeShaderResource[] cs_curveArray;
 

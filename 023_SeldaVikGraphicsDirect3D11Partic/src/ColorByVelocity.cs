@@ -118,14 +118,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
                 // The curve uses the first read slot after the particle views and is detached once
                 // the dispatch is queued.
-                graphicsContext.ResourceBindings.AttachTextureReadView(CurveTexture, behaviourContext.StartReadSlot, ResourceBindingStageFlags.ComputeShader);
-                graphicsContext.ResourceBindings.AttachSampler(CurveSampler, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachTextureReadView(CurveTexture, behaviourContext.StartReadSlot, ResourceBindingStageFlags.Compute);
+                graphicsContext.ResourceBindings.AttachSampler(CurveSampler, 0, ResourceBindingStageFlags.Compute);
 
                 graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-                graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
                 behaviourContext.DispatchAll(graphicsContext);
-                graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot, ResourceBindingStageFlags.Compute);
             }
         }
 

@@ -115,19 +115,19 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 graphicsContext.SetComputeState(shaders.GetShader(colorWriteMode, behaviourContext.ApplyOnSelection));
 
                 graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-                graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
-                graphicsContext.ResourceBindings.AttachTextureReadView(DensityTexture, behaviourContext.StartReadSlot, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachTextureReadView(DensityTexture, behaviourContext.StartReadSlot, ResourceBindingStageFlags.Compute);
 
                 // A null sampler falls back to the device's linear-clamp preset.
                 if (Sampler != null)
-                    graphicsContext.ResourceBindings.AttachSampler(Sampler, 0, ResourceBindingStageFlags.ComputeShader);
+                    graphicsContext.ResourceBindings.AttachSampler(Sampler, 0, ResourceBindingStageFlags.Compute);
                 else
-                    graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.ComputeShader);
+                    graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp), 0, ResourceBindingStageFlags.Compute);
 
                 behaviourContext.DispatchAll(graphicsContext);
                 // The volume is detached from the read slot after the dispatch.
-                graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot, ResourceBindingStageFlags.Compute);
             }
         }
 

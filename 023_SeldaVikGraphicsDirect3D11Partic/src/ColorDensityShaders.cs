@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -14,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : color density",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class ColorDensityShaders : IDisposable
     {
         /// <summary>
@@ -30,8 +31,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//ColorDensity.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderEnumMacroRange("COLOR_WRITE_MODE", typeof(ColorWriteMode))]
         private ComputeShaderResource[] cs;
 

@@ -32,7 +32,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public ConstantForce(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ConstantForceShaders>(SchaderCollectionStorage.SingletonInstance);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ConstantForceShaders>(SchaderCollectionStorage.PreferShared);
 
             this.constantBuffer = graphicsDevice
                 .ResourceFactory

@@ -7,10 +7,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Two compiled variants of the constant force shader, indexed by whether selection is used.
     /// </summary>
-    [ShaderCollection("Particles : constant force", SchaderCollectionStorage.SharedInstance)]
+    [ShaderCollection("Particles : constant force", SchaderCollectionStorage.PreferShared)]
     public class ConstantForceShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/behaviours/force//ConstantForce.fx", "CS", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//ConstantForce.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.Both)]
         ComputeShaderResource[] csPosition;
 

@@ -9,22 +9,22 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// effect file. The attribute fields are filled by the shader collection factory, not by this
     /// class.
     /// </summary>
-    [ShaderCollection("Particles : count buffers", SchaderCollectionStorage.SharedInstance)]
+    [ShaderCollection("Particles : count buffers", SchaderCollectionStorage.PreferShared)]
     public class CounterShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_Reset", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_Reset", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource reset;
 
-        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_ResetCounter", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_ResetCounter", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource resetCounter;
 
-        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_ResetFrame", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_ResetFrame", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource resetFrame;
 
-        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_UpdateEmitCounter", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_UpdateEmitCounter", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource updateCounter;
 
-        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_UpdateEmitCounterBuffer", ShaderByteCodeType.HLSL)]
+        [ShaderDescriptor("/fx/particles//ParticleCountBuffer.fx", "CS_UpdateEmitCounterBuffer", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource updateCounterBuffer;
 
 

@@ -1,5 +1,4 @@
 using SeldaVik.Core.Maths;
-using SeldaVik.Core.Graphics.Base;
 using System;
 using SharpDX.Direct3D11;
 using SharpDX;
@@ -56,7 +55,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             this.cbEmitBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<ParticleEmitData>();
             this.tempBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                 sizeof(uint) * 4,
-                new RawBufferBinding(RawBufferReadFlags.Counter, RawBufferWriteMode.None),
+                new RawBufferBinding(RawBufferReadFlags.None, RawBufferWriteMode.Readonly),
                 null);
 
             // Four uints of staging space, matching the temp buffer, although only the first uint

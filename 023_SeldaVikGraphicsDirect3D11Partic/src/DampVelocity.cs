@@ -99,7 +99,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 graphicsContext.SetComputeState(shaders.GetDampClampShader(behaviourContext.ApplyOnSelection));
 
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
             behaviourContext.DispatchAll(graphicsContext);
         }

@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -14,30 +15,30 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : damp velocity",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class DampVelocityShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//DampVelocity.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("ENABLE_DAMP", "1")]
         private ComputeShaderResource[] cs_dampOnly;
 
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//DampVelocity.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("ENABLE_CLAMP", "1")]
         private ComputeShaderResource[] cs_ClampOnly;
 
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//DampVelocity.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         [ShaderMacro("ENABLE_CLAMP", "1")]
         private ComputeShaderResource[] cs_DampClamp;
 

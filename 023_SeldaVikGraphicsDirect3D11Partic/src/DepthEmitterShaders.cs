@@ -4,36 +4,36 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : depth emitter", SchaderCollectionStorage.Global)]
+    [ShaderCollection("Particles : depth emitter", SchaderCollectionStorage.PreferShared)]
     public class DepthEmitterShaders : IDisposable
     {
         /// <summary>
         /// Variant index is comparer * 2 plus 1 when colour is enabled, giving 10 entries per
         /// texture type.
         /// </summary>
-        [ShaderDescriptor("/fx/particles/emitters//WorldTextureFilter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//WorldTextureFilter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("FILTER_TEXTURE_TYPE", "0")] // uint
         [ShaderEnumMacroRange("INDEX_FILTER_MODE", typeof(MaskComparer))]
-        [ShaderBoolMacro("ENABLE_COLOR_TEXTURE")]
+        [ShaderBoolMacro("ENABLE_COLOR_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] filter_uint;
 
 
-        [ShaderDescriptor("/fx/particles/emitters//WorldTextureFilter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//WorldTextureFilter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("FILTER_TEXTURE_TYPE", "1")] // unorm
         [ShaderEnumMacroRange("INDEX_FILTER_MODE", typeof(MaskComparer))]
-        [ShaderBoolMacro("ENABLE_COLOR_TEXTURE")]
+        [ShaderBoolMacro("ENABLE_COLOR_TEXTURE", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] filter_unorm;
 
-        [ShaderDescriptor("/fx/particles/emitters//SetEmitterCount.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//SetEmitterCount.fx", "CS", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource setemittercount;
 
-        [ShaderDescriptor("/fx/particles/emitters//UniformBufferEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//UniformBufferEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("EMIT_COLOR_BUFFER", "1")]
         [ShaderMacro("USE_RANDOM_INDEX", "1")]
         [ShaderMacro("PARTICLE_ENABLE_COLOR", "1")]
         [ShaderMacro("COUNT_MODE_RAW", "1")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] emitter;
 
         /// <summary>

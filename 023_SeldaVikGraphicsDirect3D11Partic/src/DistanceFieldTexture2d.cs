@@ -37,7 +37,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public DistanceFieldTexture2d(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<DistanceForceFieldShaders>(SchaderCollectionStorage.SingletonInstance);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<DistanceForceFieldShaders>(SchaderCollectionStorage.PreferShared);
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
 

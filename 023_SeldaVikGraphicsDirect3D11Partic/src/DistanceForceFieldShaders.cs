@@ -9,15 +9,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Two compiled variants, one per value of PARTICLE_USE_SELECTION. Index 0 runs on all
     /// particles and index 1 runs only on selected ones.
     /// </summary>
-    [ShaderCollection("Particles : distance field texture force", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : distance field texture force", SchaderCollectionStorage.PreferShared)]
     public class DistanceForceFieldShaders : IDisposable
     {
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//DistanceField2d.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//DistanceField2d.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csTexture2d;
 
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//DistanceField3d.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//DistanceField3d.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csTexture3d;
 
         /// <summary>

@@ -1,4 +1,3 @@
-using SeldaVik.Core.Graphics.Base;
 using System;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles

@@ -5,18 +5,18 @@ using SharpDX.Mathematics.Interop;
 using SharpDX.DXGI;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles {
-	[ShaderCollection("Particles : emittedid", SchaderCollectionStorage.FromFile)]
+	[ShaderCollection("Particles : emittedid", SchaderCollectionStorage.Default)]
 	public class EmitterIDShaders : IDisposable {
 		
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
-		[ShaderDescriptor("/fx/particles/selectors//EmitterID.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/particles/selectors//EmitterID.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_equal;
 		/// <summary>
 		/// This is the same source as cs_equal, with OPERATOR set to "!=".
 		/// </summary>
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
 		[ShaderMacro("OPERATOR", "!=")]
-		[ShaderDescriptor("/fx/particles/selectors//EmitterID.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderDescriptor("/fx/particles/selectors//EmitterID.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_notequal;
 		
 		/// <summary>

@@ -5,14 +5,14 @@ using SharpDX.Mathematics.Interop;
 using SharpDX.DXGI;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles {
-	[ShaderCollection("Particles : mass compare", SchaderCollectionStorage.FromFile)]
+	[ShaderCollection("Particles : mass compare", SchaderCollectionStorage.Default)]
 	public class FixedMassShaders : IDisposable {
 		
 		/// <summary>
 		/// Two variants are compiled: index 0 without selection and index 1 with it.
 		/// </summary>
-		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.TrueFalse)]
-		[ShaderDescriptor("/fx/particles/selectors//MassCompare.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+		[ShaderDescriptor("/fx/particles/selectors//MassCompare.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource[] cs_fixedmass;
 		
 		public ComputeShaderResource GetShader(bool useSelection) {

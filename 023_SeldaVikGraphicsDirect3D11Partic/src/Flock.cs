@@ -32,7 +32,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public Flock(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FlockShaders>(SchaderCollectionStorage.SingletonInstance);
+            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FlockShaders>(SchaderCollectionStorage.PreferShared);
 
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }

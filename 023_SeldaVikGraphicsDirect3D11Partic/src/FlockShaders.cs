@@ -8,11 +8,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Flocking compute shader, compiled with and without PARTICLE_USE_SELECTION.
     /// </summary>
-    [ShaderCollection("Particles : flock", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : flock", SchaderCollectionStorage.PreferShared)]
     public class FlockShaders : IDisposable
     {
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//Flock.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//Flock.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csPosition;
 
         /// <summary>

@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -13,14 +14,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : force by custom id buffer",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class ForceByCustomBufferShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/preintegrate//ForceByCustomBuffer.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs;
 
         /// <summary>
@@ -71,7 +72,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public ForceByCustomBuffer(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceByCustomBufferShaders>(SchaderCollectionStorage.GraphicsDevice);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceByCustomBufferShaders>(SchaderCollectionStorage.PreferShared);
 
         }
         /// <summary>
@@ -88,12 +89,12 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 // dispatch, so later steps can use that slot.
                 graphicsContext.ResourceBindings.AttachBufferReadView(this.CustomForceFactorBuffer,
                     behaviourContext.StartReadSlot,
-                    ResourceBindingStageFlags.ComputeShader);
+                    ResourceBindingStageFlags.Compute);
 
                 behaviourContext.DispatchAll(graphicsContext);
 
                 graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot,
-                    ResourceBindingStageFlags.ComputeShader);
+                    ResourceBindingStageFlags.Compute);
             }
         }
 

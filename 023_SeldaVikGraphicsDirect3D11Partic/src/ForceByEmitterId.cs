@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -13,14 +14,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : force by emitter id",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class ForceByEmitterIdShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/preintegrate/ForceByEmitterId.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs;
 
         /// <summary>
@@ -71,7 +72,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public ForceByEmitterId(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceByEmitterIdShaders>(SchaderCollectionStorage.GraphicsDevice);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceByEmitterIdShaders>(SchaderCollectionStorage.PreferShared);
 
         }
         /// <summary>
@@ -85,13 +86,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             graphicsContext.ResourceBindings.AttachBufferReadView(this.CustomForceFactorBuffer,
                 behaviourContext.StartReadSlot,
-                ResourceBindingStageFlags.ComputeShader);
+                ResourceBindingStageFlags.Compute);
 
             behaviourContext.DispatchAll(graphicsContext);
 
             // The slot is detached after dispatch so later steps can reuse it.
             graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot,
-                ResourceBindingStageFlags.ComputeShader);
+                ResourceBindingStageFlags.Compute);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public ForceFieldTexture3d(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TextureForceFieldShaders>(SchaderCollectionStorage.SingletonInstance);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<TextureForceFieldShaders>(SchaderCollectionStorage.PreferShared);
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
 

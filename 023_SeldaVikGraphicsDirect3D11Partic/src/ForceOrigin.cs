@@ -31,7 +31,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public ForceOrigin(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceOriginShaders>(SchaderCollectionStorage.SingletonInstance);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceOriginShaders>(SchaderCollectionStorage.PreferShared);
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
 

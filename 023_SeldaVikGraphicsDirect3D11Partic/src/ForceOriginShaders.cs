@@ -8,11 +8,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Pull-to-origin compute shader, compiled with and without PARTICLE_USE_SELECTION.
     /// </summary>
-    [ShaderCollection("Particles : force to origin", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : force to origin", SchaderCollectionStorage.PreferShared)]
     public class ForceOriginShaders : IDisposable
     {
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//OriginForce.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//OriginForce.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] cs;
 
         /// <summary>

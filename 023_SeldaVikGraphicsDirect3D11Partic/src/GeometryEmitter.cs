@@ -7,7 +7,6 @@ using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Utilities = SeldaVik.Core.Utilities;
 using SeldaVik.Core;
-using SeldaVik.Core.Graphics.Direct3D11;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Core.Graphics.Geometry;
@@ -148,25 +147,25 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             // UAV COG
             // 0-7 - Output
 
-            var bindResult = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var bindResult = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
             // The constant buffer is written after the output binding and before the dispatch, so
             // the dispatch sees this frame's values.
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachBufferReadView(positionView, 0, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(normalView, 1, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(texcoordView, 2, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachBufferReadView(positionView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(normalView, 1, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(texcoordView, 2, ResourceBindingStageFlags.Compute);
             // Slot 5 is used for object ids because slots 3 and 4 hold the texture and the random
             // table.
-            graphicsContext.ResourceBindings.AttachBufferReadView(objectIDView, 5, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachBufferReadView(objectIDView, 5, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachTextureReadView(this.InputTexture, 3, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachTextureReadView(this.InputTexture, 3, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.Compute);
 
             if (Randomize)
-                graphicsContext.ResourceBindings.AttachBufferReadView(offsetBufferView,4, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachBufferReadView(offsetBufferView,4, ResourceBindingStageFlags.Compute);
 
             // All emits one particle per vertex; Fixed emits FixedEmitCount regardless of mesh
             // size.
@@ -184,7 +183,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             
             // Slots 0 to 5 are cleared so the mesh and texture views do not stay bound to the
             // compute stage after this emitter.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 6, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 6, ResourceBindingStageFlags.Compute);
 
             bindResult.Dispose();
 

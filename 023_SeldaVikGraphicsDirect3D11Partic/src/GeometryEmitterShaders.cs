@@ -4,42 +4,42 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : geometry vertex emitter", SchaderCollectionStorage.Global)]
+    [ShaderCollection("Particles : geometry vertex emitter", SchaderCollectionStorage.PreferShared)]
     public class GeometryEmitterShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("RANDOMIZE_INDEX")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("RANDOMIZE_INDEX", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] noNormalsNoTexture;
 
 
-        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("MODEL_HAS_TEXCOORD", "1")]
         [ShaderMacro("PARTICLE_ENABLE_COLOR", "1")]
-        [ShaderBoolMacro("RANDOMIZE_INDEX")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderBoolMacro("RANDOMIZE_INDEX", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] NoNormalsHasTexture;
 
-        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("MODEL_HAS_NORMALS", "1")]
-        [ShaderBoolMacro("RANDOMIZE_INDEX")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderBoolMacro("RANDOMIZE_INDEX", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] HasNormalsNoTexture;
         
-        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("MODEL_HAS_NORMALS", "1")]
         [ShaderMacro("MODEL_HAS_TEXCOORD", "1")]
         [ShaderMacro("PARTICLE_ENABLE_COLOR", "1")]
-        [ShaderBoolMacro("RANDOMIZE_INDEX")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderBoolMacro("RANDOMIZE_INDEX", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] NormalsAndTextureFetch;
 
         /// <summary>

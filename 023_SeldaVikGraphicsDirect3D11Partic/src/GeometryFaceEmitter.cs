@@ -1,7 +1,6 @@
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Core;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Direct3D11;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Maths;
@@ -134,24 +133,24 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 
             graphicsContext.SetComputeState(computeShader);
 
-            var bindResult = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var bindResult = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachBufferReadView(positionView, 0, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(normalView, 1, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(texcoordView, 2, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachBufferReadView(positionView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(normalView, 1, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(texcoordView, 2, ResourceBindingStageFlags.Compute);
             // Object ids go to slot 6 because slots 4 and 5 hold the index buffer and the
             // barycentric table.
-            graphicsContext.ResourceBindings.AttachBufferReadView(objectIDView, 6, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachBufferReadView(objectIDView, 6, ResourceBindingStageFlags.Compute);
             
-            graphicsContext.ResourceBindings.AttachTextureReadView(this.InputTexture, 3, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachTextureReadView(this.InputTexture, 3, ResourceBindingStageFlags.Compute);
             
-            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachBufferReadView(indexView, 4, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(baryCentricBufferView, 5, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachBufferReadView(indexView, 4, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(baryCentricBufferView, 5, ResourceBindingStageFlags.Compute);
             
             // One particle is dispatched per vertex count, not per triangle, and the same count is
             // reported below.
@@ -160,7 +159,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 
             // Slots 0 to 6 are cleared so no mesh, table or texture view stays bound to the
             // compute stage.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 7, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 7, ResourceBindingStageFlags.Compute);
 
             bindResult.Dispose();
 

@@ -4,38 +4,38 @@ using SeldaVik.Core.Graphics;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : geometry face emitter", SchaderCollectionStorage.Global)]
+    [ShaderCollection("Particles : geometry face emitter", SchaderCollectionStorage.PreferShared)]
     public class GeometryFaceEmitterShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.Compute)]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] basic;
 
 
-        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("MODEL_HAS_TEXCOORD", "1")]
         [ShaderMacro("PARTICLE_ENABLE_COLOR", "1")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] colorFetch;
 
-        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("MODEL_HAS_NORMALS", "1")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_COLOR", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] normalsFetch;
         
-        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.Compute)]
+        [ShaderDescriptor("/fx/particles/emitters//GeometryFaceEmitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderMacro("MODEL_HAS_NORMALS", "1")]
         [ShaderMacro("MODEL_HAS_TEXCOORD", "1")]
         [ShaderMacro("PARTICLE_ENABLE_COLOR", "1")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID")]
+        [ShaderBoolMacro("PARTICLE_ENABLE_INITIALPOSITION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_NORMALS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_EMITTERID", ShaderBoolMacro.Mode.ZeroOne)]
         ComputeShaderResource[] normalsTextureFetch;
 
         /// <summary>

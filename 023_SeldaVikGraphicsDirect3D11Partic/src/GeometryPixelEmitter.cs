@@ -58,8 +58,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
             renderState = new RenderState();
             // Additive blending without alpha and solid fill are fixed for the lifetime of the
             // emitter; only the depth state changes per frame.
-            renderState.Blend = this.graphicsDevice.RenderStates.Blend.GetState( SeldaVik.Core.Graphics.BlendStatePreset.AdditiveNoAlpha );
-            renderState.Rasterizer = this.graphicsDevice.RenderStates.Rasterizer.GetState( SeldaVik.Core.Graphics.RasterizerStatePreset.Solid );
+            renderState.Blend = this.graphicsDevice.RenderStates.Blend.GetState( SeldaVik.Core.Graphics.BlendStatePreset.Additive );
+            renderState.Rasterizer = this.graphicsDevice.RenderStates.Rasterizer.GetState( SeldaVik.Core.Graphics.RasterizerStatePreset.BackCull );
         }
 
         public void Dispose()
@@ -128,22 +128,22 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
             // the previous and current transforms.
             bufferData.deltaTime = (float)emitterContext.DeltaTime;
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer( cbuffer, 0, ResourceBindingStageFlags.VertexShader);
-            graphicsContext.ResourceBindings.AttachConstantBuffer( cbuffer, 0, ResourceBindingStageFlags.PixelShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer( cbuffer, 0, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachConstantBuffer( cbuffer, 0, ResourceBindingStageFlags.Pixel);
             
             // Closer reads depth without writing and keeps the default test; Equal also tests for
             // equal depth, so only pixels on the stored surface emit.
             if (DepthTexture != null)
             {
-                DepthStencilStatePreset depthState = DepthStencilStatePreset.Default;
+                DepthStencilStatePreset depthState = DepthStencilStatePreset.LessEqualReadWrite;
                 if (this.ReadDepthMode == DepthMode.Closer)
-                    depthState = DepthStencilStatePreset.ReadOnlyDepth;
+                    depthState = DepthStencilStatePreset.LessEqualReadOnly;
                 if (this.ReadDepthMode == DepthMode.Equal)
-                    depthState = DepthStencilStatePreset.ReadOnlyDepth | DepthStencilStatePreset.TestEqualDepth;
+                    depthState = DepthStencilStatePreset.EqualReadOnly;
                 renderState.DepthStencil = this.graphicsDevice.RenderStates.DepthStencil.GetState(depthState);
             }
             else
-                renderState.DepthStencil = this.graphicsDevice.RenderStates.DepthStencil.GetState(DepthStencilStatePreset.Default);
+                renderState.DepthStencil = this.graphicsDevice.RenderStates.DepthStencil.GetState(DepthStencilStatePreset.LessEqualReadWrite);
 
             // The pushed state is undone by PopState at the end, which must stay paired with this
             // call.
@@ -151,8 +151,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 
             if (FetchTexture)
             {
-                graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0, ResourceBindingStageFlags.PixelShader);
-                graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.PixelShader);
+                graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0, ResourceBindingStageFlags.Pixel);
+                graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.Pixel);
             }
 
             var ctx = (SharpDX.Direct3D11.DeviceContext)graphicsContext;
@@ -168,7 +168,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
             {
                 // Without depth only the viewport is set, so every covered pixel emits.
                 graphicsContext.PushFrameBuffer(FrameBufferView.ViewportOnly(ref this.Viewport));
-                emitterContext.ResourceBinder.AttachToOutputMerger(graphicsContext, attributes);
+                emitterContext.ResourceBinder.AttachToOutputMerger(graphicsContext, attributes, 0, null);
             }
 
             graphicsContext.TryAttachGeometry(this.Geometry, geometryBindingContext);
@@ -184,7 +184,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
             graphicsContext.PopFrameBuffer();
 
 
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShader);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
 
             graphicsContext.PopState();
 

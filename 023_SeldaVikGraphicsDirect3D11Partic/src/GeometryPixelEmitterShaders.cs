@@ -13,35 +13,35 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// Pixel emission uses a vertex and pixel shader pair rather than compute, so a request returns
 	/// a pipeline state plus the vertex shader's geometry binding context.
 	/// </summary>
-	[ ShaderCollection( "Particles : geometry pixel emitter" ) ]
+	[ ShaderCollection("Particles : geometry pixel emitter", SchaderCollectionStorage.Default) ]
 	public class GeometryPixelEmitterShaders : System.IDisposable {
 
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "VS" , ShaderByteCodeType.Optimized )
-		, ShaderBoolMacro( "MODEL_HAS_TEXCOORD" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "VS" , ShaderByteCodeType.VertexShader )
+		, ShaderBoolMacro( "MODEL_HAS_TEXCOORD" , ShaderBoolMacro.Mode.Define )
 		] VertexShaderWithBindingContext[] vertexFetch;
 
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "PS" , ShaderByteCodeType.OptimizedLinux )
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "PS" , ShaderByteCodeType.PixelShader )
 		, ShaderMacro( "MODEL_HAS_TEXCOORD" , "0" )
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "0" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 		] PixelShaderResource[] noColor;
 
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "PS" , ShaderByteCodeType.OptimizedLinux )
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "PS" , ShaderByteCodeType.PixelShader )
 		, ShaderMacro( "MODEL_HAS_TEXCOORD" , "0" )
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 		] PixelShaderResource[] constantColor;
 
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "PS" , ShaderByteCodeType.OptimizedLinux )
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryPixelEmitter.fx" , "PS" , ShaderByteCodeType.PixelShader )
 		, ShaderMacro( "MODEL_HAS_TEXCOORD" , "1" )
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 		] PixelShaderResource[] textureColor;
 
 		/// <summary>

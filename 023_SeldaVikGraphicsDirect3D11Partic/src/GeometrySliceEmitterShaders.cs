@@ -12,15 +12,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// <summary>
 	/// The filter and count builder are single shaders, and only the emitter varies by options.
 	/// </summary>
-	[ ShaderCollection( "Particles : geometry slice emitter" ) ]
+	[ ShaderCollection("Particles : geometry slice emitter", SchaderCollectionStorage.Default) ]
 	public class GeometrySliceEmitterShaders : System.IDisposable {
 
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryFilter.fx" , "CS" , ShaderByteCodeType.Linux )  ] ComputeShader filter;
-		[ ShaderDescriptor( "/fx/particles/emitters//SetEmitterCount.fx" , "CS" , ShaderByteCodeType.Linux )  ] ComputeShader setemittercount;
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryFilter.fx" , "CS" , ShaderByteCodeType.ComputeShader )  ] ComputeShader filter;
+		[ ShaderDescriptor( "/fx/particles/emitters//SetEmitterCount.fx" , "CS" , ShaderByteCodeType.ComputeShader )  ] ComputeShader setemittercount;
 
-		[ ShaderDescriptor( "/fx/particles/emitters//UniformBufferEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//UniformBufferEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
 		, ShaderMacro( "COUNT_MODE_RAW" , "1" )
 		, ShaderMacro( "EMIT_COLOR_BUFFER" , "1" )

@@ -7,7 +7,6 @@ using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Utilities = SeldaVik.Core.Utilities;
 using SeldaVik.Core;
-using SeldaVik.Core.Graphics.Direct3D11;
 using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Core.Graphics.Geometry;
@@ -161,21 +160,21 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.SetComputeState(computeShader);
             
             
-            var bindResult = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var bindResult = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachBufferReadView(positionView, 0, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(normalView, 1, ResourceBindingStageFlags.ComputeShader);
-            graphicsContext.ResourceBindings.AttachBufferReadView(texcoordView, 2, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachBufferReadView(positionView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(normalView, 1, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(texcoordView, 2, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachTextureReadView(this.InputTexture, 3, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachTextureReadView(this.InputTexture, 3, ResourceBindingStageFlags.Compute);
 
-            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.Compute);
 
             if (Randomize)
-                graphicsContext.ResourceBindings.AttachBufferReadView(offsetBufferView,4, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachBufferReadView(offsetBufferView,4, ResourceBindingStageFlags.Compute);
 
             // The dispatch is one thread per strand root; there is no per-second scaling for
             // strands.
@@ -186,7 +185,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             
             // Slots 0 to 4 are cleared so mesh, texture and random views do not stay bound to the
             // compute stage.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Compute);
 
             bindResult.Dispose();
 

@@ -9,7 +9,7 @@ using Utilities = SeldaVik.Core.Utilities ;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles {
    
-	[ ShaderCollection( "Particles : geometry strand emitter" ) ]
+	[ ShaderCollection("Particles : geometry strand emitter", SchaderCollectionStorage.Default) ]
 	public class GeometryStrandEmitterShaders : System.IDisposable {
 
 		#region "Shader Stuff"
@@ -17,27 +17,27 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 		/// <summary>
 		/// Five enabled bool macros give 32 variants, indexed by GetEmitter.
 		/// </summary>
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryStrandEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryStrandEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
 		, ShaderMacro( "MODEL_HAS_NORMALS" , "1" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_MASS" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "RANDOMIZE_INDEX" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_MASS" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "RANDOMIZE_INDEX" , ShaderBoolMacro.Mode.Define )
 		] ComputeShaderResource[] normalsFetch;
 
 		/// <summary>
 		/// Colour is fixed on here, leaving four bool macros and 16 variants, so colour is not a
 		/// parameter of the texture fetch getter.
 		/// </summary>
-		[ ShaderDescriptor( "/fx/particles/emitters//GeometryStrandEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
+		[ ShaderDescriptor( "/fx/particles/emitters//GeometryStrandEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
 		, ShaderMacro( "MODEL_HAS_NORMALS" , "1" )
 		, ShaderMacro( "MODEL_HAS_TEXCOORD" , "1" )
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_MASS" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "RANDOMIZE_INDEX" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_MASS" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "RANDOMIZE_INDEX" , ShaderBoolMacro.Mode.Define )
 		] ComputeShaderResource[] normalsTextureFetch;
 
 		#endregion

@@ -76,10 +76,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             this.cbParamsBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbParams>();
             this.emitBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer<ParticleEmitData>(1);
             this.readEmitBuffer = this.emitBuffer.AcquireReadView();
-            this.writeEmitBuffer = this.emitBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Normal);
+            this.writeEmitBuffer = this.emitBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
             this.dispatchBuffer = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                 11 * sizeof(uint),
-                new RawBufferBinding(RawBufferReadFlags.IndirectArguments, RawBufferWriteMode.Counted),
+                new RawBufferBinding(RawBufferReadFlags.IndirectArgument, RawBufferWriteMode.UnorderedView),
                 null);
             this.writeDispatchBuffer = this.dispatchBuffer.AcquireWriteView();
 
@@ -96,7 +96,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsDevice.GraphicsContext.ResourceBindings
                 .AttachConstantBuffer(this.cbParamsBuffer, 0, ResourceBindingStageFlags.All);
             graphicsDevice.GraphicsContext.ResourceBindings
-                .AttachBufferWriteViewCompute(this.writeEmitBuffer, 0);
+                .AttachBufferWriteViewCompute(this.writeEmitBuffer, 0, -1);
             // The write view is detached, but the constant buffer stays bound to slot 0.
             graphicsDevice.GraphicsContext.DispatchX(1);
             graphicsDevice.GraphicsContext.ResourceBindings.DetachComputeResourceWriteView(0);
@@ -122,7 +122,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             var shader = this.counterShaders.ResetCounter();
             context.SetComputeState(shader);
-            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0);
+            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0, -1);
             context.DispatchX(1);
             context.ResourceBindings.DetachComputeResourceWriteView(0);
         }
@@ -131,7 +131,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             var shader = this.counterShaders.ResetFrame();
             context.SetComputeState(shader);
-            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0);
+            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0, -1);
             context.DispatchX(1);
             context.ResourceBindings.DetachComputeResourceWriteView(0);
         }
@@ -168,7 +168,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             context.SetComputeState(shader);
             context.ResourceBindings.AttachConstantBuffer(this.cbParamsBuffer, 0, ResourceBindingStageFlags.All);
-            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0);
+            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0, -1);
             context.ResourceBindings.AttachBufferWriteViewCompute(this.writeDispatchBuffer, 1);
             context.DispatchX(1);
             context.ResourceBindings.DetachComputeResourceWriteView(0);
@@ -181,13 +181,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             var deviceContext = (DeviceContext)context;
             // Writes the append-buffer count into the first uint of dispatchBuffer, which the
             // update shader then reads.
-            context.CopyStructureCount(writeView, this.dispatchBuffer);
+            context.CopyStructureCount(writeView, this.dispatchBuffer, 0);
 
             var shader = this.counterShaders.UpdateCounter(true);
 
             context.SetComputeState(shader);
             context.ResourceBindings.AttachConstantBuffer(this.cbParamsBuffer, 0, ResourceBindingStageFlags.All);
-            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0);
+            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0, -1);
             context.ResourceBindings.AttachBufferWriteViewCompute(this.writeDispatchBuffer, 1);
             context.DispatchX(1);
             context.ResourceBindings.DetachComputeResourceWriteView(0);
@@ -209,7 +209,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             var shader = this.counterShaders.UpdateCounter(true);
             context.SetComputeState(shader);
             context.ResourceBindings.AttachConstantBuffer(this.cbParamsBuffer, 0, ResourceBindingStageFlags.All);
-            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0);
+            context.ResourceBindings.AttachBufferWriteViewCompute(this.writeEmitBuffer, 0, -1);
             context.ResourceBindings.AttachBufferWriteViewCompute(this.writeDispatchBuffer, 1);
             context.DispatchX(1);
             context.ResourceBindings.DetachComputeResourceWriteView(0);

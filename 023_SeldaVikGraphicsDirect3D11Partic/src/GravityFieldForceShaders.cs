@@ -8,11 +8,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Gravity field compute shader, compiled with and without PARTICLE_USE_SELECTION.
     /// </summary>
-    [ShaderCollection("Particles : gravity field", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : gravity field", SchaderCollectionStorage.PreferShared)]
     public class GravityFieldForceShaders : IDisposable
     {
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//GravityFieldForce.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//GravityFieldForce.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csPosition;
 
         /// <summary>

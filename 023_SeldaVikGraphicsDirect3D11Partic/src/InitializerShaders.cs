@@ -9,19 +9,19 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Reset shaders for age, colour, size and collision data. Each has a single variant with no
     /// selection macro.
     /// </summary>
-    [ShaderCollection("Particles : default attributes initializers", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : default attributes initializers", SchaderCollectionStorage.PreferShared)]
     public class InitializerShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/initializers//ResetAge.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/initializers//ResetAge.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource resetAge;
 
-        [ShaderDescriptor("/fx/particles/initializers//ResetColor.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/initializers//ResetColor.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource resetColor;
 
-        [ShaderDescriptor("/fx/particles/initializers//ResetSize.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/initializers//ResetSize.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource resetSize;
 
-        [ShaderDescriptor("/fx/particles/initializers//ResetCollisionData.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/initializers//ResetCollisionData.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource resetCollisionData;
 
         /// <summary>

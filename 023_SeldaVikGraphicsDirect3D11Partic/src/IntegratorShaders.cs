@@ -9,36 +9,36 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Main simulation step shaders: clearing forces, applying forces, resetting the collision
     /// buffer and integrating.
     /// </summary>
-    [ShaderCollection("Particles : integrator", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : integrator", SchaderCollectionStorage.PreferShared)]
     public class IntegratorShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_ClearForces", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_ClearForces", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource clearForces;
 
         /// <summary>
         /// Index 0 is without mass and index 1 is with mass.
         /// </summary>
-        [ShaderBoolMacro("PARTICLE_ENABLE_MASS")]
-        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_ApplyForces", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_MASS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_ApplyForces", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] applyForces;
 
-        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_ResetCollisionBuffer", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_ResetCollisionBuffer", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource resetCollisionBuffer;
 
         /// <summary>
         /// Four variants. The index is age × 2 + mass.
         /// </summary>
-        [ShaderBoolMacro("PARTICLE_ENABLE_AGE")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_MASS")]
-        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_Integrate", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_AGE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_MASS", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_Integrate", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] integrate;
 
         /// <summary>
         /// Four variants. The index is collisionData × 2 + age.
         /// </summary>
-        [ShaderBoolMacro("PARTICLE_ENABLE_COLLISIONDATA")]
-        [ShaderBoolMacro("PARTICLE_ENABLE_AGE")]
-        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_Integrate_Collider", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_COLLISIONDATA", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderBoolMacro("PARTICLE_ENABLE_AGE", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles//ParticleSystemMain.fx", "CS_Integrate_Collider", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] integrateCollider;
 
         public void Dispose()

@@ -8,13 +8,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Position and size jitter shaders. Both PositionJitter and SizeJitter share this collection.
     /// </summary>
-    [ShaderCollection("Particles : position/size jitter", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : position/size jitter", SchaderCollectionStorage.PreferShared)]
     public class JitterShaders : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/initializers//PositionJitter.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/initializers//PositionJitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource position_jitter;
 
-        [ShaderDescriptor("/fx/particles/initializers//SizeJitter.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/initializers//SizeJitter.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource size_jitter;
 
         public void Dispose()

@@ -4,11 +4,11 @@ using System;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : march collider", SchaderCollectionStorage.Dynamic)]
+    [ShaderCollection("Particles : march collider", SchaderCollectionStorage.PreferIsolated)]
     public class MarchColliderShaders
         : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/colliders//MarchCollider.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderDescriptor("/fx/particles/colliders//MarchCollider.fx", "CS", ShaderByteCodeType.ComputeShader)]
         [ShaderEnumMacroRange("COLLIDER_TYPE", typeof(ColliderKind))]
         SharpDX.Direct3D11.ComputeShader[] colliders;
 
@@ -33,17 +33,17 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Holds one compute shader per analytic collider shape. Each collider creates this collection
     /// and releases it in its own Dispose.
     /// </summary>
-    [ShaderCollection("Particles : ray cast collider", SchaderCollectionStorage.Dynamic)]
+    [ShaderCollection("Particles : ray cast collider", SchaderCollectionStorage.PreferIsolated)]
     public class RayColliderShaders
         : IDisposable
     {
-        [ShaderDescriptor("/fx/particles/colliders//SphereCollider.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderDescriptor("/fx/particles/colliders//SphereCollider.fx", "CS", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource sphere;
 
-        [ShaderDescriptor("/fx/particles/colliders//PlaneCollider.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderDescriptor("/fx/particles/colliders//PlaneCollider.fx", "CS", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource plane;
 
-        [ShaderDescriptor("/fx/particles/colliders//BoxCollider.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderDescriptor("/fx/particles/colliders//BoxCollider.fx", "CS", ShaderByteCodeType.ComputeShader)]
         ComputeShaderResource box;
 
         public ComputeShaderResource Sphere()

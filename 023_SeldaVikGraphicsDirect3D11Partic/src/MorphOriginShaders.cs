@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -13,14 +14,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : morph origin",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class MorphOriginShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//MorphOrigin.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs;
 
         /// <summary>

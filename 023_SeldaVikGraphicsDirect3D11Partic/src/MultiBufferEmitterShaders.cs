@@ -13,22 +13,22 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// Position and matrix sets use the same four option bits and differ only in
 	/// LOCATION_AS_MATRIX.
 	/// </summary>
-	[ ShaderCollection( "Particles : multi buffer emitter" ) ]
+	[ ShaderCollection("Particles : multi buffer emitter", SchaderCollectionStorage.Default) ]
 	public class MultiBufferEmitterShaders : System.IDisposable {
-		[ ShaderDescriptor( "/fx/particles/emitters//MultiBufferEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_SIZE" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//MultiBufferEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_SIZE" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
 		, ShaderMacro( "LOCATION_AS_MATRIX" , "0" )
 		] ComputeShaderResource[] cs_pos;
 
 
-		[ ShaderDescriptor( "/fx/particles/emitters//MultiBufferEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_SIZE" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//MultiBufferEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_SIZE" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
 		, ShaderMacro( "LOCATION_AS_MATRIX" , "1" )
 		] ComputeShaderResource[] cs_mat;
 

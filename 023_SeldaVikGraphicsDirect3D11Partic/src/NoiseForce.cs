@@ -35,7 +35,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public NoiseForce(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<NoiseForceShaders>(SchaderCollectionStorage.SingletonInstance);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<NoiseForceShaders>(SchaderCollectionStorage.PreferShared);
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
 

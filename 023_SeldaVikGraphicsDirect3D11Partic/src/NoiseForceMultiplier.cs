@@ -6,6 +6,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -14,14 +15,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : noise force multiplier",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class ForceNoiseMultiplierShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/preintegrate/NoiseForceMultiplier.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs;
 
         /// <summary>
@@ -102,7 +103,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public NoiseForceMultiplier(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceNoiseMultiplierShaders>(SchaderCollectionStorage.GraphicsDevice);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ForceNoiseMultiplierShaders>(SchaderCollectionStorage.PreferShared);
 
             this.cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
@@ -116,7 +117,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
 
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
             
 
             behaviourContext.DispatchAll(graphicsContext);

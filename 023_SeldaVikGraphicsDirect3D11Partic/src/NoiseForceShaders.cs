@@ -8,11 +8,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Noise force compute shader, compiled with and without PARTICLE_USE_SELECTION.
     /// </summary>
-    [ShaderCollection("Particles : noise force", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : noise force", SchaderCollectionStorage.PreferShared)]
     public class NoiseForceShaders : IDisposable
     {
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//NoiseForce.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//NoiseForce.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csPosition;
 
         /// <summary>

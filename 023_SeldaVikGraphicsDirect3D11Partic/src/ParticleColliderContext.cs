@@ -28,7 +28,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 5 * sizeof(float)))
             {
                 this.collisionBufferReadView = collisionBuffer.AcquireReadView();
-                this.collisionBufferWriteView = collisionBuffer.AcquireWriteView();
+                this.collisionBufferWriteView = collisionBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
             }
             // Eight bytes, matching the layout of ColliderSettings, a float followed by an int.
             this.colliderBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer(sizeof(float) + sizeof(int));
@@ -64,8 +64,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             // Position and velocity are bound for reading, and collision results go to compute
             // slot 7.
-            var readBinderResult = this.resourceBinder.BindForRead(graphicsContext, ParticleAttribute.Position | ParticleAttribute.Velocity);
-            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(this.collisionBufferWriteView, 7);
+            var readBinderResult = this.resourceBinder.BindForRead(graphicsContext, ParticleAttribute.Position | ParticleAttribute.Velocity, 0);
+            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(this.collisionBufferWriteView, 7, -1);
 
             this.particleCountHandler.DispatchAll(graphicsContext);
 
@@ -80,7 +80,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public void DispatchForIntegration(Direct3D11GraphicsContext graphicsContext)
         {
             graphicsContext.ResourceBindings
-                .AttachBufferWriteViewCompute(this.collisionBufferWriteView, 7);
+                .AttachBufferWriteViewCompute(this.collisionBufferWriteView, 7, -1);
             this.particleCountHandler.DispatchAll(graphicsContext);
             graphicsContext.ResourceBindings.DetachWriteViewCompute(7);
         }

@@ -44,34 +44,34 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // Position alone gets a raw, append and counter write view, so the region store must
             // request the same option for its sub-range views of Position.
-            CreateAttribute(properties, ParticleAttribute.Position, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.RawAppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Age, properties.Count, sizeof(float), StructuredBufferWriteViewOption.AppendAndCounter);
+            CreateAttribute(properties, ParticleAttribute.Position, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Age, properties.Count, sizeof(float), StructuredBufferWriteViewOption.Append);
             // CollisionData packs two Vector3 and two floats per particle: 2 * 12 + 2 * 4 = 32
             // bytes of stride.
-            CreateAttribute(properties, ParticleAttribute.CollisionData, properties.Count, (2 * Vector3.SizeInBytes) + (2 * sizeof(float)), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Color, properties.Count, Color4.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Custom, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.EmitterID, properties.Count, sizeof(int), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Velocity, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Force, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.InitialPosition, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Mass, properties.Count, sizeof(float), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Normals, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.TexCoords, properties.Count, Vector2.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Size, properties.Count, sizeof(float), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.TargetPosition, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Smooth_Position, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Density, properties.Count, sizeof(float), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Aniso1, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Aniso2, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Aniso3, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.AppendAndCounter);
+            CreateAttribute(properties, ParticleAttribute.CollisionData, properties.Count, (2 * Vector3.SizeInBytes) + (2 * sizeof(float)), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Color, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Custom, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.EmitterID, properties.Count, sizeof(int), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Velocity, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Force, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.InitialPosition, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Mass, properties.Count, sizeof(float), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Normals, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.TexCoords, properties.Count, Vector2.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Size, properties.Count, sizeof(float), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.TargetPosition, properties.Count, Vector3.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Smooth_Position, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Density, properties.Count, sizeof(float), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Aniso1, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Aniso2, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Aniso3, properties.Count, Vector4.SizeInBytes, StructuredBufferWriteViewOption.Append);
             // Sized per neighbour slot rather than per particle, e.g. 1000 particles with
             // MaxNeighbours 16 gives 16000 ints; the product is unchecked int arithmetic, so large
             // values can overflow.
-            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour, properties.Count * properties.MaxNeighbours, sizeof(int), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour_Count, properties.Count, sizeof(int), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour_Api_To_Int, properties.Count, sizeof(int), StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour_Int_To_Api, properties.Count, sizeof(int), StructuredBufferWriteViewOption.AppendAndCounter);
+            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour, properties.Count * properties.MaxNeighbours, sizeof(int), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour_Count, properties.Count, sizeof(int), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour_Api_To_Int, properties.Count, sizeof(int), StructuredBufferWriteViewOption.Append);
+            CreateAttribute(properties, ParticleAttribute.Flex_Neighbour_Int_To_Api, properties.Count, sizeof(int), StructuredBufferWriteViewOption.Append);
         }
 
         /// <summary>

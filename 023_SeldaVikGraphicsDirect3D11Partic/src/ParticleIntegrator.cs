@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SeldaVik.Core.Graphics;
-using SeldaVik.Graphics.Direct3D11.Commands;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -49,7 +48,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             if (enabledColliders.Count > 0)
             {
                 // Compute shaders read delta time from constant buffer slot 0.
-                graphicsContext.ResourceBindings.AttachConstantBuffer(deltaTimeBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(deltaTimeBuffer, 0, ResourceBindingStageFlags.Compute);
 
                 SetupForColliders(graphicsContext, behaviourContext);
 
@@ -78,13 +77,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
                 // Slot 0 is attached again just before integration, because the collider commands
                 // run between the earlier attach and this dispatch.
-                graphicsContext.ResourceBindings.AttachConstantBuffer(deltaTimeBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(deltaTimeBuffer, 0, ResourceBindingStageFlags.Compute);
 
                 IntegrateWithCollider(graphicsContext, behaviourContext);
             }
             else
             {
-                graphicsContext.ResourceBindings.AttachConstantBuffer(deltaTimeBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(deltaTimeBuffer, 0, ResourceBindingStageFlags.Compute);
 
                 IntegrateSimple(graphicsContext, behaviourContext);
             }

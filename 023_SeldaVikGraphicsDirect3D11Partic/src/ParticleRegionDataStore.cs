@@ -35,19 +35,19 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             // Flex attributes, TexCoords and Normals-adjacent extras are partly absent here; only
             // the listed attributes get region views, so HasAttribute is false for the rest even
             // if the main store has them.
-            CreateAttribute(mainDataStore, ParticleAttribute.Position, firstElement, elementCount, StructuredBufferWriteViewOption.RawAppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Age, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.CollisionData, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Color, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Custom, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.EmitterID, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Force, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Velocity, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.InitialPosition, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Mass, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Normals, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.Size, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
-            CreateAttribute(mainDataStore, ParticleAttribute.TargetPosition, firstElement, elementCount, StructuredBufferWriteViewOption.AppendAndCounter);
+            CreateAttribute(mainDataStore, ParticleAttribute.Position, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Age, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.CollisionData, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Color, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Custom, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.EmitterID, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Force, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Velocity, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.InitialPosition, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Mass, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Normals, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.Size, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
+            CreateAttribute(mainDataStore, ParticleAttribute.TargetPosition, firstElement, elementCount, StructuredBufferWriteViewOption.Append);
         }
 
         private void CreateAttribute(ParticleDataStore mainDataStore, ParticleAttribute attributeType, int firstElement, int elementCount, StructuredBufferWriteViewOption writeViewOption)

@@ -41,10 +41,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             {
                 readIndexView = indexBuffer.AcquireReadView();
                 // Without preferCounter the index view is append-only.
-                writeIndexView = indexBuffer.AcquireWriteView(preferCounter ? StructuredBufferWriteViewOption.RawAppendAndCounter : StructuredBufferWriteViewOption.Append);
+                writeIndexView = indexBuffer.AcquireWriteView(preferCounter ? StructuredBufferWriteViewOption.Append : StructuredBufferWriteViewOption.Append);
             } 
 
-            rawCounterBuffer = graphicsdevice.ResourceFactory.CreateWriteableRawBuffer(ArgumentBufferSize, new RawBufferBinding(RawBufferReadFlags.SrvRaw | RawBufferReadFlags.UavRaw, RawBufferWriteMode.Raw));
+            rawCounterBuffer = graphicsdevice.ResourceFactory.CreateWriteableRawBuffer(ArgumentBufferSize, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView), null);
             readCounterView = rawCounterBuffer.AcquireReadView();
             writeCounterView = rawCounterBuffer.AcquireWriteView();
 
@@ -91,14 +91,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             // Slots 114 and 113 must match the vertex shader's register layout for the index list
             // and its count.
-            graphicsContext.ResourceBindings.AttachBufferReadView(readIndexView, 114, ResourceBindingStageFlags.VertexStage);
-            graphicsContext.ResourceBindings.AttachBufferReadView(readCounterView, 113, ResourceBindingStageFlags.VertexStage);
+            graphicsContext.ResourceBindings.AttachBufferReadView(readIndexView, 114, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachBufferReadView(readCounterView, 113, ResourceBindingStageFlags.Vertex);
         }
 
         public void DetachForRead(Direct3D11GraphicsContext graphicsContext)
         {
-            graphicsContext.ResourceBindings.DetachResourceReadView(114, ResourceBindingStageFlags.VertexStage);
-            graphicsContext.ResourceBindings.DetachResourceReadView(113, ResourceBindingStageFlags.VertexStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(114, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.DetachResourceReadView(113, ResourceBindingStageFlags.Vertex);
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         {
             if (attributes.ContainsFlags(attributeToAttach))
             {
-                graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(particleData.GetWriteView(attributeToAttach), slot++);
+                graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(particleData.GetWriteView(attributeToAttach), slot++, -1);
             }
         }
 

@@ -1,5 +1,4 @@
 using SharpDX;
-using SeldaVik.Core.Graphics.Base;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {

@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -13,14 +14,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : reset force",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class ResetForceShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/preintegrate/ResetForce.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs;
 
         /// <summary>
@@ -66,7 +67,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public ResetForce(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ResetForceShaders>(SchaderCollectionStorage.GraphicsDevice);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ResetForceShaders>(SchaderCollectionStorage.PreferShared);
 
         }
 

@@ -12,15 +12,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// <summary>
 	/// Five bool macros give 32 variants selected by GetEmitter.
 	/// </summary>
-	[ ShaderCollection( "Particles : screen space emitter" ) ]
+	[ ShaderCollection("Particles : screen space emitter", SchaderCollectionStorage.Default) ]
 	public class ScreenSpaceEmitterShaders : System.IDisposable {
 
-		[ ShaderDescriptor( "/fx/particles/emitters//ScreenSpaceEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_CUSTOM" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//ScreenSpaceEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_NORMALS" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_CUSTOM" , ShaderBoolMacro.Mode.Define )
 		] ComputeShaderResource[] emitter; 
 
 		/// <summary>

@@ -5,14 +5,14 @@ using SharpDX.Mathematics.Interop;
 using SharpDX.DXGI;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles {
-	[ShaderCollection("Particles : build selection dispatchers", SchaderCollectionStorage.FromFile)]
+	[ShaderCollection("Particles : build selection dispatchers", SchaderCollectionStorage.Default)]
 	public class SelectionDispatchShaders : IDisposable {
 		
 		/// <summary>
 		/// This is a single compiled shader with no macros, so it is a plain resource and not an
 		/// array.
 		/// </summary>
-		[ShaderDescriptor("/fx/particles/selectors//SelectionDispatchBuilder.fx", "CS", ShaderByteCodeType.FromFile)]
+		[ShaderDescriptor("/fx/particles/selectors//SelectionDispatchBuilder.fx", "CS", ShaderByteCodeType.ComputeShader)]
 		private ComputeShaderResource cs_builddispatchArgs;
 		
 		/// <summary>

@@ -6,6 +6,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
@@ -15,28 +16,28 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// </summary>
     [ShaderCollection(
        name: "Particles : size by age",
-       storage: SchaderCollectionStorage.Assembly)]
+       storage: SchaderCollectionStorage.Default)]
     public class SizeByAgeShaders : IDisposable
     {
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//SizeByAge.fx",
             entryPoint: "CS",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs;
 
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//SizeByAge.fx",
             entryPoint: "CS_Curve",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs_curve;
 
         [ShaderDescriptor(
             path: "/fx/particles/behaviours/postintegrate//SizeByAge.fx",
             entryPoint: "CS_CurveArray",
-            bytecode: ShaderByteCodeType.ShaderModel_5_0_Compute)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
+            shaderType: ShaderByteCodeType.ComputeShader)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
         private ComputeShaderResource[] cs_curveArray;
 
         /// <summary>
@@ -137,7 +138,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         public SizeByAge(Direct3D11GraphicsDevice graphicsDevice)
         {
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SizeByAgeShaders>(SchaderCollectionStorage.GraphicsDevice);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SizeByAgeShaders>(SchaderCollectionStorage.PreferShared);
 
             this.cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
@@ -171,10 +172,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
                 }
 
-                graphicsContext.ResourceBindings.AttachTextureReadView(this.CurveTexture, behaviourContext.StartReadSlot, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachTextureReadView(this.CurveTexture, behaviourContext.StartReadSlot, ResourceBindingStageFlags.Compute);
                 // The sampler always goes to slot 0, apart from the texture slot taken from the
                 // behaviour context.
-                graphicsContext.ResourceBindings.AttachSampler(CurveSampler, 0, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.AttachSampler(CurveSampler, 0, ResourceBindingStageFlags.Compute);
 
             }
             else
@@ -187,7 +188,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             // effect.
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
 
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
             behaviourContext.DispatchAll(graphicsContext);
 
@@ -195,7 +196,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             // share it.
             if (this.CurveTexture != null)
             {
-                graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot, ResourceBindingStageFlags.ComputeShader);
+                graphicsContext.ResourceBindings.DetachResourceReadView(behaviourContext.StartReadSlot, ResourceBindingStageFlags.Compute);
 
             }
         }

@@ -98,15 +98,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.SetComputeState(shader);
 
             // bind write view
-            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             // write constant buffer
             graphicsContext.WriteConstantBuffer(cbuffer, ref Data);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
             // Attach read buffers
-            graphicsContext.ResourceBindings.AttachBufferReadView(SplineBuffer, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(randomUvBufferView, 1);
+            graphicsContext.ResourceBindings.AttachBufferReadView(SplineBuffer, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(randomUvBufferView, 1, ResourceBindingStageFlags.Compute);
 
             int elementCount = Data.ParticleEmitterCount;
             // Threads run in groups of 128, so 1000 particles need 8 groups; a count of zero
@@ -115,7 +115,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // Unbinds both read slots, 0 and 1, so the buffers are not left bound for later
             // passes.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.Compute);
 
             // release write view
             writeBinder.Dispose();

@@ -12,20 +12,20 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// <summary>
 	/// Both sets take the same three options; emitperspline adds PARTICLE_UV_PER_SPLINE.
 	/// </summary>
-	[ ShaderCollection( "Particles : spline emitter" ) ]
+	[ ShaderCollection("Particles : spline emitter", SchaderCollectionStorage.Default) ]
 	public class SplineEmitterShaders : System.IDisposable {
 
-		[ ShaderDescriptor( "/fx/particles/emitters//SplineEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//SplineEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
 		] ComputeShaderResource[] emit;
 
-		[ ShaderDescriptor( "/fx/particles/emitters//SplineEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
+		[ ShaderDescriptor( "/fx/particles/emitters//SplineEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
 		, ShaderMacro( "PARTICLE_UV_PER_SPLINE" , "1" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
 		] ComputeShaderResource[] emitperspline;
 
 		/// <summary>

@@ -105,7 +105,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 // update shared buffers
                 colorBuffer.Update(graphicsContext);
                 // attach buffers
-                graphicsContext.ResourceBindings.AttachBufferReadView(colorBuffer.ReadView, 2);
+                graphicsContext.ResourceBindings.AttachBufferReadView(colorBuffer.ReadView, 2, ResourceBindingStageFlags.Compute);
             }
             else
             {
@@ -114,15 +114,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             }
 
             // bind write view
-            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             // write constant buffer
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
             // Attach read buffers
-            graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer.ReadView, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(velocityBuffer.ReadView, 1);
+            graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer.ReadView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(velocityBuffer.ReadView, 1, ResourceBindingStageFlags.Compute);
 
             // Emit count seems to be of no use here ... just take the other counts. Since the buffers are short, the shader stops at the first
             graphicsContext.DispatchX(bufferData.EmitterCount, 128);

@@ -5,7 +5,7 @@ using SeldaVik.Core.Maths;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : springs", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : springs", SchaderCollectionStorage.PreferShared)]
     public class SpringShaders : IDisposable
     {
         /// <summary>
@@ -27,7 +27,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// One variant per strand resolution. The springs use the configured rest length.
         /// </summary>
         [ShaderStringRange("STRAND_RESOLUTION", "4", "8", "12", "16", "32", "64")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] cs;
 
         /// <summary>
@@ -35,11 +35,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// </summary>
         [ShaderMacro("USE_INITIAL_AS_REST_LENGTH", "1")]
         [ShaderStringRange("STRAND_RESOLUTION", "4", "8", "12", "16", "32", "64")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] cs_initial;
 
         [ShaderMacro("PARTICLE_USE_SELECTION", "1")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] cs_selection;
 
         /// <summary>

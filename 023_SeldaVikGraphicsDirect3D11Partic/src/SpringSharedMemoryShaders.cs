@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Shared-memory spring shaders. These hold raw ComputeShader objects rather than
     /// ComputeShaderResource.
     /// </summary>
-    [ShaderCollection("Particles : springs force", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : springs force", SchaderCollectionStorage.PreferShared)]
     public class SpringSharedMemoryShaders : IDisposable
     {
         /// <summary>
@@ -29,11 +29,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         }
 
         [ShaderStringRange("STRAND_RESOLUTION", "4", "8", "12", "16", "32", "64")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShader[] cs;
 
         [ShaderMacro("PARTICLE_USE_SELECTION", "1")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShader[] cs_selection;
 
         /// <summary>

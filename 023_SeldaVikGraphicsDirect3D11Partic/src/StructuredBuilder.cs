@@ -1,5 +1,6 @@
 using System;
 using SeldaVik.Core;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SharpDX;

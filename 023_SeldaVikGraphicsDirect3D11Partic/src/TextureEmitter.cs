@@ -1,5 +1,4 @@
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Core.Graphics.Algorithms;
 using SeldaVik.Core.Maths.Generators;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -79,7 +78,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             cbufferFilter = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<filterData>();
             cbufferEmit = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<emitData>();
             // working data
-            dispatchData = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(5 * 4, new RawBufferBinding(RawBufferReadFlags.ShaderResource | RawBufferReadFlags.IndirectArguments, RawBufferWriteMode.Raw));
+            dispatchData = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(5 * 4, new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndirectArgument, RawBufferWriteMode.UnorderedView), null);
             dispatchReadView = dispatchData.AcquireReadView();
             dispatchWriteView = dispatchData.AcquireWriteView();
             emitCountBuilder = new EmitterCountBuilder(graphicsDevice);
@@ -139,8 +138,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.WriteConstantBuffer(cbufferEmit, ref cbEmitData);
 
             // attach buffers
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferFilter, 0);
-            graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferFilter, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0, ResourceBindingStageFlags.Compute);
             graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(pixels.Resource.WriteView, 0, 0);
             graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(colors.Resource.WriteView, 1, 0);
 
@@ -170,14 +169,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             if (IsEmitterID) attributes |= ParticleAttribute.EmitterID;
 
             // bind write view
-            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             // attach buffers
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferEmit, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(dispatchReadView, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(pixels.Resource.ReadView, 1);
-            graphicsContext.ResourceBindings.AttachBufferReadView(colors.Resource.ReadView, 2);
-            graphicsContext.ResourceBindings.AttachBufferReadView(offsetBuffer, 3);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferEmit, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(dispatchReadView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(pixels.Resource.ReadView, 1, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(colors.Resource.ReadView, 2, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(offsetBuffer, 3, ResourceBindingStageFlags.Compute);
 
             // get shader
             graphicsContext.SetComputeState(shaders.GetEmitter(IsInitialPosition, IsEmitterID));
@@ -186,7 +185,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.DispatchIndirect(dispatchData, 8);
 
             // detach buffers
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Compute);
             // Unlocked only after the indirect dispatch has been issued, so the cached buffers are
             // not handed out again while still bound.
             colors.Unlock();

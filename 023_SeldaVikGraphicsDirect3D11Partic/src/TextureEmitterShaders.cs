@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// <summary>
 	/// The filter and count builder are single shaders; only the emitter varies.
 	/// </summary>
-	[ ShaderCollection( "Particles : texture emitter" ) ]
+	[ ShaderCollection("Particles : texture emitter", SchaderCollectionStorage.Default) ]
 	public class TextureEmitterShaders : System.IDisposable {
 
 		#region "Shader Stuff"
@@ -20,11 +20,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 		/// <summary>
 		/// Single resources rather than arrays, released with SafeDispose by ref in Dispose.
 		/// </summary>
-		[ ShaderDescriptor( "/fx/particles/emitters//TextureFilter.fx" , "CS" , ShaderByteCodeType.Linux ) ] ComputeShaderResource filter;
-		[ ShaderDescriptor( "/fx/particles/emitters//SetEmitterCount.fx" , "CS" , ShaderByteCodeType.Linux ) ] ComputeShaderResource setemittercount;
-		[ ShaderDescriptor( "/fx/particles/emitters//UniformBufferEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+		[ ShaderDescriptor( "/fx/particles/emitters//TextureFilter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) ] ComputeShaderResource filter;
+		[ ShaderDescriptor( "/fx/particles/emitters//SetEmitterCount.fx" , "CS" , ShaderByteCodeType.ComputeShader ) ] ComputeShaderResource setemittercount;
+		[ ShaderDescriptor( "/fx/particles/emitters//UniformBufferEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
 		, ShaderMacro( "COUNT_MODE_RAW" , "1" )
 		, ShaderMacro( "EMIT_COLOR_BUFFER" , "1" )

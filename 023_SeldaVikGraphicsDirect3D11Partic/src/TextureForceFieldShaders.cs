@@ -9,15 +9,15 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Force from a 2D or 3D field texture. Each has variants with and without
     /// PARTICLE_USE_SELECTION.
     /// </summary>
-    [ShaderCollection("Particles : field texture force", SchaderCollectionStorage.SharedWithContext)]
+    [ShaderCollection("Particles : field texture force", SchaderCollectionStorage.PreferShared)]
     public class TextureForceFieldShaders : IDisposable
     {
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//FieldTexture2d.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//FieldTexture2d.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csTexture2d;
 
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION")]
-        [ShaderDescriptor("/fx/particles/behaviours/force//FieldTexture3d.fx", "CS", ShaderByteCodeType.CS5)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/force//FieldTexture3d.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] csTexture3d;
 
         /// <summary>

@@ -79,20 +79,20 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.SetComputeState(shader);
 
             // bind write view
-            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             // write constant buffer
             graphicsContext.WriteConstantBuffer(cbuffer, ref bufferData);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Compute);
 
             // Attach read buffers
-            graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0);
+            graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0, ResourceBindingStageFlags.Compute);
 
             // 8x8 thread groups spread across the texture size.
             graphicsContext.DispatchXY(InputTexture.Size, new Size2(8, 8));
 
             // Unbinds six read slots although only slot 0 is bound here.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 6);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 6, ResourceBindingStageFlags.Compute);
 
             // release write view
             writeBinder.Dispose();

@@ -12,13 +12,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// <summary>
 	/// Colour is fixed on, leaving two bool macros and four variants.
 	/// </summary>
-	[ ShaderCollection( "Particles : texture pixel emitter" ) ]
+	[ ShaderCollection("Particles : texture pixel emitter", SchaderCollectionStorage.Default) ]
 	public class TexturePixelEmitterShaders : System.IDisposable {
 
-		[ ShaderDescriptor( "/fx/particles/emitters//TexturePixelEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
+		[ ShaderDescriptor( "/fx/particles/emitters//TexturePixelEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
 		, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+		, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 		] ComputeShaderResource[] cs;
 
 		/// <summary>

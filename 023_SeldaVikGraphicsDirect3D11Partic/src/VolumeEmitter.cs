@@ -1,5 +1,4 @@
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Core.Graphics.Algorithms;
 using SeldaVik.Core.Maths.Generators;
 using SeldaVik.Core.Maths;
 using SharpDX;
@@ -80,7 +79,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             cbufferFilter = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<filterData>();
             cbufferEmit = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<emitData>();
             // working data
-            dispatchData = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(5 * 4, new RawBufferBinding(RawBufferReadFlags.ShaderResource | RawBufferReadFlags.IndirectArguments, RawBufferWriteMode.Raw));
+            dispatchData = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(5 * 4, new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.IndirectArgument, RawBufferWriteMode.UnorderedView), null);
             dispatchReadView = dispatchData.AcquireReadView();
             dispatchWriteView = dispatchData.AcquireWriteView();
             emitCountBuilder = new EmitterCountBuilder(graphicsDevice);
@@ -131,19 +130,19 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 // write constant buffer
                 graphicsContext.WriteConstantBuffer(cbufferFilter, ref cbFilterData);
                 // attach buffers
-                graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferFilter, 0);
-                graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0);
+                graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferFilter, 0, ResourceBindingStageFlags.Compute);
+                graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0, ResourceBindingStageFlags.Compute);
                 // get shader
                 graphicsContext.SetComputeState(shaders.GetDirectEmitter(IsInitialPosition, IsEmitterID, true));
 
                 // bind write view
-                var directWriteBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+                var directWriteBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
                 // compute
                 graphicsContext.DispatchXYZ( InputTexture.Size, new SharpDX.Int3(8,8,8) );
 
                 // detach buffers
-                graphicsContext.ResourceBindings.DetachResourceReadViews(0, 1);
+                graphicsContext.ResourceBindings.DetachResourceReadViews(0, 1, ResourceBindingStageFlags.Compute);
 
                 // release write view
                 directWriteBinder.Dispose();
@@ -185,11 +184,11 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             
 
             // attach buffers
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferFilter, 0);
-            graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferFilter, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachTextureReadView(InputTexture, 0, ResourceBindingStageFlags.Compute);
             // Without a color texture a different filter variant is selected, so ColorTexture
             // being null is allowed.
-            if (ColorTexture != null) graphicsContext.ResourceBindings.AttachTextureReadView(ColorTexture, 1);
+            if (ColorTexture != null) graphicsContext.ResourceBindings.AttachTextureReadView(ColorTexture, 1, ResourceBindingStageFlags.Compute);
             graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(voxels.Resource.WriteView, 0, 0);
             graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(colors.Resource.WriteView, 1, 0);
 
@@ -213,14 +212,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             emitCountBuilder.Apply(graphicsContext, (uint)MaxEmitCount, 1, 128, dispatchWriteView);
 
             // bind write view
-            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes);
+            var writeBinder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             // attach buffers
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferEmit, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(dispatchReadView, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(voxels.Resource.ReadView, 1);
-            graphicsContext.ResourceBindings.AttachBufferReadView(colors.Resource.ReadView, 2);
-            graphicsContext.ResourceBindings.AttachBufferReadView(offsetBuffer, 3);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbufferEmit, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(dispatchReadView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(voxels.Resource.ReadView, 1, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(colors.Resource.ReadView, 2, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(offsetBuffer, 3, ResourceBindingStageFlags.Compute);
 
             // get shader
             graphicsContext.SetComputeState(shaders.GetEmitter(IsInitialPosition, IsEmitterID));
@@ -229,7 +228,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.DispatchIndirect(dispatchData, 8);
 
             // detach buffers
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Compute);
             colors.Unlock();
             // Unlocked only after both dispatches have been issued.
             voxels.Unlock();

@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 	/// Holds a direct emitter, a mode-dependent filter, a count builder and a uniform buffer
 	/// emitter.
 	/// </summary>
-	[ ShaderCollection( "Particles : volume emitter" ) ]
+	[ ShaderCollection("Particles : volume emitter", SchaderCollectionStorage.Default) ]
 	public class VolumeEmitterShaders : System.IDisposable {
 
 		#region "Shader Stuff"
@@ -27,25 +27,25 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
 				Outside
 			}
 
-			[ ShaderDescriptor( "/fx/particles/emitters//VolumeEmitter.fx" , "CS" , ShaderByteCodeType.Linux )  
-			, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-			, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
-			, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Enable )
+			[ ShaderDescriptor( "/fx/particles/emitters//VolumeEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader )  
+			, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+			, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
+			, ShaderBoolMacro( "PARTICLE_ENABLE_COLOR" , ShaderBoolMacro.Mode.Define )
 			] ComputeShaderResource[] directEmitter;
 
 			/// <summary>
 			/// Variants pair each comparer with colour texture off and on, six in all.
 			/// </summary>
-			[ ShaderDescriptor( "/fx/particles/emitters//VolumeFilter.fx" , "CS" , ShaderByteCodeType.Linux ) 
+			[ ShaderDescriptor( "/fx/particles/emitters//VolumeFilter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
 			, ShaderEnumMacroRange( "FILTER_MODE" , typeof( Comparer ) )
-			, ShaderBoolMacro( "ENABLE_COLOR_TEXTURE" , ShaderBoolMacro.Mode.Enable )
+			, ShaderBoolMacro( "ENABLE_COLOR_TEXTURE" , ShaderBoolMacro.Mode.Define )
 			] ComputeShaderResource[] filter;
 
-			[ ShaderDescriptor( "/fx/particles/emitters//SetEmitterCount.fx" , "CS" , ShaderByteCodeType.Linux )  ] ComputeShaderResource setemittercount;
+			[ ShaderDescriptor( "/fx/particles/emitters//SetEmitterCount.fx" , "CS" , ShaderByteCodeType.ComputeShader )  ] ComputeShaderResource setemittercount;
 
-			[ ShaderDescriptor( "/fx/particles/emitters//UniformBufferEmitter.fx" , "CS" , ShaderByteCodeType.Linux ) 
-			, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Enable )
-			, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Enable )
+			[ ShaderDescriptor( "/fx/particles/emitters//UniformBufferEmitter.fx" , "CS" , ShaderByteCodeType.ComputeShader ) 
+			, ShaderBoolMacro( "PARTICLE_ENABLE_EMITTERID" , ShaderBoolMacro.Mode.Define )
+			, ShaderBoolMacro( "PARTICLE_ENABLE_INITIALPOSITION" , ShaderBoolMacro.Mode.Define )
 			, ShaderMacro( "PARTICLE_ENABLE_COLOR" , "1" )
 			, ShaderMacro( "COUNT_MODE_RAW" , "1" )
 			, ShaderMacro( "EMIT_COLOR_BUFFER" , "1" )

@@ -84,7 +84,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             // sizeof(uint)).
             this.dispatchData = graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                 5 * sizeof(uint),
-                new RawBufferBinding(RawBufferReadFlags.IndirectArguments, RawBufferWriteMode.Counted),
+                new RawBufferBinding(RawBufferReadFlags.IndirectArgument, RawBufferWriteMode.UnorderedView),
                 null);
             this.dispatchReadView = this.dispatchData.AcquireReadView();
             this.dispatchWriteView = this.dispatchData.AcquireWriteView();
@@ -95,7 +95,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             cbEmitData.RandomOffsetCount = 65536;
             uint[] randomOffsets = RandomGenerator.GenerateUInt(
                 (int)cbEmitData.RandomOffsetCount,
-                lessThan: 30000000);
+                0, 0, 30000000);
             // Only the read view is kept; the buffer object itself is disposed when the using
             // block ends, and the view is released in Dispose.
             using (var offsetBuffer = graphicsDevice.ResourceFactory.CreateImmutableStructuredBuffer(randomOffsets, randomOffsets.Length))
@@ -141,14 +141,14 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 {
                     ElementCount = WorldTexture.Size.Width * WorldTexture.Size.Height,
                     ElementSize = 3 * sizeof(float),
-                    WriteViewOption = StructuredBufferWriteViewOption.UnorderedKeepCounter,
+                    WriteViewOption = StructuredBufferWriteViewOption.Counter,
                 });
             var colors = graphicsDevice.ResourceCache.LockWriteableStructuredBuffer(
                 new WriteableStructuredBufferDesc
                 {
                     ElementCount = WorldTexture.Size.Width * WorldTexture.Size.Height,
                     ElementSize = 4 * sizeof(float),
-                    WriteViewOption = StructuredBufferWriteViewOption.Normal,
+                    WriteViewOption = StructuredBufferWriteViewOption.Default,
                 });
 
             // EmitterID is a public field, so it is copied into the constant buffer on every Emit
@@ -161,8 +161,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             graphicsContext.ResourceBindings.AttachTextureReadView(WorldTexture, 0, ResourceBindingStageFlags.All);
             graphicsContext.ResourceBindings.AttachTextureReadView(FilterTexture, 2, ResourceBindingStageFlags.All);
             graphicsContext.ResourceBindings.AttachTextureReadView(ColorTexture, 3, ResourceBindingStageFlags.All);
-            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(indices.Resource.WriteView, 0);
-            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(colors.Resource.WriteView, 1);
+            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(indices.Resource.WriteView, 0, -1);
+            graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(colors.Resource.WriteView, 1, -1);
             graphicsContext.SetComputeState(shaders.GetFilter(comparer, useColorTexture, isFixedDepth));
             graphicsContext.DispatchXY(WorldTexture.Size, new SharpDX.Size2(16, 16));
 
@@ -173,7 +173,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // The number of pixels that passed the filter lands in the first uint of dispatchData,
             // the input of the count builder.
-            graphicsContext.CopyStructureCount(indices.Resource.WriteView, this.dispatchData);
+            graphicsContext.CopyStructureCount(indices.Resource.WriteView, this.dispatchData, 0);
 
             graphicsContext.SetComputeState(shaders.GetEmitCountBuilder());
             // Turns the passing-pixel count, MaxEmitCount and EmitCoverage into indirect dispatch

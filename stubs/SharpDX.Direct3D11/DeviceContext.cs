@@ -100,6 +100,12 @@ namespace SharpDX.Direct3D11
 
         public void SetTargets(RenderTargetView renderTargetView, int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts) { }
 
+        /// <summary>Views bound from startSlot on (as SetUnorderedAccessViews) next to the depth view and render targets.</summary>
+        public void SetTargets(DepthStencilView depthStencilView, int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts, params RenderTargetView[] renderTargetViews)
+        {
+            SetUnorderedAccessViews(startSlot, unorderedAccessViews, uavInitialCounts);
+        }
+
         /// <summary>Views bound from startSlot on (as SetUnorderedAccessViews) next to the render targets.</summary>
         public void SetTargets(int startSlot, UnorderedAccessView[] unorderedAccessViews, int[] uavInitialCounts, params RenderTargetView[] renderTargetViews)
         {
