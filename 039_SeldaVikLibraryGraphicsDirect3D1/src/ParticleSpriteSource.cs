@@ -71,7 +71,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Metadata("flt.library.graphics.direct3d11.layers.particlespritesource", "ParticleSource", "Direct3D11",
          SubCategory = "Sprites", Author = "daldetro", Help = "")]
         [Operator(false)]
-        public ISpriteSource This(ParticleReader particleSystem, SpriteSortMode sortMode = SpriteSortMode.None, IndexMapping indexMapping = IndexMapping.None, float ageSpeed = 0.1f)
+        public ISpriteSource This(ParticleReader particleSystem, SpriteSortMode sortMode = SpriteSortMode.NoSorting, IndexMapping indexMapping = IndexMapping.None, float ageSpeed = 0.1f)
         {
             this.particleSystem = particleSystem;
             this.sortMode = sortMode;
@@ -97,7 +97,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (particleSystem != null)
             {
                 Direct3D11GraphicsContext ctx = layerContext.GraphicsContext;
-                if (sortMode != SpriteSortMode.None)
+                if (sortMode != SpriteSortMode.NoSorting)
                 {
                     // The sorter is sized for the particle capacity, so it is rebuilt whenever
                     // that count changes and reused otherwise.
@@ -159,7 +159,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 bool hasNormals = particleSystem.HasAttribute(ParticleAttribute.Normal);
                 // Sorting also uses the selection path, since the sorted indices replace the
                 // reader's selection list.
-                bool enableSelection = particleSystem.IsSelectionEnabled || sortMode != SpriteSortMode.None;
+                bool enableSelection = particleSystem.IsSelectionEnabled || sortMode != SpriteSortMode.NoSorting;
 
                 if (hasSizes)
                 {
@@ -186,7 +186,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // otherwise the reader's selection view.
                 if(enableSelection)
                 {
-                    if (sortMode == SpriteSortMode.None)
+                    if (sortMode == SpriteSortMode.NoSorting)
                     {
                         ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetSelectionView(),
                             (int)BindingTarget.ParticleSelectionBuffer, Usage.VS);

@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     /// vector or a remapped second point.
     /// </summary>
     [ServiceImporter]
-    public class ParticlerSegmentSource : IDisposable, ISegmentSource
+    public class ParticlerSegmentSource : IDisposable, SeldaVik.Graphics.Direct3D11.ISegmentSource
     {
         public enum SegmentType
         {
@@ -69,7 +69,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Metadata("flt.library.graphics.direct3d11.layers.particlesource", "ParticleSource", "Direct3D11",
          SubCategory = "LineSegment", Author = "daldetro", Help = "")]
         [Operator(false)]
-        public ISegmentSource This(ParticleReader particleSystem, float directionScale = 1.0f, float maxLength = 100.0f, 
+        public SeldaVik.Graphics.Direct3D11.ISegmentSource This(ParticleReader particleSystem, float directionScale = 1.0f, float maxLength = 100.0f, 
                                             bool scaleByStepSize = true, bool useColor = true, bool sizeAsRadius = false,
                                             SegmentType mode = SegmentType.Velocity)
         {

@@ -45,8 +45,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // The shader collections are shared, so each one is handed back to the factory in
             // Dispose and not disposed here.
-            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SimpleShadingShaders>(SchaderCollectionStorage.Shared);
-            vertexFetchShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<InstancedGeometryVertexFetchShaders>(SchaderCollectionStorage.Shared);
+            shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SimpleShadingShaders>(SchaderCollectionStorage.PreferShared);
+            vertexFetchShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<InstancedGeometryVertexFetchShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public void Dispose()

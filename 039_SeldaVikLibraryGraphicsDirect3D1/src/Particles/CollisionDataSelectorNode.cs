@@ -33,7 +33,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             [Default(true)]bool enabled,
             CollisionDataSelectorShaders.HasCollidedTest hasCollidedCheck,
             bool enableCountTest = false,
-            CollisionDataSelectorShaders.CollisionCountCompare countComparison = CollisionDataSelectorShaders.CollisionCountCompare.IsAbove,
+            CollisionDataSelectorShaders.CollisionCountCompare countComparison = CollisionDataSelectorShaders.CollisionCountCompare.GreaterThan,
             int referenceValue = 1)
         {
             selector.Enabled = enabled;

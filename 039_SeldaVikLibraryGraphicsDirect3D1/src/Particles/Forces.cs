@@ -48,7 +48,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             [Default(true)] bool enabled,
             [Default(1f)] Vector3 strength,
             int strandCount = 128,
-            SpringShaders.Resolutions resolution = SpringShaders.Resolutions.Normalized,
+            SpringShaders.Resolutions resolution = SpringShaders.Resolutions.Four,
             bool useInitialAsRestLength = false,
             float restLength = 1f,
             float stiffness = 1f,

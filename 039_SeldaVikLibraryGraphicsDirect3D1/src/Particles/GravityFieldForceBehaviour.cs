@@ -31,7 +31,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             [Default(true)]
             bool enabled,
 
-            [ViewportTool(ViewportToolType.XZ)]
+            [ViewportTool(ViewportToolType.Translate)]
             Vector3 position,
 
             float mass = 1.0f,

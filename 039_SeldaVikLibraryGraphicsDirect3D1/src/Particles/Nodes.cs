@@ -62,7 +62,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         )]
         [Operator(false)]
         public IParticleBehaviour This([DefaultAttribute(true)]bool enabled,
-            [DefaultAttribute(1f, 1f, 1f)]Vector3 frequency, Vector3 offset, [DefaultAttribute(0.1f, 0.1f, 0.1f)]Vector3 force)
+            [DefaultAttribute(new float[] { 1f, 1f, 1f })]Vector3 frequency, Vector3 offset, [DefaultAttribute(new float[] { 0.1f, 0.1f, 0.1f })]Vector3 force)
         {
             behaviour.Enabled = enabled;
             behaviour.Frequency = frequency;
@@ -263,8 +263,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             SeldaVik.Graphics.Direct3D11.Geometry geometry,
             Matrix transform,
 
-            [DefaultAttribute(1f, 1f, 1f, 1f)]Color4 baseColor,
-            [DefaultAttribute(1f, 1f, 1f)]Vector3 normalToVelocityScale,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f, 1f })]Color4 baseColor,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f })]Vector3 normalToVelocityScale,
             
             GeometryEmitter.EmitMode emitMode,
             [DefaultAttribute(32)]int fixedEmitCount,
@@ -319,8 +319,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             Geometry geometry,
             Matrix transform,
 
-            [DefaultAttribute(1f, 1f, 1f, 1f)]Color4 baseColor,
-            [DefaultAttribute(1f, 1f, 1f)]Vector3 normalToVelocityScale,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f, 1f })]Color4 baseColor,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f })]Vector3 normalToVelocityScale,
             
             Texture2dReadView texture,
             int emitterID,
@@ -431,8 +431,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             Spread<Geometry> geometry,
             Spread<Matrix> transform,
 
-            [DefaultAttribute(1f, 1f, 1f, 1f)]Color4 baseColor,
-            [DefaultAttribute(1f, 1f, 1f)]Vector3 normalToVelocityScale,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f, 1f })]Color4 baseColor,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f })]Vector3 normalToVelocityScale,
             
             Texture2dReadView texture,
             int emitterID,
@@ -485,9 +485,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             Matrix transform,
             bool storeMatrixForVelocity,
 
-            [DefaultAttribute(1f, 1f, 1f, 1f)]Color4 baseColor,
-            [DefaultAttribute(1f, 1f, 1f)]Vector3 normalToVelocityScale,
-            [DefaultAttribute(1f, 1f, 1f)]Vector3 matrixToVelocityScale,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f, 1f })]Color4 baseColor,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f })]Vector3 normalToVelocityScale,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f })]Vector3 matrixToVelocityScale,
             
             Texture2dReadView texture,
             [DefaultAttribute(400)]int defaultWidth,
@@ -570,14 +570,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             Geometry geometry,
             Matrix transform,
 
-            [DefaultAttribute(1f, 1f, 1f, 1f)]Color4 baseColor,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f, 1f })]Color4 baseColor,
             
             GeometryStrandEmitter.EmitMode emitMode,
             [DefaultAttribute(32)]int fixedEmitCount,
             [DefaultAttribute(8)]int strandResolution,
             [DefaultAttribute(0.1f)]float strandStepSize,
             [DefaultAttribute(1f)]float directionToNormal,
-            [DefaultAttribute(0f, -1f, 0f)]Vector3 fixedDirection,
+            [DefaultAttribute(new float[] { 0f, -1f, 0f })]Vector3 fixedDirection,
             bool pinFirst,
             bool Randomize,
             int RandomSeed,
@@ -800,7 +800,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             Camera camera,
             Matrix transform,
 
-            [DefaultAttribute(1f, 1f, 1f, 1f)]Color4 baseColor,
+            [DefaultAttribute(new float[] { 1f, 1f, 1f, 1f })]Color4 baseColor,
             
             Texture2dReadView inputTexture,
             Texture2dReadView normalTexture,

@@ -77,7 +77,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         [Default(0.0166f)] float deltaTime,
         [Default(true)] bool integrate,
         [Default(true)] bool enableEmitters,
-        [BoolBehaviour(BoolBehaviour.Trigger)]bool reset,
+        [BoolBehaviour(BoolBehaviour.Bang)]bool reset,
         bool enableBehaviours = true
         )
         {

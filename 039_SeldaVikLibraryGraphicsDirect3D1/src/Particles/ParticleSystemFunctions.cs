@@ -17,7 +17,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         [Operator(false)]
         public static StructuredBufferReadView GetBuffer(
             ParticleReader particleSystem, 
-            ParticleAttribute attribute = ParticleAttribute.InstancePosition)
+            ParticleAttribute attribute = ParticleAttribute.Position)
         {
             // An attribute the system lacks gives null instead of a read view.
             if (particleSystem != null && particleSystem.HasAttribute(attribute))

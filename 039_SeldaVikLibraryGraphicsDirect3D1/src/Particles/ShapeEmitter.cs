@@ -61,7 +61,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             [Order(2)] Matrix emitterTransform,
             bool enabled = true,
             ShapeType shapeType = ShapeType.Box,
-            EmitterRate rate = EmitterRate.DeltaTime,
+            EmitterRate rate = EmitterRate.PerSecond,
             int emitCount = 1024,
             int emitOffset = 0,
             StructuredBufferReadView emitColorBuffer = null,

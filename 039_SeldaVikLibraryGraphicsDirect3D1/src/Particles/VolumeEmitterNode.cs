@@ -39,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         Texture3dReadView colorVolume,
         Matrix transform,
         [Default(new float[] { 1, 1, 1, 1 })] Color4 color,
-        Comparer mode = Comparer.Greater,
+        Comparer mode = Comparer.Inside,
         float referenceValue = 0f,
         float tolerance = 0.0001f,
         bool useCustomEmitOffset = false,

@@ -47,7 +47,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         [Default(new float[] { -10,-10, 0.0001f })] Vector3 minimumBounds,
         [Default(new float[] { 10, 10, 10 })] Vector3 maximumBounds,
         int filterReference = 0,
-        MaskComparer filterComparison = MaskComparer.Equal,
+        MaskComparer filterComparison = MaskComparer.Equals,
         bool useCustomEmitOffset = false,
         int customEmitOffset = 0,
         int emitterID = 0)

@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 
             keyBuilder = new ZKeyBuilder(graphicsDevice);
             // The sort shaders are shared; they are released back to the factory, not disposed.
-            sortShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SortShaders>(SchaderCollectionStorage.Shared);
+            sortShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SortShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public void Dispose()
