@@ -9,7 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Spawns particles from a position buffer. Velocity and colour fall back to one-element
     /// default buffers when none are given.
     /// </summary>
-    public class BufferPositionEmitter : IParticleEmitter
+    public class BufferPositionEmitter : IParticleEmitter, System.IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
         BufferEmitterShaders shaders;

@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    public class GeometryEmitter : IParticleEmitter
+    public class GeometryEmitter : IParticleEmitter, System.IDisposable
     {
 
         public string Name { get { return "Geometry"; } }

@@ -11,7 +11,7 @@ using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles {
 
-    public class GeometryFaceEmitter : IParticleEmitter {
+    public class GeometryFaceEmitter : IParticleEmitter, System.IDisposable {
 
         public string Name { get { return "Geometry Face"; } }
 

@@ -5,7 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.Core.Graphics.Geometry;
 using Utilities = SeldaVik.Core.Utilities;
 namespace SeldaVik.Graphics.Direct3D11.Particles {
-    public class GeometryPixelEmitter : IParticleEmitter {
+    public class GeometryPixelEmitter : IParticleEmitter, System.IDisposable {
 
         public string Name { get { return "Geometry Pixel"; } }
 

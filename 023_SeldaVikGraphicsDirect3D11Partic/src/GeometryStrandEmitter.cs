@@ -13,7 +13,7 @@ using SeldaVik.Core.Graphics.Geometry;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    public class GeometryStrandEmitter : IParticleEmitter
+    public class GeometryStrandEmitter : IParticleEmitter, System.IDisposable
     {
 
         public string Name { get { return "Geometry Strand"; } }

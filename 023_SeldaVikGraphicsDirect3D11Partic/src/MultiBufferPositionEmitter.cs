@@ -13,7 +13,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Spawns EmitterCountPerShape particles at each element of EmitLocationBuffer, reading
     /// positions, velocities, colours and scales from the bound structured buffers.
     /// </summary>
-    public class MultiBufferPositionEmitter : IParticleEmitter
+    public class MultiBufferPositionEmitter : IParticleEmitter, System.IDisposable
     {
         private Direct3D11GraphicsDevice             graphicsDevice;
         private MultiBufferEmitterShaders            shaders;

@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Spawns one particle per texel of InputTexture, using the depth and, when present, the normal
     /// and custom id textures.
     /// </summary>
-    public class ScreenSpaceEmitter : IParticleEmitter
+    public class ScreenSpaceEmitter : IParticleEmitter, System.IDisposable
     {
         private Direct3D11GraphicsDevice graphicsDevice;
 

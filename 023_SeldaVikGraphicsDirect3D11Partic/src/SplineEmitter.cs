@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Emits a fixed number of particles per call (Data.ParticleEmitterCount), reading spline
     /// control points from SplineBuffer and random values from an internal table.
     /// </summary>
-    public class SplineEmitter : IParticleEmitter
+    public class SplineEmitter : IParticleEmitter, System.IDisposable
     {
         /// <summary>
         /// Sequential layout because this struct is copied as-is into constant buffer slot 0, so

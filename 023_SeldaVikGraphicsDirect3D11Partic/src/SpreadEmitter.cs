@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Emits one particle per position in the Position spread; the velocity and color spreads may
     /// be shorter, and the shader receives their own counts.
     /// </summary>
-    public class SpreadEmitter : IParticleEmitter
+    public class SpreadEmitter : IParticleEmitter, System.IDisposable
     {
         /// <summary>
         /// Must match the shader's cbuffer layout field for field.

@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Works in two passes. A filter pass appends the pixels that pass the filter to GPU buffers.
     /// An indirect emit pass then emits from those pixels, and the final count stays on the GPU.
     /// </summary>
-    public class TextureEmitter : IParticleEmitter
+    public class TextureEmitter : IParticleEmitter, System.IDisposable
     {
         /// <summary>
         /// Filter pass constants, bound at slot 0 during the first dispatch; the layout must match

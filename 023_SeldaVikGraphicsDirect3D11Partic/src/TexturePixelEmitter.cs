@@ -9,7 +9,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// <summary>
     /// Emits one particle per texel of InputTexture, so a 256x128 texture gives 32768 particles.
     /// </summary>
-    public class TexturePixelEmitter : IParticleEmitter
+    public class TexturePixelEmitter : IParticleEmitter, System.IDisposable
     {
         [StructLayout(LayoutKind.Sequential)]
         private struct data

@@ -12,7 +12,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Either emits from every voxel directly (EmitAll) or filters voxels by value with Comparer
     /// and then emits from the survivors indirectly, like the texture emitter.
     /// </summary>
-    public class VolumeEmitter : IParticleEmitter
+    public class VolumeEmitter : IParticleEmitter, System.IDisposable
     {
         /// <summary>
         /// Used by both paths, bound at slot 0; the layout must match the shader.

@@ -11,7 +11,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     /// Spawns particles from pixels of a world-position texture: a filter pass compacts the
     /// matching pixels into an append buffer, then an indirect dispatch emits from that list.
     /// </summary>
-    public class WorldTextureEmitter : IParticleEmitter
+    public class WorldTextureEmitter : IParticleEmitter, System.IDisposable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;
         public Texture2dReadView WorldTexture;

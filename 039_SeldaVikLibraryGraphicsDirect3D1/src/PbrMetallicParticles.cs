@@ -98,9 +98,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 			// Material constants go to PS slot b0 and tiling to VS slot b1. These slot numbers
 			// must match the shaders.
-			context.ResourceBindings.AttachConstantBuffer(this.materialBuffer, 0, ResourceBindingStageFlags.PS);
-			context.ResourceBindings.AttachConstantBuffer(this.texTilingBuffer, 1, ResourceBindingStageFlags.VS);
-			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Aniso8xRepeat), 0, ResourceBindingStageFlags.PS);
+			context.ResourceBindings.AttachConstantBuffer(this.materialBuffer, 0, ResourceBindingStageFlags.Pixel);
+			context.ResourceBindings.AttachConstantBuffer(this.texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
+			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Aniso8xRepeat), 0, ResourceBindingStageFlags.Pixel);
 
 			// With no geometry or particle source, only the buffers and sampler are bound and
 			// nothing is drawn.
@@ -117,11 +117,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 				// Per-instance positions come from VS slot 0. Each copy of the mesh is placed from
 				// this buffer, not from a world matrix.
-				context.ResourceBindings.AttachBufferReadView(this.particleSystem.GetReadView(ParticleAttribute.Position), 0, ResourceBindingStageFlags.VS);
+				context.ResourceBindings.AttachBufferReadView(this.particleSystem.GetReadView(ParticleAttribute.Position), 0, ResourceBindingStageFlags.Vertex);
 
 				if (options.SourceProvidesColor)
 				{
-					context.ResourceBindings.AttachBufferReadView(this.particleSystem.GetReadView(ParticleAttribute.Color), 1, ResourceBindingStageFlags.VS);
+					context.ResourceBindings.AttachBufferReadView(this.particleSystem.GetReadView(ParticleAttribute.Color), 1, ResourceBindingStageFlags.Vertex);
 				}
 				
 				TextureMapOptions textureMapOptions;
@@ -142,11 +142,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				// Texture slots must stay in the order the PBR pixel shader expects: 0 diffuse, 1
 				// metallic, 2 roughness, 3 normal map, 4 emissive. The detach at the end clears
 				// exactly these five slots.
-				context.ResourceBindings.AttachTextureReadView(this.diffuseTexture, 0, ResourceBindingStageFlags.PS);
-				context.ResourceBindings.AttachTextureReadView(this.metallicTexture, 1, ResourceBindingStageFlags.PS);
-				context.ResourceBindings.AttachTextureReadView(this.roughnessTexture, 2, ResourceBindingStageFlags.PS);
-				context.ResourceBindings.AttachTextureReadView(this.normalMapTexture, 3, ResourceBindingStageFlags.PS);
-				context.ResourceBindings.AttachTextureReadView(this.emissiveTexture, 4, ResourceBindingStageFlags.PS);
+				context.ResourceBindings.AttachTextureReadView(this.diffuseTexture, 0, ResourceBindingStageFlags.Pixel);
+				context.ResourceBindings.AttachTextureReadView(this.metallicTexture, 1, ResourceBindingStageFlags.Pixel);
+				context.ResourceBindings.AttachTextureReadView(this.roughnessTexture, 2, ResourceBindingStageFlags.Pixel);
+				context.ResourceBindings.AttachTextureReadView(this.normalMapTexture, 3, ResourceBindingStageFlags.Pixel);
+				context.ResourceBindings.AttachTextureReadView(this.emissiveTexture, 4, ResourceBindingStageFlags.Pixel);
 				
 				GeometryBindingContext vertexBinding = vertex.GetBindingContext(options);
 				PipelineState pipelineState = shaders.GetPipeline(vertex, options, textureMapOptions);
@@ -179,9 +179,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					this.particleSystem.DrawGeometry(layerContext.GraphicsContext, this.geometry);
 				}
 				// 4. Restore old state
-				context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.VS);
-				context.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.VS);
-				context.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.PS);
+				context.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
+				context.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Vertex);
+				context.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
 			}
 		}
 		/// <summary>

@@ -104,17 +104,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // binding anything.
             if (gfx.TryAttachGeometry(geometry, bindingContext))
             {
-                gfx.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.PixelShaderStage);
-                gfx.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.VertexShaderStage);
-                gfx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Texturing), 0, ResourceBindingStageFlags.PixelShaderStage);
+                gfx.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
+                gfx.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
+                gfx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Texturing), 0, ResourceBindingStageFlags.Pixel);
 
                 // Instance positions go in vertex slot 0 and the optional colour in slot 1; both
                 // must match the fetch shader layout.
-                gfx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.InstancePosition), 0, ResourceBindingStageFlags.VertexShaderStage);
+                gfx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Position), 0, ResourceBindingStageFlags.Vertex);
                 if(geometryOptions.SourceProvidesColor)
-                    gfx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Color), 1, ResourceBindingStageFlags.VertexShaderStage);
+                    gfx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Color), 1, ResourceBindingStageFlags.Vertex);
                 if (geometryOptions.TexturingEnabled)
-                    gfx.ResourceBindings.AttachTextureReadView(diffuseTexture, 0, ResourceBindingStageFlags.PixelShaderStage);
+                    gfx.ResourceBindings.AttachTextureReadView(diffuseTexture, 0, ResourceBindingStageFlags.Pixel);
 
                 gfx.SetPipelineState(shaders.GetPipeline(vertexFetchShaders, geometryOptions));
 
@@ -129,9 +129,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 // Read views are detached after the draw, so these buffers can later be bound for
                 // writing.
-                gfx.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.VertexShaderStage);
-                gfx.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.VertexShaderStage);
-                gfx.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+                gfx.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Vertex);
+                gfx.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Vertex);
+                gfx.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
             }
         }
     }

@@ -87,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
                 {
                     // The copy starts at the beginning of the position buffer, so it takes the
                     // first count particles.
-                    graphicsDevice.GraphicsContext.CopyBufferRegion(particleSystem.GetReadView(ParticleAttribute.InstancePosition).ParentBuffer, 0, structuredBuffer, positionSize * currentOffset, positionSize * count);
+                    graphicsDevice.GraphicsContext.CopyBufferRegion(particleSystem.GetReadView(ParticleAttribute.Position).ParentBuffer, 0, structuredBuffer, positionSize * currentOffset, positionSize * count);
                     var readView = structuredBuffer.AcquireReadView(currentOffset, count);
                     currentOffset += count;
                     readViews.Add(readView);

@@ -10,6 +10,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11.Particles;
 
 using SharpDX;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {
@@ -189,13 +190,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             )
         {
             // Position, velocity and life are always present whatever switches are set.
-            var attrs = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Life;
+            var attrs = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Force;
 
             if (enableColor) attrs = attrs | ParticleAttribute.Color;
             if (enableInitialPosition) attrs = attrs | ParticleAttribute.InitialPosition;
             if (enableAge) attrs = attrs | ParticleAttribute.Age;
             if (enableSize) attrs = attrs | ParticleAttribute.Size;
-            if (enableNormals) attrs = attrs | ParticleAttribute.Normal;
+            if (enableNormals) attrs = attrs | ParticleAttribute.Normals;
             if (enableTexCoords) attrs = attrs | ParticleAttribute.TexCoords;
             if (enableTargetPosition) attrs = attrs | ParticleAttribute.TargetPosition;
             if (enableEmitterID) attrs = attrs | ParticleAttribute.EmitterID;
@@ -205,18 +206,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             // Each switch adds a fixed group of flags, enabled all at once.
             if (enableFlex)
             {
-                attrs = attrs | ParticleAttribute.FlexLifetimeScale;
-                attrs = attrs | ParticleAttribute.FlexPosition;
-                attrs = attrs | ParticleAttribute.FlexVelocity;
-                attrs = attrs | ParticleAttribute.FlexDensity;
-                attrs = attrs | ParticleAttribute.FlexFlags;
+                attrs = attrs | ParticleAttribute.Flex_Density;
+                attrs = attrs | ParticleAttribute.Flex_Smooth_Position;
+                attrs = attrs | ParticleAttribute.Flex_Aniso1;
+                attrs = attrs | ParticleAttribute.Flex_Aniso2;
+                attrs = attrs | ParticleAttribute.Flex_Aniso3;
             }
             if (enableFlexNeighbours)
             {
-                attrs = attrs | ParticleAttribute.FlexNeighbours;
-                attrs = attrs | ParticleAttribute.FlexNeighbourDensity;
-                attrs = attrs | ParticleAttribute.FlexNeighbourPosition;
-                attrs = attrs | ParticleAttribute.FlexNeighbourVelocity;
+                attrs = attrs | ParticleAttribute.Flex_Neighbour;
+                attrs = attrs | ParticleAttribute.Flex_Neighbour_Count;
+                attrs = attrs | ParticleAttribute.Flex_Neighbour_Api_To_Int;
+                attrs = attrs | ParticleAttribute.Flex_Neighbour_Int_To_Api;
             }
 
             props.Count = maxParticles;

@@ -8,6 +8,7 @@ using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11.Particles;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {

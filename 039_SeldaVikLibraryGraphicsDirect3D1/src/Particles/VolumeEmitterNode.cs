@@ -10,6 +10,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11.Particles;
 
 using static SeldaVik.Graphics.Direct3D11.Particles.VolumeEmitterShaders;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {

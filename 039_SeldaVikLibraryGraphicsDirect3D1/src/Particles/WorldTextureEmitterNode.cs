@@ -9,6 +9,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using static SeldaVik.Graphics.Direct3D11.Particles.DepthEmitterShaders;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {

@@ -70,7 +70,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             // backToFront true passes false.
             keyBuilder.BuildTable(
                 graphicsDevice.GraphicsContext,
-                particleSystem.GetReadView(ParticleAttribute.InstancePosition),
+                particleSystem.GetReadView(ParticleAttribute.Position),
                 c.ViewMatrix,
                 sorter.WriteKeyBuffer,
                 (int)emitInfo.EmitCount,
