@@ -52,6 +52,15 @@ namespace SharpDX.Direct3D11
                 description.Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Texture3D;
                 description.Texture3D.MipLevels = d.MipLevels;
             }
+            else if (resource is Buffer && ((Buffer)resource).Description.StructureByteStride > 0)
+            {
+                // A structured buffer: the view spans every element, as Direct3D makes it.
+                var d = ((Buffer)resource).Description;
+                description.Format = SharpDX.DXGI.Format.Unknown;
+                description.Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Buffer;
+                description.Buffer.ElementCount = d.SizeInBytes / d.StructureByteStride;
+                description.BufferEx.ElementCount = description.Buffer.ElementCount;
+            }
             Description = description;
         }
 
@@ -60,6 +69,17 @@ namespace SharpDX.Direct3D11
 
         public ShaderResourceView(Device device, Resource resource, ShaderResourceViewDescription description) : base(device, resource)
         {
+            // Buffer and BufferEx share their first and count fields in Direct3D's description.
+            if (description.Buffer.FirstElement == 0 && description.Buffer.ElementCount == 0)
+            {
+                description.Buffer.FirstElement = description.BufferEx.FirstElement;
+                description.Buffer.ElementCount = description.BufferEx.ElementCount;
+            }
+            else if (description.BufferEx.FirstElement == 0 && description.BufferEx.ElementCount == 0)
+            {
+                description.BufferEx.FirstElement = description.Buffer.FirstElement;
+                description.BufferEx.ElementCount = description.Buffer.ElementCount;
+            }
             Description = description;
         }
 
