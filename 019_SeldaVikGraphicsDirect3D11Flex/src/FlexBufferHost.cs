@@ -66,16 +66,16 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             solver.SetVelocities(velocities.InternalArray, velocities.Count);
 
             int flags = 0;
-            if (options.SelfCollide) flags = flags | (int)Basic.eNvFlexPhaseSelfCollide;
-            if (options.SelfCollideFilter) flags = flags | (int)Basic.eNvFlexPhaseSelfCollideFilter;
-            if (options.EnableFluid) flags = flags | (int)Basic.eNvFlexPhaseFluid;
+            if (options.SelfCollide) flags = flags | (int)Interop.FlexPhase.SelfCollide;
+            if (options.SelfCollideFilter) flags = flags | (int)Interop.FlexPhase.SelfCollideFilter;
+            if (options.EnableFluid) flags = flags | (int)Interop.FlexPhase.Fluid;
 
             // Phases are rebuilt for every particle on each Update, from its group and the current
             // option flags.
             phase.SetCapacity(ParticleCount);
             for (int i = 0; i < ParticleCount; i++)
             {
-                phase[i] = NvFlexMakePhaseWithChannels(groupIndex[i], flags, (int)Basic.eNvFlexPhaseShapeChannelMask);
+                phase[i] = NvFlexMakePhaseWithChannels(groupIndex[i], flags, (int)Interop.FlexPhase.PhaseShapeChannelMask);
             }
                 
             solver.SetPhases(phase.InternalArray, ParticleCount);
@@ -90,7 +90,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         {
             // Each input is masked into its own bit range, so a large group number cannot spill
             // into the flag or channel bits.
-            return (((group) & (int)Basic.eNvFlexPhaseGroupMask) | ((particleFlags) & (int)Basic.eNvFlexPhaseFlagsMask) | ((shapeChannels) & (int)Basic.eNvFlexPhaseShapeChannelMask));
+            return (((group) & (int)Interop.FlexPhase.GroupMask) | ((particleFlags) & (int)Interop.FlexPhase.PhaseFlagsMask) | ((shapeChannels) & (int)Interop.FlexPhase.PhaseShapeChannelMask));
         }
 
         public void Reset()

@@ -27,7 +27,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         {
             d3dBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(elementCount, stride);
             d3dReadView = d3dBuffer.AcquireReadView();
-            d3dWriteView = d3dBuffer.AcquireWriteView();
+            d3dWriteView = d3dBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Default);
             // The Flex registration refers to d3dBuffer, so the D3D buffer has to exist before it
             // is registered.
             flexBuffer = FlexDirect3DBuffer.FromStructuredBuffer(flexLibrary, d3dBuffer);

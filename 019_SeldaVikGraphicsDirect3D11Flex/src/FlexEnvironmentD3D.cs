@@ -109,7 +109,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             {
                 GeometryDisplayDescription geometryDisplayDescription =
                     host.geometryDisplayHost.geometryDescriptions [i];
-                var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3DNormalTexcoord1);
+                var geometryLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2);
                 var geoBinding = graphicsDevice.GeometryBindingCache.GetBindingId(geometryLayout);
                 var geometry = new Geometry(
                     geometryDisplayDescription.topology,
@@ -162,7 +162,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             {
                 // Null arguments leave those rigid fields unread. Only rotations and translations
                 // are fetched.
-                solver.GetRigidBodies(null, null, null, null, null, null, null, null, RigidOrientationBuffer.FlexBuffer, RigidPositionBuffer.FlexBuffer);
+                solver.GetRigidBodies(null, null, null, null, null, null, null, RigidOrientationBuffer.FlexBuffer, RigidPositionBuffer.FlexBuffer);
             }
             if (options.EnableNeightbours)
             {

@@ -35,7 +35,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
 
         private int NvFlexMakePhaseWithChannels(int group, int particleFlags, int shapeChannels)
         {
-            return (((group) & (int)Basic.eNvFlexPhaseGroupMask) | ((particleFlags) & (int)Basic.eNvFlexPhaseFlagsMask) | ((shapeChannels) & (int)Basic.eNvFlexPhaseShapeChannelMask));
+            return (((group) & (int)Interop.FlexPhase.GroupMask) | ((particleFlags) & (int)Interop.FlexPhase.PhaseFlagsMask) | ((shapeChannels) & (int)Interop.FlexPhase.PhaseShapeChannelMask));
         }
 
         public FlexEnvironmentHost(int bufferCapacity, int springCapacity, int triangleCapacity)

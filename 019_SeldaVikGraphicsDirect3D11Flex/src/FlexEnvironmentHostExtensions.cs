@@ -23,7 +23,7 @@ public static class FlexEnvironmentHostExtensions
             indexBuffer = host.CreateIndexBuffer(graphicsDevice);
 
             var geometryLayout =
-                GeometryLayout.AsPreset(VertexLayoutPreset.Position3DNormalTexcoord1);
+                GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2);
             var geoBinding = graphicsDevice.GeometryBindingCache.GetBindingId(geometryLayout);
             var geometry = new Geometry(
                 PrimitiveTopology.TriangleList,

@@ -197,7 +197,7 @@ public class FlexRigidBodyHost
                 solver.SetRigidBodies(
                     null, null, null, null,
                     stiffnessBuffer,
-                    null, null, null, null, null, RigidCount, indices.Count);
+                    null, null, null, null, RigidCount, indices.Count);
             }
         }
 
@@ -215,7 +215,7 @@ public class FlexRigidBodyHost
                 posPointer[index] = position;
                 rotPointer[index] = orientation;
                 solver.SetRigidBodies(
-                    null, null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer, RigidCount, indices.Count);
+                    null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer, RigidCount, indices.Count);
             }
         }
 
@@ -237,7 +237,7 @@ public class FlexRigidBodyHost
                     rotationsBuffer = FlexHostBuffer.Create<Quaternion>(solver.Library, RigidCount);
                 }
 
-                solver.GetRigidBodies(null, null, null, null, null, null, null, null,
+                solver.GetRigidBodies(null, null, null, null, null, null, null,
                     rotationsBuffer, positionsBuffer);
             }
         }

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SharpDX.Mathematics;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Utils;
 using SeldaVik.Core.Collections;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

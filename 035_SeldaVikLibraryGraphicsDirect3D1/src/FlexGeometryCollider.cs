@@ -7,7 +7,6 @@ using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Mathematics;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Utils;
 using static SeldaVik.Core.Maths.BoundsBuilders;
 
 namespace SeldaVik.Library.Graphics.Direct3D11

@@ -6,7 +6,6 @@ using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Runtime.Attributes;
 using SharpDX.Mathematics;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Utils;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Core.Attributes;
@@ -97,7 +96,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                         // Bounds come from the source positions, so they follow the mesh instead
                         // of fixed limits.
-                        BoundingBoxFromPoints(_positions, 0, vertexCount, out BoundingBox bounds);
+                        BoundingBoxFromPoints(System.Array.ConvertAll(positions.InternalArray, p => (Vector3)p), 0, vertexCount, out BoundingBox bounds);
 
                         // Counts are passed separately because the internal arrays can be longer
                         // than the data.

@@ -2,12 +2,9 @@ using System;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Graphics.Cameras;
 
-using SeldaVik.Graphics.Direct3D11.Blocks;
 using SeldaVik.Core.Graphics.Geometry;
 using SharpDX.Direct3D;
 

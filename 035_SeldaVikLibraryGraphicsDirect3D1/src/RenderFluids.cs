@@ -86,7 +86,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             SubCategory = "Flex",
             Author = "jdoe",
             Help = "")]
-        [Operator(DependencyProperty = false)]
+        [Operator(false)]
         public RenderLayerItem Ellipsoids(
             ParticleReader particleSystem,
             Matrix world,

@@ -46,16 +46,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			{
 				// The stream is sized Size * ChannelCount bytes and filled from Data; readView
 				// stays null when the input is null, has no data or has size zero.
-				using (var data = new DataStream(input.Size * input.ChannelCount, true, true))
+				using (var data = new DataStream(input.Size * input.ChannelCount * sizeof(float), true, true))
 				{
 					data.WriteRange(input.Data);
 					data.Position = 0;
 					var format = input.ChannelCount == 2 ? Format.R32G32_Float : Format.R32G32_Float;
-					using (var tex = ImmutableTexture1d.SingleArray(graphicsDevice, input.Size, format, data))
+					using (var tex = ImmutableTexture1d.SingleArray((SharpDX.Direct3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker, input.Size, format, data))
 					{
 						// The view is kept while the texture it was made from is disposed at the
 						// end of the using block.
-						readView = new Texture1dReadView(tex);
+						readView = new Texture1dReadView(tex, graphicsDevice.ResourceFactory.ResourceTracker);
 					}
 				}
 			}

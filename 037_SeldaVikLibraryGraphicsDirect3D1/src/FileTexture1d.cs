@@ -30,9 +30,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.texture1d.fromfile", "FileTexture1D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
 		[OperatorAttribute(false)]
-		[ContentAttribute("Output", ContentAttributeType.Dim2)]
+		[ContentAttribute("Output", ContentAttributeType.Texture)]
 		[OrderAttribute(-1)]
-		public Texture1dReadView Get(out bool isLoading, out bool valid, [StringTypeAttribute(StringType.FileName)] string path = "", bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Button)] bool reload = false)
+		public Texture1dReadView Get(out bool isLoading, out bool valid, [StringTypeAttribute(StringType.File)] string path = "", bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Bang)] bool reload = false)
 		{
 			// Reloads only when the path changes or reload is pressed, so repeated calls with the
 			// same path return the cached view.
@@ -91,7 +91,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// "no texture".
 					fixed(byte* p = &bytes[0])
 					{
-						var tex = graphicsDevice.ResourceFactory.LoadTexture1dFromMemory(path, (IntPtr)p, bytes.Length);
+						var tex = graphicsDevice.ResourceFactory.LoadTexture1dFromMemory((IntPtr)p, bytes.Length);
 						
 						// Exit gracefully
 						if (cancellationToken.IsCancellationRequested)

@@ -31,9 +31,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.textures.fromfile", "FileTexture2D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
 		[OperatorAttribute(false)]
-		[ContentAttribute("Output", ContentAttributeType.Dim2)]
+		[ContentAttribute("Output", ContentAttributeType.Texture)]
 		[OrderAttribute(-1)]
-		public Texture2dReadView Get(out bool isLoading, out bool valid, [StringTypeAttribute(StringType.FileName)] string path = "", bool generateMips = true, bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Button)] bool reload = false)
+		public Texture2dReadView Get(out bool isLoading, out bool valid, [StringTypeAttribute(StringType.File)] string path = "", bool generateMips = true, bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Bang)] bool reload = false)
 		{
 			// Turning mips on or off also forces a reload, because it changes how the texture is
 			// built.
@@ -90,7 +90,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// An empty file throws here and is caught below, leaving no texture.
 					fixed(byte* p = &bytes[0])
 					{
-						var tex = graphicsDevice.ResourceFactory.LoadTexture2dFromMemory(path, (IntPtr)p, bytes.Length, generateMips);
+						var tex = graphicsDevice.ResourceFactory.LoadTexture2dFromMemory((IntPtr)p, bytes.Length, generateMips);
 						
 						// Exit gracefully
 						if (cancellationToken.IsCancellationRequested)

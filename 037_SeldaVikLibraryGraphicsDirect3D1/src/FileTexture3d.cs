@@ -30,9 +30,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		[MetadataAttribute("flt.library.graphics.direct3d11.texture3d.fromfile", "FileTexture3D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
 		[OperatorAttribute(false)]
-		[ContentAttribute("Output", ContentAttributeType.Dim2)]
+		[ContentAttribute("Output", ContentAttributeType.Texture)]
 		[OrderAttribute(-1)]
-		public Texture3dReadView Get(out bool isLoading, out bool valid, [StringTypeAttribute(StringType.FileName)] string path = "", bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Button)] bool reload = false)
+		public Texture3dReadView Get(out bool isLoading, out bool valid, [StringTypeAttribute(StringType.File)] string path = "", bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Bang)] bool reload = false)
 		{
 			// Only a new path or the reload button triggers a load; otherwise the cached view is
 			// returned.
@@ -87,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// and is swallowed.
 					fixed(byte* p = &bytes[0])
 					{
-						var tex = graphicsDevice.ResourceFactory.LoadTexture3dFromMemory(path, (IntPtr)p, bytes.Length);
+						var tex = graphicsDevice.ResourceFactory.LoadTexture3dFromMemory((IntPtr)p, bytes.Length);
 						
 						// Exit gracefully
 						if (cancellationToken.IsCancellationRequested)

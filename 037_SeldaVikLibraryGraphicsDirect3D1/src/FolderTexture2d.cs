@@ -34,9 +34,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		
 		[MetadataAttribute("flt.library.graphics.direct3d11.textures.fromfolder", "FolderTexture2D", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
 		[OperatorAttribute(false)]
-		[ContentAttribute("Output", ContentAttributeType.Dim2)]
+		[ContentAttribute("Output", ContentAttributeType.Texture)]
 		[OrderAttribute(-1)]
-		public Spread<Texture2dReadView> Get(out bool isLoading, [StringTypeAttribute(StringType.FolderName)] string path = "", bool generateMips = true, bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Button)] bool reload = false)
+		public Spread<Texture2dReadView> Get(out bool isLoading, [StringTypeAttribute(StringType.Folder)] string path = "", bool generateMips = true, bool loadAsync = false, [BoolBehaviourAttribute(BoolBehaviour.Bang)] bool reload = false)
 		{
 			// Dispose unused textures
 			lock (syncRoot)

@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[MetadataAttribute("flt.library.graphics.direct3d11.textures.tofile", "WriteTextureToFile", "Direct3D11", SubCategory = "Texture2D", Author = "daldetro", Help = "")]
 		[OperatorAttribute(true)]
 		[FlowControlAttribute("Write", false)]
-		public void Apply(Texture2dReadView input, out bool valid, [StringTypeAttribute(StringType.SaveFileName)] string path = "file.jpg", bool compress = false, DdsBlockType blockType = DdsBlockType.BC1_UNorm)
+		public void Apply(Texture2dReadView input, out bool valid, [StringTypeAttribute(StringType.FileSave)] string path = "file.jpg", bool compress = false, DdsBlockType blockType = DdsBlockType.BC1)
 		{
 			if (input != null)
 			{
@@ -55,7 +55,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[MetadataAttribute("flt.library.graphics.direct3d11.textures.tofile3d", "WriteTextureToFile", "Direct3D11", SubCategory = "Texture3D", Author = "daldetro", Help = "")]
 		[OperatorAttribute(true)]
 		[FlowControlAttribute("Write", false)]
-		public void Apply(Texture3dReadView input, out bool valid, [StringTypeAttribute(StringType.SaveFileName)] string path = "file.dds")
+		public void Apply(Texture3dReadView input, out bool valid, [StringTypeAttribute(StringType.FileSave)] string path = "file.dds")
 		{
 			if (input != null)
 			{
@@ -79,7 +79,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[MetadataAttribute("flt.library.graphics.direct3d11.textures.tofile1d", "WriteTextureToFile", "Direct3D11", SubCategory = "Texture1D", Author = "daldetro", Help = "")]
 		[OperatorAttribute(true)]
 		[FlowControlAttribute("Write", false)]
-		public void Apply(Texture1dReadView input, out bool valid, [StringTypeAttribute(StringType.SaveFileName)] string path = "file.dds")
+		public void Apply(Texture1dReadView input, out bool valid, [StringTypeAttribute(StringType.FileSave)] string path = "file.dds")
 		{
 			if (input != null)
 			{

@@ -2,7 +2,10 @@
 // (image decode/encode for DDS, PNG, JPEG ... into Direct3D 11 textures). The native library is
 // not present on this machine: 2d images in the formats System.Drawing reads (PNG, JPEG, BMP,
 // GIF, TIFF) are decoded with it into BGRA8 textures, with a box-filtered mip chain when asked;
-// everything else (DDS, volumes, 1d images, encoding) refuses with NotSupportedException. Compiled
+// a 2d texture of 8-bit RGBA or BGRA texels saves its first mip to PNG, JPEG, BMP, GIF or TIFF by
+// the path's extension (read back through a staging copy on the immediate context); everything
+// else (DDS, volumes, 1d images, block compression, encoding to memory) refuses with
+// NotSupportedException. Compiled
 // into the program (it takes the program's own types), from stubs/. Called members only.
 using System;
 using System.Collections.Generic;
@@ -125,6 +128,75 @@ namespace SeldaVik.Graphics.Direct3D11
         public static Texture1dReadView LoadTexture1dFromMemory(Device device, ResourceTracker resourceTracker, IntPtr dataPointer, int dataSize, bool generateMips)
         {
             throw Refuse("decode a 1d image from memory");
+        }
+
+        public static void SaveToFile(Direct3D11GraphicsDevice graphicsDevice, Texture2dReadView texture, string path)
+        {
+            System.Drawing.Imaging.ImageFormat format;
+            switch (Path.GetExtension(path).ToLowerInvariant())
+            {
+                case ".png": format = System.Drawing.Imaging.ImageFormat.Png; break;
+                case ".jpg":
+                case ".jpeg": format = System.Drawing.Imaging.ImageFormat.Jpeg; break;
+                case ".bmp": format = System.Drawing.Imaging.ImageFormat.Bmp; break;
+                case ".gif": format = System.Drawing.Imaging.ImageFormat.Gif; break;
+                case ".tif":
+                case ".tiff": format = System.Drawing.Imaging.ImageFormat.Tiff; break;
+                default: throw Refuse("encode " + path + " (only PNG, JPEG, BMP, GIF and TIFF are written here)");
+            }
+            var swap = texture.Format == Format.R8G8B8A8_UNorm || texture.Format == Format.R8G8B8A8_UNorm_SRgb;
+            if (!swap && texture.Format != Format.B8G8R8A8_UNorm && texture.Format != Format.B8G8R8A8_UNorm_SRgb)
+                throw Refuse("encode " + texture.Format + " texels");
+
+            var device = (Device)graphicsDevice;
+            var size = texture.Size;
+            var description = new Texture2DDescription
+            {
+                Width = size.Width, Height = size.Height, MipLevels = 1, ArraySize = 1, Format = texture.Format,
+                SampleDescription = new SampleDescription(1, 0), Usage = ResourceUsage.Staging, CpuAccessFlags = CpuAccessFlags.Read
+            };
+            using (var staging = new Texture2D(device, description))
+            using (var bitmap = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb))
+            {
+                var context = device.ImmediateContext;
+                context.CopySubresourceRegion(texture.ParentTexture, 0, null, staging, 0);
+                DataStream stream;
+                var box = context.MapSubresource(staging, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None, out stream);
+                var row = new byte[size.Width * 4];
+                var data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, size.Width, size.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                try
+                {
+                    for (var y = 0; y < size.Height; y++)
+                    {
+                        Marshal.Copy(box.DataPointer + y * box.RowPitch, row, 0, row.Length);
+                        if (swap)
+                            for (var x = 0; x < row.Length; x += 4) { var r = row[x]; row[x] = row[x + 2]; row[x + 2] = r; }
+                        Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, row.Length);
+                    }
+                }
+                finally
+                {
+                    bitmap.UnlockBits(data);
+                    context.UnmapSubresource(staging, 0);
+                    stream.Dispose();
+                }
+                bitmap.Save(path, format);
+            }
+        }
+
+        public static void SaveToFileBlockCompressed(Direct3D11GraphicsDevice graphicsDevice, Texture2dReadView texture, string path, DdsBlockType blockType)
+        {
+            throw Refuse("encode a block-compressed image");
+        }
+
+        public static void SaveToFile(Direct3D11GraphicsDevice graphicsDevice, Texture3dReadView texture, string path)
+        {
+            throw Refuse("encode a volume image");
+        }
+
+        public static void SaveToFile(Direct3D11GraphicsDevice graphicsDevice, Texture1dReadView texture, string path)
+        {
+            throw Refuse("encode a 1d image");
         }
 
         public static img_memory_result SaveToMemory(Direct3D11GraphicsDevice graphicsDevice, Texture2dReadView texture, ImageFormat format)

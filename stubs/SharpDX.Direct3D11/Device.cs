@@ -13,6 +13,7 @@ namespace SharpDX.Direct3D11
         public Device(DriverType driverType, DeviceCreationFlags flags, params FeatureLevel[] featureLevels)
         {
             FltDx11StandIn.Register();
+            NvFlexStandIn.Register();
             CreationFlags = flags;
             FeatureLevel = featureLevels != null && featureLevels.Length > 0 ? featureLevels[0] : FeatureLevel.Level_11_0;
         }

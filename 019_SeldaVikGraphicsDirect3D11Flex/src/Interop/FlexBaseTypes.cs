@@ -15,7 +15,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
     /// Implementers return the native Flex buffer pointer that is passed to the solver entry
     /// points.
     /// </summary>
-    public interface IFlexBuffer
+    public interface IFlexBuffer : System.IDisposable
     {
         System.IntPtr NativePointer { get; }
     }

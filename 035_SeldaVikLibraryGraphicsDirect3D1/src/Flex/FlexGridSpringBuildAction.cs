@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Core;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Graphics.Direct3D11.Flex;
-using SeldaVik.Graphics.Direct3D11.Flex.Enums;
 using SeldaVik.Library.Graphics;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
@@ -42,7 +40,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             SubCategory = "Direct3D11",
             Author = "jdoe",
             Help = "")]
-        [Operator(DependencyProperty = false)]
+        [Operator(false)]
         public Action<SeldaVik.Graphics.Direct3D11.Flex.Solver, ParticleBehaviourContext> This(
             bool enabled = true,
             int springGridCount = 4,
@@ -139,7 +137,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             SubCategory = "Direct3D11",
             Author = "jdoe",
             Help = "")]
-        [Operator(DependencyProperty = false)]
+        [Operator(false)]
         public Action<SeldaVik.Graphics.Direct3D11.Flex.Solver, ParticleBehaviourContext> This(
             bool enabled = true,
             int strandResolution = 4,

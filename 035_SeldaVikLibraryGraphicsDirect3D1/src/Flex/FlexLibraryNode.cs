@@ -20,8 +20,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             this.graphicsDevice = graphicsDevice;
             flexLibrary = new FlexLibrary
                 (
-                    graphicsDevice,
-                    graphicsDevice.GraphicsContext,
+                    (SharpDX.Direct3D11.Device)graphicsDevice,
+                    (SharpDX.Direct3D11.DeviceContext)graphicsDevice.GraphicsContext,
                     null
                 ); 
         }
@@ -32,7 +32,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             SubCategory = "Direct3D11",
             Author = "jdoe",
             Help = "")]
-        [Operator(DependencyProperty = false)]
+        [Operator(false)]
         public FlexLibrary Sefl()
         {
             return flexLibrary;

@@ -5,6 +5,7 @@ using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
@@ -75,7 +76,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			DiffuseSimulationSettings diffuseSettings, ParticleInteractionMode interactionMode = ParticleInteractionMode.Fluid, int iterationCount = 4,
 			int subSteps = 2, bool smoothPositions = false, bool extractAniso = false, bool extractDensity = false, bool extractNeighbours = false,
 
-			[BoolBehaviour(BoolBehaviour.Impulse)]
+			[BoolBehaviour(BoolBehaviour.Bang)]
 			bool resetPhase = false)
 		{
 			this.flexLibrary = flexLibrary;

@@ -7,7 +7,6 @@ using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
-using SeldaVik.Runtime.InputOutputs;
 using SharpDX;
 using SharpDX.DXGI;
 using System;

@@ -4,6 +4,7 @@ using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using SeldaVik.Runtime;
@@ -104,7 +105,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
             bool enableRigidTransforms = false,
             bool enableNeightbours = false,
             int subSteps = 2,
-            [BoolBehaviour(BoolBehaviour.Pulse)]
+            [BoolBehaviour(BoolBehaviour.Bang)]
             bool reset = false,
             bool enabled = true
             )
@@ -222,7 +223,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                     collisionObjectsContainer.AddCollisionObject(colliders[i]);
                 }
 
-                collisionObjectsContainer.SendToSolver(solver, commitToSolver: true);
+                collisionObjectsContainer.SendToSolver(solver, update: true);
 
                 solver.UpdateParameters();
 

@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

@@ -9,10 +9,10 @@ using SeldaVik.Core.Maths;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime;
-using SeldaVik.Runtime.Contexts;
 using SharpDX;
 using SeldaVik.Graphics.Direct3D11.Flex;
 using SeldaVik.Graphics.Direct3D11.Flex.Interop;
+using FlexLibrary = SeldaVik.Graphics.Direct3D11.Flex.FlexLibrary;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {

@@ -37,9 +37,9 @@ namespace SeldaVik.Library.AssimpImporter
 
         public void AssignContainer(IRootNodeContainer container)
         {
-            outputs = container.CreateDataSource<Spread<Geometry>>(new PropertyMetadata("Output", NodeVisibilityFlags.Default));
-            loadTime = container.CreateDataSource<float>(new PropertyMetadata("Load Time", NodeVisibilityFlags.Default));
-            file = container.CreateParameter("File", "").SetStringType(StringType.FilePath);
+            outputs = container.CreateDataSource<Spread<Geometry>>(new PropertyMetadata("Output"));
+            loadTime = container.CreateDataSource<float>(new PropertyMetadata("Load Time"));
+            file = container.CreateParameter("File", "").SetStringType(StringType.File);
             file.ValueChanged += File_ValueChanged;
             outputs.Value = new Spread<Geometry>();
         }
@@ -48,7 +48,7 @@ namespace SeldaVik.Library.AssimpImporter
         {
             // Old GPU resources are freed and the spread emptied before anything else, so an
             // invalid path leaves an empty output.
-            toDispose.SafeDisposeAll();
+            Utilities.SafeDisposeAll(toDispose);
             outputs.Value.SliceCount = 0;
 
             IFileSystem currentFileSystem = fileSystemProvider.GetFileSystem(FileSystemType.Physical);
@@ -98,7 +98,7 @@ namespace SeldaVik.Library.AssimpImporter
 
         public void Dispose()
         {
-            toDispose.SafeDisposeAll();
+            Utilities.SafeDisposeAll(toDispose);
         }
     }
 }

@@ -39,16 +39,16 @@ namespace SeldaVik.Library.AssimpImporter
 
         public void AssignContainer(IRootNodeContainer container)
         {
-            outputs = container.CreateDataSource<Spread<Geometry>>(new PropertyMetadata("Output", NodeVisibilityFlags.Default));
-            loadTime = container.CreateDataSource<float>(new PropertyMetadata("Load Time", NodeVisibilityFlags.Default));
-            file = container.CreateParameter("Folder", "").SetStringType(StringType.FolderPath);
+            outputs = container.CreateDataSource<Spread<Geometry>>(new PropertyMetadata("Output"));
+            loadTime = container.CreateDataSource<float>(new PropertyMetadata("Load Time"));
+            file = container.CreateParameter("Folder", "").SetStringType(StringType.Folder);
             file.ValueChanged += File_ValueChanged;
             outputs.Value = new Spread<Geometry>();
         }
 
         private void File_ValueChanged(object sender, EventArgs e)
         {
-            toDispose.SafeDisposeAll();
+            Utilities.SafeDisposeAll(toDispose);
             outputs.Value.SliceCount = 0;
 
             IFileSystem currentFileSystem = fileSystemProvider.GetFileSystem(FileSystemType.Physical);
@@ -106,7 +106,7 @@ namespace SeldaVik.Library.AssimpImporter
 
         public void Dispose()
         {
-            toDispose.SafeDisposeAll();
+            Utilities.SafeDisposeAll(toDispose);
         }
     }
 }

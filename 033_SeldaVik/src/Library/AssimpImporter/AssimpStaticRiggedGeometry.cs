@@ -37,8 +37,8 @@ namespace SeldaVik.Library.AssimpImporter
 
         public void AssignContainer(IRootNodeContainer container)
         {
-            output = container.CreateDataSource<RiggedGeometry>(new PropertyMetadata("Output", NodeVisibilityFlags.Default));
-            file = container.CreateParameter("File", "").SetStringType(StringType.FilePath);
+            output = container.CreateDataSource<RiggedGeometry>(new PropertyMetadata("Output"));
+            file = container.CreateParameter("File", "").SetStringType(StringType.File);
             file.ValueChanged += File_ValueChanged;
         }
 

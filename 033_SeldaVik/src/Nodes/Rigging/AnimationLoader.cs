@@ -1,5 +1,6 @@
 using Assimp;
 using SeldaVik.Core.Maths.Animation;
+using SeldaVik.Core.Maths.Animation.Curves;
 using SharpDX;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,13 +16,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     public class AssimpApplyAnimation
     {
         private Spread<Matrix> result = new Spread<Matrix>();
-        private Scene currentScene;
+        private Assimp.Scene currentScene;
         SceneAnimationController animationController;
 
         [Metadata("flt.library.graphics.direct3d11.assimp.applyanimations", "ApplyAnimation", "Assimp", 
             SubCategory = "", Author = "daldetro")]
         [Operator(false)]
-        public Spread<SharpDX.Matrix> GetGeometryTransforms(Scene scene, int animationIndex, float time)
+        public Spread<SharpDX.Matrix> GetGeometryTransforms(Assimp.Scene scene, int animationIndex, float time)
         {
             // The controller and the slice count are built once per scene reference.
             if (this.currentScene != scene)

@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 throw new ArgumentNullException("graphicsDevice");
 
             this.graphicsDevice = graphicsDevice;
-            skinningShader = ApplySkinningShaders.Create(this.graphicsDevice);
+            skinningShader = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<ApplySkinningShaders>(SeldaVik.Core.Graphics.SchaderCollectionStorage.Default);
             cbuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<data>();
         }
 
@@ -92,20 +92,20 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     ReadWriteRawBuffer positionBuffer =new ReadWriteRawBuffer(
                        graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                            currentRiggedGeometry.meshSubset[i].VertexCount * SharpDX.Utilities.SizeOf<SharpDX.Vector3>(),
-                           new RawBufferBinding(RawBufferReadFlags.ShaderReadView | RawBufferReadFlags.VertexBuffer, RawBufferWriteMode.Format_R32_FLOAT),
+                           new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.VertexBuffer, RawBufferWriteMode.UnorderedView),
                            null)
                         );
 
                     ReadWriteRawBuffer normalBuffer = new ReadWriteRawBuffer(
                         graphicsDevice.ResourceFactory.CreateWriteableRawBuffer(
                             currentRiggedGeometry.meshSubset[i].VertexCount * SharpDX.Utilities.SizeOf<SharpDX.Vector3>(),
-                            new RawBufferBinding(RawBufferReadFlags.ShaderReadView | RawBufferReadFlags.VertexBuffer, RawBufferWriteMode.Format_R32_FLOAT),
+                            new RawBufferBinding(RawBufferReadFlags.ShaderView | RawBufferReadFlags.VertexBuffer, RawBufferWriteMode.UnorderedView),
                         null)
                      );
 
                     // Only position and normal are produced, so the output uses that preset with
                     // the 12-byte strides set below.
-                    GeometryLayout newLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position_Normal, VertexLayoutPacking.Native);
+                    GeometryLayout newLayout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3, VertexLayoutPacking.Array);
                     int newBindingId = this.graphicsDevice.GeometryBindingCache.GetBindingId(newLayout);
 
                     VertexBufferReadView[] bufferViews = new VertexBufferReadView[2];

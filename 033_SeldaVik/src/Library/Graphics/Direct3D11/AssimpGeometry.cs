@@ -119,7 +119,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
     public class AssimpGeometryAll : IDisposable
     {
         Direct3D11GraphicsDevice graphicsDevice;
-        Scene currentScene;
+        Assimp.Scene currentScene;
         /// <summary>
         /// 16 is only a starting capacity; the constructor sets both slice counts to zero.
         /// </summary>
@@ -142,7 +142,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             SubCategory = "Assimp", Author = "daldetro")]
         [Operator(false)]
         public Spread<Geometry> GetGeometry(
-            Scene scene, 
+            Assimp.Scene scene, 
             [Order(2)]ref Spread<Assimp.Material> material)
         {
             if (this.currentScene != scene)
@@ -227,7 +227,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 fixed (Assimp.Vector3D* pos = &assimpMesh.Vertices[0])
                 {
                     positionBuffer = new ImmutableVertexBuffer(
-                    graphicsDevice,
+                    (SD3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker,
                     (IntPtr)pos,
                     12,
                     assimpMesh.VertexCount,
@@ -237,7 +237,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 fixed (Assimp.Vector3D* pos = &assimpMesh.Normals[0])
                 {
                     normalBuffer = new ImmutableVertexBuffer(
-                        graphicsDevice,
+                        (SD3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker,
                         (IntPtr)pos,
                         12,
                         assimpMesh.VertexCount,
@@ -264,7 +264,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     fixed (Vector2* ptc = &tc[0])
                     {
                         texCoordBuffer = new ImmutableVertexBuffer(
-                            graphicsDevice,
+                            (SD3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker,
                             (IntPtr)ptc,
                             8,
                             assimpMesh.VertexCount,
@@ -280,7 +280,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     fixed (Vector3D* t = &assimpMesh.Tangents[0])
                     {
                         tangentBuffer = new ImmutableVertexBuffer(
-                        graphicsDevice,
+                        (SD3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker,
                         (IntPtr)t,
                         12,
                         assimpMesh.VertexCount,
@@ -290,7 +290,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     fixed (Vector3D* bt = &assimpMesh.BiTangents[0])
                     {
                         bitangentBuffer = new ImmutableVertexBuffer(
-                        graphicsDevice,
+                        (SD3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker,
                         (IntPtr)bt,
                         12,
                         assimpMesh.VertexCount,
@@ -310,7 +310,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 fixed (UInt32* i = &pindices[0])
                 {
                     indexBuffer = new ImmutableIndexBuffer(
-                        graphicsDevice,
+                        (SD3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker,
                         (IntPtr)i,
                         pindices.Length,
                         true, true);
@@ -341,15 +341,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // texture coordinates, gets a custom layout built from the elements list.
             if (assimpMesh.HasTangentBasis && assimpMesh.HasTextureCoords(0) && !assimpMesh.HasVertexColors(0))
             {
-                layout = GeometryLayout.AsPreset(VertexLayoutPreset.PositionNormalTextureTangent, VertexLayoutPacking.Native);
+                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2_TBN3_Array, VertexLayoutPacking.Array);
             }
             else if (!assimpMesh.HasTangentBasis && assimpMesh.HasTextureCoords(0) && !assimpMesh.HasVertexColors(0))
             {
-                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position_Normal_Texture, VertexLayoutPacking.Native);
+                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3_UV2, VertexLayoutPacking.Array);
             }
             else if (!assimpMesh.HasTangentBasis && !assimpMesh.HasTextureCoords(0) && !assimpMesh.HasVertexColors(0))
             {
-                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position_Normal, VertexLayoutPacking.Native);
+                layout = GeometryLayout.AsPreset(VertexLayoutPreset.Position3_Normal3, VertexLayoutPacking.Array);
             } else
             {
                 layout = GeometryLayout.AsCustom(elements.ToArray());
@@ -366,7 +366,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     // Vector3D and Vector3 are both three floats, so the vertex array is read in
                     // place.
-                    BoundsBuilders.BoundingBoxFromPoints ((Vector3*)p, 0, assimpMesh.VertexCount, out bounds);
+                    BoundsBuilders.BoundingBoxFromPoints (assimpMesh.Vertices.Select(v => new Vector3(v.X, v.Y, v.Z)).ToArray(), 0, assimpMesh.VertexCount, out bounds);
                 }
             }
 

@@ -1,13 +1,11 @@
 using System;
 using SharpDX;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Blocks;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SharpDX.Direct3D11;
 using SharpDX.Direct3D;
 using SeldaVik.Core;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Core.Collections;
 using static SeldaVik.Core.Utilities;
 
@@ -25,7 +23,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
         #region NON CUSTOM Shaders
 
-        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("POSITION_FLOAT4", "0")]
         private VertexShaderResource vertexShader;
 
@@ -33,17 +31,17 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         /// Same entry point as the shader above, compiled with POSITION_FLOAT4 set to 1 so
         /// positions are read as float4.
         /// </summary>
-        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "VS", ShaderByteCodeType.VS)]
+        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "VS", ShaderByteCodeType.VertexShader)]
         [ShaderMacro("POSITION_FLOAT4", "1")]
         private VertexShaderResource vertexShader_float4;
 
-        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "GS", ShaderByteCodeType.GS)]
+        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "GS", ShaderByteCodeType.GeometryShader)]
         private GeometryShaderResource geometryShader;
 
-        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "PS", ShaderByteCodeType.PS)]
+        [ShaderDescriptor("/fx/scene/misc/EllipsoidRenderer.fx", "PS", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource pixelShader;
 
-        [ShaderDescriptor("/fx/algorithms/fluids/DepthBlur.fx", "PS", ShaderByteCodeType.PS)]
+        [ShaderDescriptor("/fx/algorithms/fluids/DepthBlur.fx", "PS", ShaderByteCodeType.PixelShader)]
         private PixelShaderResource depthBlurShader;
 
         #endregion
@@ -54,7 +52,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
             // The full screen triangle shaders come from the global collection storage and must be
             // handed back through Release, not disposed here.
-            this.fullTriShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.Global);
+            this.fullTriShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FullScreenTriangleShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public void Dispose()

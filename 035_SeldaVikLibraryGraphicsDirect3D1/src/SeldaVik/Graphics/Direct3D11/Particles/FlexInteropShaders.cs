@@ -1,13 +1,11 @@
 using System;
 using SharpDX;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Blocks;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Geometry;
 using SharpDX.Direct3D11;
 using SharpDX.Direct3D;
 using SeldaVik.Core;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Core.Collections;
 using SeldaVik.Graphics.Direct3D11.Particles;
 using static SeldaVik.Core.Utilities;
@@ -22,16 +20,16 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
     {
         #region CS Shaders
 
-        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_SetPositionMass_Uniform", ShaderByteCodeType.CS)]
+        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_SetPositionMass_Uniform", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource setuniformmass;
 
-        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_SetPositionInverseMass_Buffer", ShaderByteCodeType.CS)]
+        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_SetPositionInverseMass_Buffer", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource setinverseMass;
 
-        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_ExtractPosition", ShaderByteCodeType.CS)]
+        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_ExtractPosition", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource extractposition;
 
-        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_SetActiveIndices", ShaderByteCodeType.CS)]
+        [ShaderDescriptor("/fx/particles//misc/FlexInterop.fx", "CS_SetActiveIndices", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource setactiveindices;
 
         #endregion
