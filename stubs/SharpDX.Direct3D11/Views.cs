@@ -25,7 +25,7 @@ namespace SharpDX.Direct3D11
 
     public class ShaderResourceView : ResourceView
     {
-        /// <summary>A view of the whole texture: its description is filled from the texture's, as Direct3D does.</summary>
+        /// <summary>A view of the whole texture or structured buffer: its description is filled from the resource's, as Direct3D does.</summary>
         public ShaderResourceView(Device device, Resource resource) : base(device, resource)
         {
             var description = new ShaderResourceViewDescription();
@@ -51,6 +51,13 @@ namespace SharpDX.Direct3D11
                 description.Format = d.Format;
                 description.Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Texture3D;
                 description.Texture3D.MipLevels = d.MipLevels;
+            }
+            else if (resource is Buffer)
+            {
+                // A structured buffer's view spans its elements.
+                var d = ((Buffer)resource).Description;
+                description.Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.Buffer;
+                description.Buffer.ElementCount = d.StructureByteStride > 0 ? d.SizeInBytes / d.StructureByteStride : 0;
             }
             Description = description;
         }
