@@ -4,7 +4,6 @@ using Zio;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
@@ -85,7 +84,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Upload comes before binding so the shader reads this node's values, not whatever
             // slot 3 last held.
             ctx.WriteConstantBuffer(constantBuffer, ref cb);
-            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 3, ResourceBindingStageFlags.CS);
+            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 3, ResourceBindingStageFlags.Compute);
         }
     }
 }

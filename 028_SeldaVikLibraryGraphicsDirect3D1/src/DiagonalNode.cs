@@ -4,7 +4,6 @@ using Zio;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;

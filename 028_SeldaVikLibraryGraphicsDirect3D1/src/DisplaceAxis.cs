@@ -78,7 +78,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsContext.ResourceBindings.AttachTextureReadView(curveTexture, 50, ResourceBindingStageFlags.Compute);
             // Border clamp makes lookups outside the curve's range return the border instead of
             // wrapping around to the other end.
-            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.BorderClampLinear), 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearBlackBorder), 0, ResourceBindingStageFlags.Compute);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using Zio;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
@@ -82,7 +81,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             ctx.WriteConstantBuffer(constantBuffer, ref cb);
             // Slot 5 is the predicate slot shared by all predicates here, so only one predicate's
             // values are live at a time.
-            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 5, ResourceBindingStageFlags.CS);
+            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 5, ResourceBindingStageFlags.Compute);
         }
     }
 }

@@ -4,7 +4,6 @@ using Zio;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
@@ -91,7 +90,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Write then bind so slot 5 holds this predicate's values when the shader runs.
             ctx.WriteConstantBuffer(constantBuffer, ref cb);
-            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 5, ResourceBindingStageFlags.CS);
+            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 5, ResourceBindingStageFlags.Compute);
         }
     }
 }

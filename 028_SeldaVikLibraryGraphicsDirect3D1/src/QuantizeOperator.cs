@@ -4,7 +4,6 @@ using Zio;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
@@ -79,7 +78,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Write then bind, the same order as the other slot-3 operators, so the last attached
             // operator owns slot 3.
             ctx.WriteConstantBuffer(constantBuffer, ref cb);
-            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 3, ResourceBindingStageFlags.CS);
+            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 3, ResourceBindingStageFlags.Compute);
         }
     }
 }

@@ -4,7 +4,6 @@ using Zio;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Mathematics;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
@@ -88,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Upload before binding so the shader sees this sphere rather than another predicate's
             // slot-5 data.
             ctx.WriteConstantBuffer(constantBuffer, ref cb);
-            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 5, ResourceBindingStageFlags.CS);
+            ctx.ResourceBindings.AttachConstantBuffer(constantBuffer, 5, ResourceBindingStageFlags.Compute);
         }
     }
 }

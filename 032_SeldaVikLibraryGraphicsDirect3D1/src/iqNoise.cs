@@ -1,7 +1,6 @@
 using SeldaVik.Core.Attributes;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
-using SeldaVik.Graphics.Direct3D11.Compositing.Converter;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;

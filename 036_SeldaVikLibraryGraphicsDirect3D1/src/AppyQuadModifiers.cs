@@ -2,10 +2,10 @@ using System;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Unsafe;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders;
+using BaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (graphicsDevice == null)
                 throw new ArgumentNullException(nameof(graphicsDevice));
             this.graphicsDevice = graphicsDevice;
-            this.baseShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>(SchaderCollectionStorage.ByName);
+            this.baseShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         [MetadataAttribute("flt.library.graphics.direct3d11.gpugeometry.applyquadmodifiers", "ApplyModifiers", "Direct3D11", SubCategory = "Geometry.Quad", Author = "daldetro", Help = "")]

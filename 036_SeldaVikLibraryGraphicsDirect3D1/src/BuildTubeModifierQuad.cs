@@ -46,7 +46,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (graphicsDevice == null)
                 throw new ArgumentNullException(nameof(graphicsDevice));
             this.graphicsDevice = graphicsDevice;
-            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BuildTubeShadersQuad>(SchaderCollectionStorage.ByName);
+            this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<BuildTubeShadersQuad>(SchaderCollectionStorage.PreferShared);
             this.cbSettings = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<settings>();
             modifierInstance = new FaceModifierWithParents(graphicsDevice);
         }
@@ -75,7 +75,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         void Apply(GeometryModifierContext modifierContext)
         {
             modifierContext.GraphicsContext.WriteConstantBuffer(cbSettings, ref setting);
-            modifierContext.GraphicsContext.ResourceBindings.AttachConstantBuffer(cbSettings, 0);
+            modifierContext.GraphicsContext.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.Compute);
 
             // Three is the fallback, so any Res value other than Four or Six uses the three-sided
             // shader.

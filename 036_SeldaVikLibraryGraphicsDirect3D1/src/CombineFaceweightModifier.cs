@@ -3,10 +3,10 @@ using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Unsafe;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders;
+using WeightShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.WeightShaders;
 using SeldaVik.Runtime.Attributes;
 
 namespace SeldaVik.Library.Graphics.Direct3D11
@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (graphicsDevice == null)
                 throw new ArgumentNullException(nameof(graphicsDevice));
             this.graphicsDevice = graphicsDevice;
-            this.weightShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<WeightShaders>(SchaderCollectionStorage.ByName);
+            this.weightShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<WeightShaders>(SchaderCollectionStorage.PreferShared);
             this.cbamount = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<float>();
         }
         [MetadataAttribute("flt.library.graphics.direct3d11.gpugeometry.blendfaceweight", "BlendFaceWeight", "Direct3D11", SubCategory = "Modifiers", Author = "daldetro", Help="")]
@@ -56,21 +56,21 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // The amount is written into constant buffer slot 0, where the blend shader reads it.
             graphicsContext.WriteConstantBuffer(cbamount, ref amount);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(cbamount, 0);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(cbamount, 0, ResourceBindingStageFlags.Compute);
             graphicsContext.SetComputeState(weightShaders.ThreeWay());
             
             // Read slots 0 to 2 hold the count buffer and the two source channels. They are
             // detached as one range of three afterwards.
-            graphicsContext.ResourceBindings.AttachBufferReadView(geo.readCountBuffer.ReadView, 0);
-            graphicsContext.ResourceBindings.AttachBufferReadView(geo.GetIndexWeightReadView(source1), 1);
-            graphicsContext.ResourceBindings.AttachBufferReadView(geo.GetIndexWeightReadView(source2), 2);
+            graphicsContext.ResourceBindings.AttachBufferReadView(geo.readCountBuffer.ReadView, 0, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(geo.GetIndexWeightReadView(source1), 1, ResourceBindingStageFlags.Compute);
+            graphicsContext.ResourceBindings.AttachBufferReadView(geo.GetIndexWeightReadView(source2), 2, ResourceBindingStageFlags.Compute);
             graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(geo.GetIndexWeightWriteView(targetChannel), 0);
 
-            modifierContext.geometryData.DispatchPerFace(graphicsContext);
+            modifierContext.geometryData.DispatchPerFace(graphicsContext, false);
 
             // Views are unbound before the parents run, so the target buffer is not left bound for
             // writing while later passes read it.
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 3, ResourceBindingStageFlags.Compute);
             graphicsContext.ResourceBindings.DetachWriteViewCompute(0);
 
             this.parentModifiers.ApplyAll(modifierContext);

@@ -50,7 +50,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             if(graphicsDevice == null) {
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
-            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/ExtrudeBevel.fx", debug: false);
+            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/ExtrudeBevel.fx");
             // The host calls this hook while applying the modifier. This is how the factors reach
             // the shader without the host knowing about them.
             modifierInstance.additionalTask = AttachExtraSettings;
@@ -94,8 +94,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 
         public void Dispose() {
-            Utilities.SafeDispose(ref constantBuffer);
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref constantBuffer);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             if(graphicsDevice == null) {
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
-            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/Extrude.fx", debug: false);
+            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/Extrude.fx");
         }
 
         [Operator(false)]
@@ -69,7 +69,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 
         public void Dispose() {
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
     }
 }

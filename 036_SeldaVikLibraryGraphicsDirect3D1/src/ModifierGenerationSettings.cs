@@ -1,5 +1,4 @@
 using SeldaVik.Core.Attributes;
-using SeldaVik.Core.Unsafe;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders;

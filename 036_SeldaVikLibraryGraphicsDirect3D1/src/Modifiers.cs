@@ -39,7 +39,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.quads.subdividetopbottom",
             "SubdivideTopBottom", "Direct3D11", SubCategory = "Modifiers.Quad",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Title] string title,
             [Default(true)] bool enabled,
@@ -61,7 +61,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // SafeDispose disposes the host and clears the field, so a second Dispose call does
             // nothing.
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
     }
 
@@ -110,7 +110,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.quads.window",
             "Window", "Direct3D11", SubCategory = "Modifiers.Quad",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Title] string title,
             [Default(true)] bool enabled,
@@ -132,7 +132,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Dispose()
         {
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
     }
 
@@ -161,7 +161,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.buildfaceweight",
             "BuildFaceWeight", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Title] string title,
             [Default(true)] bool enabled,
@@ -196,7 +196,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Dispose()
         {
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
     }
 
@@ -238,14 +238,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             vertexHost = new VertexDisplaceHost(this.graphicsDevice, partsAssembler, uniqueIdProvider,
                                                new ShaderDescriptor("/hosts/modifiers/vertex/MorphVertex.fx",
-                                                                    ShaderByteCodeType.CompiledObject, "CS"));
+                                                                    ShaderByteCodeType.ComputeShader, "CS"));
         }
 
         [Metadata(
             "flt.library.graphics.direct3d11.gpugeometry.morphvertex",
             "VertexMorph", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             Geometry targetGeometry,
@@ -282,16 +282,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 // The settings go to constant buffer slot 0 and the target positions to read slot
                 // 1. These must stay in step with the register layout expected by MorphVertex.fx.
-                gctx.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.ComputeShader);
+                gctx.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.Compute);
                 // This runs after the buffer is attached and before the dispatch, so the shader
                 // reads the current strength and offset.
                 gctx.WriteConstantBuffer(cbSettings, ref parameters);
 
-                gctx.ResourceBindings.AttachBufferReadView(targetPositionView, 1, ResourceBindingStageFlags.ComputeShader);
+                gctx.ResourceBindings.AttachBufferReadView(targetPositionView, 1, ResourceBindingStageFlags.Compute);
                 vertexHost.Apply(modifierContext);
                 // Slot 1 is cleared straight after the dispatch so that later passes sharing this
                 // graphics context do not still see the target positions bound there.
-                gctx.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.ComputeShader);
+                gctx.ResourceBindings.DetachResourceReadView(1, ResourceBindingStageFlags.Compute);
             }
 
             // Parents run after this node's pass, so they work on the morphed positions.
@@ -302,9 +302,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // The vertex host and the constant buffer are both owned by this node and are released
             // together.
-            Utilities.SafeDispose(ref vertexHost);
+            Core.Utilities.SafeDispose(ref vertexHost);
 
-            Utilities.SafeDispose(ref cbSettings);
+            Core.Utilities.SafeDispose(ref cbSettings);
         }
     }
 
@@ -333,7 +333,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.generatenormals",
             "GenerateNormals", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             Spread<GeometryModifierDelegate> parentModifiers)
@@ -389,7 +389,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.generatetangents",
             "GenerateTangents", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             Spread<GeometryModifierDelegate> parentModifiers)
@@ -438,7 +438,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.latlongtosphere",
             "LatLongToSphere", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             [Default(1f)] float radius,
@@ -490,7 +490,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.objectidtoweight",
             "ObjectIdToWeight", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             StructuredBufferReadView objectWeightView,
@@ -551,7 +551,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.offsetvertices",
             "OffsetVertices", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             StructuredBufferReadView readView,
@@ -578,7 +578,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // The modifier is disposed before its shader collection is released, because it was
             // constructed on those shaders.
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
             graphicsDevice.ShaderCollectionFactory.Release(shaders);
         }
     }
@@ -605,7 +605,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             "flt.library.graphics.direct3d11.gpugeometry.projectuvplanar",
             "ProjectUVPlanar", "Direct3D11", SubCategory = "Modifiers",
             Author = "devuser", Help = "")]
-        [Operator(isHelper: false)]
+        [Operator(false)]
         public GeometryModifierDelegate This(
             [Default(true)] bool enabled,
             Vector2 minBounds,

@@ -58,7 +58,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             if(graphicsDevice == null) {
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
-            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/SetGenerationPassFail.fx", debug: false);
+            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/SetGenerationPassFail.fx");
             // Vertices are declared read only, because this operator only marks quads and leaves
             // their vertex data untouched.
             modifierInstance.Host.ReadOnlyVertex = true;
@@ -87,7 +87,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         }
 
         public void Dispose() {
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
     }
 }

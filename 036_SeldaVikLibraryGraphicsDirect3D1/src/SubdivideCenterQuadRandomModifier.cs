@@ -34,7 +34,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             if(graphicsDevice == null) {
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
-            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/SubdivideCenterRandom.fx", debug: false);
+            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/SubdivideCenterRandom.fx");
             // Sized for exactly one int, which matches the seed written in AttachExtraSettings.
             constantBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<int>();
             // The host invokes this hook while applying the modifier, and the hook pushes the
@@ -74,8 +74,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         }
 
         public void Dispose() {
-            Utilities.SafeDispose(ref modifierInstance);
-            Utilities.SafeDispose(ref constantBuffer);
+            Core.Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref constantBuffer);
         }
     }
 }

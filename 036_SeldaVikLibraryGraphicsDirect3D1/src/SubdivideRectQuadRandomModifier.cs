@@ -34,7 +34,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             if(graphicsDevice == null) {
                 throw new ArgumentNullException(nameof(graphicsDevice));
             }
-            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/SubdivideRectRandom.fx", debug: false);
+            modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/quad/SubdivideRectRandom.fx");
             // Holds exactly one int, which is the seed.
             constantBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<int>();
             // The hook lets the host upload the seed during Apply.
@@ -73,8 +73,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
 
 
         public void Dispose() {
-            Utilities.SafeDispose(ref modifierInstance);
-            Utilities.SafeDispose(ref constantBuffer);
+            Core.Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref constantBuffer);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace SeldaVik.Library.Custom
 	public static class ShapeFunctions
 	{
 		[Metadata("flt.library.base.quadbezier2d.join", "QuadBezierSegment2d", "Join", Author="daldetro")]
-		[Operator(isStateful: false)]
+		[Operator(false)]
 		[Slicewise(false)]
 		public static void JoinBezier2d(Vector2 from, Vector2 control, Vector2 to, out QuadraticBezierSegment2 output)
 		{
@@ -23,7 +23,7 @@ namespace SeldaVik.Library.Custom
 		}
 
 		[Metadata("flt.library.base.quadbezier3d.join", "QuadBezierSegment3d", "Join", Author="daldetro")]
-		[Operator(isStateful: false)]
+		[Operator(false)]
 		[Slicewise(false)]
 		public static void JoinBezier3d(Vector3 from, Vector3 control, Vector3 to, out QuadraticBezierSegment3 output)
 		{
@@ -34,7 +34,7 @@ namespace SeldaVik.Library.Custom
 
 		// Bezier Cubic	
 		[Metadata("flt.library.base.cubicbezier2d.join", "CubicBezierSegment2d", "Join", Author="daldetro")]
-		[Operator(isStateful: false)]
+		[Operator(false)]
 		[Slicewise(false)]
 		public static void JoinBezierCubic2d(Vector2 from, Vector2 control1, Vector2 control2, Vector2 to, out CubicBezierSegment2 output)
 		{
@@ -45,7 +45,7 @@ namespace SeldaVik.Library.Custom
 		}
 		
 		[Metadata("flt.library.base.cubicbezier3d.join", "CubicBezierSegment3d", "Join", Author="daldetro")]
-		[Operator(isStateful: false)]
+		[Operator(false)]
 		[Slicewise(false)]
 		public static void JoinBezierCubic3d(Vector3 from, Vector3 control1, Vector3 control2, Vector3 to, out CubicBezierSegment3 output)
 		{

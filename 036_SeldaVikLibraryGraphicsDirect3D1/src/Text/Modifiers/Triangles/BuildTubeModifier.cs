@@ -98,7 +98,7 @@ public class BuildTubeModifier: IDisposable
        // Settings are written on every Apply, because This may have changed them since the last
        // run; the buffer is bound to compute slot 0.
        modifierContext.GraphicsContext.WriteConstantBuffer(cbSettings, ref setting);
-       modifierContext.GraphicsContext.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.ComputeShader);
+       modifierContext.GraphicsContext.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.Compute);
 
        // CS3 is the default, so any Res value other than Four or Six uses the three-sided shader.
        ComputeShaderResource shader = shaders.CS3(preserveFace);
@@ -118,6 +118,6 @@ public class BuildTubeModifier: IDisposable
     {
         // modifierInstance is not released here.
         graphicsDevice.ShaderCollectionFactory.Release(shaders);
-        Utilities.SafeDispose(ref cbSettings);
+        Core.Utilities.SafeDispose(ref cbSettings);
     }
 }

@@ -75,7 +75,7 @@ public class CrossSplitModifier: IDisposable
 
     public void Dispose()
     {
-        Utilities.SafeDispose(ref modifierInstance);
+        Core.Utilities.SafeDispose(ref modifierInstance);
     }
 
 }

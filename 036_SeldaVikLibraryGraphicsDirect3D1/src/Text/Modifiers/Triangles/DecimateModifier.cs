@@ -75,6 +75,6 @@ public class DecimateModifier: IDisposable
 
     public void Dispose()
     {
-        Utilities.SafeDispose(ref modifierInstance);
+        Core.Utilities.SafeDispose(ref modifierInstance);
     }
 }

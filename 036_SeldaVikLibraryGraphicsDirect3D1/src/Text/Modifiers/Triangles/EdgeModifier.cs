@@ -63,7 +63,7 @@ public class EdgeModifier: IDisposable
         // effect on the next Apply.
         context.GraphicsContext.WriteConstantBuffer<int>(constantBuffer, preserveCenter);
         // Bound to compute slot 0.
-        context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+        context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Compute);
     }
 
     [Metadata("flt.library.graphics.direct3d11.gpugeometry.edge", "Edge", "Direct3D11",
@@ -91,8 +91,8 @@ public class EdgeModifier: IDisposable
     public void Dispose()
     {
         // The buffer is disposed before the host that calls AttachExtraSettings.
-        Utilities.SafeDispose(ref constantBuffer);
-        Utilities.SafeDispose(ref modifierInstance);
+        Core.Utilities.SafeDispose(ref constantBuffer);
+        Core.Utilities.SafeDispose(ref modifierInstance);
     }
 
 }

@@ -49,7 +49,7 @@ public class PyramidModifier: IDisposable
         if (graphicsDevice == null) throw new ArgumentNullException(nameof(graphicsDevice));
 
         modifierInstance = new FaceModifierHostWithParents(graphicsDevice, partsAssembler, uniqueIdProvider, "/hosts/modifiers/face/Pyramid.fx", false);
-        pushBaseFace = graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<int>(0, ResourceBindingStageFlags.ComputeShader);
+        pushBaseFace = graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<int>(0, ResourceBindingStageFlags.Compute);
     }
 
     [Metadata("flt.library.graphics.direct3d11.gpugeometry.pyramid", "Pyramid", "Direct3D11",
@@ -88,8 +88,8 @@ public class PyramidModifier: IDisposable
     public void Dispose()
     {
         // The host is disposed before the buffer its callback uses.
-        Utilities.SafeDispose(ref modifierInstance);
-        Utilities.SafeDispose(ref pushBaseFace);
+        Core.Utilities.SafeDispose(ref modifierInstance);
+        Core.Utilities.SafeDispose(ref pushBaseFace);
     }
 
 }

@@ -3,9 +3,7 @@ using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Graphics;
-using SeldaVik.Core.Numerics;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Core.Collections;
@@ -132,7 +130,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         void AttachExtraSettings(GeometryModifierContext context)
         {
             context.GraphicsContext.WriteConstantBuffer(constantBuffer, settings);
-            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Compute);
         }
         #endregion
 
@@ -141,8 +139,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         {
             // The buffer is released before the host that binds it; both are set to null, so a
             // second Dispose does nothing.
-            Utilities.SafeDispose(ref constantBuffer);
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref constantBuffer);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

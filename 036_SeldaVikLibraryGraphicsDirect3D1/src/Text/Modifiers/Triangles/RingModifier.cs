@@ -2,7 +2,6 @@ using System;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
@@ -110,7 +109,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         #region IDisposable Members
         public void Dispose()
         {
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

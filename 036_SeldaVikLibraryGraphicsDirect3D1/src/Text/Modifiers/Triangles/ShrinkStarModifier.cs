@@ -2,7 +2,6 @@ using System;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
@@ -142,7 +141,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         void AttachExtraSettings(GeometryModifierContext context)
         {
             context.GraphicsContext.WriteConstantBuffer(constantBuffer, settings);
-            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.ComputeShader);
+            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Compute);
         }
         #endregion
 
@@ -150,8 +149,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         public void Dispose()
         {
             // The buffer is released before the host; SafeDispose nulls both fields.
-            Utilities.SafeDispose(ref constantBuffer);
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref constantBuffer);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

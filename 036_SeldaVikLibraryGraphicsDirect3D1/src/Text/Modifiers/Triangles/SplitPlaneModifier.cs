@@ -2,7 +2,6 @@ using System;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
@@ -79,7 +78,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         private void Apply(GeometryModifierContext modifierContext)
         {
             modifierContext.GraphicsContext.WriteConstantBuffer(cbSettings, ref setting);
-            modifierContext.GraphicsContext.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.ComputeShader);
+            modifierContext.GraphicsContext.ResourceBindings.AttachConstantBuffer(cbSettings, 0, ResourceBindingStageFlags.Compute);
 
             // The reset flag picks the compute shader variant each run, so toggling it needs no
             // rebuild here.
@@ -93,7 +92,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
             // The shader collection goes back to the factory that created it, and the constant
             // buffer is disposed.
             graphicsDevice.ShaderCollectionFactory.Release(shaders);
-            Utilities.SafeDispose(ref cbSettings);
+            Core.Utilities.SafeDispose(ref cbSettings);
         }
         #endregion
 

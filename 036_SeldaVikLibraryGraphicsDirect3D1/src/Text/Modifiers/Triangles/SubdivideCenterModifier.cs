@@ -2,7 +2,6 @@ using System;
 using SharpDX;
 using SeldaVik.Core;
 using SeldaVik.Graphics.Direct3D11;
-using SeldaVik.Graphics.Direct3D11.Resources;
 using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
@@ -69,7 +68,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles
         public void Dispose()
         {
             // SafeDispose nulls the field, so a repeated Dispose does nothing.
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

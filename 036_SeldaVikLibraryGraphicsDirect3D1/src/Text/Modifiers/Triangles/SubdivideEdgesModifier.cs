@@ -63,7 +63,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles {
         public void Dispose()
         {
             // SafeDispose also clears the field, so a second Dispose call does nothing.
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

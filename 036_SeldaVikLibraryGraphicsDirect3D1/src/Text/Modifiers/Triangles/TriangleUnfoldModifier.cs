@@ -123,7 +123,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles {
             context.GraphicsContext.WriteConstantBuffer(constantBuffer, settings);
             // Bound at slot 0 and only for the domain shader; changing the slot or stage needs the
             // same change in UnfoldTriangles.fx.
-            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.DomainShader);
+            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Domain);
         }
 
         /// <summary>
@@ -153,8 +153,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles {
         public void Dispose()
         {
             // The constant buffer is released before the host that calls back into this class.
-            Utilities.SafeDispose(ref constantBuffer);
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref constantBuffer);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

@@ -72,7 +72,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles {
         public void Dispose()
         {
             // SafeDispose clears the field, so calling Dispose more than once does no harm.
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }

@@ -81,7 +81,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Text.Modifiers.Triangles {
         {
             // Only the host owns GPU resources here, so disposing it frees everything this node
             // created.
-            Utilities.SafeDispose(ref modifierInstance);
+            Core.Utilities.SafeDispose(ref modifierInstance);
         }
         #endregion
     }
