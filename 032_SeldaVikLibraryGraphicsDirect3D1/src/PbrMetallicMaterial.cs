@@ -9,6 +9,7 @@ using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Core.Graphics.RenderPipeline;
 using SeldaVik.Core.Maths;
 using SeldaVik.Graphics.Direct2D;
+using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Algorithms;
 using SeldaVik.Graphics.Direct3D11.Compositing;
 using SeldaVik.Graphics.Direct3D11.LayerRenderer;
