@@ -80,7 +80,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             this.graphicsDevice = graphicsDevice;
             // The argument 0 is passed to the constant buffer factory together with the data type;
             // Prepare attaches this buffer to its default slot.
-            materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<cbMaterial>(0);
+            materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBufferWithData<cbMaterial>(0, ResourceBindingStageFlags.Pixel);
             shaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<PbrShadersSelector>();
 
             deferredShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<GBufferWriteShaders>();
@@ -96,7 +96,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             rendererOptions.NormalMappingEnabled = normalMapTexture[frameIndex] != null;
             rendererOptions.FlipNormals = flipNormals;
             rendererOptions.TesselationEnabled = false;
-            rendererOptions.ShadingModel = ShadingModel.physicallyBased;
+            rendererOptions.ShadingModel = ShadingModel.PbrMetallic;
             rendererOptions.FlatNormalsEnabled = flatNormals;
 
             mapOptions.DiffuseEnabled = diffuseTexture[frameIndex] != null;
@@ -112,11 +112,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             return new PixelMaterialOptions() {
                 FlatNormalsEnabled = flatNormals,
                 PerformsClipping = false,
-                ShadingModel = ShadingModel.physicallyBased,
-                NormalVector = FeatureRequirement.Compulsory,
-                WorldPosition = FeatureRequirement.Compulsory,
-                TangentSpace = rendererOptions.NormalMappingEnabled ? FeatureRequirement.Optional : FeatureRequirement.NotNeeded,
-                TextureCoordinates = rendererOptions.TexturingEnabled ? FeatureRequirement.Optional : FeatureRequirement.NotNeeded,
+                ShadingModel = ShadingModel.PbrMetallic,
+                NormalVector = FeatureRequirement.Required,
+                WorldPosition = FeatureRequirement.Required,
+                TangentSpace = rendererOptions.NormalMappingEnabled ? FeatureRequirement.Optional : FeatureRequirement.Disabled,
+                TextureCoordinates = rendererOptions.TexturingEnabled ? FeatureRequirement.Optional : FeatureRequirement.Disabled,
                 VertexColor = FeatureRequirement.Optional,
                 WritesCustomDepth = false,
             };
@@ -140,7 +140,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             }
             #endregion
             rendererOptions.SourceProvidesColor = vertexSourceResult.VertexColor;
-            if(renderPhase == RenderPhaseType.Deferred) {
+            if(renderPhase == RenderPhaseType.GBuffer) {
                 return deferredShaders.GetPixelShader(rendererOptions, mapOptions);
             }
             else if(renderPhase.IsDepthOnly()) {
@@ -158,32 +158,32 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         /// </summary>
         public void Prepare(RenderLayerContext layerContext) {
             int frameIndex = 0;
-            T2d defaultTexture = graphicsDevice.DefaultTextures.WhiteTexture;
+            Texture2dReadView defaultTexture = graphicsDevice.DefaultTextures.WhiteTexture;
             var ctx = layerContext.GraphicsContext;
             materialBuffer.AttachToDefaultSlot(layerContext.GraphicsContext);
 
-            ctx.ResourceBindings.AttachTextureReadView(diffuseTexture[frameIndex], 0, ResourceBindingStageFlags.PS);
-            ctx.ResourceBindings.AttachTextureReadView(metallicTexture[frameIndex], 1, ResourceBindingStageFlags.PS);
-            ctx.ResourceBindings.AttachTextureReadView(roughnessTexture[frameIndex], 2, ResourceBindingStageFlags.PS);
-            ctx.ResourceBindings.AttachTextureReadView(normalMapTexture[frameIndex], 3, ResourceBindingStageFlags.PS);
-            ctx.ResourceBindings.AttachTextureReadView(emissiveTexture[frameIndex], 4, ResourceBindingStageFlags.PS);
+            ctx.ResourceBindings.AttachTextureReadView(diffuseTexture[frameIndex], 0, ResourceBindingStageFlags.Pixel);
+            ctx.ResourceBindings.AttachTextureReadView(metallicTexture[frameIndex], 1, ResourceBindingStageFlags.Pixel);
+            ctx.ResourceBindings.AttachTextureReadView(roughnessTexture[frameIndex], 2, ResourceBindingStageFlags.Pixel);
+            ctx.ResourceBindings.AttachTextureReadView(normalMapTexture[frameIndex], 3, ResourceBindingStageFlags.Pixel);
+            ctx.ResourceBindings.AttachTextureReadView(emissiveTexture[frameIndex], 4, ResourceBindingStageFlags.Pixel);
             // With no sampler connected, a wrapping filtered preset is bound, so the shader always
             // has sampler 0.
             if(textureSampler[frameIndex] == null) {
                 ctx.ResourceBindings.AttachSampler(
-                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.FilterTexture2dWrap),
+                    graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap),
                     0,
-                    ResourceBindingStageFlags.PS);
+                    ResourceBindingStageFlags.Pixel);
             }
             else {
-                ctx.ResourceBindings.AttachSampler(textureSampler[frameIndex], 0, ResourceBindingStageFlags.PS);
+                ctx.ResourceBindings.AttachSampler(textureSampler[frameIndex], 0, ResourceBindingStageFlags.Pixel);
             }
         }
 
         public void Clean(RenderLayerContext layerContext) {
             // Detaches the five texture slots, 0 to 4, that Prepare bound, so they do not leak
             // into the next material's draw.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.PS);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
         }
         #endregion
 

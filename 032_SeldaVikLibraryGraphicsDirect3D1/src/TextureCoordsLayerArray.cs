@@ -85,7 +85,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 // Without a caller-supplied state, alpha blending is asserted so the opacity
                 // written below takes effect.
-                context.RenderStates.Alpha.AssertState();
+                ((SharpDX.Direct3D11.DeviceContext)context).OutputMerger.SetBlendState(graphicsDevice.RenderStates.Blend.GetState(BlendStatePreset.Normal));
             }
 
             // Both buffers use slot 0 but on different shader stages, so they do not collide.

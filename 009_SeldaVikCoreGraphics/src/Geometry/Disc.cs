@@ -5,7 +5,7 @@ namespace SeldaVik.Core.Graphics.Geometry;
 
 /// <summary>
 /// A flat ring between an inner and an outer radius, sampled at Resolution points around, with a
-/// phase, a number of cycles and a flat texture flag.
+/// phase, a number of cycles and a flat texture flag, in the plane PlaneAxis.
 /// </summary>
 public class Disc : PrimitiveDescriptorBase, IEquatable<Disc>
 {
@@ -15,6 +15,7 @@ public class Disc : PrimitiveDescriptorBase, IEquatable<Disc>
     float outerradius;
     bool flat;
     int resolution;
+    PlaneAxis planeAxis;
 
     public float Phase { get => phase; set { if (phase != value) { phase = value; RaisePropertyChanged(); } } }
 
@@ -30,6 +31,8 @@ public class Disc : PrimitiveDescriptorBase, IEquatable<Disc>
 
     public int Resolution { get => resolution; set { if (resolution != value) { resolution = value; RaisePropertyChanged(); } } }
 
+    public PlaneAxis PlaneAxis { get => planeAxis; set { if (planeAxis != value) { planeAxis = value; RaisePropertyChanged(); } } }
+
     /// <summary>
     /// A full disc of outer radius 0.5 with no hole, sampled at 20 points.
     /// </summary>
@@ -41,6 +44,7 @@ public class Disc : PrimitiveDescriptorBase, IEquatable<Disc>
         outerradius = 0.5f;
         flat = true;
         resolution = 20;
+        planeAxis = PlaneAxis.XY;
     }
 
     [Ignore]
@@ -51,6 +55,6 @@ public class Disc : PrimitiveDescriptorBase, IEquatable<Disc>
         if (o == null)
             return false;
 
-        return Cycles == o.Cycles && Flat == o.Flat && InnerRadius == o.InnerRadius && Phase == o.Phase && Resolution == o.Resolution && OuterRadius == o.OuterRadius;
+        return Cycles == o.Cycles && Flat == o.Flat && InnerRadius == o.InnerRadius && Phase == o.Phase && Resolution == o.Resolution && OuterRadius == o.OuterRadius && PlaneAxis == o.PlaneAxis;
     }
 }

@@ -4,7 +4,8 @@ using System;
 namespace SeldaVik.Core.Graphics.Geometry
 {
     /// <summary>
-    /// A flat ring in the XY plane facing -Z: Resolution+1 points on the inner and on the outer
+    /// A flat ring in PlaneAxis (XY facing -Z; the normal and winding in the other planes as
+    /// RoundRectangleBuilder's): Resolution+1 points on the inner and on the outer
     /// circle, from Phase around Cycles turns, joined by two triangles per step. With Flat the
     /// texture is laid over the disc as a square; otherwise u runs around and v across the ring.
     /// </summary>
@@ -13,15 +14,23 @@ namespace SeldaVik.Core.Graphics.Geometry
         public PrimitiveInfo GetPrimitiveInfo(Disc descriptor)
         {
             int resolution = descriptor.Resolution;
-            var extent = new Vector3(descriptor.OuterRadius, descriptor.OuterRadius, 0);
+            var extent = descriptor.PlaneAxis.RemapFromXY(descriptor.OuterRadius, descriptor.OuterRadius);
             return new PrimitiveInfo((resolution + 1) * 2, resolution * 6, new BoundingBox(-extent, extent));
         }
 
         public void Construct(Disc descriptor, Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
         {
+            PlaneAxis axis = descriptor.PlaneAxis;
+            Vector3 normal = new Vector3(0, 0, -1);
+            if (axis == PlaneAxis.XZ) normal = Vector3.Up;
+            else if (axis == PlaneAxis.YZ) normal = Vector3.Right;
+            bool anticlockwise = Vector3.Dot(Vector3.Cross(axis.RemapFromXY(1, 0), axis.RemapFromXY(0, 1)), normal) > 0;
+
             // Phase and Cycles are in turns, so a phase of 0.25 starts a quarter turn round.
             AppendRing(descriptor.Resolution, descriptor.InnerRadius, descriptor.OuterRadius, descriptor.Flat,
-                i => 2 * Math.PI * (descriptor.Phase + (float)i / descriptor.Resolution * descriptor.Cycles), angle => 1, appendVertex, appendTriangle);
+                i => 2 * Math.PI * (descriptor.Phase + (float)i / descriptor.Resolution * descriptor.Cycles), angle => 1,
+                (p, n, uv) => appendVertex(axis.RemapFromXY(p.X, p.Y), normal, uv),
+                t => appendTriangle(anticlockwise ? new Int3(t.X, t.Z, t.Y) : t));
         }
 
         /// <summary>
