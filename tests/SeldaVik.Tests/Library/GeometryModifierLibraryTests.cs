@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Collections;
+using SeldaVik.Core.D3DCompiler;
+using SeldaVik.Core.D3DCompiler.Reflection;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.IO;
+using SeldaVik.Graphics.Direct3D11.GpuGeometry;
+using SeldaVik.Library.Graphics.Direct3D11;
+using SeldaVik.Tests.Graphics;
+using SharpDX;
+using Xunit;
+using Zio;
+using Zio.FileSystems;
+using GpuBaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders;
+
+namespace SeldaVik.Tests.Library
+{
+    /// <summary>
+    /// Parts 028 (shader function operators, job 18) and 036 (geometry modifiers, job 21).
+    /// </summary>
+    public class GeometryModifierLibraryTests
+    {
+        /// <summary>
+        /// Job 18: the noise displace function's shader part, read from the program's data folder and
+        /// assembled into a compute host, declares the constants its Attach writes (register b2, in
+        /// the layout of the operator's constant struct).
+        /// </summary>
+        [Fact]
+        public void NoiseDisplaceFunctionAssemblesIntoAHostWithTheConstantsItsAttachWrites()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var physical = new PhysicalFileSystem();
+            var data = new SubFileSystem(physical, physical.ConvertPathFromInternal(
+                Path.Combine(Path.GetDirectoryName(typeof(GeometryModifierLibraryTests).Assembly.Location), "data")));
+            var hosts = new MemoryFileSystem();
+            hosts.CreateDirectory("/hosts");
+            hosts.WriteAllText("/hosts/displace.fx",
+                "#include <displace_function_declaration.fxh>\n[numthreads(64, 1, 1)]\nvoid CS(uint3 id : SV_DispatchThreadID) { }\n");
+
+            var displace = new DisplaceNoise(device, new FileSystemProvider(physical, data, data, data));
+            displace.This(new Vector3(1, 2, 3), new Vector3(4, 5, 6), 0.5f);
+            var assembler = new ShaderPartsAssembler(new ShaderDataStore(hosts), new ShaderPartsIncludeHandler(new MemoryFileSystem()), new SerializationService());
+            var byteCode = assembler.Assemble(Guid.NewGuid(), new ShaderDescriptor("/hosts/displace.fx", ShaderByteCodeType.ComputeShader, "CS"), displace.ShaderPart);
+
+            var constants = Assert.Single(ShaderReflectionBuilder.ReflectShaderBytecode(byteCode.Data).ConstantsBuffers);
+            Assert.Equal(2, constants.BindSlot);
+            Assert.Equal(new[] { "NoiseFrequency", "NoiseStrength", "NoiseOffset" }, constants.Variables.Select(v => v.Name));
+            Assert.Equal(new[] { 0, 12, 16 }, constants.Variables.Select(v => v.Location));
+            Assert.Contains(displace.FunctionName + "(", displace.ShaderPart.Code);
+        }
+
+        /// <summary>
+        /// Job 21: the face weight blend runs its pass and then its parent modifiers over a geometry
+        /// with two face weight channels; with fewer there is nothing to blend, and it skips both.
+        /// </summary>
+        [Theory]
+        [InlineData(2, 1)]
+        [InlineData(1, 0)]
+        public void FaceWeightBlendRunsItsParentsOnlyOverTwoWeightChannels(int faceWeightChannels, int parentRuns)
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            int runs = 0;
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<GpuBaseShaders>())
+            using (var store = new GpuGeometryDataStore(device,
+                new GpuGeometryDescription { MaxVertexCount = 100, MaxIndexCount = 300, FaceWeightChannelCount = faceWeightChannels },
+                baseShaders, GpuGeometryPrimitiveKind.Triangle))
+            using (var context = new GeometryModifierContext(device, store, device.GraphicsContext))
+            using (var blend = new CombineFaceweightModifier(device))
+            {
+                var parents = new Spread<GeometryModifierDelegate>(new GeometryModifierDelegate[] { c => runs++ }, 1);
+
+                blend.This(true, 0.5f, 0, faceWeightChannels - 1, 0, parents)(context);
+
+                Assert.Equal(parentRuns, runs);
+            }
+        }
+    }
+}
