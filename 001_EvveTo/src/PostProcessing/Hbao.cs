@@ -1,0 +1,68 @@
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using SeldaVik.Core.Attributes;
+using SharpDX;
+
+namespace EvveTo.PostProcessing
+{
+    public class HbaoProperties
+    {
+        public HbaoProperties()
+        {
+            Radius = 0.5f;
+            Intensity = 1f;
+        }
+
+        public float Radius { get; set; }
+
+        public float Intensity { get; set; }
+    }
+
+    /// <summary>
+    /// Ambient occlusion from the depth buffer (horizon based): the input is darkened where neighbouring depths occlude, by Intensity within Radius.
+    /// </summary>
+    public class Hbao : PostProcessorSimple<HbaoProperties>
+    {
+        [TextureImport(TextureImportAttribute.Usage.Input)]
+        public IDxTexture2D InputTexture { protected get; set; }
+
+        [TextureImport(TextureImportAttribute.Usage.Depth)]
+        public DX11DepthStencil DepthTexture { protected get; set; }
+
+        [ImportProperty]
+        public ICameraObject Camera { protected get; set; }
+
+        protected override ShaderElement ShaderPath
+        {
+            get { return new ShaderElement("post", "Hbao"); }
+        }
+
+        protected override void OnLoad()
+        {
+        }
+
+        /// <summary>
+        /// The target is locked from the pool at the size and format of the input, so InputTexture
+        /// must be set first; the caller unlocks it.
+        /// </summary>
+        public override DX11RenderTarget2D Process(RenderContext context)
+        {
+            DX11RenderTarget2D target = Device.ResourcePool.LockRenderTarget(InputTexture.Width, InputTexture.Height, InputTexture.Format).Element;
+
+            this.Shader.SetBySemantic("DEPTHTEXTURE", DepthTexture.ShaderView);
+            this.Shader.SetByName("NearFar", new Vector2(Camera.NearPlane, Camera.FarPlane));
+            this.Shader.SetByName("Radius", Properties.Radius);
+            this.Shader.SetByName("Intensity", Properties.Intensity);
+            this.Shader.SetBySemantic("INPUTTEXTURE", InputTexture.ShaderView);
+
+            context.RenderTargetStack.Push(target);
+            Device.Primitives.ApplyFullTriVS(context);
+            this.Bind(context);
+            Device.Primitives.FullScreenTriangle.Draw(context);
+            context.RenderTargetStack.Pop();
+            context.CleanUpPS();
+
+            return target;
+        }
+    }
+}
