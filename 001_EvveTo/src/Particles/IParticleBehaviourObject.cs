@@ -3,7 +3,7 @@ using FeralTic.DX11;
 
 namespace EvveTo.Particles
 {
-    public interface IParticleBehaviourObject
+    public interface IParticleBehaviourObject : IParticleEffectObject
     {
         BehaviourMode Mode { get; }
 

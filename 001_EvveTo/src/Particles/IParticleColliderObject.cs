@@ -3,7 +3,7 @@ using FeralTic.DX11;
 
 namespace EvveTo.Particles
 {
-    public interface IParticleColliderObject
+    public interface IParticleColliderObject : IParticleEffectObject
     {
         eParticleColliderType ColliderType { get; }
 

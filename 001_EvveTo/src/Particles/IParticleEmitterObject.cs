@@ -3,7 +3,7 @@ using FeralTic.DX11;
 
 namespace EvveTo.Particles
 {
-    public interface IParticleEmitterObject
+    public interface IParticleEmitterObject : IParticleEffectObject
     {
         Func<bool> UpdateProperties { get; }
 

@@ -75,7 +75,7 @@ namespace SeldaVik.Core.DX11
             {
                 // No macros are passed here, unlike the multi-function handler which always
                 // defines ENABLE_SUBSHADERS.
-                var macros = new List<ShaderMacro>();
+                var macros = new List<ShaderMacro>(requestedMacros);
                 String code;
                 code = GetHostCode();
 
@@ -93,6 +93,7 @@ namespace SeldaVik.Core.DX11
 
                 if (effect.IsCompiled)
                 {
+                    this.Effect = effect;
                     this.ShaderInstance = new EffectInstance(container.RenderDevice as DxDevice, effect);
                 }
             }
@@ -103,6 +104,29 @@ namespace SeldaVik.Core.DX11
             }
         }
 
+
+        private ShaderMacro[] requestedMacros = new ShaderMacro[0];
+
+        public DX11Effect Effect { get; private set; }
+
+        /// <summary>
+        /// Compiles again with these macros, now and on each later invalidation.
+        /// </summary>
+        public void CompileRequest(params ShaderMacro[] macros)
+        {
+            this.requestedMacros = macros;
+            CompileShader();
+        }
+
+        public void AssingEffect(DX11Effect effect)
+        {
+            if (ShaderInstance != null)
+            {
+                ShaderInstance.Dispose();
+            }
+            this.Effect = effect;
+            this.ShaderInstance = new EffectInstance(container.RenderDevice as DxDevice, effect);
+        }
 
         public void Dispose()
         {

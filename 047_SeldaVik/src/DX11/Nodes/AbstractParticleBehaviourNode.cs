@@ -1,6 +1,5 @@
 using EvveTo;
 using EvveTo.Particles;
-using FeralTic.Addons.Effects.Resources;
 using FeralTic.DX11;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
@@ -30,6 +29,11 @@ namespace SeldaVik.DX11.Nodes
             this.Container = container;
             InitializeBehaviour(container.RenderDevice);
             Container.BindInterface<IParticleBehaviourObject>(this.Behaviour);
+        }
+
+        public void Dispose()
+        {
+            (this.Behaviour as System.IDisposable)?.Dispose();
         }
     }
 }

@@ -27,5 +27,10 @@ namespace SeldaVik.DX11.Nodes
         }
 
         protected abstract void InitializeCollider(FeralTic.DX11.RenderDevice device);
+
+        public void Dispose()
+        {
+            (this.Collider as System.IDisposable)?.Dispose();
+        }
     }
 }

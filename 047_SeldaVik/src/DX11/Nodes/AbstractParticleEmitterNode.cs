@@ -33,6 +33,12 @@ namespace SeldaVik.DX11.Nodes
         }
 
         protected virtual void OnDispose() { }
+
+        public void Dispose()
+        {
+            this.OnDispose();
+            (this.Emitter as System.IDisposable)?.Dispose();
+        }
         #endregion
 
         protected abstract void InitializeBehaviour(RenderDevice device);

@@ -4,6 +4,7 @@ using FeralTic.DX11;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
+using SeldaVik.API;
 
 namespace SeldaVik.DX11.Nodes
 {
@@ -23,6 +24,21 @@ namespace SeldaVik.DX11.Nodes
         /// </summary>
         private bool IsEnabled() => behaviour.Properties.Enabled;
 
+        public void AssignContainer(ISceneGraphNodeContainer container)
+        {
+            this.container = container;
+            this.behaviour = new TBehaviour();
+            var shaderBehaviour = (AbstractParticleBehaviour<TProperties>)(object)this.behaviour;
+            shaderBehaviour.Initialize(container.RenderDevice, EffectManager.Instance);
+            shaderBehaviour.UpdateProperties = this.IsEnabled;
+            this.container.RegisterProperties<TProperties>(this.behaviour.Properties);
+            this.container.BindInterface<IParticleBehaviourObject>(this.behaviour);
+        }
+
+        public void Dispose()
+        {
+            (this.behaviour as System.IDisposable)?.Dispose();
+        }
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Library;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.Runtime;
 using System;

@@ -36,7 +36,7 @@ namespace SeldaVik.DX11.Nodes
                     {
                         // Update runs before Geometry is read so the emitter sees this frame's
                         // data.
-                        this.resource.Update();
+                        this.resource.Update(null, null);
                         this.Emitter.Geometry = this.resource.Geometry;
                     }
                     

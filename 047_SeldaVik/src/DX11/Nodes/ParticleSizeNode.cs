@@ -1,4 +1,5 @@
 using EvveTo.Particles;
+using SeldaVik.API;
 
 namespace SeldaVik.DX11.Nodes
 {
@@ -38,7 +39,7 @@ namespace SeldaVik.DX11.Nodes
                 {
                     // The resource is updated before its texture is read so the curve reflects
                     // this frame.
-                    agetexture.Update();
+                    agetexture.Update(null, null);
 
                     // The cast assumes the connected resource is a 1D texture; any other resource
                     // type throws here.

@@ -3,8 +3,6 @@ using System;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 
-using SeldaVik.Addons;
-using SeldaVik.Addons.Effects;
 using SeldaVik.Runtime;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
@@ -12,7 +10,6 @@ using SeldaVik.DX11.Interfaces;
 using EvveTo;
 using EvveTo.Particles;
 using EvveTo.Rendering;
-using EvveTo.Resources;
 
 using SharpDX;   
 using SharpDX.Mathematics;
@@ -66,9 +63,9 @@ namespace SeldaVik.DX11.Nodes
             this.container.BindInterface<IParticleSystemObject>(this);
 
             //Add container handlers
-            this.container.AddHandler<IParticleEffectObject>(single: true);
-            this.container.AddHandler<IGridHashObject>(single: false);
-            this.container.AddHandler<ParticleSelectionHandler>(single: true);
+            this.container.AddHandler<IParticleEffectObject>(allowmultiple: true);
+            this.container.AddHandler<IGridHashObject>(allowmultiple: false);
+            this.container.AddHandler<ParticleSelectionHandler>(allowmultiple: true);
             
             //SubObjectConnection
             this.container.Sink.SubObjectConnected += Sink_SubObjectConnected;
@@ -137,7 +134,7 @@ namespace SeldaVik.DX11.Nodes
             }
         }
 
-        public EvveTo.Particles.ParticleReaderContext Particles { get { return this.particles.ReaderContext; } }
+        public EvveTo.Particles.ParticleSystem Particles { get { return this.particles; } }
 
         /// <summary>
         /// Order per step: rebuild if invalidated, then an optional emit-count reset, then the

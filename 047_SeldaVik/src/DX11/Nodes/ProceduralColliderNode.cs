@@ -2,7 +2,6 @@ using EvveTo.Particles;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Library;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.Runtime;
 using System;

@@ -5,7 +5,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Runtime;
 using System;
-using SeldaVik.DX11.Library;
 
 namespace SeldaVik.DX11.Nodes
 {

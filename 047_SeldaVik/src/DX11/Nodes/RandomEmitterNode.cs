@@ -47,7 +47,7 @@ namespace SeldaVik.DX11.Nodes
             }
         }
 
-        [ViewportTool(Runtime.ViewportToolType.AtSpace)]
+        [ViewportTool(Runtime.ViewportToolType.Translate)]
         public Vector3 Position
         {
             get { return this.Emitter.Properties.Position; }

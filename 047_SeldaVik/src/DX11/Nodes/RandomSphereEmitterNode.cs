@@ -34,7 +34,7 @@ namespace SeldaVik.DX11.Nodes
        /// The gizmo writes directly into the emitter properties, so dragging it moves the emission
        /// center right away.
        /// </summary>
-       [ViewportTool( Runtime.ViewportToolType.AtSpace)]
+       [ViewportTool( Runtime.ViewportToolType.Translate)]
         public Vector3 Position { get { return this.Emitter.Properties.Position; } set { this.Emitter.Properties.Position = value; } }
 
         [ViewportDisplay( )]

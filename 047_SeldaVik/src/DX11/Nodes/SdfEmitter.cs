@@ -27,7 +27,7 @@ namespace SeldaVik.DX11.Nodes
             public SdfEmitterProperties()
             {
                 this.Count = 32;
-                this.Color = Color.White;
+                this.Color = SharpDX.Color.White;
             }
         }
 
@@ -61,7 +61,7 @@ namespace SeldaVik.DX11.Nodes
             this.randombuffer = DX11StructuredBuffer.CreateImmutable<int>(this.device, randomarray);
             this.indirectbuffer = new InstancedIndirectBuffer(this.device);
             // Four ints are enough room for the structure count copied from the append buffer.
-            this.counterbuffer = DX11RawBuffer.CreateWriteable(this.device, sizeof(int) * 4, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.Append });
+            this.counterbuffer = DX11RawBuffer.CreateWriteable(this.device, sizeof(int) * 4, new RawBufferBindings() { WriteMode = eRawBufferWriteMode.Counter });
         }
 
         protected override void OnDispose()
@@ -84,7 +84,7 @@ namespace SeldaVik.DX11.Nodes
 
             // One candidate slot for each voxel, so the pool buffer covers the worst case where
             // every voxel passes the threshold.
-            var countResource = this.device.ResourcePool.LockStructuredBuffer(sizeof(float) * 3, volume.Width * volume.Height * volume.Depth, eDxBufferMode.ReadWrite);
+            var countResource = this.device.ResourcePool.LockStructuredBuffer(sizeof(float) * 3, volume.Width * volume.Height * volume.Depth, eDxBufferMode.Append);
             var countBuffer = countResource.Element;
 
             //check for candidate

@@ -41,7 +41,7 @@ namespace SeldaVik.DX11.Nodes
                     // frame.
                     if (this.resource != null)
                     {
-                        this.resource.Update();
+                        this.resource.Update(null, null);
                         this.Emitter.Volume = this.resource.DistanceVolume;
                     }
 

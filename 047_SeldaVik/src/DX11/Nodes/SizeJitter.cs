@@ -1,12 +1,10 @@
 using System;
 using SeldaVik.Core;
 using SeldaVik.Runtime;
-using SeldaVik.Runtime.Base;
 using SeldaVik.Core.DX11;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Layers;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 
@@ -17,6 +15,7 @@ using FeralTic.DX11.Resources;
 using FeralTic.DX11.Geometry;
 
 using EvveTo.Particles;
+using EvveTo;
 
 namespace SeldaVik.DX11.Nodes
 {
@@ -257,7 +256,7 @@ namespace SeldaVik.DX11.Nodes
         /// <summary>
         /// Tells the particle system this behaviour contributes force, not velocity or position.
         /// </summary>
-        public BehaviourMode Mode { get { return BehaviourMode.Acceleration; } }
+        public BehaviourMode Mode { get { return BehaviourMode.ForceAccumulator; } }
         public void Apply(FeralTic.DX11.RenderContext context, ParticleBehaviourContext particles)
         {
             if (!enabled.Value) return;
@@ -293,7 +292,7 @@ namespace SeldaVik.DX11.Nodes
 
             // Lets the function builder set its own generated parameters on the effect before the
             // pass is applied.
-            builder.Apply(particles);
+            builder.Apply();
 
             eff.ApplyPass(container.RenderContext, 0);
 

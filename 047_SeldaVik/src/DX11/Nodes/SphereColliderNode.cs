@@ -45,7 +45,7 @@ namespace SeldaVik.DX11.Nodes
        /// Editing this gizmo writes straight into the Position parameter, so the viewport and
        /// parameter panel stay in sync.
        /// </summary>
-       [ViewportTool( Runtime.ViewportToolType.AtSpace)]
+       [ViewportTool( Runtime.ViewportToolType.Translate)]
         public Vector3 Position { get { return this.pos.Value; } set { this.pos.Value = value; } }
 
         /// <summary>

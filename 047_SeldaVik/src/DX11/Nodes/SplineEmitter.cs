@@ -9,6 +9,7 @@ using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
+using SeldaVik.API;
 
 namespace SeldaVik.DX11.Nodes
 {
@@ -167,7 +168,7 @@ namespace SeldaVik.DX11.Nodes
             if (Splines == null)
                 return ParticleEmitterResult.DidNotRun();
 
-            ParticleAttribute attributes = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Normal;
+            ParticleAttribute attributes = ParticleAttribute.Position | ParticleAttribute.Velocity | ParticleAttribute.Normals;
 
             emitterContext.ApplyCountBuffer(ShaderInstance);
             emitterContext.BindForWrite(particleVariableCache, attributes, false);
@@ -183,8 +184,8 @@ namespace SeldaVik.DX11.Nodes
             // shader; the range is never checked here.
             variableCache.UvInvRange.Set(1.0f / (Properties.UvMax - Properties.UvMin));
 
-            variableCache.ControlPointsBuffer.SetResource(Splines.Position);
-            variableCache.PreviousControlPointsBuffer.SetResource(Splines.PreviousPosition);
+            variableCache.ControlPointsBuffer.SetResource(Splines.PositionBuffer.ShaderView);
+            variableCache.PreviousControlPointsBuffer.SetResource(Splines.PreviousPositionBuffer.ShaderView);
 
             variableCache.RandomBuffer.SetResource(uvs.ShaderView);
             variableCache.RandomCount.Set(uvs.ElementCount);

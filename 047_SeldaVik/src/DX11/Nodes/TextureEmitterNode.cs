@@ -5,6 +5,7 @@ using SharpDX.Direct3D11;
 using SeldaVik.DX11.SceneGraph;
 using System;
 using SeldaVik.DX11.Interfaces;
+using SeldaVik.API;
 
 namespace SeldaVik.DX11.Nodes
 {
@@ -31,7 +32,7 @@ namespace SeldaVik.DX11.Nodes
 
             // OneShoot makes this a trigger: each press sets the weight once and does not toggle
             // it.
-            setAsGrayScale = Container.CreateParameter<bool>("Weight As Luminance", false).SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.OneShoot);
+            setAsGrayScale = Container.CreateParameter<bool>("Weight As Luminance", false).SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.Bang);
             setAsGrayScale.ValueChanged += SetAsGrayScale_ValueChanged;
             Emitter.UpdateProperties = () =>
             {

@@ -5,13 +5,11 @@ using SD11=SharpDX.Direct3D11;
 using SDX=SharpDX;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
 
 using EvveTo.Particles;
 using EvveTo;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.Core.DX11.Geometry;
-using FeralTic.DX11.Utils;
 using FeralTic.DX11.Geometry;
 using SeldaVik.Core.Maths.Generators;
 

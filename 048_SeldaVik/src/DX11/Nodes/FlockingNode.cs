@@ -14,6 +14,7 @@ using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.Mathematics.Interop;
+using SeldaVik.API;
 
 namespace SeldaVik.DX11.Nodes
 {

@@ -13,12 +13,12 @@ using SeldaVik.Nodes.DX11.SceneGraph.Misc;
 
 using EvveTo;
 using EvveTo.Particles;
-using EvveTo.Particles.Emitter;
 
 using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.Mathematics.Interop;
+using SeldaVik.API;
 
 
 namespace SeldaVik.DX11.Nodes
