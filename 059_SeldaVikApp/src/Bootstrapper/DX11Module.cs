@@ -92,6 +92,7 @@ namespace SeldaVik.App.Bootstrapper
                    .AsImplementedInterfaces().AsSelf().SingleInstance();
 
             builder.RegisterType<BasicChildProcessor>().As<IChildProcessor>();
+            builder.RegisterType<UIProfiler>().As<IUIProfiler>().SingleInstance();
 
 
             builder.RegisterType<ImmediateResourceLoader>().As<IResourceLoader>();

@@ -32,6 +32,12 @@ namespace SeldaVik.DX11.SceneGraph
         /// <summary>Raised by a renderer that asks its scene to be drawn again with these settings.</summary>
         public event EventHandler OnSubRender;
 
+        /// <summary>Raises OnSubRender: the renderer draws its scene again with these settings.</summary>
+        public void RequestSubRender(object sender)
+        {
+            OnSubRender?.Invoke(this, EventArgs.Empty);
+        }
+
         public RenderDevice RenderDevice { get; private set; }
 
         public RenderContext RenderContext { get; set; }

@@ -84,7 +84,7 @@ namespace SeldaVik.DX11.Nodes
                 shader.ApplyPass(context, 0);
                 // Dispatch sizes come from the geometry's own dispatcher buffers, so the CPU never
                 // reads back the vertex or index counts.
-                context.Context.DispatchIndirect(g.VertexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(g.VertexDispatcher.ArgumentBuffer, 0);
                 // Compute bindings are released after each pass, so the next pass can read a
                 // buffer the previous one wrote.
                 context.CleanUpCS();
@@ -96,7 +96,7 @@ namespace SeldaVik.DX11.Nodes
                 shader.SetBySemantic("RWEDGECOUNTBUFFER", edgecountbuffer.UnorderedView);
                 shader.SetBySemantic("INDEXBUFFER", g.Indices.IndexReadBuffer.ShaderView);
                 shader.ApplyPass(context, 0);
-                context.Context.DispatchIndirect(g.IndexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(g.IndexDispatcher.ArgumentBuffer, 0);
                 context.CleanUpCS();
 
 
@@ -107,7 +107,7 @@ namespace SeldaVik.DX11.Nodes
                 shader.SetBySemantic("RWPOSITIONBUFFER", geometrybuffer.UnorderedView,0);
                 shader.ApplyPass(context, 0);
 
-                context.Context.DispatchIndirect(g.VertexDispatcher.Buffer, 0);
+                context.Context.DispatchIndirect(g.VertexDispatcher.ArgumentBuffer, 0);
                 context.CleanUpCS();
             }
         }

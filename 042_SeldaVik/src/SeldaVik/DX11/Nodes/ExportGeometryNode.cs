@@ -32,7 +32,7 @@ namespace SeldaVik.DX11.Nodes
 
 			// Pressing the button only raises a flag, and the export happens on the next Modify
 			// call, where a render context is available.
-			dosave=container.CreateParameter<bool>("Do Save",false).SetBoolBehaviour(BoolBehaviour.Button);
+			dosave=container.CreateParameter<bool>("Do Save",false).SetBoolBehaviour(BoolBehaviour.Bang);
             dosave.ValueChanged += (object sender, EventArgs args) => invalidate = true;
 			path=container.CreateParameter<string>("Path","").SetStringType(StringType.File);
         }

@@ -10,7 +10,6 @@ using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Rendering.Splines;
 using SharpDX;
-using SeldaVik.Resources;
 
 
 namespace SeldaVik.DX11.Nodes

@@ -6,14 +6,10 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.IO;
-using SeldaVik.Runtime.DX11;
-using SeldaVik.Runtime.DX11.IO;
-using SeldaVik.Runtime.IO;
 using SeldaVik.Core.DX11;
 
 
 using FeralTic.DX11;
-using FeralTic.DX11.Utils;
 
 namespace SeldaVik.DX11.Nodes
 {

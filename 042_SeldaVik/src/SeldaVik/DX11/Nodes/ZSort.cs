@@ -126,7 +126,7 @@ namespace SeldaVik.DX11.Nodes
                 return;
 
             var pc = this.particles.Interface.Particles;
-            int ecount = pc.ParticleCount;
+            int ecount = pc.ReaderContext.ParticleCount;
 
             if (pgrid0 != null)
             {
@@ -173,7 +173,7 @@ namespace SeldaVik.DX11.Nodes
                 stream.Dispose();
             }
 
-            this.buildKVPShader.SetBySemantic("POSITIONBUFFER", pc.GetShaderView(ParticleAttribute.Position));
+            this.buildKVPShader.SetBySemantic("POSITIONBUFFER", pc.ReaderContext.GetShaderView(ParticleAttribute.Position));
             this.buildKVPShader.SetBySemantic("RWKEYBUFFER", this.pgrid0.UnorderedView);
             // Keys are computed with the active camera's view matrix, so the order is valid only
             // for that camera in this frame.

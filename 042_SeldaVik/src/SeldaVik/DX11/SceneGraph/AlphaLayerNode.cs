@@ -33,11 +33,11 @@ namespace SeldaVik.DX11.SceneGraph
         RenderObjectSinkPin childrenpin;
         protected override void Initialized()
         { 
-            Container.Sink.SubObjectConnected += new SeldaVik.Common.SubObjectConnectionDelegate(Sink_SubObjectConnected);
-            Container.Sink.SubObjectDisconnected += new SeldaVik.Common.SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
+            Container.Sink.SubObjectConnected += new SeldaVik.DX11.SceneGraph.SubObjectConnectionDelegate(Sink_SubObjectConnected);
+            Container.Sink.SubObjectDisconnected += new SeldaVik.DX11.SceneGraph.SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
             childrenpin = Container.PinFactory.CreateRenderObjectSink();
-            childrenpin.OnConnect += new SeldaVik.API.DataPinConnectionDelegate(OnConnect);
-            childrenpin.OnDisconnect += new SeldaVik.API.DataPinConnectionDelegate(OnDisconnect);
+            childrenpin.OnConnect += new SeldaVik.Runtime.Graph.DataPinConnectionDelegate(OnConnect);
+            childrenpin.OnDisconnect += new SeldaVik.Runtime.Graph.DataPinConnectionDelegate(OnDisconnect);
             state = new FeralTic.DX11.RenderState();
 
             blend = Container.CreateEnumParameter("Blend");
@@ -51,7 +51,7 @@ namespace SeldaVik.DX11.SceneGraph
             // changing its depth buffer.
             state.DepthStencil = RenderDevice.DepthStencilStates.LessEqualReadOnly;
         }
-        void OnConnect(SeldaVik.API.IDataPinInstance other)
+        void OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
             // Only render-object sources are expected on this pin; any other pin type throws
             // InvalidCastException here.
@@ -59,7 +59,7 @@ namespace SeldaVik.DX11.SceneGraph
             children.Add(src.Value);
             df.Children.Add(src.Value);
         }
-        void OnDisconnect(SeldaVik.API.IDataPinInstance other)
+        void OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
             RenderObjectSourcePin src = (RenderObjectSourcePin)other;
             children.Remove(src.Value);

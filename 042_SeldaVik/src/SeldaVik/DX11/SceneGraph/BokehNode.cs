@@ -6,8 +6,8 @@ using SeldaVik.Core.DX11;
 using SeldaVik.DX11.Interfaces;
 using SharpDX.D3DCompiler;
 using FeralTic.DX11.Resources;
-using EvveTo.Core.DX11;
 using FeralTic.DX11;
+using SeldaVik.API;
 
 namespace SeldaVik.DX11.SceneGraph
 {
@@ -30,9 +30,9 @@ namespace SeldaVik.DX11.SceneGraph
             Container.BindInterface<IBokehObject>(this);
 
             bokeh = new EvveTo.PostProcessing.BokehSprites();
-            bokeh.Load(container.RenderDevice, SeldaVik.DX11.ShaderManager.Instance);
+            bokeh.Initialize(container.RenderDevice, EffectManager.Instance);
 
-            this.enabled = SeldaVik.API.ParameterPresetExtensions.PresetEnabledToggle(container, true);
+            this.enabled = SeldaVik.API.ParameterPresetExtensionMethods.PresetEnabledToggle(container, true);
             // Exposes the bokeh properties as node parameters, named by EvveToName.
             Container.RegisterProperties<BokehSpritesProperties>(bokeh.Properties, null, (pi) => pi.EvveToName());
             bokehtexture = new GenericHandler<IResourceObject>(container, null);
@@ -64,7 +64,7 @@ namespace SeldaVik.DX11.SceneGraph
             bokeh.InputTexture = doftexture;
             // Relies on Enabled having returned true, which guarantees a connected interface with
             // a non-null Resource.
-            bokeh.BokehTexture = bokehtexture.Interface.Resource;
+            bokeh.BokehTexture = (IDxTexture2D)bokehtexture.Interface.Resource;
             bokeh.DepthBlurTexture = depthblur;
 
             return bokeh.Process(settings.RenderContext);

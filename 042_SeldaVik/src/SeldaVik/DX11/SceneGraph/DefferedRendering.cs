@@ -1,18 +1,16 @@
 using EvveTo.Deffered;
 using EvveTo.PostProcessing;
-using FeralTic.Addons.Effects.DX11;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.DX11.Utils;
 using SeldaVik.API;
 using SeldaVik.Common;
-using SeldaVik.Core.Observe;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Nodes.DX11;
 using SharpDX;
 using SharpDX.DXGI;
 using System;
+using SeldaVik.API.DX11;
 
 namespace SeldaVik.DX11.SceneGraph
 {

@@ -49,7 +49,7 @@ namespace SeldaVik.DX11.SceneGraph
             // The blend state is fetched each frame so parameter changes take effect immediately.
             state.Blend = blend();
 
-            set.RenderHint = eRenderHint.Editor;
+            set.RenderHint = eRenderHint.Forward;
             set.ReadOnlyDepth = settings.DepthTexture;
             set.CurrentTarget = settings.LastTarget;
 
@@ -113,7 +113,7 @@ namespace SeldaVik.DX11.SceneGraph
 
             state.Blend = blend();
 
-            set.RenderHint = eRenderHint.Transparent;
+            set.RenderHint = eRenderHint.Forward;
             set.ReadOnlyDepth = settings.DepthTexture;
             set.CurrentTarget = settings.LastTarget;
 

@@ -9,6 +9,7 @@ using SharpDX;
 using SeldaVik.Common.Maths;
 using SeldaVik.Core.Maths;
 using SeldaVik.API.DX11;
+using SeldaVik.Runtime;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {
@@ -61,7 +62,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 try
                 {
-                    string wd = world.Value;
+                    string wd = this.world.Value;
                     string[] wda = wd.Split("|".ToCharArray());
 
                     List<Vector3> world = new List<Vector3>();
@@ -89,7 +90,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
                     // Any parse failure or calibration error skips this call, and the calibrator
                     // keeps its previous view and projection.
-                    calibrator.Calibrate(world.ToArray(), screen.ToArray());
+                    calibrator.Calibrate(world.ToArray(), screen.ToArray(), System.Math.Min(world.Count, screen.Count));
                 }
                 catch
                 {

@@ -107,7 +107,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     /// Simple directional light
     /// </summary>
     [SceneGraphNode(Name = "DirLight", SystemName = "flt.dx11.sg.res.ditlight", Category="Resources")]
-    public class DirLightNode : ISceneGraphNodeInstance, IDirectionalLightObject
+    public class DirLightNode : ISceneGraphNodeInstance, Interfaces.Lights.IDirectionalLightObject
     {
         DirectionalLight light;
 
@@ -124,7 +124,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             this.light = new DirectionalLight();
             this.Container = container;
 
-            this.Container.BindInterface<IDirectionalLightObject>(this);
+            this.Container.BindInterface<Interfaces.Lights.IDirectionalLightObject>(this);
 
             this.lightdir = this.Container.CreateParameter<Vector3>("Light Direction", Vector3.Zero);
             this.lightcolor = this.Container.CreateParameter<Color4>("Light Color", Color4.White);

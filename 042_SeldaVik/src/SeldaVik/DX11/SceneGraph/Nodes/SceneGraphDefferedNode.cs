@@ -42,12 +42,12 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         private IEnumParameter outputmode;
         private INodeParameter<bool> hideother;
 
-        private GenericDataSourcePin<IDxTexture2D> rootpintextureout;
+        private SeldaVik.Core.IDataSource<IDxTexture2D> rootpintextureout;
 
-        private GenericDataSourcePin<IDxTexture2D> rootpinalbedoout;
-        private GenericDataSourcePin<IDxTexture2D> rootpinnormalsout;
+        private SeldaVik.Core.IDataSource<IDxTexture2D> rootpinalbedoout;
+        private SeldaVik.Core.IDataSource<IDxTexture2D> rootpinnormalsout;
 
-        private GenericDataSourcePin<IDxTexture2D> rootpindepthout;
+        private SeldaVik.Core.IDataSource<IDxTexture2D> rootpindepthout;
 
         private DX11RenderTarget2D rendertarget;
 
@@ -140,9 +140,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 // stands for all three.
                 if (rootpinalbedoout != null)
                 {
-                    rootfactory.DeletePin(rootpinalbedoout);
-                    rootfactory.DeletePin(rootpinnormalsout);
-                    rootfactory.DeletePin(rootpindepthout);
+                    rootfactory.DeletePin((IPinInstance)rootpinalbedoout);
+                    rootfactory.DeletePin((IPinInstance)rootpinnormalsout);
+                    rootfactory.DeletePin((IPinInstance)rootpindepthout);
                     rootpinalbedoout = null;
                     rootpinnormalsout = null;
                     rootpindepthout = null;
@@ -152,9 +152,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 if (rootpinalbedoout == null)
                 {
-                    rootpinalbedoout = rootfactory.CreateDataSource<IDxTexture2D>("Albedo");
-                    rootpinnormalsout = rootfactory.CreateDataSource<IDxTexture2D>("Normals");
-                    rootpindepthout = rootfactory.CreateDataSource<IDxTexture2D>("Depth");
+                    rootpinalbedoout = rootfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Albedo"));
+                    rootpinnormalsout = rootfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Normals"));
+                    rootpindepthout = rootfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Depth"));
                 }
             }
         }
@@ -224,7 +224,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory)
         {
             rootfactory = pinfactory;
-            rootpintextureout = pinfactory.CreateDataSource<IDxTexture2D>("Output");
+            rootpintextureout = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output"));
             SetOutputs();
         }
 
@@ -248,7 +248,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             // to a reset camera.
             if (cam != null)
             {
-                child.ProcessChild<ICameraObject>(cam, () => rendersettings.Camera = cam.Camera);
+                child.ProcessChild<ICameraObject>(cam, () => rendersettings.Camera = cam.Camera, false);
             }
             else
             {
@@ -274,7 +274,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             }
 
             rendersettings.HasStencil = usestencil.Value;
-            rendersettings.RenderHint = eRenderHint.Opaque;
+            rendersettings.RenderHint = eRenderHint.MRT;
             if (profile.Value == true)
             {
                 renderProfile.Begin(RenderContext);
@@ -356,12 +356,12 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public override void Dispose()
         {
             base.Dispose();
-            rootfactory.DeletePin(rootpintextureout);
+            rootfactory.DeletePin((IPinInstance)rootpintextureout);
             if (rootpinalbedoout != null)
             {
-                rootfactory.DeletePin(rootpindepthout);
-                rootfactory.DeletePin(rootpinalbedoout);
-                rootfactory.DeletePin(rootpinnormalsout);
+                rootfactory.DeletePin((IPinInstance)rootpindepthout);
+                rootfactory.DeletePin((IPinInstance)rootpinalbedoout);
+                rootfactory.DeletePin((IPinInstance)rootpinnormalsout);
             }
         }
     }
@@ -375,7 +375,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 	{
         private INodeParameter<Int32> width, height;
 		
-        private GenericDataSourcePin<IDxTexture2D> rootpintextureout;
+        private SeldaVik.Core.IDataSource<IDxTexture2D> rootpintextureout;
 
 
 		private CalibrationRenderTargets targets;
@@ -446,7 +446,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory)
         {
             rootfactory = pinfactory;
-            rootpintextureout = pinfactory.CreateDataSource<IDxTexture2D>("Texture");
+            rootpintextureout = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Texture"));
         }
 
         /// <summary>
@@ -493,7 +493,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         protected override void OnRender(IRenderObject parent, SceneGraphSettings settings)
         {
 			targets.BindForEditor(RenderContext);
-			settings.RenderHint = eRenderHint.Background;
+			settings.RenderHint = eRenderHint.Forward;
 			RenderContext.RenderStateStack.Push(state);
         }
 
@@ -505,7 +505,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public override void Dispose()
         {
             base.Dispose();
-            rootfactory.DeletePin(rootpintextureout);
+            rootfactory.DeletePin((IPinInstance)rootpintextureout);
         }
     }
 }

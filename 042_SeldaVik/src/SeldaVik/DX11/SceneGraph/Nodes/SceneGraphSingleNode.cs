@@ -102,7 +102,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
         IRootPatchPinFactory rootfactory;
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory) {
             rootfactory = pinfactory;
-            rootpintextureout = pinfactory.CreateDataSource<IDxTexture2D>("Texture");
+            rootpintextureout = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Texture"));
         }
 
 
@@ -160,8 +160,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
             Render(this, rendersettings);
 
             if (renderEditor.Value) {
-                rendersettings.RenderHint = eRenderHint.Editor;
-                RenderChildren(this, rendersettings);
+                rendersettings.RenderHint = eRenderHint.Forward;
+                children.ForEach(o => o.Render(this, rendersettings));
 
             }
 
@@ -172,7 +172,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
 
 
             if (msaaTarget != null) {
-                RenderContext.Context.ResolveSubresource(msaaTarget.Texture, 0, mainTarget.Texture, 0, SharpDX.DXGI.Format.R8G8B8A8_UNorm);
+                RenderContext.Context.ResolveSubresource(msaaTarget.Resource, 0, mainTarget.Resource, 0, SharpDX.DXGI.Format.R8G8B8A8_UNorm);
             }
 
             // The alpha reset draws a full-screen triangle that copies mainTarget into alphaTarget
@@ -235,7 +235,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
         /// </summary>
         public override void Dispose() {
             base.Dispose();
-            rootfactory.DeletePin(rootpintextureout);
+            rootfactory.DeletePin((IPinInstance)rootpintextureout);
         }
 
     }

@@ -119,7 +119,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     {
       // Skipped entirely during material passes, since this overlay reads the read-only depth
       // buffer.
-      if (settings.RenderHint == eRenderHint.Material) { return; }
+      if (settings.RenderHint == eRenderHint.MRT) { return; }
       this.settings = settings;
 
       if (geometry == null) return;

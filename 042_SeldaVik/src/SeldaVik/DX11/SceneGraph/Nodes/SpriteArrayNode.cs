@@ -49,7 +49,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
             standardInstance = new EffectInstance(RenderDevice, fx);
             fx.Dispose();
 
-            fx = EffectManager.Instance.GetEffect("forward.SpritesTextureArray", new SharpDX.Direct3D.ShaderMacro("ENABLE_SIZE", "1"));
+            fx = EffectManager.Instance.GetEffect("forward.SpritesTextureArray", new[] { new SharpDX.Direct3D.ShaderMacro("ENABLE_SIZE", "1") });
             sizeInstance = new EffectInstance(RenderDevice, fx);
             fx.Dispose();
 
@@ -97,7 +97,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
 
             if (particles != null) {
 
-                ParticleReaderContext ct = particles.Particles;
+                ParticleReaderContext ct = particles.Particles.ReaderContext;
 
                 // Particles are drawn with a null drawer: no vertex buffer is bound, and the
                 // shader fetches positions from the bound buffers.
@@ -108,9 +108,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
                 // The technique must match the buffers bound below. Selection techniques expect
                 // the selection to be bound, and Misc techniques expect MISCIDBUFFER.
                 if (ct.HasSelection) {
-                    tec = ct.HasAttribute(ParticleAttribute.Misc) ? "RenderMiscSelection" : "RenderSelection";
+                    tec = ct.HasAttribute(ParticleAttribute.MiscID) ? "RenderMiscSelection" : "RenderSelection";
                 } else {
-                    tec = ct.HasAttribute(ParticleAttribute.Misc) ? "RenderMisc" : "RenderSimple";
+                    tec = ct.HasAttribute(ParticleAttribute.MiscID) ? "RenderMisc" : "RenderSimple";
                 }
 
 
@@ -126,14 +126,14 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
                     fx.SetBySemantic("SPRITETEXTURE", resource.Resource.ShaderView);
                 }
 
-                fx.SetBySemantic("POSITIONBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Position));
+                fx.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
 
                 if (ct.HasSelection) {
                     ct.Selection.BindSelection(fx);
                 }
 
-                if (ct.HasAttribute(ParticleAttribute.Misc)) {
-                    fx.SetBySemantic("MISCIDBUFFER", ct.GetShaderView(ParticleAttribute.Misc));
+                if (ct.HasAttribute(ParticleAttribute.MiscID)) {
+                    fx.SetBySemantic("MISCIDBUFFER", ct.GetShaderView(ParticleAttribute.MiscID));
                 }
 
                 if (ct.HasAttribute(ParticleAttribute.Size)) {
@@ -149,7 +149,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes {
                 settings.ApplyWorldMatrix(transform.HasInterface ? transform.Interface.Matrix : SharpDX.Matrix.Identity);
                 bi.ApplyWorld(settings);
                 fx.ApplyPass(RenderContext);
-                particles.Particles.NullDrawer.Draw(RenderContext);
+                particles.Particles.ReaderContext.NullDrawer.Draw(RenderContext);
 
 
 
