@@ -11,7 +11,7 @@ namespace EvveTo.Particles
     /// Base for GPU particle behaviours. Initialize must run before Apply, because Apply and
     /// DoApply use the shader instances and binder caches it creates.
     /// </summary>
-    public abstract class AbstractParticleBehaviour<T> : IParticleBehaviourObject<T> where T : ParticleBehaviourProperties
+    public abstract class AbstractParticleBehaviour<T> : IParticleBehaviourObject<T>, IDisposable where T : ParticleBehaviourProperties
     {
         protected RenderDevice device;
         EffectInstance ShaderInstance;

@@ -1,6 +1,6 @@
+using System;
 using EvveTo;
 using EvveTo.Particles;
-using FeralTic.Addons.Effects.Resources;
 using FeralTic.DX11;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
@@ -30,6 +30,16 @@ namespace SeldaVik.DX11.Nodes
             this.Container = container;
             InitializeBehaviour(container.RenderDevice);
             Container.BindInterface<IParticleBehaviourObject>(this.Behaviour);
+        }
+
+        public void Dispose()
+        {
+            // The behaviour owns its shader instances.
+            var disposable = this.Behaviour as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
         }
     }
 }

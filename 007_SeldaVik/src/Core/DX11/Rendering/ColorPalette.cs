@@ -9,7 +9,7 @@ namespace SeldaVik.Core.DX11.Rendering
 	/// <summary>
 	/// CPU-side colour array mirrored into a dynamic structured buffer, uploaded only when changed.
 	/// </summary>
-	public class ColorPalette:IDisposable
+	public class ColorPalette:IDisposable, IColorPalette
 	{
 		private readonly FeralTic.DX11.RenderDevice device;
 		private DX11StructuredBuffer buffer;

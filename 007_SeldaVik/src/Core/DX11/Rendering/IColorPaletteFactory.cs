@@ -7,6 +7,6 @@ namespace SeldaVik.Core.DX11.Rendering
     /// </summary>
     public interface IColorPaletteFactory
     {
-        ColorPalette Palette { get; }
+        IColorPalette Palette { get; }
     }
 }

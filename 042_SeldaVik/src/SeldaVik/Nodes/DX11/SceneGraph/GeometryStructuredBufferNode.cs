@@ -16,8 +16,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph {
 
     using SharpDX;
 
-    using DxIndexSource = SeldaVik.Core.DX11.Rendering.StructuredGeometry.IndexBufferSource;
-    using DxVertexSource = SeldaVik.Core.DX11.Rendering.StructuredGeometry.VertexBufferSource;
 
 
     /// <summary>

@@ -1,3 +1,4 @@
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Core.DX11;

@@ -74,7 +74,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
             palette.Dispose();
         }
 
-        public ColorPalette Palette
+        public IColorPalette Palette
         {
             get {
                 // Copies the palette to the GPU on every read, not only after changes.

@@ -1,5 +1,4 @@
 using EvveTo.Particles;
-using FeralTic.Addons.Effects.Resources;
 using FeralTic.DX11;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;

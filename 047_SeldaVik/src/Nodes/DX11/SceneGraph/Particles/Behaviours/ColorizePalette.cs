@@ -1,5 +1,4 @@
 using EvveTo;
-using EvveTo.FX.Particles;
 using EvveTo.Particles;
 using FeralTic.DX11;
 using SeldaVik.Core.Attributes;

@@ -1,4 +1,3 @@
-using EvveTo.FX.Particles;
 using FeralTic.DX11;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;

@@ -30,8 +30,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 
         private ComputeModifierHandler modifierhandler;
 
-        private AppendIndexBuffer.AppendConsumeBinder indexBufferVariableCache;
-        private ComputeVertexGeometry.ComputeVertexBinder vertexBufferVariableCache;
 
         public void AssignContainer(ISceneGraphNodeContainer container)
         {
@@ -43,8 +41,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
             this.modifierhandler = new ComputeModifierHandler(container, true);
 
             this.sliceShader = EffectManager.Instance.GetInstance(container.RenderDevice, "modifiers.compute.SlicePlane");
-            this.indexBufferVariableCache = new AppendIndexBuffer.AppendConsumeBinder(sliceShader);
-            this.vertexBufferVariableCache = new ComputeVertexGeometry.ComputeVertexBinder(sliceShader);
             this.enabled = this.container.CreateParameter("Enabled", true);
             this.plane = this.container.CreateParameter("Plane", new Vector4(0, 1, 0,0));
             this.invert = this.container.CreateParameter<bool>("Invert", false);
@@ -79,8 +75,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                 this.sliceShader.SetBySemantic("SLICEPLANE", this.plane.Value);
                 this.sliceShader.SetBySemantic("INVERTPLANE", this.invert.Value);
 
-                geometry.Vertices.BindForWrite(this.vertexBufferVariableCache);
-                geometry.Indices.BindAppendConsume(this.indexBufferVariableCache);
+                geometry.Vertices.BindForWrite(this.sliceShader);
+                geometry.Indices.BindAppendConsume(this.sliceShader);
                 this.sliceShader.ApplyPass(this.container.RenderContext, 0);
 
                 // Dispatch size comes from the parent's index dispatcher on the GPU, so the slice

@@ -33,8 +33,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 
 
         private EffectInstance sliceShader;
-        private AppendIndexBuffer.AppendConsumeBinder indexBufferVariableCache;
-        private ComputeVertexGeometry.ComputeVertexBinder vertexBufferVariableCache;
 
         private ComputeModifierHandler modifierhandler;
 
@@ -48,8 +46,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
             this.modifierhandler = new ComputeModifierHandler(container, true);
 
             this.sliceShader = EffectManager.Instance.GetInstance(container.RenderDevice, "modifiers.compute.SplitPlane");
-            this.indexBufferVariableCache = new AppendIndexBuffer.AppendConsumeBinder(sliceShader);
-            this.vertexBufferVariableCache = new ComputeVertexGeometry.ComputeVertexBinder(sliceShader);
             this.enabled = this.container.CreateParameter("Enabled", true);
             this.planeNormal = this.container.CreateParameter("Plane Normal", new Vector3(0f, 1f, 0f));
             this.planeW = this.container.CreateParameter("Plane W", 0.0f);
@@ -94,8 +90,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
                 this.sliceShader.SetBySemantic("GENERATIONINCREMENT", this.incGen.Value);
 
 
-                geometry.Vertices.BindForWrite(this.vertexBufferVariableCache);
-                geometry.Indices.BindAppendConsume(this.indexBufferVariableCache);
+                geometry.Vertices.BindForWrite(this.sliceShader);
+                geometry.Indices.BindAppendConsume(this.sliceShader);
                 this.sliceShader.ApplyPass(this.container.RenderContext, 0);
 
                 // The thread-group count is read on the GPU from the parent's index dispatcher, so

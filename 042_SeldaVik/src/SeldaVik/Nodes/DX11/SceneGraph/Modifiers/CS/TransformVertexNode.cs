@@ -1,4 +1,5 @@
 using SeldaVik.API;
+using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
