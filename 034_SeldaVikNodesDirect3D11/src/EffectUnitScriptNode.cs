@@ -15,9 +15,9 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.effectunit",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "EffectUnit.fx", "fx")]
-    [Core.Graphics.ShaderBoolMacro("USE_MASK", Core.Graphics.ShaderBoolMacro.Mode.Value)]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "EffectUnit.fx", "fx")]
+    [Core.Graphics.ShaderBoolMacro("USE_MASK", Core.Graphics.ShaderBoolMacro.Mode.ZeroOne)]
     [Core.Graphics.ShaderByteCodeType(Core.Graphics.ShaderByteCodeType.PixelShader)]
     public class EffectUnitScriptNode : EffectUnitNode
     {

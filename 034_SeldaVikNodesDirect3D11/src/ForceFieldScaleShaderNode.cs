@@ -14,10 +14,10 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.forcefieldscale",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "ForceField.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "ForceField.fx", "fx")]
     [Generator("hlsl.functiontoforcefieldscale")]
-    [ShaderByteCodeType(ShaderByteCodeType.ParticleShader)]
+    [ShaderByteCodeType(ShaderByteCodeType.ComputeShader)]
     public class ForceFieldScaleShaderNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;

@@ -18,9 +18,9 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.renderlayercomputeshader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "ComputeShader.fx", "fx")]
-    [ShaderByteCodeType(ShaderByteCodeType.VertexAndPixelShader)]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "ComputeShader.fx", "fx")]
+    [ShaderByteCodeType(ShaderByteCodeType.Effect)]
     public class LayerShaderComputeScriptNode : ComputeBinaryNode
     {
         public LayerShaderComputeScriptNode(Direct3D11GraphicsDevice graphicsDevice) : base(graphicsDevice)

@@ -14,9 +14,9 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.renderlayershader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "LayerShader.fx", "fx")]
-    [ShaderByteCodeType(ShaderByteCodeType.VertexAndPixelShader)]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "LayerShader.fx", "fx")]
+    [ShaderByteCodeType(ShaderByteCodeType.Effect)]
     public class LayerShaderNode : EffectBinaryHostNode
     {
         /// <summary>

@@ -13,8 +13,8 @@ namespace SeldaVik.Nodes.Direct3D11
     Category = "Direct3D11",
     Author = "daldetro",
     SystemName = "flt.library.direct3d11.pixelmaterial2",
-    Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "PixelMaterial.fx", "fx")]
+    Header = "CodeFile")]
+    [Script("HLSL_Effect", "PixelMaterial.fx", "fx")]
     [ShaderByteCodeType(ShaderByteCodeType.PixelShader)]
     public class PixelMaterialShaderNode : IRootNodeInstance, IBinarySerializable
     {

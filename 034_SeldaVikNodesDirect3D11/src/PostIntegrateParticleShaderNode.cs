@@ -14,10 +14,10 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.postintegrate",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "ParticleEffect.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "ParticleEffect.fx", "fx")]
     [Generator("hlsl.functiontopostintegrate")]
-    [ShaderByteCodeType(ShaderByteCodeType.ParticleShader)]
+    [ShaderByteCodeType(ShaderByteCodeType.ComputeShader)]
     public class PostIntegrateParticleShaderNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;

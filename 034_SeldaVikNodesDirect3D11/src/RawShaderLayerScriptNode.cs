@@ -16,8 +16,8 @@ namespace SeldaVik.Nodes.Direct3D11
         SubCategory = "Script",
         Author = "daldetro",
         SystemName = "flt.spreadflow.direct3d11.layer.rawshaderscript",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.RawHLSL, "template.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL", "template.fx", "fx")]
 
     public class RawShaderLayerScriptNode : IRootNodeInstance
     {
@@ -33,7 +33,7 @@ namespace SeldaVik.Nodes.Direct3D11
             this.container = container;
 
             // The path defaults to an empty string and is edited as a filename.
-            file = container.CreateParameter<string>("Path","").SetStringType(Runtime.StringType.Filename);
+            file = container.CreateParameter<string>("Path","").SetStringType(Runtime.StringType.File);
         }
 
         public void Evaluate()

@@ -13,10 +13,10 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.renderlayerslicewiseshader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "SlicewiseFunction.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "SlicewiseFunction.fx", "fx")]
     [Generator("hlsl.functiontoslicewise")]
-    [ShaderByteCodeType(ShaderByteCodeType.ParticleShader)]
+    [ShaderByteCodeType(ShaderByteCodeType.ComputeShader)]
     public class ShaderSlicewiseNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;

@@ -15,10 +15,10 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "DX11.Texture",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.textureshader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "TextureShader.fx", "fx")]
-    [ShaderByteCodeType(ShaderByteCodeType.VertexAndPixelShader)]
-    [Content("Texture", ContentAttributeType.Output)]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "TextureShader.fx", "fx")]
+    [ShaderByteCodeType(ShaderByteCodeType.Effect)]
+    [Content("Texture", ContentAttributeType.Texture)]
     public class TextureShaderNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;
@@ -48,6 +48,11 @@ namespace SeldaVik.Nodes.Direct3D11
             {
                 renderer = new TextureShaderRenderer(graphicsDevice, this.container, currentByteCode);
             }
+        }
+
+        public void Evaluate()
+        {
+            renderer?.Apply(graphicsDevice.GraphicsContext);
         }
 
         public byte[] BinaryData => currentByteCode;

@@ -14,10 +14,10 @@ namespace SeldaVik.Nodes.Direct3D11
         SubCategory = "LastPass",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.vertexmodifierlastpass.shader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "ModifyVertex.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "ModifyVertex.fx", "fx")]
     [Generator("hlsl.vertexmodifier.lastpass")]
-    [ShaderByteCodeType(ShaderByteCodeType.ParticleShader)]
+    [ShaderByteCodeType(ShaderByteCodeType.ComputeShader)]
     public class VertexModifierLastPassShaderNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;

@@ -13,10 +13,10 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.vertexmodifier.shader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "ModifyVertex.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "ModifyVertex.fx", "fx")]
     [Generator("hlsl.vertexmodifier")]
-    [ShaderByteCodeType(ShaderByteCodeType.ParticleShader)]
+    [ShaderByteCodeType(ShaderByteCodeType.ComputeShader)]
     public class VertexModifierShaderNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;

@@ -13,9 +13,9 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "DX11.Texture",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.volumeshader",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "VolumeShader.fx", "fx")]
-    [ShaderByteCodeType(ShaderByteCodeType.VertexAndPixelShader)]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "VolumeShader.fx", "fx")]
+    [ShaderByteCodeType(ShaderByteCodeType.Effect)]
     public class VolumeShaderNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;
@@ -39,6 +39,11 @@ namespace SeldaVik.Nodes.Direct3D11
             {
                 renderer = new VolumeShaderRenderer(graphicsDevice, this.container, currentByteCode);
             }
+        }
+
+        public void Evaluate()
+        {
+            renderer?.Apply(graphicsDevice.GraphicsContext);
         }
 
         public byte[] BinaryData => currentByteCode;

@@ -13,10 +13,10 @@ namespace SeldaVik.Nodes.Direct3D11
         Category = "Direct3D11",
         Author = "daldetro",
         SystemName = "flt.library.direct3d11.wherefunction",
-        Header = HeaderModes.CodeFile)]
-    [Script(ScriptTypes.HLSL, "WhereFunction.fx", "fx")]
+        Header = "CodeFile")]
+    [Script("HLSL_Effect", "WhereFunction.fx", "fx")]
     [Generator("hlsl.functiontowhere")]
-    [ShaderByteCodeType(ShaderByteCodeType.ParticleShader)]
+    [ShaderByteCodeType(ShaderByteCodeType.ComputeShader)]
     public class WhereFunctionNode : IRootNodeInstance, IBinarySerializable
     {
         private readonly Direct3D11GraphicsDevice graphicsDevice;

@@ -20,7 +20,7 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
     /// Pixel material whose feature needs are worked out from the shader's input and output
     /// semantics instead of being declared.
     /// </summary>
-    public class PixelMaterialRenderer : IDirect3D11PixelMaterial
+    public class PixelMaterialRenderer : IDirect3D11PixelMaterial, IDisposable
     {
         readonly Direct3D11GraphicsDevice graphicsDevice;
         readonly IRootNodeContainer container;

@@ -7,7 +7,7 @@ namespace SeldaVik.Core.Graphics
     /// <summary>
     /// A field may carry several of these, one per macro name.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class, AllowMultiple = true)]
     public class ShaderBoolMacro : Attribute
     {
         public readonly string Name;

@@ -11,7 +11,7 @@ using SeldaVik.Library.Custom.Assets;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
 
-using Bass = SeldaVik.Library.Custom.Assets.AudioData.Bass;
+using Bass = Un4seen.Bass.Bass;
 
 namespace SeldaVik.Nodes.Automaton
 {

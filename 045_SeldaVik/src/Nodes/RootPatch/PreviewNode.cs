@@ -2,7 +2,6 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.Core;
-using SeldaVik.Graph.Base.RootPatch;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
@@ -14,9 +13,10 @@ using System.Windows.Forms;
 namespace SeldaVik.Nodes.RootPatch
 {
     [RootPatchNode(Category = "Outputs", SubCategory = "DX11", Name = "Preview", Author = "daldetro", AlwaysRun = true, SystemName = "flt.root.dx11.preview", DoNotCollect = true, Header = "OutputWindow", Help ="Creates a preview tab for a DirectX11 Texture, this tab is embedded in the editor, use Window (Outputs DX11) to have a separate render window")]
-    [Content("TextureView")]
+    [Content("TextureView", ContentAttributeType.Texture)]
     public class PreviewNode : IRootNodeInstance,
-                               IPreviewNodeInstance
+                               IPreviewNodeInstance,
+                               Core.Input.IFlareControlState
     {
         private readonly RenderDevice device;
         private readonly RenderContext context;

@@ -1,7 +1,6 @@
 using SeldaVik.Graphics.Direct2D;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Desktop;
-using SeldaVik.Library.Assets;
 using SeldaVik.Library.Base;
 using System;
 using System.Collections.Generic;
@@ -46,7 +45,7 @@ namespace SeldaVik.Player.Composition.SplashScreen
                     {
                         // The array is pinned only for the duration of this call.
                         this.texture = this.graphicsDevice.ResourceFactory.LoadTexture2dFromMemory(
-                            new IntPtr(bytesPtr), bytes.Length);
+                            new IntPtr(bytesPtr), bytes.Length, false);
                     }
                 }
                 catch { }
@@ -77,7 +76,7 @@ namespace SeldaVik.Player.Composition.SplashScreen
                 renderWindow.Output.BackgroundTexture = texture;
                 // Presents once so the splash appears immediately rather than waiting for the
                 // render loop.
-                renderWindow.Present();
+                renderWindow.Present(false);
                 
             }
             return renderWindow;

@@ -11,7 +11,7 @@ using SeldaVik.API;
 
 namespace SeldaVik.Player.BootStrap.Modules
 {
-    public class ApplicationContextModule : Module
+    public class ApplicationContextModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

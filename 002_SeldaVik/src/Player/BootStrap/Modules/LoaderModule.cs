@@ -11,7 +11,7 @@ using SeldaVik.Runtime.Serialization;
 
 namespace SeldaVik.Player.BootStrap.Modules
 {
-    public class LoaderModule : Module
+    public class LoaderModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -7,7 +7,7 @@ using Zio.FileSystems;
 
 namespace SeldaVik.Player.BootStrap.Modules
 {
-    public class VfsModule : Module
+    public class VfsModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

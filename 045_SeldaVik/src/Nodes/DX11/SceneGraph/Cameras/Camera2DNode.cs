@@ -4,7 +4,7 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
-using SeldaVik.DX11.Rendering;
+using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Core.Input;
 using SharpDX;
 using Point = System.Drawing.Point;

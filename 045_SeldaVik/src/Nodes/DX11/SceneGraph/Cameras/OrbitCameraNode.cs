@@ -6,7 +6,7 @@ using SeldaVik.Runtime;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Core.Input;
-using SeldaVik.DX11.Rendering;
+using SeldaVik.DX11.SceneGraph;
 using SharpDX;
 using Point = System.Drawing.Point;
 using SeldaVik.Core.Maths;

@@ -1,0 +1,9 @@
+namespace SeldaVik.Core.Library
+{
+    public class ContentItemOptions
+    {
+        public CompressionMode CompressionMode { get; set; }
+
+        public ExportType ExportType { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace SeldaVik.Core.Windows
+{
+    public delegate void TouchEventDelegate(Touch touch);
+}
