@@ -7,7 +7,21 @@ namespace SharpDX.DirectWrite
 
     public class Factory1 : Factory { }
 
-    public class FontCollection : SharpDX.DXGI.StandInObject { }
+    /// <summary>Hands DirectWrite the font files of a custom collection (nothing is asked of it here).</summary>
+    public interface FontCollectionLoader { }
+
+    /// <summary>A custom collection keeps the loader and key it was made from.</summary>
+    public class FontCollection : SharpDX.DXGI.StandInObject
+    {
+        public FontCollection(Factory factory, FontCollectionLoader collectionLoader, DataPointer collectionKey)
+        {
+            CollectionLoader = collectionLoader;
+            CollectionKey = collectionKey;
+        }
+
+        public FontCollectionLoader CollectionLoader { get; private set; }
+        public DataPointer CollectionKey { get; private set; }
+    }
 
     public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Normal = 400, Medium = 500, SemiBold = 600, Bold = 700, ExtraBold = 800, Black = 900 }
 

@@ -1,10 +1,5 @@
 using Autofac;
-using FeralTic.Core;
-using SeldaVik.Addons.Effects.Geometry;
 using SeldaVik.Core;
-using SeldaVik.Runtime.Base;
-using SeldaVik.Runtime.Base.Internal;
-using SeldaVik.Runtime.Base.Module;
 using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.App.Bootstrapper

@@ -1,5 +1,6 @@
 using Autofac;
 using FeralTic.DX11;
+using SeldaVik.API;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Engine;

@@ -15,7 +15,6 @@ using SeldaVik.DX11;
 using SeldaVik.Core.DX11.Library;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.DX11;
-using SeldaVik.Core.Autofac;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Core.DX11.Utils;
@@ -44,7 +43,7 @@ namespace SeldaVik.App.Bootstrapper
                 .As<DxDevice>()
                 .SingleInstance();
 
-            builder.RegisterType<RenderContext>().SingleInstance();
+            builder.RegisterType<FeralTic.DX11.RenderContext>().SingleInstance();
 
             //Direct2D Factory
             builder.Register(c => c.Resolve<DxDevice>().D2DFactory)

@@ -1,0 +1,21 @@
+using Autofac;
+using SeldaVik.Core.Library;
+using SeldaVik.Core.Logging;
+
+namespace SeldaVik.Player.BootStrap
+{
+    /// <summary>
+    /// The player's own services beside AppModule's nodes: where notifications go (nowhere: the
+    /// player has no notification panel), and the content library and loader that asset nodes load
+    /// from.
+    /// </summary>
+    public class AppModuleCustom : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<NullSystemNotification>().As<ISystemNotification>().SingleInstance();
+            builder.RegisterType<ContentLibrary>().SingleInstance();
+            builder.RegisterType<ContentLoader>().SingleInstance();
+        }
+    }
+}
