@@ -9,6 +9,8 @@ using SeldaVik.Graphics.Direct3D11.Particles;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {
+    using WithinSphere = SeldaVik.Graphics.Direct3D11.Particles.WithinSphere;
+
     /// <summary>
     /// Node owning one WithinSphere selector for its lifetime; it is created once and updated in
     /// place.
