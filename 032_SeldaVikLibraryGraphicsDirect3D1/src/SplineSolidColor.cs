@@ -141,15 +141,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // The fetch constants are only needed where the patches are expanded, so they go to
             // the hull and domain stages, not the vertex stage.
-            ctx.ResourceBindings.AttachConstantBuffer(fetchBuffer, 0, ResourceBindingStageFlags.HullStage | ResourceBindingStageFlags.DomainStage);
+            ctx.ResourceBindings.AttachConstantBuffer(fetchBuffer, 0, ResourceBindingStageFlags.Hull | ResourceBindingStageFlags.Domain);
             ctx.WriteConstantBuffer(fetchBuffer, ref fect);
-            ctx.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.DomainStage);
-            ctx.ResourceBindings.AttachBufferReadView(colorBuffer, 3, ResourceBindingStageFlags.DomainStage);
-            ctx.ResourceBindings.AttachTextureReadView(radiusTexture, 1, ResourceBindingStageFlags.DomainStage);
+            ctx.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.Domain);
+            ctx.ResourceBindings.AttachBufferReadView(colorBuffer, 3, ResourceBindingStageFlags.Domain);
+            ctx.ResourceBindings.AttachTextureReadView(radiusTexture, 1, ResourceBindingStageFlags.Domain);
 
             // Point-clamp sampling in the domain stage keeps radius lookups from blending
             // neighbouring texels.
-            ctx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.DomainStage);
+            ctx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.Domain);
 
             if (positionBuffer != null)
             {
@@ -157,7 +157,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // the pipeline state set inside the loop.
                 if (disableFaceCulling)
                 {
-                    var breakfaceCullingState = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.DisableFaceCullingFill);
+                    var breakfaceCullingState = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.NoCull);
                     ((DeviceContext)layerContext.GraphicsContext).Rasterizer.State = breakfaceCullingState;
                 }
 
@@ -167,7 +167,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     options.NormalMappingEnabled = false;
                     options.FlipNormals = flipNormals;
                     options.TesselationEnabled = false;
-                    options.ShadingModel = ShadingModel.None;
+                    options.ShadingModel = ShadingModel.Unlit;
                     options.FlatNormalsEnabled = flatNormals;
                     options.TexturingEnabled = false;
                     options.SourceProvidesColor = colorBuffer != null;
@@ -192,7 +192,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // Shadow passes only need depth, so the pixel shader is dropped after the
                     // pipeline has been set.
-                    if (layerContext.RenderPhase == RenderPhaseType.ShadowCastMap || layerContext.RenderPhase == RenderPhaseType.ShadowReceiveMap)
+                    if (layerContext.RenderPhase == RenderPhaseType.ShadowMap)
                     {
                         ctx.DisablePixelShader();
                     }
@@ -214,7 +214,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // Domain slots 0 to 3 cover the position, radius and colour views. Pixel slots
                     // are cleared as well, so later layers do not inherit these bindings.
-                    ctx.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.DomainStage);
+                    ctx.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Domain);
                     ctx.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
                 }
             }

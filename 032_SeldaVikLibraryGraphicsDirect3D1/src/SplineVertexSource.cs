@@ -129,35 +129,35 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                 fetchBuffer, 0,
                     ResourceBindingStageFlags.Vertex |
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                  objectIdBuffer, 1,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 positionBuffer, 0,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 colorBuffer, 3,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachTextureReadView(
                radiusTexture, 1,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             graphicsContext.ResourceBindings.AttachSampler(
-                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Trilinear),
+                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                         0,
-                        ResourceBindingStageFlags.GeometryShader);
+                        ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                radiusBuffer, 6,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             // These flags select the pipeline variant; each variant must match what is actually
             // bound, or the shader reads empty slots.
@@ -170,7 +170,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 graphicsContext.ResourceBindings.AttachBufferReadView(
                         elementCountBuffer, 5,
-                            ResourceBindingStageFlags.GeometryShader);
+                            ResourceBindingStageFlags.Geometry);
 
                 var pipeline = vertexFetchShaders.GetPipeline_Grid_Count(radiusBufferEnabled, texturingEnabled, this.options, pixelShader);
 
@@ -210,7 +210,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Clean(RenderLayerContext layerContext)
         {
             layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 7,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
         }
 
         /// <summary>
@@ -223,12 +223,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             VertexSourceOptions vertexSourceOptions = new VertexSourceOptions();
-            vertexSourceOptions.NormalVector = FeatureRequirement.Provide;
-            vertexSourceOptions.TangentSpace = FeatureRequirement.None;
+            vertexSourceOptions.NormalVector = FeatureRequirement.Required;
+            vertexSourceOptions.TangentSpace = FeatureRequirement.Disabled;
             vertexSourceOptions.TextureCoordinates = FeatureRequirement.Optional;
             // Vertex color is offered only when a color buffer was supplied in the last Self call.
-            vertexSourceOptions.VertexColor = (this.colorBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.None;
-            vertexSourceOptions.WorldPosition = FeatureRequirement.Provide;
+            vertexSourceOptions.VertexColor = (this.colorBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.Disabled;
+            vertexSourceOptions.WorldPosition = FeatureRequirement.Required;
             vertexSourceOptions.ObjectId = FeatureRequirement.Optional;
 
             var success = vertexSourceOptions.TryMatchPipeline(ref pixelMaterialOptions, out result);

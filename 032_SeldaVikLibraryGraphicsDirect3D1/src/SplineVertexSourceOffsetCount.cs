@@ -114,36 +114,36 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                 fetchBuffer, 0,
                     ResourceBindingStageFlags.Vertex |
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 positionBuffer, 0,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 colorBuffer, 3,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachTextureReadView(
                radiusTexture, 1,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             graphicsContext.ResourceBindings.AttachSampler(
-                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Trilinear),
+                graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearClamp),
                         0,
-                        ResourceBindingStageFlags.GeometryShader);
+                        ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 offsetBuffer, 4,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
 
             graphicsContext.ResourceBindings.AttachBufferReadView(
                 countBuffer, 5,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
 
             bool radiusTextureEnabled = radiusTexture != null;
 
@@ -171,7 +171,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Clean(RenderLayerContext layerContext)
         {
             layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 6,
-                    ResourceBindingStageFlags.GeometryShader);
+                    ResourceBindingStageFlags.Geometry);
         }
 
         /// <summary>
@@ -194,11 +194,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             VertexSourceOptions vertexSourceOptions = new VertexSourceOptions();
-            vertexSourceOptions.NormalVector = FeatureRequirement.Provide;
-            vertexSourceOptions.TangentSpace = FeatureRequirement.None;
+            vertexSourceOptions.NormalVector = FeatureRequirement.Required;
+            vertexSourceOptions.TangentSpace = FeatureRequirement.Disabled;
             vertexSourceOptions.TextureCoordinates = FeatureRequirement.Optional;
-            vertexSourceOptions.VertexColor = (this.colorBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.None;
-            vertexSourceOptions.WorldPosition = FeatureRequirement.Provide;
+            vertexSourceOptions.VertexColor = (this.colorBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.Disabled;
+            vertexSourceOptions.WorldPosition = FeatureRequirement.Required;
             vertexSourceOptions.ObjectId = FeatureRequirement.Optional;
 
             var success = vertexSourceOptions.TryMatchPipeline(ref pixelMaterialOptions, out result);

@@ -116,7 +116,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                 fetchBuffer, 0,
-                    ResourceBindingStageFlags.GeometryShader | ResourceBindingStageFlags.Vertex);
+                    ResourceBindingStageFlags.Geometry | ResourceBindingStageFlags.Vertex);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(
                  objectIdBuffer, 1,
@@ -172,7 +172,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         public void Clean(RenderLayerContext layerContext)
         {
             layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 4,
-                    ResourceBindingStageFlags.GeometryShader | ResourceBindingStageFlags.Vertex);
+                    ResourceBindingStageFlags.Geometry | ResourceBindingStageFlags.Vertex);
         }
 
         /// <summary>
@@ -192,14 +192,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
             VertexSourceOptions vertexSourceOptions = new VertexSourceOptions();
-            vertexSourceOptions.NormalVector = FeatureRequirement.Provide;
-            vertexSourceOptions.TangentSpace = FeatureRequirement.None;
+            vertexSourceOptions.NormalVector = FeatureRequirement.Required;
+            vertexSourceOptions.TangentSpace = FeatureRequirement.Disabled;
             vertexSourceOptions.TextureCoordinates = FeatureRequirement.Optional;
-            vertexSourceOptions.VertexColor = (this.colorBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.None;
-            vertexSourceOptions.WorldPosition = FeatureRequirement.Provide;
+            vertexSourceOptions.VertexColor = (this.colorBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.Disabled;
+            vertexSourceOptions.WorldPosition = FeatureRequirement.Required;
             // objectIdBuffer is created in the constructor, so after construction this offers the
             // object id as optional.
-            vertexSourceOptions.ObjectId = ((this.objectIdBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.None);
+            vertexSourceOptions.ObjectId = ((this.objectIdBuffer != null) ? FeatureRequirement.Optional : FeatureRequirement.Disabled);
 
             var success = vertexSourceOptions.TryMatchPipeline(ref pixelMaterialOptions, out result);
 
