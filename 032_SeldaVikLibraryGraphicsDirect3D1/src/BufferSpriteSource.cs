@@ -118,10 +118,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// </summary>
         public void Attach(RenderLayerContext layerContext, SpriteSinkFlags sinkFlags)
         {
-            bool opaq = sinkFlags.HasFlag(SpriteSinkFlags.Opaque);
-            bool providesTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.ProvidesTextureCoord);
+            bool opaq = sinkFlags.HasFlag(SpriteSinkFlags.EnableShading);
+            bool providesTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.SpriteTexture);
             bool alphaClip = sinkFlags.HasFlag(SpriteSinkFlags.AlphaClip);
-            bool preferShading = sinkFlags.HasFlag(SpriteSinkFlags.PreferShading);
+            bool preferShading = sinkFlags.HasFlag(SpriteSinkFlags.EnableShading);
 
             if (positionBuffer!=null)
             {
@@ -153,17 +153,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     GenerateTexCoord = alphaClip || providesTexCoord,
                     PreferShading = preferShading,
                     SourceProvidesSize = false,
-                    RenderToGBuffers = layerContext.RenderPhase==RenderPhaseType.Color,
-                    EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.EnablePixelScale),
-                    EnableScreenSpaceColorMap= sinkFlags.HasFlag(SpriteSinkFlags.EnablePixelColorMap),
+                    RenderToGBuffers = layerContext.RenderPhase==RenderPhaseType.GBuffer,
+                    EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceSizeEnabled),
+                    EnableScreenSpaceColorMap= sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceColorEnabled),
                     SourceProvidesTextureIndex = providesTexCoord,
                     EnableFog = sinkFlags.HasFlag(SpriteSinkFlags.EnableFog)
                 };
 
                 var context = layerContext.GraphicsContext;
                 context.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
-                context.ResourceBindings.AttachBufferReadView(positionBuffer, 0);
-                context.ResourceBindings.AttachConstantBuffer(cbuffer, 0);
+                context.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.Vertex);
+                context.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Vertex);
                 // Element counts go to the shader so shorter buffers can be indexed per sprite; a
                 // missing buffer reports 1, never 0, so no count in the constant buffer is zero.
                 // For example 500 positions with 5 colours gives (500, 5, 1, 1).
@@ -176,16 +176,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 if (colorBufferView!=null)
                 {
                     opts.SourceProvidesColor = true;
-                    context.ResourceBindings.AttachBufferReadView(colorBufferView, 1);
+                    context.ResourceBindings.AttachBufferReadView(colorBufferView, 1, ResourceBindingStageFlags.Vertex);
                 }
                 if (textureSliceBufferView!=null)
                 {
-                    context.ResourceBindings.AttachBufferReadView(textureSliceBufferView, 3);
+                    context.ResourceBindings.AttachBufferReadView(textureSliceBufferView, 3, ResourceBindingStageFlags.Vertex);
                 }
                 if (sizeBufferView!=null)
                 {
                     opts.SourceProvidesSize = true;
-                    context.ResourceBindings.AttachBufferReadView(sizeBufferView, 2);
+                    context.ResourceBindings.AttachBufferReadView(sizeBufferView, 2, ResourceBindingStageFlags.Vertex);
                 }
                 bool sourceProvidesIdLookup = false;
                 // When sorting, the sorted index buffer takes slot 4 and any user id lookup buffer
@@ -193,13 +193,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 if (sortMode!= SpriteSortMode.NoSorting)
                 {
                     sourceProvidesIdLookup = true;
-                    context.ResourceBindings.AttachBufferReadView(sorter.SortedIndexBuffer, 4);
+                    context.ResourceBindings.AttachBufferReadView(sorter.SortedIndexBuffer, 4, ResourceBindingStageFlags.Vertex);
                 }
                 else
                 {
                     if(idLookupBufferView!=null)
                     {
-                        context.ResourceBindings.AttachBufferReadView(idLookupBufferView, 4);
+                        context.ResourceBindings.AttachBufferReadView(idLookupBufferView, 4, ResourceBindingStageFlags.Vertex);
                     }
                     sourceProvidesIdLookup = idLookupBufferView != null;
                 }
@@ -212,11 +212,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     if (textureSliceBufferView!=null)
                     {
-                        texCoordMode = SpriteShadersVS_BufferSource.SliceMode.TrailCount;
+                        texCoordMode = SpriteShadersVS_BufferSource.SliceMode.IdBuffer;
                     }
                     else
                     {
-                        texCoordMode = SpriteShadersVS_BufferSource.SliceMode.FrameCount;
+                        texCoordMode = SpriteShadersVS_BufferSource.SliceMode.VertexId;
                     }
                 }
 
@@ -239,7 +239,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             int spriteCount = useCustomSpriteCount ? customSpriteCount : positionBuffer.ElementCount;
             layerContext.GraphicsContext.DrawPoints(spriteCount,0);
             // Unbinds read-view slots 0 to 4 so the buffers are free for writing by later passes.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 5);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Vertex);
         }
     }
 }

@@ -81,11 +81,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Attach(RenderLayerContext layerContext, SpriteSinkFlags sinkFlags)
         {
-            bool opaq = sinkFlags.HasFlag(SpriteSinkFlags.Opaque);
-            bool providesTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.ProvidesTextureCoord);
+            bool opaq = sinkFlags.HasFlag(SpriteSinkFlags.EnableShading);
+            bool providesTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.SpriteTexture);
             bool alphaClip = sinkFlags.HasFlag(SpriteSinkFlags.AlphaClip);
-            bool pixelColorMap = sinkFlags.HasFlag(SpriteSinkFlags.EnablePixelColorMap);
-            bool pixelScale = sinkFlags.HasFlag(SpriteSinkFlags.EnablePixelScale);
+            bool pixelColorMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceColorEnabled);
+            bool pixelScale = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceSizeEnabled);
             if (position!=null)
             {
                 var context = layerContext.GraphicsContext;
@@ -143,10 +143,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 context.WriteConstantBuffer(bufferCountBuffer, ref buf);
 
                 context.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
-                context.ResourceBindings.AttachBufferReadView(positionBufferView, 0);
-                context.ResourceBindings.AttachBufferReadView(colorBufferView, 1);
-                context.ResourceBindings.AttachBufferReadView(sizeBufferView, 2);
-                context.ResourceBindings.AttachConstantBuffer(bufferCountBuffer, 0);
+                context.ResourceBindings.AttachBufferReadView(positionBufferView, 0, ResourceBindingStageFlags.Vertex);
+                context.ResourceBindings.AttachBufferReadView(colorBufferView, 1, ResourceBindingStageFlags.Vertex);
+                context.ResourceBindings.AttachBufferReadView(sizeBufferView, 2, ResourceBindingStageFlags.Vertex);
+                context.ResourceBindings.AttachConstantBuffer(bufferCountBuffer, 0, ResourceBindingStageFlags.Vertex);
                 bool sourceProvidesRadius = sizeBufferView!=null;
                 bool sourceProvidesColors = colorBufferView != null;
                 // Modulo indexing is always on, matching the wrap-around use of the count buffer;

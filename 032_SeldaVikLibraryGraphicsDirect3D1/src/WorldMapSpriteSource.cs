@@ -62,10 +62,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         /// </summary>
         public void Attach(RenderLayerContext layerContext, SpriteSinkFlags sinkFlags)
         {
-            bool opaq = sinkFlags.HasFlag(SpriteSinkFlags.Opaque);
-            bool providesTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.ProvidesTextureCoord);
+            bool opaq = sinkFlags.HasFlag(SpriteSinkFlags.EnableShading);
+            bool providesTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.SpriteTexture);
             bool alphaClip = sinkFlags.HasFlag(SpriteSinkFlags.AlphaClip);
-            bool preferShading = sinkFlags.HasFlag(SpriteSinkFlags.PreferShading);
+            bool preferShading = sinkFlags.HasFlag(SpriteSinkFlags.EnableShading);
             if (worldTexture!=null)
             {
                 var context = layerContext.GraphicsContext;
@@ -77,8 +77,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     SourceProvidesTextureIndex = false,
                     SourceProvidesSize = false,
                     SourceProvidesNormals=false,
-                    EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.EnablePixelScale),
-                    EnableScreenSpaceColorMap = sinkFlags.HasFlag(SpriteSinkFlags.EnablePixelColorMap),
+                    EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceSizeEnabled),
+                    EnableScreenSpaceColorMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceColorEnabled),
                     SourceProvidesColor = colorTexture != null,
                     EnableFog = sinkFlags.HasFlag(SpriteSinkFlags.EnableFog)
                 };
@@ -86,17 +86,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 
                 context.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
-                context.ResourceBindings.AttachTextureReadView(worldTexture,0);
-                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp),0);
+                context.ResourceBindings.AttachTextureReadView(worldTexture,0, ResourceBindingStageFlags.Vertex);
+                context.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp),0, ResourceBindingStageFlags.Vertex);
 
                 // Reciprocal texture size gives one texel step in UV units, e.g. a 256x128 texture
                 // yields (1/256, 1/128).
                 Vector2 pixelSize = new Vector2(1f / worldTexture.Size.Width, 1f / worldTexture.Size.Height);
                 context.WriteConstantBuffer(cbData, pixelSize);
-                context.ResourceBindings.AttachConstantBuffer(cbData, 0);
+                context.ResourceBindings.AttachConstantBuffer(cbData, 0, ResourceBindingStageFlags.Vertex);
                 if (opts.SourceProvidesColor)
                 {
-                    context.ResourceBindings.AttachTextureReadView(colorTexture, 1);
+                    context.ResourceBindings.AttachTextureReadView(colorTexture, 1, ResourceBindingStageFlags.Vertex);
                 }
                 GeometryShaderResource geometryShader = shaderSelector.GetGeometryShader(ref opts);
                 PixelShaderResource pixelShader = shaderSelector.GetPixelShader(ref opts);
@@ -114,7 +114,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Size2 spriteCount = worldTexture.Size;
             layerContext.GraphicsContext.DrawPointsInstanced(spriteCount.Width, spriteCount.Height);
             // Unbinds the two texture slots used in Attach.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 2);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews(0, 2, ResourceBindingStageFlags.Vertex);
         }
 
         public void Dispose()
