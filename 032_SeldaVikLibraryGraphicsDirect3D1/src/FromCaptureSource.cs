@@ -21,11 +21,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		private Direct3D11GraphicsDevice graphicsDevice;
 
-		private Texture2DReadView receivedView;
+		private Texture2dReadView receivedView;
 
 		//----------------------------------------------------------
 		// output
-		private Texture2DReadView outputView;
+		private Texture2dReadView outputView;
 
 		//----------------------------------------------------------
 		// object to save the current source
@@ -51,7 +51,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		[Metadata("flt.library.graphics.direct3d11.textures.fromcapturesource", "FromCaptureSource", "Direct3D11", SubCategory = "", Author = "daldetro", Help = "")]
 		[Operator(false)]
 		[Content("Output", ContentAttributeType.Texture)]
-		public Texture2DReadView Do(
+		public Texture2dReadView Do(
 			ICaptureFrameSource captureFrameSource,
 			bool enabled)
 		{
