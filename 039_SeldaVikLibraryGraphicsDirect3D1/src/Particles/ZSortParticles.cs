@@ -28,7 +28,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 
             keyBuilder = new ZKeyBuilder(graphicsDevice);
             // The sort shaders are shared; they are released back to the factory, not disposed.
-            sortShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SortShaders>(SchaderCollectionStorage.Shared);
+            sortShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<SortShaders>(SchaderCollectionStorage.PreferShared);
         }
 
         public void Dispose()
@@ -70,7 +70,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             // backToFront true passes false.
             keyBuilder.BuildTable(
                 graphicsDevice.GraphicsContext,
-                particleSystem.GetReadView(ParticleAttribute.InstancePosition),
+                particleSystem.GetReadView(ParticleAttribute.Position),
                 c.ViewMatrix,
                 sorter.WriteKeyBuffer,
                 (int)emitInfo.EmitCount,
