@@ -101,15 +101,20 @@ namespace SeldaVik.Tests.Graphics
             }
         }
 
-        [Fact]
-        public void DiscTrianglesAllFaceAlongTheirNormals()
+        [Theory]
+        [InlineData(PlaneAxis.XY)]
+        [InlineData(PlaneAxis.XZ)]
+        [InlineData(PlaneAxis.YZ)]
+        public void DiscTrianglesAllFaceAlongTheirNormals(PlaneAxis axis)
         {
-            var disc = new Disc { InnerRadius = 0.25f, Resolution = 8 };
+            var disc = new Disc { InnerRadius = 0.25f, Resolution = 8, PlaneAxis = axis };
             var appender = new TriangleGeometryAppender();
 
             new DiscBuilder().Construct(disc, appender.AppendVertex, appender.AppendTriangle);
 
             Assert.Equal(8 * 2, appender.TotalFaceCount);
+            // The ring lies in its plane: no position leaves it along the normal.
+            Assert.All(appender.Positions, p => Assert.Equal(0, Vector3.Dot(p, appender.Normals[0]), 5));
             for (int i = 0; i < appender.TotalFaceCount; i++)
             {
                 var t = appender.Indices[i];
