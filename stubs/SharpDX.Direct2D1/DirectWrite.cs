@@ -33,8 +33,15 @@ namespace SharpDX.DirectWrite
 
     public enum ParagraphAlignment { Near = 0, Far = 1, Center = 2 }
 
+    public enum WordWrapping { Wrap = 0, NoWrap = 1 }
+
     public class TextFormat : SharpDX.DXGI.StandInObject
     {
+        public TextFormat(Factory factory, string fontFamilyName, float fontSize)
+            : this(factory, fontFamilyName, FontWeight.Normal, FontStyle.Normal, FontStretch.Normal, fontSize)
+        {
+        }
+
         public TextFormat(Factory factory, string fontFamilyName, FontWeight fontWeight, FontStyle fontStyle, FontStretch fontStretch, float fontSize)
             : this(factory, fontFamilyName, null, fontWeight, fontStyle, fontStretch, fontSize)
         {
@@ -58,5 +65,6 @@ namespace SharpDX.DirectWrite
         public float FontSize { get; private set; }
         public TextAlignment TextAlignment { get; set; }
         public ParagraphAlignment ParagraphAlignment { get; set; }
+        public WordWrapping WordWrapping { get; set; }
     }
 }

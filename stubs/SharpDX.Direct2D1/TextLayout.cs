@@ -121,6 +121,8 @@ namespace SharpDX.DirectWrite
         public TextFormat TextFormat { get; private set; }
         public float MaxWidth { get; private set; }
         public float MaxHeight { get; private set; }
+        public TextAlignment TextAlignment { get; set; }
+        public ParagraphAlignment ParagraphAlignment { get; set; }
 
         /// <summary>A line's width leaves out its trailing whitespace.</summary>
         private void EndLine(int start, int end)

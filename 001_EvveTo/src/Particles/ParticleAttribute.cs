@@ -22,6 +22,10 @@ namespace EvveTo.Particles
         RotationForce = 1 << 10,
         CollisionData = 1 << 11,
         MiscID = 1 << 12,
-        InitialPosition = 1 << 13
+        InitialPosition = 1 << 13,
+        StrandCounter = 1 << 14,
+        PositionOld = 1 << 15,
+        HASBEEN = 1 << 16,
+        BCOLOR = 1 << 17
     }
 }

@@ -1,8 +1,10 @@
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.Graphics.Geometry;
+using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX;

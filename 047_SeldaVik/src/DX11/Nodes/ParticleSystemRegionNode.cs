@@ -2,8 +2,6 @@ using System;
 
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.Addons;
-using SeldaVik.Addons.Effects;
 using SeldaVik.Runtime;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
@@ -11,7 +9,6 @@ using SeldaVik.DX11.Interfaces;
 using EvveTo;
 using EvveTo.Particles;
 using EvveTo.Rendering;
-using EvveTo.Resources;
 
 using SharpDX;
 using SharpDX.Mathematics;

@@ -32,7 +32,7 @@ namespace SeldaVik.DX11.Nodes
                 {
                     // The resource is updated before its volume is read so the constraint uses
                     // this frame's data.
-                    sdf.Interface.Update();
+                    sdf.Interface.Update(null, null);
 
                     Behaviour.Properties.DistanceVolume = sdf.Interface.DistanceVolume;
 

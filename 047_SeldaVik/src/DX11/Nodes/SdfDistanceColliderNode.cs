@@ -44,7 +44,7 @@ namespace SeldaVik.DX11.Nodes
                     {
                         // The resource is updated before its volume is read so collisions use this
                         // frame's data.
-                        sdf.Interface.Update();
+                        sdf.Interface.Update(null, null);
 
                         Collider.Properties.DistanceVolume = sdf.Interface.DistanceVolume;
 

@@ -9,9 +9,7 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Effects;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.ViewportAdorners;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
@@ -91,7 +89,7 @@ namespace SeldaVik.Nodes.DX11
 
             kernel.SetByName("minAge", this.maxAge.Value);
             selectorContext.BindDefaults(kernel);
-            selectorContext.BindForRead(kernel, ParticleAttribute.Life);
+            selectorContext.BindForRead(kernel, ParticleAttribute.Age);
             kernel.ApplyPass(context, 0);
             // Threads are dispatched in groups of 64, which the dispatch helper must match to the
             // kernel's thread group size.
@@ -186,7 +184,7 @@ namespace SeldaVik.Nodes.DX11
 
             kernel.SetBySemantic("ID", this.id.Value);
             selectorContext.BindDefaults(kernel);
-            selectorContext.BindForRead(kernel, ParticleAttribute.MiscParams);
+            selectorContext.BindForRead(kernel, ParticleAttribute.MiscID);
             kernel.ApplyPass(context, 0);
             selectorContext.DispatchAll(context, 64);
 
@@ -277,7 +275,7 @@ namespace SeldaVik.Nodes.DX11
 
             kernel.SetBySemantic("MODVALUE", this.id.Value);
             selectorContext.BindDefaults(kernel);
-            selectorContext.BindForRead(kernel, ParticleAttribute.MiscParams);
+            selectorContext.BindForRead(kernel, ParticleAttribute.MiscID);
             kernel.ApplyPass(context, 0);
             selectorContext.DispatchAll(context, 64);
 
@@ -353,7 +351,7 @@ namespace SeldaVik.Nodes.DX11
 
             kernel.SetByName("maxAge", this.maxAge.Value);
             selectorContext.BindDefaults(kernel);
-            selectorContext.BindForRead(kernel, ParticleAttribute.Life);
+            selectorContext.BindForRead(kernel, ParticleAttribute.Age);
             kernel.ApplyPass(context, 0);
             selectorContext.DispatchAll(context, 64);
 
@@ -384,7 +382,7 @@ namespace SeldaVik.Nodes.DX11
         /// Exposed as a property so a viewport tool can move the sphere centre; it reads and writes
         /// the same parameter.
         /// </summary>
-        [ViewportTool(ViewportToolType.Position)]
+        [ViewportTool(ViewportToolType.Translate)]
         public Vector3 Position { 
             get
             {

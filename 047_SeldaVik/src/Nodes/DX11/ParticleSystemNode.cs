@@ -9,7 +9,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.ViewportAdorners;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;

@@ -3,18 +3,14 @@ using System;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
-using FeralTic.Utils;
 
 using EvveTo.Particles;
 using EvveTo;
 using SeldaVik.Core.DX11.Rendering;
-using EvveTo.Utils;
 using SeldaVik.Core.DX11.Geometry;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.DX11;
 using SeldaVik.Graphics.Direct3D11;
-using FeralTic.DX11.Utils;
 using SeldaVik.Core.Maths.Generators;
 
 namespace SeldaVik.DX11.Nodes

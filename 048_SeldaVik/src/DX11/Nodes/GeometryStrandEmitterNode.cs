@@ -1,11 +1,9 @@
 using FeralTic.DX11;
-using FeralTic.Resources;
 using SeldaVik.Core.DX11.Geometry;
 
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Rendering;
 using SeldaVik.Runtime;
 using SeldaVik.DX11;
 using SeldaVik.API;

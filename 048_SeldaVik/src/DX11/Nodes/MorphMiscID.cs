@@ -3,6 +3,7 @@ using System.ComponentModel;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 
@@ -14,7 +15,6 @@ using SeldaVik.Nodes.DX11.SceneGraph.Misc;
 
 using EvveTo;
 using EvveTo.Particles;
-using EvveTo.Particles.Emitter;
 
 using SharpDX;
 using SharpDX.Direct3D;

@@ -1,7 +1,6 @@
 using SDX=SharpDX;
 
 using FeralTic.DX11;
-using FeralTic.Resources;
 using SeldaVik.Core.DX11.Geometry;
 
 using SeldaVik.Core.DX11.Interfaces;
@@ -10,7 +9,7 @@ using SeldaVik.Core.DX11.Interfaces;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Rendering;
+using SeldaVik.DX11.Interfaces;
 using SeldaVik.Runtime;
 using SeldaVik.DX11;
 

@@ -1,10 +1,8 @@
 using SDX=SharpDX;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
 
 using EvveTo.Particles;
-using EvveTo.Utils;
 using EvveTo;
 
 namespace SeldaVik.DX11.Nodes

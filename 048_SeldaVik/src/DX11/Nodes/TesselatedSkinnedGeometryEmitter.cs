@@ -3,7 +3,6 @@ using SD11 = SharpDX.Direct3D11;
 
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
 using FeralTic.DX11.Geometry;
 
 using SeldaVik.Core.DX11.Interfaces;
@@ -11,7 +10,6 @@ using SeldaVik.Core.DX11.Interfaces;
 using EvveTo.Particles;
 using EvveTo;
 
-using FeralTic.DX11.Utils;
 using SeldaVik.Core.Maths.Generators;
 
 

@@ -1,16 +1,10 @@
 using SharpDX;
 using FeralTic.DX11.Resources;
-using FeralTic.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Interfaces;
-using SeldaVik.DX11.Addons.Skinning.Resources;
 using SeldaVik.DX11.Interfaces;
-using SeldaVik.DX11.Resources;
-using SeldaVik.DX11.SceneGraph.Objects.Camera;
-using FeralTic.DX11.Utils;
-using SeldaVik.Core.Graphics.Base;
 using FeralTic.DX11;
 using SeldaVik.DX11.SceneGraph;
 

@@ -131,7 +131,7 @@ namespace SeldaVik.Nodes.DX11
             }
 
             ParticleAttribute
-                setAttributes = ParticleAttribute.POSITION | ParticleAttribute.COLOR | ParticleAttribute
+                setAttributes = ParticleAttribute.Position | ParticleAttribute.Color | ParticleAttribute
                 .HASBEEN;
 
             // BCOLOR is only written when the system has that attribute, through the "EmitColor"

@@ -8,11 +8,9 @@ namespace EvveTo.Nodes.Materials
 
 	using SeldaVik.API;
 	using SeldaVik.API.DX11;
-	using SeldaVik.Core.Graphics.Base;
 	using SeldaVik.Nodes.DX11.SceneGraph;
 	using SeldaVik.DX11.Interfaces;
 	using SeldaVik.DX11.SceneGraph;
-	using SeldaVik.DX11.Shading;
 
 	using SeldaVik.Core.DX11.Interfaces;
 

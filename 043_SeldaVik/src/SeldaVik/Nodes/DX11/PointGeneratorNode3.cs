@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Core.DX11.Rendering;
@@ -22,6 +23,15 @@ namespace SeldaVik.Nodes.DX11
         }
 
         public event EventHandler RebuildRequested;
+
+        public void AssignContainer(ISceneGraphNodeContainer container)
+        {
+            this.Container = container;
+            generator = new TGen();
+            Container.BindInterface<IPointGenerator3>(generator);
+            Container.RegisterProperties<TProp>(generator.Properties);
+            generator.RebuildRequested += generator_RebuildRequested;
+        }
 
         /// <summary>
         /// Passes the generator's request on as this node's event, with this node as the sender.

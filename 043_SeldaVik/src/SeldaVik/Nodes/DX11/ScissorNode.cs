@@ -88,5 +88,13 @@ namespace SeldaVik.Nodes.DX11
                 settings.RenderContext.Context.Rasterizer.SetScissorRectangles(new SharpDX.Rectangle[] { });
             }
         }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var childitem in childrenpin.Value)
+            {
+                childitem.AfterRender(this, settings);
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SharpDX.DXGI;
 using System;
+using RenderState = FeralTic.DX11.RenderState;
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {
     /// <summary>

@@ -2,21 +2,18 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.Api.Features;
 using SeldaVik.Core;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.Graphics;
-using SeldaVik.DX11.Features;
-using SeldaVik.DX11.ImageFX;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.SceneGraph.Starters;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Runtime.Graph;
 using SharpDX;
 using SharpDX.DXGI;
 using System;
+using RenderState = FeralTic.DX11.RenderState;
 
 namespace SeldaVik.DX11.SceneGraph.Nodes
 {

@@ -5,7 +5,6 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
-using SeldaVik.DX11.Effects;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;

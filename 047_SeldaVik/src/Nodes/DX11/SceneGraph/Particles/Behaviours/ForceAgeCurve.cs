@@ -1,6 +1,7 @@
 using EvveTo.Particles;
-using FeralTic.Addons.Effects.Resources;
+using FeralTic.DX11.Resources;
 using FeralTic.DX11;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;

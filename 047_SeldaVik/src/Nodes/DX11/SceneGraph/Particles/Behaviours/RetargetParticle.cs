@@ -1,6 +1,7 @@
 using EvveTo.Particles;
-using FeralTic.Addons.Effects.Resources;
+using FeralTic.DX11.Resources;
 using FeralTic.DX11;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;
@@ -34,7 +35,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Particles.Behaviours
                     // the pass still runs.
                     try
                     {
-                        Behaviour.TargetBuffer = other.Interface.Particles.GetShaderView(ParticleAttribute.Position0);
+                        Behaviour.TargetBuffer = other.Interface.Particles.ParticleData.GetShaderView(ParticleAttribute.InitialPosition);
                     }
                     catch 
                     {
