@@ -6,7 +6,8 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
     {
         None = 0,
         Solid = 1,
-        Fluid = 2
+        Fluid = 2,
+        Cloth = 3
     }
 
     [Flags]

@@ -5,12 +5,23 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
     public static class FlexSettingsExtensionMethods
     {
         /// <summary>
-        /// Copies every settings block into the solver parameters. The rest distances are the
-        /// radius times their factors; planes and their count are left as they are.
+        /// Copies every settings block into the solver parameters; planes and their count are left
+        /// as they are.
         /// </summary>
         public static void Apply(this FlexSettings settings, ref FlexParams parameters)
         {
-            var simulation = settings.Simulation;
+            settings.Simulation.Apply(ref parameters);
+            settings.Fluid.Apply(ref parameters);
+            settings.FluidRender.Apply(ref parameters);
+            settings.Diffuse.Apply(ref parameters);
+            settings.Cloth.Apply(ref parameters);
+        }
+
+        /// <summary>
+        /// The rest distances are the radius times their factors.
+        /// </summary>
+        public static void Apply(this SimulationSettings simulation, ref FlexParams parameters)
+        {
             parameters.numIterations = simulation.numIterations;
             parameters.gravity = simulation.gravity;
             parameters.maxSpeed = simulation.maxSpeed;
@@ -32,8 +43,10 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             parameters.damping = simulation.damping;
             parameters.relaxationMode = simulation.relaxationMode;
             parameters.relaxationFactor = simulation.relaxationFactor;
+        }
 
-            var fluid = settings.Fluid;
+        public static void Apply(this FluidSimulationSettings fluid, ref FlexParams parameters)
+        {
             parameters.cohesion = fluid.cohesion;
             parameters.surfaceTension = fluid.surfaceTension;
             parameters.viscosity = fluid.viscosity;
@@ -41,21 +54,27 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
             parameters.solidPressure = fluid.solidPressure;
             parameters.freeSurfaceDrag = fluid.freeSurfaceDrag;
             parameters.buoyancy = fluid.buoyancy;
+        }
 
-            var fluidRender = settings.FluidRender;
+        public static void Apply(this FluidRenderSettings fluidRender, ref FlexParams parameters)
+        {
             parameters.anisotropyScale = fluidRender.anisotropyScale;
             parameters.anisotropyMin = fluidRender.anisotropyMin;
             parameters.anisotropyMax = fluidRender.anisotropyMax;
             parameters.smoothing = fluidRender.smoothing;
+        }
 
-            var diffuse = settings.Diffuse;
+        public static void Apply(this DiffuseSimulationSettings diffuse, ref FlexParams parameters)
+        {
             parameters.diffuseThreshold = diffuse.diffuseThreshold;
             parameters.diffuseBuoyancy = diffuse.diffuseBuoyancy;
             parameters.diffuseDrag = diffuse.diffuseDrag;
             parameters.diffuseBallistic = diffuse.diffuseBallistic;
             parameters.diffuseLifetime = diffuse.diffuseLifetime;
+        }
 
-            var cloth = settings.Cloth;
+        public static void Apply(this ClothSimulationSettings cloth, ref FlexParams parameters)
+        {
             parameters.drag = cloth.Drag;
             parameters.lift = cloth.Lift;
             parameters.wind = cloth.Wind;

@@ -53,7 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			this.graphicsDevice = graphicsDevice;
 			this.interop = new FlexParticlesSystemInterop(this.graphicsDevice);
 			this.integratorShaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<IntegratorShaders>(
-				SchaderCollectionStorage.UserLibraryTemp);
+				SchaderCollectionStorage.PreferIsolated);
 		}
 
 		/// <summary>
@@ -89,11 +89,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			
 			// Settings blocks are applied in this order onto the same FlexParams, so a later block
 			// wins for any field two of them set. A null block leaves p unchanged.
-			simulationSettings?.Apply(ref p);
-			clothSettings?.Apply(ref p);
-			fluidSettings?.Apply(ref p);
-			fluidRenderSettings?.Apply(ref p);
-			diffuseSettings?.Apply(ref p);
+			simulationSettings.Apply(ref p);
+			clothSettings.Apply(ref p);
+			fluidSettings.Apply(ref p);
+			fluidRenderSettings.Apply(ref p);
+			diffuseSettings.Apply(ref p);
 
 			customColliders = colliders;
 			this.collisionPlanes = collisionPlanes;
@@ -128,8 +128,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			{
 				// The solver is sized once from the first frame's MaxParticleCount and is not
 				// rebuilt if that count later grows.
-				solver = new Solver(flexLibrary, maxParticles: behaviourContext.MaxParticleCount);
-				collisionObjects = new CollisionObjectsHostContainer(flexLibrary);
+				solver = new Solver(flexLibrary, maxParticles: behaviourContext.MaxParticleCount, maxDiffuseParticles: 0);
+				collisionObjects = new CollisionObjectsHostContainer(flexLibrary, 32);
 				resetPhase = true;
 			}
 
@@ -246,20 +246,20 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
 			// Each extraction runs only when both its option is on and the attribute buffer
 			// exists, so a missing attribute skips it silently.
-			if (smoothPositions && behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.SmoothPosition))
+			if (smoothPositions && behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.Flex_Smooth_Position))
 			{
 				FlexDirect3DBuffer flexSmooth = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-					behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.SmoothPosition)
+					behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Smooth_Position)
 						.ParentBuffer, behaviourContext.MaxParticleCount, 16);
 				
 				solver.GetSmoothParticles(flexSmooth, behaviourContext.MaxParticleCount);
 				flexSmooth.Dispose();
 			}
 
-			if (extractDensity && behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.Density))
+			if (extractDensity && behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.Flex_Density))
 			{
 				FlexDirect3DBuffer flexDensity = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-					behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Density)
+					behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Density)
 						.ParentBuffer, behaviourContext.MaxParticleCount, 4);
 				
 				solver.GetDensities(flexDensity, behaviourContext.MaxParticleCount);
@@ -269,18 +269,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			if (extractAniso)
 			{
 				// Only OrientationQ1 is checked; Q2 and Q3 are assumed to be present with it.
-				if (behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.OrientationQ1))
+				if (behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.Flex_Aniso1))
 				{
 					FlexDirect3DBuffer q1 = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.OrientationQ1)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Aniso1)
 							.ParentBuffer, behaviourContext.MaxParticleCount, 16);
 					
 					FlexDirect3DBuffer q2 = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.OrientationQ2)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Aniso2)
 							.ParentBuffer, behaviourContext.MaxParticleCount, 16);
 					
 					FlexDirect3DBuffer q3 = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.OrientationQ3)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Aniso3)
 							.ParentBuffer, behaviourContext.MaxParticleCount, 16);
 
 					solver.GetAnisotropy(q1, q2, q3);
@@ -292,22 +292,22 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
 			if (extractNeighbours)
 			{
-				if (behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.NeighbourCount))
+				if (behaviourContext.ResourceBinder.DataStore.HasAttribute(ParticleAttribute.Flex_Neighbour_Count))
 				{
 					FlexDirect3DBuffer neighbourCountBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.NeighbourCount)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Count)
 							.ParentBuffer, behaviourContext.MaxParticleCount, sizeof(int));
 					
 					FlexDirect3DBuffer neighbourBuffer = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Neighbour)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour)
 							.ParentBuffer, behaviourContext.MaxParticleCount * 96, sizeof(int));
 					
 					FlexDirect3DBuffer apiToInternal = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.ApiToInternal)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Api_To_Int)
 							.ParentBuffer, behaviourContext.MaxParticleCount, sizeof(int));
 					
 					FlexDirect3DBuffer phases = FlexDirect3DBuffer.FromRawBuffer(flexLibrary,
-						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Phase)
+						behaviourContext.ResourceBinder.DataStore.GetReadView(ParticleAttribute.Flex_Neighbour_Int_To_Api)
 							.ParentBuffer, behaviourContext.MaxParticleCount, sizeof(int));
 
 					solver.GetNeighbors(neighbourCountBuffer, neighbourBuffer, apiToInternal, phases);
@@ -329,18 +329,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 			// Velocity and Force are always bound for write; external velocity is read only when
 			// that attribute exists, and the shader variant chosen below must match.
 			ParticleAttribute attributes = 0;
-			bool hasExternalVelocities = behaviourContext.ResourceBinder.HasAttribute(ParticleAttribute.ExternalVelocity);
+			bool hasExternalVelocities = behaviourContext.ResourceBinder.HasAttribute(ParticleAttribute.Mass);
 
 			if (hasExternalVelocities)
 			{
-				attributes |= ParticleAttribute.ExternalVelocity;
+				attributes |= ParticleAttribute.Mass;
 			}
 			
 			var binderResult = behaviourContext.ResourceBinder.BindForWrite(
-				graphicsContext, ParticleAttribute.Velocity | ParticleAttribute.Force);
+				graphicsContext, ParticleAttribute.Velocity | ParticleAttribute.Force, 0);
 			
 			var binderResult2 = behaviourContext.ResourceBinder.BindForRead(
-				graphicsContext, attributes);
+				graphicsContext, attributes, 0);
 
 			graphicsContext.SetComputeState(integratorShaders.ApplyForces(hasExternalVelocities));
 			behaviourContext.DispatchAll(graphicsContext);

@@ -22,7 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 		{
 			this.graphicsDevice = graphicsDevice;
 			this.interopShaders = graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<FlexInteropShaders>(
-				SchaderCollectionStorage.UserLibraryTemp);
+				SchaderCollectionStorage.PreferIsolated);
 		}
 
 		public void Dispose()
