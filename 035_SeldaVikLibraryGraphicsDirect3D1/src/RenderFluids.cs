@@ -74,8 +74,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 }
             );
 
-            ellipsoidRenderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.DefaultNoDepthAlpha);
-            fullTriRenderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.FullTriAlpha);
+            ellipsoidRenderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Default2d);
+            fullTriRenderState = graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.Default2d);
 
             blurCBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector3>();
         }
@@ -126,24 +126,24 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             if (particleSystem != null)
             {
-                if (!particleSystem.HasAttribute(ParticleAttribute.Anisotropy1))
+                if (!particleSystem.HasAttribute(ParticleAttribute.Flex_Aniso1))
                 {
                     return;
                 }
 
-                if (!particleSystem.HasAttribute(ParticleAttribute.Anisotropy2))
+                if (!particleSystem.HasAttribute(ParticleAttribute.Flex_Aniso2))
                 {
                     return;
                 }
 
-                if (!particleSystem.HasAttribute(ParticleAttribute.Anisotropy3))
+                if (!particleSystem.HasAttribute(ParticleAttribute.Flex_Aniso3))
                 {
                     return;
                 }
 
                 // The deferred phase draws the ellipsoids straight into the current frame buffer,
                 // with no depth target, blur or composite.
-                if (layerContext.RenderPhase == RenderPhaseType.Deferred)
+                if (layerContext.RenderPhase == RenderPhaseType.GBuffer)
                 {
                     DrawEllipsoids(layerContext);
                     return;
@@ -154,7 +154,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // unlocked at the end; every path past this point must reach those unlocks.
                 var depthStencilFrame = graphicsDevice.ResourceCache.LockDepthStencil(new DepthBufferDesc()
                 {
-                    Format = DepthFormat.D32_Float,
+                    Format = DepthFormat.d32,
                     Size = layerContext.FrameBufferSize,
                 });
 
@@ -189,7 +189,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 graphicsContext.PopFrameBuffer();
                 // The ellipsoid depth goes to pixel slot 0 so the blur or the final blit can read
                 // it.
-                graphicsContext.ResourceBindings.AttachTextureReadView(depthWithReadFrame.Resource.ReadView, 0, ResourceBindingStageFlags.PixelShaderStage);
+                graphicsContext.ResourceBindings.AttachTextureReadView(depthWithReadFrame.Resource.ReadView, 0, ResourceBindingStageFlags.Pixel);
 
                 // draw blur depth
                 if (this.enableBlur)
@@ -200,7 +200,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     graphicsContext.PushFrameBuffer(depthBlurFrame.Resource.FrameBuffer);
                     BlurDepth(graphicsContext);
                     graphicsContext.PopFrameBuffer();
-                    graphicsContext.ResourceBindings.AttachTextureReadView(depthBlurFrame.Resource.ReadView, 0, ResourceBindingStageFlags.PixelShaderStage);
+                    graphicsContext.ResourceBindings.AttachTextureReadView(depthBlurFrame.Resource.ReadView, 0, ResourceBindingStageFlags.Pixel);
                 }
 
                 
@@ -214,7 +214,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     graphicsContext.PushState(ellipsoidRenderState);
                     // Three vertices with a null layout draw one full-screen triangle.
                     graphicsContext.DrawPoints(3, 0);
-                    graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+                    graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
                     graphicsContext.PopState();
                 }
                 else
@@ -247,7 +247,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         graphicsContext.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.TriangleList);
                         graphicsContext.SetPipelineState(blitShaders.BlitTextureCustom(pshader));
                         graphicsContext.DrawPoints(3, 0);
-                        graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+                        graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
                     }
                 }
 
@@ -274,24 +274,24 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Smoothed positions are used only when requested and present; the pipeline variant
             // must match the chosen buffer.
-            if (useSmoothedPosition && particleSystem.HasAttribute(ParticleAttribute.SmoothedPosition))
+            if (useSmoothedPosition && particleSystem.HasAttribute(ParticleAttribute.Flex_Smooth_Position))
             {
-                smoothedPos = ParticleAttribute.SmoothedPosition;
+                smoothedPos = ParticleAttribute.Flex_Smooth_Position;
             }
 
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(smoothedPos), 0, ResourceBindingStageFlags.VertexShaderStage);
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Anisotropy1), 1, ResourceBindingStageFlags.VertexShaderStage);
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Anisotropy2), 2, ResourceBindingStageFlags.VertexShaderStage);
-            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Anisotropy3), 3, ResourceBindingStageFlags.VertexShaderStage);
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(smoothedPos), 0, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Flex_Aniso1), 1, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Flex_Aniso2), 2, ResourceBindingStageFlags.Vertex);
+            graphicsContext.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Flex_Aniso3), 3, ResourceBindingStageFlags.Vertex);
 
-            graphicsContext.SetPipelineState(shaders.EllipsoidsPipelineState(smoothedPos == ParticleAttribute.SmoothedPosition));
+            graphicsContext.SetPipelineState(shaders.EllipsoidsPipelineState(smoothedPos == ParticleAttribute.Flex_Smooth_Position));
 
             graphicsContext.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
             graphicsContext.PushState(ellipsoidRenderState);
             particleSystem.DrawPoints(layerContext.GraphicsContext);
 
             graphicsContext.PopState();
-            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.VertexShaderStage);
+            graphicsContext.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Vertex);
         }
 
 
@@ -305,10 +305,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsContext.PushState(fullTriRenderState);
             graphicsContext.SetPipelineState(shaders.DepthBlurPipelineState());
             graphicsContext.WriteConstantBuffer<Vector3>(blurCBuffer, new Vector3(blurRadiusWorld, blurScale, blurFalloff));
-            graphicsContext.ResourceBindings.AttachConstantBuffer(blurCBuffer, 0, ResourceBindingStageFlags.PixelShaderStage);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(blurCBuffer, 0, ResourceBindingStageFlags.Pixel);
             graphicsContext.DrawPoints(3, 0);
             graphicsContext.PopState();
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
         }
 
         void BlitBlurredDepth(Direct3D11GraphicsContext graphicsContext)
@@ -318,7 +318,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             graphicsContext.SetPipelineState(blitShaders.BlitTexture());
             graphicsContext.DrawPoints(3, 0);
             graphicsContext.PopState();
-            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.PixelShaderStage);
+            graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
         }
 
         /// <summary>
