@@ -873,6 +873,29 @@ namespace SeldaVik.Graphics.Direct3D11
           return false;
         }
       }
+
+      /// <summary>
+      /// Puts the texture on the clipboard as an image; false when it can't be encoded or the
+      /// clipboard refuses it.
+      /// </summary>
+      public bool TryCopyToClipboard(Texture2dReadView texture, ImageFormat imageFormat)
+      {
+        img_memory_result image;
+        if (!TryGetImage(texture, imageFormat, out image))
+          return false;
+        using (image)
+        {
+          try
+          {
+            new SeldaVik.Core.Input.ClipboardService().SetImage(image.data.Pointer, image.data.Size);
+            return true;
+          }
+          catch
+          {
+            return false;
+          }
+        }
+      }
     }
 
     public class ResourceBinding

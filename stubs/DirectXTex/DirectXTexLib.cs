@@ -3,8 +3,8 @@
 // not present on this machine: 2d images in the formats System.Drawing reads (PNG, JPEG, BMP,
 // GIF, TIFF) are decoded with it into BGRA8 textures, with a box-filtered mip chain when asked;
 // a 2d texture of 8-bit RGBA or BGRA texels saves its first mip to PNG, JPEG, BMP, GIF or TIFF by
-// the path's extension (read back through a staging copy on the immediate context); everything
-// else (DDS, volumes, 1d images, block compression, encoding to memory) refuses with
+// the path's extension, or to PNG in memory (read back through a staging copy on the immediate
+// context); everything else (DDS, volumes, 1d images, block compression) refuses with
 // NotSupportedException. Compiled
 // into the program (it takes the program's own types), from stubs/. Called members only.
 using System;
@@ -144,6 +144,15 @@ namespace SeldaVik.Graphics.Direct3D11
                 case ".tiff": format = System.Drawing.Imaging.ImageFormat.Tiff; break;
                 default: throw Refuse("encode " + path + " (only PNG, JPEG, BMP, GIF and TIFF are written here)");
             }
+            using (var bitmap = ReadBack(graphicsDevice, texture))
+            {
+                bitmap.Save(path, format);
+            }
+        }
+
+        /// <summary>The first mip of a 2d texture of 8-bit RGBA or BGRA texels, through a staging copy.</summary>
+        private static Bitmap ReadBack(Direct3D11GraphicsDevice graphicsDevice, Texture2dReadView texture)
+        {
             var swap = texture.Format == Format.R8G8B8A8_UNorm || texture.Format == Format.R8G8B8A8_UNorm_SRgb;
             if (!swap && texture.Format != Format.B8G8R8A8_UNorm && texture.Format != Format.B8G8R8A8_UNorm_SRgb)
                 throw Refuse("encode " + texture.Format + " texels");
@@ -156,8 +165,8 @@ namespace SeldaVik.Graphics.Direct3D11
                 SampleDescription = new SampleDescription(1, 0), Usage = ResourceUsage.Staging, CpuAccessFlags = CpuAccessFlags.Read
             };
             using (var staging = new Texture2D(device, description))
-            using (var bitmap = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb))
             {
+                var bitmap = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb);
                 var context = device.ImmediateContext;
                 context.CopySubresourceRegion(texture.ParentTexture, 0, null, staging, 0);
                 DataStream stream;
@@ -180,7 +189,7 @@ namespace SeldaVik.Graphics.Direct3D11
                     context.UnmapSubresource(staging, 0);
                     stream.Dispose();
                 }
-                bitmap.Save(path, format);
+                return bitmap;
             }
         }
 
@@ -199,18 +208,26 @@ namespace SeldaVik.Graphics.Direct3D11
             throw Refuse("encode a 1d image");
         }
 
+        /// <summary>The texture encoded as a PNG file in a native blob, freed by <see cref="NativeMethods.DeleteBlob"/>.</summary>
         public static img_memory_result SaveToMemory(Direct3D11GraphicsDevice graphicsDevice, Texture2dReadView texture, ImageFormat format)
         {
-            throw Refuse("encode a texture as " + format);
+            using (var bitmap = ReadBack(graphicsDevice, texture))
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                var bytes = stream.ToArray();
+                var blob = Marshal.AllocHGlobal(bytes.Length);
+                Marshal.Copy(bytes, 0, blob, bytes.Length);
+                return new img_memory_result { retCode = 0, data = new DataPointer(blob, bytes.Length), blob = blob };
+            }
         }
 
         public static class NativeMethods
         {
-            /// <summary>
-            /// No blob is ever handed out by this stand-in, so there is nothing to free.
-            /// </summary>
+            /// <summary>Frees a blob that <see cref="SaveToMemory"/> handed out.</summary>
             public static void DeleteBlob(IntPtr blob)
             {
+                Marshal.FreeHGlobal(blob);
             }
         }
     }
