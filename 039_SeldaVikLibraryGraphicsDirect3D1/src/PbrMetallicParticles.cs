@@ -51,8 +51,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			this.graphicsDevice = graphicsDevice;
 			this.materialBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbMaterial>();
 			this.texTilingBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
-			this.shaders = new PbrShadersSelector(this.graphicsDevice);
-			this.vertex = new InstancedGeometryVertexFetchShaders(this.graphicsDevice);
+			this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<PbrShadersSelector>();
+			this.vertex = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection<InstancedGeometryVertexFetchShaders>();
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			// must match the shaders.
 			context.ResourceBindings.AttachConstantBuffer(this.materialBuffer, 0, ResourceBindingStageFlags.Pixel);
 			context.ResourceBindings.AttachConstantBuffer(this.texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
-			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Aniso8xRepeat), 0, ResourceBindingStageFlags.Pixel);
+			context.ResourceBindings.AttachSampler(this.graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.AnisotropicWrap), 0, ResourceBindingStageFlags.Pixel);
 
 			// With no geometry or particle source, only the buffers and sampler are bound and
 			// nothing is drawn.
@@ -109,7 +109,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				// 1. Prepare renderer for processing operation
 				GeometryRendererOptions options = default(GeometryRendererOptions);
 				options.NormalMappingEnabled = this.normalMapTexture != null;
-				options.ShadingModel = ShadingModel.Pbr;
+				options.ShadingModel = ShadingModel.PbrMetallic;
 				// When this is true, the color buffer is bound to VS slot 1. The options tell the
 				// vertex fetch shader to read it, so the flag and the binding must agree.
 				options.SourceProvidesColor = this.particleSystem.HasAttribute(ParticleAttribute.Color);
@@ -174,7 +174,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					// Identity because particle positions already carry world placement. Any other
 					// matrix would transform every instance on top of its position.
 					Matrix worldMatrix = Matrix.Identity;
-					layerContext.SetWorldMatrix(ref worldMatrix);
+					layerContext.SetWorldMatrix(layerContext.GraphicsContext, ref worldMatrix);
 					// 3. Draw user mesh
 					this.particleSystem.DrawGeometry(layerContext.GraphicsContext, this.geometry);
 				}

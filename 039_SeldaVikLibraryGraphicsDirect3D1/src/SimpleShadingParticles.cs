@@ -106,7 +106,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 gfx.ResourceBindings.AttachConstantBuffer(materialBuffer, 0, ResourceBindingStageFlags.Pixel);
                 gfx.ResourceBindings.AttachConstantBuffer(texTilingBuffer, 1, ResourceBindingStageFlags.Vertex);
-                gfx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.Texturing), 0, ResourceBindingStageFlags.Pixel);
+                gfx.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.LinearWrap), 0, ResourceBindingStageFlags.Pixel);
 
                 // Instance positions go in vertex slot 0 and the optional colour in slot 1; both
                 // must match the fetch shader layout.
