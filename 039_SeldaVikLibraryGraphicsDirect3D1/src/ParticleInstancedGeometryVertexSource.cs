@@ -78,15 +78,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // Position is always bound; color and size are bound only when the reader had them
                 // at the last option check, matching the shader variant chosen from the same
                 // flags.
-                layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(particleReader.GetReadView(ParticleAttribute.Position), (int)BindingTarget.ParticlePositionBuffer, Usage.VS);
+                layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(particleReader.GetReadView(ParticleAttribute.Position), (int)BindingTarget.ParticlePositionBuffer, ResourceBindingStageFlags.Vertex);
 
                 if (options.SourceProvidesColor)
                 {
-                    layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(particleReader.GetReadView(ParticleAttribute.Color), (int)BindingTarget.ParticleColorBuffer, Usage.VS);
+                    layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(particleReader.GetReadView(ParticleAttribute.Color), (int)BindingTarget.ParticleColorBuffer, ResourceBindingStageFlags.Vertex);
                 }
                 if (options.SourceProvidesSize)
                 {
-                    layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(particleReader.GetReadView(ParticleAttribute.Size), (int)BindingTarget.ParticleSizeBuffer, Usage.VS);
+                    layerContext.GraphicsContext.ResourceBindings.AttachBufferReadView(particleReader.GetReadView(ParticleAttribute.Size), (int)BindingTarget.ParticleSizeBuffer, ResourceBindingStageFlags.Vertex);
                 }
                 // The instance count comes from the node input, not from the particle reader, so
                 // instances past the live particle count still read the position buffer.
@@ -100,7 +100,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // Clears three read slots from the first vertex-stage attachment, enough to cover
             // position, color and size.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews((int)(DefaultBindings.VSAttachmentStart), 3, Usage.VS);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews((int)(DefaultBindings.VSAttachmentStart), 3, ResourceBindingStageFlags.Vertex);
         }
 
         /// <summary>
@@ -111,12 +111,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             VertexSourceOptions options = new VertexSourceOptions();
             {
-                options.NormalVector = FeatureRequirement.AllowAny;
-                options.TangentSpace = FeatureRequirement.DisableIfUndefined;
-                options.TextureCoordinates = FeatureRequirement.DisableIfUndefined;
-                options.VertexColor = FeatureRequirement.DisableIfUndefined;
-                options.WorldPosition = FeatureRequirement.AllowAny;
-                options.ObjectId = FeatureRequirement.DisableIfUndefined;
+                options.NormalVector = FeatureRequirement.Optional;
+                options.TangentSpace = FeatureRequirement.Optional;
+                options.TextureCoordinates = FeatureRequirement.Optional;
+                options.VertexColor = FeatureRequirement.Optional;
+                options.WorldPosition = FeatureRequirement.Optional;
+                options.ObjectId = FeatureRequirement.Optional;
             }
             bool success = RenderPipelineUtilities.TryMatchPipeline(ref options, ref pixelMaterialOptions, out result);
 
@@ -131,7 +131,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // reader before this check.
             this.options.SourceProvidesColor = particleReader.HasAttribute(ParticleAttribute.Color);
             this.options.SourceProvidesSize = particleReader.HasAttribute(ParticleAttribute.Size);
-            this.options.ObjectIdEnabled = pixelMaterialOptions.ObjectId != ObjectId.Unassigned;
+            this.options.ObjectIdEnabled = pixelMaterialOptions.ObjectId != FeatureRequirement.Disabled;
 
             return success;
         }

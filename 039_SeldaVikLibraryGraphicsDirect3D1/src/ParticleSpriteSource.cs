@@ -89,10 +89,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         {
             // Alpha clipping takes effect only when textures are looked up, and texture lookup
             // always forces texture coordinates.
-            bool generateTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.GenerateTexCoords);
-            bool lookupTexture = sinkFlags.HasFlag(SpriteSinkFlags.LookupTextures);
+            bool generateTexCoord = sinkFlags.HasFlag(SpriteSinkFlags.SpriteTextureArray);
+            bool lookupTexture = sinkFlags.HasFlag(SpriteSinkFlags.SpriteTexture);
             bool alphaClip = sinkFlags.HasFlag(SpriteSinkFlags.AlphaClip);
-            bool preferShading = sinkFlags.HasFlag(SpriteSinkFlags.PreferShading);
+            bool preferShading = sinkFlags.HasFlag(SpriteSinkFlags.EnableShading);
 
             if (particleSystem != null)
             {
@@ -125,7 +125,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         sorter.WriteKeyBuffer,
                         sortMode == SpriteSortMode.BackToFront, (llctx, lldstBuffer) =>
                         {
-                            particleSystem.CountHandler.CopyEmitCount(llctx, lldstBuffer);
+                            particleSystem.CountHandler.CopyEmitCount(llctx, lldstBuffer, 0);
                         }, (llctx) =>
                         {
                             particleSystem.CountHandler.DispatchAll(llctx);
@@ -142,8 +142,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     options.GenerateTexCoord = generateTexCoord || lookupTexture;
                     options.PreferShading = preferShading;
                     options.SourceProvidesTextureIndex = false;
-                    options.EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.EnableScreenSizeMap);
-                    options.EnableScreenSpaceColorMap = sinkFlags.HasFlag(SpriteSinkFlags.EnableDeferredColorMap);
+                    options.EnabledScreenSpaceSizeMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceSizeEnabled);
+                    options.EnableScreenSpaceColorMap = sinkFlags.HasFlag(SpriteSinkFlags.ScreenSpaceColorEnabled);
                     options.EnableFog = sinkFlags.HasFlag(SpriteSinkFlags.EnableFog);
                 }
 
@@ -152,11 +152,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 ctx.AttachNullLayout(PrimitiveTopology.PointList);
 
                 ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Position), 
-                    (int)BindingTarget.ParticlePositionBuffer, Usage.VS);
+                    (int)BindingTarget.ParticlePositionBuffer, ResourceBindingStageFlags.Vertex);
 
                 bool hasSizes = particleSystem.HasAttribute(ParticleAttribute.Size);
 				bool hasColors = particleSystem.HasAttribute(ParticleAttribute.Color);
-                bool hasNormals = particleSystem.HasAttribute(ParticleAttribute.Normal);
+                bool hasNormals = particleSystem.HasAttribute(ParticleAttribute.Normals);
                 // Sorting also uses the selection path, since the sorted indices replace the
                 // reader's selection list.
                 bool enableSelection = particleSystem.IsSelectionEnabled || sortMode != SpriteSortMode.NoSorting;
@@ -165,21 +165,21 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     options.SourceProvidesSize = true;
                     ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Size), 
-                        (int)BindingTarget.ParticleSizeBuffer, Usage.VS);
+                        (int)BindingTarget.ParticleSizeBuffer, ResourceBindingStageFlags.Vertex);
                 }
 
                 if (hasColors)
                 {
                     options.SourceProvidesColor = true;
                     ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Color), 
-                        (int)BindingTarget.ParticleColorBuffer, Usage.VS);
+                        (int)BindingTarget.ParticleColorBuffer, ResourceBindingStageFlags.Vertex);
                 }
 
                 if (hasNormals)
                 {
                     options.SourceProvidesNormals = true;
-                    ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Normal),
-                        (int)BindingTarget.ParticleNormalBuffer, Usage.VS);
+                    ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Normals),
+                        (int)BindingTarget.ParticleNormalBuffer, ResourceBindingStageFlags.Vertex);
                 }
 
                 // Only one buffer may fill the selection slot: the sorted indices when sorting,
@@ -189,12 +189,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     if (sortMode == SpriteSortMode.NoSorting)
                     {
                         ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetSelectionView(),
-                            (int)BindingTarget.ParticleSelectionBuffer, Usage.VS);
+                            (int)BindingTarget.ParticleSelectionBuffer, ResourceBindingStageFlags.Vertex);
                     }
                     else
                     {
                         ctx.ResourceBindings.AttachBufferReadView(sorter.SortedIndexBuffer,
-                            (int)BindingTarget.ParticleSelectionBuffer, Usage.VS);
+                            (int)BindingTarget.ParticleSelectionBuffer, ResourceBindingStageFlags.Vertex);
                     }
                 }
 
@@ -203,37 +203,37 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // mode, while emitter mapping binds its buffer without checking for it.
                 if (this.indexMapping == IndexMapping.Age && particleSystem.HasAttribute(ParticleAttribute.Age))
                 {
-                    sliceMode = SpriteShadersVS_BufferSource.SliceMode.Age;
+                    sliceMode = SpriteShadersVS_BufferSource.SliceMode.AgeBuffer;
 
                     // Slot 3 is shared by age and emitter id; only one of them is bound at a time.
                     ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Age),
-                        3, Usage.VS);
+                        3, ResourceBindingStageFlags.Vertex);
 
 
                     options.SourceProvidesTextureIndex = true;
 
                     ctx.WriteConstantBuffer(this.ageSpeedBuffer, ref this.ageSpeed);
                     ctx.ResourceBindings.AttachConstantBuffer(this.ageSpeedBuffer,
-                        (int)BindingTarget.ParticleSliceRateBuffer, Usage.VS);
+                        (int)BindingTarget.ParticleSliceRateBuffer, ResourceBindingStageFlags.Vertex);
                 }
                 else if (this.indexMapping == IndexMapping.ParticleId)
                 {
                     // Particle index mapping needs no extra buffer, as the index comes from the
                     // particle itself.
-                    sliceMode = SpriteShadersVS_BufferSource.SliceMode.Particle;
+                    sliceMode = SpriteShadersVS_BufferSource.SliceMode.VertexId;
                     options.SourceProvidesTextureIndex = true;
                 }
                 else if (this.indexMapping == IndexMapping.EmitterId)
                 {
-                    sliceMode = SpriteShadersVS_BufferSource.SliceMode.Emitter;
-                    ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.EmitterId), 
-                        3, Usage.VS);
+                    sliceMode = SpriteShadersVS_BufferSource.SliceMode.IdBuffer;
+                    ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.EmitterID), 
+                        3, ResourceBindingStageFlags.Vertex);
                     options.SourceProvidesTextureIndex = true;
                 }
 
                 // The vertex shader variant follows the same flags used for the bindings above, so
                 // a changed binding needs a matching variant.
-                VertexShaderResource vs = this.vs.GetVertexShader(sliceMode, false, options.SourceProvidesNormals, hasSizes, hasColors, enableSelection);
+                VertexShaderResource vs = this.vs.GetVertexShader(sliceMode, false, options.SourceProvidesNormals, hasColors, hasSizes, enableSelection);
                 GeometryShaderResource gs = shaderSelector.GetGeometryShader(ref options);
                 PixelShaderResource ps = shaderSelector.GetPixelShader(ref options);
 
@@ -249,7 +249,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             particleSystem.DrawPoints(layerContext.GraphicsContext);
             // Clears six vertex-stage read slots, enough for position, size, color, normal,
             // selection and slice data.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews((int)(DefaultBindings.VSAttachmentStart), 6, Usage.VS);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews((int)(DefaultBindings.VSAttachmentStart), 6, ResourceBindingStageFlags.Vertex);
         }
 
         public void Dispose()

@@ -60,7 +60,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     EnableColor = particleSystem != null && particleSystem.HasAttribute(ParticleAttribute.Color),
                     AllowExtrusion = true,
                     AllowRadius = particleSystem != null && particleSystem.HasAttribute(ParticleAttribute.Size) && this.sizeAsRadius,
-                    OutputTopology = LineSegmentSourceOutputTopology.Point,
+                    OutputTopology = LineSegmentSourceOutputTopology.PointFromTo,
                 };
             }
         }
@@ -111,40 +111,40 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // data from the bound buffers.
                 ctx.AttachNullLayout(PrimitiveTopology.PointList);
 
-                ctx.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, Usage.VS);
+                ctx.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.Vertex);
                 ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Position), 
-                    (int)BindingTarget.ParticlePositionBuffer, Usage.VS);
+                    (int)BindingTarget.ParticlePositionBuffer, ResourceBindingStageFlags.Vertex);
 
                 // Velocity and force are direction vectors scaled in the shader; initial and
                 // target positions are second endpoints, so they switch to remap mode.
-                SegmentShaders.FetchMode vecSrc = SegmentShaders.FetchMode.Vectors;
+                SegmentShaders.FetchMode vecSrc = SegmentShaders.FetchMode.FromDirection_SeparateBuffers;
                 switch (this.mode)
                 {
                     case SegmentType.Velocity:
                         ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Velocity), 
-                            (int)BindingTarget.ParticlePartcileAttr0, Usage.VS);
+                            (int)BindingTarget.ParticlePartcileAttr0, ResourceBindingStageFlags.Vertex);
                         break;
 
                     case SegmentType.Force:
                         ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Force), 
-                            (int)BindingTarget.ParticlePartcileAttr0, Usage.VS);
+                            (int)BindingTarget.ParticlePartcileAttr0, ResourceBindingStageFlags.Vertex);
                         break;
 
                     case SegmentType.InitialToPosition:
                         // Returns before the pipeline state is set, leaving the earlier buffer
                         // bindings in place while Draw still runs.
-                        if (!particleSystem.HasAttribute(ParticleAttribute.Initial))
+                        if (!particleSystem.HasAttribute(ParticleAttribute.InitialPosition))
                             return;
-                        ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Initial),
-                            (int)BindingTarget.ParticlePartcileAttr0, Usage.VS);
-                        vecSrc =  SegmentShaders.FetchMode.Remap;
+                        ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.InitialPosition),
+                            (int)BindingTarget.ParticlePartcileAttr0, ResourceBindingStageFlags.Vertex);
+                        vecSrc =  SegmentShaders.FetchMode.FromTo_SeparateBuffers;
                         break;
                     case SegmentType.TargetToPosition:
-                        if (!particleSystem.HasAttribute(ParticleAttribute.Target))
+                        if (!particleSystem.HasAttribute(ParticleAttribute.TargetPosition))
                             return;
-                        ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Target),
-                            (int)BindingTarget.ParticlePartcileAttr0, Usage.VS);
-                        vecSrc = SegmentShaders.FetchMode.Remap;
+                        ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.TargetPosition),
+                            (int)BindingTarget.ParticlePartcileAttr0, ResourceBindingStageFlags.Vertex);
+                        vecSrc = SegmentShaders.FetchMode.FromTo_SeparateBuffers;
                         break;
                 }
 
@@ -155,12 +155,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 if (hasColor)
                 {
                     ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Color), 
-                        (int)BindingTarget.ParticlePartcileAttr1, Usage.VS);
+                        (int)BindingTarget.ParticlePartcileAttr1, ResourceBindingStageFlags.Vertex);
                 }
                 if (this.Options.AllowRadius)
                 {
                     ctx.ResourceBindings.AttachBufferReadView(particleSystem.GetReadView(ParticleAttribute.Size), 
-                        (int)BindingTarget.ParticlePartcileAttr2, Usage.VS);
+                        (int)BindingTarget.ParticlePartcileAttr2, ResourceBindingStageFlags.Vertex);
                 }
                   
 
@@ -196,7 +196,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             particleSystem.DrawPoints(layerContext.GraphicsContext);
             // Clears four vertex-stage read slots, covering position and the three per-particle
             // attribute slots.
-            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews((int)(DefaultBindings.VSAttachmentStart), 4, Usage.VS);
+            layerContext.GraphicsContext.ResourceBindings.DetachResourceReadViews((int)(DefaultBindings.VSAttachmentStart), 4, ResourceBindingStageFlags.Vertex);
         }
 
 
