@@ -152,5 +152,29 @@ namespace SeldaVik.Tests.Particles
                 Assert.Equal(new[] { "True 0 0" }, selected.Calls);
             }
         }
+
+        /// <summary>
+        /// Every shader the particle collections name compiles from the program's data folder, in
+        /// every macro variant its field asks for.
+        /// </summary>
+        [Fact]
+        public void ParticleShadersCompileFromTheProgramDataFolderInEveryVariant()
+        {
+            var builder = new ParticleShaderBuilder();
+            var fields = typeof(ParticleSystem).Assembly.GetTypes()
+                .Where(t => t.Namespace == typeof(ParticleSystem).Namespace)
+                .SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+                .Where(f => f.GetCustomAttributes(typeof(ShaderDescriptorAttribute), false).Length > 0)
+                .ToList();
+
+            foreach (var field in fields)
+            {
+                var a = (ShaderDescriptorAttribute)field.GetCustomAttributes(typeof(ShaderDescriptorAttribute), false)[0];
+                var attributes = field.GetCustomAttributes(false).Cast<System.Attribute>().ToArray();
+                foreach (var macros in ShaderPermutationGenerator.Generate(attributes))
+                    Assert.NotNull(builder.GetByteCode(new ShaderDescriptor(a.Path, a.ByteCodeType, a.EntryPoint, macros)).Data);
+            }
+            Assert.True(fields.Count > 100);
+        }
     }
 }
