@@ -14,7 +14,7 @@ using System;
 namespace SeldaVik.Graphics.Direct3D11.LayerShaders
 {
     /// <summary>
-    /// Particle behaviour built from a multi-part shaderType: two attribute masks and two compute
+    /// Particle behaviour built from a multi-part bytecode: two attribute masks and two compute
     /// shaders, one for all particles and one for a selection.
     /// </summary>
     public class ParticleForceFieldRenderer : IParticleBehaviour, IDisposable
