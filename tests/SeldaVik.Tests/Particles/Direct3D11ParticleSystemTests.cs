@@ -60,6 +60,19 @@ namespace SeldaVik.Tests.Particles
             }
         }
 
+        /// <summary>Counts the times the integrator hands it the particles.</summary>
+        sealed class RecordingCollider : IParticleCollider
+        {
+            public int Calls;
+            public bool Enabled { get; set; }
+            public string Name => "Recording";
+
+            public void Apply(Direct3D11GraphicsContext graphicsContext, IParticleColliderContext colliderContext)
+            {
+                Calls++;
+            }
+        }
+
         static ParticleReader Step(ParticleSystemNode system, ParticleSystemProperties properties, IParticleEmitter[] emitters,
             IParticleBehaviour[] behaviours, ParticleBehaviourWithSelection[] selectionBehaviours, IParticleCollider[] colliders)
         {
@@ -129,7 +142,7 @@ namespace SeldaVik.Tests.Particles
         /// <summary>
         /// A selector's behaviours run on its selection and the global ones on every particle,
         /// each after the attributes it asked for are bound (its first free slots); a behaviour
-        /// asking for an attribute the system lacks doesn't run.
+        /// asking for an attribute the system lacks doesn't run, nor does a disabled collider.
         /// </summary>
         [Fact]
         public void BehavioursRunOnTheirSelectionAfterTheirBindingsAndOnlyWhenTheSystemHasThem()
@@ -144,12 +157,16 @@ namespace SeldaVik.Tests.Particles
                 var selected = new RecordingBehaviour();
                 sphere.Enabled = true;
                 var selection = new ParticleBehaviourWithSelection { Selection = sphere, Behaviours = new[] { selected } };
+                var enabledCollider = new RecordingCollider { Enabled = true };
+                var disabledCollider = new RecordingCollider();
 
-                Step(system, properties, new IParticleEmitter[0], new IParticleBehaviour[] { global, needsMass }, new[] { selection }, new IParticleCollider[0]);
+                Step(system, properties, new IParticleEmitter[0], new IParticleBehaviour[] { global, needsMass }, new[] { selection }, new IParticleCollider[] { enabledCollider, disabledCollider });
 
                 Assert.Equal(new[] { "False 2 1" }, global.Calls);
                 Assert.Empty(needsMass.Calls);
                 Assert.Equal(new[] { "True 0 0" }, selected.Calls);
+                Assert.Equal(1, enabledCollider.Calls);
+                Assert.Equal(0, disabledCollider.Calls);
             }
         }
 
