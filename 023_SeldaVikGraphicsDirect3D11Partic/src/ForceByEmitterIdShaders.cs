@@ -4,12 +4,12 @@ using System;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : force by emitterid id", SchaderCollectionStorage.PreferIsolated)]
+    [ShaderCollection("Particles : force by emitterid id", SchaderCollectionStorage.Dynamic)]
     public class ForceByEmitterIdShaders :
         IDisposable
     {
-        [ShaderDescriptor("/fx/particles/behaviours/preintegrate//ForceByEmitterId.fx", "CS", ShaderByteCodeType.ComputeShader)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/preintegrate//ForceByEmitterId.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ParentSwitch)]
         ComputeShaderResource[] cs;
         public ComputeShaderResource GetShader(bool useSelection)
         {

@@ -4,12 +4,12 @@ using System;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : force noise multiplier", SchaderCollectionStorage.PreferIsolated)]
+    [ShaderCollection("Particles : force noise multiplier", SchaderCollectionStorage.Dynamic)]
     public class ForceNoiseMultiplierShaders :
         IDisposable
     {
-        [ShaderDescriptor("/fx/particles/behaviours/preintegrate//ForceNoiseMultiplier.fx", "CS", ShaderByteCodeType.ComputeShader)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/preintegrate//ForceNoiseMultiplier.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ParentSwitch)]
         ComputeShaderResource[] cs;
 
         public ComputeShaderResource GetShader(bool useSelection)

@@ -4,12 +4,12 @@ using System;
 
 namespace SeldaVik.Graphics.Direct3D11.Particles
 {
-    [ShaderCollection("Particles : reset force", SchaderCollectionStorage.PreferIsolated)]
+    [ShaderCollection("Particles : reset force", SchaderCollectionStorage.Dynamic)]
     public class ResetForceShaders :
         IDisposable
     {
-        [ShaderDescriptor("/fx/particles/behaviours/preintegrate//ResetForce.fx", "CS", ShaderByteCodeType.ComputeShader)]
-        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderDescriptor("/fx/particles/behaviours/preintegrate//ResetForce.fx", "CS", ShaderByteCodeType.ShaderCacheOnly)]
+        [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ParentSwitch)]
         ComputeShaderResource[] cs;
 
         public ComputeShaderResource GetShader(bool useSelection)
