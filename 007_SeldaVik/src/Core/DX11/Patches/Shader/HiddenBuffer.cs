@@ -31,7 +31,7 @@ namespace SeldaVik.Core.DX11.Patches.Shader
         public HiddenBuffer(DxDevice device)
         {
            
-            byte[] data = System.IO.File.ReadAllBytes(SeldaVikContext.DataPath+ "hiddenBuffer.lso");
+            byte[] data = System.IO.File.ReadAllBytes(SeldaVikContext.DataPath+ "\\hiddenBuffer.lso");
             Library = new FlgLibrary();
             Library.Initialize(data,"HiddenBuffer");
             // 16000 bytes gives 4000 floats, which is 1000 slots at four floats each; writes past
