@@ -3,7 +3,6 @@ namespace SeldaVik.DX11.SceneGraph
     using Core.DX11;
     using API.DX11;
     using API;
-    using System.Reflection;
     using FeralTic.DX11.Resources;
 
     /// <summary>
