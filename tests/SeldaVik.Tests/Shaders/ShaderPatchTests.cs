@@ -12,6 +12,7 @@ using SeldaVik.Graph.Model;
 using SeldaVik.Nodes.DX11.Shader;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
+using SeldaVik.Tests.Effects;
 using Xunit;
 
 namespace SeldaVik.Tests.Shaders
@@ -33,8 +34,9 @@ namespace SeldaVik.Tests.Shaders
         }
 
         [Fact]
-        public void AFunctionNodeInAShaderPatchGetsItsPinsFromTheFunctionSignature()
+        public void AFunctionNodeGetsItsPinsFromItsSignatureAndThePatchLinksItIntoAPixelShader()
         {
+            ProgramDataFolder.Use();
             using (var device = new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0))
             {
                 var logger = new CompositeLogger();
@@ -56,6 +58,10 @@ namespace SeldaVik.Tests.Shaders
                 Assert.Equal(new[] { "color" }, pins.Where(p => p.Direction == PinDirection.Sink).Select(p => p.Name));
                 Assert.Equal(new[] { "luma", "Output" }, pins.Where(p => p.Direction == PinDirection.Source).Select(p => p.Name));
                 Assert.Equal(new[] { "Color" }, output.Pins.OfType<DataPin>().Select(p => p.Name));
+
+                patch.AddLink(this, pins.Single(p => p.Name == "Output"), output.Pins.OfType<DataPin>().Single(p => p.Name == "Color"));
+                patch.Evaluate();
+                Assert.True(patch.IsValid);
             }
         }
     }
