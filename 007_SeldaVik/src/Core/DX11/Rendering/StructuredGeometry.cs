@@ -116,6 +116,10 @@ namespace SeldaVik.Core.DX11.Rendering
 			this.indexbuffer = DX11IndexBuffer.CreateFromRawBuffer(device,this.rawindexbuffer);
 			this.Index = properties.Index;
 		}
+		public void Dispose()
+		{
+			this.ReleaseResources();
+		}
 		private void ReleaseResources()
 		{
 			if (this.vertices != null)

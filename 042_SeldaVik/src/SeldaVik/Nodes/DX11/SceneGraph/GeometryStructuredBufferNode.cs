@@ -58,9 +58,9 @@ namespace SeldaVik.Nodes.DX11.SceneGraph {
             this.geometry = new StructuredGeometry(container.RenderDevice);
             this.container.BindInterface<IComputeGeometryObject>(this);
             this.container.Context.OnBeginFrame += this.OnBeginFrame;
-            this.container.AddHandler<IComputeModifierObject>(optional: false);
-            this.container.AddHandler<IGeometryGenerator>(optional: false);
-            this.container.AddHandler<IComputeGenerator>(optional: false);
+            this.container.AddHandler<IComputeModifierObject>(allowmultiple: false);
+            this.container.AddHandler<IGeometryGenerator>(allowmultiple: false);
+            this.container.AddHandler<IComputeGenerator>(allowmultiple: false);
 
             this.container.Sink.SubObjectConnected += this.OnConnect;
             this.container.Sink.SubObjectDisconnected += this.OnDisconnect;

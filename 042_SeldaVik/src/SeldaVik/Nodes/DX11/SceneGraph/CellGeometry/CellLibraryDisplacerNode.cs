@@ -8,6 +8,7 @@ using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.Core.DX11.Rendering.GeoStruct;
 using SeldaVik.DX11;
+using SeldaVik.Runtime;
 using SharpDX;
 using SharpDX.Direct3D;
 
@@ -130,7 +131,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.CellGeometry
         protected void CompileShader()
         {
             // In Export mode nothing is compiled. The effect must then come from LoadObject.
-            if (Container.Context.AppMode == eAppMode.Export) return;
+            if (Container.Context.AppMode == AppMode.Embedded) return;
             // The old instance is dropped first, so a failed compile leaves ShaderInstance null
             // and Displace returns false.
             if (this.ShaderInstance != null)

@@ -11,6 +11,7 @@ using FeralTic.DX11.Resources;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
 using SeldaVik.DX11;
+using SeldaVik.Runtime;
 using SeldaVik.DX11.Interfaces;
 
 namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers
@@ -60,7 +61,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers
         {
 
             // In live mode no compilation happens; the shader must come from LoadObject.
-            if (this.container.Context.AppMode == eAppMode.Live) return;
+            if (this.container.Context.AppMode == AppMode.Embedded) return;
 
             var shaderCode=ShaderManager.Instance.GetShaderHostCode("modifiers.compute.SelectVertices");
             var result=this.predicateHandler.ProcessCode(shaderCode);

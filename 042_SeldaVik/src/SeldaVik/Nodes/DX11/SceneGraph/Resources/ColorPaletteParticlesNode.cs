@@ -32,9 +32,9 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
                 {
                     // Returns null when the particles carry no color attribute, so callers must
                     // handle a null buffer.
-                    if (particles.Particles.HasAttribute(EvveTo.Particles.ParticleAttribute.Color))
+                    if (particles.Particles.ParticleData.HasAttribute(EvveTo.Particles.ParticleAttribute.Color))
                     {
-                        return (DX11StructuredBuffer)particles.Particles.DataStore.GetBuffer(EvveTo.Particles.ParticleAttribute.Color);
+                        return (DX11StructuredBuffer)particles.Particles.ParticleData.GetBuffer(EvveTo.Particles.ParticleAttribute.Color);
                     }
                     else
                     {

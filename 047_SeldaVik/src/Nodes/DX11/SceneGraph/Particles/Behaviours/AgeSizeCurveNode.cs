@@ -1,5 +1,7 @@
 using EvveTo.Particles;
 using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11;

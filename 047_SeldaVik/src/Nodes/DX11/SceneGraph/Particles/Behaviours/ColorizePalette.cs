@@ -50,7 +50,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Particles.Behaviours
 
         public override BehaviourMode Mode
         {
-            get { return BehaviourMode.Emitter; }
+            get { return BehaviourMode.PostEmit; }
         }
 
         public override bool AllowRotate

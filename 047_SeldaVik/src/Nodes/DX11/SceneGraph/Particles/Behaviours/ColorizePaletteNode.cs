@@ -1,4 +1,5 @@
 using FeralTic.DX11;
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;

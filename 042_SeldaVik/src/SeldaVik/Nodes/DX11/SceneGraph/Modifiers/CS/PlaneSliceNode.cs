@@ -5,6 +5,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
     using SeldaVik.API;
     using SeldaVik.API.DX11;
     using SeldaVik.Core.DX11.Rendering;
+    using SeldaVik.DX11;
     using SeldaVik.DX11.SceneGraph;
     using SharpDX;
     using SharpDX.Direct3D11;
@@ -81,7 +82,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 
                 // Dispatch size comes from the parent's index dispatcher on the GPU, so the slice
                 // works on whatever index count earlier modifiers left.
-                this.container.RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+                this.container.RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
                 this.container.RenderContext.CleanUpCS();
 
                 // Dispatchers are rebuilt from the appended count before the swap; reversing these

@@ -1,4 +1,5 @@
 using System;
+using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SharpDX;
 using FeralTic.DX11;
@@ -96,7 +97,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 
                 // The thread-group count is read on the GPU from the parent's index dispatcher, so
                 // the CPU never needs to know how many triangles survive earlier modifiers.
-                this.container.RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+                this.container.RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
                 this.container.RenderContext.CleanUpCS();
 
                 // Dispatchers must be refreshed from the append buffer's new count before the
