@@ -1,5 +1,6 @@
 // Stand-in for FeralTic's FlagToMacros (the FeralTic DX11 layer, see README.md): the set flags of
-// an enum value as shader macros, one "NAME=1" define a set flag.
+// an enum value as shader macros, one "NAME=1" define a set flag (NAME from its BinaryMacro
+// attribute, else the flag's own name).
 using System;
 using System.Collections.Generic;
 using SharpDX.Direct3D;
@@ -15,7 +16,9 @@ namespace FeralTic
             {
                 if (Convert.ToInt64(flag) != 0 && flags.HasFlag(flag))
                 {
-                    macros.Add(new ShaderMacro(flag.ToString(), "1"));
+                    var field = typeof(TEnum).GetField(flag.ToString());
+                    var attribute = (BinaryMacroAttribute)Attribute.GetCustomAttribute(field, typeof(BinaryMacroAttribute));
+                    macros.Add(new ShaderMacro(attribute != null ? attribute.Name : flag.ToString(), "1"));
                 }
             }
             return macros.ToArray();

@@ -6,7 +6,6 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Core.DX11;
 using FeralTic.DX11;
-using SeldaVik.DX11.SceneGraph.Settings;
 using SharpDX;
 
 namespace SeldaVik.Nodes.DX11

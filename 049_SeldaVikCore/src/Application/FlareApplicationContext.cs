@@ -2,6 +2,7 @@ using System;
 using SeldaVik.API;
 using SeldaVik.Core.Collections;
 using SeldaVik.Runtime;
+using SharpDX;
 
 namespace SeldaVik.Core.Application
 {
@@ -25,6 +26,10 @@ namespace SeldaVik.Core.Application
         private bool firstFrame = true;
 
         public bool IsTimeExternallyControlled { get; set; }
+
+        public int ClientID { get; set; }
+
+        public Matrix LayoutTransform { get; set; } = Matrix.Identity;
 
         public FlareApplicationContext(ILogger logger, AppMode mode = AppMode.Standalone)
         {

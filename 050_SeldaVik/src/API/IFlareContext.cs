@@ -11,6 +11,17 @@ namespace SeldaVik.API
     public interface IFlareContext
     {
         AppMode AppMode { get; }
+
+        /// <summary>
+        /// This client's index in a display cluster (0 when it plays alone); layouts pick its part
+        /// of the scene by it.
+        /// </summary>
+        int ClientID { get; }
+
+        /// <summary>
+        /// The transform of this client's part of the layout (identity when it plays alone).
+        /// </summary>
+        Matrix LayoutTransform { get; }
         UIQuality Quality { get; }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace EvveTo.Nodes.Materials
 
         protected override void OnInitialize()
         {
-            Container.AddHandler<IParticleSysterendaTec>(false);
+            Container.AddHandler<IParticleSystemObject>(false);
             Container.AddHandler<IInstancedPositionBuffer>(false);
             Container.Sink.SubObjectConnected += Sink_SubObjectConnected;
             Container.Sink.SubObjectDisconnected += Sink_SubObjectDisconnected;
@@ -46,7 +46,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         void Sink_SubObjectDisconnected(object instance)
         {
-            if (instance is IParticleSysterendaTec)
+            if (instance is IParticleSystemObject)
             {
                 particles = null;
             }
@@ -58,9 +58,9 @@ namespace EvveTo.Nodes.Materials
 
         void Sink_SubObjectConnected(object instance)
         {
-            if (instance is IParticleSysterendaTec)
+            if (instance is IParticleSystemObject)
             {
-                particles = (IParticleSysterendaTec)instance;
+                particles = (IParticleSystemObject)instance;
             }
             if (instance is IInstancedPositionBuffer)
             {
@@ -69,7 +69,7 @@ namespace EvveTo.Nodes.Materials
         }
 
         DefferedMaterialPreset material;
-        IParticleSysterendaTec particles;
+        IParticleSystemObject particles;
         IInstancedPositionBuffer instancer;
         protected override bool CanRender
         {

@@ -88,12 +88,12 @@ namespace EvveTo.Nodes.Materials
         /// <summary>
         /// Always the simple technique, for every render hint, shadows included.
         /// </summary>
-        protected override void SelectTechnique(SceneGraphSettings settings)
+        protected override void SelectTechnique()
         {
             instance.SelectTechnique("RenderSimple");
         }
 
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             instance.SetBySemantic("RADIUS", radius.Value);
             instance.SetBySemantic("OFFSET", offset.Value);
@@ -137,7 +137,7 @@ namespace EvveTo.Nodes.Materials
             get { return false; }
         }
 
-        public override void DrawGeometry(SceneGraphSettings settings, Matrix world, int index)
+        public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
             settingsBinder.ApplyWorld(settings);

@@ -102,7 +102,7 @@ namespace EvveTo.Nodes.Materials
         /// Only the plain shadow hint picks the shadow pass; VarianceShadows falls through to the
         /// colored or simple pass.
         /// </summary>
-        protected override void SelectTechnique(SceneGraphSettings settings)
+        protected override void SelectTechnique()
         {
             if (settings.RenderHint == eRenderHint.Shadows)
             {
@@ -120,7 +120,7 @@ namespace EvveTo.Nodes.Materials
             currentPass = variableCache.RenderSimple;
         }
 
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             variableCache.Radius.Set(radius.Value);
 
@@ -176,7 +176,7 @@ namespace EvveTo.Nodes.Materials
             get { return false; }
         }
 
-        public override void DrawGeometry(SceneGraphSettings settings, Matrix world, int index)
+        public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
             settingsBinder.ApplyWorld(settings);

@@ -93,7 +93,7 @@ namespace EvveTo.Nodes.Materials
             get { return particles != null; }
         }
 
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             cache.RADIUS.Set(radius.Value);
             cache.OFFSET.Set(offset.Value);
@@ -154,7 +154,7 @@ namespace EvveTo.Nodes.Materials
         /// Bind and Draw run on the particle system's null drawer, which carries no vertex data, so
         /// the shader builds each sprite from the bound buffers.
         /// </summary>
-        public override void DrawGeometry(SceneGraphSettings settings, Matrix world, int index)
+        public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
             this.settingsBinder.ApplyWorld(settings);

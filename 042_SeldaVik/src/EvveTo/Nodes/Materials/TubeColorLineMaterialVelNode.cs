@@ -80,7 +80,7 @@ namespace EvveTo.Nodes.Materials
         /// <summary>
         /// Runs only when CanRender holds, so the particle system is connected here.
         /// </summary>
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             ParticleReaderContext pcontext = paticles.Particles;
             instance.SetBySemantic("POSITIONBUFFER", pcontext.GetShaderView(ParticleAttribute.Position));
@@ -120,7 +120,7 @@ namespace EvveTo.Nodes.Materials
         /// <summary>
         /// The null check covers a disconnect between preparing and drawing.
         /// </summary>
-        public override void DrawGeometry(SceneGraphSettings settings, Matrix world, int index)
+        public override void DrawGeometry(Matrix world)
         {
             if (paticles == null)
             {

@@ -97,7 +97,7 @@ namespace EvveTo.Nodes.Materials
         /// Position and velocity buffers are bound by semantic, so the effect must declare matching
         /// POSITIONBUFFER and VELOCITYBUFFER variables.
         /// </summary>
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             instance.SetBySemantic("POSITIONBUFFER", this.paticles.Particles.GetShaderView(ParticleAttribute.POSITION));
             instance.SetBySemantic("VELOCITYBUFFER", this.paticles.Particles.GetShaderView(ParticleAttribute.VELOCITY));
@@ -115,7 +115,7 @@ namespace EvveTo.Nodes.Materials
         {
             get { return true; }
         }
-        public override void DrawGeometry(SceneGraphSettings settings, global::SharpDX.Matrix world, int index)
+        public override void DrawGeometry(global::SharpDX.Matrix world)
         {
             if (this.paticles != null)
             {

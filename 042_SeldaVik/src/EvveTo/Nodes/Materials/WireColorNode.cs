@@ -85,7 +85,7 @@ namespace EvveTo.Nodes.Materials
         }
 
 
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             ParticleReaderContext cont = this.particles.Particles;
             // The selection is bound only when it exists, and useLookup tells the shader whether
@@ -113,7 +113,7 @@ namespace EvveTo.Nodes.Materials
         {
             get { return true; }
         }
-        public override void DrawGeometry(SceneGraphSettings settings, global::SharpDX.Matrix world, int index)
+        public override void DrawGeometry(global::SharpDX.Matrix world)
         {
             if (this.particles != null)
             {

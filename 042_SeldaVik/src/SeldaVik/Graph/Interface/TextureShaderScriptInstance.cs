@@ -2,6 +2,8 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.Core;
+using SeldaVik.Runtime.Scripting;
+using SeldaVik.Core.SpreadFlow.Direct3D11;
 using SeldaVik.Core.Nodes;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Patches.DX11.Rendering;
@@ -38,7 +40,7 @@ namespace SeldaVik.Graph.Interface
         /// </summary>
         ResourcePoolEntry<DX11RenderTarget2D> lastframe;
 
-        List<ImageShaderPass> passinfos = new List<ImageShaderPass>();
+        List<TextureShaderPass> passinfos = new List<TextureShaderPass>();
 
         RenderSemanticCache rendersemanticcache = new RenderSemanticCache();
         RootTextureShaderCache shaderparams = new RootTextureShaderCache();
@@ -130,11 +132,11 @@ namespace SeldaVik.Graph.Interface
                 bool mips = false;
                 for (int i = 0; i < instance.CurrentTechnique.Description.PassCount; i++)
                 {
-                    mips = passinfos[i].Mips;
+                    mips = passinfos[i].ApplyMips;
 
-                    if (passinfos[i].CustomFormat)
+                    if (passinfos[i].TextureFormat != Format.Unknown)
                     {
-                        fmt = passinfos[i].Format;
+                        fmt = passinfos[i].TextureFormat;
                     }
 
                     // Only RGBA8 and RGBA32 typeless formats are kept; any other source or pass
@@ -190,7 +192,7 @@ namespace SeldaVik.Graph.Interface
 
                     // Mips are generated after the target is popped, so the texture is no longer
                     // bound for output.
-                    if (passinfos[i].Mips)
+                    if (passinfos[i].ApplyMips)
                     {
                         rendercontext.Context.GenerateMips(mainT.Element.ShaderView);
                     }
@@ -333,7 +335,7 @@ namespace SeldaVik.Graph.Interface
             // Evaluate indexes this list by pass number.
             for (int i = 0; i < instance.CurrentTechnique.Description.PassCount; i++)
             {
-                passinfos.Add(new ImageShaderPass(instance.CurrentTechnique.GetPassByIndex(i)));
+                passinfos.Add(new TextureShaderPass(instance.CurrentTechnique.GetPassByIndex(i)));
             }
 
             shaderparams.UpdateParameters(instance, true, technique);

@@ -8,6 +8,7 @@ using SeldaVik.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Core.Maths;
 
 namespace SeldaVik.Nodes.DX11

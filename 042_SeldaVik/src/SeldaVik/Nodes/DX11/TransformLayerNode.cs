@@ -3,7 +3,6 @@ using SeldaVik.API.DX11;
 using SeldaVik.Core.Graphics;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Rendering;
 using SharpDX;
 using System;
 using System.Text;
@@ -64,6 +63,14 @@ namespace SeldaVik.Nodes.DX11
                 c.Update(this, settings);
             }
         }
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var c in children)
+            {
+                c.AfterRender(this, settings);
+            }
+        }
+
         public void Render(IRenderObject parent, SceneGraphSettings settings)
         {
             if (enabled.Value == false) return;
@@ -130,6 +137,14 @@ namespace SeldaVik.Nodes.DX11
                 c.Update(this, settings);
             }
         }
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var c in children)
+            {
+                c.AfterRender(this, settings);
+            }
+        }
+
         public void Render(IRenderObject parent, SceneGraphSettings settings)
         {
             if (enabled.Value == false) return;
@@ -232,6 +247,14 @@ namespace SeldaVik.Nodes.DX11
                 c.Update(this, settings);
             }
         }
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var c in children)
+            {
+                c.AfterRender(this, settings);
+            }
+        }
+
         public void Render(IRenderObject parent, SceneGraphSettings settings)
         {
             if (enabled.Value == false) return;
@@ -298,6 +321,11 @@ namespace SeldaVik.Nodes.DX11
         {
             renderObjectHandler.Update(parent, settings);
         }
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            renderObjectHandler.AfterRender(parent, settings);
+        }
+
         public void Render(IRenderObject parent, SceneGraphSettings settings)
         {
             if (!renderObjectHandler.IsEnabled(settings)) return;
@@ -379,6 +407,14 @@ namespace SeldaVik.Nodes.DX11
                 children[i].Update(this, settings);
             }
         }
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            foreach (var c in children)
+            {
+                c.AfterRender(this, settings);
+            }
+        }
+
         public void Render(IRenderObject parent, SceneGraphSettings settings)
         {
             if (enabled.Value == false) return;

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -131,7 +132,7 @@ namespace SeldaVik.Nodes.SceneGraph
                 {
                     // In player mode the Path names a JSON array of asset names, each read from
                     // the file system with an "assets." prefix.
-                    if (container.Context.AppMode == eAppMode.Player)
+                    if (container.Context.AppMode == AppMode.Embedded)
                     {
                         var listText = fs.LoadText(folder.Value);
                         var files = JsonConvert.DeserializeObject<String[]>(listText);

@@ -4,6 +4,7 @@ using System;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
+using SeldaVik.Runtime.Scripting;
 using SeldaVik.Core.DX11;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Scripting;
 namespace SeldaVik.Nodes.SceneGraph
 {
@@ -239,7 +240,7 @@ namespace SeldaVik.Nodes.SceneGraph
 
             // In developer mode the stored effect is left untouched, so the persisted bytecode
             // stays in use.
-            if (Container.Context.AppMode == eAppMode.Developer)
+            if (Container.Context.AppMode == AppMode.Embedded)
                 return; //don't recompile in dev mode
 
             scriptManager.CompileShader(Container.Title.Value);

@@ -1,4 +1,5 @@
 #region usings
+using SeldaVik.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +22,6 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SharpDX;
 
-using FeralTic.Addons.Effects.Topology;
 
 using Newtonsoft.Json;
 #endregion usings
@@ -183,7 +183,7 @@ namespace SeldaVik.Patches.DX11
 		{
 			// Design mode never compiles, leaving ShaderInstance null so Modify exits before
 			// touching the geometry.
-			if (this.Container.Context.AppMode == eAppMode.DesignNode) return;
+			if (this.Container.Context.AppMode == AppMode.Server) return;
 
 			if (ShaderInstance != null)
 			{

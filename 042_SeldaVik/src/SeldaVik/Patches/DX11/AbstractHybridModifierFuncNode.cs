@@ -13,7 +13,6 @@ using FeralTic.DX11.Geometry;
 using SharpDX.Direct3D11;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.DX11.Rendering.ComputeGeometry.Procedural;
 using SeldaVik.Core.DX11.Rendering.ComputeGeometry.Hybrids;
 using SeldaVik.Core.DX11.Library;
 

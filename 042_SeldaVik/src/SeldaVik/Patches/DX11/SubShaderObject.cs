@@ -7,6 +7,7 @@ using EvveTo;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.Core.DX11;
+using FeralTic.DX11;
 
 namespace SeldaVik.Patches.DX11
 {
@@ -21,6 +22,19 @@ namespace SeldaVik.Patches.DX11
         private ISceneGraphNodeContainer container;
         private RenderDevice device;
         TObject subShader;
+
+        public void AssignContainer(ISceneGraphNodeContainer container)
+        {
+            this.container = container;
+            this.device = container.RenderDevice;
+
+            this.subShader = new TObject();
+            // The bag's plain values become the node's pins.
+            container.RegisterProperties<TProp>(this.subShader.Properties, pi => pi.EvveToAllowProperty(), pi => pi.EvveToName());
+
+            container.BindInterface<ISubShader>(this.subShader);
+            this.subShader.Initialize(this.device, ShaderManager.Instance);
+        }
 
 
         public void Dispose()

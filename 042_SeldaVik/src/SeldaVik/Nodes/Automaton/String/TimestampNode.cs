@@ -3,6 +3,7 @@ using System.ComponentModel;
 
 using SeldaVik.Graph.Interface;
 using SeldaVik.Core;
+using FeralTic.DX11.Queries;
 
 
 

@@ -19,14 +19,14 @@ namespace SeldaVik.Nodes.DX11.Automaton
         }
 
         [Metadata("flt.library.dxgi.factory", "Factory", "DXGI", Author = "daldetro", Help = "")]
-        [Operator("flt.library.dxgi.factory.operator", false)]
+        [Operator(false)]
         public  Factory Factory()
         {
             return ((DxDevice)renderDevice).Factory;
         }
 
         [Metadata("flt.library.dxgi.deviceAdapter", "DeviceAdapter", "DXGI", Author = "daldetro", Help = "")]
-        [Operator("flt.library.dxgi.deviceAdapter.operator", false)]
+        [Operator(false)]
         public  Adapter Adapter()
         {
             return ((DxDevice)renderDevice).Adapter;

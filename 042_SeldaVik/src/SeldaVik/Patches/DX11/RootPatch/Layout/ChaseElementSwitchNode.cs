@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
@@ -192,7 +193,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
 
             // The master toggle only takes effect in the vvvv and Windows desktop modes. In other
             // modes the node always runs.
-            if (this.container.Context.AppMode == eAppMode.vvvv || this.container.Context.AppMode ==  eAppMode.Windows)
+            if (this.container.Context.AppMode == AppMode.Standalone)
             {
                 if (!this.enablemaster.Value)
                 {

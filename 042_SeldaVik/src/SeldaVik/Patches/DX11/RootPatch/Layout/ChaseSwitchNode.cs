@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
@@ -37,7 +38,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             this.chaseid.Value = 0;
 
 
-            if (this.container.Context.AppMode == eAppMode.vvvv || this.container.Context.AppMode == eAppMode.Windows)
+            if (this.container.Context.AppMode == AppMode.Standalone)
             {
                 if (!this.enablemaster.Value)
                 {

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using System;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -24,7 +25,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
         public void Evaluate()
         {
 
-            if (this.container.Context.AppMode == eAppMode.vvvv || this.container.Context.AppMode == eAppMode.Windows)
+            if (this.container.Context.AppMode == AppMode.Standalone)
             {
                 if (!this.enablemaster.Value)
                 {
