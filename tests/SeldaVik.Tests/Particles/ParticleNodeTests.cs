@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using EvveTo.Particles;
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.DX11.Nodes;
+using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Runtime;
+using SeldaVik.Tests.Effects;
+using SharpDX;
+using SharpDX.Direct3D11;
+using Xunit;
+
+namespace SeldaVik.Tests.Particles
+{
+    public class ParticleNodeTests
+    {
+        public ParticleNodeTests()
+        {
+            ProgramDataFolder.Use();
+        }
+
+        // The scene-graph node class that carries this system name, as the player's registry lists it.
+        internal static SceneGraphNodeContainer Create(RenderDevice device, RenderContext context, IFlareContext flare, string systemName)
+        {
+            var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
+                t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
+            var container = new SceneGraphNodeContainer(null, device, context);
+            container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
+            return container;
+        }
+
+        static void Set<T>(SceneGraphNodeContainer container, string name, T value)
+        {
+            ((INodeParameter<T>)container.Parameters.Single(p => p.Name == name)).Value = value;
+        }
+
+        static void Connect<T>(SceneGraphNodeContainer source, SceneGraphNodeContainer sink)
+        {
+            sink.Sink.Connect(((SceneGraphPinFactory)source.PinFactory).BindInterface<T>());
+        }
+
+        // Job 27: the registry's particle system (flt.dx11.sg.particles.system) with a box emitter and
+        // gravity connected to it: its buffers are made with its count and it emits the emitter's count.
+        [Fact]
+        public void ParticleSystemNodeEmitsTheConnectedEmittersCountIntoBuffersOfItsParticleCount()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var system = Create(device, context, flare, "flt.dx11.sg.particles.system");
+                var emitter = Create(device, context, flare, "flt.dx11.sg.particles.emit.random");
+                var gravity = Create(device, context, flare, "flt.dx11.sg.particles.fx.gravity");
+                Set(system, "Count", 500);
+                Set(system, "Enable Age", true);
+                Set(emitter, "Count", 40);
+                Set(emitter, "Enabled", true);
+                Set(gravity, "Enabled", true);
+                Connect<IParticleEmitterObject>(emitter, system);
+                Connect<IParticleBehaviourObject>(gravity, system);
+
+                flare.BeginFrame();
+                var node = (IParticleSystemObject)system.Instance;
+                node.Update(null, new SceneGraphSettings(device) { RenderContext = context });
+
+                var particles = node.Particles;
+                Assert.Equal(500, ((DX11StructuredBuffer)particles.ParticleData.GetBuffer(ParticleAttribute.Position)).ElementCount);
+                var description = new BufferDescription { SizeInBytes = 32, Usage = ResourceUsage.Staging, CpuAccessFlags = CpuAccessFlags.Read };
+                using (var staging = new SharpDX.Direct3D11.Buffer(device.Device, description))
+                {
+                    context.Context.CopyResource(particles.ReaderContext.EmitDataBuffer, staging);
+                    context.Context.MapSubresource(staging, 0, MapMode.Read, MapFlags.None, out DataStream stream);
+                    Assert.Equal(40u, stream.Read<EmitData>().EmitCount);
+                    context.Context.UnmapSubresource(staging, 0);
+                }
+                ((IDisposable)system.Instance).Dispose();
+            }
+        }
+    }
+}
