@@ -33,7 +33,7 @@ namespace EvveTo.PostProcessing
         public IDxTexture2D InputTexture { protected get; set; }
 
         [TextureImport(TextureImportAttribute.Usage.Depth)]
-        public DX11DepthStencil DepthTexture { protected get; set; }
+        public IDxTexture2D DepthTexture { protected get; set; }
 
         [ImportProperty]
         public ICameraObject Camera { protected get; set; }

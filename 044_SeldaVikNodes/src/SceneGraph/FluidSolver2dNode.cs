@@ -50,7 +50,7 @@ namespace SeldaVik.Nodes.SceneGraph
             emitter = new GenericHandler<IFluid2dEmitter>(container);
             // Reset is a clock; the change handler only raises a flag that is consumed on the next
             // solve.
-            reset = container.CreateParameter("Reset", false).SetBoolBehaviour(Runtime.BoolBehaviour.Clock);
+            reset = container.CreateParameter("Reset", false).SetBoolBehaviour(Runtime.BoolBehaviour.Bang);
             reset.ValueChanged += (sender, args) =>
             {
                 doreset = true;

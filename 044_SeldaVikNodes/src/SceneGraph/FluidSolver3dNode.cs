@@ -41,7 +41,7 @@ namespace SeldaVik.Nodes.SceneGraph
             solver.OnImpulseRequest += solver_OnImpulseRequest;
 
             this.enabled = container.CreateParameter("Enabled", true);
-            this.reset = container.CreateParameter("Reset", false).SetBoolBehaviour(Runtime.BoolBehaviour.Clock);
+            this.reset = container.CreateParameter("Reset", false).SetBoolBehaviour(Runtime.BoolBehaviour.Bang);
 
             this.container.RegisterProperties(solver.VolumeProperties);
             this.container.RegisterProperties(solver.SolverProperties);

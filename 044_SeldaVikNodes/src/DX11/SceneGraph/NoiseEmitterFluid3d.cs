@@ -1,3 +1,5 @@
+using SeldaVik.DX11;
+using SeldaVik.API;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API.DX11;

@@ -1,3 +1,4 @@
+using SeldaVik.API;
 using SeldaVik.Core.Graphics.Lights;
 
 using SeldaVik.API.DX11;

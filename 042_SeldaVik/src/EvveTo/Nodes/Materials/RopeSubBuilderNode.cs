@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel;
@@ -198,7 +199,7 @@ namespace EvveTo.Nodes.Materials
         {
             // While idle nothing is compiled and the effect loaded by LoadObject is used; in any
             // other mode the source is recompiled from the host code.
-            if (this.Container.Context.AppMode != eAppMode.Idle)
+            if (this.Container.Context.AppMode != AppMode.Embedded)
             {
                 string srcCode = ShaderManager.Instance.GetShaderHostCode("splines.SplineCSOrigin");
                 this.effect = DX11Effect.CompileFromString(srcCode, this.subshader.Handler);

@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel;
@@ -241,7 +242,7 @@ namespace EvveTo.Nodes.Materials
         {
             // While idle nothing is compiled and the effect from LoadObject is used; otherwise it
             // is rebuilt from the host source and the sub-shader.
-            if (this.Container.Context.AppMode != eAppMode.Idle)
+            if (this.Container.Context.AppMode != AppMode.Embedded)
             {
                 string srcCode = ShaderManager.Instance.GetShaderHostCode("splines.SplineCSOriginPredicated");
                 this.effect = DX11Effect.CompileFromString(srcCode, this.subshader.Handler);

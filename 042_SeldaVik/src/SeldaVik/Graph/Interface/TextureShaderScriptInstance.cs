@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
@@ -306,7 +307,7 @@ namespace SeldaVik.Graph.Interface
         /// </summary>
         private void CompileShader()
         {
-            if (Container.Context.AppMode == eAppMode.Renderer)
+            if (Container.Context.AppMode == AppMode.Embedded)
                 return;
             effect = DX11Effect.CompileFromString(Code);
             PrepareShader();

@@ -33,14 +33,12 @@ namespace SeldaVik.Nodes.DX11
             }
 
             /// <summary>
-            /// Because of the brackets, the editor pass is allowed even when the base handler
-            /// reports it as disabled.
+            /// Children render only in the transparent pass, the one that reads the depth buffer.
             /// </summary>
             public override bool IsEnabled(SceneGraphSettings settings)
             {
                 return (base.IsEnabled(settings)
-                    && (settings.RenderHint == eRenderHint.Transparent)) ||
-                    (settings.RenderHint == eRenderHint.Editor);
+                    && (settings.RenderHint == eRenderHint.DepthRead));
             }
         }
     }

@@ -6,7 +6,6 @@ using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Runtime;
 using SharpDX;
 using SharpDX.Direct2D1;
-using SharpDX.Direct2D1.Effects;
 using SharpDX.Direct3D11;
 using SharpDX.DirectWrite;
 using SharpDX.Mathematics.Interop;

@@ -33,13 +33,12 @@ namespace SeldaVik.Nodes.DX11
             }
 
             /// <summary>
-            /// Children render in every pass except the transparent and editor passes.
+            /// Children render in every pass except the transparent one, which reads the depth buffer.
             /// </summary>
             public override bool IsEnabled(SceneGraphSettings settings)
             {
                 return base.IsEnabled(settings) &&
-                    settings.RenderHint != eRenderHint.Transparent &&
-                    settings.RenderHint != eRenderHint.Editor;
+                    settings.RenderHint != eRenderHint.DepthRead;
             }
         }
     }

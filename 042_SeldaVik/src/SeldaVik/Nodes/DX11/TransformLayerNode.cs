@@ -572,16 +572,19 @@ namespace SeldaVik.Nodes.DX11
             private INodeParameter<string> debugView;
             private INodeParameter<string> debugProj;
 
+            private Core.DX11.GenericHandler<ITransformObject> transformHandler;
+
             protected override void Initialized()
             {
+                this.transformHandler = new Core.DX11.GenericHandler<ITransformObject>(this.Container, null);
                 this.viewPosition = this.Container.CreateParameter<Vector3>("View Position", Vector3.Zero);
                 this.near = this.Container.CreateParameter<float>("Near Plane", -5f);
                 this.far = this.Container.CreateParameter<float>("Far Plane", 100f);
 
 
-                this.debugView = this.Container.CreateParameter<string>("Debug View", "").SetStringType(SeldaVik.Runtime.StringType.MultiLine);
-                this.debugTr = this.Container.CreateParameter<string>("Debug Transform", "").SetStringType(SeldaVik.Runtime.StringType.MultiLine);
-                this.debugProj = this.Container.CreateParameter<string>("Debug Proj", "").SetStringType(SeldaVik.Runtime.StringType.MultiLine);
+                this.debugView = this.Container.CreateParameter<string>("Debug View", "").SetStringType(SeldaVik.Runtime.StringType.Multiline);
+                this.debugTr = this.Container.CreateParameter<string>("Debug Transform", "").SetStringType(SeldaVik.Runtime.StringType.Multiline);
+                this.debugProj = this.Container.CreateParameter<string>("Debug Proj", "").SetStringType(SeldaVik.Runtime.StringType.Multiline);
 
 
                

@@ -2,7 +2,6 @@ using System;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
-using SeldaVik.TecticAPI.Resources;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.API.DX11;
 using D3DDevice = SharpDX.Direct3D11.Device;

@@ -71,7 +71,7 @@ namespace SeldaVik.Nodes.SceneGraph
             resourceloader = container.SceneManager.ResourceLoader;
 
             this.folder = this.container.CreateParameter<string>("Path", "")
-                .SetStringType(eStringType.Directory);
+                .SetStringType(StringType.Folder);
             // Only a path change triggers a reload; changing Index just selects another entry of
             // the current list.
             this.folder.ValueChanged += new EventHandler(file_ValueChanged);
@@ -144,9 +144,10 @@ namespace SeldaVik.Nodes.SceneGraph
                             fixed (byte* pFile = &file[0])
                             {
                                 var texture = TextureLoader.LoadFromMemory(
-                                    (DxDevice)container.RenderDevice,
+                                    container.RenderDevice,
                                     new IntPtr(pFile),
-                                    file.Length);
+                                    file.Length,
+                                    true);
 
                                 textures.Add(texture);
 
@@ -159,11 +160,14 @@ namespace SeldaVik.Nodes.SceneGraph
                         var files = Directory.GetFiles(folder.Value);
                         // The loader calls this once per index from 0 to files.Length - 1, so
                         // textures are added in whatever order the tasks finish.
-                        resourceloader.AddIndexedLoadTask((device, idx) =>
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            textures.Add(TextureLoader.LoadFromFile((DxDevice)device, files[idx], true));
-                            
-                        }, files.Length);                        
+                            int idx = i;
+                            resourceloader.AddLoadTask((device) =>
+                            {
+                                textures.Add(TextureLoader.LoadFromFile((DxDevice)device, files[idx], true));
+                            });
+                        }                        
                     }
 
                 }

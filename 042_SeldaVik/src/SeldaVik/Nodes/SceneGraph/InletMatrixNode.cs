@@ -1,7 +1,8 @@
 using D3D11 = FeralTic.DX11;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
-using SeldaVik.Graph.Model.Interfaces;
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Core;
 using SharpDX;
 using SeldaVik.DX11.Interfaces;
 using SharpDX.Direct3D11;
@@ -13,11 +14,11 @@ namespace SeldaVik.Nodes.SceneGraph
     /// Matrix taken from a patch inlet pin, used as a transform by the scene graph.
     /// </summary>
     [SceneGraphNodeAttribute(Name = "MatrixInlet", Category = "Controllers", SystemName = "flt.dx11.sg.res.tinlet")]
-    public class InletMatrixNode : ISceneGraphNodeInstance, IRenderableControllerObject,ITransformObject,IInletNode
+    public class InletMatrixNode : ISceneGraphNodeInstance, IRenderableControllerObject,ITransformObject,IInletNode<IRootPatchPinFactory>
     {
         ISceneGraphNodeContainer container;
         IRootPatchPinFactory rootfactory;
-        GenericDataSinkPin<Matrix> trin;
+        IDataSink<Matrix> trin;
 
 
         public void AssignContainer(SeldaVik.API.DX11.ISceneGraphNodeContainer container)
@@ -43,7 +44,7 @@ namespace SeldaVik.Nodes.SceneGraph
             {
                 // An unconnected inlet gives the identity, so the node has no effect until
                 // something is wired in.
-                if (trin.IsConnected)
+                if (((IPinInstance)trin).IsConnected)
                 {
                     return (Matrix)trin.Value;
                 }
@@ -68,7 +69,7 @@ namespace SeldaVik.Nodes.SceneGraph
         {
             this.rootfactory = pinfactory;
 
-            trin = pinfactory.CreateDataSink<Matrix>("Input");
+            trin = pinfactory.CreateDataSink<Matrix>(new PropertyMetadata("Input"));
 
         }
     }

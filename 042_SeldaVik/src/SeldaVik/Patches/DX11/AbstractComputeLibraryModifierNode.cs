@@ -270,9 +270,9 @@ namespace SeldaVik.Patches.DX11
 				{
 					ShaderInstance.ApplyPass(RenderContext, 0);
 					if (this.PerVertex)
-						RenderContext.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.Buffer, 0);
+						RenderContext.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.ArgumentBuffer, 0);
 					else
-						RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+						RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
 
 				}
 

@@ -212,11 +212,11 @@ namespace SeldaVik.Patches.DX11
                         ShaderInstance.ApplyPass(RenderContext, 0);
                         if (PerVertex)
                         {
-                            RenderContext.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.Buffer, 0);
+                            RenderContext.Context.DispatchIndirect(parent.Geometry.VertexDispatcher.ArgumentBuffer, 0);
                         }
                         else
                         {
-                            RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.Buffer, 0);
+                            RenderContext.Context.DispatchIndirect(parent.Geometry.IndexDispatcher.ArgumentBuffer, 0);
                         }
                     }
                     // Unbinding compute resources before EndShader lets EndShader swap or rebind

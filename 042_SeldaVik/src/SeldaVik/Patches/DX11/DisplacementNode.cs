@@ -1,3 +1,4 @@
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using EvveTo.Modules.SubShaders;
 using SeldaVik.DX11;

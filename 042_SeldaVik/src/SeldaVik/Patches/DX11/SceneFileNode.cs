@@ -4,8 +4,6 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
 using fg= SeldaVik.Graph.Interface;
-using fdx = SeldaVik.Effects.Common;
-using d3d = SeldaVik.FeralTicContext;
 using System.Windows.Forms;
 using SharpDX.Direct3D11;
 using SharpDX;

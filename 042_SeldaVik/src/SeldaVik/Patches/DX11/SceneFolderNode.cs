@@ -1,3 +1,4 @@
+using SeldaVik.Runtime;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
@@ -50,13 +51,13 @@ namespace SeldaVik.Patches.DX11
             Container.Sink.SubObjectDisconnected += new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
 
             // Changing the path or pressing Reload rebuilds the scene list.
-            folder = container.CreateParameter<string>("Path", "").SetStringType(eStringType.FOLDER);
+            folder = container.CreateParameter<string>("Path", "").SetStringType(StringType.Folder);
             folder.ValueChanged += file_ValueChanged;
 
             index = container.CreateParameter<int>("Index", 0);
             applycolor = container.CreateParameter<bool>("Use Color", true);
 
-            reload = container.CreateParameter<bool>("Reload", false).SetBoolBehaviour(eBoolType.BUTTON);
+            reload = container.CreateParameter<bool>("Reload", false).SetBoolBehaviour(BoolBehaviour.Bang);
             reload.ValueChanged += file_ValueChanged;
         } 
         #endregion
@@ -137,7 +138,7 @@ namespace SeldaVik.Patches.DX11
                 if(instancelayout == null)
                 {
                     scene.TransformBuffer.Geometry = scene.ObjectGroups[0].RenderObjects[0].Geometry;
-                    scene.TransformBuffer.ValidateLayout(parent.ShaderInstance.GetPass(0).Description.Signature, out instancelayout);
+                    scene.TransformBuffer.ValidateLayout(parent.ShaderInstance.GetPass(0).Description.Signature, ref instancelayout);
                 }
 
                 scene.RenderInstanced(parent, instancelayout);
@@ -146,7 +147,7 @@ namespace SeldaVik.Patches.DX11
             {
                 if(layout == null)
                 {
-                    scene.ObjectGroups[0].RenderObjects[0].Geometry.ValidateLayout(parent.ShaderInstance.GetPass(0).Description.Signature, out layout);
+                    scene.ObjectGroups[0].RenderObjects[0].Geometry.ValidateLayout(parent.ShaderInstance.GetPass(0).Description.Signature, ref layout);
                 }
 
                 scene.Render(parent, layout);

@@ -388,7 +388,7 @@ namespace SeldaVik.Patches.DX11
 
                 // Each element is one Pos3Norm3Vertex; e.g. the default 20000 gives room for 20000
                 // vertices, about 6666 triangles.
-                DX11VertexBuffer vb = DX11VertexBuffer.CreateWriteable(RenderContext.Device, pcount.Value, Pos3Norm3Vertex.VertexSize, eVertexBufferWriteMode.STREAM_OUTPUT);
+                DX11VertexBuffer vb = DX11VertexBuffer.CreateWriteable(RenderContext.Device, pcount.Value, Pos3Norm3Vertex.VertexSize, eVertexBufferWriteMode.StreamOut);
                 vg.VertexBuffer = vb.Buffer;
                 this.vbo = vb.Buffer;
                 vg.VerticesCount = pcount.Value;

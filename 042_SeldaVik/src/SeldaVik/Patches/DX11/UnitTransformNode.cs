@@ -1,8 +1,6 @@
 using SharpDX;
 using System.Windows.Forms;
 using SeldaVik.Core.DX11;
-using SeldaVik.Interfaces;
-using SeldaVik.TecticAPI;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;

@@ -9,8 +9,6 @@ using SeldaVik.Core;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Library;
 using SeldaVik.Core.DX11.Rendering;
-using SeldaVik.DX11.Misc;
-using SeldaVik.Rendering.CPUInstance;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 

@@ -1,3 +1,6 @@
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Runtime;
+using SeldaVik.Core;
 using System;
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
@@ -12,7 +15,7 @@ namespace SeldaVik.Patches.DX11.RootPatch
         INodeParameter<string> folder;
         INodeParameter<bool> reload;
 
-        GenericDataSourcePin<DX11SceneLayoutCollection> layouts = new GenericDataSourcePin<DX11SceneLayoutCollection>();
+        IDataSource<DX11SceneLayoutCollection> layouts;
 
 
         public void Evaluate()
@@ -21,13 +24,13 @@ namespace SeldaVik.Patches.DX11.RootPatch
         }
         public void AssignContainer(IRootNodeContainer container)
         {
-            folder = container.CreateParameter<string>("Folder","").SetStringType(eStringType.Directory);
+            folder = container.CreateParameter<string>("Folder","").SetStringType(StringType.Folder);
             folder.ValueChanged +=folder_ValueChanged;
 
-            reload = container.CreateParameter<bool>("Reload", false).SetBoolBehaviour(eBoolType.Trigger);
+            reload = container.CreateParameter<bool>("Reload", false).SetBoolBehaviour(BoolBehaviour.Bang);
             reload.ValueChanged += folder_ValueChanged;
 
-            layouts = container.PinFactory.CreateDataSource<DX11SceneLayoutCollection>("Layouts");
+            layouts = container.PinFactory.CreateDataSource<DX11SceneLayoutCollection>(new PropertyMetadata("Layouts"));
             // The collection instance is created once and then cleared and refilled in place, so
             // downstream keeps the same reference.
             layouts.Value = new DX11SceneLayoutCollection();

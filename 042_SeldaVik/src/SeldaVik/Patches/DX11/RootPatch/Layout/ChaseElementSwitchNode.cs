@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
@@ -180,8 +181,8 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
 
         INodeParameter<int> offset;
 
-        GenericDataSourcePin<int> chaseid;
-        GenericDataSourcePin<int> otherid;
+        IDataSource<int> chaseid;
+        IDataSource<int> otherid;
 
         SmallModule small = new SmallModule();
         LargeModule large = new LargeModule();

@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
@@ -19,7 +20,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
         INodeParameter<bool> enablemaster;
         INodeParameter<int> chaseindex;
 
-        GenericDataSourcePin<int> chaseid;
+        IDataSource<int> chaseid;
         /// <summary>
         /// Each array holds one value for each of the three layers.
         /// </summary>

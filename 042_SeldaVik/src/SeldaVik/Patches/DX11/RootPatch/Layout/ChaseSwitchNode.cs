@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
         INodeParameter<int> switch1;
         INodeParameter<int> switch2;
     
-        GenericDataSourcePin<int> chaseid;
+        IDataSource<int> chaseid;
         int[] c1 = new int[3] { 0, 0, 0 };
         int[] c2 = new int[3] { 1, 1, 1 };
         int[] c3 = new int[3] { 0, 1, 0 };

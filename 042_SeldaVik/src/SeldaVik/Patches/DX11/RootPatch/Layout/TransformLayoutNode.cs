@@ -1,3 +1,5 @@
+using SeldaVik.Runtime.Graph;
+using SeldaVik.Core;
 using SeldaVik.Runtime;
 using System;
 using SeldaVik.API;
@@ -19,9 +21,9 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
         INodeParameter<int> index;
         INodeParameter<bool> bchase;
 
-        GenericDataSinkPin<DX11SceneLayoutCollection> layouts = new GenericDataSinkPin<DX11SceneLayoutCollection>();
-        GenericDataSourcePin<Matrix> transform;
-        GenericDataSinkPin<int> chaseindex;
+        IDataSink<DX11SceneLayoutCollection> layouts;
+        IDataSource<Matrix> transform;
+        IDataSink<int> chaseindex;
         public void Evaluate()
         {
 
@@ -34,7 +36,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
                     return;
                 }
             }
-            if (this.layouts.IsConnected)
+            if (((IPinInstance)this.layouts).IsConnected)
             {
                 if (this.layouts.Value != null)
                 {
@@ -90,10 +92,9 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             index = container.CreateParameter<int>("Index", 0);
             bchase = container.CreateParameter<bool>("Use Chase", false);
 
-            this.chaseindex = container.PinFactory.CreateDataSink<int>("Chase Index");
-            transform = container.PinFactory.CreateDataSource<Matrix>("Transform");
-            // This replaces the instance created at field initialisation.
-            layouts = container.PinFactory.CreateDataSink<DX11SceneLayoutCollection>("Layouts");
+            this.chaseindex = container.PinFactory.CreateDataSink<int>(new PropertyMetadata("Chase Index"));
+            transform = container.PinFactory.CreateDataSource<Matrix>(new PropertyMetadata("Transform"));
+            layouts = container.PinFactory.CreateDataSink<DX11SceneLayoutCollection>(new PropertyMetadata("Layouts"));
         }
 
         public void Dispose()
