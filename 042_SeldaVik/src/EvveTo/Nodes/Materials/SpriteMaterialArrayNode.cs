@@ -101,18 +101,18 @@ namespace EvveTo.Nodes.Materials
 
             material.ApplySemantic(instance);
 
-            instance.SetBySemantic("POSITIONBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Position));
+            instance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
             instance.SetBySemantic("SPRITETEXTURE", textureArray.Interface.Resource.ShaderView); 
-            if (particles.Particles.HasAttribute(ParticleAttribute.Color))
+            if (particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color))
             {
-                instance.SetBySemantic("COLORBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Color));
+                instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
             }
             // HASSIZE lets one effect handle particles with and without a size buffer.
-            bool hasSize = particles.Particles.HasAttribute(ParticleAttribute.Size);
+            bool hasSize = particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Size);
             instance.SetBySemantic("HASSIZE", hasSize);
             if (hasSize)
             {
-                instance.SetBySemantic("SIZEBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Size));
+                instance.SetBySemantic("SIZEBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Size));
             }
         }
 
@@ -140,12 +140,12 @@ namespace EvveTo.Nodes.Materials
         public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
-            settingsBinder.ApplyWorld(settings);
+            settings.UpdateWorldMatrices(instance, cache);
             // The pass is applied before the selection buffers and the useLookup flag are set
             // below.
             instance.ApplyPass(this.RenderContext, 0);
 
-            ParticleReaderContext pcontext = particles.Particles;
+            ParticleReaderContext pcontext = particles.Particles.ReaderContext;
             if (pcontext.HasSelection)
             {
                 pcontext.Selection.BindSelection(this.instance);
@@ -153,8 +153,8 @@ namespace EvveTo.Nodes.Materials
             // Set every frame so a removed selection turns the lookup off again.
             instance.SetByName("useLookup", pcontext.HasSelection);
 
-            particles.Particles.NullDrawer.Bind(this.RenderContext);
-            particles.Particles.NullDrawer.Draw(this.RenderContext);
+            particles.Particles.ReaderContext.NullDrawer.Bind(this.RenderContext);
+            particles.Particles.ReaderContext.NullDrawer.Draw(this.RenderContext);
         }
 
     }

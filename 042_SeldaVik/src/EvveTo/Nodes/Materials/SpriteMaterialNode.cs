@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using SeldaVik.API.DX11;
 using SeldaVik.API;
 using SharpDX.Direct3D11;
@@ -123,14 +124,14 @@ namespace EvveTo.Nodes.Materials
             }
             else
             {
-                instance.SetBySemantic("POSITIONBUFFER", particles.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
                 // Colour and size buffers are bound only when the particle system enables them,
                 // matching what the shader reads.
                 if (particles.Particles.Properties.EnableColor)
-                    instance.SetBySemantic("COLORBUFFER", particles.Particles.ColorBuffer.ShaderView);
+                    instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
                 instance.SetBySemantic("HASSIZE", particles.Particles.Properties.EnableSize);
                 if (particles.Particles.Properties.EnableSize)
-                    instance.SetBySemantic("SIZEBUFFER", particles.Particles.SizeBuffer.ShaderView);
+                    instance.SetBySemantic("SIZEBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Size));
             }
         }
 
@@ -174,8 +175,8 @@ namespace EvveTo.Nodes.Materials
             }
             else
             {
-                ((DX11BaseGeometry)particles.Particles.DefaultNull).Bind(base.RenderContext, null);
-                ((DX11BaseGeometry)particles.Particles.DefaultNull).Draw(base.RenderContext);
+                ((DX11BaseGeometry)particles.Particles.ReaderContext.NullDrawer).Bind(base.RenderContext, null);
+                ((DX11BaseGeometry)particles.Particles.ReaderContext.NullDrawer).Draw(base.RenderContext);
             }
         }
     }

@@ -93,7 +93,7 @@ namespace EvveTo.Nodes.Materials
         {
             get
             {
-                return (particles != null && particles.Particles.HasAttribute(ParticleAttribute.Normal))
+                return (particles != null && particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Normal))
                     || compute != null;
             }
         }
@@ -112,7 +112,7 @@ namespace EvveTo.Nodes.Materials
 
             // Per-particle color is used only when particles are the sole input, because computed
             // geometry takes precedence and has no color buffer.
-            if (particles != null && particles.Particles.HasAttribute(ParticleAttribute.Color) && compute == null)
+            if (particles != null && particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color) && compute == null)
             {
                 currentPass = variableCache.RenderColor;
                 return; 
@@ -136,20 +136,20 @@ namespace EvveTo.Nodes.Materials
             }
             else
             {
-                variableCache.PositionBuffer.SetResource(particles.Particles.GetShaderView(ParticleAttribute.Position));
-                variableCache.NormalBuffer.SetResource(particles.Particles.GetShaderView(ParticleAttribute.Normal));
-                if (particles.Particles.HasAttribute(ParticleAttribute.Color))
+                variableCache.PositionBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
+                variableCache.NormalBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Normal));
+                if (particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color))
                 {
-                    variableCache.ColorBuffer.SetResource(particles.Particles.GetShaderView(ParticleAttribute.Color));
+                    variableCache.ColorBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
                 }
 
                 // HASSIZE tells the shader whether to read the size buffer, so one compiled effect
                 // serves both cases.
-                bool hasSize = particles.Particles.HasAttribute(ParticleAttribute.Size);
+                bool hasSize = particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Size);
                 variableCache.HasSize.Set(hasSize);
                 if (hasSize)
                 {
-                    variableCache.SizeBuffer.SetResource(particles.Particles.GetShaderView(ParticleAttribute.Size));
+                    variableCache.SizeBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Size));
                 }
             }
         }
@@ -179,7 +179,7 @@ namespace EvveTo.Nodes.Materials
         public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
-            settingsBinder.ApplyWorld(settings);
+            settings.UpdateWorldMatrices(instance, cache);
 
             // Computed geometry is drawn as points with a draw call generated on the GPU for one
             // instance.
@@ -193,7 +193,7 @@ namespace EvveTo.Nodes.Materials
             }
             else
             {
-                ParticleReaderContext pcontext = particles.Particles;
+                ParticleReaderContext pcontext = particles.Particles.ReaderContext;
                 // With a selection, the shader reads particle ids through the lookup buffers
                 // instead of drawing every particle in order.
                 if (pcontext.HasSelection)
@@ -204,9 +204,9 @@ namespace EvveTo.Nodes.Materials
 
                 // The pass is applied after binding the null drawer and before the draw, so the
                 // draw uses this node's shaders.
-                particles.Particles.NullDrawer.Bind(RenderContext);
+                particles.Particles.ReaderContext.NullDrawer.Bind(RenderContext);
                 currentPass.Apply(RenderContext);
-                particles.Particles.NullDrawer.Draw(RenderContext);
+                particles.Particles.ReaderContext.NullDrawer.Draw(RenderContext);
             }
         }
 

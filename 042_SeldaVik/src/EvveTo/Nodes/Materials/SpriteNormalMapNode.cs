@@ -103,7 +103,7 @@ namespace EvveTo.Nodes.Materials
 
             // Particle positions come from a GPU buffer, not vertex geometry, which is why
             // NeedGeometry is false.
-            cache.POSITIONBUFFER.SetResource(this.particles.Particles.GetShaderView(ParticleAttribute.Position));
+            cache.POSITIONBUFFER.SetResource(this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
             // When no texture or normal map is connected the shader variable keeps whatever
             // resource it was last given.
             if (texture.HasInterface)
@@ -117,11 +117,11 @@ namespace EvveTo.Nodes.Materials
 
             // The size buffer is bound only when the attribute exists; HASSIZE tells the shader
             // whether to read it or fall back to the Radius parameter.
-            var hasSize = this.particles.Particles.HasAttribute(ParticleAttribute.Size);
+            var hasSize = this.particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Size);
             cache.HASSIZE.Set(hasSize);
             if (hasSize)
             {
-                cache.SIZEBUFFER.SetResource(this.particles.Particles.GetShaderView(ParticleAttribute.Size));
+                cache.SIZEBUFFER.SetResource(this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Size));
             }
         }
 
@@ -157,10 +157,10 @@ namespace EvveTo.Nodes.Materials
         public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
-            this.settingsBinder.ApplyWorld(settings);
+            settings.UpdateWorldMatrices(instance, cache);
             this.instance.ApplyPass(this.RenderContext, 0);
-            this.particles.Particles.NullDrawer.Bind(RenderContext, null);
-            this.particles.Particles.NullDrawer.Draw(RenderContext);
+            this.particles.Particles.ReaderContext.NullDrawer.Bind(RenderContext, null);
+            this.particles.Particles.ReaderContext.NullDrawer.Draw(RenderContext);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         protected override bool CanRender
         {
-            get { return paticles != null && paticles.Particles.HasAttribute(ParticleAttribute.Color); }
+            get { return paticles != null && paticles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color); }
         }
 
         protected override bool NeedGeometry
@@ -128,14 +128,14 @@ namespace EvveTo.Nodes.Materials
             }
             
             settings.ApplyWorldMatrix(world);
-            settingsBinder.ApplyWorld(settings);
+            settings.UpdateWorldMatrices(instance, cache);
 
             // No vertex input: the shader fetches positions, velocities and colors from the bound
             // buffers.
-            paticles.Particles.NullDrawer.Bind(settings.RenderContext);
+            paticles.Particles.ReaderContext.NullDrawer.Bind(settings.RenderContext);
             
             selectedPass.Apply(RenderContext);
-            paticles.Particles.NullDrawer.Draw(settings.RenderContext);
+            paticles.Particles.ReaderContext.NullDrawer.Draw(settings.RenderContext);
         }
 
         protected override void DoUpdate(SeldaVik.DX11.Interfaces.IRenderObject parent, SceneGraphSettings settings)

@@ -99,8 +99,8 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         protected override void PrepareRender()
         {
-            instance.SetBySemantic("POSITIONBUFFER", this.paticles.Particles.GetShaderView(ParticleAttribute.POSITION));
-            instance.SetBySemantic("VELOCITYBUFFER", this.paticles.Particles.GetShaderView(ParticleAttribute.VELOCITY));
+            instance.SetBySemantic("POSITIONBUFFER", this.paticles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
+            instance.SetBySemantic("VELOCITYBUFFER", this.paticles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Velocity));
             instance.SetByName("lerpFlat", this.lerp.Value);
 
             instance.SetBySemantic("MINEDGELENGTH", this.minedge.Value);
@@ -122,12 +122,12 @@ namespace EvveTo.Nodes.Materials
                 // The world matrix goes into settings first so that ApplyWorld below uploads the
                 // current transform.
                 settings.ApplyWorldMatrix(world, false);
-                this.settingsBinder.ApplyWorld(settings);
+                settings.UpdateWorldMatrices(instance, cache);
                 // No vertex buffer is bound; the shader reads particle data from the bound
                 // buffers, and the particle reader's drawer sets the draw count.
-                this.paticles.Particles.NullDrawer.Bind(settings.RenderContext, null);
-                this.selectedPass.Apply(this.RenderContext);
-                this.paticles.Particles.NullDrawer.Draw(settings.RenderContext);
+                this.paticles.Particles.ReaderContext.NullDrawer.Bind(settings.RenderContext, null);
+                instance.ApplyPass(this.RenderContext, 0);
+                this.paticles.Particles.ReaderContext.NullDrawer.Draw(settings.RenderContext);
             }
 
         }

@@ -96,8 +96,8 @@ namespace EvveTo.Nodes.Materials
             }
             instance.SetByName("useLookup", cont.HasSelection);
 
-            instance.SetBySemantic("POSITIONBUFFER", this.particles.Particles.GetShaderView(ParticleAttribute.POSITION));
-            instance.SetBySemantic("COLORBUFFER", this.particles.Particles.GetShaderView(ParticleAttribute.COLOR));
+            instance.SetBySemantic("POSITIONBUFFER", this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
+            instance.SetBySemantic("COLORBUFFER", this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.COLOR));
 
             // COLOR is the flat node color, set alongside the per-particle COLORBUFFER.
             instance.SetBySemantic("COLOR", this.color.Value);
@@ -118,15 +118,15 @@ namespace EvveTo.Nodes.Materials
             if (this.particles != null)
             {
                 settings.ApplyWorldMatrix(world, false);
-                this.settingsBinder.ApplyWorld(settings);
-                this.particles.Particles.NullDrawer.Bind(settings.RenderContext, null);
+                settings.UpdateWorldMatrices(instance, cache);
+                this.particles.Particles.ReaderContext.NullDrawer.Bind(settings.RenderContext, null);
 
                 // The topology is forced to LineList after the drawer is bound so that the wires
                 // are drawn as line segments.
                 settings.RenderContext.Context.InputAssembler.PrimitiveTopology = global::SharpDX.Direct3D.PrimitiveTopology.LineList;
                 // Pass 0 is applied explicitly rather than through a selected pass.
                 instance.ApplyPass(settings.RenderContext,0);
-                this.particles.Particles.NullDrawer.Draw(settings.RenderContext);
+                this.particles.Particles.ReaderContext.NullDrawer.Draw(settings.RenderContext);
             }
 
         }

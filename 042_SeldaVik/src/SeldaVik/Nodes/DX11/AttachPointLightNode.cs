@@ -14,7 +14,7 @@ namespace SeldaVik.Nodes.DX11
     /// its children.
     /// </summary>
     [global::SeldaVik.API.DX11.SceneGraphNode(Name = "AttachPointLight", Category = "RenderObjects", SubCategory = "Attachment", SystemName = "flt.dx11.sg.pointlightattach", Help = "Attach an environment map object")]
-    public class AttachPointLightNode : ISceneGraphNodeInstance
+    public class AttachPointLightNode : ISceneGraphNodeInstance, IRenderObject
     {
         #region fields
         protected INodeParameter<bool> enabled;
@@ -71,6 +71,14 @@ namespace SeldaVik.Nodes.DX11
             for(int i = 0; i < this.children.Count; i++)
             {
                 this.children[i].Update(this, settings);
+            }
+        }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            for (int i = 0; i < this.children.Count; i++)
+            {
+                this.children[i].AfterRender(this, settings);
             }
         }
 

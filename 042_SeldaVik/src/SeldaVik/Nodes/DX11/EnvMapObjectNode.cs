@@ -15,7 +15,7 @@ namespace SeldaVik.Nodes.DX11
     /// children.
     /// </summary>
     [global::SeldaVik.API.DX11.SceneGraphNode(Name = "Environment", Category = "RenderObjects", SubCategory = "Attachment", SystemName = "flt.dx11.sg.envmapattach", Help = "Attach an environment map object")]
-    public class EnvMapObjectNode : ISceneGraphNodeInstance
+    public class EnvMapObjectNode : ISceneGraphNodeInstance, IRenderObject
     {
         #region fields
         protected INodeParameter<bool> enabled;
@@ -77,6 +77,14 @@ namespace SeldaVik.Nodes.DX11
             for(int i = 0; i < this.children.Count; i++)
             {
                 this.children[i].Update(this, settings);
+            }
+        }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            for (int i = 0; i < this.children.Count; i++)
+            {
+                this.children[i].AfterRender(this, settings);
             }
         }
 

@@ -13,7 +13,7 @@ namespace SeldaVik.Nodes.DX11
     /// Overrides the viewport index for its subtree during rendering only.
     /// </summary>
     [global::SeldaVik.API.DX11.SceneGraphNode(Name = "ViewportID", Category = "RenderObjects", SubCategory = "", SystemName = "flt.dx11.sg.viewportID", Help = "Attach a custom viewport index")]
-    public class ViewportIDNode : ISceneGraphNodeInstance
+    public class ViewportIDNode : ISceneGraphNodeInstance, IRenderObject
     {
         #region fields
         protected INodeParameter<bool> enabled;
@@ -59,6 +59,14 @@ namespace SeldaVik.Nodes.DX11
             foreach (var c in this.children)
             {
                 c.Update(this, settings);
+            }
+        }
+
+        public void AfterRender(IRenderObject parent, SceneGraphSettings settings)
+        {
+            for (int i = 0; i < this.children.Count; i++)
+            {
+                this.children[i].AfterRender(this, settings);
             }
         }
 
