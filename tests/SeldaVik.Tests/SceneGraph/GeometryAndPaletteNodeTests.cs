@@ -1,0 +1,95 @@
+using System.Linq;
+using EvveTo.Particles;
+using FeralTic.DX11;
+using FeralTic.DX11.Resources;
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.DX11.Renderer;
+using SeldaVik.Core.DX11.Rendering;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.DX11.Interfaces;
+using SeldaVik.DX11.Nodes;
+using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Nodes.DX11.SceneGraph.Particles.Behaviours;
+using SeldaVik.Runtime;
+using SeldaVik.Tests.Effects;
+using SharpDX;
+using SharpDX.Direct3D11;
+using Xunit;
+
+namespace SeldaVik.Tests.SceneGraph
+{
+    public class GeometryAndPaletteNodeTests
+    {
+        public GeometryAndPaletteNodeTests()
+        {
+            ProgramDataFolder.Use();
+        }
+
+        // The scene-graph node class that carries this system name, as the player's registry lists it,
+        // in a container whose scene manager processes children and loads resources at once.
+        static SceneGraphNodeContainer Create(RenderDevice device, RenderContext context, IFlareContext flare, string systemName)
+        {
+            var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
+                t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
+            var manager = new SceneManagerAggregate(new BasicChildProcessor(), new ImmediateResourceLoader(device, context));
+            var container = new SceneGraphNodeContainer(manager, device, context);
+            container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
+            return container;
+        }
+
+        static void Set<T>(SceneGraphNodeContainer container, string name, T value)
+        {
+            ((INodeParameter<T>)container.Parameters.Single(p => p.Name == name)).Value = value;
+        }
+
+        // Job 20: the registry's Quad (flt.dx11.sg.stdgeom.Quad) builds its mesh for the size on its
+        // pin, and builds it again when the pin changes.
+        [Fact]
+        public void QuadNodeBuildsItsMeshForItsSizePinAndRebuildsItWhenThePinChanges()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var quad = Create(device, context, flare, "flt.dx11.sg.stdgeom.Quad");
+                var node = (IGeometryObject)quad.Instance;
+                var settings = new SceneGraphSettings(device) { RenderContext = context };
+                Set(quad, "Size", new Vector2(2, 4));
+                node.Update(null, settings);
+
+                var mesh = (DX11IndexedGeometry)node.Geometry;
+                Assert.Equal(4, mesh.VerticesCount);
+                Assert.Equal(new Vector3(1, 2, 0), mesh.BoundingBox.Maximum);
+
+                Set(quad, "Size", new Vector2(1, 1));
+                node.Update(null, settings);
+                Assert.NotSame(mesh, node.Geometry);
+                Assert.Equal(new Vector3(0.5f, 0.5f, 0), node.Geometry.BoundingBox.Maximum);
+            }
+        }
+
+        // Job 27: the registry's palette behaviour (flt.dx11.sg.particles.fx.colorizepalette) takes the
+        // palette of the registry's four-colour palette node (flt.dx11.sg.res.palette4) linked to it.
+        [Fact]
+        public void ColorizePaletteBehaviourTakesThePaletteOfTheLinkedPaletteNode()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var palette = Create(device, context, flare, "flt.dx11.sg.res.palette4");
+                var colorize = Create(device, context, flare, "flt.dx11.sg.particles.fx.colorizepalette");
+                Set(colorize, "Enabled", true);
+                colorize.Sink.Connect(((SceneGraphPinFactory)palette.PinFactory).BindInterface<IColorPaletteFactory>());
+
+                var behaviour = (ColorizePalette)((SceneGraphPinFactory)colorize.PinFactory).BindInterface<IParticleBehaviourObject>().Value;
+                Assert.True(behaviour.UpdateProperties());
+                Assert.Same(((IColorPaletteFactory)palette.Instance).Palette, behaviour.Properties.Palette);
+                Assert.Equal(4, behaviour.Properties.Palette.Buffer.ElementCount);
+                Assert.Equal(BehaviourMode.PostEmit, behaviour.Mode);
+            }
+        }
+    }
+}
