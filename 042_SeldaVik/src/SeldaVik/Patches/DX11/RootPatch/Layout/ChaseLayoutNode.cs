@@ -1,3 +1,5 @@
+using SeldaVik.Core;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
@@ -18,7 +20,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
         INodeParameter<bool> enablemaster;
         INodeParameter<int> chaseindex;
 
-        GenericDataSourcePin<int> chaseid;
+        IDataSource<int> chaseid;
         /// <summary>
         /// Each array holds one value for each of the three layers.
         /// </summary>
@@ -43,7 +45,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             this.chaseid.Value = 0;
 
 
-            if (this.container.Context.AppMode == eAppMode.vvvv || this.container.Context.AppMode == eAppMode.Windows)
+            if (this.container.Context.AppMode == AppMode.Standalone)
             {
                 if (!this.enablemaster.Value)
                 {
