@@ -1,3 +1,4 @@
+using System;
 using EvveTo;
 using EvveTo.Particles;
 using FeralTic.DX11;
@@ -33,7 +34,12 @@ namespace SeldaVik.DX11.Nodes
 
         public void Dispose()
         {
-            (this.Behaviour as System.IDisposable)?.Dispose();
+            // The behaviour owns its shader instances.
+            var disposable = this.Behaviour as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
         }
     }
 }
