@@ -63,7 +63,7 @@ namespace SeldaVik.DX11.Nodes
         
         public EvveTo.Particles.eParticleColliderType ColliderType
         {
-            get { return eParticleColliderType.ColliderFunction; }
+            get { return eParticleColliderType.Sdf; }
         }
 
         public void Apply(FeralTic.DX11.RenderContext context, ParticleColliderContext colliderContext)
@@ -86,7 +86,7 @@ namespace SeldaVik.DX11.Nodes
                 shader.SetBySemantic("RESTITUTION", this.restitution.Value);
 
                 // Sets the function's own shader parameters before the pass is applied.
-                builder.Apply(colliderContext);
+                builder.Apply();
 
                 shader.ApplyPass(container.RenderContext, 0);
                 colliderContext.DispatchAll(context);

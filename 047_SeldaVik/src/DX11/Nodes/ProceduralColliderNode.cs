@@ -35,7 +35,7 @@ namespace SeldaVik.DX11.Nodes
             this.restitution = this.container.CreateParameter<float>("Restitution", 1.0f);
 
             // The compiled template must expose the field function under the name "field".
-            subShaderHost.Initialize(container, "particles.compute.colliders.ProceduralCollider", "DistanceField_Template.fx", "field");
+            subShaderHost.Initialize(container, "particles.compute.colliders.ProceduralCollider", "DistanceField_Template.fx", "field", false);
 
             subShaderHost.ShaderCompiled += subShaderHost_ShaderCompiled;
         }
@@ -61,7 +61,7 @@ namespace SeldaVik.DX11.Nodes
         
         public EvveTo.Particles.eParticleColliderType ColliderType
         {
-            get { return eParticleColliderType.ColliderFunction; }
+            get { return eParticleColliderType.Sdf; }
         }
 
         public void Apply(FeralTic.DX11.RenderContext context, ParticleColliderContext colliderContext)
@@ -130,7 +130,7 @@ namespace SeldaVik.DX11.Nodes
         public void LoadBinaryData(byte[] data)
         {
             // Stored bytecode is used only in player mode, where nothing is compiled at runtime.
-            if (container.Context.AppMode == AppMode.Player && data != null && data.Length > 0)
+            if (container.Context.AppMode == AppMode.Embedded && data != null && data.Length > 0)
             {
                 subShaderHost.BindShader(data);
 

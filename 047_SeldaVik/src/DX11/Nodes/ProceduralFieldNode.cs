@@ -26,7 +26,7 @@ namespace SeldaVik.DX11.Nodes
             // The toggle is read at the start of Apply, so disabling skips all GPU work.
             this.enabled = this.container.PresetEnabledToggle(true);
 
-            subShaderHost.Initialize(container, "particles.compute.behaviours.ProceduralField", "ProceduralField.fx", "field");
+            subShaderHost.Initialize(container, "particles.compute.behaviours.ProceduralField", "ProceduralField.fx", "field", false);
 
             // Shaders compiled before this subscription are not seen; shader stays null until the
             // next compile.
@@ -50,7 +50,7 @@ namespace SeldaVik.DX11.Nodes
         #region IParticleBehaviourObject
         public BehaviourMode Mode
         {
-            get { return BehaviourMode.Normal; }
+            get { return BehaviourMode.ForceAccumulator; }
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace SeldaVik.DX11.Nodes
 
                 particles.ApplyCountBuffer(shader);
                 particles.BindForRead(shader, ParticleAttribute.Position);
-                particles.BindForWrite(shader, ParticleAttribute.Acceleration);
+                particles.BindForWrite(shader, ParticleAttribute.Force);
 
                 shader.SetBySemantic("DELTATIME", particles.DeltaTime);
 

@@ -48,7 +48,7 @@ namespace SeldaVik.DX11.SceneGraph
 
         protected override void Initialized()
         {
-            projecttecture.Load(this.RenderDevice, ShaderManager.Instance);
+            projecttecture.Initialize(this.RenderDevice, EffectManager.Instance);
             this.Container.AddHandler<IResourceObject>(false);
             // The resource handler is added with false and the camera handler with true, so the
             // two inputs are registered differently.
