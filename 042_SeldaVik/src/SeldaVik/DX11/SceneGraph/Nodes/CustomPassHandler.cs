@@ -389,10 +389,10 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 // Returning here skips the compute branch too, so an empty particle system also
                 // hides compute sprites on that frame.
-                if (particles.Particles.EmittedCount == 0) return;
+                if (particles.Particles.ReaderContext.ParticleCount == 0) return;
                 // Particles draw with no input layout; positions come from POSITIONBUFFER instead
                 // of vertex data.
-                particles.Particles.DefaultNull.Bind(RenderContext, null);
+                particles.Particles.ReaderContext.NullDrawer.Bind(RenderContext, null);
                 if (resource != null)
                 {
                     if (resource.Resource != null)
@@ -400,7 +400,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                         if (particles.Particles.Properties.EnableColor)
                         {
                             instance.SelectTechnique("RenderSpriteBufferColorTextured");
-                            instance.SetBySemantic("COLORBUFFER", particles.Particles.ColorBuffer.ShaderView);
+                            instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Color));
                         }
                         else
                         {
@@ -413,7 +413,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                         if (particles.Particles.Properties.EnableColor)
                         {
                             instance.SelectTechnique("RenderSpriteBufferColor");
-                            instance.SetBySemantic("COLORBUFFER", particles.Particles.ColorBuffer.ShaderView);
+                            instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Color));
                         }
                         else
                         {
@@ -426,7 +426,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                     if (particles.Particles.Properties.EnableColor)
                     {
                         instance.SelectTechnique("RenderSpriteBufferColor");
-                        instance.SetBySemantic("COLORBUFFER", particles.Particles.ColorBuffer.ShaderView);
+                        instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Color));
                     }
                     else
                     {
@@ -439,18 +439,18 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 instance.SetBySemantic("USESIZE", particles.Particles.Properties.EnableSize);
                 if (particles.Particles.Properties.EnableSize)
                 {
-                    instance.SetBySemantic("SIZEBUFFER", particles.Particles.SizeBuffer.ShaderView);
+                    instance.SetBySemantic("SIZEBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Size));
                 }
 
                 instance.SetBySemantic("SPRITERADIUS", radius.Value);
                 instance.SetBySemantic("SPRITECOLOR", new Color4((Vector4)color.Value));
-                instance.SetBySemantic("POSITIONBUFFER", particles.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Position));
                 settings.SetGlobalSemantics(instance,cache);
                 settings.World = Matrix.Identity;
                 settings.UpdateWorldMatrices(instance, cache);
             
                 instance.ApplyPass(RenderContext, 0);
-                particles.Particles.DefaultNull.Draw(RenderContext);
+                particles.Particles.ReaderContext.NullDrawer.Draw(RenderContext);
 
             }
 

@@ -31,7 +31,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             Container.Sink.SubObjectConnected += new SubObjectConnectionDelegate(Sink_SubObjectConnected);
             Container.Sink.SubObjectDisconnected += new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
 
-            DX11Effect normals = ShaderManager.Instance.GetShader("forward.NormalsInstanced", null);
+            DX11Effect normals = ShaderManager.Instance.GetShader("forward.NormalsInstanced");
             cache.Initialize(normals);
 
             instance = new EffectInstance(RenderContext.Device, normals);
@@ -121,18 +121,18 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
             settings.SetGlobalSemantics(instance, cache);
             
-            ShaderInstance.SetBySemantic("POSITIONBUFFER", particles.Particles.PositionBuffer.ShaderView);
+            ShaderInstance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Position));
             // The rotation flag is always sent. The color and rotation buffers are bound only when
             // enabled, so the shader must branch on those flags.
             ShaderInstance.SetBySemantic("USEROTATION", particles.Particles.Properties.EnableRotation);
             
             if (particles.Particles.Properties.EnableColor)
             {
-                ShaderInstance.SetBySemantic("COLORBUFFER", particles.Particles.ColorBuffer.ShaderView);
+                ShaderInstance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Color));
             }
             if (particles.Particles.Properties.EnableRotation)
             {
-                ShaderInstance.SetBySemantic("ROTATIONBUFFER", particles.Particles.RotationBuffer.ShaderView);
+                ShaderInstance.SetBySemantic("ROTATIONBUFFER", particles.Particles.ReaderContext.GetShaderView(EvveTo.Particles.ParticleAttribute.Rotation));
             }
 
             DrawGeometry(Matrix.Identity);
@@ -170,12 +170,12 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 DX11IndexedGeometry geo=(DX11IndexedGeometry)geometry.Geometry;
                 // The mesh's own draw path is bypassed, so any index or vertex offsets it may hold
                 // are replaced by zeros here.
-                RenderContext.Context.DrawIndexedInstanced(geo.IndexBuffer.IndicesCount, particles.Particles.EmittedCount, 0, 0, 0);
+                RenderContext.Context.DrawIndexedInstanced(geo.IndexBuffer.IndicesCount, particles.Particles.ReaderContext.ParticleCount, 0, 0, 0);
             }
             else if (geometry.Geometry is DX11VertexGeometry)
             { 
                 DX11VertexGeometry geo=(DX11VertexGeometry)geometry.Geometry;
-                RenderContext.Context.DrawInstanced(geo.VerticesCount, particles.Particles.EmittedCount, 0, 0);
+                RenderContext.Context.DrawInstanced(geo.VerticesCount, particles.Particles.ReaderContext.ParticleCount, 0, 0);
             }
         }
 
