@@ -29,6 +29,11 @@ namespace EvveTo.PostProcessing
     /// </summary>
     public class ProjectTexture : PostProcessorSimple<ProjectTextureProperties>
     {
+        public ProjectTexture()
+        {
+            this.Properties = new ProjectTextureProperties();
+        }
+
         public DX11Texture2D ProjectedTexture { protected get; set; }
 
         public CameraInterface Camera { protected get; set; }

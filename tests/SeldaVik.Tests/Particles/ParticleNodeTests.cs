@@ -6,6 +6,7 @@ using FeralTic.DX11.Resources;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core.Application;
+using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;
@@ -29,7 +30,7 @@ namespace SeldaVik.Tests.Particles
         {
             var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
                 t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
-            var container = new SceneGraphNodeContainer(null, device, context);
+            var container = new SceneGraphNodeContainer(new SceneManagerAggregate(new BasicChildProcessor(), null), device, context);
             container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
             return container;
         }
@@ -79,6 +80,39 @@ namespace SeldaVik.Tests.Particles
                     context.Context.UnmapSubresource(staging, 0);
                 }
                 ((IDisposable)system.Instance).Dispose();
+            }
+        }
+            // A behaviour node's Enabled pin decides whether the system runs its behaviour this frame.
+        [Fact]
+        public void BehaviourNodeRunsOnlyWhileEnabled()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var gravity = Create(device, context, flare, "flt.dx11.sg.particles.fx.gravity");
+                var behaviour = ((SceneGraphPinFactory)gravity.PinFactory).BindInterface<IParticleBehaviourObject>().Value;
+                Set(gravity, "Enabled", false);
+                Assert.False(behaviour.UpdateProperties());
+                Set(gravity, "Enabled", true);
+                Assert.True(behaviour.UpdateProperties());
+                Assert.Equal(BehaviourMode.ForceAccumulator, behaviour.Mode);
+            }
+        }
+
+        // The texture emitter emits nothing until a texture is connected.
+        [Fact]
+        public void TextureEmitterNodeDoesNotRunWithoutATexture()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var node = Create(device, context, flare, "flt.dx11.sg.particles.emit.texture");
+                var emitter = (TextureEmitter)((SceneGraphPinFactory)node.PinFactory).BindInterface<IParticleEmitterObject>().Value;
+                Set(node, "Enabled", true);
+                Assert.False(emitter.UpdateProperties());
+                Assert.Equal(32, emitter.Properties.Count);
             }
         }
     }

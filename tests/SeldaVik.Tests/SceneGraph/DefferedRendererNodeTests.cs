@@ -80,5 +80,21 @@ namespace SeldaVik.Tests.SceneGraph
                 flare.EndFrame();
             }
         }
+            // The registry's bokeh node (flt.dx11.sg.post.bokeh) names the pins of its property bag by
+        // their Name attribute, and a property without one by its words ("DownScale": "Down Scale").
+        [Fact]
+        public void BokehNodeNamesItsPropertyPinsByWords()
+        {
+            ProgramDataFolder.Use();
+            using (var device = new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var bokeh = SeldaVik.Tests.Particles.ParticleNodeTests.Create(device, context, flare, "flt.dx11.sg.post.bokeh");
+                var names = bokeh.Parameters.Select(p => p.Name).ToList();
+                Assert.Contains("Min Blur", names);
+                Assert.Contains("Down Scale", names);
+            }
+        }
     }
 }

@@ -31,6 +31,7 @@ namespace SeldaVik.DX11.SceneGraph
 
             bokeh = new EvveTo.PostProcessing.BokehSprites();
             bokeh.Initialize(container.RenderDevice, EffectManager.Instance);
+            bokeh.Properties = new BokehSpritesProperties();
 
             this.enabled = SeldaVik.API.ParameterPresetExtensionMethods.PresetEnabledToggle(container, true);
             // Exposes the bokeh properties as node parameters, named by EvveToName.
