@@ -93,7 +93,7 @@ namespace EvveTo.Nodes.Materials
         {
             get
             {
-                return (particles != null && particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Normal))
+                return (particles != null && particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Normals))
                     || compute != null;
             }
         }
@@ -104,7 +104,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         protected override void SelectTechnique()
         {
-            if (settings.RenderHint == eRenderHint.Shadows)
+            if (settings.RenderHint == eRenderHint.Shadow)
             {
                 currentPass = variableCache.RenderShadow;
                 return;
@@ -137,7 +137,7 @@ namespace EvveTo.Nodes.Materials
             else
             {
                 variableCache.PositionBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
-                variableCache.NormalBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Normal));
+                variableCache.NormalBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Normals));
                 if (particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color))
                 {
                     variableCache.ColorBuffer.SetResource(particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));

@@ -157,7 +157,7 @@ namespace EvveTo.Nodes.Materials
         public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
-            settings.UpdateWorldMatrices(instance, cache);
+            settings.UpdateWorldMatrices(instance, base.cache);
             this.instance.ApplyPass(this.RenderContext, 0);
             this.particles.Particles.ReaderContext.NullDrawer.Bind(RenderContext, null);
             this.particles.Particles.ReaderContext.NullDrawer.Draw(RenderContext);

@@ -82,7 +82,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         protected override void PrepareRender()
         {
-            ParticleReaderContext pcontext = paticles.Particles;
+            ParticleReaderContext pcontext = paticles.Particles.ReaderContext;
             instance.SetBySemantic("POSITIONBUFFER", pcontext.GetShaderView(ParticleAttribute.Position));
 
             instance.SetBySemantic("VELOCITYBUFFER", pcontext.GetShaderView(ParticleAttribute.Velocity));
@@ -134,7 +134,7 @@ namespace EvveTo.Nodes.Materials
             // buffers.
             paticles.Particles.ReaderContext.NullDrawer.Bind(settings.RenderContext);
             
-            selectedPass.Apply(RenderContext);
+            instance.ApplyPass(RenderContext, 0);
             paticles.Particles.ReaderContext.NullDrawer.Draw(settings.RenderContext);
         }
 

@@ -87,7 +87,7 @@ namespace EvveTo.Nodes.Materials
 
         protected override void PrepareRender()
         {
-            ParticleReaderContext cont = this.particles.Particles;
+            ParticleReaderContext cont = this.particles.Particles.ReaderContext;
             // The selection is bound only when it exists, and useLookup tells the shader whether
             // to read through it or index particles directly.
             if (cont.HasSelection)
@@ -97,7 +97,7 @@ namespace EvveTo.Nodes.Materials
             instance.SetByName("useLookup", cont.HasSelection);
 
             instance.SetBySemantic("POSITIONBUFFER", this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
-            instance.SetBySemantic("COLORBUFFER", this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.COLOR));
+            instance.SetBySemantic("COLORBUFFER", this.particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
 
             // COLOR is the flat node color, set alongside the per-particle COLORBUFFER.
             instance.SetBySemantic("COLOR", this.color.Value);
