@@ -1,3 +1,5 @@
+using SeldaVik.Core;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
@@ -16,7 +18,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
         INodeParameter<int> switch1;
         INodeParameter<int> switch2;
     
-        GenericDataSourcePin<int> chaseid;
+        IDataSource<int> chaseid;
         int[] c1 = new int[3] { 0, 0, 0 };
         int[] c2 = new int[3] { 1, 1, 1 };
         int[] c3 = new int[3] { 0, 1, 0 };
@@ -37,7 +39,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
             this.chaseid.Value = 0;
 
 
-            if (this.container.Context.AppMode == eAppMode.vvvv || this.container.Context.AppMode == eAppMode.Windows)
+            if (this.container.Context.AppMode == AppMode.Standalone)
             {
                 if (!this.enablemaster.Value)
                 {
