@@ -152,7 +152,7 @@ namespace EvveTo.Nodes.Materials
                 shader.SelectTechnique("WriteParticles");
                 shader.SetBySemantic("SDFTRANSFORM", rtransform);
                 shader.SetBySemantic("VOLUMESLICECOUNT", arrayTarget.ElementCount);
-                shader.SetBySemantic("POSITIONBUFFER", ps.PositionBuffer.ShaderView);
+                shader.SetBySemantic("POSITIONBUFFER", ps.ReaderContext.GetShaderView(ParticleAttribute.Position));
 
                 rc.RenderTargetStack.Push(arrayTarget);
                 rc.RenderStateStack.Push(state);
@@ -163,7 +163,7 @@ namespace EvveTo.Nodes.Materials
 
                 // A draw with no vertex buffer and one vertex per emitted particle. The shader
                 // fetches positions from POSITIONBUFFER by vertex id.
-                rc.Context.Draw(ps.EmittedCount, 0);
+                rc.Context.Draw(ps.ReaderContext.ParticleCount, 0);
 
                 // Pop the target and state in the reverse order of the pushes before the compute
                 // passes bind the same textures as resources.

@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -225,7 +226,7 @@ namespace EvveTo.Nodes.Materials
             // match DrawGeometry so the instance count fits the bound buffer.
             if (particlesystem != null)
             {
-                instance.SetBySemantic("INSTANCEPOSITIONBUFFER", particlesystem.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("INSTANCEPOSITIONBUFFER", particlesystem.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
               
             }
             else if (positionbuffer != null)
@@ -262,14 +263,14 @@ namespace EvveTo.Nodes.Materials
 
         /// <summary>
         /// The vertex stage technique is applied first, then one output technique is chosen by
-        /// render hint; Clip and ShadowMap share the shadow technique.
+        /// render hint.
         /// </summary>
         private void Apply(SceneGraphSettings settings, FeralTic.DX11.RenderContext context)
         {
             instance.SelectTechnique("ApplyVertex");
             instance.ApplyPass(context, 0);
 
-            if (settings.RenderHint == eRenderHint.Clip || settings.RenderHint == eRenderHint.ShadowMap)
+            if (settings.RenderHint == eRenderHint.Shadow)
             {
                 instance.SelectTechnique("RenderShadow");
                 instance.ApplyPass(context, 0);
@@ -279,7 +280,7 @@ namespace EvveTo.Nodes.Materials
                 instance.SelectTechnique("RenderForward");
                 instance.ApplyPass(context, 0);
             }
-            if (settings.RenderHint == eRenderHint.Deffered)
+            if (settings.RenderHint == eRenderHint.MRT)
             {
                 instance.SelectTechnique("RenderMRT");
                 instance.ApplyPass(context, 0);
@@ -293,11 +294,11 @@ namespace EvveTo.Nodes.Materials
                 settings.World = world;
                 settings.UpdateWorldMatrices(instance, cache);
 
-                // Each branch sets the instance count from its source: emitted particles, or the
+                // Each branch sets the instance count from its source: the particle slots, or the
                 // element count of the position or spline buffer.
                 if (particlesystem != null)
                 {
-                    compute.Geometry.GenerateDrawCall(settings.RenderContext, particlesystem.Particles.EmittedCount);
+                    compute.Geometry.GenerateDrawCall(settings.RenderContext, particlesystem.Particles.ReaderContext.ParticleCount);
                     compute.Geometry.Bind(settings.RenderContext, PrimitiveTopology.PointList);
                     Apply(settings, settings.RenderContext);
                     compute.Geometry.Draw(settings.RenderContext);

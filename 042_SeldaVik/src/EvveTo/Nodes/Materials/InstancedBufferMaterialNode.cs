@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using System;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.SceneGraph;
@@ -111,12 +112,12 @@ namespace EvveTo.Nodes.Materials
           
             if (particlesystem != null)
             {
-                instance.SetBySemantic("INSTANCEPOSITIONBUFFER", particlesystem.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("INSTANCEPOSITIONBUFFER", particlesystem.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
                 // The colour buffer is bound only when the USE_COLOR variant is active, since the
                 // plain effect has no such input.
                 if (useColor)
                 {
-                    instance.SetBySemantic("INSTANCECOLORBUFFER", particlesystem.Particles.ColorBuffer.ShaderView);
+                    instance.SetBySemantic("INSTANCECOLORBUFFER", particlesystem.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
                 }
             }
             else if (positionbuffer != null)
@@ -152,7 +153,7 @@ namespace EvveTo.Nodes.Materials
                 // PrepareRender binds only the first source's positions to all of them.
                 if (particlesystem != null)
                 {
-                    compute.Geometry.GenerateDrawCall(settings.RenderContext, particlesystem.Particles.EmittedCount);
+                    compute.Geometry.GenerateDrawCall(settings.RenderContext, particlesystem.Particles.ReaderContext.ParticleCount);
                     compute.Geometry.Bind(settings.RenderContext, PrimitiveTopology.PointList);
                     instance.ApplyPass(settings.RenderContext, 0);
                     compute.Geometry.Draw(settings.RenderContext);

@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using EvveTo.Nodes.Materials;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
@@ -185,7 +186,7 @@ namespace EvveTo.Nodes.Materials
             // match.
             if (particlesystem != null)
             {
-                instance.SetBySemantic("INSTANCEPOSITIONBUFFER", particlesystem.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("INSTANCEPOSITIONBUFFER", particlesystem.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
             }
             else if (positionbuffer != null)
             {
@@ -232,7 +233,7 @@ namespace EvveTo.Nodes.Materials
             instance.SelectTechnique("ApplyVertex");
             instance.ApplyPass(context, 0);
 
-            if (settings.RenderHint == eRenderHint.SelectionPass || settings.RenderHint==eRenderHint.Shadow)
+            if (settings.RenderHint==eRenderHint.Shadow)
             {
                 instance.SelectTechnique("RenderShadow");
                 instance.ApplyPass(context, 0);
@@ -252,7 +253,7 @@ namespace EvveTo.Nodes.Materials
                     instance.ApplyPass(context, 0);
                 }
 
-                if (settings.RenderHint == eRenderHint.Deffered)
+                if (settings.RenderHint == eRenderHint.MRT)
                 {
                     instance.SelectTechnique("RenderMRT");
                     instance.ApplyPass(context, 0);
@@ -273,7 +274,7 @@ namespace EvveTo.Nodes.Materials
                 {
                     // The instance count is the number of emitted particles, not the buffer
                     // capacity.
-                    compute.Geometry.GenerateDrawCall(settings.RenderContext, particlesystem.Particles.EmittedCount);
+                    compute.Geometry.GenerateDrawCall(settings.RenderContext, particlesystem.Particles.ReaderContext.ParticleCount);
                     compute.Geometry.Bind(settings.RenderContext, PrimitiveTopology.PointList);
                     Apply(settings, settings.RenderContext);
                     compute.Geometry.Draw(settings.RenderContext);

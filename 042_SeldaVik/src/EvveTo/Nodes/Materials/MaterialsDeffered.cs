@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using System;
 //
 using SharpDX;
@@ -135,18 +136,18 @@ namespace EvveTo.Nodes.Materials
             // shader gets the particle position buffer for both draws.
             if (particles != null)
             {
-                instance.SetBySemantic("POSITIONBUFFER", particles.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
                 instance.SetBySemantic("USEROTATION", particles.Particles.Properties.EnableRotation);
 
                 // The colour and rotation buffers are only bound when their flags are on. This
                 // matches the technique chosen in SelectTechnique and the USEROTATION flag.
                 if (particles.Particles.Properties.EnableColor)
                 {
-                    instance.SetBySemantic("COLORBUFFER", particles.Particles.ColorBuffer.ShaderView);
+                    instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
                 }
                 if (particles.Particles.Properties.EnableRotation)
                 {
-                    instance.SetBySemantic("ROTATIONBUFFER", particles.Particles.RotationBuffer.ShaderView);
+                    instance.SetBySemantic("ROTATIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Rotation));
                 }
             }
             else if (instancer != null)
@@ -189,12 +190,12 @@ namespace EvveTo.Nodes.Materials
                     DX11IndexedGeometry t = (DX11IndexedGeometry)geometry.Geometry;
                     // The particle path draws EmittedCount instances straight from the CPU-side
                     // count. Geometry that is neither indexed nor vertex geometry draws nothing.
-                    RenderContext.Context.DrawIndexedInstanced(t.IndexBuffer.IndicesCount, particles.Particles.EmittedCount, 0, 0, 0);
+                    RenderContext.Context.DrawIndexedInstanced(t.IndexBuffer.IndicesCount, particles.Particles.ReaderContext.ParticleCount, 0, 0, 0);
                 }
                 else if (geometry.Geometry is DX11VertexGeometry)
                 {
                     DX11VertexGeometry t = (DX11VertexGeometry)geometry.Geometry;
-                    RenderContext.Context.DrawInstanced(t.VerticesCount, particles.Particles.EmittedCount, 0, 0);
+                    RenderContext.Context.DrawInstanced(t.VerticesCount, particles.Particles.ReaderContext.ParticleCount, 0, 0);
                 }                
             }
             if (instancer != null)

@@ -104,14 +104,14 @@ namespace EvveTo.Nodes.Materials
                 rtransform = transformHandler.Interface.Matrix;
             }
 
-            // Brings the particle data up to date before reading EmittedCount and the position
+            // Brings the particle data up to date before reading the particle count and the position
             // buffer.
             particlesHandler.Interface.Update(parent, settings);
 
             ParticleSystem ps = particlesHandler.Interface.Particles;
             // Caps the per-cell loop cost in the shader. For example, 2000 emitted particles with
             // the default of 512 evaluates only the first 512.
-            int pcount = Math.Min(maxmetaballs.Value, ps.EmittedCount);
+            int pcount = Math.Min(maxmetaballs.Value, ps.ReaderContext.ParticleCount);
 
             RenderContext rc = settings.RenderContext;
             if (!updated)
@@ -125,7 +125,7 @@ namespace EvveTo.Nodes.Materials
 
                 shader.SetBySemantic("RWVOLUMETEXTURE", volumeTarget.UnorderedView); 
                 shader.SetBySemantic("INVGRIDSIZE", invg);
-                shader.SetBySemantic("METABALLSBUFFER", ps.PositionBuffer.ShaderView);
+                shader.SetBySemantic("METABALLSBUFFER", ps.ReaderContext.GetShaderView(ParticleAttribute.Position));
                 shader.SetBySemantic("METABALLSCOUNT", pcount);
         
 

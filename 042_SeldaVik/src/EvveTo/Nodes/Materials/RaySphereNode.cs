@@ -129,7 +129,7 @@ namespace EvveTo.Nodes.Materials
         protected override void OnRender(SeldaVik.DX11.Interfaces.IRenderObject parent, SceneGraphSettings settings)
         {
             if (!particlesHandler.HasInterface) return;
-            var particle = particlesHandler.Interface.Particles;
+            var particle = particlesHandler.Interface.Particles.ReaderContext;
 
             // Flags are rebuilt every frame, so a system that gains or loses size or color
             // switches variant on the next draw.
@@ -165,14 +165,14 @@ namespace EvveTo.Nodes.Materials
             particle.NullDrawer.Bind(RenderContext);
 
             
-            // Deferred MRT is the default; None, GroundReflection and ForwardOpaque hints use the
-            // forward pass, and shadow hints override both.
+            // Deferred MRT is the default; the forward hint uses the forward pass, and the shadow
+            // hint overrides both.
             var pass = cache.RenderMRT;
-            if (!(settings.RenderHint != SeldaVik.DX11.SceneGraph.eRenderHint.None && settings.RenderHint != SeldaVik.DX11.SceneGraph.eRenderHint.GroundReflection && settings.RenderHint != SeldaVik.DX11.SceneGraph.eRenderHint.ForwardOpaque))
+            if (settings.RenderHint == SeldaVik.DX11.SceneGraph.eRenderHint.Forward)
             {
                 pass = cache.RenderForward;
             }
-            if (settings.RenderHint == SeldaVik.DX11.SceneGraph.eRenderHint.Shadows || settings.RenderHint == SeldaVik.DX11.SceneGraph.eRenderHint.VarianceShadows)
+            if (settings.RenderHint == SeldaVik.DX11.SceneGraph.eRenderHint.Shadow)
             {
                 pass = cache.RenderShadow;
             }

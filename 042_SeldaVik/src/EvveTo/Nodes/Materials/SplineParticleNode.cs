@@ -132,9 +132,9 @@ namespace EvveTo.Nodes.Materials
 
                 // Keeps one spline per particle; resizing reallocates the generator and so
                 // discards the trails built up so far.
-                if (this.splines.SplineCount != this.particles.Particles.ParticleCount)
+                if (this.splines.SplineCount != this.particles.Particles.ReaderContext.ParticleCount)
                 {
-                    this.splines.SetResolution(this.ctrlpts.Value, this.particles.Particles.ParticleCount);
+                    this.splines.SetResolution(this.ctrlpts.Value, this.particles.Particles.ReaderContext.ParticleCount);
                 }
 
                 // The age buffer is passed only when the particle system tracks age.

@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using EvveTo.Nodes.Materials;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
@@ -160,7 +161,7 @@ namespace EvveTo.Nodes.Materials
         {
             if (particlesystem != null)
             {
-                instance.SetBySemantic("POSITIONBUFFER", particlesystem.Particles.PositionBuffer.ShaderView);
+                instance.SetBySemantic("POSITIONBUFFER", particlesystem.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
             }
 
             // This is always the single zero vector, so particles are drawn as one instance.
@@ -181,7 +182,7 @@ namespace EvveTo.Nodes.Materials
             instance.SelectTechnique("ApplyVertex");
             instance.ApplyPass(context, 0);
 
-            if (settings.RenderHint == eRenderHint.SelectionPass || settings.RenderHint==eRenderHint.Shadow)
+            if (settings.RenderHint==eRenderHint.Shadow)
             {
                 instance.SelectTechnique("RenderShadow");
                 instance.ApplyPass(context, 0);
@@ -193,7 +194,7 @@ namespace EvveTo.Nodes.Materials
                 instance.ApplyPass(context, 0);
             }
 
-            if (settings.RenderHint == eRenderHint.Deffered)
+            if (settings.RenderHint == eRenderHint.MRT)
             {
                 instance.SelectTechnique("RenderMRT");
                 instance.ApplyPass(context, 0);
@@ -207,12 +208,12 @@ namespace EvveTo.Nodes.Materials
                 settings.World = world;
                 settings.UpdateWorldMatrices(instance, cache);
 
-                // The particle buffer's DefaultNull geometry is bound with no input layout, and
+                // The particle reader's null geometry is bound with no input layout, and
                 // its topology is then forced to point list.
-                particlesystem.Particles.DefaultNull.Bind(this.RenderContext, null);
+                particlesystem.Particles.ReaderContext.NullDrawer.Bind(this.RenderContext, null);
                 this.RenderContext.Context.InputAssembler.PrimitiveTopology = PrimitiveTopology.PointList;
                 Apply(settings, settings.RenderContext);
-                particlesystem.Particles.DefaultNull.Draw(this.RenderContext);
+                particlesystem.Particles.ReaderContext.NullDrawer.Draw(this.RenderContext);
             }
         }
 

@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 
@@ -73,7 +74,7 @@ namespace EvveTo.Nodes.Materials
 
         protected override void PrepareRender()
         {
-            instance.SetBySemantic("POSITIONBUFFER", particles.Particles.PositionBuffer.ShaderView);
+            instance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
             // The "Lerp" parameter feeds the shader variable lerpFlat.
             instance.SetByName("lerpFlat", lerp.Value);
             // Min and max edge lengths are passed unchecked, so min may exceed max.
@@ -96,14 +97,14 @@ namespace EvveTo.Nodes.Materials
 
                 // Binds a null-layout vertex source, so the shader reads positions from
                 // POSITIONBUFFER by vertex id.
-                particles.Particles.DefaultNull.Bind(settings.RenderContext, (InputLayout)null);
+                particles.Particles.ReaderContext.NullDrawer.Bind(settings.RenderContext, (InputLayout)null);
                 // With LineList, each consecutive pair of emitted particles forms one segment; an
                 // odd count leaves the last particle unused.
                 settings.RenderContext.Context.InputAssembler.PrimitiveTopology = PrimitiveTopology.LineList;
 
                 instance.ApplyPass(settings.RenderContext, 0);
                 // Only emitted particles are drawn; zero emitted draws nothing.
-                settings.RenderContext.Context.Draw(particles.Particles.EmittedCount, 0);
+                settings.RenderContext.Context.Draw(particles.Particles.ReaderContext.ParticleCount, 0);
             }
         }
 

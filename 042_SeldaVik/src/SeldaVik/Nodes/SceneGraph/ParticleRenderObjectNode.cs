@@ -1,4 +1,5 @@
 #pragma warning disable 0169, 0649
+using EvveTo.Particles;
 using System;
 
 using SeldaVik.API;
@@ -129,10 +130,10 @@ namespace SeldaVik.Nodes.SceneGraph
             instance.ApplyPass(settings.RenderContext, 0);
 
             if(pos!=null)
-                pos.SetResource((ShaderResourceView)particles.Interface.Particles.PositionBuffer.ShaderView);
+                pos.SetResource((ShaderResourceView)particles.Interface.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
 
             if(age!=null)
-                age.SetResource((ShaderResourceView)particles.Interface.Particles.AgeBuffer.ShaderView);
+                age.SetResource((ShaderResourceView)particles.Interface.Particles.ReaderContext.GetShaderView(ParticleAttribute.Age));
 
             // This assignment overrides whatever OnRender chose from the "instancecount"
             // annotation, so the instanced branch below always runs and the plain draw is never
@@ -152,7 +153,7 @@ namespace SeldaVik.Nodes.SceneGraph
                     var instancedrawer = new DX11InstancedVertexDrawer();
                     // The instance count is the emitted particle count, not the annotation value
                     // read in OnRender. A count of zero draws nothing.
-                    instancedrawer.InstanceCount = particles.Interface.Particles.EmittedCount;
+                    instancedrawer.InstanceCount = particles.Interface.Particles.ReaderContext.ParticleCount;
 
                     vertexcopy.AssignDrawer(instancedrawer);
                     vertexcopy.Draw(settings.RenderContext);
@@ -162,7 +163,7 @@ namespace SeldaVik.Nodes.SceneGraph
                     var indexcopy = (DX11IndexedGeometry)copy;
 
                     var instancedrawer = new DX11InstancedIndexedDrawer();
-                    instancedrawer.InstanceCount = particles.Interface.Particles.EmittedCount;
+                    instancedrawer.InstanceCount = particles.Interface.Particles.ReaderContext.ParticleCount;
 
                     indexcopy.AssignDrawer(instancedrawer);
                     indexcopy.Draw(settings.RenderContext);

@@ -46,7 +46,7 @@ namespace SeldaVik.Patches.DX11
             Container.Sink.SubObjectDisconnected += Sink_SubObjectDisconnected;
             // Changing the path reloads the scene through file_ValueChanged; nothing is loaded
             // until a value is set.
-            this.file = Container.CreateParameter("Path", "").SetStringType(SeldaVik.API.eStringType.FilenameOpen);
+            this.file = Container.CreateParameter("Path", "").SetStringType(SeldaVik.Runtime.StringType.File);
 
             this.file.ValueChanged += file_ValueChanged;
         }
