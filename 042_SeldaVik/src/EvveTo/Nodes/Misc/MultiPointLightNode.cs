@@ -16,6 +16,7 @@ using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 
 using SeldaVik.Core.Maths;
+using SeldaVik.Core.Maths.Generators;
 
 
 
@@ -108,7 +109,7 @@ namespace EvveTo.Nodes.Misc
                 Color4[] huecol = new Color4[count.Value];
 
                 //This seems kind of odd...
-                ColorSpaces.RandomHue(huecol, seed.Value, huemin.Value, huemax.Value, sat.Value, bright.Value);
+                ColorSchemeGenerators.RandomHue(huecol, seed.Value, huemin.Value, huemax.Value, sat.Value, bright.Value);
                 
 
                 // Elements are updated in place through the index because PointLight is a struct
@@ -206,7 +207,7 @@ namespace EvveTo.Nodes.Misc
                 Color4[] huecol = new Color4[count.Value];
 
                 //This seems kind of odd...
-                ColorSpaces.RandomHue(huecol, seed.Value, huemin.Value, huemax.Value, sat.Value, bright.Value);
+                ColorSchemeGenerators.RandomHue(huecol, seed.Value, huemin.Value, huemax.Value, sat.Value, bright.Value);
 
 
                 for (int i = 0; i < count.Value; i++)
