@@ -14,7 +14,7 @@ namespace SeldaVik.Player.BootStrap.Misc
         private readonly Direct3D11GraphicsDevice graphicsDevice;
         public Form form;
         public SwapChainTexture2d swapchain;
-        private FrameBuffer fbo;
+        private FrameBufferView fbo;
         private Texture2dReadView splashTexture;
 
         public unsafe FormWithSplashScreen(Direct3D11GraphicsDevice graphicsDevice, FileSystemProvider fileSystem)
@@ -30,7 +30,7 @@ namespace SeldaVik.Player.BootStrap.Misc
             // would throw here because element 0 does not exist.
             fixed (byte* p = &data[0])
             {
-                splashTexture = DirectXTexLib.LoadTexture2dFromMemory(graphicsDevice,(IntPtr)p, data.Length, false);
+                splashTexture = graphicsDevice.ResourceFactory.LoadTexture2dFromMemory((IntPtr)p, data.Length, false);
             }
 
 
@@ -44,8 +44,8 @@ namespace SeldaVik.Player.BootStrap.Misc
             form.Show();
 
             // The swap chain draws straight into this form's window handle with no multisampling.
-            swapchain = graphicsDevice.ResourceFactory.CreateSwapchainFromhandle(form.Handle, MsaaSampleCount.One, true);
-            fbo = FrameBuffer.FromRenderViews(new Texture2dRenderView[] { swapchain.RenderView });
+            swapchain = graphicsDevice.ResourceFactory.CreateSwapchainFromhandle(form.Handle, MsaaSampleCount.One, true, false);
+            fbo = FrameBufferView.FromRenderViews(new Texture2dRenderView[] { swapchain.RenderView });
         }
 
         /// <summary>

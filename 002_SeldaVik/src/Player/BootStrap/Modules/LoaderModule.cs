@@ -6,6 +6,7 @@ using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Reflection;
+using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Serialization;
 
@@ -22,12 +23,12 @@ namespace SeldaVik.Player.BootStrap.Modules
             lister.AddFolder(System.IO.Path.GetDirectoryName(Application.ExecutablePath), false);
 
             builder.RegisterType<StringParameterConverter>().SingleInstance();
-            builder.RegisterType<NodeInstanceProvider>().As<INodeInstanceProvider>();
+            builder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
 
             builder.RegisterType<AppNodeLister>().SingleInstance().As<IGlobalNodeLister>();
 
 
-            builder.RegisterType<NodeInstanceProvider>().As<INodeInstanceProvider>();
+            builder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
             builder.RegisterType<TypeConverterRegistry>().SingleInstance();
             builder.RegisterType<TypeRegistry>().SingleInstance();
 

@@ -12,7 +12,7 @@ namespace SeldaVik.Player.BootStrap.Modules
         protected override void Load(ContainerBuilder builder)
         {
             // Reads resources from this assembly under the "SeldaVik.Player" prefix.
-            var embeddedFileSystem = new AssemblyResourcesFileSystem(Assembly.GetExecutingAssembly(),
+            var embeddedFileSystem = new EmbeddedFileSystem(Assembly.GetExecutingAssembly(),
                 "SeldaVik.Player");
 
             var physicalFileSystem = new PhysicalFileSystem();
