@@ -1,6 +1,8 @@
 using Autofac;
 using SeldaVik.Core.Library;
 using SeldaVik.Core.Logging;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.Player.BootStrap
 {
@@ -13,6 +15,7 @@ namespace SeldaVik.Player.BootStrap
     {
         protected override void Load(ContainerBuilder builder)
         {
+            builder.RegisterType<DefaultParameterFactory>().As<IParameterFactory>().SingleInstance();
             builder.RegisterType<NullSystemNotification>().As<ISystemNotification>().SingleInstance();
             builder.RegisterType<ContentLibrary>().SingleInstance();
             builder.RegisterType<ContentLoader>().SingleInstance();

@@ -47,7 +47,7 @@ namespace SeldaVik.Player.BootStrap
             // Made on the new root patch before loading, so each presentable node loaded is attached.
             var presenter = compositionRoot.RootContainer.Resolve<ApplicationPresenter>();
 
-            string filename = "root.flt";
+            string filename = "/root.flt";
 
             var loader = compositionRoot.RootContainer.Resolve<ProjectLoader>();
             loader.Load(embeddedFileSystem, filename);

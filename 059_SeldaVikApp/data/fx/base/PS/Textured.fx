@@ -9,6 +9,11 @@ struct VSOut
     float2 uv : TEXCOORD0;
 };
 
+float4 PS(VSOut input) : SV_Target
+{
+    return inputTexture.Sample(linearSampler, input.uv);
+}
+
 float4 PS_Constant_Multiply(VSOut input) : SV_Target
 {
     return inputTexture.Sample(linearSampler, input.uv);
