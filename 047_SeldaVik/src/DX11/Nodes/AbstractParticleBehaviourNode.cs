@@ -1,4 +1,3 @@
-using System;
 using EvveTo;
 using EvveTo.Particles;
 using FeralTic.DX11;
@@ -34,12 +33,7 @@ namespace SeldaVik.DX11.Nodes
 
         public void Dispose()
         {
-            // The behaviour owns its shader instances.
-            var disposable = this.Behaviour as IDisposable;
-            if (disposable != null)
-            {
-                disposable.Dispose();
-            }
+            (this.Behaviour as System.IDisposable)?.Dispose();
         }
     }
 }

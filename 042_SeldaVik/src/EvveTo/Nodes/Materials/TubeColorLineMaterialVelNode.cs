@@ -36,7 +36,7 @@ namespace EvveTo.Nodes.Materials
         /// </summary>
         protected override bool CanRender
         {
-            get { return paticles != null && paticles.Particles.HasAttribute(ParticleAttribute.Color); }
+            get { return paticles != null && paticles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color); }
         }
 
         protected override bool NeedGeometry
@@ -80,7 +80,7 @@ namespace EvveTo.Nodes.Materials
         /// <summary>
         /// Runs only when CanRender holds, so the particle system is connected here.
         /// </summary>
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             ParticleReaderContext pcontext = paticles.Particles;
             instance.SetBySemantic("POSITIONBUFFER", pcontext.GetShaderView(ParticleAttribute.Position));
@@ -120,7 +120,7 @@ namespace EvveTo.Nodes.Materials
         /// <summary>
         /// The null check covers a disconnect between preparing and drawing.
         /// </summary>
-        public override void DrawGeometry(SceneGraphSettings settings, Matrix world, int index)
+        public override void DrawGeometry(Matrix world)
         {
             if (paticles == null)
             {
@@ -128,14 +128,14 @@ namespace EvveTo.Nodes.Materials
             }
             
             settings.ApplyWorldMatrix(world);
-            settingsBinder.ApplyWorld(settings);
+            settings.UpdateWorldMatrices(instance, cache);
 
             // No vertex input: the shader fetches positions, velocities and colors from the bound
             // buffers.
-            paticles.Particles.NullDrawer.Bind(settings.RenderContext);
+            paticles.Particles.ReaderContext.NullDrawer.Bind(settings.RenderContext);
             
             selectedPass.Apply(RenderContext);
-            paticles.Particles.NullDrawer.Draw(settings.RenderContext);
+            paticles.Particles.ReaderContext.NullDrawer.Draw(settings.RenderContext);
         }
 
         protected override void DoUpdate(SeldaVik.DX11.Interfaces.IRenderObject parent, SceneGraphSettings settings)

@@ -1,3 +1,5 @@
+using SeldaVik.Core;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using System.Collections.Generic;
 using SeldaVik.API;
@@ -179,8 +181,8 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
 
         INodeParameter<int> offset;
 
-        GenericDataSourcePin<int> chaseid;
-        GenericDataSourcePin<int> otherid;
+        IDataSource<int> chaseid;
+        IDataSource<int> otherid;
 
         SmallModule small = new SmallModule();
         LargeModule large = new LargeModule();
@@ -192,7 +194,7 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
 
             // The master toggle only takes effect in the vvvv and Windows desktop modes. In other
             // modes the node always runs.
-            if (this.container.Context.AppMode == eAppMode.vvvv || this.container.Context.AppMode ==  eAppMode.Windows)
+            if (this.container.Context.AppMode == AppMode.Standalone)
             {
                 if (!this.enablemaster.Value)
                 {
