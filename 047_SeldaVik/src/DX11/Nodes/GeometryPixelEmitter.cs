@@ -1,5 +1,6 @@
 using SeldaVik.Core.DX11.Rendering;
 using EvveTo.Particles;
+using SeldaVik.API;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SharpDX;
@@ -135,6 +136,70 @@ namespace SeldaVik.DX11.Nodes
         }
 
         private VariableCache variableCache;
+
+        private System.Diagnostics.Stopwatch frameTimer = new System.Diagnostics.Stopwatch();
+
+        /// <summary>
+        /// Rasterizes the geometry at Width by Height through ViewProjection; the pixel shader
+        /// writes one particle per covered pixel, moved along the surface normal and by the
+        /// transform's motion since the last emit, so the count comes from the position counter.
+        /// </summary>
+        protected override ParticleEmitterResult DoEmit(RenderContext context, ParticleEmitterContext emitterContext)
+        {
+            if (this.Geometry == null || this.Geometry.Indices == null)
+            {
+                return ParticleEmitterResult.DidNotRun();
+            }
+
+            // On the first emit there is no earlier transform, so no motion is added.
+            if (this.first)
+            {
+                this.PreviousTransform = this.Transform;
+                this.first = false;
+            }
+            float deltaTime = (float)this.frameTimer.Elapsed.TotalSeconds;
+            this.frameTimer.Restart();
+
+            var attributes = ParticleAttribute.Position | ParticleAttribute.Velocity;
+            if (emitterContext.HasAttribute(ParticleAttribute.Color))
+            {
+                this.ShaderInstance.SelectTechnique("EmitColor");
+                this.variableCache.EmitColor.Set(this.Properties.Color);
+                attributes |= ParticleAttribute.Color;
+            }
+            else
+            {
+                this.ShaderInstance.SelectTechnique("Emit");
+            }
+            this.variableCache.Pass = this.ShaderInstance.GetPass(0);
+
+            emitterContext.ApplyCountBuffer(this.ShaderInstance);
+            emitterContext.BindForWrite(this.ShaderInstance, attributes, true);
+
+            this.variableCache.PositionBuffer.SetResource(this.Geometry.Vertices.PositionBuffer.ShaderView);
+            this.variableCache.NormalBuffer.SetResource(this.Geometry.Vertices.NormalsBuffer.ShaderView);
+            this.variableCache.VelocityNormalFactor.Set(this.Properties.VelocityNormalFactor);
+            this.variableCache.VelocityTransformFactor.Set(this.Properties.VelocityTransformFactor);
+            this.variableCache.DeltaTime.Set(deltaTime);
+            this.variableCache.WorldTransform.SetMatrix(this.Transform);
+            this.variableCache.PreviousWorldTransform.SetMatrix(this.PreviousTransform);
+            this.variableCache.ViewProjection.SetMatrix(this.ViewProjection);
+            this.variableCache.JitterSeed.Set(this.Properties.JitterSeed);
+            this.variableCache.JitterCount.Set(this.jitterBuffer.ElementCount);
+            this.variableCache.JitterFactor.Set(this.Properties.JitterFactor);
+            this.variableCache.JitterBuffer.SetResource(this.jitterBuffer.ShaderView);
+
+            context.Context.Rasterizer.SetViewport(new ViewportF(0, 0, this.Properties.Width, this.Properties.Height));
+            this.variableCache.Pass.Apply(context.Context);
+            this.Geometry.Bind(context);
+            this.Geometry.Draw(context);
+            context.CleanUpPS();
+            context.CleanUpVS();
+            context.ClearShaderStages();
+            context.Context.OutputMerger.SetTargets(0, new UnorderedAccessView[8], new int[8]);
+
+            return emitterContext.GetPositionCounter();
+        }
     }
 
 

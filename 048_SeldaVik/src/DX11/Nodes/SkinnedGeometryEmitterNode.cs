@@ -6,6 +6,7 @@ using SeldaVik.Core.DX11.Geometry;
 using SeldaVik.Core.DX11.Interfaces;
 
 
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;

@@ -103,7 +103,7 @@ namespace EvveTo.Nodes.Materials
 			}
 		}
 
-		protected override void PrepareRender(SeldaVik.DX11.SceneGraph.SceneGraphSettings settings)
+		protected override void PrepareRender()
 		{
 			this.material.Apply(this.instance);
 		}
@@ -151,9 +151,7 @@ namespace EvveTo.Nodes.Materials
 		/// Draws nothing while there is no layout, meaning no geometry has been seen yet.
 		/// </summary>
 		public override void DrawGeometry(
-			SceneGraphSettings settings,
-			Matrix world,
-			int index)
+			Matrix world)
 		{
 			if (this.layout == null)
 			{
@@ -163,7 +161,7 @@ namespace EvveTo.Nodes.Materials
 			// Clears state left by earlier nodes before world matrices are bound.
 			settings.RenderContext.ClearPipelineStages();
 			settings.ApplyWorldMatrix(world, false);
-			this.settingsBinder.ApplyWorld(settings);
+			this.settings.UpdateWorldMatrices(this.instance, this.cache);
 
 			// Skinning variables are set again for every subset because the pass is applied per
 			// subset and takes its values at that moment.
@@ -173,7 +171,7 @@ namespace EvveTo.Nodes.Materials
 				this.instance.SetByName("SkinningMatrices", this.skinnedGeometryFactory.AnimationTransforms);
 				this.instance.SetByName("SkinningIndices", this.currentGeom.BoneLookupTable);
 				this.instance.SetByName("BindPose", this.currentGeom.BindPose);
-				this.selectedPass.Apply(this.RenderContext);
+				this.instance.ApplyPass(this.RenderContext, 0);
 				this.currentGeom.AttachAndDraw(settings.RenderContext, this.layout, i);
 			}
 		}
@@ -265,7 +263,7 @@ namespace EvveTo.Nodes.Materials
 			}
 		}
 
-		protected override void PrepareRender(SeldaVik.DX11.SceneGraph.SceneGraphSettings settings)
+		protected override void PrepareRender()
 		{
 			this.material.Apply(this.instance);
 		}
@@ -307,9 +305,7 @@ namespace EvveTo.Nodes.Materials
 		}
 
 		public override void DrawGeometry(
-			SceneGraphSettings settings,
-			Matrix world,
-			int index)
+			Matrix world)
 		{
 			if (this.layout == null)
 			{
@@ -318,7 +314,7 @@ namespace EvveTo.Nodes.Materials
 
 			settings.RenderContext.ClearPipelineStages();
 			settings.ApplyWorldMatrix(world, false);
-			this.settingsBinder.ApplyWorld(settings);
+			this.settings.UpdateWorldMatrices(this.instance, this.cache);
 
 			for (int i = 0; i < this.currentGeom.SubsetCount; i++)
 			{
@@ -332,7 +328,7 @@ namespace EvveTo.Nodes.Materials
 				{
 					this.instance.SetByName("InputTexture", this.resource.Resource.ShaderView);
 				}
-				this.selectedPass.Apply(this.RenderContext);
+				this.instance.ApplyPass(this.RenderContext, 0);
 				this.currentGeom.AttachAndDraw(settings.RenderContext, this.layout, i);
 			}
 		}

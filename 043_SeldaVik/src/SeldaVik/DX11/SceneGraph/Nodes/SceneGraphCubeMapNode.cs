@@ -79,7 +79,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             if (rendertarget == null)
             {
                 this.rendertarget = new DX11CubeRenderTarget(base.RenderDevice as DxDevice, nsize, new SampleDescription(1, 0), Format.R8G8B8A8_UNorm, false, 1);
-                this.depthstencil = new DX11CubeDepthStencil(base.RenderDevice as DxDevice, nsize, new SampleDescription(1, 0), DepthFormat.Depth32);
+                this.depthstencil = new DX11CubeDepthStencil(base.RenderDevice as DxDevice, nsize, new SampleDescription(1, 0), eDepthFormat.D32_Float);
             }
 
             this.Update(this, rendersettings);
@@ -95,7 +95,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
             
 
-            this.rendersettings.RenderHint = eRenderHint.DEFERRED;
+            this.rendersettings.RenderHint = eRenderHint.MRT;
             // Each face i gets its own view from the camera position, and they share a projection
             // with near 0.01 and far 100.
             for (int i = 0; i < 6; i++)
@@ -109,8 +109,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                     this.RenderContext.RenderTargetStack.Push(this.rendertarget.Slices[i]);
                 }
                 this.RenderContext.RenderStateStack.Push(this.state);
-                this.cameraSettings.View = SeldaVik.Core.Maths.CubeMapTransforms.LookatLH(this.cameraPosition.Value, i);
-                this.cameraSettings.Projection = SeldaVik.Core.Maths.CubeMapTransforms.ProjectionLH(0.01f, 100f);
+                this.cameraSettings.View = SeldaVik.Core.Graphics.CubeMapTransforms.LookatLH(this.cameraPosition.Value, i);
+                this.cameraSettings.Projection = SeldaVik.Core.Graphics.CubeMapTransforms.ProjectionLH(0.01f, 100f);
 
 
                 this.rendersettings.SetMainCamera(cameraSettings);

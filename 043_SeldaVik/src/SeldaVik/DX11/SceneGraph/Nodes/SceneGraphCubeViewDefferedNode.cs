@@ -92,7 +92,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory)
         {
             this.rootfactory = pinfactory;
-            this.cubeOutput = pinfactory.CreateDataSource<IDxTexture2D>("Output", 0);
+            this.cubeOutput = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output", 0));
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             context.RenderTargetStack.Push(this.cubeTarget.Slices[slice]);
             context.RenderStateStack.PushDefault();
             context.ClearShaderStages();
-            RenderDevice.Primitives.ApplyFullTri(context, lastTarget);
+            RenderDevice.Primitives.ApplyFullTri(context, lastTarget.ShaderView);
             this.RenderDevice.Primitives.FullScreenTriangle.Draw(context);
             context.RenderStateStack.Pop();
             context.RenderTargetStack.Pop();
@@ -159,7 +159,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                     child.ProcessChild(cam, () =>
                     {
                         defferedRenderer.AttachCamera( cam.GetCamera(i));
-                    });                 
+                    }, true);                 
                 }
                 else
                 {

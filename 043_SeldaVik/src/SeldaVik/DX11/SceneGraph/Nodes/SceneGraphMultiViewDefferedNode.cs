@@ -145,8 +145,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         public void SetSubPinFactory(IRootPatchPinFactory pinfactory)
         {
             this.rootfactory = pinfactory;
-            this.textureout1 = pinfactory.CreateDataSource<IDxTexture2D>("Output 1", 0);
-            this.textureout2 = pinfactory.CreateDataSource<IDxTexture2D>("Output 2", 0);
+            this.textureout1 = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output 1", 0));
+            this.textureout2 = pinfactory.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output 2", 0));
         }
 
         public void Render()
@@ -166,7 +166,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
               Format.R16G16B16A16_Float, false, 1).Element;
 
             depthstencil = RenderDevice.ResourcePool.LockDepth(size.Width, size.Height,
-               new SampleDescription(1, 0), DepthFormat.D24_UNorm_S8_UInt).Element;
+               new SampleDescription(1, 0), eDepthFormat.D24).Element;
 
             rendersettings.TargetWidth = albedotexture.Width;
             rendersettings.TargetHeight = albedotexture.Height;
@@ -194,13 +194,13 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 // With stencil on, drawn pixels write reference value 1 without a depth test; the
                 // state must be pushed after the targets and popped after them.
-                this.state.DepthStencil = RenderDevice.RenderStates.DepthStencil.GetState(DepthStencilStatePreset.MaskForStencilWriteNoTest);
+                this.state.DepthStencil = RenderDevice.RenderStates.DepthStencil.StencilIncrement;
                 this.state.DepthStencilReference = 1;
                 this.RenderContext.RenderStateStack.Push(this.state);
             }
 
             rendersettings.HasStencil = usestencil.Value;
-            rendersettings.RenderHint = eRenderHint.Deffered;
+            rendersettings.RenderHint = eRenderHint.MRT;
             this.Render(this, rendersettings);
             this.RenderContext.RenderTargetStack.Pop();
             if (this.usestencil.Value)
@@ -240,14 +240,14 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
             if (usestencil.Value)
             {
-                this.state.DepthStencil = RenderDevice.RenderStates.DepthStencil.GetState(DepthStencilStatePreset.MaskForStencilWriteNoTest);
+                this.state.DepthStencil = RenderDevice.RenderStates.DepthStencil.StencilIncrement;
                 // The reference value set for view 0 is still held in state, so view 1 uses 1 as
                 // well.
                 this.RenderContext.RenderStateStack.Push(this.state);
             }
 
             rendersettings.HasStencil = usestencil.Value;
-            rendersettings.RenderHint = eRenderHint.Deffered;
+            rendersettings.RenderHint = eRenderHint.MRT;
             this.Render(this, rendersettings);
             this.RenderContext.RenderTargetStack.Pop();
 
