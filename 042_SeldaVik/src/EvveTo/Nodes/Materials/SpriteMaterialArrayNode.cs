@@ -88,12 +88,12 @@ namespace EvveTo.Nodes.Materials
         /// <summary>
         /// Always the simple technique, for every render hint, shadows included.
         /// </summary>
-        protected override void SelectTechnique(SceneGraphSettings settings)
+        protected override void SelectTechnique()
         {
             instance.SelectTechnique("RenderSimple");
         }
 
-        protected override void PrepareRender(SceneGraphSettings settings)
+        protected override void PrepareRender()
         {
             instance.SetBySemantic("RADIUS", radius.Value);
             instance.SetBySemantic("OFFSET", offset.Value);
@@ -101,18 +101,18 @@ namespace EvveTo.Nodes.Materials
 
             material.ApplySemantic(instance);
 
-            instance.SetBySemantic("POSITIONBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Position));
+            instance.SetBySemantic("POSITIONBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Position));
             instance.SetBySemantic("SPRITETEXTURE", textureArray.Interface.Resource.ShaderView); 
-            if (particles.Particles.HasAttribute(ParticleAttribute.Color))
+            if (particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Color))
             {
-                instance.SetBySemantic("COLORBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Color));
+                instance.SetBySemantic("COLORBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Color));
             }
             // HASSIZE lets one effect handle particles with and without a size buffer.
-            bool hasSize = particles.Particles.HasAttribute(ParticleAttribute.Size);
+            bool hasSize = particles.Particles.ReaderContext.HasAttribute(ParticleAttribute.Size);
             instance.SetBySemantic("HASSIZE", hasSize);
             if (hasSize)
             {
-                instance.SetBySemantic("SIZEBUFFER", particles.Particles.GetShaderView(ParticleAttribute.Size));
+                instance.SetBySemantic("SIZEBUFFER", particles.Particles.ReaderContext.GetShaderView(ParticleAttribute.Size));
             }
         }
 
@@ -137,15 +137,15 @@ namespace EvveTo.Nodes.Materials
             get { return false; }
         }
 
-        public override void DrawGeometry(SceneGraphSettings settings, Matrix world, int index)
+        public override void DrawGeometry(Matrix world)
         {
             settings.ApplyWorldMatrix(world);
-            settingsBinder.ApplyWorld(settings);
+            settings.UpdateWorldMatrices(instance, cache);
             // The pass is applied before the selection buffers and the useLookup flag are set
             // below.
             instance.ApplyPass(this.RenderContext, 0);
 
-            ParticleReaderContext pcontext = particles.Particles;
+            ParticleReaderContext pcontext = particles.Particles.ReaderContext;
             if (pcontext.HasSelection)
             {
                 pcontext.Selection.BindSelection(this.instance);
@@ -153,8 +153,8 @@ namespace EvveTo.Nodes.Materials
             // Set every frame so a removed selection turns the lookup off again.
             instance.SetByName("useLookup", pcontext.HasSelection);
 
-            particles.Particles.NullDrawer.Bind(this.RenderContext);
-            particles.Particles.NullDrawer.Draw(this.RenderContext);
+            particles.Particles.ReaderContext.NullDrawer.Bind(this.RenderContext);
+            particles.Particles.ReaderContext.NullDrawer.Draw(this.RenderContext);
         }
 
     }

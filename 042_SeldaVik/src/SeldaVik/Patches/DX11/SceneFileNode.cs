@@ -4,8 +4,6 @@ using SeldaVik.Graph.Interface;
 using SeldaVik.API;
 using SeldaVik.DX11.Interfaces;
 using fg= SeldaVik.Graph.Interface;
-using fdx = SeldaVik.Effects.Common;
-using d3d = SeldaVik.FeralTicContext;
 using System.Windows.Forms;
 using SharpDX.Direct3D11;
 using SharpDX;
@@ -48,7 +46,7 @@ namespace SeldaVik.Patches.DX11
             Container.Sink.SubObjectDisconnected += Sink_SubObjectDisconnected;
             // Changing the path reloads the scene through file_ValueChanged; nothing is loaded
             // until a value is set.
-            this.file = Container.CreateParameter("Path", "").SetStringType(SeldaVik.API.eStringType.FilenameOpen);
+            this.file = Container.CreateParameter("Path", "").SetStringType(SeldaVik.Runtime.StringType.File);
 
             this.file.ValueChanged += file_ValueChanged;
         }
