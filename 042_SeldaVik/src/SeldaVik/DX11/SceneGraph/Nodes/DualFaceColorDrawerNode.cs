@@ -27,7 +27,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         protected override void Initialized()
         {
             // Accepts any number of resource inputs, but only the first two are sampled.
-            this.resourceHandler = new MultipleGenericHandler<IResourceObject>(this.Container, maxCount: int.MaxValue);
+            this.resourceHandler = new MultipleGenericHandler<IResourceObject>(this.Container);
             this.geometryEffect = new GeometryEffectWithAttachments(this.Container, "forward.FaceColorMix");
 
             this.vartexture = this.geometryEffect.ShaderInstance.Effect.GetVariableByName("texture2d")

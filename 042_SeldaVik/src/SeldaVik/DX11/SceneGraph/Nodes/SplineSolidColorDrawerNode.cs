@@ -72,13 +72,13 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             var splineGen = this.splinehandler.Interface.Splines;
             // Binds with no input layout, so the shader takes control points from
             // CONTROLPOINTSBUFFER rather than from vertex input.
-            splineGen.Geometry.Bind(RenderContext, inputLayout: null);
+            splineGen.Geometry.Bind(RenderContext, layout: null);
             this.renderable.ApplyGlobals(settings);
 
             // 64 is the Direct3D 11 maximum tessellation factor, so the 0..1 parameter spans the
             // full range.
             this.renderable.ShaderInstance.SetBySemantic("TESSELATIONFACTOR", this.tessfactor.Value * 64);
-            this.renderable.ShaderInstance.SetBySemantic("CONTROLPOINTSBUFFER", drawable.Splines.Position);
+            this.renderable.ShaderInstance.SetBySemantic("CONTROLPOINTSBUFFER", drawable.Splines.PositionBuffer.ShaderView);
             this.renderable.ShaderInstance.SetBySemantic("VERTEXPERSPLINE", drawable.Splines.VertexCountPerSpline);
             this.renderable.ShaderInstance.SetBySemantic("CONTROLPOINTSPERSPLINE", drawable.Splines.ControlPointPerSpline);
             this.renderable.ShaderInstance.SetBySemantic("RADIUS", this.radius.Value);
