@@ -59,7 +59,7 @@ namespace SeldaVik.DX11.Nodes
         public BehaviourMode Mode
         {
             get { 
-                return BehaviourMode.ACCUMULATIVE_READWRITE; 
+                return BehaviourMode.PostIntegrate; 
             }
         }
 
@@ -78,7 +78,7 @@ namespace SeldaVik.DX11.Nodes
         public void Apply(RenderContext context, ParticleBehaviourContext particles)
         {
             // Needs the BCOLOR attribute to write into; otherwise this behaviour does nothing.
-            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.BCOLOR))
+            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.Color))
             {
                 return;
             }
@@ -100,7 +100,7 @@ namespace SeldaVik.DX11.Nodes
             shader.SetBySemantic("COLOROUTCELL", colorOut.Value);
             shader.SetBySemantic("COLORINCELL", colorIn.Value);
             shader.SelectTechnique("Reset");
-            particles.BindForWrite(shader, ParticleAttribute.BCOLOR);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             shader.ApplyPass(context,0);
             // Reset must cover every particle and finish before the lookup, or particles coloured
             // on an earlier frame keep the inside colour.
@@ -109,7 +109,7 @@ namespace SeldaVik.DX11.Nodes
 
             //lookup and apply colors
             shader.SelectTechnique("Lookup");
-            particles.BindForWrite(shader, ParticleAttribute.BCOLOR);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             // Binds the same grid the system was hashed into, so the cell indices match the grid
             // resolution.
             histo.ApplyGrid(shader);
