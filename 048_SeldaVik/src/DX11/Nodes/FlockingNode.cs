@@ -71,7 +71,7 @@ namespace SeldaVik.DX11.Nodes
         {
             get
             {
-                return BehaviourMode.Velocity_To_Acceleration;
+                return BehaviourMode.ForceAccumulator;
             }
         }
 
@@ -96,8 +96,8 @@ namespace SeldaVik.DX11.Nodes
             
             particles.ApplyCountBuffer(shdr);
 
-            particles.BindForRead(shdr, ParticleAttribute.State_Velocity);
-            particles.BindForWrite (shdr, ParticleAttribute.Behaviour_Emit);
+            particles.BindForRead(shdr, ParticleAttribute.Velocity);
+            particles.BindForWrite (shdr, ParticleAttribute.Force);
 
             shdr.SetBySemantic("ALIGNMENTSIGHT", aligns.Value);
             shdr.SetBySemantic("ALIGNMENTWEIGHT", alignw.Value);

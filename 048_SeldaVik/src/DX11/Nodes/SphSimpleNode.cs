@@ -79,7 +79,7 @@ namespace SeldaVik.DX11.Nodes
         {
             get
             {
-                return BehaviourMode.Velocity_To_Acceleration;
+                return BehaviourMode.ForceAccumulator;
             }
         }
 
@@ -151,7 +151,7 @@ namespace SeldaVik.DX11.Nodes
             shdr.SetByName("g_fGradPressureCoef", fGradPressureCoef); 
             shdr.SetByName("g_fLapViscosityCoef", fLapViscosityCoef); 
 
-            particles.BindForRead(shdr, ParticleAttribute.State_Velocity);
+            particles.BindForRead(shdr, ParticleAttribute.Velocity);
            
             shdr.SelectTechnique("Density");
 
@@ -168,7 +168,7 @@ namespace SeldaVik.DX11.Nodes
             // technique also sees the particle count.
             particles.ApplyCountBuffer(shdr);
             shdr.SetBySemantic("DENSITYBUFFER", densityBuffer.Element.ShaderView);
-            particles.BindForWrite(shdr, ParticleAttribute.Behaviour_Emit);
+            particles.BindForWrite(shdr, ParticleAttribute.Force);
 
             shdr.ApplyPass(context, 0);
             particles.DispatchAll(context,256);
