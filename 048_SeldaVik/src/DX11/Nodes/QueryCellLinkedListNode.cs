@@ -58,7 +58,7 @@ namespace SeldaVik.DX11.Nodes
         {
             get
             {
-                return BehaviourMode.State_To_Acceleration_Group_Slow_Simulate;
+                return BehaviourMode.PostIntegrate;
             }
         }
 
@@ -69,7 +69,7 @@ namespace SeldaVik.DX11.Nodes
 
         public void Apply(FeralTic.DX11.RenderContext context, ParticleBehaviourContext  particles)
         {
-            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.State_Tag))
+            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.Color))
                 return;
 
 
@@ -89,7 +89,7 @@ namespace SeldaVik.DX11.Nodes
             // Reset tags every particle with the outside colour, so only the particles in the
             // chosen cell end up with the inside colour.
             shader.SelectTechnique("Reset");
-            particles.BindForWrite(shader, ParticleAttribute.State_Tag);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             shader.ApplyPass(context, 0);
             particles.DispatchAll(context, 64);
             context.CleanUpCS();
@@ -97,7 +97,7 @@ namespace SeldaVik.DX11.Nodes
             shader.SelectTechnique("Lookup");
             // No position binding is needed here, because cell membership comes entirely from the
             // grid lists.
-            particles.BindForWrite(shader, ParticleAttribute.State_Tag);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             grid.ApplyGrid(shader);
 
             shader.ApplyPass(context, 0);

@@ -64,7 +64,7 @@ namespace SeldaVik.DX11.Nodes
         {
             get
             {
-                return BehaviourMode.State_To_Acceleration_Group_Slow_Simulate;
+                return BehaviourMode.PostIntegrate;
             }
         }
 
@@ -76,7 +76,7 @@ namespace SeldaVik.DX11.Nodes
         public void Apply(FeralTic.DX11.RenderContext context, ParticleBehaviourContext  particles)
         {
             // Without a tag attribute there is nothing to write to, so the node does nothing.
-            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.State_Tag))
+            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.Color))
                 return;
 
 
@@ -97,7 +97,7 @@ namespace SeldaVik.DX11.Nodes
             // Reset runs first over every particle so that tags from the previous frame do not
             // survive; Lookup then overwrites only the particles it finds.
             shader.SelectTechnique("Reset");
-            particles.BindForWrite(shader, ParticleAttribute.State_Tag);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             shader.ApplyPass(context, 0);
             particles.DispatchAll(context, 64);
             // Unbinding between the two passes keeps the tag buffer from staying bound while
@@ -105,8 +105,8 @@ namespace SeldaVik.DX11.Nodes
             context.CleanUpCS();
 
             shader.SelectTechnique("Lookup");
-            particles.BindForRead(shader, ParticleAttribute.State_Position);
-            particles.BindForWrite(shader, ParticleAttribute.State_Tag);
+            particles.BindForRead(shader, ParticleAttribute.Position);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             grid.ApplyGrid(shader);
 
             shader.ApplyPass(context, 0);

@@ -64,7 +64,7 @@ namespace SeldaVik.DX11.Nodes
         {
             get
             {
-                return BehaviourMode.State_To_Acceleration_Group_Slow_Simulate;
+                return BehaviourMode.PostIntegrate;
             }
         }
 
@@ -75,7 +75,7 @@ namespace SeldaVik.DX11.Nodes
 
         public void Apply(FeralTic.DX11.RenderContext context, ParticleBehaviourContext  particles)
         {
-            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.State_Tag))
+            if (!enabled.Value || !particles.HasAttribute(ParticleAttribute.Color))
                 return;
 
 
@@ -96,7 +96,7 @@ namespace SeldaVik.DX11.Nodes
             // Reset clears every tag before the lookup, so particles that leave the sphere lose
             // their inside colour.
             shader.SelectTechnique("Reset");
-            particles.BindForWrite(shader, ParticleAttribute.State_Tag);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             shader.ApplyPass(context, 0);
             particles.DispatchAll(context, 64);
             context.CleanUpCS();
@@ -104,8 +104,8 @@ namespace SeldaVik.DX11.Nodes
             shader.SelectTechnique("Lookup");
             // Positions are bound so that the candidates taken from grid cells can be tested
             // against the exact radius.
-            particles.BindForRead(shader, ParticleAttribute.State_Position);
-            particles.BindForWrite(shader, ParticleAttribute.State_Tag);
+            particles.BindForRead(shader, ParticleAttribute.Position);
+            particles.BindForWrite(shader, ParticleAttribute.Color);
             grid.ApplyGrid(shader);
 
             shader.ApplyPass(context, 0);
