@@ -5,6 +5,7 @@ namespace SeldaVik.Core.DX11.Rendering
 	using SharpDX;
 	using SharpDX.Direct3D11;
 	using System;
+	using System.Collections.Generic;
 	
 	/// <summary>
 	/// Double-buffered append index store. Modifiers read from one buffer and append into the
@@ -15,8 +16,13 @@ namespace SeldaVik.Core.DX11.Rendering
 		private DX11StructuredBuffer appendindexbuffer;
 		private DX11StructuredBuffer readindexbuffer;
 		private DX11RawBuffer indexcountbuffer;
+		private RenderDevice device;
+		private int maxindicescount;
+		private List<DX11StructuredBuffer> weightbuffers = new List<DX11StructuredBuffer>();
 		public AppendIndexBuffer(RenderDevice device, int maxindicescount)
 		{
+			this.device = device;
+			this.maxindicescount = maxindicescount;
 			// Both buffers use the same capacity, so swapping never changes the limit. The
 			// capacity counts Int4 elements.
 			this.appendindexbuffer = DX11StructuredBuffer.CreateAppend<Int4>(device, maxindicescount);
@@ -41,6 +47,22 @@ namespace SeldaVik.Core.DX11.Rendering
 		public DX11RawBuffer IndexCountBuffer
 		{
 			get { return this.indexcountbuffer; }
+		}
+		public int WeightBufferCount
+		{
+			get { return this.weightbuffers.Count; }
+		}
+		/// <summary>
+		/// One float a face (an Int4 element of the index buffers). A channel is made the first
+		/// time it (or a higher one) is asked for, so channels 0 to channel exist afterwards.
+		/// </summary>
+		public DX11StructuredBuffer GetWeightBuffer(int channel)
+		{
+			while (this.weightbuffers.Count <= channel)
+			{
+				this.weightbuffers.Add(DX11StructuredBuffer.CreateWriteable<float>(device, maxindicescount, eDxBufferMode.Default));
+			}
+			return this.weightbuffers[channel];
 		}
 		/// <summary>
 		/// Call after a pass has finished appending, so the next pass reads what was just written.
@@ -70,6 +92,11 @@ namespace SeldaVik.Core.DX11.Rendering
 			this.appendindexbuffer.Dispose();
 			this.readindexbuffer.Dispose();
 			this.indexcountbuffer.Dispose();
+			foreach (var weightbuffer in this.weightbuffers)
+			{
+				weightbuffer.Dispose();
+			}
+			this.weightbuffers.Clear();
 		}
 	}
 }

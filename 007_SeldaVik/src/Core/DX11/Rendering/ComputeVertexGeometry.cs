@@ -4,6 +4,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using FeralTic.DX11.Resources;
 using System;
+using System.Collections.Generic;
 
 namespace SeldaVik.Core.DX11.Rendering
 {
@@ -40,12 +41,19 @@ namespace SeldaVik.Core.DX11.Rendering
 
         InstancedIndirectBuffer drawVertexBuffer;
 
+        private RenderDevice device;
+        private List<DX11StructuredBuffer> weightbuffers = new List<DX11StructuredBuffer>();
+        public int WeightBufferCount { get {
+                return this.weightbuffers.Count;
+            } }
+
         int im;
         public int MaxVertexCount { get => im; private set => im = value; }
 
         public ComputeVertexGeometry(RenderDevice device, ComputeGeometryProperties properties) {
             int maxVertex = properties.MaxVertexCount;
             MaxVertexCount = maxVertex;
+            this.device = device;
             this.drawVertexBuffer = new InstancedIndirectBuffer(device);
             // Position is the only counter buffer, so its hidden counter is the vertex count read
             // by UpdateCounter and GenerateVertexDrawCall.
@@ -104,6 +112,17 @@ namespace SeldaVik.Core.DX11.Rendering
         }
          
         /// <summary>
+        /// One float a vertex. A channel is made the first time it (or a higher one) is asked
+        /// for, so channels 0 to channel exist afterwards.
+        /// </summary>
+        public DX11StructuredBuffer GetWeightBuffer(int channel) {
+            while (this.weightbuffers.Count <= channel) {
+                this.weightbuffers.Add(DX11StructuredBuffer.CreateWriteable<float>(device, MaxVertexCount, eDxBufferMode.Default));
+            }
+            return this.weightbuffers[channel];
+        }
+
+        /// <summary>
         /// Color and UV are null-checked because they are created only when enabled.
         /// </summary>
         public void Dispose() {
@@ -113,6 +132,8 @@ namespace SeldaVik.Core.DX11.Rendering
             drawVertexBuffer.Dispose();
             if (colorbuffer != null) { colorbuffer.Dispose(); }
             if (uvBuffer != null) { uvBuffer.Dispose(); }
+            foreach (var weightbuffer in weightbuffers) { weightbuffer.Dispose(); }
+            weightbuffers.Clear();
         }
     }
 }

@@ -99,9 +99,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 // the shader with its neighbouring points.
                 this.renderable = SimpleRenderableObject<StructuredGeometry>.FromEffect(this.Container.RenderDevice, effect, (drawable, ctx) =>
                   {
-                      drawable.GenerateVertexDrawCall(ctx);
+                      drawable.Vertices.GenerateVertexDrawCall(ctx);
                       drawable.BindVertex(ctx, SharpDX.Direct3D.PrimitiveTopology.LineListWithAdjacency);
-                      drawable.DrawVertex(ctx);
+                      drawable.Vertices.DrawVertex(ctx);
                   });
             }
 

@@ -91,9 +91,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                     {
                         // The draw call is generated before binding, so the vertex count matches
                         // the geometry's current contents.
-                        drawable.GenerateVertexDrawCall(ctx);
+                        drawable.Vertices.GenerateVertexDrawCall(ctx);
                         drawable.BindVertex(ctx, SharpDX.Direct3D.PrimitiveTopology.PointList);
-                        drawable.DrawVertex(ctx);
+                        drawable.Vertices.DrawVertex(ctx);
                     });
             }
 
