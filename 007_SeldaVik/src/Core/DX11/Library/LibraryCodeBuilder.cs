@@ -424,5 +424,14 @@ namespace SeldaVik.Core.DX11.Library
             applyactions.ForEach(a => a.Invoke(effect));
             handlers.ForEach(h => h.Invoke(effect));
         }
+
+        /// <summary>
+        /// A binder that applies this function's inputs and handlers to the effect instance it is
+        /// made for, so a host can merge it with the binders of its other functions.
+        /// </summary>
+        public FunctionBinder CreateBinder(EffectInstance effect)
+        {
+            return new FunctionBinder(new IBinder[] { }, new Func<EffectInstance, object, bool>[] { (e, args) => { Apply(effect); return true; } });
+        }
     }
 }

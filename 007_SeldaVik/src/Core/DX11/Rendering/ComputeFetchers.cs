@@ -27,6 +27,11 @@ namespace SeldaVik.Core.DX11.Rendering
 
         }
 
+        public IComputeVertexBinder CreateBinder(EffectInstance effect)
+        {
+            return new DefaultVertexBinder(effect);
+        }
+
         public void Dispatch(RenderContext context, EffectInstance effect, StructuredGeometry geometry)
         {
            

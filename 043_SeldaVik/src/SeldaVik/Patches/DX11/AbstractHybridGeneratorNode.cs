@@ -9,6 +9,7 @@ using SeldaVik.Core;
 using SeldaVik.Core.DX11;
 using SeldaVik.Core.DX11.Library;
 using SeldaVik.Core.DX11.Rendering;
+using SeldaVik.DX11;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 

@@ -35,6 +35,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 		INodeParameter<int> channelMap;
 
 		VariableCache variableCache;
+		EffectPass currentPass;
 		protected override void Initialized()
 		{
 			amount = Container.CreateParameter<float>("Amount", 0f);
@@ -161,6 +162,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 		DefaultVertexFetcher fetcher = new DefaultVertexFetcher();
 		IComputeVertexBinder fetchBinder = null;
 		VariableCache variableCache;
+		EffectPass currentPass;
 		protected override void Initialized()
 		{
 			amount = Container.CreateParameter<float>("Amount", 0f);
@@ -231,7 +233,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 			// dispatch would run with the previous state.
 			this.currentPass.Apply(this.RenderContext);
 			fetchBinder.Bind(geometry.Geometry);
-			fetcher.Dispatch(this.RenderContext, geometry.Geometry);
+			fetcher.Dispatch(this.RenderContext, this.ShaderInstance, geometry.Geometry);
 		}
 
 		protected override bool AutoDispatch

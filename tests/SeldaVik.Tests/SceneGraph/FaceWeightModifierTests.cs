@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Reflection;
+using EvveTo.Particles;
+using FeralTic.DX11;
+using SeldaVik.API;
+using SeldaVik.API.DX11;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.DX11.Renderer;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.DX11.Nodes;
+using SeldaVik.DX11.SceneGraph;
+using SeldaVik.Patches.DX11;
+using SeldaVik.Runtime;
+using SeldaVik.Tests.Effects;
+using SharpDX.Direct3D11;
+using Xunit;
+
+namespace SeldaVik.Tests.SceneGraph
+{
+    public class FaceWeightModifierTests
+    {
+        public FaceWeightModifierTests()
+        {
+            ProgramDataFolder.Use();
+        }
+
+        static SceneGraphNodeContainer Create(RenderDevice device, RenderContext context, IFlareContext flare, string systemName)
+        {
+            var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
+                t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
+            var manager = new SceneManagerAggregate(new BasicChildProcessor(), new ImmediateResourceLoader(device, context));
+            var container = new SceneGraphNodeContainer(manager, device, context);
+            container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
+            return container;
+        }
+
+        // Job 21: the registry's face-weight modifier (flt.dx11.sg.csmod.faceweight) run on a compute
+        // geometry makes the face weight channels up to its channel pin and binds that channel for write.
+        [Fact]
+        public void FaceWeightModifierMakesItsChannelOnTheGeometryAndBindsItForWrite()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var geometry = Create(device, context, flare, "flt.dx11.sg.csg.system");
+                var faceweight = Create(device, context, flare, "flt.dx11.sg.csmod.faceweight");
+                ((INodeParameter<int>)faceweight.Parameters.Single(p => p.Name == "Channel Index")).Value = 2;
+                ((INodeParameter<bool>)faceweight.Parameters.Single(p => p.Name == "Enabled")).Value = true;
+                var settings = new SceneGraphSettings(device) { RenderContext = context };
+                var parent = (IComputeGeometryObject)geometry.Instance;
+                parent.Update(null, settings);
+                Assert.Equal(0, parent.Geometry.Indices.WeightBufferCount);
+
+                ((IComputeModifierObject)faceweight.Instance).Modify(parent, null, settings);
+
+                Assert.Equal(3, parent.Geometry.Indices.WeightBufferCount);
+                var shader = (EffectInstance)typeof(AbstractComputeLibraryModifierNode)
+                    .GetProperty("ShaderInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(faceweight.Instance);
+                Assert.Same(parent.Geometry.Indices.GetWeightBuffer(2).UnorderedView,
+                    shader.GetVariableBySemantic("RWFACEWEIGHTBUFFER").AsUnorderedAccessView().GetUnorderedAccessView());
+            }
+        }
+    }
+}
