@@ -215,6 +215,26 @@ namespace FeralTic.DX11
             return Indexed(vertices.ToArray(), indices.ToArray(), descriptor.GetType().Name);
         }
 
+        /// <summary>
+        /// A line strip through the points in order (closed back to the first with loop; with
+        /// adjacency the end points are repeated and the topology carries adjacency).
+        /// </summary>
+        public DX11IndexedGeometry LineStrip3d(List<Vector3> points, bool loop, bool adjacency)
+        {
+            var vertices = points.ConvertAll(p => new Pos4Norm3Tex2Vertex { Position = new Vector4(p, 1) }).ToArray();
+            var indices = new List<int>();
+            for (int i = 0; i < points.Count; i++) indices.Add(i);
+            if (loop && points.Count > 0) indices.Add(0);
+            if (adjacency && indices.Count > 0)
+            {
+                indices.Insert(0, indices[0]);
+                indices.Add(indices[indices.Count - 1]);
+            }
+            var geometry = Indexed(vertices, indices.ToArray(), "LineStrip3d");
+            geometry.Topology = adjacency ? PrimitiveTopology.LineStripWithAdjacency : PrimitiveTopology.LineStrip;
+            return geometry;
+        }
+
         private DX11IndexedGeometry Indexed(Pos4Norm3Tex2Vertex[] vertices, int[] indices, string primitiveType)
         {
             var geometry = new DX11IndexedGeometry(device)

@@ -70,7 +70,7 @@ namespace EvveTo.Nodes.Materials
                     instance = null;
                 }
                 instance = new EffectInstance(RenderDevice, effect);
-                subshader.Bind(instance);
+                subshader.Bind(instance, "", false);
                 // A fresh cache is needed since semantics are resolved against the newly compiled
                 // effect.
                 cache = new RenderSemanticCache();
