@@ -13,17 +13,18 @@ namespace FeralTic.DX11
 
         public DxDevice(DeviceCreationFlags flags, int adapter)
         {
-            Adapter = adapter;
             Factory = new SharpDX.DXGI.Factory();
             // The stand-in's pointer is a weak handle to the device made here, so it is kept.
             created = new SharpDX.Direct3D11.Device(DriverType.Hardware, flags, FeatureLevel.Level_11_0);
             Device = new Device1(created.NativePointer);
+            using (var dxgiDevice = Device.QueryInterface<SharpDX.DXGI.Device>())
+                Adapter = dxgiDevice.Adapter;
             D2DFactory = new SharpDX.Direct2D1.Factory();
             DWriteFactory = new SharpDX.DirectWrite.Factory1();
         }
 
-        /// <summary>The index of the adapter the device was asked on.</summary>
-        public int Adapter { get; private set; }
+        /// <summary>The DXGI adapter of the device (the stand-in machine has one).</summary>
+        public SharpDX.DXGI.Adapter Adapter { get; private set; }
 
         public Device1 Device { get; private set; }
 

@@ -161,7 +161,7 @@ namespace SeldaVik.Graph.Interface
                     settings.TargetWidth = w;
                     settings.TargetHeight = h;
                    
-                    rendercontext.RendererState = device.RendererStates.DefaultState;
+                    rendercontext.RenderStateStack.PushDefault();
 
                     rendercontext.RenderTargetStack.Push(new IDxRenderTarget[]{ mainT.Element});
 
@@ -189,6 +189,7 @@ namespace SeldaVik.Graph.Interface
 
                     device.Primitives.FullScreenTriangle.Draw(rendercontext);
 
+                    rendercontext.RenderStateStack.Pop();
                     rendercontext.RenderTargetStack.Pop();
 
                     // Mips are generated after the target is popped, so the texture is no longer
