@@ -10,6 +10,7 @@ using SeldaVik.Runtime.Attributes;
 using SeldaVik.Graphics.Direct3D11.Particles;
 
 using static SeldaVik.Graphics.Direct3D11.Particles.VolumeEmitterShaders;
+using Utilities = SeldaVik.Core.Utilities;
 
 namespace SeldaVik.Library.Graphics.Direct3D11.Particles
 {
@@ -39,7 +40,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         Texture3dReadView colorVolume,
         Matrix transform,
         [Default(new float[] { 1, 1, 1, 1 })] Color4 color,
-        Comparer mode = Comparer.Greater,
+        Comparer mode = Comparer.Inside,
         float referenceValue = 0f,
         float tolerance = 0.0001f,
         bool useCustomEmitOffset = false,

@@ -6,12 +6,13 @@ using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Reflection;
+using SeldaVik.Player.Composition.Factories;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Serialization;
 
 namespace SeldaVik.Player.BootStrap.Modules
 {
-    public class LoaderModule : Module
+    public class LoaderModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
@@ -22,12 +23,12 @@ namespace SeldaVik.Player.BootStrap.Modules
             lister.AddFolder(System.IO.Path.GetDirectoryName(Application.ExecutablePath), false);
 
             builder.RegisterType<StringParameterConverter>().SingleInstance();
-            builder.RegisterType<NodeInstanceProvider>().As<INodeInstanceProvider>();
+            builder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
 
             builder.RegisterType<AppNodeLister>().SingleInstance().As<IGlobalNodeLister>();
 
 
-            builder.RegisterType<NodeInstanceProvider>().As<INodeInstanceProvider>();
+            builder.RegisterType<NodeInstanceFactory>().As<INodeInstanceProvider>();
             builder.RegisterType<TypeConverterRegistry>().SingleInstance();
             builder.RegisterType<TypeRegistry>().SingleInstance();
 

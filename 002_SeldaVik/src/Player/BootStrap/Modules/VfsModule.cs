@@ -7,12 +7,12 @@ using Zio.FileSystems;
 
 namespace SeldaVik.Player.BootStrap.Modules
 {
-    public class VfsModule : Module
+    public class VfsModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
             // Reads resources from this assembly under the "SeldaVik.Player" prefix.
-            var embeddedFileSystem = new AssemblyResourcesFileSystem(Assembly.GetExecutingAssembly(),
+            var embeddedFileSystem = new EmbeddedFileSystem(Assembly.GetExecutingAssembly(),
                 "SeldaVik.Player");
 
             var physicalFileSystem = new PhysicalFileSystem();
