@@ -99,7 +99,7 @@ namespace SeldaVik.App.Bootstrapper
             Add("flt.dx11.sg.alphaonly",typeof(AlphaOnlyNode),typeof(void),"null");
             Add("flt.dx11.sg.renderstatebias",typeof(RenderStateBiasNode),typeof(void),"null");
             Add("flt.dx11.sg.transformcollect",typeof(TransformCollectorNode),typeof(void),"null");
-            Add("flt.dx11.sg.transform",typeof(TransformerNode),typeof(void),"null");
+            Add("flt.dx11.sg.transform",typeof(SeldaVik.Nodes.DX11.SceneGraph.TransformerNode),typeof(void),"null");
             Add("flt.dx11.sg.csmod.displacelib",typeof(DisplaceVetexLibModifierNode),typeof(void),"null");
             // Several identifiers share one closed generic node type, for example
             // LibraryFunctionNode<DisplaceFunctionBuilder> here and further down. Only the

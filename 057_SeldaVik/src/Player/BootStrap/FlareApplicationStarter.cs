@@ -8,6 +8,7 @@ using SeldaVik.Core.Engine;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.Input;
 using SeldaVik.DX11;
+using SeldaVik.Graphics.Direct3D11.Desktop;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Graph.Model;
@@ -79,6 +80,11 @@ namespace SeldaVik.Player.BootStrap
                             mainWindow.WindowState = FormWindowState.Maximized;
 
                             mainWindow.Cursor = null;
+
+                            // The project's window is the show: closing it ends the show rather
+                            // than hiding the window, as a render window does by default.
+                            if (mainWindow is RenderWindowForm renderWindowForm)
+                                renderWindowForm.HideOnClose = false;
                         }
                     }
 
