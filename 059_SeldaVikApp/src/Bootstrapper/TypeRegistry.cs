@@ -93,7 +93,7 @@ namespace SeldaVik.App.Bootstrapper
             Add("flt.dx11.sg.dmat.ibufferfunc",typeof(InstancedBufferFunctionMaterialNode),typeof(void),"null");
             Add("flt.dx11.sg.geometry.structuredBuffer",typeof(GeometryStructuredBufferNode),typeof(void),"null");
             Add("flt.dx11.sg.solidonly",typeof(SolidOnlyNode),typeof(void),"null");
-            Add("flt.dx11.sg.particles.system",typeof(ParticleSystemNode),typeof(void),"null");
+            Add("flt.dx11.sg.particles.system",typeof(SeldaVik.DX11.Nodes.ParticleSystemNode),typeof(void),"null");
             Add("flt.dx11.sg.particles.emit.random",typeof(RandomEmitterNode),typeof(void),"null");
             Add("flt.dx11.sg.post.alphapass",typeof(AlphaPassNode),typeof(void),"null");
             Add("flt.dx11.sg.alphaonly",typeof(AlphaOnlyNode),typeof(void),"null");
