@@ -1,9 +1,9 @@
 using SeldaVik.API;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime.Attributes;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Core;
 using FeralTic.DX11.Resources;
-using SeldaVik.Core.Graphics.Shapes;
 
 namespace SeldaVik.Nodes.RootPatch
 {
@@ -27,7 +27,7 @@ namespace SeldaVik.Nodes.RootPatch
 
             // This pin is the node's only purpose: whatever is connected to it gets pulled
             // upstream.
-            this.pinidx = container.CreateDataSink<DX11Texture2D>("Dummy",0);
+            this.pinidx = container.CreateDataSink<DX11Texture2D>(new PropertyMetadata("Dummy", 0));
         }
 
         public void Evaluate()

@@ -1,8 +1,8 @@
 using System;
 using SeldaVik.API;
 using SeldaVik.API.DX11;
-using SeldaVik.DX11.Resources;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Core;
@@ -42,7 +42,7 @@ namespace SeldaVik.Nodes.RootPatch
 
             this.index = container.CreateDataSink<int>("Index", 0);
 
-            this.touput = container.CreateDataSource<IDxTexture2D>("Output", 0);
+            this.touput = container.CreateDataSource<IDxTexture2D>(new PropertyMetadata("Output", 0));
 
             this.tinput = new PinGroup<IDataSink<IDxTexture2D>>(this.container.PinFactory, CreatePin);
             this.tinput.Resize(this.pcount.Value);
