@@ -46,6 +46,17 @@ namespace FeralTic.DX11.Resources
                 Draw(context);
         }
 
+        /// <summary>How many instances a draw of this geometry makes (1 unless it is an instanced copy).</summary>
+        public int InstanceCount { get; private set; } = 1;
+
+        /// <summary>A copy sharing the buffers whose draws make instanceCount instances.</summary>
+        public DX11Geometry GetInstancedCopy(int instanceCount)
+        {
+            var copy = (DX11Geometry)MemberwiseClone();
+            copy.InstanceCount = instanceCount;
+            return copy;
+        }
+
         public override IDxGeometry ShallowCopy()
         {
             var copy = (DX11Geometry)MemberwiseClone();

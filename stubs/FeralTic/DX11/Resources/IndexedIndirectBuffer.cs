@@ -25,6 +25,12 @@ namespace FeralTic.DX11.Resources
             WriteBuffer = DX11RawBuffer.CreateWriteable(device, 20, new RawBufferBindings { WriteMode = eRawBufferWriteMode.Default });
         }
 
+        /// <summary>Starts with the given arguments instead of one index and one instance.</summary>
+        public IndexedIndirectBuffer(DxDevice device, DrawIndexedInstancedArgs args) : this(device)
+        {
+            device.Device.ImmediateContext.UpdateSubresource(new[] { args.IndexCountPerInstance, args.InstanceCount, args.StartIndexLocation, args.BaseVertexLocation, args.StartInstanceLocation }, ArgumentBuffer);
+        }
+
         public Buffer ArgumentBuffer { get; private set; }
 
         public DX11RawBuffer WriteBuffer { get; private set; }

@@ -226,8 +226,8 @@ namespace EvveTo.Nodes.Materials
                     // Only the instance count changes from frame to frame. It is copied on the GPU
                     // from the append counter of the position buffer's UAV, so the CPU never needs
                     // to know how many instances the instancer wrote.
-                    indirectbuffer.CopyInstanceCount(RenderContext, instancer.PositionBuffer.UnorderedView);
-                    RenderContext.Context.DrawIndexedInstancedIndirect(indirectbuffer.Buffer, 0);
+                    indirectbuffer.CopyInstanceCount(RenderContext.Context, instancer.PositionBuffer.UnorderedView);
+                    RenderContext.Context.DrawIndexedInstancedIndirect(indirectbuffer.ArgumentBuffer, 0);
                 }
             }
         }

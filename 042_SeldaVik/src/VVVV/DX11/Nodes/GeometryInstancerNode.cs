@@ -1,3 +1,4 @@
+using SeldaVik.Core;
 using System;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.Interfaces;
@@ -38,7 +39,7 @@ Creates an instance drawer for a given geometry. Please note that connecting a b
             this.resourceHandler = new GenericHandler<IResourceObject>(this.container, null);
             this.instanceCount = container.CreateParameter<int>("Instance count", 1);
 
-            this.topology = container.CreateParameter<string>("Topology", "Undefined").SetAsEnumChoice(typeof(PrimitiveTopology));
+            this.topology = container.CreateParameter<string>("Topology", "Undefined").SetAsEnumChoice(new StaticEnum<PrimitiveTopology>());
             this.topology.ValueChanged += Topology_ValueChanged;
         }
 
