@@ -1,3 +1,4 @@
+using EvveTo.Particles;
 using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel;
@@ -140,11 +141,11 @@ namespace EvveTo.Nodes.Materials
                 // The age buffer is passed only when the particle system tracks age.
                 if (this.particles.Particles.Properties.EnableAge)
                 {
-                    this.splines.AppendCustomAge(this.RenderContext, this.particles.Particles.PositionBuffer, this.particles.Particles.AgeBuffer);
+                    this.splines.AppendCustomAge(this.RenderContext, this.particles.Particles.ParticleData.GetBuffer(ParticleAttribute.Position), this.particles.Particles.ParticleData.GetBuffer(ParticleAttribute.Age));
                 }
                 else
                 {
-                    this.splines.AppendCustom(this.RenderContext, this.particles.Particles.PositionBuffer);
+                    this.splines.AppendCustom(this.RenderContext, this.particles.Particles.ParticleData.GetBuffer(ParticleAttribute.Position));
                 }                
             }
             // Marked as done even when no particles are connected, so Update runs at most once per
