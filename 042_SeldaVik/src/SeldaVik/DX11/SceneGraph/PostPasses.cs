@@ -113,7 +113,7 @@ namespace SeldaVik.DX11.SceneGraph
 
             state.Blend = blend();
 
-            set.RenderHint = eRenderHint.Forward;
+            set.RenderHint = eRenderHint.DepthRead;
             set.ReadOnlyDepth = settings.DepthTexture;
             set.CurrentTarget = settings.LastTarget;
 
