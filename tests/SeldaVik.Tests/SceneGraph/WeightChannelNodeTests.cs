@@ -9,7 +9,9 @@ using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.DX11.Nodes;
 using SeldaVik.DX11.SceneGraph;
+using SeldaVik.DX11.SceneGraph.Nodes;
 using SeldaVik.Patches.DX11;
+using SeldaVik.DX11.Interfaces;
 using SeldaVik.Runtime;
 using SeldaVik.Tests.Effects;
 using SharpDX.Direct3D11;
@@ -17,9 +19,9 @@ using Xunit;
 
 namespace SeldaVik.Tests.SceneGraph
 {
-    public class FaceWeightModifierTests
+    public class WeightChannelNodeTests
     {
-        public FaceWeightModifierTests()
+        public WeightChannelNodeTests()
         {
             ProgramDataFolder.Use();
         }
@@ -60,6 +62,36 @@ namespace SeldaVik.Tests.SceneGraph
                 Assert.Same(parent.Geometry.Indices.GetWeightBuffer(2).UnorderedView,
                     shader.GetVariableBySemantic("RWFACEWEIGHTBUFFER").AsUnorderedAccessView().GetUnorderedAccessView());
             }
+        }
+            // Job 22: the registry's WireChannel material (flt.dx11.sg.fmat.wirechannel) linked to a compute
+        // geometry binds, on its draw, the geometry's positions and the vertex weight channel its
+        // Alpha Channel pin names into its effect.
+        [Fact]
+        public void WireChannelMaterialBindsTheGeometryAndItsAlphaChannelOnItsDraw()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var geometry = Create(device, context, flare, "flt.dx11.sg.csg.system");
+                var wire = Create(device, context, flare, "flt.dx11.sg.fmat.wirechannel");
+                wire.Sink.Connect(((SceneGraphPinFactory)geometry.PinFactory).BindInterface<IComputeGeometryObject>());
+                ((INodeParameter<int>)wire.Parameters.Single(p => p.Name == "Alpha Channel")).Value = 1;
+                var settings = new SceneGraphSettings(device) { RenderContext = context };
+                var material = (IRenderObject)wire.Instance;
+                material.Update(null, settings);
+                material.Render(null, settings);
+
+                var vertices = ((IComputeGeometryObject)geometry.Instance).Geometry.Vertices;
+                Assert.Equal(2, vertices.WeightBufferCount);
+                Assert.Same(vertices.GetWeightBuffer(1).ShaderView, Variable(wire.Instance, "alphaBufferVar").GetResource());
+                Assert.Same(vertices.PositionBuffer.ShaderView, Variable(wire.Instance, "positionBufferVar").GetResource());
+            }
+        }
+
+        static EffectShaderResourceVariable Variable(object node, string field)
+        {
+            return (EffectShaderResourceVariable)typeof(WireChannelNode).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(node);
         }
     }
 }
