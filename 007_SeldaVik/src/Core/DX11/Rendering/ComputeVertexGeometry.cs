@@ -40,6 +40,9 @@ namespace SeldaVik.Core.DX11.Rendering
             } }
 
         InstancedIndirectBuffer drawVertexBuffer;
+        public InstancedIndirectBuffer PerVertexDrawer { get {
+                return this.drawVertexBuffer;
+            } }
 
         private RenderDevice device;
         private List<DX11StructuredBuffer> weightbuffers = new List<DX11StructuredBuffer>();

@@ -42,6 +42,10 @@ namespace SeldaVik.Core.DX11.Rendering
 		{
 			get { return this.indices; }
 		}
+		public IndexedIndirectBuffer IndexDrawer
+		{
+			get { return this.drawIndirectBuffer; }
+		}
 		public DispatchIndirectBuffer VertexDispatcher
 		{
 			get { return this.vertexIndirectDispatch; }

@@ -172,7 +172,7 @@ namespace SeldaVik.DX11.Nodes
 
                 // Build a draw call type for vertices
                 // used for writing computed positions into vertex buffer
-                sgeom.GenerateVertexDrawCall(container.RenderContext);
+                sgeom.Vertices.GenerateVertexDrawCall(container.RenderContext);
 
                 // get compute buffer reference
                 ComputeVertexGeometry geom = sgeom.Vertices;
@@ -280,7 +280,7 @@ namespace SeldaVik.DX11.Nodes
 			    }
 			    else
 			    {
-                    this.mainGeometry.argsBuffer = sgeom.PerVertexDrawer.ArgumentBuffer;
+                    this.mainGeometry.argsBuffer = sgeom.Vertices.PerVertexDrawer.ArgumentBuffer;
 			    }
 
                 if (this.weightsBuffer1 != null)
@@ -297,7 +297,7 @@ namespace SeldaVik.DX11.Nodes
                 shader.SetBySemantic("FLOAT3BUFFER", geom.PositionBuffer.ShaderView);
                 shader.SetBySemantic("RWVERTEXBUFFER", pUAV);
                 shader.ApplyPass(rc, 0);
-                rc.Context.DispatchIndirect(sgeom.VertexDispatcher.Buffer, 0);
+                rc.Context.DispatchIndirect(sgeom.VertexDispatcher.ArgumentBuffer, 0);
 
                 rc.CleanUpCS();
 
@@ -308,7 +308,7 @@ namespace SeldaVik.DX11.Nodes
                 shader.SetBySemantic("FLOAT3BUFFER", geom.NormalsBuffer.ShaderView);
                 shader.SetBySemantic("RWVERTEXBUFFER", nUAV);
                 shader.ApplyPass(rc, 0);
-                rc.Context.DispatchIndirect(sgeom.VertexDispatcher.Buffer, 0);
+                rc.Context.DispatchIndirect(sgeom.VertexDispatcher.ArgumentBuffer, 0);
 
                 rc.CleanUpCS();
 
@@ -321,7 +321,7 @@ namespace SeldaVik.DX11.Nodes
                     shader.SetBySemantic("FLOATBUFFER", geom.GetWeightBuffer(0).ShaderView);
                     shader.SetBySemantic("RWVERTEXBUFFER", wUAV);
                     shader.ApplyPass(rc, 0);
-                    rc.Context.DispatchIndirect(sgeom.VertexDispatcher.Buffer, 0);
+                    rc.Context.DispatchIndirect(sgeom.VertexDispatcher.ArgumentBuffer, 0);
 
                     rc.CleanUpCS();
                 }
