@@ -215,13 +215,13 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 			// 1 and 2.
 			if (geometry.Geometry.Vertices.WeightBufferCount < 3) return;
 			this.variableCache.Amount.Set(amount.Value);
-			this.variableCache.WeightBuffer1.SetResource(geometry.Geometry.Indices.GetWeightBuffer(this.channel1.Value).ShaderView);
-			this.variableCache.WeightBuffer2.SetResource(geometry.Geometry.Indices.GetWeightBuffer(this.channel2.Value).ShaderView);
+			this.variableCache.WeightBuffer1.SetResource(geometry.Geometry.Vertices.GetWeightBuffer(this.channel1.Value).ShaderView);
+			this.variableCache.WeightBuffer2.SetResource(geometry.Geometry.Vertices.GetWeightBuffer(this.channel2.Value).ShaderView);
 
-			this.variableCache.RWWeightBuffer.Set(geometry.Geometry.Indices.GetWeightBuffer(this.channelOut.Value).UnorderedView);
+			this.variableCache.RWWeightBuffer.Set(geometry.Geometry.Vertices.GetWeightBuffer(this.channelOut.Value).UnorderedView);
 			if (this.useMap.Value)
 			{
-				this.variableCache.BlendBuffer.SetResource(geometry.Geometry.Indices.GetWeightBuffer(this.channelMap.Value).ShaderView);
+				this.variableCache.BlendBuffer.SetResource(geometry.Geometry.Vertices.GetWeightBuffer(this.channelMap.Value).ShaderView);
 				this.currentPass = this.variableCache.Blend3WayBuffer;
 			}
 			else
