@@ -37,6 +37,43 @@ namespace FeralTic.DX11.Resources
             return new DX11TextureCube(data.WithMips(mips).CreateTexture(device, ResourceOptionFlags.TextureCube));
         }
 
+        /// <summary>The data must hold a cube: six faces a slice.</summary>
+        public static DX11TextureCube LoadCubeTextureFromMemory(RenderDevice device, IntPtr data, int length, bool mips)
+        {
+            var bytes = new byte[length];
+            Marshal.Copy(data, bytes, 0, length);
+            bool isCube;
+            var decoded = Decode(bytes, out isCube);
+            if (!isCube)
+                throw new InvalidDataException("The data holds no cube texture");
+            return new DX11TextureCube(decoded.WithMips(mips).CreateTexture(device, ResourceOptionFlags.TextureCube));
+        }
+
+        /// <summary>The first row of the image's top level, in the image's format.</summary>
+        public static DX11Texture1D LoadTexture1DFromMemory(RenderDevice device, IntPtr data, int length)
+        {
+            var bytes = new byte[length];
+            Marshal.Copy(data, bytes, 0, length);
+            var decoded = Decode(bytes);
+            var row = new byte[decoded.Subresources[0].Length / decoded.Height];
+            Array.Copy(decoded.Subresources[0], row, row.Length);
+            var handle = GCHandle.Alloc(row, GCHandleType.Pinned);
+            try
+            {
+                return new DX11Texture1D(device, decoded.Width, decoded.Format, ResourceUsage.Immutable, handle.AddrOfPinnedObject());
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        /// <summary>No volume image is decoded here: always refuses.</summary>
+        public static DX11Texture3D LoadTexture3D(RenderDevice device, string path)
+        {
+            throw new NotSupportedException("No volume texture is decoded here: " + path);
+        }
+
         /// <summary>Every slice of the file; an image of one slice gives an array of one.</summary>
         public static DX11TextureArray2D LoadTextureArrayFromFile(RenderDevice device, string path, bool mips)
         {

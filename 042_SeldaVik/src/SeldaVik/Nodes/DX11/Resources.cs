@@ -6,7 +6,6 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 
-using SeldaVik.Core.Drawing2D;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.DX11.Resources;
@@ -20,9 +19,7 @@ using FeralTic.DX11.Resources;
 
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Renderer;
 
-using FeralTic.Graphics.Drawing;
 
 
 
@@ -68,7 +65,7 @@ namespace SeldaVik.Nodes.DX11
             this.container = container;
             this.container.BindInterface<IResourceKeyObject>(this);
             // Path starts empty; editing it sets invalidate.
-            file = this.container.CreateParameter<string>("Path", "").SetStringType(eStringType.OpenFile);
+            file = this.container.CreateParameter<string>("Path", "").SetStringType(Runtime.StringType.File);
             file.ValueChanged += new EventHandler(file_ValueChanged);
             // Key defaults to "texture" and is what consumers look the resource up by.
             name = this.container.CreateParameter<string>("Key", "texture");
@@ -78,6 +75,32 @@ namespace SeldaVik.Nodes.DX11
         void file_ValueChanged(object sender, EventArgs e)
         {
             invalidate = true;
+        }
+
+        /// <summary>
+        /// Loads the file again once its path changed, releasing the resource loaded before; a file
+        /// that can't be loaded leaves no resource, as the volume file node does.
+        /// </summary>
+        public void Update(IRenderObject parent, SceneGraphSettings settings)
+        {
+            if (invalidate)
+            {
+                (resource as IDisposable)?.Dispose();
+                try
+                {
+                    resource = LoadResource(resourceloader, file.Value);
+                }
+                catch
+                {
+                    resource = null;
+                }
+                invalidate = false;
+            }
+        }
+
+        public void Dispose()
+        {
+            (resource as IDisposable)?.Dispose();
         }
 
 
@@ -125,7 +148,7 @@ namespace SeldaVik.Nodes.DX11
             // data[0] throw.
             fixed (byte* pdata = &data[0])
             {
-                return TextureLoader.LoadFromMemory(device, (IntPtr)pdata, data.Length);
+                return TextureLoader.LoadFromMemory(device, (IntPtr)pdata, data.Length, true);
             }
         }
     }
@@ -157,7 +180,7 @@ namespace SeldaVik.Nodes.DX11
             byte[] data = FileSystem.LoadBytes(path);
             fixed (byte* pdata = &data[0])
             {
-                return TextureLoader.LoadCubeTextureFromMemory(device, (IntPtr)pdata, data.Length);
+                return TextureLoader.LoadCubeTextureFromMemory(device, (IntPtr)pdata, data.Length, true);
             }
         }
     }
@@ -210,7 +233,7 @@ namespace SeldaVik.Nodes.SceneGraph
         {
             this.container = container;
             this.container.BindInterface<ISdfResource>(this);
-            distancefile = this.container.CreateParameter<string>("Distance File", "").SetStringType(eStringType.OpenFile);
+            distancefile = this.container.CreateParameter<string>("Distance File", "").SetStringType(Runtime.StringType.File);
             distancefile.ValueChanged += new EventHandler(dfile_ValueChanged);
         }
 

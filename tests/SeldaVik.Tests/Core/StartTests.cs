@@ -1,0 +1,82 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Autofac;
+using SeldaVik.App.Bootstrapper;
+using SeldaVik.Core.Application;
+using SeldaVik.Core.Input;
+using SeldaVik.DX11.SceneGraph.Nodes;
+using SeldaVik.Player.BootStrap;
+using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph.Model;
+using SeldaVik.Tests.Effects;
+using Xunit;
+
+namespace SeldaVik.Tests.Core
+{
+    /// <summary>
+    /// The start (parts 059 and 057): the program's composition root, registry and starter.
+    /// </summary>
+    public class StartTests
+    {
+        // The program reads DataPath from its App.config; the test runner has its own, so the
+        // setting (the program's data folder, copied beside the tests) is added to the runner's
+        // settings as Mono's configuration system holds them.
+        static StartTests()
+        {
+            var unused = ConfigurationManager.AppSettings["DataPath"];
+            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var configuration = (Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            configuration.AppSettings.Settings.Add("DataPath", Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "data"));
+            ProgramDataFolder.Use();
+        }
+
+        // Job 1: the starter composes the container, loads the embedded root.flt, makes the
+        // project's window borderless and maximised and runs the frame loop until it closes.
+        [Fact]
+        public void StarterPlaysTheEmbeddedProjectInItsWindowUntilItCloses()
+        {
+            var starter = new FlareApplicationStarter("SeldaVik.Player");
+            var project = (Project)typeof(FlareApplicationStarter).GetField("project", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
+            var frames = 0;
+            project.Context.OnEndFrame += (s, e) => frames++;
+            Form window = null;
+            var shown = (FormBorderStyle.Sizable, FormWindowState.Normal);
+
+            starter.Start(null, form =>
+            {
+                window = form;
+                shown = (form.FormBorderStyle, form.WindowState);
+                var timer = new Timer { Interval = 500 };
+                timer.Tick += (s, e) => { timer.Dispose(); form.Close(); };
+                timer.Start();
+            });
+
+            Assert.Equal("SeldaVik", window.Text);
+            Assert.Equal((FormBorderStyle.None, FormWindowState.Maximized), shown);
+            Assert.True(window.IsDisposed);
+            Assert.True(project.Timeline.Player.IsPlaying);
+            Assert.True(frames > 0);
+            Assert.NotNull(project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>());
+            starter.Dispose();
+        }
+
+        // Job 3: a registry node made by its system name through the program's lister, which
+        // knows no other name.
+        [Fact]
+        public void NodeListerMakesARegistryNodeByItsSystemName()
+        {
+            var root = new CompositionRoot();
+            var lister = root.RootContainer.Resolve<IGlobalNodeLister>();
+
+            Assert.True(lister.TryFindBySystemName("flt.dx11.sg.lookatcamera", out var metadata));
+            Assert.Equal("LookAtCamera", metadata.Name);
+            Assert.IsType<CameraLookAtNode>(((INodeBuilder)lister).CreateNode(Guid.NewGuid(), new NodeInstanceCreationArguments(metadata)));
+
+            Assert.False(lister.TryFindBySystemName("flt.dx11.sg.nosuchnode", out metadata));
+            root.RootContainer.Dispose();
+        }
+    }
+}
