@@ -10,7 +10,7 @@ namespace FeralTic.DX11.Resources
 {
     public class DX11Texture1D : IDxTexture1D, IDisposable
     {
-        private DX11Texture1D(DxDevice device, int width, Format format, ResourceUsage usage, IntPtr data)
+        internal DX11Texture1D(DxDevice device, int width, Format format, ResourceUsage usage, IntPtr data)
         {
             var description = new Texture1DDescription
             {

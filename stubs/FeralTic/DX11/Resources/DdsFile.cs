@@ -19,6 +19,7 @@ namespace FeralTic.DX11.Resources
         private const int Caps2CubeMap = 0x200;
         private const int Caps2AllFaces = 0xFC00;
         private const int MiscTextureCube = 0x4;
+        private const int FlagDepth = 0x800000;
 
         public static bool IsDds(byte[] bytes)
         {
@@ -60,6 +61,12 @@ namespace FeralTic.DX11.Resources
             }
             if (isCube)
                 arraySize *= 6;
+            if ((flags & FlagDepth) != 0 && BitConverter.ToInt32(bytes, 24) > 1)
+            {
+                // A volume: its depth slices of the first mip, read as slices.
+                arraySize = BitConverter.ToInt32(bytes, 24);
+                mipLevels = 1;
+            }
 
             var data = new TextureData(format, width, height, mipLevels, arraySize);
             for (int slice = 0; slice < arraySize; slice++)

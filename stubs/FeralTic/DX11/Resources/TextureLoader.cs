@@ -27,6 +27,48 @@ namespace FeralTic.DX11.Resources
             return new DX11Texture2D(Decode(bytes).WithMips(mips).CreateTexture(device, ResourceOptionFlags.None));
         }
 
+        public static DX11Texture2D LoadFromMemory(RenderDevice device, IntPtr data, int length)
+        {
+            return LoadFromMemory(device, data, length, false);
+        }
+
+        public static DX11TextureCube LoadCubeTextureFromMemory(RenderDevice device, IntPtr data, int length)
+        {
+            var bytes = new byte[length];
+            Marshal.Copy(data, bytes, 0, length);
+            bool isCube;
+            var texture = Decode(bytes, out isCube);
+            if (!isCube)
+                throw new InvalidDataException("The data holds no cube texture");
+            return new DX11TextureCube(texture.CreateTexture(device, ResourceOptionFlags.TextureCube));
+        }
+
+        /// <summary>The first row of the image.</summary>
+        public static DX11Texture1D LoadTexture1DFromMemory(RenderDevice device, IntPtr data, int length)
+        {
+            var bytes = new byte[length];
+            Marshal.Copy(data, bytes, 0, length);
+            var texture = Decode(bytes);
+            var row = new byte[texture.Subresources[0].Length / texture.Height];
+            System.Buffer.BlockCopy(texture.Subresources[0], 0, row, 0, row.Length);
+            var handle = GCHandle.Alloc(row, GCHandleType.Pinned);
+            try
+            {
+                return new DX11Texture1D(device, texture.Width, texture.Format, ResourceUsage.Immutable, handle.AddrOfPinnedObject());
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        /// <summary>A DDS volume: its slices of the first mip.</summary>
+        public static DX11Texture3D LoadTexture3D(RenderDevice device, string path)
+        {
+            var texture = Decode(File.ReadAllBytes(path));
+            return new DX11Texture3D(device, texture);
+        }
+
         /// <summary>The file must hold a cube: six faces a slice.</summary>
         public static DX11TextureCube LoadCubeTextureFromFile(RenderDevice device, string path, bool mips)
         {

@@ -6,12 +6,12 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 
-using SeldaVik.Core.Drawing2D;
 using SeldaVik.Core.IO;
 using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.DX11.Resources;
 
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SeldaVik.API.DX11;
 
 using FeralTic.DX11;
@@ -20,9 +20,7 @@ using FeralTic.DX11.Resources;
 
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
-using SeldaVik.DX11.Renderer;
 
-using FeralTic.Graphics.Drawing;
 
 
 
@@ -68,7 +66,7 @@ namespace SeldaVik.Nodes.DX11
             this.container = container;
             this.container.BindInterface<IResourceKeyObject>(this);
             // Path starts empty; editing it sets invalidate.
-            file = this.container.CreateParameter<string>("Path", "").SetStringType(eStringType.OpenFile);
+            file = this.container.CreateParameter<string>("Path", "").SetStringType(StringType.File);
             file.ValueChanged += new EventHandler(file_ValueChanged);
             // Key defaults to "texture" and is what consumers look the resource up by.
             name = this.container.CreateParameter<string>("Key", "texture");
@@ -78,6 +76,37 @@ namespace SeldaVik.Nodes.DX11
         void file_ValueChanged(object sender, EventArgs e)
         {
             invalidate = true;
+        }
+
+        /// <summary>
+        /// Loads the file again once its path has changed, releasing the previous resource; as with
+        /// FileSdfTexture, a path that fails to load leaves no resource until the path changes.
+        /// </summary>
+        public void Update(IRenderObject parent, SceneGraphSettings settings)
+        {
+            if (invalidate)
+            {
+                Dispose();
+                try
+                {
+                    resource = LoadResource(resourceloader, file.Value);
+                }
+                catch
+                {
+                    resource = null;
+                }
+                invalidate = false;
+            }
+        }
+
+        public void Dispose()
+        {
+            var disposable = resource as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+            resource = null;
         }
 
 
@@ -210,7 +239,7 @@ namespace SeldaVik.Nodes.SceneGraph
         {
             this.container = container;
             this.container.BindInterface<ISdfResource>(this);
-            distancefile = this.container.CreateParameter<string>("Distance File", "").SetStringType(eStringType.OpenFile);
+            distancefile = this.container.CreateParameter<string>("Distance File", "").SetStringType(StringType.File);
             distancefile.ValueChanged += new EventHandler(dfile_ValueChanged);
         }
 
