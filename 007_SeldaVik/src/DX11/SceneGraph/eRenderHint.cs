@@ -8,6 +8,7 @@ namespace SeldaVik.DX11.SceneGraph
         Forward = 0,
         MRT = 1,
         Shadow = 2,
-        DepthRead = 3
+        DepthRead = 3,
+        Editor = 4
     }
 }

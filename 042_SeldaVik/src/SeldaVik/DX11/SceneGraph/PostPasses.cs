@@ -49,7 +49,7 @@ namespace SeldaVik.DX11.SceneGraph
             // The blend state is fetched each frame so parameter changes take effect immediately.
             state.Blend = blend();
 
-            set.RenderHint = eRenderHint.Forward;
+            set.RenderHint = eRenderHint.Editor;
             set.ReadOnlyDepth = settings.DepthTexture;
             set.CurrentTarget = settings.LastTarget;
 

@@ -48,13 +48,13 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 // bound in OnRender.
                 this.renderable = SimpleRenderableObject<IParticleSystemObject>.FromEffect(base.Container.RenderDevice, effect, (drawable, ctx) =>
                 {
-                    drawable.Particles.NullDrawer.Bind(ctx, null);
+                    drawable.Particles.ReaderContext.NullDrawer.Bind(ctx, null);
                     // Set after Bind so the point list topology wins over anything Bind set.
                     ctx.Context.InputAssembler.PrimitiveTopology = PrimitiveTopology.PointList;
-                    drawable.Particles.NullDrawer.Draw(base.RenderContext);
+                    drawable.Particles.ReaderContext.NullDrawer.Draw(base.RenderContext);
                 });
             }
-            this.properties.CreateAttachedProperties(Container, renderable.ShaderInstance);
+            Container.CreateAttachedProperties(this.properties, renderable.ShaderInstance);
             clipExporter = new ClipExporter(RenderDevice, clipManager);
 
             // Each curve is baked into a 60-sample texture from its clip; 0.5 is the initial
@@ -85,14 +85,14 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 // Clears leftover bindings before drawing; if Age or Color is missing, rendering
                 // stops here with the stages cleared.
                 base.RenderContext.ClearShaderStages();
-                var particles = this.particleHandler.Interface.Particles;
+                var particles = this.particleHandler.Interface.Particles.ParticleData;
                 if (!particles.HasAttribute(ParticleAttribute.Age) || !particles.HasAttribute(ParticleAttribute.Color))
                     return;
                 this.renderable.ApplyGlobals(settings);
                 this.renderable.SetDrawObject(this.particleHandler.Interface);
                 
                 this.renderable.ShaderInstance.SetByName("positionBuffer", particles.GetShaderView(ParticleAttribute.Position));
-                this.renderable.ShaderInstance.SetByName("targetBuffer", particles.GetShaderView(ParticleAttribute.Target));
+                this.renderable.ShaderInstance.SetByName("targetBuffer", particles.GetShaderView(ParticleAttribute.InitialPosition));
                 this.renderable.ShaderInstance.SetByName("ageBuffer", particles.GetShaderView(ParticleAttribute.Age));
                 this.renderable.ShaderInstance.SetByName("colorBuffer", particles.GetShaderView(ParticleAttribute.Color));
 

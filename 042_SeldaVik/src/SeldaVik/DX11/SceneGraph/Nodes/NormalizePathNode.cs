@@ -1,3 +1,4 @@
+using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
@@ -49,17 +50,17 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 // particle buffers and not from an input layout.
                 this.renderable = SimpleRenderableObject<IParticleSystemObject>.FromEffect(base.Container.RenderDevice, effect, (drawable, ctx) =>
                 {
-                    drawable.Particles.NullDrawer.Bind(ctx, null);
+                    drawable.Particles.ReaderContext.NullDrawer.Bind(ctx, null);
                     // The topology is set after Bind so it replaces whatever Bind left; patches
                     // with one control point are what the tessellation shaders take as input.
                     ctx.Context.InputAssembler.PrimitiveTopology = PrimitiveTopology.PatchListWith1ControlPoints;
-                    drawable.Particles.NullDrawer.Draw(base.RenderContext);
+                    drawable.Particles.ReaderContext.NullDrawer.Draw(base.RenderContext);
                 });
             }
             // Timed properties are registered without shader attachment because they are divided
             // by clip length in OnRender before being sent.
             Container.RegisterProperties<TimedProps>(timedProperties);
-            this.properties.CreateAttachedProperties(Container, renderable.ShaderInstance);
+            Container.CreateAttachedProperties(this.properties, renderable.ShaderInstance);
             clipExporter = new ClipExporter(RenderDevice, clipManager);
 
             // Both curves are baked from timeline clips into 60-sample textures; the 0.5 is the
@@ -91,7 +92,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 // Clears before binding so resources left from earlier nodes do not stay on the
                 // stages.
                 base.RenderContext.ClearShaderStages();
-                var particles = this.particleHandler.Interface.Particles;
+                var particles = this.particleHandler.Interface.Particles.ParticleData;
                 // Age and colour buffers are required by the shader; without them nothing is drawn
                 // and the stages stay cleared.
                 if (!particles.HasAttribute(ParticleAttribute.Age) || !particles.HasAttribute(ParticleAttribute.Color))
@@ -104,7 +105,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 this.renderable.ShaderInstance.SetByName("colorDecaySpeed", this.timedProperties.ColorDecaySpeed/colorDecayCurve.ClipTimeInSeconds);
                 
                 this.renderable.ShaderInstance.SetByName("positionBuffer", particles.GetShaderView(ParticleAttribute.Position));
-                this.renderable.ShaderInstance.SetByName("targetBuffer", particles.GetShaderView(ParticleAttribute.Target));
+                this.renderable.ShaderInstance.SetByName("targetBuffer", particles.GetShaderView(ParticleAttribute.InitialPosition));
                 this.renderable.ShaderInstance.SetByName("ageBuffer", particles.GetShaderView(ParticleAttribute.Age));
                 this.renderable.ShaderInstance.SetByName("colorBuffer", particles.GetShaderView(ParticleAttribute.Color));
 
