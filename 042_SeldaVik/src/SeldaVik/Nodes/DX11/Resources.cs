@@ -11,6 +11,7 @@ using SeldaVik.Core.DX11.Renderer;
 using SeldaVik.Core.DX11.Resources;
 
 using SeldaVik.API;
+using SeldaVik.Runtime;
 using SeldaVik.API.DX11;
 
 using FeralTic.DX11;
@@ -65,7 +66,7 @@ namespace SeldaVik.Nodes.DX11
             this.container = container;
             this.container.BindInterface<IResourceKeyObject>(this);
             // Path starts empty; editing it sets invalidate.
-            file = this.container.CreateParameter<string>("Path", "").SetStringType(Runtime.StringType.File);
+            file = this.container.CreateParameter<string>("Path", "").SetStringType(StringType.File);
             file.ValueChanged += new EventHandler(file_ValueChanged);
             // Key defaults to "texture" and is what consumers look the resource up by.
             name = this.container.CreateParameter<string>("Key", "texture");
@@ -78,14 +79,14 @@ namespace SeldaVik.Nodes.DX11
         }
 
         /// <summary>
-        /// Loads the file again once its path changed, releasing the resource loaded before; a file
-        /// that can't be loaded leaves no resource, as the volume file node does.
+        /// Loads the file again once its path has changed, releasing the previous resource; as with
+        /// FileSdfTexture, a path that fails to load leaves no resource until the path changes.
         /// </summary>
         public void Update(IRenderObject parent, SceneGraphSettings settings)
         {
             if (invalidate)
             {
-                (resource as IDisposable)?.Dispose();
+                Dispose();
                 try
                 {
                     resource = LoadResource(resourceloader, file.Value);
@@ -100,7 +101,12 @@ namespace SeldaVik.Nodes.DX11
 
         public void Dispose()
         {
-            (resource as IDisposable)?.Dispose();
+            var disposable = resource as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+            resource = null;
         }
 
 
@@ -148,7 +154,7 @@ namespace SeldaVik.Nodes.DX11
             // data[0] throw.
             fixed (byte* pdata = &data[0])
             {
-                return TextureLoader.LoadFromMemory(device, (IntPtr)pdata, data.Length, true);
+                return TextureLoader.LoadFromMemory(device, (IntPtr)pdata, data.Length);
             }
         }
     }
@@ -180,7 +186,7 @@ namespace SeldaVik.Nodes.DX11
             byte[] data = FileSystem.LoadBytes(path);
             fixed (byte* pdata = &data[0])
             {
-                return TextureLoader.LoadCubeTextureFromMemory(device, (IntPtr)pdata, data.Length, true);
+                return TextureLoader.LoadCubeTextureFromMemory(device, (IntPtr)pdata, data.Length);
             }
         }
     }
@@ -233,7 +239,7 @@ namespace SeldaVik.Nodes.SceneGraph
         {
             this.container = container;
             this.container.BindInterface<ISdfResource>(this);
-            distancefile = this.container.CreateParameter<string>("Distance File", "").SetStringType(Runtime.StringType.File);
+            distancefile = this.container.CreateParameter<string>("Distance File", "").SetStringType(StringType.File);
             distancefile.ValueChanged += new EventHandler(dfile_ValueChanged);
         }
 
