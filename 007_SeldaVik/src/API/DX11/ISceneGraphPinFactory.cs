@@ -6,6 +6,7 @@ namespace SeldaVik.API.DX11
     public interface ISceneGraphPinFactory : IPinFactory
     {
         SeldaVik.DX11.SceneGraph.RenderObjectSourcePin CreateRenderObjectSource();
+        SeldaVik.Runtime.Graph.IEventSourcePin<T> CreateEventSource<T>(string name);
         SeldaVik.DX11.SceneGraph.RenderObjectSinkPin CreateRenderObjectSink();
     }
 }

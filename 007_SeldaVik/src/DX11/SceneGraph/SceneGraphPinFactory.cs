@@ -3,6 +3,7 @@ using SeldaVik.API.DX11;
 using SeldaVik.API.Graph;
 using SeldaVik.Core.Model;
 using SeldaVik.Core.Model.Graph;
+using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
 using SeldaVik.Runtime.Graph;
 
@@ -78,6 +79,20 @@ namespace SeldaVik.DX11.SceneGraph
                 this.ossink = this.CreatePin<SubObjectSinkPin>("SubObjectSink", PinDirection.Sink, 0, false);
 
             return this.ossink;
+        }
+
+        /// <summary>
+        /// A state the node hands to the state pins of the nodes linked to it, as a root patch
+        /// node's event source does.
+        /// </summary>
+        public IEventSourcePin<T> CreateEventSource<T>(string name)
+        {
+            var pin = new EventSourcePin<T>();
+            pin.Name = name;
+            var p = new EventPin(this.Node, 0, 0, pin, false, true);
+            outputs.Add(p);
+            this.Node.AddPin(p);
+            return pin;
         }
 
         public RenderObjectSourcePin CreateRenderObjectSource()

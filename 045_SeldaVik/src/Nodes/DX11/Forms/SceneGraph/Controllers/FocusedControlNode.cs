@@ -30,7 +30,8 @@ namespace SeldaVik.Nodes.DX11.Forms.SceneGraph.Controllers
             this.container = container;
             // The source pin is created once per container assignment and always carries the same
             // collection instance.
-            sourcePin = container.PinFactory.CreateEventSource(outputWindowCollector);
+            sourcePin = container.PinFactory.CreateEventSource<OutputWindowCollector>("State");
+            sourcePin.SetState(outputWindowCollector);
         }
 
         public void Dispose()
