@@ -59,7 +59,9 @@ namespace SeldaVik.Tests.Core
             Assert.True(window.IsDisposed);
             Assert.True(project.Timeline.Player.IsPlaying);
             Assert.True(frames > 0);
-            Assert.NotNull(project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>());
+            var windowNode = project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>();
+            var texture = (SeldaVik.Core.IDataSink<SeldaVik.Graphics.Direct3D11.Texture2dReadView>)windowNode.GetType().GetField("texturein", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(windowNode);
+            Assert.NotNull(texture.Value);
             starter.Dispose();
         }
 

@@ -20,7 +20,7 @@ public class ViewToTextureConverter : ITypeConverterFactory
                 return null;
             }
 
-            var view = (Texture2DReadView)from;
+            var view = (Texture2dReadView)from;
             return DX11Texture2D.FromReference(view.ParentTexture, view.View);
         }
 
@@ -34,7 +34,7 @@ public class ViewToTextureConverter : ITypeConverterFactory
 
     public bool CanConvert(Type from, Type to)
     {
-        return (from == typeof(Texture2DReadView)
+        return (from == typeof(Texture2dReadView)
             && to == typeof(IDxTexture2D));
     }
 
@@ -62,8 +62,9 @@ public class TextureToViewConverter : ITypeConverterFactory
             // to IDxTexture2D.
             var texture2d = (IDxTexture2D)from;
 
-            return Texture2DReadView.FromNative(
+            return Texture2dReadView.FromNative(
                               texture2d.Resource,
+                              new ResourceTracker(),
                               texture2d.ShaderView);
         }
 
@@ -75,7 +76,7 @@ public class TextureToViewConverter : ITypeConverterFactory
     public bool CanConvert(Type from, Type to)
     {
         return from == typeof(IDxTexture2D)
-            && to == typeof(Texture2DReadView);
+            && to == typeof(Texture2dReadView);
     }
 
     public ITypeConverter CreateConverter(Type from, Type to)
