@@ -82,64 +82,15 @@ namespace SeldaVik.DX11.Nodes
             {
                 return ParticleEmitterResult.DidNotRun();
             }
-            var geometry = this.Geometry.Geometry;
-
             var attributes = ParticleAttribute.Position | ParticleAttribute.Velocity;
-            if (emitterContext.HasAttribute(ParticleAttribute.Color))
-            {
-                // The model texture, when connected, gives each particle the colour under its
-                // vertex; otherwise every particle takes the emit colour.
-                if (this.Properties.Modeltexture != null)
-                {
-                    this.ShaderInstance.SelectTechnique("EmitTexture");
-                    this.ShaderInstance.SetBySemantic("MODELTEXTURE", this.Properties.Modeltexture.ShaderView);
-                }
-                else
-                {
-                    this.ShaderInstance.SelectTechnique("EmitColor");
-                    this.ShaderInstance.SetBySemantic("EMITCOLOR", this.Properties.Emitcolor);
-                }
-                attributes |= ParticleAttribute.Color;
-            }
-            else
-            {
-                this.ShaderInstance.SelectTechnique("Emit");
-            }
-
-            // The layout matches the geometry's vertex elements, so it is made again only when
-            // another geometry comes in.
-            if (geometry != this.layoutGeometry)
-            {
-                if (this.layout != null)
-                {
-                    this.layout.Dispose();
-                }
-                this.layout = new SD11.InputLayout(this.device.Device, this.ShaderInstance.GetPass(0).Description.Signature, geometry.InputElements);
-                this.layoutGeometry = geometry;
-            }
+            attributes = SkinnedPointEmission.SelectTechnique(this.ShaderInstance, emitterContext, attributes, this.Properties.Modeltexture, this.Properties.Emitcolor);
 
             emitterContext.ApplyCountBuffer(this.ShaderInstance);
             emitterContext.BindForWrite(this.ShaderInstance, attributes, false);
 
             this.ShaderInstance.SetBySemantic("TRANSFORM", this.Properties.Transform);
             this.ShaderInstance.SetBySemantic("VELOCITYSCALE", this.Properties.VelocityScale);
-            this.ShaderInstance.SetByName("SkinningMatrices", this.Geometry.AnimationTransforms);
-            this.ShaderInstance.SetByName("SkinningIndices", geometry.BoneLookupTable);
-            this.ShaderInstance.SetByName("BindPose", geometry.BindPose);
-
-            context.Context.Rasterizer.SetViewport(new SDX.ViewportF(0, 0, 1, 1));
-            int vertexCount = 0;
-            for (int i = 0; i < geometry.SubsetCount; i++)
-            {
-                this.ShaderInstance.SetBySemantic("VERTEXOFFSET", vertexCount);
-                this.ShaderInstance.ApplyPass(context, 0);
-                geometry.AttachAndDrawPerVertex(context, this.layout, i, SDX.Direct3D.PrimitiveTopology.PointList);
-                vertexCount += geometry.GetVertexCount(i);
-            }
-            context.CleanUpPS();
-            context.CleanUpVS();
-            context.ClearShaderStages();
-            context.Context.OutputMerger.SetTargets(0, new SD11.UnorderedAccessView[8], new int[8]);
+            int vertexCount = SkinnedPointEmission.Draw(context, this.ShaderInstance, this.Geometry, ref this.layout, ref this.layoutGeometry);
 
             return ParticleEmitterResult.Static(checked((uint)vertexCount));
         }
