@@ -39,26 +39,14 @@ namespace EvveTo.PostProcessing
         }
 
         /// <summary>
-        /// The target is locked from the pool at the size and format of the input, so InputTexture
-        /// must be set first; the caller unlocks it.
+        /// InputTexture must be set first: the target takes its size and format.
         /// </summary>
         public override DX11RenderTarget2D Process(RenderContext context)
         {
-            DX11RenderTarget2D target = Device.ResourcePool.LockRenderTarget(InputTexture.Width, InputTexture.Height, InputTexture.Format).Element;
-
             this.Shader.SetByName("Threshold", Properties.Threshold);
             this.Shader.SetByName("Intensity", Properties.Intensity);
             this.Shader.SetByName("Radius", Properties.Radius);
-            this.Shader.SetBySemantic("INPUTTEXTURE", InputTexture.ShaderView);
-
-            context.RenderTargetStack.Push(target);
-            Device.Primitives.ApplyFullTriVS(context);
-            this.Bind(context);
-            Device.Primitives.FullScreenTriangle.Draw(context);
-            context.RenderTargetStack.Pop();
-            context.CleanUpPS();
-
-            return target;
+            return this.DrawFullScreen(context, InputTexture);
         }
     }
 }

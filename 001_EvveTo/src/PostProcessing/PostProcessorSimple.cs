@@ -1,4 +1,5 @@
 using FeralTic.DX11;
+using FeralTic.DX11.Resources;
 
 namespace EvveTo.PostProcessing
 {
@@ -22,6 +23,23 @@ namespace EvveTo.PostProcessing
         protected void Bind(RenderContext context)
         {
             this.Shader.ApplyPass(context, 0);
+        }
+
+        /// <summary>
+        /// One full-screen pass of the effect over the input into a target locked from the pool at
+        /// the size and format of the input; the caller unlocks it.
+        /// </summary>
+        protected DX11RenderTarget2D DrawFullScreen(RenderContext context, IDxTexture2D input)
+        {
+            DX11RenderTarget2D target = Device.ResourcePool.LockRenderTarget(input.Width, input.Height, input.Format).Element;
+            this.Shader.SetBySemantic("INPUTTEXTURE", input.ShaderView);
+            context.RenderTargetStack.Push(target);
+            Device.Primitives.ApplyFullTriVS(context);
+            this.Bind(context);
+            Device.Primitives.FullScreenTriangle.Draw(context);
+            context.RenderTargetStack.Pop();
+            context.CleanUpPS();
+            return target;
         }
 
         public override void Dispose()
