@@ -15,6 +15,7 @@ using SeldaVik.Tests.Effects;
 using SharpDX;
 using SharpDX.Direct3D11;
 using Xunit;
+using static SeldaVik.Tests.SceneGraph.SceneGraphNodes;
 
 namespace SeldaVik.Tests.Particles
 {
@@ -23,21 +24,6 @@ namespace SeldaVik.Tests.Particles
         public ParticleNodeTests()
         {
             ProgramDataFolder.Use();
-        }
-
-        // The scene-graph node class that carries this system name, as the player's registry lists it.
-        internal static SceneGraphNodeContainer Create(RenderDevice device, RenderContext context, IFlareContext flare, string systemName)
-        {
-            var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
-                t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
-            var container = new SceneGraphNodeContainer(new SceneManagerAggregate(new BasicChildProcessor(), null), device, context);
-            container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
-            return container;
-        }
-
-        static void Set<T>(SceneGraphNodeContainer container, string name, T value)
-        {
-            ((INodeParameter<T>)container.Parameters.Single(p => p.Name == name)).Value = value;
         }
 
         static void Connect<T>(SceneGraphNodeContainer source, SceneGraphNodeContainer sink)

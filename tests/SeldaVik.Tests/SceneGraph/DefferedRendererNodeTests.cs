@@ -90,7 +90,7 @@ namespace SeldaVik.Tests.SceneGraph
             using (var context = new RenderContext(device))
             {
                 var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
-                var bokeh = SeldaVik.Tests.Particles.ParticleNodeTests.Create(device, context, flare, "flt.dx11.sg.post.bokeh");
+                var bokeh = SceneGraphNodes.Create(device, context, flare, "flt.dx11.sg.post.bokeh");
                 var names = bokeh.Parameters.Select(p => p.Name).ToList();
                 Assert.Contains("Min Blur", names);
                 Assert.Contains("Down Scale", names);

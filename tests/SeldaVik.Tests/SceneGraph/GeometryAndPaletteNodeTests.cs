@@ -17,6 +17,7 @@ using SeldaVik.Tests.Effects;
 using SharpDX;
 using SharpDX.Direct3D11;
 using Xunit;
+using static SeldaVik.Tests.SceneGraph.SceneGraphNodes;
 
 namespace SeldaVik.Tests.SceneGraph
 {
@@ -25,23 +26,6 @@ namespace SeldaVik.Tests.SceneGraph
         public GeometryAndPaletteNodeTests()
         {
             ProgramDataFolder.Use();
-        }
-
-        // The scene-graph node class that carries this system name, as the player's registry lists it,
-        // in a container whose scene manager processes children and loads resources at once.
-        static SceneGraphNodeContainer Create(RenderDevice device, RenderContext context, IFlareContext flare, string systemName)
-        {
-            var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
-                t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
-            var manager = new SceneManagerAggregate(new BasicChildProcessor(), new ImmediateResourceLoader(device, context));
-            var container = new SceneGraphNodeContainer(manager, device, context);
-            container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
-            return container;
-        }
-
-        static void Set<T>(SceneGraphNodeContainer container, string name, T value)
-        {
-            ((INodeParameter<T>)container.Parameters.Single(p => p.Name == name)).Value = value;
         }
 
         // Job 20: the registry's Quad (flt.dx11.sg.stdgeom.Quad) builds its mesh for the size on its

@@ -16,6 +16,7 @@ using SeldaVik.Runtime;
 using SeldaVik.Tests.Effects;
 using SharpDX.Direct3D11;
 using Xunit;
+using static SeldaVik.Tests.SceneGraph.SceneGraphNodes;
 
 namespace SeldaVik.Tests.SceneGraph
 {
@@ -24,16 +25,6 @@ namespace SeldaVik.Tests.SceneGraph
         public WeightChannelNodeTests()
         {
             ProgramDataFolder.Use();
-        }
-
-        static SceneGraphNodeContainer Create(RenderDevice device, RenderContext context, IFlareContext flare, string systemName)
-        {
-            var type = typeof(ParticleSystemNode).Assembly.GetTypes().Single(t =>
-                t.GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Cast<SceneGraphNodeAttribute>().Any(a => a.SystemName == systemName));
-            var manager = new SceneManagerAggregate(new BasicChildProcessor(), new ImmediateResourceLoader(device, context));
-            var container = new SceneGraphNodeContainer(manager, device, context);
-            container.Initialize(new Node(new NodeCreationArgs(type.Name, 0, 0)), flare, type);
-            return container;
         }
 
         // Job 21: the registry's face-weight modifier (flt.dx11.sg.csmod.faceweight) run on a compute
