@@ -113,6 +113,13 @@ namespace SeldaVik.App.Bootstrapper
                         metadata = meta;
                         return true;
                     }
+                    else if (typeof(IMethodAssigner).IsAssignableFrom(type))
+                    {
+                        // Operator nodes carry no node attribute: they are root patch nodes named
+                        // after their system name, and CreateNode assigns their method.
+                        metadata = new NodeMetadata(new MetadataAttribute(systemname, "", ""), typeof(RootPatch), this, false, systemname, "");
+                        return true;
+                    }
                     else
                     {
                         //try to create node from scene graph factory

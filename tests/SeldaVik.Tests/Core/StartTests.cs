@@ -9,7 +9,9 @@ using SeldaVik.Core.Application;
 using SeldaVik.Core.Input;
 using SeldaVik.DX11.SceneGraph.Nodes;
 using SeldaVik.Player.BootStrap;
+using SeldaVik.Graph.Model.Root;
 using SeldaVik.Runtime;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Graph.Model;
 using SeldaVik.Tests.Effects;
 using Xunit;
@@ -76,6 +78,11 @@ namespace SeldaVik.Tests.Core
             Assert.True(lister.TryFindBySystemName("flt.dx11.sg.lookatcamera", out var metadata));
             Assert.Equal("LookAtCamera", metadata.Name);
             Assert.IsType<CameraLookAtNode>(((INodeBuilder)lister).CreateNode(Guid.NewGuid(), new NodeInstanceCreationArguments(metadata)));
+
+            Assert.True(lister.TryFindBySystemName("flt.library.base.string.substring.operator.root", out metadata));
+            Assert.Equal(typeof(RootPatch), metadata.PatchType);
+            var op = Assert.IsType<RootFunctionOperatorNode>(((INodeBuilder)lister).CreateNode(Guid.NewGuid(), new NodeInstanceCreationArguments(metadata)));
+            Assert.Equal("Substring", op.MethodInfo.Name);
 
             Assert.False(lister.TryFindBySystemName("flt.dx11.sg.nosuchnode", out metadata));
             root.RootContainer.Dispose();
