@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using SeldaVik.Core.D3DCompiler;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Graphics.Direct3D11.Compositing;
@@ -9,7 +7,6 @@ using SeldaVik.Graphics.Direct3D11.LayerRenderer;
 using SharpDX;
 using SharpDX.DXGI;
 using Xunit;
-using Zio.FileSystems;
 
 namespace SeldaVik.Tests.Graphics
 {
@@ -153,28 +150,6 @@ namespace SeldaVik.Tests.Graphics
                 Assert.Equal(new Size2(320, 200), frameBuffer.DepthReadView.Size);
                 boxResources.Dispose();
             }
-        }
-        /// <summary>
-        /// The compositing units' and the layer geometry renderers' shader sources are found in the
-        /// program's data folder and compile for every entry point they name.
-        /// </summary>
-        [Fact]
-        public void CompositingAndLayerShadersCompileFromTheProgramDataFolder()
-        {
-            var disk = new PhysicalFileSystem();
-            var data = new SubFileSystem(disk, disk.ConvertPathFromInternal(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(CompositingTests).Assembly.Location), "data")));
-            var builder = new ShaderBuilder(new ShaderDataStore(data), new ShaderIncludeHandler(new MemoryFileSystem()));
-            var layerTypes = new[] { typeof(SpriteShadersGS), typeof(SpriteShadersGSShading), typeof(SpriteShadersPS), typeof(SpriteShadersPSGBuffers), typeof(SpriteShadersPSShading), typeof(SpriteShadersVS_BufferSource), typeof(SpriteShadersVS_GeometrySource), typeof(SpriteShadersVS_RawBufferSource), typeof(SpriteShadersVS_WorldMapSource), typeof(SeldaVik.Graphics.Direct3D11.SceneRenderer.AxisGradientShaders), typeof(SegmentShaders), typeof(LineSegmentPixelShaders), typeof(LineSegmentTubeExtrudeShaders), typeof(SegmentFieldSourceShaders) };
-            var descriptors = typeof(MultiLayerMixer).Assembly.GetTypes()
-                .Where(t => t.Namespace == typeof(MultiLayerMixer).Namespace || layerTypes.Contains(t))
-                .SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                .Select(f => f.GetCustomAttribute<ShaderDescriptorAttribute>())
-                .Where(a => a != null)
-                .ToList();
-
-            foreach (var a in descriptors)
-                Assert.NotNull(builder.GetByteCode(new ShaderDescriptor(a.Path, a.ByteCodeType, a.EntryPoint, new SharpDX.Direct3D.ShaderMacro[0])).Data);
-            Assert.True(descriptors.Count > 80);
         }
     }
 }

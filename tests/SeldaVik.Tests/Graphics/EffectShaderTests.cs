@@ -96,25 +96,6 @@ namespace SeldaVik.Tests.Graphics
         }
 
         [Fact]
-        public void TextureShaderRunsEachPassIntoATargetSizedAndFormattedByThePassAnnotations()
-        {
-            TextureShaderRenderer renderer = null;
-            var node = Add(typeof(EffectBinaryHostNode), () => new EffectBinaryHostNode(graphicsDevice, (d, c, b) => renderer = new TextureShaderRenderer(d, c, b)));
-
-            ((IBinarySerializable)node.NodeInstance).LoadBinaryData(Compile(TextureEffect, "fx_5_0"));
-            renderer.Apply(graphicsDevice.GraphicsContext);
-
-            // The variable without a semantic gets a pin named by its uiname; TARGETSIZE and
-            // INITIAL are set by the renderer. The first pass halves the 256 default size and sets
-            // the format; the second keeps both.
-            Assert.Contains("Amount", node.Pins.Select(p => p.Name));
-            Assert.DoesNotContain("targetSize", node.Pins.Select(p => p.Name));
-            var output = renderer.textureOutput.Value;
-            Assert.Equal(new Size2(128, 128), output.Size);
-            Assert.Equal(Format.R16G16B16A16_Float, output.Format);
-        }
-
-        [Fact]
         public void EffectVariablePinStartsAtTheDeclaredValueAndSetsTheVariable()
         {
             var node = Add(typeof(ContainerNode), () => new ContainerNode());

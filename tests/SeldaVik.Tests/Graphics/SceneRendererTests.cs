@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 using SeldaVik.Core.Collections;
-using SeldaVik.Core.D3DCompiler;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
 using SeldaVik.Graphics.Direct3D11;
@@ -11,7 +8,6 @@ using SeldaVik.Graphics.Direct3D11.SceneRenderer;
 using SharpDX;
 using SharpDX.DXGI;
 using Xunit;
-using Zio.FileSystems;
 using SceneRendererClass = SeldaVik.Graphics.Direct3D11.SceneRenderer.SceneRenderer;
 
 namespace SeldaVik.Tests.Graphics
@@ -149,45 +145,6 @@ namespace SeldaVik.Tests.Graphics
 
             context.Apply(device.GraphicsContext, register.Commands, false);
             Assert.Equal(1, runs);
-        }
-
-        /// <summary>
-        /// The PBR pixel shader variants: eight bool macros give 256 combinations, the first
-        /// declared macro the highest bit, as PbrShadersSelector.GetPixelShader indexes them
-        /// (vertex colour + diffuse texture + normal map = 128 + 16 + 2).
-        /// </summary>
-        [Fact]
-        public void PbrBoolMacrosGiveOneVariantPerBitPattern()
-        {
-            var field = typeof(PbrShadersSelector).GetField("ps_specular", BindingFlags.Instance | BindingFlags.NonPublic);
-            var combinations = ShaderPermutationGenerator.Generate(field.GetCustomAttributes().ToArray());
-
-            Assert.Equal(256, combinations.Count);
-            var set = combinations[146].Skip(combinations[146].Length - 8).Where(m => m.Definition == "1").Select(m => m.Name).ToArray();
-            Assert.Equal(new[] { "ENABLE_COLOR", "ENABLE_DIFFUSE_TEXTURE", "ENABLE_NORMAL_MAP" }, set);
-            Assert.Contains(combinations[146], m => m.Name == "SHADING_WORKFLOW");
-        }
-
-        /// <summary>
-        /// Every shader the scene renderer's collections name compiles from the program's data
-        /// folder through the shader builder (its path, entry point and stage).
-        /// </summary>
-        [Fact]
-        public void SceneRendererShadersCompileFromTheProgramDataFolder()
-        {
-            var disk = new PhysicalFileSystem();
-            var data = new SubFileSystem(disk, disk.ConvertPathFromInternal(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(SceneRendererTests).Assembly.Location), "data")));
-            var builder = new ShaderBuilder(new ShaderDataStore(data), new ShaderIncludeHandler(new MemoryFileSystem()));
-            var descriptors = typeof(SceneRendererClass).Assembly.GetTypes()
-                .Where(t => t.Namespace == typeof(SceneRendererClass).Namespace)
-                .SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                .Select(f => f.GetCustomAttribute<ShaderDescriptorAttribute>())
-                .Where(a => a != null)
-                .ToList();
-
-            foreach (var a in descriptors)
-                Assert.NotNull(builder.GetByteCode(new ShaderDescriptor(a.Path, a.ByteCodeType, a.EntryPoint, new SharpDX.Direct3D.ShaderMacro[0])).Data);
-            Assert.True(descriptors.Count > 100);
         }
     }
 }

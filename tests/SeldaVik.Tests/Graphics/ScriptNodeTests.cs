@@ -36,7 +36,7 @@ namespace SeldaVik.Tests.Graphics
                 "float gain = 2;\n" +
                 "float4 VS(uint id : SV_VertexID) : SV_Position { return float4(0, 0, 0, 1); }\n" +
                 "float4 PS(float4 p : SV_Position) : SV_Target { return gain; }\n" +
-                "technique11 Main { pass P0 { SetPixelShader(CompileShader(ps_5_0, PS())); } }\n";
+                "technique11 Main { pass P0 < float2 scale = float2(2, 2); string format = \"R16G16B16A16_Float\"; > { SetPixelShader(CompileShader(ps_5_0, PS())); } }\n";
             var compiled = ShaderBytecode.Compile(script, "fx_5_0");
             Assert.False(compiled.HasErrors, compiled.Message);
 
@@ -55,7 +55,9 @@ namespace SeldaVik.Tests.Graphics
             Assert.Null(shader.Texture);
 
             graph.Evaluate();
-            Assert.Equal(new Size2(256, 256), shader.Texture.Size);
+            // The pass annotations halve the 256 default size and set the format.
+            Assert.Equal(new Size2(128, 128), shader.Texture.Size);
+            Assert.Equal(SharpDX.DXGI.Format.R16G16B16A16_Float, shader.Texture.Format);
             shader.Dispose();
             device.Dispose();
         }

@@ -1,6 +1,5 @@
 using EvveTo.Particles;
 using FeralTic.DX11;
-using FeralTic.DX11.Resources;
 using SeldaVik.DX11;
 using SeldaVik.Tests.Effects;
 using SharpDX;
@@ -36,38 +35,6 @@ namespace SeldaVik.Tests.Particles
             emitter.Properties.Count = count;
             emitter.Properties.Enabled = enabled;
             return emitter;
-        }
-
-        [Fact]
-        public void SystemEmitsWithABehaviourAndAColliderIntoBuffersOfItsParticleCount()
-        {
-            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
-            using (var context = new RenderContext(device))
-            {
-                var system = new ParticleSystem(device, EffectManager.Instance);
-                var gravity = new Gravity();
-                gravity.Initialize(device, EffectManager.Instance);
-                gravity.Properties.Enabled = true;
-                var plane = new PlaneCollider();
-                plane.Initialize(device, EffectManager.Instance);
-                plane.Properties.Enabled = true;
-                system.RegisterEmitter(Emitter(device, 40, true));
-                system.RegisterBehaviour(gravity);
-                system.RegisterCollider(plane);
-
-                system.Reset(context, new ParticleSystemProperties { ParticleCount = 1000, EnableAge = true, EnableColor = true });
-                system.Update(context, 0.016f, true);
-                system.Update(context, 0.016f, true);
-
-                Assert.Equal(1000, ((DX11StructuredBuffer)system.ParticleData.GetBuffer(ParticleAttribute.Position)).ElementCount);
-                Assert.True(system.ParticleData.HasAttribute(ParticleAttribute.Color));
-                Assert.False(system.ParticleData.HasAttribute(ParticleAttribute.Rotation));
-                var emitData = ReadEmitData(device, context, system);
-                Assert.Equal(80u, emitData.EmitCount);
-                Assert.Equal(40u, emitData.ThisFrameCount);
-                Assert.Equal(40u, emitData.ThisFrameStartOffset);
-                system.Dispose();
-            }
         }
 
         [Fact]

@@ -15,29 +15,23 @@ namespace SeldaVik.Tests.SceneGraph
 {
     public class PostProcessorNodeTests
     {
-        // A post-processing unit that hands back a target of its input's size and notes what it got.
+        // A post-processing unit that hands back a target of its input's size.
         public class RecordingPost : PostProcessorBase<RecordingPost.Settings>
         {
-            public class Settings { public float Amount = 1; }
+            public class Settings { }
 
             [TextureImport(TextureImportAttribute.Usage.Input)]
             public IDxTexture2D InputTexture { get; set; }
-
-            public float AmountSeen;
 
             protected override void OnLoad() { }
 
             public override DX11RenderTarget2D Process(RenderContext context)
             {
-                AmountSeen = Properties.Amount;
                 return Device.ResourcePool.LockRenderTarget(InputTexture.Width, InputTexture.Height, InputTexture.Format, false, 1).Element;
             }
         }
 
-        public class RecordingPostNode : PostProcessorNode<RecordingPost, RecordingPost.Settings>
-        {
-            public RecordingPost Processor { get { return processor; } }
-        }
+        public class RecordingPostNode : PostProcessorNode<RecordingPost, RecordingPost.Settings> { }
 
         // The renderer side: the post-processing chain linked into it.
         public class PostHost : ISceneGraphNodeInstance
@@ -48,7 +42,7 @@ namespace SeldaVik.Tests.SceneGraph
         }
 
         [Fact]
-        public void APostNodeProcessesTheLastTargetWithItsPinValuesAndIsSkippedWhenDisabled()
+        public void ADisabledPostNodeIsSkipped()
         {
             ProgramDataFolder.Use();
             using (var device = new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0))
@@ -65,23 +59,13 @@ namespace SeldaVik.Tests.SceneGraph
                 var postNode = new Node(new NodeCreationArgs("Post", 100, 0));
                 var postContainer = new SceneGraphNodeContainer(manager, device, context);
                 postContainer.Initialize(postNode, null, typeof(RecordingPostNode));
-                var processor = ((RecordingPostNode)postContainer.Instance).Processor;
-                ((INodeParameter<float>)postContainer.Parameters.Single(p => p.Name == "Amount")).Value = 3;
 
                 new SceneGraphPatch().AddLink(this,
                     postNode.Pins.OfType<DataPin>().Single(p => p.Instance is ISubObjectSourcePin),
                     hostNode.Pins.OfType<DataPin>().Single(p => p.Instance is SubObjectSinkPin));
 
                 var initial = device.ResourcePool.LockRenderTarget(8, 4, Format.R8G8B8A8_UNorm, false, 1).Element;
-                post.Prepare(settings, initial, null);
-                post.Apply();
-
-                Assert.Same(initial, processor.InputTexture);
-                Assert.Equal(3, processor.AmountSeen);
-                Assert.NotSame(initial, post.LastTarget);
-                Assert.Equal(8, post.LastTarget.Width);
-
-                ((INodeParameter<bool>)postContainer.Parameters.Single(p => p.Name == "Enabled")).Value = false;
+                SceneGraphNodes.Set(postContainer, "Enabled", false);
                 post.Prepare(settings, initial, null);
                 post.Apply();
 

@@ -48,6 +48,10 @@ export float Wave(float3 p, float3 n, uint iv) { return p.y * amount; }
                 var library = new LibraryReflection((byte[])(ShaderBytecode)ShaderBytecode.Compile(Library, "lib_5_0"));
                 var displacer = new DisplaceFunctionBuilder(new IOptionalHandler[0]);
                 displacer.Construct("lib1", Library, library.FilterFunctions(new DisplaceFunctionSignature().Predicate).Single());
+                // Called with its hidden parameters, which the host's constant buffer declares.
+                Assert.Contains("float3 lib1_p;", displacer.HiddenCbufferCode);
+                Assert.Contains("uint lib1_iv;", displacer.HiddenCbufferCode);
+                Assert.Equal("Wave(p,lib1_p,lib1_n,lib1_iv);", displacer.FunctionCall("p"));
                 var functionNode = new Node(new NodeCreationArgs("Wave", 100, 0));
                 var functionPins = new SceneGraphPinFactory();
                 functionPins.SetNode(functionNode);
