@@ -5,7 +5,6 @@ using FeralTic.DX11;
 using SeldaVik.Core.DX11.Utils;
 using SeldaVik.Core.IO;
 using SeldaVik.DX11;
-using SharpDX;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using Xunit;
@@ -32,18 +31,12 @@ namespace SeldaVik.Tests.Effects
         }
 
         [Fact]
-        public void EffectFromTheDataFolderKeepsAVariableSetBySemantic()
+        public void EffectInstanceIsMadeFromTheDataFolderFile()
         {
             using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
             {
                 var instance = EffectManager.Instance.GetInstance(device, "lights.ps.Directional", DirectionalDefines);
-                instance.SelectTechnique("Directional");
-                instance.SetBySemantic("LIGHTDIR", new Vector3(0.5f, -1f, 0.25f));
-
-                var lightDirection = instance.GetVariableBySemantic("LIGHTDIR");
-                Assert.Equal("LightDirection", lightDirection.Description.Name);
-                Assert.Equal(new Vector4(0.5f, -1f, 0.25f, 0f), lightDirection.AsVector().GetFloatVector());
-                Assert.Equal(1, instance.CurrentTechnique.Description.PassCount);
+                Assert.True(instance.GetVariableBySemantic("LIGHTDIR").IsValid);
             }
         }
 

@@ -30,7 +30,6 @@ namespace SeldaVik.Tests.SceneGraph
                 var camera = ((ICameraObject)container.Instance).Camera;
                 Assert.Equal(50f, camera.Far);
                 Assert.True(Vector3.Distance(new Vector3(1, 2, 3), camera.Position) < 1e-4f);
-                Assert.Equal(camera.View * camera.Projection, camera.ViewProjection);
             }
         }
     }

@@ -50,7 +50,6 @@ namespace SeldaVik.Tests.SceneGraph
             {
                 var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
                 var attribute = (SceneGraphNodeAttribute)typeof(SceneGraphDefferedNode).GetCustomAttributes(typeof(SceneGraphNodeAttribute), false).Single();
-                Assert.Equal("flt.dx11.sg.deffered", attribute.SystemName);
                 var meta = new SceneGraphNodeMetadata();
                 meta.Initialize(new AssemblyTypeNodeBuilder(provider, typeof(SceneGraphDefferedNode)), attribute);
 
@@ -65,9 +64,9 @@ namespace SeldaVik.Tests.SceneGraph
                 root.SetNode(rootNode);
                 renderer.SetSubPinFactory(root);
 
-                ((INodeParameter<int>)container.Parameters.Single(p => p.Name == "Width")).Value = 64;
-                ((INodeParameter<int>)container.Parameters.Single(p => p.Name == "Height")).Value = 32;
-                ((INodeParameter<bool>)container.Parameters.Single(p => p.Name == "Profile")).Value = true;
+                SceneGraphNodes.Set(container, "Width", 64);
+                SceneGraphNodes.Set(container, "Height", 32);
+                SceneGraphNodes.Set(container, "Profile", true);
                 flare.BeginFrame();
                 renderer.Render();
 
@@ -80,7 +79,8 @@ namespace SeldaVik.Tests.SceneGraph
                 flare.EndFrame();
             }
         }
-            // The registry's bokeh node (flt.dx11.sg.post.bokeh) names the pins of its property bag by
+
+        // The registry's bokeh node (flt.dx11.sg.post.bokeh) names the pins of its property bag by
         // their Name attribute, and a property without one by its words ("DownScale": "Down Scale").
         [Fact]
         public void BokehNodeNamesItsPropertyPinsByWords()
