@@ -2,8 +2,8 @@
 // and needs a sound device that no machine here has (see README.md). Streams are made from WAV
 // (PCM) data in memory or in a file; a channel keeps its state (stopped, playing, paused) and its
 // position in bytes, which advances with the wall clock while it plays (at the stream's byte rate,
-// up to its length, or wrapping when it loops). Nothing is heard. An FFT read answers the spectrum
-// of the PCM data at the channel's position.
+// up to its length). Nothing is heard. An FFT read answers the spectrum of the PCM data at the
+// channel's position.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,7 +16,6 @@ namespace Un4seen.Bass
     public enum BASSFlag
     {
         BASS_DEFAULT = 0,
-        BASS_SAMPLE_LOOP = 4,
     }
 
     public enum BASSInit
@@ -29,7 +28,6 @@ namespace Un4seen.Bass
         BASS_OK = 0,
         BASS_ERROR_HANDLE = 5,
         BASS_ERROR_INIT = 8,
-        BASS_ERROR_ALREADY = 14,
         BASS_ERROR_FILEFORM = 41,
     }
 
@@ -42,9 +40,7 @@ namespace Un4seen.Bass
 
     public enum BASSData
     {
-        BASS_DATA_FFT512 = unchecked((int)0x80000001),
         BASS_DATA_FFT1024 = unchecked((int)0x80000002),
-        BASS_DATA_FFT2048 = unchecked((int)0x80000003),
     }
 
     public static class Bass
@@ -55,7 +51,6 @@ namespace Un4seen.Bass
             public int Frequency;
             public int Channels;
             public int BytesPerSample;
-            public BASSFlag Flags;
             public BASSActive State;
             public long Position;
             public Stopwatch Clock = new Stopwatch();
@@ -68,11 +63,7 @@ namespace Un4seen.Bass
                 if (State != BASSActive.BASS_ACTIVE_PLAYING)
                     return Position;
                 long position = PositionAtStart + (long)(Clock.Elapsed.TotalSeconds * ByteRate);
-                if (position < Pcm.Length)
-                    return position;
-                if ((Flags & BASSFlag.BASS_SAMPLE_LOOP) != 0 && Pcm.Length > 0)
-                    return position % Pcm.Length;
-                return Pcm.Length;
+                return Math.Min(position, Pcm.Length);
             }
         }
 
@@ -83,8 +74,6 @@ namespace Un4seen.Bass
 
         public static bool BASS_Init(int device, int freq, BASSInit flags, IntPtr win)
         {
-            if (initialized)
-                return Fail(BASSError.BASS_ERROR_ALREADY);
             initialized = true;
             return Ok();
         }
@@ -99,7 +88,7 @@ namespace Un4seen.Bass
             if (!initialized)
                 return FailHandle(BASSError.BASS_ERROR_INIT);
             byte[] data = File.ReadAllBytes(file);
-            return CreateStream(data, offset, length == 0 ? data.Length - offset : length, flags);
+            return CreateStream(data, offset, length == 0 ? data.Length - offset : length);
         }
 
         public static int BASS_StreamCreateFile(IntPtr memory, long offset, long length, BASSFlag flags)
@@ -108,10 +97,10 @@ namespace Un4seen.Bass
                 return FailHandle(BASSError.BASS_ERROR_INIT);
             byte[] data = new byte[length];
             Marshal.Copy(new IntPtr(memory.ToInt64() + offset), data, 0, (int)length);
-            return CreateStream(data, 0, length, flags);
+            return CreateStream(data, 0, length);
         }
 
-        private static int CreateStream(byte[] data, long offset, long length, BASSFlag flags)
+        private static int CreateStream(byte[] data, long offset, long length)
         {
             // A RIFF WAVE file: the "fmt " chunk gives the format, the "data" chunk the samples.
             using (var reader = new BinaryReader(new MemoryStream(data, (int)offset, (int)length)))
@@ -122,7 +111,7 @@ namespace Un4seen.Bass
                 if (new string(reader.ReadChars(4)) != "WAVE")
                     return FailHandle(BASSError.BASS_ERROR_FILEFORM);
 
-                var stream = new Stream { Flags = flags };
+                var stream = new Stream();
                 while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
                 {
                     string id = new string(reader.ReadChars(4));
@@ -214,14 +203,14 @@ namespace Un4seen.Bass
         }
 
         /// <summary>
-        /// Fills buffer with the magnitudes of the first half of an FFT (of 512, 1024 or 2048
-        /// samples, mono mix) of the samples at the channel's position; returns the bytes read.
+        /// Fills buffer with the magnitudes of the first half of a 1024-sample FFT (mono mix) of
+        /// the samples at the channel's position; returns the bytes read.
         /// </summary>
         public static int BASS_ChannelGetData(int handle, float[] buffer, int length)
         {
             if (!streams.TryGetValue(handle, out var stream))
                 return FailHandle(BASSError.BASS_ERROR_HANDLE) - 1;
-            int size = length == (int)BASSData.BASS_DATA_FFT512 ? 512 : length == (int)BASSData.BASS_DATA_FFT1024 ? 1024 : 2048;
+            const int size = 1024;
             int frame = stream.Channels * stream.BytesPerSample;
             long start = stream.CurrentPosition() / frame * frame;
             var real = new double[size];

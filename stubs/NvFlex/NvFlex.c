@@ -21,7 +21,6 @@ void NvFlexStandInRegister(void* read, void* write)
 }
 
 typedef struct { int32_t srcOffset, dstOffset, elementCount; } CopyDesc;
-typedef struct { void* userData; void* function; } SolverCallback;
 
 typedef struct
 {
@@ -61,14 +60,12 @@ typedef struct { int32_t nextId; } Library;
 
 typedef struct
 {
-    Library* library;
     SolverDesc desc;
     Params params;
     char *particles, *restParticles, *velocities, *phases, *normals, *active;
-    int32_t activeCount, springCount, triangleCount, rigidCount, inflatableCount, shapeCount, diffuseCount;
+    int32_t activeCount, springCount, triangleCount, rigidCount, inflatableCount, shapeCount;
     Kept springIndices, springRestLengths, springStiffness, triangleIndices, triangleNormals;
     Kept rigid[9];
-    SolverCallback callbacks[5];
 } Solver;
 
 static int32_t buffer_bytes(Buffer* b) { return b->count * b->stride; }
@@ -123,16 +120,12 @@ static void give_back(Kept* k, Buffer* b)
 /* Library */
 void* NvFlexInit(int32_t version, void* errorCallback, void* desc) { return calloc(1, sizeof(Library)); }
 void NvFlexShutdown(void* library) { free(library); }
-int32_t NvFlexGetVersion(void) { return 120; }
-char* NvFlexGetDeviceName(void* library) { return strdup("SeldaVik Flex stand-in (no device)"); }
-void NvFlexGetDeviceAndContext(void* library, void** device, void** context) { *device = 0; *context = 0; }
 
 /* Solver */
 void* NvFlexCreateSolver(void* library, SolverDesc* desc)
 {
     Solver* s = calloc(1, sizeof(Solver));
     int32_t n = desc->maxParticles > 0 ? desc->maxParticles : 0;
-    s->library = library;
     s->desc = *desc;
     s->particles = calloc(n + 1, 16);
     s->restParticles = calloc(n + 1, 16);
@@ -156,9 +149,6 @@ void* NvFlexCreateSolver(void* library, SolverDesc* desc)
     return s;
 }
 
-void* NvFlexGetSolverDesc(void* solver, SolverDesc* desc) { if (solver) *desc = ((Solver*)solver)->desc; return solver; }
-void* NvFlexGetSolverLibrary(void* solver) { return solver ? ((Solver*)solver)->library : 0; }
-
 int32_t NvFlexDestroySolver(void* solver)
 {
     Solver* s = solver;
@@ -170,14 +160,6 @@ int32_t NvFlexDestroySolver(void* solver)
     for (i = 0; i < 9; i++) free(s->rigid[i].data);
     free(s);
     return 0;
-}
-
-SolverCallback NvFlexRegisterSolverCallback(void* solver, SolverCallback function, int32_t stage)
-{
-    SolverCallback previous = { 0, 0 };
-    Solver* s = solver;
-    if (s && stage >= 0 && stage < 5) { previous = s->callbacks[stage]; s->callbacks[stage] = function; }
-    return previous;
 }
 
 /* No simulation: the particles stay where they were set. */
@@ -305,10 +287,8 @@ int32_t NvFlexGetDiffuseParticles(void* solver, void* p, void* v, void* count)
 {
     int32_t zero = 0;
     if (count) buffer_write(count, 0, &zero, 4);
-    return solver ? ((Solver*)solver)->diffuseCount : 0;
+    return 0;
 }
-
-void NvFlexSetDiffuseParticles(void* solver, void* p, void* v, int32_t n) { if (solver) ((Solver*)solver)->diffuseCount = n; }
 
 /* No contacts and no neighbours: counts are zero, the index maps are the identity. */
 void NvFlexGetContacts(void* solver, void* planes, void* velocities, void* indices, void* counts)
@@ -330,29 +310,7 @@ void NvFlexGetNeighbors(void* solver, void* neighbors, void* counts, void* apiTo
             for (i = 0; i < maps[m]->count; i++) buffer_write(maps[m], i * 4, &i, 4);
 }
 
-void NvFlexGetBounds(void* solver, void* lower, void* upper)
-{
-    Solver* s = solver;
-    float lo[3] = { 0, 0, 0 }, hi[3] = { 0, 0, 0 };
-    int i, c;
-    if (!s) return;
-    for (i = 0; i < s->activeCount; i++)
-    {
-        int32_t index = ((int32_t*)s->active)[i];
-        if (index < 0 || index >= s->desc.maxParticles) continue;
-        float* p = (float*)(s->particles + (size_t)index * 16);
-        for (c = 0; c < 3; c++)
-        {
-            if (i == 0 || p[c] < lo[c]) lo[c] = p[c];
-            if (i == 0 || p[c] > hi[c]) hi[c] = p[c];
-        }
-    }
-    if (lower) buffer_write(lower, 0, lo, 12);
-    if (upper) buffer_write(upper, 0, hi, 12);
-}
-
 void NvFlexGetTimers(void* solver, void* timers) { if (timers) memset(timers, 0, 23 * sizeof(float)); }
-void NvFlexGetDeviceLatency(void* solver, uint32_t id) { }
 
 /* Meshes, distance fields and convex meshes: an id each, keeping the bounds given. */
 typedef struct { uint32_t id; float lower[3], upper[3]; } Shape;
@@ -384,7 +342,6 @@ uint32_t NvFlexCreateTriangleMesh(void* library) { return shape_create(); }
 void NvFlexDestroyTriangleMesh(void* library, uint32_t id) { }
 void NvFlexUpdateTriangleMesh(void* library, uint32_t id, void* vertices, void* indices, int32_t numVertices, int32_t numTriangles, float* lower, float* upper) { shape_bounds(id, lower, upper); }
 void NvFlexGetTriangleMeshBounds(void* library, uint32_t id, float* lower, float* upper) { shape_get_bounds(id, lower, upper); }
-int32_t NvFlexGetTriangleMeshes(void* library, void* meshes, int32_t n) { return 0; }
 uint32_t NvFlexCreateDistanceField(void* library) { return shape_create(); }
 void NvFlexDestroyDistanceField(void* library, uint32_t id) { }
 void NvFlexUpdateDistanceField(void* library, uint32_t id, int32_t dimx, int32_t dimy, int32_t dimz, void* field) { }

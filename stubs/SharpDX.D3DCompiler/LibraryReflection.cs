@@ -99,8 +99,6 @@ namespace SharpDX.D3DCompiler
 
     public struct LibraryDescription
     {
-        public string Creator;
-        public int Flags;
         public int FunctionCount;
     }
 

@@ -159,8 +159,6 @@ namespace SharpDX.Direct3D11
         internal EffectSamplerVariable(EffectVariable variable, bool fits) : base(variable, fits) { }
 
         public void SetSampler(int index, SamplerState sampler) => PutObject(index, sampler);
-
-        public SamplerState GetSampler(int index) => ObjectAt<SamplerState>(index);
     }
 
     public class EffectUnorderedAccessViewVariable : EffectVariable
