@@ -8,7 +8,7 @@ using SeldaVik.Graphics.Direct3D11.GpuGeometry;
 using SharpDX;
 using SharpDX.DXGI;
 using Xunit;
-using GpuBaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders;
+using BaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders;
 
 namespace SeldaVik.Tests.Graphics
 {
@@ -46,7 +46,7 @@ namespace SeldaVik.Tests.Graphics
             }
         }
 
-        static GpuGeometryDataStore CreateStore(Direct3D11GraphicsDevice device, GpuBaseShaders baseShaders)
+        static GpuGeometryDataStore CreateStore(Direct3D11GraphicsDevice device, BaseShaders baseShaders)
         {
             return new GpuGeometryDataStore(device,
                 new GpuGeometryDescription { MaxVertexCount = 1000, MaxIndexCount = 3000, VertexWeightChannelCount = 2 },
@@ -58,7 +58,7 @@ namespace SeldaVik.Tests.Graphics
         public void GpuGeometryBuffersAreSizedFromTheirElementCounts()
         {
             var device = Direct3D11DeviceReadbackTests.CreateDevice();
-            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<GpuBaseShaders>())
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>())
             using (var store = CreateStore(device, baseShaders))
             {
                 Assert.Equal(1000 * 12, store.GetVertexBuffer(GeometryVertexAttribute.Position).Buffer.Size);
@@ -77,7 +77,7 @@ namespace SeldaVik.Tests.Graphics
         public void ModifierPassOutputBecomesTheDrawnGeometry()
         {
             var device = Direct3D11DeviceReadbackTests.CreateDevice();
-            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<GpuBaseShaders>())
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>())
             using (var store = CreateStore(device, baseShaders))
             using (var context = new GeometryModifierContext(device, store, device.GraphicsContext))
             using (var transform = new TransformVertices(device, device.ShaderCollectionFactory.CreateShaderCollection<TransformVertexShaders>()))

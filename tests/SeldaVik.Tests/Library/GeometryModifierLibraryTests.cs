@@ -14,7 +14,7 @@ using SharpDX;
 using Xunit;
 using Zio;
 using Zio.FileSystems;
-using GpuBaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders;
+using BaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders;
 
 namespace SeldaVik.Tests.Library
 {
@@ -63,7 +63,7 @@ namespace SeldaVik.Tests.Library
         {
             var device = Direct3D11DeviceReadbackTests.CreateDevice();
             int runs = 0;
-            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<GpuBaseShaders>())
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>())
             using (var store = new GpuGeometryDataStore(device,
                 new GpuGeometryDescription { MaxVertexCount = 100, MaxIndexCount = 300, FaceWeightChannelCount = faceWeightChannels },
                 baseShaders, GpuGeometryPrimitiveKind.Triangle))

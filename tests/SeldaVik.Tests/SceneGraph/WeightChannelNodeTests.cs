@@ -38,8 +38,8 @@ namespace SeldaVik.Tests.SceneGraph
                 var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
                 var geometry = Create(device, context, flare, "flt.dx11.sg.csg.system");
                 var faceweight = Create(device, context, flare, "flt.dx11.sg.csmod.faceweight");
-                ((INodeParameter<int>)faceweight.Parameters.Single(p => p.Name == "Channel Index")).Value = 2;
-                ((INodeParameter<bool>)faceweight.Parameters.Single(p => p.Name == "Enabled")).Value = true;
+                Set(faceweight, "Channel Index", 2);
+                Set(faceweight, "Enabled", true);
                 var settings = new SceneGraphSettings(device) { RenderContext = context };
                 var parent = (IComputeGeometryObject)geometry.Instance;
                 parent.Update(null, settings);
@@ -54,7 +54,8 @@ namespace SeldaVik.Tests.SceneGraph
                     shader.GetVariableBySemantic("RWFACEWEIGHTBUFFER").AsUnorderedAccessView().GetUnorderedAccessView());
             }
         }
-            // Job 22: the registry's WireChannel material (flt.dx11.sg.fmat.wirechannel) linked to a compute
+
+        // Job 22: the registry's WireChannel material (flt.dx11.sg.fmat.wirechannel) linked to a compute
         // geometry binds, on its draw, the geometry's positions and the vertex weight channel its
         // Alpha Channel pin names into its effect.
         [Fact]
@@ -67,7 +68,7 @@ namespace SeldaVik.Tests.SceneGraph
                 var geometry = Create(device, context, flare, "flt.dx11.sg.csg.system");
                 var wire = Create(device, context, flare, "flt.dx11.sg.fmat.wirechannel");
                 wire.Sink.Connect(((SceneGraphPinFactory)geometry.PinFactory).BindInterface<IComputeGeometryObject>());
-                ((INodeParameter<int>)wire.Parameters.Single(p => p.Name == "Alpha Channel")).Value = 1;
+                Set(wire, "Alpha Channel", 1);
                 var settings = new SceneGraphSettings(device) { RenderContext = context };
                 var material = (IRenderObject)wire.Instance;
                 material.Update(null, settings);

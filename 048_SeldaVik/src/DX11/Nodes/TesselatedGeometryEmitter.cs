@@ -44,43 +44,12 @@ namespace SeldaVik.DX11.Nodes
         /// </summary>
         protected override ParticleEmitterResult DoEmit(RenderContext context, ParticleEmitterContext emitterContext)
         {
-            if (this.Geometry == null || this.Geometry.Indices == null)
+            var p = this.Properties;
+            if (!TesselatedGeometryEmission.Bind(this.ShaderInstance, emitterContext, this.Geometry, this.Transform, p.Color, p.MinSize, p.MaxSize, p.MinTessel, p.MaxTessel, p.VelocityScale))
             {
                 return ParticleEmitterResult.DidNotRun();
             }
-            var attributes = ParticleAttribute.Position | ParticleAttribute.Velocity;
-            if (emitterContext.HasAttribute(ParticleAttribute.Color))
-            {
-                this.ShaderInstance.SelectTechnique("EmitColor");
-                this.ShaderInstance.SetBySemantic("EMITCOLOR", this.Properties.Color);
-                attributes |= ParticleAttribute.Color;
-            }
-            else
-            {
-                this.ShaderInstance.SelectTechnique("Emit");
-            }
-            if (emitterContext.HasAttribute(ParticleAttribute.Size))
-            {
-                attributes |= ParticleAttribute.Size;
-            }
-
-            emitterContext.ApplyCountBuffer(this.ShaderInstance);
-            emitterContext.BindForWrite(this.ShaderInstance, attributes, true);
-
-            this.ShaderInstance.SetBySemantic("TRANSFORM", this.Transform);
-            this.ShaderInstance.SetBySemantic("MINSIZE", this.Properties.MinSize);
-            this.ShaderInstance.SetBySemantic("MAXSIZE", this.Properties.MaxSize);
-            this.ShaderInstance.SetBySemantic("MINTESSEL", this.Properties.MinTessel);
-            this.ShaderInstance.SetBySemantic("MAXTESSEL", this.Properties.MaxTessel);
-            this.ShaderInstance.SetBySemantic("VELOCITYSCALE", this.Properties.VelocityScale);
-            this.ShaderInstance.SetBySemantic("GEOMETRYINDEXCOUNTERBUFFER", this.Geometry.Indices.IndexCountBuffer.ShaderView);
-            this.ShaderInstance.SetBySemantic("GEOMETRYPOSITIONBUFFER", this.Geometry.Vertices.PositionBuffer.ShaderView);
-            this.ShaderInstance.SetBySemantic("GEOMETRYINDEXBUFFER", this.Geometry.Indices.IndexReadBuffer.ShaderView);
-
-            this.ShaderInstance.ApplyPass(context, 0);
-            context.Context.DispatchIndirect(this.Geometry.IndexDispatcher.ArgumentBuffer, 0);
-            context.CleanUpCS();
-            return emitterContext.GetPositionCounter();
+            return TesselatedGeometryEmission.Dispatch(context, this.ShaderInstance, emitterContext, this.Geometry);
         }
         public class GeometryEmitterProperties : ParticleEmitterProperties
         {
