@@ -49,7 +49,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             layerContext.PushCamera(gc, this.camera);
             layerContext.SetFrameBufferSize(gc, shadowMapResource.Resource.ReadView.Size);
-            // The phase stays ShadowMapping after this method returns.
+            // The phase stays ShadowMap after this method returns.
             layerContext.RenderPhase = Core.Graphics.RenderPhaseType.ShadowMap;
 
             // Assumes a Direct3D11GraphicsContext. Any other type yields null, and the next call

@@ -68,7 +68,8 @@ namespace SeldaVik.Tests.Particles
                 ((IDisposable)system.Instance).Dispose();
             }
         }
-            // A behaviour node's Enabled pin decides whether the system runs its behaviour this frame.
+
+        // A behaviour node's Enabled pin decides whether the system runs its behaviour this frame.
         [Fact]
         public void BehaviourNodeRunsOnlyWhileEnabled()
         {

@@ -122,7 +122,7 @@ namespace SeldaVik.Core.DX11
 
         private void CompileShader()
         {
-            // Console mode never compiles, so ShaderInstance stays null and Apply does nothing.
+            // Server mode never compiles, so ShaderInstance stays null and Apply does nothing.
             if (container.Context.AppMode == AppMode.Server) return;
 
             // The old instance is dropped before compiling, so if the new effect fails to compile
