@@ -91,6 +91,7 @@ namespace SeldaVik.App.Bootstrapper
             .As<IFileSystem>();
 
             containerBuilder.RegisterType<NullEditor>().As<IScriptEditor>();
+            containerBuilder.RegisterType<NullErrorPanel>().As<IErrorPanel>();
 
             containerBuilder.RegisterType<DiagnosticsLogger>().As<SeldaVik.Core.ILogger>();
 

@@ -78,6 +78,9 @@ namespace SeldaVik.Tests.Core
             Assert.True(lister.TryFindBySystemName("flt.dx11.sg.lookatcamera", out var metadata));
             Assert.Equal("LookAtCamera", metadata.Name);
             Assert.IsType<CameraLookAtNode>(((INodeBuilder)lister).CreateNode(Guid.NewGuid(), new NodeInstanceCreationArguments(metadata)));
+            // A node taking the error panel, which the player registers beside its script editor.
+            Assert.True(lister.TryFindBySystemName("flt.dx11.sg.spl.cs", out metadata));
+            Assert.IsType<EvveTo.Nodes.Materials.SplineSubMaterialNode>(((INodeBuilder)lister).CreateNode(Guid.NewGuid(), new NodeInstanceCreationArguments(metadata)));
 
             Assert.True(lister.TryFindBySystemName("flt.library.base.string.substring.operator.root", out metadata));
             Assert.Equal(typeof(RootPatch), metadata.PatchType);
