@@ -5,6 +5,7 @@ using SeldaVik.API;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Model.Graph;
 using SeldaVik.Core.Model.Timeliner;
+using SeldaVik.Core.Serialization.Timeliner;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Timeliner;
@@ -18,25 +19,36 @@ namespace SeldaVik.Tests.Timeliner
     public class TrackToTextureExporterTests
     {
         [Fact]
-        public void TimelineTrackIsBakedIntoAFloatTextureOneTexelASample()
+        public void TimelineAndClipTracksAreBakedIntoAFloatTextureOneTexelASample()
         {
             using (var container = SeldaVik.Tests.Core.ProjectLoadTests.Compose())
             using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
             {
                 var context = new RenderContext(device);
                 var (timeline, track) = TimelineTrack(container, 0, 10);
+                // A clip as /clips.json holds it, which TimelineLoader makes a float Bezier track.
+                var clips = container.Resolve<ClipManagerBase>();
+                TimelineLoader.Load("{Groups:[{Id:'" + Group + "'}],TrackList:{BezierTracks:[{CommonData:{PatchId:'" + Group + "',NodeId:'" + Clip +
+                    "'},Keyframes:[{CommonData:{Time:0},Value:0},{CommonData:{Time:1},Value:10}]}],StepTracks:[],CompositeTracks:[]}}",
+                    clips, container.Resolve<Project>(), container.Resolve<SeldaVik.Core.ILogger>());
 
-                var exporter = new TrackToTextureExporter(device, context, timeline, container.Resolve<ClipManagerBase>());
-                Assert.True(exporter.CanExport(track));
-                using (var texture = exporter.ExportTrack(track, 0.25f))
+                var exporter = new TrackToTextureExporter(device, context, timeline, clips);
+                // The clip's keys have no handles, so its curve eases in and out.
+                foreach (var (baked, samples) in new[] { ((ITrack)track, new[] { 0f, 2.5f, 5f, 7.5f }), (clips.FindTrack(Clip), new[] { 0f, 1.5625f, 5f, 8.4375f }) })
                 {
-                    // Samples at 0, 0.25, 0.5 and 0.75: the last key's time is not sampled.
-                    Assert.Equal(4, texture.Width);
-                    Assert.Equal(Format.R32_Float, texture.Format);
-                    Assert.Equal(new[] { 0f, 2.5f, 5f, 7.5f }, ReadTexels(context, texture.Resource, 4));
+                    Assert.True(exporter.CanExport(baked));
+                    using (var texture = exporter.ExportTrack(baked, 0.25f))
+                    {
+                        // Samples at 0, 0.25, 0.5 and 0.75: the last key's time is not sampled.
+                        Assert.Equal(4, texture.Width);
+                        Assert.Equal(Format.R32_Float, texture.Format);
+                        Assert.Equal(samples, ReadTexels(context, texture.Resource, 4));
+                    }
                 }
             }
         }
+
+        const string Group = "55555555-5555-5555-5555-555555555555", Clip = "66666666-6666-6666-6666-666666666666";
 
         [Fact]
         public void MappedFloatTrackIsRescaledFromItsOwnSampledRange()

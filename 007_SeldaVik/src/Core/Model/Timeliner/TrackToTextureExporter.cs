@@ -61,34 +61,29 @@ namespace SeldaVik.Core.Model.Timeliner
             {
             if (track.DataType == typeof(float))
                 {
-                var real_track = (Track<float>)track;
-                var real_data = GetData(real_track,timestep);
+                var real_data = GetData<float>(track,timestep);
                 return GetTexture(real_data,1);
                 }
             if (track.DataType == typeof(Vector2))
                 {
-                var real_track = (Track<Vector2>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<Vector2>(track, timestep);
                 return GetTexture(real_data, 2);
                 }
 
             if (track.DataType == typeof(Vector4))
                 {
-                var real_track = (Track<Vector4>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<Vector4>(track, timestep);
                 return GetTexture(real_data, 4);
                 }
             if (track.DataType == typeof(Color4))
                 {
-                var real_track = (Track<Color4>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<Color4>(track, timestep);
                 return GetTexture(real_data, 4);
                 }
 
             if (track.DataType == typeof(Vector3))
                 {
-                var real_track = (Track<Vector3>)track;
-                var real_data = GetData(real_track, timestep).ToArray();
+                var real_data = GetData<Vector3>(track, timestep).ToArray();
                 // Vector3 samples are padded with w = 1 because three channels map to a
                 // four-channel format.
                 var real_data4 = real_data.Select(v3 => new Vector4(v3, 1f)).ToArray();
@@ -107,8 +102,7 @@ namespace SeldaVik.Core.Model.Timeliner
             {
             if (track.DataType == typeof(float))
                 {
-                var real_track = (Track<float>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<float>(track, timestep);
                 // Start from opposite extremes so the first sample sets both bounds.
                 float maxdata = float.MinValue;
                 float mindata = float.MaxValue;
@@ -130,28 +124,24 @@ namespace SeldaVik.Core.Model.Timeliner
                 }
             if (track.DataType == typeof(Vector2))
                 {
-                var real_track = (Track<Vector2>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<Vector2>(track, timestep);
                 return GetTexture(real_data, 2);
                 }
 
             if (track.DataType == typeof(Vector4))
                 {
-                var real_track = (Track<Vector4>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<Vector4>(track, timestep);
                 return GetTexture(real_data, 4);
                 }
             if (track.DataType == typeof(Color4))
                 {
-                var real_track = (Track<Color4>)track;
-                var real_data = GetData(real_track, timestep);
+                var real_data = GetData<Color4>(track, timestep);
                 return GetTexture(real_data, 4);
                 }
 
             if (track.DataType == typeof(Vector3))
                 {
-                var real_track = (Track<Vector3>)track;
-                var real_data = GetData(real_track, timestep).ToArray();
+                var real_data = GetData<Vector3>(track, timestep).ToArray();
                 var real_data4 = real_data.Select(v3 => new Vector4(v3, 1f)).ToArray();
                 return GetTexture(real_data4, 4);
                 }
@@ -189,7 +179,7 @@ namespace SeldaVik.Core.Model.Timeliner
             return texresult;
             }
 
-        T[] GetData<T>(Track<T> track, float timestep = 1f / 60f)
+        T[] GetData<T>(ITrack track, float timestep = 1f / 60f)
             {
             // An evaluator registered on the timeline takes precedence; otherwise the clip manager
             // supplies one. Both paths sample identically.
@@ -198,7 +188,7 @@ namespace SeldaVik.Core.Model.Timeliner
                 ITrackEvaluator<T> e = timeline.GetEvaluator<T>(track);
                 // Last() throws when the track has no keyframes; samples run from 0 up to, not
                 // including, the last key time.
-                float maxtime = track.KeyFrames.Last().Time;
+                float maxtime = track.RawKeyFrames.Last().Time;
                 List<T> list = new List<T>();
                 for (float i = 0; i < maxtime; i += timestep)
                     {
@@ -209,7 +199,7 @@ namespace SeldaVik.Core.Model.Timeliner
             else
                 {
                 ITrackEvaluator<T> e = clips.FindEvaluator<T>(track);
-                float maxtime = track.KeyFrames.Last().Time;
+                float maxtime = track.RawKeyFrames.Last().Time;
                 List<T> list = new List<T>();
                 for (float i = 0; i < maxtime; i += timestep)
                     {
