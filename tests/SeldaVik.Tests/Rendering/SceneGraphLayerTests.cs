@@ -17,8 +17,9 @@ namespace SeldaVik.Tests.Rendering
         {
             public readonly List<string> Calls = new List<string>();
             public IRenderObject LastParent;
+            public SeldaVik.DX11.CameraSettings Camera;
             public void Update(IRenderObject parent, SceneGraphSettings settings) { Calls.Add("update"); LastParent = parent; }
-            public void Render(IRenderObject parent, SceneGraphSettings settings) { Calls.Add("render"); LastParent = parent; }
+            public void Render(IRenderObject parent, SceneGraphSettings settings) { Calls.Add("render"); LastParent = parent; Camera = settings.ActiveCamera; }
             public void AfterRender(IRenderObject parent, SceneGraphSettings settings) { Calls.Add("after"); }
         }
 
@@ -61,6 +62,35 @@ namespace SeldaVik.Tests.Rendering
                 drawn.Calls.Clear();
                 layer.Render(null, settings);
                 Assert.Empty(drawn.Calls);
+            }
+        }
+
+        // The registry's CameraSpace (flt.dx11.sg.cameraspace) goes to its parent as itself, so the
+        // parent's render draws its objects with the camera's view dropped, then restores the camera.
+        [Fact]
+        public void CameraSpaceRendersItsObjectsWithoutTheView()
+        {
+            using (var device = new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new SeldaVik.Core.Application.FlareApplicationContext(new SeldaVik.Core.Application.CompositeLogger(), SeldaVik.Runtime.AppMode.Embedded);
+                var node = SeldaVik.Tests.SceneGraph.SceneGraphNodes.Create(device, context, flare, "flt.dx11.sg.cameraspace");
+                node.SetParameter("Space", "InView");
+                var pins = (SceneGraphPinFactory)node.PinFactory;
+                var objectNode = new Node(new NodeCreationArgs("Object", 100, 0));
+                var objectPins = new SceneGraphPinFactory();
+                objectPins.SetNode(objectNode);
+                var source = objectPins.CreateRenderObjectSource();
+                var drawn = new RecordingObject();
+                source.Value = drawn;
+                new SceneGraphPatch().AddLink(this, PinOf(objectNode, source), PinOf(pins.Node, pins.CreateRenderObjectSink()));
+
+                var camera = new SeldaVik.DX11.CameraSettings { View = SharpDX.Matrix.Translation(0, 0, 5) };
+                var settings = new SceneGraphSettings(device) { RenderContext = context };
+                settings.SetActiveCamera(camera);
+                pins.CreateRenderObjectSource().Value.Render(null, settings);
+                Assert.Equal(SharpDX.Matrix.Identity, drawn.Camera.View);
+                Assert.Same(camera, settings.ActiveCamera);
             }
         }
 

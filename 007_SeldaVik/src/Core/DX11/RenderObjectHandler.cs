@@ -21,7 +21,7 @@ namespace SeldaVik.Core.DX11
 
         List<IRenderObject> children = new List<IRenderObject>();
 
-        public RenderObjectHandler(ISceneGraphNodeContainer container)
+        public RenderObjectHandler(ISceneGraphNodeContainer container, IRenderObject owner = null)
         {
             this.enabled = container.CreateParameter("Enabled", true);
 
@@ -31,7 +31,8 @@ namespace SeldaVik.Core.DX11
             this.childrenpin.OnDisconnect += this.OnDisconnect;
 
             this.parentpin = container.PinFactory.CreateRenderObjectSource();
-            this.parentpin.Value = this;
+            // An owner given is handed to the parent in place of the handler, so its own Render runs.
+            this.parentpin.Value = owner ?? this;
         }
 
         void OnConnect(IDataPinInstance other)

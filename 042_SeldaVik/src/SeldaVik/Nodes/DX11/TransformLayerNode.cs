@@ -309,7 +309,7 @@ namespace SeldaVik.Nodes.DX11
 
         public void AssignContainer(ISceneGraphNodeContainer container)
         {
-            this.renderObjectHandler = new Core.DX11.RenderObjectHandler(container);
+            this.renderObjectHandler = new Core.DX11.RenderObjectHandler(container, this);
             this.space = container.CreateParameter<eSpace>("Space", eSpace.Standard);
         }
 
