@@ -8,7 +8,7 @@ namespace SeldaVik.Tests.Rendering
 {
     public class ColorPaletteTests
     {
-        private static Color4[] ReadBack(RenderContext context, ColorPalette palette)
+        internal static Color4[] ReadBack(RenderContext context, ColorPalette palette)
         {
             using (var staging = palette.Buffer.AsStaging())
             {

@@ -54,6 +54,20 @@ namespace SeldaVik.Tests.SceneGraph
             }
         }
 
+        // The registry's palette (flt.dx11.sg.res.palette) holds its colours as they are made, before any
+        // is changed.
+        [Fact]
+        public void PaletteNodeHoldsItsDefaultColoursBeforeAnyIsChanged()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var node = Create(device, context, new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded), "flt.dx11.sg.res.palette");
+                var palette = (ColorPalette)((IColorPaletteFactory)node.Instance).Palette;
+                Assert.Equal(new[] { Color4.White, Color4.White }, SeldaVik.Tests.Rendering.ColorPaletteTests.ReadBack(context, palette));
+            }
+        }
+
         // Job 27: the registry's palette behaviour (flt.dx11.sg.particles.fx.colorizepalette) takes the
         // palette of the registry's four-colour palette node (flt.dx11.sg.res.palette4) linked to it.
         [Fact]

@@ -52,9 +52,9 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
             palette.SetColorCount(pcount.Value);
             for (int i = 0; i < pcount.Value; i++)
             {
-                // New colours start white; they reach the palette only after the first value
-                // change.
+                // New colours start white and are written into the palette as they are made.
                 var p = this.container.CreateParameter<SharpDX.Color4>("Color " + (i + 1).ToString(), Color4.White);
+                palette.SetColor(i, p.Value);
                 p.ValueChanged += new EventHandler(c_ValueChanged);
                 colors.Add(p);
             }
