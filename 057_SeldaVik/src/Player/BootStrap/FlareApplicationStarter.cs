@@ -112,7 +112,8 @@ namespace SeldaVik.Player.BootStrap
 
         public void Dispose()
         {
-                mainWindow.Dispose();
+                // Once only: Mono raises Disposed on each Dispose, and its handler may call this.
+                if (!mainWindow.IsDisposed) mainWindow.Dispose();
                 this.compositionRoot.RootContainer.Dispose();
                 Application.Exit();
             
