@@ -48,7 +48,7 @@ namespace SeldaVik.Nodes.RootPatch
 
         private IDataSink<IDxTexture2D> CreatePin(int i)
         {
-            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input "+(i+1).ToString()));
+            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input "+i.ToString()));
         }
 
         public void Evaluate()

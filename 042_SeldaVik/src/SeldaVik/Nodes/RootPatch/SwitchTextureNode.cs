@@ -50,12 +50,11 @@ namespace SeldaVik.Nodes.RootPatch
         object selectedpin;
 
         /// <summary>
-        /// Pin names are one-based: index 0 shows as "Input 1".
+        /// Pin names take PinGroup's one-based index: the first pin shows as "Input 1".
         /// </summary>
         IDataSink<IDxTexture2D> CreatePin(int i)
         {
-            int index = i + 1;
-            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input " + index.ToString()));            
+            return container.PinFactory.CreateDataSink<IDxTexture2D>(new PropertyMetadata("Input " + i.ToString()));            
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace SeldaVik.Nodes.RootPatch
 
         private IDataSink<IDxTexture2D> CreatePin(int i)
         {
-            return container.CreateDataSink<IDxTexture2D>("Input "+ (i+1).ToString(),0);
+            return container.CreateDataSink<IDxTexture2D>("Input "+ i.ToString(),0);
         }
 
         void pcount_ValueChanged(object sender, EventArgs e)
