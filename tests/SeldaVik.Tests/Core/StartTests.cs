@@ -1,15 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Autofac;
+using Newtonsoft.Json;
+using SeldaVik.Build;
+using SeldaVik.Core.Graphics;
+using SeldaVik.Core.IO;
+using SeldaVik.DX11;
 using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core.Application;
 using SeldaVik.Core.Input;
 using SeldaVik.DX11.SceneGraph.Nodes;
 using SeldaVik.Player.BootStrap;
 using SeldaVik.Graph.Model.Root;
+using SeldaVik.Nodes.RootPatch;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Graph.Model;
@@ -44,7 +51,9 @@ namespace SeldaVik.Tests.Core
             var project = (Project)typeof(FlareApplicationStarter).GetField("project", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
             var frames = 0;
             project.Context.OnEndFrame += (s, e) => frames++;
+            var windowNode = (RenderWindowNode)project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>();
             Form window = null;
+            Exception drawError = null;
             var shown = (FormBorderStyle.Sizable, FormWindowState.Normal);
 
             starter.Start(null, form =>
@@ -52,7 +61,10 @@ namespace SeldaVik.Tests.Core
                 window = form;
                 shown = (form.FormBorderStyle, form.WindowState);
                 var timer = new Timer { Interval = 500 };
-                timer.Tick += (s, e) => { timer.Dispose(); form.Close(); };
+                // Once frames have run (a loaded machine may show the window late; 10 s at most),
+                // one more of the window's own draws (its blit into the window) before closing.
+                var ticks = 0;
+                timer.Tick += (s, e) => { if (frames == 0 && ++ticks < 20) return; timer.Dispose(); drawError = Record.Exception(() => windowNode.Evaluate()); form.Close(); };
                 timer.Start();
             });
 
@@ -61,10 +73,27 @@ namespace SeldaVik.Tests.Core
             Assert.True(window.IsDisposed);
             Assert.True(project.Timeline.Player.IsPlaying);
             Assert.True(frames > 0);
-            var windowNode = project.MainGraph.RootPatch.FindFirstOfType<IFlareControlState>();
+            Assert.Null(drawError);
             var texture = (SeldaVik.Core.IDataSink<SeldaVik.Graphics.Direct3D11.Texture2dReadView>)windowNode.GetType().GetField("texturein", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(windowNode);
             Assert.NotNull(texture.Value);
             starter.Dispose();
+        }
+
+        // The embedded shader cache holds what build/ShaderCacheWriter writes with the program's
+        // code from the program's data folder: the same entries with the same bytecode.
+        [Fact]
+        public void EmbeddedShaderCacheHoldsWhatTheCacheWriterWrites()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            ShaderCacheWriter.Write(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "data"), folder);
+            var embedded = new EmbeddedFileSystem(typeof(EmbeddedShaderBuilder).Assembly, "SeldaVik.Player");
+            var cache = new EmbeddedShaderBuilder(embedded);
+            var written = JsonConvert.DeserializeObject<List<EmbeddedShaderBuilder.ShaderCacheDTO>>(File.ReadAllText(Path.Combine(folder, "files.json")));
+
+            foreach (var e in written)
+                Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "bytecode", e.CompiledEffectPath)), cache.GetByteCode(new ShaderDescriptor(e.Path, e.ShaderType, e.EntryPoint, e.Defines)).Data);
+            Assert.Equal(written.Count, JsonConvert.DeserializeObject<List<EmbeddedShaderBuilder.ShaderCacheDTO>>(embedded.LoadText(@"shadercache\files.json")).Count);
+            Directory.Delete(folder, true);
         }
 
         // Job 3: a registry node made by its system name through the program's lister, which
