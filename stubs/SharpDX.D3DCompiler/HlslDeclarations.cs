@@ -1,7 +1,8 @@
 // Stand-in plumbing for the SharpDX.D3DCompiler stand-in (see README.md), not a SharpDX API: with no
 // HLSL compiler, reflection reads the declarations of the source a compile kept (structs, cbuffers
 // and global variables with HLSL's constant-buffer packing, resources with their registers, and
-// function signatures). Macros are not expanded; every declared item counts as used.
+// function signatures, a function in a namespace named "namespace::function"). Macros are not
+// expanded; every declared item counts as used.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,6 +61,7 @@ namespace SharpDX.D3DCompiler
         const string Modifiers = @"((?:(?:uniform|static|const|extern|shared|groupshared|row_major|column_major|globallycoherent|precise|volatile|export|inline|in|out|inout|nointerpolation|linear|centroid|noperspective|sample|point|line|triangle|lineadj|triangleadj)\s+)*)";
         static readonly Regex Comments = new Regex(@"//[^\n]*|/\*.*?\*/", RegexOptions.Singleline);
         static readonly Regex Directives = new Regex(@"^[ \t]*#[^\n]*", RegexOptions.Multiline);
+        static readonly Regex NamespaceBlock = new Regex(@"\bnamespace\s+(\w+)\s*\{");
         static readonly Regex StructBlock = new Regex(@"\bstruct\s+(\w+)\s*\{([^{}]*)\}");
         static readonly Regex BufferBlock = new Regex(@"\bcbuffer\s+(\w+)\s*(?::\s*register\s*\(\s*b(\d+)\s*\))?\s*\{([^{}]*)\}");
         static readonly Regex Member = new Regex(@"^\s*" + Modifiers + @"(\w+)(?:\s*<[^>]*>)?\s+(\w+)\s*(?:\[\s*(\d+)\s*\])?\s*(?::\s*packoffset\s*\(\s*c(\d+)(?:\.([xyzw]))?\s*\)|:\s*(\w+))?\s*(?:=\s*(.*))?$", RegexOptions.Singleline);
@@ -72,6 +74,18 @@ namespace SharpDX.D3DCompiler
         {
             var result = new HlslDeclarations();
             var text = Directives.Replace(Comments.Replace(source, " "), " ");
+
+            // A namespace's braces are blanked, so what it declares reads as top level; a function
+            // declared in it is named with the namespace ("N::f").
+            var namespaces = new List<Tuple<int, int, string>>();
+            for (var n = NamespaceBlock.Match(text); n.Success; n = NamespaceBlock.Match(text, n.Index))
+            {
+                int end = n.Index + n.Length;
+                for (int depth = 1; end < text.Length && depth > 0; end++)
+                    depth += text[end] == '{' ? 1 : text[end] == '}' ? -1 : 0;
+                namespaces.Add(Tuple.Create(n.Index, end, n.Groups[1].Value + "::"));
+                text = text.Substring(0, n.Index) + new string(' ', n.Length) + text.Substring(n.Index + n.Length, end - 1 - n.Index - n.Length) + " " + text.Substring(end);
+            }
 
             foreach (Match m in StructBlock.Matches(text))
             {
@@ -147,7 +161,7 @@ namespace SharpDX.D3DCompiler
             {
                 var function = new HlslFunction
                 {
-                    Name = m.Groups[3].Value,
+                    Name = namespaces.Where(ns => m.Index >= ns.Item1 && m.Index < ns.Item2).Select(ns => ns.Item3).LastOrDefault() + m.Groups[3].Value,
                     Exported = Regex.IsMatch(m.Groups[1].Value, @"\bexport\b"),
                     Return = result.Resolve(m.Groups[2].Value, m.Groups[1].Value),
                     ReturnSemantic = m.Groups[5].Success ? m.Groups[5].Value : null

@@ -70,11 +70,12 @@ namespace SharpDX.D3DCompiler
 
         public FunctionParameterReflection ReturnParameter { get; private set; }
 
-        /// <summary>Index -1 is the return value, as in Direct3D's reflection.</summary>
+        /// <summary>Index -1 is the return value, as in Direct3D's reflection (void for a function
+        /// returning nothing).</summary>
         public FunctionParameterReflection GetFunctionParameter(int index)
         {
-            if (index == -1 && ReturnParameter != null)
-                return ReturnParameter;
+            if (index == -1)
+                return ReturnParameter ?? new FunctionParameterReflection(new ParameterDescription { Type = ShaderVariableType.Void, Class = ShaderVariableClass.Scalar, InterpolationMode = InterpolationMode.Undefined });
             return Parameters[index];
         }
 

@@ -2,6 +2,8 @@ using SeldaVik.API;
 using SeldaVik.API.DX11;
 using SeldaVik.API.Graph;
 using SeldaVik.Core;
+using SeldaVik.Core.DX11.Library;
+using SeldaVik.Core.DX11.Rendering.Library;
 using SeldaVik.Core.Engine;
 using SeldaVik.Graph.Interface;
 using SeldaVik.Graph.Model;
@@ -10,8 +12,10 @@ using SeldaVik.Runtime;
 using SeldaVik.Runtime.Attributes;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using SharpDX.D3DCompiler;
 
 namespace SeldaVik.App.Bootstrapper
 {
@@ -23,10 +27,57 @@ namespace SeldaVik.App.Bootstrapper
         private INodeInstanceProvider provider;
         private readonly TypeRegistry typeRegistry;
         Dictionary<string, TypeRegistry.NodeInfo> methodCallData = new Dictionary<string, TypeRegistry.NodeInfo>();
-        public AppNodeLister(TypeRegistry typeRegistry, INodeInstanceProvider provider)
+        private readonly IEnumerable<IFunctionPredicator> predicators;
+        private readonly List<LibraryReflection> libraries = new List<LibraryReflection>();
+        private List<LibraryItemMetadata> libraryItems;
+
+        public AppNodeLister(TypeRegistry typeRegistry, INodeInstanceProvider provider, IEnumerable<IFunctionPredicator> predicators)
         {
             this.provider = provider;
             this.typeRegistry = typeRegistry;
+            this.predicators = predicators;
+        }
+
+        /// <summary>
+        /// The functions of the shader function libraries (data folder, shaders\library\NAME.hlsl),
+        /// each compiled once: every function a predicator accepts is listed under the system name
+        /// that predicator gives it, with the library name, the function and the library's code
+        /// as the host includes it.
+        /// </summary>
+        private List<LibraryItemMetadata> LibraryItems
+        {
+            get
+            {
+                if (libraryItems == null)
+                {
+                    libraryItems = new List<LibraryItemMetadata>();
+                    var include = new LibraryIncludeHandler() { BaseShaderPath = Path.Combine(SeldaVikContext.DataPath, "shaders", "library") };
+                    foreach (var file in Directory.GetFiles(include.BaseShaderPath, "*.hlsl"))
+                    {
+                        var name = Path.GetFileNameWithoutExtension(file);
+                        var library = new LibraryReflection((byte[])(ShaderBytecode)ShaderBytecode.Compile(File.ReadAllText(file), "lib_5_0"));
+                        libraries.Add(library);
+                        string code;
+                        using (var reader = new StreamReader(include.Open(IncludeType.Local, Path.GetFileName(file), null)))
+                        {
+                            code = reader.ReadToEnd();
+                        }
+                        foreach (var predicator in predicators)
+                        {
+                            foreach (var function in library.FilterFunctions(predicator.Predicate))
+                            {
+                                var item = predicator.PredicateMetadata(name, function);
+                                item.LibraryName = name;
+                                item.Function = function;
+                                item.LibraryCode = code;
+                                item.SetBuilder(this);
+                                libraryItems.Add(item);
+                            }
+                        }
+                    }
+                }
+                return libraryItems;
+            }
         }
 
         public object CreateNode(Guid id, NodeInstanceCreationArguments args)
@@ -51,6 +102,12 @@ namespace SeldaVik.App.Bootstrapper
             }
 
             var instance = provider.GetInstance(id, type);
+
+            // A library function node gets its function before its container is assigned.
+            if (instance is IShaderFunctionNode functionNode && args.Metadata is LibraryItemMetadata item)
+            {
+                functionNode.AssignFunction(item.LibraryName, item.Function, item.LibraryCode);
+            }
 
             if (instance is IMethodAssigner a)
             {
@@ -83,8 +140,9 @@ namespace SeldaVik.App.Bootstrapper
         }
 
         /// <summary>
-        /// Any name the registry knows returns true; the last branch gives it placeholder
-        /// scene-graph metadata. Unknown names return false and null.
+        /// Any name the registry knows returns true, but a library function that no library
+        /// defines; the last branch gives placeholder scene-graph metadata. Unknown names return
+        /// false and null.
         /// </summary>
         public bool TryFindBySystemName(string systemname, out INodeMetadata metadata)
         {
@@ -119,6 +177,12 @@ namespace SeldaVik.App.Bootstrapper
                         // after their system name, and CreateNode assigns their method.
                         metadata = new NodeMetadata(new MetadataAttribute(systemname, "", ""), typeof(RootPatch), this, false, systemname, "");
                         return true;
+                    }
+                    else if (typeof(IShaderFunctionNode).IsAssignableFrom(type))
+                    {
+                        // Library function nodes are listed from the shader function libraries.
+                        metadata = LibraryItems.FirstOrDefault(m => m.SystemName == systemname);
+                        return metadata != null;
                     }
                     else
                     {

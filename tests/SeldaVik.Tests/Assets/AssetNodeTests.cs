@@ -26,7 +26,6 @@ using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
 using SeldaVik.Tests.Graphics;
-using SeldaVik.Tests.Nodes;
 using SharpDX;
 using Un4seen.Bass;
 using Xunit;
@@ -52,6 +51,7 @@ namespace SeldaVik.Tests.Assets
         readonly MainGraph graph;
         readonly IInternalPatch patch;
         readonly MemoryFileSystem files = new MemoryFileSystem();
+        readonly SeldaVik.Tests.Effects.EffectManagerTests.MemoryFiles projectFiles = new SeldaVik.Tests.Effects.EffectManagerTests.MemoryFiles();
         readonly Direct3D11GraphicsDevice device = Direct3D11DeviceReadbackTests.CreateDevice();
 
         public AssetNodeTests()
@@ -66,7 +66,7 @@ namespace SeldaVik.Tests.Assets
             builder.RegisterType<AssetTexture2d>();
             builder.RegisterType<AudioAsset>();
             builder.RegisterType<FileAudioNodeMinim>();
-            builder.RegisterType<Probe<FFTState>>();
+            builder.RegisterInstance(projectFiles).As<SeldaVik.Core.IO.IFileSystem>();
             provider.Scope = builder.Build();
             provider.Scope.Resolve<ContentLibrary>().ChangeFileSystem(files);
 
@@ -191,35 +191,20 @@ namespace SeldaVik.Tests.Assets
             Assert.Equal(paused, Bass.BASS_ChannelGetPosition(channel.Handle));
         }
 
-        // Job 12: the registry's audio file node (flt.automaton.bassminim.audiofile) plays with
-        // the timeline and hands the FFT nodes the spectrum, peaking at the tone's bin.
+        // Job 12: the registry's audio file node (flt.automaton.bassminim.audiofile), a root patch
+        // node, plays the project's file with the timeline and hands the FFT nodes the spectrum,
+        // peaking at the tone's bin.
         [Fact]
         public void AudioFileNodeGivesTheSpectrumOfItsFileWhileTheTimelinePlays()
         {
-            var path = Path.Combine(Path.GetTempPath(), "seldavik-tone-" + Guid.NewGuid().ToString("N") + ".wav");
-            File.WriteAllBytes(path, Wave(32, 2));
-            try
-            {
-                var logger = new CompositeLogger();
-                var automaton = new AutomatonPatch(new GlobalNodeLister(logger, new INodeLister[0]));
-                automaton.Initialize(new FlareApplicationContext(logger, AppMode.Embedded));
-                INode Make(Type t) => automaton.CreateNode(null, new NodeCreationArgs(t.Name, 0, 0), new NodeInstanceCreationArguments(new NodeMetadata(
-                    t.GetCustomAttributes(typeof(AutomatonNodeAttribute), false).Cast<AutomatonNodeAttribute>().SingleOrDefault() ?? new AutomatonNodeAttribute { Name = t.Name, SystemName = "test." + t.Name, AlwaysRun = true },
-                    typeof(AutomatonPatch), new AssemblyTypeNodeBuilder(provider, t))));
-                var audio = Make(typeof(FileAudioNodeMinim));
-                var probe = Make(typeof(Probe<FFTState>));
-                automaton.AddLink(null, audio.Pins.Single(p => p.Name == "fft"), probe.Pins.Single(p => p.Name == "Input"));
-                Parameter<string>(audio, "File").Value = path;
+            projectFiles.Files["/app/tone.wav"] = Wave(32, 2);
+            var audio = Add(typeof(FileAudioNodeMinim));
+            Parameter<string>(audio, "File").Value = "/app/tone.wav";
 
-                provider.Scope.Resolve<TimelineManagerBase>().Player.Play();
-                automaton.Evaluate();
-                var spectrum = Probe<FFTState>.Last.Data;
-                Assert.Equal(32, Array.IndexOf(spectrum, spectrum.Max()));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            provider.Scope.Resolve<TimelineManagerBase>().Player.Play();
+            graph.Evaluate();
+            var spectrum = Pin<IDataSource<FFTState>>(audio, "fft").Value.Data;
+            Assert.Equal(32, Array.IndexOf(spectrum, spectrum.Max()));
         }
     }
 }

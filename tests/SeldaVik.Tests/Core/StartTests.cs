@@ -4,17 +4,24 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Autofac;
+using FeralTic.DX11;
 using SeldaVik.App.Bootstrapper;
 using SeldaVik.Core.Application;
+using SeldaVik.Core.Engine;
 using SeldaVik.Core.Input;
+using SeldaVik.Core.Model.Graph;
+using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.SceneGraph.Nodes;
 using SeldaVik.Player.BootStrap;
 using SeldaVik.Graph.Model.Root;
 using SeldaVik.Runtime;
 using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Graph.Model;
+using SeldaVik.Patches.DX11;
 using SeldaVik.Tests.Effects;
 using Xunit;
+using Zio;
+using Zio.FileSystems;
 
 namespace SeldaVik.Tests.Core
 {
@@ -85,6 +92,36 @@ namespace SeldaVik.Tests.Core
             Assert.Equal("Substring", op.MethodInfo.Name);
 
             Assert.False(lister.TryFindBySystemName("flt.dx11.sg.nosuchnode", out metadata));
+            root.RootContainer.Dispose();
+        }
+    
+        // Job 18: a project's library function node gets its function from the program's function
+        // libraries through the lister, its inputs from its saved state and its parameters; the
+        // displace modifier it feeds compiles with it and applies its parameters on its geometry.
+        [Fact]
+        public void ProjectFunctionNodeGetsItsLibraryFunctionAndItsHostAppliesIt()
+        {
+            const string id = "0f1a0000-0000-4000-8000-0000000000";
+            string Item(string n, string name, string param = "") => "{ Id: '" + id + n + "', Name: '" + name + "', SystemName: '" + name + "', Params: [" + param + "] }";
+            string Link(string from, string to) => "{ NodeId1: '" + id + from + "', PinId1: 'SubObjectSource', NodeId2: '" + id + to + "', PinId2: 'SubObjectSink' }";
+            var files = new MemoryFileSystem();
+            files.WriteAllText("/root.flt", "{ PatchType: 'Root', Nodes: [], Groups: [], Links: [], Patches: [" + Item("02", "flt.root.dx11.scengraph") + "] }");
+            files.WriteAllText("/" + id + "02.flp", "{ PatchType: 'SceneGraph', Groups: [], Patches: [], Nodes: [" +
+                Item("11", "flt.dx11.sg.generator.Grid") + ", " + Item("12", "flt.dx11.sg.geometry.structuredBuffer") + ", " + Item("13", "flt.dx11.sg.csmod.displacelib") + ", " +
+                Item("14", "flt.sg.dispfunctioniqNoise.iqNoiseDisplace", "{ Name: 'NoiseAmount', Value: '0.25' }") + "], Links: [" + Link("11", "12") + ", " + Link("13", "12") + ", " + Link("14", "13") + "] }");
+            files.CreateDirectory("/state");
+            files.WriteAllText("/state/" + id + "14.txt", "{ LibraryName: 'iqNoise', FunctionName: 'iqNoiseDisplace', Parameters: [{ VariableName: 'NoiseAmount', Name: 'NoiseAmount', DataType: 'float', DefaultValue: '1' }] }");
+
+            var root = new CompositionRoot();
+            var project = root.RootContainer.Resolve<Project>();
+            project.CreatePatch();
+            root.RootContainer.Resolve<ProjectLoader>().Load(files, "/root.flt");
+
+            object Instance(string n) => ((Node)project.MainGraph.RootPatch.FindNodeRecursive(new Guid(id + n))).NodeInstance;
+            var geometry = (IComputeGeometryObject)Instance("12");
+            geometry.Update(null, null);
+            var shader = (EffectInstance)typeof(AbstractComputeLibraryModifierNode).GetProperty("ShaderInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Instance("13"));
+            Assert.Equal(0.25f, shader.Effect.GetVariableByName("NoiseAmount").AsScalar().GetFloat());
             root.RootContainer.Dispose();
         }
     }

@@ -21,7 +21,7 @@ namespace SeldaVik.Tests.Effects
             ProgramDataFolder.Use();
         }
 
-        private class MemoryFiles : IFileSystem
+        internal class MemoryFiles : IFileSystem
         {
             public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
             public string RootPath { get { return ""; } }

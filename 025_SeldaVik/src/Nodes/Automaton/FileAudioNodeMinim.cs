@@ -2,8 +2,10 @@ using System;
 
 using SeldaVik.API;
 using SeldaVik.Core;
+using SeldaVik.Core.IO;
 using SeldaVik.Core.States;
 using SeldaVik.Graph.Interface;
+using SeldaVik.Runtime.Graph;
 using SeldaVik.Runtime.Timeliner;
 using Un4seen.Bass;
 
@@ -12,44 +14,51 @@ namespace SeldaVik.Nodes.Automaton
     /// <summary>
     /// Plays an audio file in step with the timeline (seeked to the timeline's time whenever the
     /// timeline starts playing, paused when it stops) and outputs the spectrum at the current
-    /// position each frame, for the FFT nodes.
+    /// position each frame, for the FFT nodes. The file is one of the project's files, read through
+    /// the program's file system. AlwaysRun keeps it playing even when nothing reads the output.
     /// </summary>
-    [AutomatonNode(Name = "AudioFile", Category = "FFT", SystemName = "flt.automaton.bassminim.audiofile")]
-    public class FileAudioNodeMinim : IAutomatonNodeInstance
+    [RootPatchNode(Name = "AudioFile", Category = "FFT", SystemName = "flt.automaton.bassminim.audiofile", AlwaysRun = true)]
+    public class FileAudioNodeMinim : IRootNodeInstance
     {
         private readonly TimelineManagerBase timeline;
+        private readonly IFileSystem fileSystem;
 
         private INodeParameter<string> file;
-        private GenericDataSourcePin<FFTState> fftout;
+        private IDataSource<FFTState> fftout;
 
         private int handle;
         private bool playing;
         private readonly FFTState fft = new FFTState() { Data = new float[512] };
 
-        public FileAudioNodeMinim(TimelineManagerBase timeline)
+        public FileAudioNodeMinim(TimelineManagerBase timeline, IFileSystem fileSystem)
         {
             this.timeline = timeline;
+            this.fileSystem = fileSystem;
         }
 
-        public void AssignContainer(IAutomatonNodeContainer container)
+        public void AssignContainer(IRootNodeContainer container)
         {
             BassInitializerMinim.Initialize();
 
             file = container.CreateParameter<string>("File", "").SetStringType(Runtime.StringType.File);
             file.ValueChanged += File_ValueChanged;
 
-            fftout = container.CreateSource<FFTState>("fft");
+            fftout = container.CreateDataSource<FFTState>("fft");
         }
 
         /// <summary>
         /// A file that can't be read as audio leaves the node without a stream.
         /// </summary>
-        private void File_ValueChanged(object sender, EventArgs e)
+        private unsafe void File_ValueChanged(object sender, EventArgs e)
         {
             FreeStream();
-            if (!string.IsNullOrEmpty(file.Value) && System.IO.File.Exists(file.Value))
+            if (!string.IsNullOrEmpty(file.Value) && fileSystem.Exists(file.Value))
             {
-                handle = Bass.BASS_StreamCreateFile(file.Value, 0, 0, BASSFlag.BASS_DEFAULT);
+                var data = fileSystem.LoadBytes(file.Value);
+                fixed (byte* p = data)
+                {
+                    handle = Bass.BASS_StreamCreateFile((IntPtr)p, 0, data.Length, BASSFlag.BASS_DEFAULT);
+                }
             }
         }
 

@@ -174,7 +174,8 @@ namespace SeldaVik.Core.Serialization.Graph
 
         /// <summary>
         /// Reads stored node state from /state/{id} with extension .txt, .bin or .state, by which
-        /// interfaces the instance implements. A node can match several and then loads each file
+        /// interfaces the instance implements (.txt for text content and persistable objects, .bin
+        /// for binary data and persistable bytes). A node can match several and then loads each file
         /// that exists.
         /// </summary>
         public static void LoadContent(this SeldaVik.Runtime.Graph.INode node, IFileSystem fileSystem)
@@ -196,6 +197,26 @@ namespace SeldaVik.Core.Serialization.Graph
                 if (fileSystem.FileExists(filepath))
                 {
                     scontent.LoadBinaryData(fileSystem.ReadAllBytes(filepath));
+                }
+            }
+
+            // A persistable node (a library function's metadata, a host's compiled effect) gets
+            // its saved object back as text, or its saved bytes, by LoadObject.
+            if (node.NodeInstance is IPersistableNodeInstance)
+            {
+                var filepath = "/state/" + node.Id.ToString() + ".txt";
+                if (fileSystem.FileExists(filepath))
+                {
+                    ((IPersistableNodeInstance)node.NodeInstance).LoadObject(fileSystem.ReadAllText(filepath));
+                }
+            }
+
+            if (node.NodeInstance is IBinaryPersistableNodeInstance)
+            {
+                var filepath = "/state/" + node.Id.ToString() + ".bin";
+                if (fileSystem.FileExists(filepath))
+                {
+                    ((IBinaryPersistableNodeInstance)node.NodeInstance).LoadObject(fileSystem.ReadAllBytes(filepath));
                 }
             }
 

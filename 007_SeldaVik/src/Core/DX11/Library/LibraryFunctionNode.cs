@@ -30,14 +30,14 @@ namespace SeldaVik.Core.DX11.Library
 
         /// <summary>
         /// Outside runtime, codebuilder must already exist from AssignFunction; at runtime it is
-        /// created here before LoadObject fills its inputs.
+        /// created here when no function was assigned, and LoadObject fills its inputs.
         /// </summary>
         public void AssignContainer(ISceneGraphNodeContainer container)
         {
             this.container = container;
             this.device = container.RenderDevice;
 
-            if(container.Context.AppMode == AppMode.Embedded)
+            if(container.Context.AppMode == AppMode.Embedded && codebuilder == null)
             {
                 codebuilder = createFunc();
             }
