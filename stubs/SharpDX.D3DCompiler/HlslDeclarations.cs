@@ -161,7 +161,7 @@ namespace SharpDX.D3DCompiler
             {
                 var function = new HlslFunction
                 {
-                    Name = namespaces.Where(ns => m.Index >= ns.Item1 && m.Index < ns.Item2).Select(ns => ns.Item3).LastOrDefault() + m.Groups[3].Value,
+                    Name = namespaces.Where(ns => m.Groups[3].Index >= ns.Item1 && m.Groups[3].Index < ns.Item2).Select(ns => ns.Item3).LastOrDefault() + m.Groups[3].Value,
                     Exported = Regex.IsMatch(m.Groups[1].Value, @"\bexport\b"),
                     Return = result.Resolve(m.Groups[2].Value, m.Groups[1].Value),
                     ReturnSemantic = m.Groups[5].Success ? m.Groups[5].Value : null
