@@ -28,6 +28,7 @@ namespace SeldaVik.App.Bootstrapper
         private readonly TypeRegistry typeRegistry;
         Dictionary<string, TypeRegistry.NodeInfo> methodCallData = new Dictionary<string, TypeRegistry.NodeInfo>();
         private readonly IEnumerable<IFunctionPredicator> predicators;
+        // Kept, as a function's reflection lives only as long as its library's.
         private readonly List<LibraryReflection> libraries = new List<LibraryReflection>();
         private List<LibraryItemMetadata> libraryItems;
 
@@ -140,7 +141,7 @@ namespace SeldaVik.App.Bootstrapper
         }
 
         /// <summary>
-        /// Any name the registry knows returns true, but a library function that no library
+        /// Any name the registry knows returns true, except a library function that no library
         /// defines; the last branch gives placeholder scene-graph metadata. Unknown names return
         /// false and null.
         /// </summary>
