@@ -1,13 +1,22 @@
-// Plainest source for the entry points its [ShaderDescriptor] users load; bodies are pass-throughs.
+// Plainest source for SimpleBlendShaders' vertex shader: a full-screen triangle whose texture
+// coordinates the mixer's texture transform (vertex constant buffer 0) moves.
+
+cbuffer cbTextureTransform : register(b0)
+{
+    float4x4 textureTransform;
+};
 
 struct VSOut
 {
     float4 position : SV_Position;
+    float2 uv : TEXCOORD0;
 };
 
 VSOut VS(uint vertexId : SV_VertexID)
 {
     VSOut output;
-    output.position = float4(0, 0, 0, 1);
+    float2 uv = float2((vertexId << 1) & 2, vertexId & 2);
+    output.position = float4(uv * float2(2, -2) + float2(-1, 1), 0, 1);
+    output.uv = mul(float4(uv, 0, 1), textureTransform).xy;
     return output;
 }
