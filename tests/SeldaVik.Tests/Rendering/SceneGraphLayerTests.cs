@@ -6,6 +6,7 @@ using SeldaVik.Core.Model.Graph;
 using SeldaVik.DX11.Interfaces;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.DX11.SceneGraph.Nodes;
+using SeldaVik.Runtime.Graph;
 using Xunit;
 
 namespace SeldaVik.Tests.Rendering
@@ -28,6 +29,17 @@ namespace SeldaVik.Tests.Rendering
             return node.Pins.OfType<DataPin>().Single(p => p.Instance == instance);
         }
 
+        // A recording object on its own node's render object source, linked into sink.
+        ILink LinkObject(SceneGraphPatch patch, DataPin sink, RecordingObject drawn, int index = 0)
+        {
+            var objectNode = new Node(new NodeCreationArgs("Object" + index, 100, 50 * index));
+            var objectPins = new SceneGraphPinFactory();
+            objectPins.SetNode(objectNode);
+            var source = objectPins.CreateRenderObjectSource();
+            source.Value = drawn;
+            return patch.AddLink(this, PinOf(objectNode, source), sink);
+        }
+
         [Fact]
         public void ALayerRendersTheObjectsLinkedIntoItUntilTheLinkIsRemoved()
         {
@@ -41,16 +53,10 @@ namespace SeldaVik.Tests.Rendering
                 layerContainer.Initialize(layerNode, null, typeof(LayerOutputNode));
                 var layer = (LayerOutputNode)layerContainer.Instance;
 
-                var objectNode = new Node(new NodeCreationArgs("Object", 100, 0));
-                var objectPins = new SceneGraphPinFactory();
-                objectPins.SetNode(objectNode);
-                var source = objectPins.CreateRenderObjectSource();
                 var drawn = new RecordingObject();
-                source.Value = drawn;
-
                 var patch = new SceneGraphPatch();
                 var sink = layerNode.Pins.OfType<DataPin>().Single(p => p.Instance is RenderObjectSinkPin);
-                var link = patch.AddLink(this, PinOf(objectNode, source), sink);
+                var link = LinkObject(patch, sink, drawn);
 
                 layer.Update(null, settings);
                 layer.Render(null, settings);
@@ -77,13 +83,8 @@ namespace SeldaVik.Tests.Rendering
                 var node = SeldaVik.Tests.SceneGraph.SceneGraphNodes.Create(device, context, flare, "flt.dx11.sg.cameraspace");
                 node.SetParameter("Space", "InView");
                 var pins = (SceneGraphPinFactory)node.PinFactory;
-                var objectNode = new Node(new NodeCreationArgs("Object", 100, 0));
-                var objectPins = new SceneGraphPinFactory();
-                objectPins.SetNode(objectNode);
-                var source = objectPins.CreateRenderObjectSource();
                 var drawn = new RecordingObject();
-                source.Value = drawn;
-                new SceneGraphPatch().AddLink(this, PinOf(objectNode, source), PinOf(pins.Node, pins.CreateRenderObjectSink()));
+                LinkObject(new SceneGraphPatch(), PinOf(pins.Node, pins.CreateRenderObjectSink()), drawn);
 
                 var camera = new SeldaVik.DX11.CameraSettings { View = SharpDX.Matrix.Translation(0, 0, 5) };
                 var settings = new SceneGraphSettings(device) { RenderContext = context };
@@ -113,14 +114,9 @@ namespace SeldaVik.Tests.Rendering
                 // The sink takes many objects: two sources are linked into it.
                 for (int i = 0; i < 2; i++)
                 {
-                    var objectNode = new Node(new NodeCreationArgs("Object" + i, 100, 50 * i));
-                    var objectPins = new SceneGraphPinFactory();
-                    objectPins.SetNode(objectNode);
-                    var source = objectPins.CreateRenderObjectSource();
                     var recorder = new RecordingObject();
-                    source.Value = recorder;
                     drawn.Add(recorder);
-                    patch.AddLink(this, PinOf(objectNode, source), sink);
+                    LinkObject(patch, sink, recorder, i);
                 }
 
                 ((INodeParameter<bool>)layerContainer.Parameters.Single(p => p.Name == "Do Update")).Value = false;
