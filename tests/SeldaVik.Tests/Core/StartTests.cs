@@ -126,7 +126,7 @@ namespace SeldaVik.Tests.Core
             Assert.False(lister.TryFindBySystemName("flt.dx11.sg.nosuchnode", out metadata));
             root.RootContainer.Dispose();
         }
-    
+
         // Job 18: a project's library function node gets its function from the program's function
         // libraries through the lister, its inputs from its saved state and its parameters; the
         // displace modifier it feeds compiles with it and applies its parameters on its geometry.
