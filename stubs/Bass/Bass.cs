@@ -1,6 +1,6 @@
 // Stand-in for the BASS audio library's .NET wrapper (Un4seen.Bass.Bass), which is not served here
 // and needs a sound device that no machine here has (see README.md). Streams are made from WAV
-// (PCM) data in memory or in a file; a channel keeps its state (stopped, playing, paused) and its
+// (PCM) data in memory; a channel keeps its state (stopped, playing, paused) and its
 // position in bytes, which advances with the wall clock while it plays (at the stream's byte rate,
 // up to its length). Nothing is heard. An FFT read answers the spectrum of the PCM data at the
 // channel's position.
@@ -81,14 +81,6 @@ namespace Un4seen.Bass
         public static BASSError BASS_ErrorGetCode()
         {
             return lastError;
-        }
-
-        public static int BASS_StreamCreateFile(string file, long offset, long length, BASSFlag flags)
-        {
-            if (!initialized)
-                return FailHandle(BASSError.BASS_ERROR_INIT);
-            byte[] data = File.ReadAllBytes(file);
-            return CreateStream(data, offset, length == 0 ? data.Length - offset : length);
         }
 
         public static int BASS_StreamCreateFile(IntPtr memory, long offset, long length, BASSFlag flags)

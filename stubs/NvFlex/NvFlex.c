@@ -119,7 +119,6 @@ static void give_back(Kept* k, Buffer* b)
 
 /* Library */
 void* NvFlexInit(int32_t version, void* errorCallback, void* desc) { return calloc(1, sizeof(Library)); }
-void NvFlexShutdown(void* library) { free(library); }
 
 /* Solver */
 void* NvFlexCreateSolver(void* library, SolverDesc* desc)
@@ -309,8 +308,6 @@ void NvFlexGetNeighbors(void* solver, void* neighbors, void* counts, void* apiTo
         if (maps[m])
             for (i = 0; i < maps[m]->count; i++) buffer_write(maps[m], i * 4, &i, 4);
 }
-
-void NvFlexGetTimers(void* solver, void* timers) { if (timers) memset(timers, 0, 23 * sizeof(float)); }
 
 /* Meshes, distance fields and convex meshes: an id each, keeping the bounds given. */
 typedef struct { uint32_t id; float lower[3], upper[3]; } Shape;

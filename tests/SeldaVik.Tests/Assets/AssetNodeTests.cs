@@ -167,16 +167,25 @@ namespace SeldaVik.Tests.Assets
             Assert.NotSame(first, loader.Load<string>(id));
         }
 
-        // Job 12: the audio asset makes a channel of its file, which it plays while Play is on.
+        // Job 12: the audio asset makes a channel of its file, which it plays while Play is on
+        // (its position moves) and pauses when Play goes off (its position holds).
         [Fact]
         public void AudioAssetPlaysItsChannelWhilePlayIsOn()
         {
             var id = AddFile("/tone.wav", AudioContentType.ContentTypeId_Guid, Wave(32, 2));
             var node = Add(typeof(AudioAsset));
             Parameter<Guid>(node, "Asset Id").Value = id;
-            Assert.NotNull(Pin<IDataSource<AudioChannel>>(node, "Output").Value);
+            var channel = Pin<IDataSource<AudioChannel>>(node, "Output").Value;
+            Assert.NotNull(channel);
             Parameter<bool>(node, "Play").Value = true;
             graph.Evaluate();
+            System.Threading.Thread.Sleep(50);
+            Assert.True(Bass.BASS_ChannelGetPosition(channel.Handle) > 0);
+            Parameter<bool>(node, "Play").Value = false;
+            graph.Evaluate();
+            long paused = Bass.BASS_ChannelGetPosition(channel.Handle);
+            System.Threading.Thread.Sleep(50);
+            Assert.Equal(paused, Bass.BASS_ChannelGetPosition(channel.Handle));
         }
 
         // Job 12: the registry's audio file node (flt.automaton.bassminim.audiofile), a root patch

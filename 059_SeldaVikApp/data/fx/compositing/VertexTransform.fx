@@ -1,5 +1,5 @@
-// Plainest source for SimpleBlendShaders' vertex shader: a full-screen triangle whose texture
-// coordinates the mixer's texture transform (vertex constant buffer 0) moves.
+// Plainest source for the texture-transform full-screen vertex shader: a full-screen triangle
+// whose texture coordinates the texture transform (vertex constant buffer 0) moves.
 
 cbuffer cbTextureTransform : register(b0)
 {
