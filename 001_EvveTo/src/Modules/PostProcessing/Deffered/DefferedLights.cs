@@ -361,7 +361,7 @@ namespace EvveTo.Modules.PostProcessing.Deffered
 					DX11DepthStencil[] stencils = new DX11DepthStencil[light.Camera.Count];
 					for (int c = 0; c < stencils.Length; c++)
 					{
-						stencils[c] = RenderShadowMap(context, shadowwidth, shadowheigh, cam);
+						stencils[c] = RenderShadowMap(context, shadowwidth, shadowheigh, light.Camera[c]);
 					}
 					
 					//Step 2.2.Start applying
@@ -457,9 +457,8 @@ namespace EvveTo.Modules.PostProcessing.Deffered
 						context.RenderTargetStack.Push(target);
 					}
 
-					// LightIndex still counts up through the spot lights while the buffer written
-					// just above holds a single entry.
-					cs.SetByName("LightIndex", i);
+					// The buffer written just above holds only this light, so it is read at index 0.
+					cs.SetByName("LightIndex", 0);
 					cs.SetByName("tLV", cam.View);
 					cs.SetByName("tLVP", cam.ViewProjection);
 					cs.SetBySemantic("SHADOWMAPTEXTURE", sm.ShaderView);
