@@ -69,7 +69,7 @@ namespace NorroLin.Lib
         public Fluid3dVolumeProperties VolumeProperties = new Fluid3dVolumeProperties();
 
         public DX11RenderTexture3D SpeedSize { get { return FTexSpeedSize; } }
-        public DX11RenderTexture3D Speed { get { return FTexSpeed[1]; } }
+        public DX11RenderTexture3D Speed { get { return FTexSpeed[0]; } }
         public DX11RenderTexture3D Pressure { get { return FTexPressure[1]; } }
         /// <summary>
         /// The impulse handler reads index 1, which holds the advected field, and must write index
