@@ -244,13 +244,13 @@ namespace NorroLin.Lib
 
             //Create offset pyramid
             shader.SelectTechnique("GenerateOffsets");
-            // Walks back down from the top, doubling w, h and d each step, which undoes the
-            // halving loop so every dispatch matches the level it writes.
+            // Walks back down from the top, recomputing w, h and d from gridcount for each level,
+            // the same sizes the halving loop produced, so every dispatch matches the level it writes.
             for (int i = 1; i < counttexture.Slices.Length; i++)
             {
-                d = d * 2;
-                h = h * 2;
-                w = w * 2;
+                d = gridcount >> (counttexture.Slices.Length - i - 1);
+                h = d;
+                w = d;
 
 
                 // ix runs from the second-smallest level down to 0; each offset level is built
