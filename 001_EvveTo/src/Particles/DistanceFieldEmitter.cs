@@ -35,6 +35,7 @@ namespace EvveTo.Particles
                 Count = 32;
                 Threshold = 0f;
                 Color = Color4.White;
+                Transform = Matrix.Identity;
             }
         }
 
