@@ -99,6 +99,16 @@ namespace EvveTo.Particles
 
         public void Dispose()
         {
+            if (this.selection != null)
+            {
+                this.selection.Dispose();
+                this.selection = null;
+            }
+            if (this.dispatcher != null)
+            {
+                this.dispatcher.Dispose();
+                this.dispatcher = null;
+            }
         }
     }
 }
