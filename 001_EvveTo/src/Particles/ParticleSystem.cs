@@ -294,6 +294,19 @@ namespace EvveTo.Particles
             {
                 collisionBuffer.Dispose();
             }
+            foreach (var p in selectors.Values)
+            {
+                p.Dispose();
+            }
+            selectors.Clear();
+            if (shader != null)
+            {
+                shader.Dispose();
+                shader = null;
+            }
+            nullDrawer.Dispose();
+            indirectDrawer.Dispose();
+            counterHandler.Dispose();
         }
     }
 }
