@@ -31,9 +31,9 @@ namespace EvveTo.Particles
                 // Setting the same value is ignored and raises no event.
                 if (!(this.particleCount == value))
                 {
-                    // This checks the current count, not the new value, so a value below 1 is
-                    // stored as long as the current count is at least 1.
-                    if (this.particleCount < 1)
+                    // This checks the new value, so a value below 1 is
+                    // never stored.
+                    if (value < 1)
                     {
                         throw new ArgumentOutOfRangeException("ParticleCount", "Particle Count must be at least 1");
                     }
