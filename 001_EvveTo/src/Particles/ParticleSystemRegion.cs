@@ -72,7 +72,7 @@ namespace EvveTo.Particles
         }
 
         /// <summary>
-        /// The region aggregate selection and region contexts are not released here.
+        /// Also releases the region aggregate selection, the region and selector contexts, the counter handler and the null drawer.
         /// </summary>
         public void Dispose()
         {
@@ -98,6 +98,36 @@ namespace EvveTo.Particles
             {
                 this.shader.Dispose();
                 this.shader = null;
+            }
+
+            if (this.regionAggregateSelection != null)
+            {
+                this.regionAggregateSelection.Dispose();
+                this.regionAggregateSelection = null;
+            }
+
+            foreach (var regionContextItem in this.regions.Values)
+            {
+                regionContextItem.Dispose();
+            }
+            this.regions.Clear();
+
+            foreach (var selectorContext in this.selectors.Values)
+            {
+                selectorContext.Dispose();
+            }
+            this.selectors.Clear();
+
+            if (this.counterHandler != null)
+            {
+                this.counterHandler.Dispose();
+                this.counterHandler = null;
+            }
+
+            if (this.nullDrawer != null)
+            {
+                this.nullDrawer.Dispose();
+                this.nullDrawer = null;
             }
         }
 
