@@ -37,8 +37,8 @@ namespace EvveTo.Particles
 
         protected override void DoApply(RenderContext context, ParticleBehaviourContext particles, EffectInstance shader, ParticleEffectBinderCache particleBindCache)
         {
-            // Age is part of the check even though only colour is bound.
-            if (!particles.CheckRequirements(ParticleAttribute.Size, ParticleAttribute.Age)) return;
+            // Colour is read and size is written, so both are part of the check.
+            if (!particles.CheckRequirements(ParticleAttribute.Size, ParticleAttribute.Color)) return;
 
             particles.ApplyCountBuffer(particleBindCache, shader);
 
