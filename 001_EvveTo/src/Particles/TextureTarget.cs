@@ -126,7 +126,11 @@ namespace EvveTo.Particles
         protected override void DoApply(RenderContext context, ParticleBehaviourContext particles, EffectInstance shader, ParticleEffectBinderCache particleBindCache)
         {
             // One candidate slot per pixel so the threshold pass can never overflow the emit
-            // buffer. Texture must be set before apply; nothing here checks it for null.
+            // buffer. Without a texture nothing is emitted.
+            if (this.Properties.Texture == null)
+            {
+                return;
+            }
             int resolution = this.Properties.Texture.Width * this.Properties.Texture.Height;
             // Pooled buffer of 12-byte elements with a counter; it must be unlocked at the end so
             // the pool can reuse it.
