@@ -104,7 +104,6 @@ namespace SeldaVik.Nodes.RootPatch
                     // Slot 0 is released so the input texture does not stay bound for the layers
                     // drawn next.
                     newContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Pixel);
-                    ctx.ClearRenderTargetsAndDepthStencil();
                 }
                 else
                 {
@@ -118,6 +117,11 @@ namespace SeldaVik.Nodes.RootPatch
                 for (int i = 0; i < list.Count; i++)
                 {
                     list[i].Invoke(this.newContext);
+                }
+
+                if (tex != null)
+                {
+                    ctx.ClearRenderTargetsAndDepthStencil();
                 }
 
                 // Matches the PushState above; it is reached only on the path that pushed.
