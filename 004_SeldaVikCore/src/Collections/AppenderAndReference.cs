@@ -20,13 +20,13 @@ namespace SeldaVik.Core.Collections
         }
 
         /// <summary>
-        /// The initial size only sets the count; the buffer stays empty, so reads before appending
-        /// would fail.
+        /// The initial size sets the count and allocates a buffer of that many default entries.
         /// </summary>
         public SpreadAppender(int initialSize)
         {
             if (initialSize < 0)
                 throw new ArgumentOutOfRangeException(nameof(initialSize), "must be greater or equal than zero");
+            this.buffer = new T[initialSize];
             this.elementCount = initialSize;
         }
 
