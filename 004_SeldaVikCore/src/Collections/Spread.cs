@@ -87,12 +87,12 @@ namespace SeldaVik.Core.Collections
         #region IEnumerable plumbing
 
         /// <summary>
-        /// Enumerates the whole backing buffer, including slots past SliceCount, unlike Count and
+        /// Enumerates the backing buffer up to SliceCount, like Count and
         /// CopyTo.
         /// </summary>
         public IEnumerator<T> GetEnumerator()
         {
-            return buffer.AsEnumerable().GetEnumerator();
+            return buffer.Take(sliceCount).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -120,9 +120,11 @@ namespace SeldaVik.Core.Collections
 
 
         /// <summary>
-        /// Each call returns a new object, so locking on it synchronizes nothing.
+        /// Each call returns the same object, so locking on it synchronizes callers.
         /// </summary>
-        public object SyncRoot => new Object();
+        public object SyncRoot => syncRoot;
+
+        private readonly object syncRoot = new Object();
 
         public bool IsSynchronized => false; 
 
