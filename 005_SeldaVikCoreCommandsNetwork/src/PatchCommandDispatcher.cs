@@ -81,7 +81,9 @@ namespace SeldaVik.Core.Commands.Network
 		{
 			var node = (Node)eventArgs.Data;
 
-			nodeParameterFactory.DetachNode(node);
+			if (node.NodeInstance.GetType().GetCustomAttributes(typeof(LocalOnlyAttribute), false).Length == 0) {
+				nodeParameterFactory.DetachNode(node);
+			}
 			var transfer = new DeleteNode() {
 				NodeId = node.Id,
 				PatchId = patch.Id
