@@ -94,6 +94,18 @@ namespace SeldaVik.Core.Commands.Network
 
             pushMessageAction(createCommand.ToOSCMessage());
 
+            var interpolationCommand = new TimelineDescriptorDTOs.SetKeyFrameInterpolation
+            {
+                PatchId = node.ParentPatch.Id,
+                NodeId = node.Id,
+                ParameterName = p.Name,
+                UniqueId = e.UniqueId,
+                Ease = (int)e.EaseMode,
+                Interpolation = (int)e.Interpolation
+            };
+
+            pushMessageAction(interpolationCommand.ToOSCMessage());
+
             // One dispatcher per keyframe holds the subscriptions to its time, value and
             // interpolation events. None is ever removed here, so a deleted keyframe keeps its
             // dispatcher and subscriptions.
@@ -277,8 +289,8 @@ namespace SeldaVik.Core.Commands.Network
                 dispatchMessageAction(c.ToOSCMessage());
 
                 // A new keyframe may not have default interpolation, so interpolation and easing
-                // are sent right after each CreateKeyframe in the dump. The live CreateKeyframe
-                // path sends no interpolation and relies on InterpolationChanged events instead.
+                // are sent right after each CreateKeyframe in the dump, as on the live
+                // CreateKeyframe path.
                 var dis = new TimelineDescriptorDTOs.SetKeyFrameInterpolation
                 {
                     PatchId = evaluator.Node.ParentPatch.Id,
