@@ -111,9 +111,8 @@ namespace SeldaVik.Core.DX11
                 xcursor += dx;
                 temp++;
 
-                // The row wraps after ycontrolres entries, not xcontrolres. The two agree only
-                // when the control grid is square.
-                if (temp == ycontrolres)
+                // The row wraps after xcontrolres entries.
+                if (temp == xcontrolres)
                 {
                     temp = 0;
                     xcursor = -0.5f;
