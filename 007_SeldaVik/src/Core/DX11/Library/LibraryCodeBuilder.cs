@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 
 using SharpDX;
@@ -165,7 +166,7 @@ namespace SeldaVik.Core.DX11.Library
                     var fp = container.CreateParameter(name, fval);
 
                     applyactions.Add((e) => e.SetByName(pn, fp.Value));
-                    functionMetadata.Parameters[idx].DefaultValue = fval.ToString();
+                    functionMetadata.Parameters[idx].DefaultValue = fval.ToString(CultureInfo.InvariantCulture);
 
                     break;
                 case "float2":
@@ -175,7 +176,7 @@ namespace SeldaVik.Core.DX11.Library
                     applyactions.Add((e) => e.SetByName(pn, fp2.Value));
                     // Vector defaults are saved as components joined by ';', so float2 (1.5, 2)
                     // becomes "1.5;2". CreateFromMetaData splits on the same separator.
-                    functionMetadata.Parameters[idx].DefaultValue = f2val.X.ToString() + ";" + f2val.Y.ToString();
+                    functionMetadata.Parameters[idx].DefaultValue = f2val.X.ToString(CultureInfo.InvariantCulture) + ";" + f2val.Y.ToString(CultureInfo.InvariantCulture);
 
                     break;
                 case "float3":
@@ -183,7 +184,7 @@ namespace SeldaVik.Core.DX11.Library
                     var fp3 = container.CreateParameter(name, f3val);
 
                     applyactions.Add((e) => e.SetByName(pn, fp3.Value));
-                    functionMetadata.Parameters[idx].DefaultValue = f3val.X.ToString() + ";" + f3val.Y.ToString() + ";" + f3val.Z.ToString();
+                    functionMetadata.Parameters[idx].DefaultValue = f3val.X.ToString(CultureInfo.InvariantCulture) + ";" + f3val.Y.ToString(CultureInfo.InvariantCulture) + ";" + f3val.Z.ToString(CultureInfo.InvariantCulture);
 
                     break;
                 case "float4":
@@ -193,10 +194,10 @@ namespace SeldaVik.Core.DX11.Library
                     var fp4 = container.CreateParameter(name, f4val);
 
                     applyactions.Add((e) => e.SetByName(pn, fp4.Value));
-                    // ToString uses the current culture, and the runtime parses with the current
-                    // culture too, so a decimal comma in a value can break the ';' split or the
-                    // parse.
-                    functionMetadata.Parameters[idx].DefaultValue = f4val.X.ToString() + ";" + f4val.Y.ToString() + ";" + f4val.Z.ToString() + ";" + f4val.W.ToString();
+                    // Values are written with the invariant culture, and the runtime parses with
+                    // the invariant culture too, so saved values do not depend on the machine
+                    // culture.
+                    functionMetadata.Parameters[idx].DefaultValue = f4val.X.ToString(CultureInfo.InvariantCulture) + ";" + f4val.Y.ToString(CultureInfo.InvariantCulture) + ";" + f4val.Z.ToString(CultureInfo.InvariantCulture) + ";" + f4val.W.ToString(CultureInfo.InvariantCulture);
 
                     break;
             }
@@ -245,7 +246,7 @@ namespace SeldaVik.Core.DX11.Library
 
                         break;
                     case "float":
-                        float fval = float.Parse(p.DefaultValue);
+                        float fval = float.Parse(p.DefaultValue, CultureInfo.InvariantCulture);
                         var fp = container.CreateParameter(name, fval);
 
                         applyactions.Add((e) => e.SetByName(iname, fp.Value));
@@ -283,7 +284,7 @@ namespace SeldaVik.Core.DX11.Library
         private float[] ParseStringArray(string s)
         {
             string[] parts = s.Split(";".ToCharArray());
-            return parts.Select(si => float.Parse(si)).ToArray();
+            return parts.Select(si => float.Parse(si, CultureInfo.InvariantCulture)).ToArray();
         }
 
         /// <summary>
@@ -337,16 +338,18 @@ namespace SeldaVik.Core.DX11.Library
         }
 
         /// <summary>
-        /// Inputs are recreated from the old function before Construct replaces it and makes a
-        /// fresh metadata array, so the new metadata is left without those entries.
+        /// Construct replaces the function and makes a fresh metadata array, then inputs are
+        /// recreated from the new function into that metadata.
         /// </summary>
         public void Rebuild(string ns, string basecode, FunctionReflection f)
         {
             applyactions.Clear();
             prms.Clear();
 
-            // The cbuffer is read only when one exists; otherwise this falls back to the
-            // function's parameters.
+            Construct(ns, basecode, f);
+
+            // The cbuffer is read only when one exists; without UseCBuffer the function's
+            // parameters are used.
             if (UseCBuffer && function.Description.ConstantBuffers > 0)
             {
                 ConstantBuffer cb = function.GetConstantBufferByIndex (0);
@@ -356,7 +359,7 @@ namespace SeldaVik.Core.DX11.Library
                         CreateAction(i, p);
                     });
             }
-            else
+            else if (!UseCBuffer)
             {
                 ShaderLibraryHelper.ForEachParameter(function,
                     (int i, FunctionParameterReflection p) =>
@@ -365,7 +368,6 @@ namespace SeldaVik.Core.DX11.Library
                     });
             }
 
-            Construct(ns, basecode, f);
             if(Changed!=null)
             {
                 Changed(this, new EventArgs());
@@ -413,7 +415,7 @@ namespace SeldaVik.Core.DX11.Library
                 );
 
             pcall = pcall == "" ? pcall : "," + pcall;
-            return string.Format("{0}({1});", function.Description.Name, pcall);
+            return string.Format("{0}({1});", function.Description.Name, pcall.TrimStart(','));
         }
 
         /// <summary>
