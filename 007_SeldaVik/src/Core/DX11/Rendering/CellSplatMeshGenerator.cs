@@ -23,7 +23,9 @@ namespace SeldaVik.Core.DX11.Rendering
 
             // Holds one split vertex index per cell corner, capped at 256 * 1000 entries; more
             // cell points than that will not fit.
-            this.splatIndexBuffer = this.device.ResourcePool.LockStructuredBuffer<uint>(256 * 1000).Element;
+            var splatIndexEntry = this.device.ResourcePool.LockStructuredBuffer<uint>(256 * 1000);
+            this.splatIndexBuffer = splatIndexEntry.Element;
+            this.releaseSplatIndexBuffer = splatIndexEntry.UnLock;
         }
 
         public void SetSource(ICell2dGeometryContainer source) 
@@ -32,6 +34,7 @@ namespace SeldaVik.Core.DX11.Rendering
         }
 
         private DX11StructuredBuffer splatIndexBuffer;
+        private Action releaseSplatIndexBuffer;
 
         /// <summary>
         /// SetSource must be called before this or InitializeIndices; updateVertexArgAction is not
@@ -86,6 +89,11 @@ namespace SeldaVik.Core.DX11.Rendering
         public void Dispose()
         {
             shader.Dispose();
+            if (this.releaseSplatIndexBuffer != null)
+            {
+                this.releaseSplatIndexBuffer();
+                this.releaseSplatIndexBuffer = null;
+            }
         }
     }
 }
