@@ -29,6 +29,11 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void AssignGeometry(IDxGeometry geometry)
         {
+            if (this.geometry != geometry && this.inputlayout != null)
+            {
+                this.inputlayout.Dispose();
+                this.inputlayout = null;
+            }
             this.geometry = geometry;
         }
         public void Initialize(RenderContext context, DX11StructuredBuffer positionBuffer, DX11StructuredBuffer normalsBuffer, DX11StructuredBuffer indexBuffer)
@@ -38,7 +43,7 @@ namespace SeldaVik.Core.DX11.Rendering
             context.ClearPipelineStages();
             this.shader.SelectTechnique("Process");
             
-            // Layout is cached from the first geometry and not rebuilt after AssignGeometry.
+            // Layout is cached until AssignGeometry sets a different geometry.
             if (this.inputlayout == null)
             {
                 this.geometry.ValidateLayout(this.shader.GetPass(0).Description.Signature, ref this.inputlayout);
