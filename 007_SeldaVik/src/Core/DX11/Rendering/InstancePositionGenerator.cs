@@ -34,6 +34,10 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void SetGenerator(IGeometryGenerator generator)
         {
+            if (this.generator != generator)
+            {
+                this.generator_RebuildRequested(this, EventArgs.Empty);
+            }
             this.generator = generator;
             // Each call adds another handler and never removes the old one.
             this.generator.RebuildRequested += new EventHandler(generator_RebuildRequested);
@@ -120,6 +124,13 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void Dispose()
         {
+            this.generator_RebuildRequested(this, EventArgs.Empty);
+            IDisposable disposableShader = this.shader as IDisposable;
+            if (disposableShader != null)
+            {
+                disposableShader.Dispose();
+                this.shader = null;
+            }
         }
 
         public class Prop
