@@ -36,6 +36,11 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void SetGenerator(SeldaVik.DX11.SceneGraph.IGeometryGenerator generator)
         {
+            if (cpuGen != null)
+            {
+                cpuGen.Dispose();
+                cpuGen = null;
+            }
             this.generator = generator;
             this.generator.RebuildRequested += new EventHandler(generator_RebuildRequested);
         }
@@ -148,6 +153,8 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void Dispose()
         {
+            if (matrixBuffer != null) { matrixBuffer.Dispose(); matrixBuffer = null; }
+            if (cpuGen != null) { cpuGen.Dispose(); cpuGen = null; }
         }
 
         public class Prop
