@@ -135,6 +135,11 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void Dispose()
         {
+            if (lookup != null)
+            {
+                device.ResourcePool.Unlock(lookup);
+                lookup = null;
+            }
 
         }
     }
