@@ -27,6 +27,7 @@ namespace SeldaVik.Core.DX11.Rendering
 
         public void AssignGeometry(IDxGeometry geometry)
         {
+            if (!ReferenceEquals(this.geometry, geometry)) { layout?.Dispose(); layout = null; }
             this.geometry = geometry;
         }
 
@@ -38,8 +39,8 @@ namespace SeldaVik.Core.DX11.Rendering
            
             context.ClearPipelineStages();
             this.shader.SelectTechnique(this.Properties.Flip ? "ProcessFlip": "Process");
-            // The layout is built once from the first pass signature; changing geometry or
-            // technique later still reuses it.
+            // The layout is built from the first pass signature once per assigned geometry;
+            // changing technique later still reuses it.
             if (layout == null) { this.geometry.ValidateLayout(shader.GetPass(0).Description.Signature, ref layout); }
 
 
