@@ -99,9 +99,8 @@ namespace SeldaVik.Core.DX11.Rendering
 			this.vertexpasscounter = new VertexPassCounter(this.device);
 		}
 		/// <summary>
-		/// Can be called again when properties change. Old vertex, index and raw buffers are
-		/// released first. The indirect buffers and indexbuffer are reassigned without being
-		/// released here.
+		/// Can be called again when properties change. Old vertex, index, raw and indirect buffers
+		/// and the indexbuffer are released first.
 		/// </summary>
 		public void Initialize(ComputeGeometryProperties properties)
 		{
@@ -136,6 +135,10 @@ namespace SeldaVik.Core.DX11.Rendering
 				indices.Dispose();
 				indices = null;
 			}
+			if (this.drawIndirectBuffer != null) { this.drawIndirectBuffer.Dispose(); this.drawIndirectBuffer = null; }
+			if (this.indexIndirectDispacth != null) { this.indexIndirectDispacth.Dispose(); this.indexIndirectDispacth = null; }
+			if (this.vertexIndirectDispatch != null) { this.vertexIndirectDispatch.Dispose(); this.vertexIndirectDispatch = null; }
+			if (this.indexbuffer != null) { this.indexbuffer.Dispose(); this.indexbuffer = null; }
 			if(this.rawindexbuffer!=null)
 			{
 				this.rawindexbuffer.Dispose();
