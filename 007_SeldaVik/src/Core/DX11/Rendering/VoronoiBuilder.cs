@@ -42,6 +42,9 @@ namespace SeldaVik.Core.DX11.Rendering {
             foreach(var gen in generator) {
                 points.AddRange(gen.Generate());
             }
+            if (points.Count < 3) {
+                return;
+            }
 
             for (int i = 0; i < points.Count; i++) {
                 var v = points[i];
