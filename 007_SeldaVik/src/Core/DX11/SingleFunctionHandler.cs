@@ -130,6 +130,16 @@ namespace SeldaVik.Core.DX11
 
         public void Dispose()
         {
+            if (handler != null)
+            {
+                handler.InvalidateRequest -= InvalidateRequest;
+            }
+
+            if (ShaderInstance != null)
+            {
+                ShaderInstance.Dispose();
+                ShaderInstance = null;
+            }
 
         }
 
