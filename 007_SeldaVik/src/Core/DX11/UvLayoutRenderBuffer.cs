@@ -81,7 +81,7 @@ namespace SeldaVik.Core.DX11
         /// </summary>
         public static UvLayoutRenderBuffer GetPooled(RenderDevice device, Size2 size)
         {
-            var uv = device.ResourcePool.LockRenderTarget(size.Width, size.Height, Format.R16G16_Float);
+            var uv = device.ResourcePool.LockRenderTarget(size.Width, size.Height, Format.R32G32_Float);
             var id = device.ResourcePool.LockRenderTarget(size.Width, size.Height, Format.R32_UInt);
             var d = device.ResourcePool.LockDepth(size.Width, size.Height, new SampleDescription(1, 0), eDepthFormat.D24);
             // The closure keeps the lock handles, while the instance only holds their elements.
