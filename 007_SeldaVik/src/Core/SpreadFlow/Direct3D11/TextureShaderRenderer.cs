@@ -294,6 +294,12 @@ public class TextureShaderRenderer : IDisposable
 
     public void Dispose()
     {
+        for (var i = 0; i < frameTempTargets.Count; i++)
+        {
+            frameTempTargets[i].UnLock();
+        }
+        frameTempTargets.Clear();
+
         if(effectInstance != null)
         {
             effectInstance.Dispose();
