@@ -15,7 +15,7 @@ namespace SeldaVik.DX11.Cameras
             Position = new Vector3(0, 0, -2);
             Target = Vector3.Zero;
             Up = Vector3.UnitY;
-            AxisLock = Vector3.One;
+            AxisLock = Vector3.Zero;
         }
 
         public Vector3 Position { get; set; }
