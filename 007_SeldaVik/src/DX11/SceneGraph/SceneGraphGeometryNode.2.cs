@@ -22,16 +22,16 @@ namespace SeldaVik.DX11.SceneGraph
             var geom = Geometry;
             if(geom==null || invalidate)
             {
-                if (geom != null)
-                {
-                    // The old geometry is disposed at once, while its replacement is only built
-                    // when the load task runs.
-                    geom.Dispose();
-                }
                 resourceloader.AddLoadTask((device) =>
                 {
                     geom = device.Primitives.FromBuilder<TBuilder, TPrim>(descriptor, false);
+                    var old = Geometry;
                     Geometry = geom;
+                    if (old != null)
+                    {
+                        // The old geometry is disposed only once its replacement is in place.
+                        old.Dispose();
+                    }
                 });
             }
             // Cleared right after queuing, so changes made before the task runs are folded into
