@@ -277,7 +277,7 @@ namespace SeldaVik.DX11.SceneGraph
                     }
                     else
                     {
-                        return !HasSourceConnected(otherobjectpin.DataType);
+                        return !HasSourceConnected(connection.DataType);
                     }
                 }
             }
