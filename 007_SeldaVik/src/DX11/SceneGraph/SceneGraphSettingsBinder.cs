@@ -89,6 +89,7 @@ namespace SeldaVik.DX11.SceneGraph
             // The inverse size is 1/width and 1/height, e.g. a 1920 by 1080 target gives about
             // 0.00052 and 0.00093; a zero size yields infinity.
             targetSizeInverse?.Set(new Vector2(1f / settings.TargetWidth, 1f / settings.TargetHeight));
+            targetSizeAndInv?.Set(new Vector4(settings.TargetWidth, settings.TargetHeight, 1f / settings.TargetWidth, 1f / settings.TargetHeight));
         }
 
         /// <summary>
