@@ -234,7 +234,6 @@ namespace SeldaVik.DX11.SceneGraph
             {
                 if (vbo != null)
                 {
-                    vbo.Dispose();
                     vbo = null;
                 }
                 resultgeom = null;
