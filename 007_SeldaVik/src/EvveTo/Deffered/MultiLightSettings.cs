@@ -91,10 +91,10 @@ namespace EvveTo.Deffered
             }
             shader.ApplyPass(context, 0);
 
-            // One group covers 16x16 pixels, and integer division drops any remainder. For
-            // example, a 1000x600 target gives 62x37 groups, leaving the right 8 columns and
-            // bottom 8 rows undispatched.
-            context.Context.Dispatch(input.Width / 16, input.Height / 16, 1);
+            // One group covers 16x16 pixels, and the group count is rounded up. For
+            // example, a 1000x600 target gives 63x38 groups, so the right 8 columns and
+            // bottom 8 rows are covered by partial tiles.
+            context.Context.Dispatch((input.Width + 15) / 16, (input.Height + 15) / 16, 1);
 
             // Compute bindings are cleared so the target's unordered view isn't still bound when
             // it is later read as a texture.
