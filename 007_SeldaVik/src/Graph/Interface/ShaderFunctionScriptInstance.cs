@@ -194,18 +194,20 @@ namespace SeldaVik.Graph.Interface
                 // function instance and pins in place only if failure happens before they are
                 // replaced.
                 fl.Initialize(this.Code, "CustomFunction");
-                this.functionInstance = new ShaderFunctionInstance();
-                this.functionInstance.Library = fl;
-                this.functionInstance.Function = fl.Functions[0];
+                ShaderFunctionInstance newInstance = new ShaderFunctionInstance();
+                newInstance.Library = fl;
+                newInstance.Function = fl.Functions[0];
 
                 //collect inputs & outputs automatically:
                 ShaderNodeContainer container = (ShaderNodeContainer)this.Container;
                 // Old pin controllers are removed before the new instance creates its pins; bulk
                 // update groups the pin changes.
+                this.functionInstance = null;
                 container.CleanController();
                 this.Container.PinFactory.BeginBulkUpdate();
-                this.functionInstance.AssignContainer(this.Container);
+                newInstance.AssignContainer(this.Container);
                 this.Container.PinFactory.EndBulkUpdate();
+                this.functionInstance = newInstance;
                 LastCompileResult = true;
 
                 if (ScriptCompiled != null)
