@@ -162,16 +162,16 @@ namespace SeldaVik.Graph.Model
         /// </summary>
         public void Attach(RenderContext context)
         {
-            hiddenBuffer.Map(RenderContext);
+            hiddenBuffer.Map(context);
             foreach (var n in containers)
             {
                 n.CollectData = true;
                 IShaderNodeInstance sn = (IShaderNodeInstance)n.Instance;
-                sn.SetData(RenderContext);
+                sn.SetData(context);
             }
-            hiddenBuffer.Unmap(RenderContext);
-            RenderContext.Context.PixelShader.Set(pixelshader);
-            RenderContext.Context.PixelShader.SetConstantBuffer(0, cbuffer.Buffer);
+            hiddenBuffer.Unmap(context);
+            context.Context.PixelShader.Set(pixelshader);
+            context.Context.PixelShader.SetConstantBuffer(0, cbuffer.Buffer);
             hiddenBuffer.BindMe(context);
         }
         
