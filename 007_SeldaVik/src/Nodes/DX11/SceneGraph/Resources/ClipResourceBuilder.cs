@@ -41,12 +41,12 @@ public class ClipResourceBuilder<T> : IDisposable where T : struct
         public float ClipTimeInSeconds
         {
             get {
-                if (currentTrack != null)
+                if (currentTrack != null && currentTrack.RawKeyFrames.Any())
                 {
-                    // Assumes the track has at least one keyframe; Last throws on an empty track.
+                    // The clip ends at the time of the last keyframe.
                     return currentTrack.RawKeyFrames.Last().Time;
                 }
-                // With no track selected the clip is treated as one second long.
+                // With no track selected, or an empty track, the clip is treated as one second long.
                 return 1;
             }
         }
@@ -67,9 +67,10 @@ public class ClipResourceBuilder<T> : IDisposable where T : struct
                 // Removal reuses the add handler because both only need to mark the texture stale.
                 currentTrack.KeyFrameRemoved -= CurrentTrack_KeyFrameAdded;
             }
-            // A name that is not a valid Guid string, including the empty default, makes the Guid
-            // constructor throw here.
-            currentTrack = clipExporter.ClipManager.FindTrackById(new Guid(name.Value));
+            // A name that is not a valid Guid string, including the empty default, clears the
+            // track selection.
+            Guid trackId;
+            currentTrack = Guid.TryParse(name.Value, out trackId) ? clipExporter.ClipManager.FindTrackById(trackId) : null;
             if (currentTrack != null)
             {
                 currentTrack.KeyFramesChanged += InvalidateEvent;
