@@ -120,6 +120,7 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11
             if (SpreadMax == 0) return; //do nothing
             // Without geometry nothing is drawn and no render state is pushed.
             if (geometry.Value == null) return; //do nothing
+            if (transform.Value.SliceCount == 0) return; //do nothing
             if (enabled.Value)
             {
                 var currentInstance = instance;
