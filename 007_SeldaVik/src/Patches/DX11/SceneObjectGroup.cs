@@ -269,7 +269,7 @@ namespace SeldaVik.Patches.DX11
                 if (Geometry.HasBoundingBox)
                 {
                     BoundingBox bb =Geometry.BoundingBox;
-                    Vector3 center = bb.Maximum - bb.Minimum;
+                    Vector3 center = bb.Maximum + bb.Minimum;
                     center *= 0.5f;
                     Group.Scene.ObjectCenterVariable.Set(center);
                 }
