@@ -682,7 +682,7 @@ namespace SeldaVik.SpreadFlow.Direct3D11
             else if (effectVar.TypeInfo.Description.TypeName == "Texture3D")
             {
                 var t3Var = effectVar.AsShaderResource();
-                var tex3Var = container.CreateDataSink(name, Spread<IDxTexture2D>.SingleItemDefault());
+                var tex3Var = container.CreateDataSink(name, Spread<IDxTexture3D>.SingleItemDefault());
                 return new Tuple<Func<ISliceCount>, Action<int>>(
                     () =>
                     {
