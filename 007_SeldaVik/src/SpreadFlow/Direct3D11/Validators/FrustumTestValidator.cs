@@ -31,10 +31,11 @@ namespace SeldaVik.SpreadFlow.Direct3D11.Validators
 
         public bool Validate(DX11ObjectRenderSettings obj)
         {
-            // Only the two stored corners are transformed, and the box is spanned by the results.
-            var box = obj.Geometry.BoundingBox;
-            box.Minimum = Vector3.TransformCoordinate(box.Minimum, obj.WorldTransform);
-            box.Maximum = Vector3.TransformCoordinate(box.Maximum, obj.WorldTransform);
+            // All eight corners are transformed, and the box is spanned by the results.
+            var corners = obj.Geometry.BoundingBox.GetCorners();
+            for (int i = 0; i < corners.Length; i++)
+                corners[i] = Vector3.TransformCoordinate(corners[i], obj.WorldTransform);
+            var box = BoundingBox.FromPoints(corners);
 
             // ContainmentType.Disjoint is zero, so any value above zero means the box is contained
             // or intersects.
