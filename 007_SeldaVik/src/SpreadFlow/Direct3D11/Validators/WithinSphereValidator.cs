@@ -30,8 +30,12 @@ namespace SeldaVik.SpreadFlow.Direct3D11.Validators
             var tr = obj.WorldTransform;
 
             var box = obj.Geometry.BoundingBox;
-            box.Maximum = Vector3.TransformCoordinate(box.Maximum, tr);
-            box.Minimum = Vector3.TransformCoordinate(box.Minimum, tr);
+            var corners = box.GetCorners();
+            for (int i = 0; i < corners.Length; i++)
+            {
+                corners[i] = Vector3.TransformCoordinate(corners[i], tr);
+            }
+            box = BoundingBox.FromPoints(corners);
 
             // Any value above Disjoint, that is containment or intersection, counts as a pass.
             return BoundingSphere.Contains(ref box) > 0;
