@@ -100,6 +100,7 @@ namespace SeldaVik.UIKit
             // Clearing the swapchain makes a second Dispose do nothing.
             if (swapchain != null)
             {
+                control.Resize -= ControlResized;
                 DisposeViews();
 
                 swapchain.Dispose();
@@ -123,7 +124,7 @@ namespace SeldaVik.UIKit
         {
             SwapChainDescription swapchainDesc = new SwapChainDescription
             {
-                BufferCount = 1,
+                BufferCount = flipSequential ? 2 : 1,
                 ModeDescription = new ModeDescription(control.ClientSize.Width, control.ClientSize.Height, new Rational(60, 1), Format.B8G8R8A8_UNorm),
                 IsWindowed = true,
                 OutputHandle = control.Handle,
