@@ -22,7 +22,7 @@ namespace SeldaVik.Core.DX11.ShaderGraph.Layouts
                          ParameterDescriptionExtentionMethods
                          .AsVector4(
                          ParameterDescriptionExtentionMethods
-                         .AsInput(
+                         .AsOutput(
                              ParameterDescriptionExtentionMethods.WithDefaults(default(ParameterDescription))
                          , 0)),
                          "outputPosition",
