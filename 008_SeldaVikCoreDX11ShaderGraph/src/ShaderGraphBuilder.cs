@@ -189,7 +189,7 @@ namespace SeldaVik.Core.DX11.ShaderGraph
                     try
                     {        
                            // Source and destination swizzles are passed as given. The single-sided
-                           // factories leave the other side null.
+                           // factories leave the other side empty.
                            linkingGraph.PassValueWithSwizzle(
                             sourceNode.linkingNode, lk.Source.ParameterIndex,
                             lk.SwizzleSettings.Source, 
@@ -257,7 +257,7 @@ namespace SeldaVik.Core.DX11.ShaderGraph
             Dest = dest;
         }
 
-        public static Swizzle SourceSwizzle(string swizzle) { return new Swizzle(swizzle, null); }
-        public static Swizzle DestinationSwizzle(string swizzle) { return new Swizzle(null, swizzle); }
+        public static Swizzle SourceSwizzle(string swizzle) { return new Swizzle(swizzle, ""); }
+        public static Swizzle DestinationSwizzle(string swizzle) { return new Swizzle("", swizzle); }
     }
 }
