@@ -37,6 +37,7 @@ public class Parallelogram : SizeOnlyPrimitive, IEquatable<Parallelogram>
 
     public bool Equals(Parallelogram other)
     {
-        return Size == other.Size && bottomShift == other.bottomShift && topShift == other.topShift;
+        return Size == other.Size && bottomShift == other.bottomShift && topShift == other.topShift
+            && bottomScale == other.bottomScale && topScale == other.topScale;
     }
 }
