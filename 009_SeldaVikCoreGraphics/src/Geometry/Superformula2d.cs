@@ -7,7 +7,7 @@ namespace SeldaVik.Core.Graphics.Geometry;
 /// A shape driven by superformula parameters, plus phase, cycles, inner and outer radius, a flat
 /// flag and a sampling resolution.
 /// </summary>
-public class Superformula2d : PrimitiveDescriptorBase, IEquatable<Disc>
+public class Superformula2d : PrimitiveDescriptorBase, IEquatable<Disc>, IEquatable<Superformula2d>
 {
     float phase;
     float cycles;
@@ -103,5 +103,14 @@ public class Superformula2d : PrimitiveDescriptorBase, IEquatable<Disc>
             return false;
 
         return Cycles == o.Cycles && Flat == o.Flat && InnerRadius == o.InnerRadius && Phase == o.Phase && Resolution == o.Resolution && OuterRadius == o.OuterRadius;
+    }
+
+    public bool Equals(Superformula2d o)
+    {
+        if (o == null)
+            return false;
+
+        return Cycles == o.Cycles && Flat == o.Flat && InnerRadius == o.InnerRadius && Phase == o.Phase && Resolution == o.Resolution && OuterRadius == o.OuterRadius
+            && A == o.A && B == o.B && M == o.M && N1 == o.N1 && N2 == o.N2 && N3 == o.N3;
     }
 }
