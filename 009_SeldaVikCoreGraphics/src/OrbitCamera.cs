@@ -39,9 +39,9 @@ namespace SeldaVik.Core.Graphics
             {
                 Matrix dist = Matrix.Translation(0, 0, this.Distance);
                 Matrix rotation = Matrix.RotationYawPitchRoll(this.Yaw, this.Pitch, this.Roll);
-                // Moves by the target, applies the inverse rotation, then offsets by Distance on
+                // Moves the target to the origin, applies the inverse rotation, then offsets by Distance on
                 // Z; reordering the product changes the result.
-                return Matrix.Translation(this.Target) * Matrix.Invert(rotation) * dist;
+                return Matrix.Translation(-this.Target) * Matrix.Invert(rotation) * dist;
             }
         }
 
