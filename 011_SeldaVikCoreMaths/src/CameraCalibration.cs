@@ -72,8 +72,8 @@ namespace SeldaVik.Core.Maths
         public Matrix Projection { get; private set; }
 
         /// <summary>
-        /// imagePoints and worldPoints must each have at least pointsCount entries. The return code
-        /// of the native call is not checked, so true only means at least three points were given.
+        /// imagePoints and worldPoints must each have at least pointsCount entries. A non-zero
+        /// return code of the native call gives false.
         /// </summary>
         public unsafe bool Calibrate(Vector3[] worldPoints, Vector2[] imagePoints, int pointsCount)
         {
@@ -89,6 +89,7 @@ namespace SeldaVik.Core.Maths
                     Int32 width = (Int32)SensorSize.X;
                     Int32 height = (Int32)SensorSize.Y;
                     Int32 err = CalibrateCamera(ipts, opts, pointsCount, width, height, 0, out var ptr_mat, out var ptr_dist, out var ptr_t, out var ptr_r);
+                    if (err != 0) return false;
                     // The translation is read as three floats and the rotation and intrinsics as
                     // nine row-major floats, written transposed for SharpDX row vectors.
                     float* ptr = (float*)ptr_t;
@@ -196,11 +197,11 @@ namespace SeldaVik.Core.Maths
                     // A true PNP flag calls CalibrateCamera2, and false calls CalibratePNP.
                     if (PNP)
                     {
-                        CalibrateCamera2(&_calibrate_camera_settings, &_camera_intrinsics, &_camera_pose);
+                        if (CalibrateCamera2(&_calibrate_camera_settings, &_camera_intrinsics, &_camera_pose) != 0) return false;
                     }
                     else
                     {
-                        CalibratePNP(&_calibrate_camera_settings, &_camera_intrinsics, &_camera_pose);
+                        if (CalibratePNP(&_calibrate_camera_settings, &_camera_intrinsics, &_camera_pose) != 0) return false;
                     }
                 }
             }
