@@ -34,9 +34,9 @@ namespace SeldaVik.Core.Graphics
             get
             {
                 float rot = Rotation;
-                // Unlike Transform, the non-cyclic path does no degree conversion, so Rotation is
-                // used as radians here.
+                // As in Transform, the non-cyclic path converts degrees with pi/180.
                 if (Cyclic) rot = rot * MathUtil.TwoPi;
+                else rot = rot * 0.0174533f;
                 return Matrix3x2.Scaling(Scale.X, Scale.Y) * Matrix3x2.Rotation(rot) * Matrix3x2.Translation(Translation.X, Translation.Y);
             }
         }
