@@ -50,8 +50,7 @@ namespace SeldaVik.Core.Maths.Spatial
 			{
 				if (children[i].bounds.Contains(point) == ContainmentType.Contains)
 				{
-					children[i].AddPoint(point);
-					return true;
+					return children[i].AddPoint(point);
 				}
 			}
 			return false;
