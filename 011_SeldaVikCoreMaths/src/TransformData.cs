@@ -127,13 +127,13 @@ namespace SeldaVik.Core.Maths
             // rectangle as the camera moves.
             projection = Matrix.PerspectiveOffCenterLH(-0.5f - targetObjectSpace.X, 0.5f - targetObjectSpace.X, -0.5f - targetObjectSpace.Y, 0.5f - targetObjectSpace.Y, distance, far - targetObjectSpace.Z);
 
-            var trueDistance = distance;
+            var trueDistance = -targetObjectSpace.Z;
             if (scale)
             {
-                // Multiplying the X and Y scale by the near distance cancels the off-centre
-                // projection's 1/distance scaling.
-                projection.M11 *= trueDistance;
-                projection.M22 *= trueDistance;
+                // Multiplying the X and Y scale by the plane distance over the near distance moves
+                // the unit window from the near plane to the rectangle's plane.
+                projection.M11 *= trueDistance / distance;
+                projection.M22 *= trueDistance / distance;
             }
         }
     }
