@@ -94,8 +94,12 @@ namespace SeldaVik.Core.Maths
         public void Zoom(int delta)
         {
             // Only the sign of the delta counts, so each call steps the zoom by exactly
-            // zoomfactor; nothing here keeps the zoom above 0.
-            ZoomValue = ZoomValue + zoomfactor * System.Math.Sign(delta);
+            // zoomfactor; a step that would take the zoom to 0 or below is skipped.
+            var next = ZoomValue + zoomfactor * System.Math.Sign(delta);
+            if (next > 0.0f)
+            {
+                ZoomValue = next;
+            }
         }
 
         public void Set(Vector2 pan, float zoom)
