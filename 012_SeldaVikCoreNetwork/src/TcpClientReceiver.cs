@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -63,47 +64,68 @@ namespace SeldaVik.Core.Network
 
         private void Receive()
         {
-            while (isRunning)
+            try
             {
-                if (receiveStream.DataAvailable)
+                while (isRunning)
                 {
-                    lock (syncRoot)
+                    if (receiveStream.DataAvailable)
                     {
-                        int len = receiveStream.Read(databuffer, 0, 4);
-                        int blockSize = BitConverter.ToInt32(databuffer, 0);
-                        // The 4-byte length prefix is read in the machine's byte order. A size
-                        // below zero or above the 65536-byte buffer stops the receiver thread
-                        // without raising any event.
-                        if (blockSize < 0 || blockSize > databuffer.Length)
+                        lock (syncRoot)
                         {
-                            isRunning = false;
-                            return;
-                        }
-                        int count = 0;
-                        while (count < blockSize)
-                        {
-                            // Read can return fewer bytes than requested, so keep reading until
-                            // the block is complete. A return of zero or less ends the loop early,
-                            // and only the bytes read so far are dispatched.
-                            int read = receiveStream.Read(databuffer, count, blockSize - count);
-                            if (read <= 0)
-                                break;
-                            count += read;
-                        }
+                            int len = 0;
+                            while (len < 4)
+                            {
+                                int got = receiveStream.Read(databuffer, len, 4 - len);
+                                if (got <= 0)
+                                {
+                                    isRunning = false;
+                                    return;
+                                }
+                                len += got;
+                            }
+                            int blockSize = BitConverter.ToInt32(databuffer, 0);
+                            // The 4-byte length prefix is read in the machine's byte order. A size
+                            // below zero or above the 65536-byte buffer stops the receiver thread
+                            // without raising any event.
+                            if (blockSize < 0 || blockSize > databuffer.Length)
+                            {
+                                isRunning = false;
+                                return;
+                            }
+                            int count = 0;
+                            while (count < blockSize)
+                            {
+                                // Read can return fewer bytes than requested, so keep reading until
+                                // the block is complete. A return of zero or less ends the loop early,
+                                // and only the bytes read so far are dispatched.
+                                int read = receiveStream.Read(databuffer, count, blockSize - count);
+                                if (read <= 0)
+                                    break;
+                                count += read;
+                            }
 
-                        dispatchBuffer.Copy(databuffer, count);
+                            dispatchBuffer.Copy(databuffer, count);
 
-                        if (DataReceived != null)
-                        {
-                            // Handlers run on the receiver thread while the lock is held, and
-                            // every block reuses the same dispatchBuffer instance.
-                            DataReceived(this, dispatchBuffer);
+                            if (DataReceived != null)
+                            {
+                                // Handlers run on the receiver thread while the lock is held, and
+                                // every block reuses the same dispatchBuffer instance.
+                                DataReceived(this, dispatchBuffer);
+                            }
                         }
                     }
-                }
 
-                // Polling pause between checks for available data.
-                Thread.Sleep(5);
+                    // Polling pause between checks for available data.
+                    Thread.Sleep(5);
+                }
+            }
+            catch (IOException)
+            {
+                isRunning = false;
+                if (ConnectionFailed != null)
+                {
+                    ConnectionFailed(this, new EventArgs());
+                }
             }
         }
 
