@@ -35,7 +35,10 @@ namespace SeldaVik.Core.Network
 		public void AttachStreamTarget(NetworkStream stream)
 		{
 			if (stream == null) throw new ArgumentNullException("stream");
-			this.streamTargets.Add(stream);
+			lock (this.syncRoot)
+			{
+				this.streamTargets.Add(stream);
+			}
 		}
 
 		/// <summary>
@@ -45,7 +48,10 @@ namespace SeldaVik.Core.Network
 		public void DetachStreamTarget(NetworkStream stream)
 		{
 			if (stream == null) throw new ArgumentNullException("stream");
-			this.streamTargets.Remove(stream);
+			lock (this.syncRoot)
+			{
+				this.streamTargets.Remove(stream);
+			}
 		}
 
 		/// <summary>
@@ -62,8 +68,8 @@ namespace SeldaVik.Core.Network
 			// bytes.
 			byte[] lengthBytes = BitConverter.GetBytes(length);
 
-			// The lock stops broadcasts from interleaving their frames. Attach, detach and Send do
-			// not take it.
+			// The lock stops broadcasts from interleaving their frames. Attach, detach and Send
+			// take it too.
 			lock (this.syncRoot)
 			{
 				for (int i = 0; i < this.streamTargets.Count; i++)
@@ -94,19 +100,22 @@ namespace SeldaVik.Core.Network
 		/// <returns>True if the data was written, otherwise false.</returns>
 		public bool Send(int streamIndex, byte[] binaryData, int offset, int length)
 		{
-			try
+			lock (this.syncRoot)
 			{
-				// An index that is out of range throws here and is reported as false, just like a
-				// write error.
-				NetworkStream stream = this.streamTargets[streamIndex];
-				byte[] lengthBytes = BitConverter.GetBytes(length);
-				stream.Write(lengthBytes, 0, 4);
-				stream.Write(binaryData, offset, length);
-				return true;
-			}
-			catch
-			{
-				return false;
+				try
+				{
+					// An index that is out of range throws here and is reported as false, just like a
+					// write error.
+					NetworkStream stream = this.streamTargets[streamIndex];
+					byte[] lengthBytes = BitConverter.GetBytes(length);
+					stream.Write(lengthBytes, 0, 4);
+					stream.Write(binaryData, offset, length);
+					return true;
+				}
+				catch
+				{
+					return false;
+				}
 			}
 		}
 	}
