@@ -111,7 +111,7 @@ namespace SeldaVik.Core.Network
 					this.socket.Shutdown(SocketShutdown.Both);
 					this.socket.Close();
 					// After Stop, the loop can still read socket before it sees isRunning go
-					// false; the exception that causes ends the thread.
+					// false; the exception that causes is caught in the loop.
 					this.socket = null;
 				}
 				catch
@@ -138,7 +138,7 @@ namespace SeldaVik.Core.Network
 				int bytesReceived = 0;
 				// Polling Available instead of blocking in Receive lets the loop see isRunning go
 				// false between sleeps.
-				if (this.socket.Available > 0)
+				while (this.isRunning && this.HasPendingData())
 				{
 					try
 					{
@@ -160,9 +160,25 @@ namespace SeldaVik.Core.Network
 						// Silently ignore errors
 					}
 				}
-				// The sleep caps the polling rate: with the default 2 ms, one datagram is read per
-				// pass.
+				// The sleep caps the polling rate: with the default 2 ms, all pending datagrams are
+				// read each pass.
 				Thread.Sleep(this.sleepDelay);
+			}
+		}
+
+		/// <summary>
+		/// Whether the socket has data waiting; false if it is closed or gone.
+		/// </summary>
+		private bool HasPendingData()
+		{
+			try
+			{
+				Socket current = this.socket;
+				return current != null && current.Available > 0;
+			}
+			catch
+			{
+				return false;
 			}
 		}
 	}
