@@ -35,9 +35,16 @@ namespace SeldaVik.Graphics.Direct3D11
             // all entries still get the same values.
             description.IndependentBlendEnable = false;
 
-            // Being lazy, all other defaults come from the default settings of the BlendStateDescription
-            //  constructor
+            // All other fields take the Direct3D 11 default blend settings, set here
             var targetDesc = new D3D11.RenderTargetBlendDescription();
+            targetDesc.IsBlendEnabled = false;
+            targetDesc.SourceBlend = D3D11.BlendOption.One;
+            targetDesc.DestinationBlend = D3D11.BlendOption.Zero;
+            targetDesc.BlendOperation = D3D11.BlendOperation.Add;
+            targetDesc.SourceAlphaBlend = D3D11.BlendOption.One;
+            targetDesc.DestinationAlphaBlend = D3D11.BlendOption.Zero;
+            targetDesc.AlphaBlendOperation = D3D11.BlendOperation.Add;
+            targetDesc.RenderTargetWriteMask = D3D11.ColorWriteMaskFlags.All;
 
             description.ApplyToAllTargets(ref targetDesc);
             defaultStates[0] = new D3D11.BlendState(device, description); //default
@@ -93,7 +100,7 @@ namespace SeldaVik.Graphics.Direct3D11
             // over dest 0.8 gives 0.4; with alpha below 1, part of dest is added back.
             targetDesc.DestinationBlend = D3D11.BlendOption.InverseSourceAlpha;
 
-            targetDesc.SourceAlphaBlend = D3D11.BlendOption.DestinationColor;
+            targetDesc.SourceAlphaBlend = D3D11.BlendOption.DestinationAlpha;
             targetDesc.DestinationAlphaBlend = D3D11.BlendOption.InverseSourceAlpha;
 
             description.ApplyToAllTargets(ref targetDesc);
