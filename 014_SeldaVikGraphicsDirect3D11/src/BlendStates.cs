@@ -99,7 +99,9 @@ namespace SeldaVik.Graphics.Direct3D11
             renderTargetDescription.SourceAlphaBlend = BlendOption.DestinationAlpha;
             renderTargetDescription.DestinationAlphaBlend = BlendOption.Zero;
             description = description.ApplyToAllTargets(ref renderTargetDescription);
+            description.AlphaToCoverageEnable = true;
             defaultStates[(int)BlendStatePreset.AlphaToCoverage] = new BlendState(device, description);        // 11
+            description.AlphaToCoverageEnable = false;
 
             // This resets alpha factors for the states below; the description built here is not
             // stored on its own.
