@@ -86,6 +86,7 @@ namespace SeldaVik.Graphics.Direct3D11
         public void SetClearColor(Color4 clearColor)
         {
             ClearColors.rt0 = clearColor;
+            clearRtMask |= 1;
         }
 
         public void SetClearPerTarget()
