@@ -50,8 +50,8 @@ namespace SeldaVik.Graphics.Direct3D11
 
             if (max > 0)
             {
-                // Always passes all 64 null views, whatever the feature level.
-                deviceContext.ComputeShader.SetUnorderedAccessViews(0, nullUnorderedViews, defaultInitialCounts);
+                // Passes only as many null views as the feature level supports.
+                deviceContext.ComputeShader.SetUnorderedAccessViews(0, new UnorderedAccessView[max], new int[max]);
             }
         }
 
