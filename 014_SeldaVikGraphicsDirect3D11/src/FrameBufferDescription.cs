@@ -121,7 +121,19 @@ namespace SeldaVik.Graphics.Direct3D11
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = renderSize.GetHashCode();
+                hash = hash * 31 + msaaSampleCount.GetHashCode();
+                hash = hash * 31 + depthFormat.GetHashCode();
+                hash = hash * 31 + areRtComputeVisible.GetHashCode();
+                for (int i = 0; i < renderTargetFormats.Length; i++)
+                {
+                    hash = hash * 31 + renderTargetFormats[i].GetHashCode();
+                }
+
+                return hash;
+            }
         }
     }
 }
