@@ -181,7 +181,7 @@ namespace SeldaVik.Graphics.Direct3D11
                                         fixed (Vector3* binormalsPtr = &binormals[0])
                                         {
                                             MeshProcUtils.ComputeTangentFrame(
-                                                (IntPtr)indicesPtr, geometryAppender.Indices.Length, 
+                                                (IntPtr)indicesPtr, geometryAppender.TotalFaceCount, 
                                                 (IntPtr)positionsPtr, (IntPtr)normalsPtr, (IntPtr)textureCoordinatesPtr, tangents.Length, 
                                                 (IntPtr)tangentsPtr, (IntPtr)binormalsPtr);
                                             // The tangent and binormal buffers are created inside
