@@ -345,6 +345,11 @@ namespace SeldaVik.Graphics.Direct3D11
 
         long currentCommandIndex = 0;
 
+        /// <summary>
+        /// Number of commands pushed but not yet finished by the worker.
+        /// </summary>
+        private int pendingCommands = 0;
+
         private System.Threading.Thread thr;
 
         /// <summary>
@@ -372,7 +377,16 @@ namespace SeldaVik.Graphics.Direct3D11
                 // TryTake without a timeout returns at once when the collection is empty, so the
                 // loop polls continuously.
                 if (commands.TryTake(out cmd))
-                    ApplyCommand(ref cmd);
+                {
+                    try
+                    {
+                        ApplyCommand(ref cmd);
+                    }
+                    finally
+                    {
+                        System.Threading.Interlocked.Decrement(ref pendingCommands);
+                    }
+                }
             }
         }
 
@@ -407,16 +421,16 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// Spins until the worker has taken every queued command. A command that was taken may
-        /// still be executing when this returns.
+        /// Spins until the worker has finished every queued command.
         /// </summary>
         public void Flush()
         {
-            while (commands.Count > 0);
+            while (System.Threading.Volatile.Read(ref pendingCommands) > 0);
         }
 
         public void PushCommand(ref GraphicsCommand command)
         {
+            System.Threading.Interlocked.Increment(ref pendingCommands);
             commands.Add(command);
         }
 
