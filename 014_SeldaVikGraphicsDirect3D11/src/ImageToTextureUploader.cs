@@ -96,26 +96,26 @@ namespace SeldaVik.Graphics.Direct3D11
             {
                 if (image.Descriptor.ChannelCount == 1)
                 {
-                    // For signed 16-bit data the raw path picks unsigned integer formats, so
-                    // negative values read back as large unsigned ones.
+                    // For signed 16-bit data the raw path picks signed integer formats, so
+                    // negative values read back as negative.
                     if (!preferRawView)
                         format = Format.R16_SNorm;
                     else
-                        format = Format.R16_UInt;
+                        format = Format.R16_SInt;
                 }
                 else if (image.Descriptor.ChannelCount == 2)
                 {
                     if (!preferRawView)
                         format = Format.R16G16_SNorm;
                     else
-                        format = Format.R16G16_UInt;
+                        format = Format.R16G16_SInt;
                 }
                 else if (image.Descriptor.ChannelCount == 4)
                 {
                     if (!preferRawView)
                         format = Format.R16G16B16A16_SNorm;
                     else
-                        format = Format.R16G16B16A16_UInt;
+                        format = Format.R16G16B16A16_SInt;
                 }
             }
             else if (image.Descriptor.ChannelFormat == ChannelFormat.UInt32)
