@@ -40,11 +40,11 @@ namespace SeldaVik.Graphics.Direct3D11 {
 		}
 
 		/// <summary>
-		/// The binding context comes from the single-object shader while the vertex shader is the
-		/// instanced one, so the two are not taken from the same field.
+		/// The binding context and the vertex shader both come from the instanced shader, so the
+		/// two are taken from the same field.
 		/// </summary>
 		public PipelineState InstancedConstantColor (out GeometryBindingContext bindingContext) {
-			bindingContext = singleVS.BindingContext;
+			bindingContext = instancedVS.BindingContext;
 			return PipelineState.VSPS( instancedVS.VertexShader, ps );
 		}
 
