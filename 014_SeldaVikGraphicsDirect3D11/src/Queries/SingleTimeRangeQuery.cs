@@ -54,9 +54,9 @@ public class SingleTimeRangeQuery : IDisposable
             {
                 long elapsedTicks = endQueryResult - startQueryResult;
                 // Converts counter ticks to 100 ns TimeSpan ticks. Example: at a frequency of
-                // 1,000,000,000 the divisor is 100, so 250,000 counter ticks become 2,500 TimeSpan
+                // 1,000,000,000 the scale is 1/100, so 250,000 counter ticks become 2,500 TimeSpan
                 // ticks, which is 0.25 ms.
-                elapsed = TimeSpan.FromTicks(elapsedTicks / ((long)data.Frequency / 10000000L));
+                elapsed = TimeSpan.FromTicks((long)(elapsedTicks * 10000000.0 / data.Frequency));
                 return true;
             }
             else
@@ -85,8 +85,8 @@ public class SingleTimeRangeQuery : IDisposable
                 {
                     // Example: at a frequency of 1,000,000,000, a raw value of 5,000,000,000
                     // becomes 50,000,000 ticks, which is 5,000 ms.
-                    startTime = TimeSpan.FromTicks(startQueryResult / ((long)data.Frequency / 10000000L)).TotalMilliseconds;
-                    endTime = TimeSpan.FromTicks(endQueryResult / ((long)data.Frequency / 10000000L)).TotalMilliseconds;
+                    startTime = TimeSpan.FromTicks((long)(startQueryResult * 10000000.0 / data.Frequency)).TotalMilliseconds;
+                    endTime = TimeSpan.FromTicks((long)(endQueryResult * 10000000.0 / data.Frequency)).TotalMilliseconds;
 
                     return true;
                 }
