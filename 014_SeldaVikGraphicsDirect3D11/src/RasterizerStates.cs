@@ -39,7 +39,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 DepthBiasClamp = 0.0f,
                 FillMode = D3D11.FillMode.Solid,
                 IsAntialiasedLineEnabled = false,
-                IsDepthClipEnabled = false,
+                IsDepthClipEnabled = true,
                 IsFrontCounterClockwise = false,
                 IsMultisampleEnabled = false,
                 IsScissorEnabled = false,
