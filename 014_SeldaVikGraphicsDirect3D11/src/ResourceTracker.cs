@@ -109,7 +109,7 @@ namespace SeldaVik.Graphics.Direct3D11 {
         }
 
         foreach (var listener in listeners) {
-          listener.ResourceAdded(resource);
+          listener.ResourceRemoved(resource);
         }
         resources.Remove(resource);
       }
