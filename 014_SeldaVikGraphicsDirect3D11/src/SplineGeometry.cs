@@ -16,7 +16,7 @@ namespace SeldaVik.Graphics.Direct3D11
         List<SplineGeometryBuffer> buffers = new List<SplineGeometryBuffer>();
 
         public int SplineCount { get { return description.SplineCount; } }
-        public int ControlPointPerSpline { get { return description.SplineCount; } }
+        public int ControlPointPerSpline { get { return description.ControlPointPerSpline; } }
 
         /// <summary>
         /// Linear search that returns the first buffer with the attribute, or null when no buffer
