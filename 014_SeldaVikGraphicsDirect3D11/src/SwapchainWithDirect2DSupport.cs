@@ -105,8 +105,8 @@ namespace SeldaVik.Graphics.Direct3D11
 				{
 					BitmapOptions = BitmapOptions.Target | BitmapOptions.CannotDraw,
 					PixelFormat = new PixelFormat(Format.B8G8R8A8_UNorm, SharpDX.Direct2D1.AlphaMode.Ignore),
-					DpiX = 192,
-					DpiY = 192
+					DpiX = 96,
+					DpiY = 96
 				};
 
 				swapchainBitmap = new SharpDX.Direct2D1.Bitmap1(deviceContext, dxSurface, bitmapProperties);
