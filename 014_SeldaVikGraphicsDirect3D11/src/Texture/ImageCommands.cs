@@ -21,7 +21,7 @@ namespace SeldaVik.Graphics.Direct3D11.Texture
         /// <summary>
         /// Signed alpha
         /// </summary>
-        BC4S = (int)SharpDX.DXGI.Format.BC5_SNorm,
+        BC4S = (int)SharpDX.DXGI.Format.BC4_SNorm,
         /// <summary>
         /// Unsigned normals
         /// </summary>
