@@ -42,7 +42,10 @@ namespace SeldaVik.Graphics.Direct3D11
 
 			// Each mip halves the size, rounded down, with a floor of 1; for example 1000x600 at
 			// mip 3 gives 125x75, and 4x4 at mip 3 gives 1x1.
-			int mipSlice = view.Description.Texture2D.MipSlice;
+			RenderTargetViewDimension viewDimension = view.Description.Dimension;
+			int mipSlice = (viewDimension == RenderTargetViewDimension.Texture2DMultisampled || viewDimension == RenderTargetViewDimension.Texture2DMultisampledArray)
+				? 0
+				: view.Description.Texture2D.MipSlice;
 			int width = desc.Width;
 			int height = desc.Height;
 			for(int i =0; i< mipSlice;i++)
