@@ -67,7 +67,7 @@ namespace SeldaVik.Graphics.Direct3D11
         public Texture3D ParentTexture => parentTexture;
         /// <summary>
         /// sliceIndex selects a mip level; all depth slices are bound. DepthSliceCount uses the
-        /// full depth, which may exceed the depth of smaller mips.
+        /// depth of the selected mip.
         /// </summary>
         public static Texture3dRenderView MipSlice(
             Texture3D texture,
@@ -82,7 +82,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 Texture3D = new RenderTargetViewDescription.Texture3DResource
                 {
                     FirstDepthSlice = 0,
-                    DepthSliceCount = texture.Description.Depth,
+                    DepthSliceCount = Math.Max(1, texture.Description.Depth >> sliceIndex),
                     MipSlice = sliceIndex
                 }
             };
