@@ -72,7 +72,7 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// sliceIndex selects a mip level; WSize uses the full depth for every level.
+        /// sliceIndex selects a mip level; WSize uses the depth of that level.
         /// </summary>
         public static Texture3dUnorderedView MipSlice(
             Texture3D texture,
@@ -87,7 +87,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 Texture3D = new UnorderedAccessViewDescription.Texture3DResource
                 {
                     FirstWSlice = 0,
-                    WSize = texture.Description.Depth,
+                    WSize = Math.Max(1, texture.Description.Depth >> sliceIndex),
                     MipSlice = sliceIndex
                 }
             };
