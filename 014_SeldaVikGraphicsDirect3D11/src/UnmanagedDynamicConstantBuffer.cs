@@ -40,12 +40,11 @@ namespace SeldaVik.Graphics.Direct3D11
                 throw new ArgumentNullException(nameof(device));
             }
 
-            // Native memory of the unpadded size; Flush uploads buffer.Size, which may be up to 15
-            // bytes more.
-            data = SharpDX.Utilities.AllocateMemory(size);
-
+            // Native memory of the padded buffer.Size, since Flush uploads that many bytes.
             buffer = new SeldaVik.Graphics.Direct3D11.DynamicConstantBuffer(device, resourceTracker, size, IntPtr.Zero,
                 defaultBindSlot, defaultStages);
+
+            data = SharpDX.Utilities.AllocateMemory(buffer.Size);
         }
 
         public int DefaultBindSlot => buffer.DefaultBindSlot;
@@ -84,7 +83,11 @@ namespace SeldaVik.Graphics.Direct3D11
         public void Dispose()
         {
             Utilities.SafeDispose(ref buffer);
-            SharpDX.Utilities.FreeMemory(data);
+            if (data != IntPtr.Zero)
+            {
+                SharpDX.Utilities.FreeMemory(data);
+                data = IntPtr.Zero;
+            }
         }
 
         public static implicit operator Buffer(UnmanagedDynamicConstantBuffer constantBuffer)
