@@ -151,8 +151,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 
 		/// <summary>
-		/// Call between Attach and Detach. The range is clamped to the last face, e.g. with 100
-		/// faces, starting at 90 with 20 gives an end of 99.
+		/// Call between Attach and Detach. The range is clamped to the face count, e.g. with 100
+		/// faces, starting at 90 with 20 gives an end of 100.
 		/// </summary>
 		public void Step(Direct3D11GraphicsContext graphicsContext, Matrix customMatrix, int faceCount, bool flatNormals, bool flipNormals)
 		{
@@ -165,7 +165,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 			cb.flipNormals = flipNormals ? 1 : 0;
 			if (cb.FaceEnd >= geometryFaceCount)
 			{
-				cb.FaceEnd = geometryFaceCount - 1;
+				cb.FaceEnd = geometryFaceCount;
 			}
 
 			graphicsContext.WriteConstantBuffer(constantBuffer, ref cb);
