@@ -51,7 +51,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 
         /// <summary>
-        /// Velocity uses a two-channel format, while temperature, density and pressure use
+        /// Velocity uses a four-channel format, while temperature, density and pressure use
         /// single-channel formats.
         /// </summary>
         WriteableVolumeTexturetWithReadView velocity1;
@@ -137,7 +137,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
         {
 
             Format tempPresOrDivergenceFormat = highResolution ? Format.R32_Float : Format.R16_Float;
-            Format velFormat = highResolution ? Format.R32G32_Float : Format.R16G16_Float;
+            Format velFormat = highResolution ? Format.R32G32B32A32_Float : Format.R16G16B16A16_Float;
             Format densFormat = highResolution ? Format.R32G32B32A32_Float : Format.R16G16B16A16_Float;
 
 
@@ -335,6 +335,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
                 SharpDX.Utilities.Swap(ref velocity1, ref velocity2);
                 SharpDX.Utilities.Swap(ref density1, ref density2);
                 SharpDX.Utilities.Swap(ref temperature1, ref temperature2);
+                graphicsContext.ResourceBindings.DetachComputeResourceWriteView(1);
+                graphicsContext.ResourceBindings.DetachComputeResourceWriteView(2);
                 graphicsContext.ResourceBindings.DetachResourceReadViews(0, 8, ResourceBindingStageFlags.Pixel);
             }
 
