@@ -115,8 +115,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             graphicsContext.ClearRenderTarget(CountTextureRenderView, Color4.Black);
 
             graphicsContext.WriteConstantBuffer<cbData>(dataBuffer, ref cb);
-            graphicsContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Pixel);
-            graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Vertex | ResourceBindingStageFlags.Pixel);
+            graphicsContext.ResourceBindings.AttachBufferReadView(positionBuffer, 0, ResourceBindingStageFlags.Vertex | ResourceBindingStageFlags.Pixel);
 
             graphicsContext.PushFrameBuffer(writeCountFrameBufffer);
             graphicsContext.PushState(renderState);
