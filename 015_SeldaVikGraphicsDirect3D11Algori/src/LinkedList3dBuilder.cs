@@ -18,6 +18,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
         LinkedListShaders shaders;
         int cellCount;
+        Direct3D11GraphicsDevice graphicsDevice;
+        int linkCapacity;
 
         StructuredBufferWriteView linkWriteBuffer;
         StructuredBufferWriteView offsetWriteBuffer;
@@ -72,13 +74,15 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
             this.cellCount = cellCount;
             this.shaders = shaders;
+            this.graphicsDevice = graphicsDevice;
+            linkCapacity = actualCellCount;
 
             countBuffer = graphicsDevice.ResourceFactory.CreateDefaultConstantBuffer(sizeof(int) * 4);
             dataBuffer = graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<cbData>();
 
 
-            // The link buffer has cellCount³ entries, not one per point. If elementCount is larger
-            // than that, appends go beyond its capacity.
+            // The link buffer starts with cellCount³ entries, not one per point. If elementCount is
+            // larger than that, Apply grows it to hold one link per point.
             using (var linkStructBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(actualCellCount, sizeof(uint) * 2))
             {
                 linkWriteBuffer = linkStructBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Append);
@@ -111,6 +115,18 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             // Every cell head is reset to -1, which means an empty list. Without this, lists from
             // the previous frame would stay linked in.
             graphicsContext.ClearWriteView(offsetWriteBuffer, -1);
+
+            if (elementCount > linkCapacity)
+            {
+                SeldaVik.Core.Utilities.SafeDispose(ref linkWriteBuffer);
+                SeldaVik.Core.Utilities.SafeDispose(ref linkReadBuffer);
+                using (var linkStructBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer(elementCount, sizeof(uint) * 2))
+                {
+                    linkWriteBuffer = linkStructBuffer.AcquireWriteView(StructuredBufferWriteViewOption.Append);
+                    linkReadBuffer = linkStructBuffer.AcquireReadView();
+                }
+                linkCapacity = elementCount;
+            }
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(dataBuffer, 0, ResourceBindingStageFlags.Compute);
             graphicsContext.ResourceBindings.AttachConstantBuffer(countBuffer, 1, ResourceBindingStageFlags.Compute);
