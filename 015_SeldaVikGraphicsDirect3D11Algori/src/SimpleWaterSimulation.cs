@@ -19,8 +19,8 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
 		SharpDX.Size2 currentSize = SharpDX.Size2.Zero;
 		/// <summary>
-		/// resources[0] is the write target and also the result; 1 and 2 hold the two earlier
-		/// steps.
+		/// resources[0] is the write target; 1 and 2 hold the two earlier steps, and 1 is the
+		/// result.
 		/// </summary>
 		RenderTargetWithReadView[] resources = new RenderTargetWithReadView[3];
 
@@ -56,7 +56,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 				graphicsContext.ClearRenderTarget(resources[i].RenderView, Color4.Black);
 		}
 
-		public Texture2dReadView Result => resources[0].ReadView;
+		public Texture2dReadView Result => resources[1].ReadView;
 
 		/// <summary>
 		/// Every iteration writes resources[0] from slots 1 and 2, then rotates the frames, so
