@@ -222,11 +222,14 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
         }
 
         /// <summary>
-        /// Only the blur shader is disposed here; vs, gs and ps are not.
+        /// The blur shader and vs, gs and ps are all disposed here.
         /// </summary>
         public void Dispose()
         {
             SeldaVik.Core.Utilities.SafeDispose(ref this.cs_blur);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.vs);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.gs);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.ps);
         }
     }
 }
