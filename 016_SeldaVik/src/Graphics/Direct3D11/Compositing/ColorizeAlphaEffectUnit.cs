@@ -43,8 +43,8 @@ namespace SeldaVik.Graphics.Direct3D11.Compositing
 
             this.graphicsDevice = graphicsDevice;
 
-            // The buffer is sized for a Vector2 but a Color4 is written into it in Apply.
-            this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Vector2>();
+            // The buffer is sized for the Color4 that is written into it in Apply.
+            this.constantBuffer = this.graphicsDevice.ResourceFactory.CreateDynamicConstantBuffer<Color4>();
             this.shaders = this.graphicsDevice.ShaderCollectionFactory.CreateShaderCollection
                 (() => new ColorizeAlphaShaders(this.graphicsDevice), SchaderCollectionStorage.PreferShared);
 
