@@ -182,10 +182,11 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
 
 
     /// <summary>
-    /// The passed options are not stored, so CreationOptions keeps the previous value.
+    /// The passed options are stored and become the new CreationOptions.
     /// </summary>
     public void SetOptions(RenderWindowCreationOptions creationOptions)
     {
+      this.creationOptions = creationOptions;
       swapChain?.Dispose();
 
       CreateSwapChain(creationOptions);
