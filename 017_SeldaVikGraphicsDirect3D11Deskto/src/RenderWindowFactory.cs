@@ -31,7 +31,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
 
 
     /// <summary>
-    /// The delegate is invoked without a null check even though it is declared nullable.
+    /// When no delegate is supplied, the window receives an empty behaviour list.
     /// </summary>
     public RenderWindow CreateRenderWidow
       (
@@ -44,7 +44,7 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
         d2dContext,
         source,
         creationOptions,
-        behavioursFactory()
+        behavioursFactory?.Invoke() ?? Array.Empty<IRenderWindowBehaviour>()
       );
   }
 }
