@@ -81,6 +81,8 @@ namespace SeldaVik.Graphics.Direct3D11.ComputeShaders {
             output.Value = readView;
         }
         public void Dispose() {
+            Utilities.SafeDispose(ref writeView);
+            Utilities.SafeDispose(ref readView);
             Utilities.SafeDispose(ref effect);
         }
     }
