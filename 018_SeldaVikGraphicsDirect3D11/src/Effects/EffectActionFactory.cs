@@ -579,10 +579,9 @@ namespace SeldaVik.Graphics.Direct3D11.Effects
                                     var colVar = container.CreateDataSink<Spread<Color4>>(name, initCol);
                                     return k =>
                                     {
-                                        // This path writes a four-component vector from the
-                                        // premultiplied color, unlike the three-component writes
-                                        // in the other float3 paths.
-                                        effectVar.TrySetVector4((Vector4)Color4.Premultiply(colVar.Value[k]));
+                                        // This path writes the RGB of the premultiplied color as a
+                                        // three-component vector, like the other float3 paths.
+                                        effectVar.TrySetVector3(Color4.Premultiply(colVar.Value[k]).ToVector3());
                                     };
                                 }
                                 else
