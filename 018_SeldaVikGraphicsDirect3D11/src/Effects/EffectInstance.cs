@@ -204,10 +204,10 @@ namespace SeldaVik.Graphics.Direct3D11.Effects {
         }
 
         public unsafe bool TryGetVector3(out Vector3 result) {
-            // Unlike the Vector2 form, the buffer here is only three floats wide.
-            Vector3 rvalue;
+            // Like the Vector2 form, the read goes into a full Vector4, then is narrowed to three.
+            Vector4 rvalue;
             var success = NativeMethods.flt_fx11_variable_try_get_float_vector(NativePointer, &rvalue);
-            result = rvalue;
+            result = new Vector3(rvalue.X, rvalue.Y, rvalue.Z);
             return success.Success;
         }
 
