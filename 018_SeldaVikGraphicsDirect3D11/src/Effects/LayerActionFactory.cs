@@ -164,7 +164,7 @@ namespace SeldaVik.Graphics.Direct3D11.Effects {
                     return layer => effectVar.TrySetShaderResource(layer.OpacityMask?.View.NativePointer ?? IntPtr.Zero);
                 }
                 if (effectVar.Semantic == "READONLYDEPTHTEXTURE") {
-                    return layer => effectVar.TrySetShaderResource(layer?.DepthReadView.View.NativePointer ?? IntPtr.Zero);
+                    return layer => effectVar.TrySetShaderResource(layer.DepthReadView?.View.NativePointer ?? IntPtr.Zero);
                 }
             }
 
