@@ -63,9 +63,8 @@ public static class VolumeEffectActionFactory
                 case "INITIAL":
                     return ctx => effectVar.TrySetShaderResource(ctx.InitialTexture != null ? ctx.InitialTexture.View.NativePointer : IntPtr.Zero);
                 case "PREVIOUS":
-                    // PREVIOUS is bound to InitialTexture here, not PreviousTexture, so it matches
-                    // INITIAL.
-                    return ctx => effectVar.TrySetShaderResource(ctx.InitialTexture != null ? ctx.InitialTexture.View.NativePointer : IntPtr.Zero);
+                    // PREVIOUS is bound to PreviousTexture, the result of the preceding pass.
+                    return ctx => effectVar.TrySetShaderResource(ctx.PreviousTexture != null ? ctx.PreviousTexture.View.NativePointer : IntPtr.Zero);
                 default:
                     if (effectVar.Semantic != null && effectVar.Semantic.StartsWith("PASSRESULT"))
                     {
