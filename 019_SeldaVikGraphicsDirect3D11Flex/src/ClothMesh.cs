@@ -79,7 +79,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
                 {
                     var triangle = triangles[j];
 
-                    if (triangle.FindEdge(edge) && j != edge.tris0 && edge.tris1 == -1)
+                    if (triangle.FindEdge(edge) && j > edge.tris0 && edge.tris1 == -1)
                     {
                         edge.tris1 = j;
 
