@@ -38,17 +38,16 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         Triangles = 1 << 2 | TextureCoordinates,
 
         /// <summary>
-        /// The values from here on use 3 &lt;&lt; n, so each one sets two adjacent bits. Anisotropy
-        /// (12) shares bit 3 with Density (24), and Density shares bit 4 with RigidBodies (48), so
-        /// HasFlag tests across them overlap.
+        /// The values from here on use 1 &lt;&lt; n, so each one sets a single bit of its own and
+        /// HasFlag tests across them do not overlap.
         /// </summary>
-        Anisotropy = 3 << 2,
-        Density = 3 << 3,
+        Anisotropy = 1 << 3,
+        Density = 1 << 4,
 
-        RigidBodies = 3 << 4,
-        RestPosition = 3 << 5,
+        RigidBodies = 1 << 5,
+        RestPosition = 1 << 6,
 
-        DisplayIndices = 3 << 6
+        DisplayIndices = 1 << 7
     }
 
     public struct FlexEnvironmentD3DOptions
