@@ -282,7 +282,13 @@ namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
         public static extern void NvFlexGetAnisotropy(System.IntPtr solver, System.IntPtr q1, System.IntPtr q2, System.IntPtr q3, System.IntPtr copyDescription);
 
         [DllImport(FLEX_DLL, EntryPoint = "NvFlexGetDeviceLatency")]
-        public static extern void NvFlexGetDeviceLatency(System.IntPtr solver, TriangleMeshId id);
+        private static extern void NvFlexGetDeviceLatencyNative(System.IntPtr solver, out ulong begin, out ulong end, out ulong frequency);
+
+        public static void NvFlexGetDeviceLatency(System.IntPtr solver, TriangleMeshId id)
+        {
+            ulong begin, end, frequency;
+            NvFlexGetDeviceLatencyNative(solver, out begin, out end, out frequency);
+        }
 
         #endregion
 
@@ -366,10 +372,15 @@ namespace SeldaVik.Graphics.Direct3D11.Flex.Interop
         public static extern void NvFlexUnregisterD3DBuffer(System.IntPtr buffer);
 
         /// <summary>
-        /// The return value is marshalled as a string, so the runtime copies the native text.
+        /// The native text is copied into a managed string and left owned by the library.
         /// </summary>
         [DllImport(FLEX_DLL, EntryPoint = "NvFlexGetDeviceName")]
-        public static extern string NvFlexGetDeviceName(System.IntPtr library);
+        private static extern System.IntPtr NvFlexGetDeviceNameNative(System.IntPtr library);
+
+        public static string NvFlexGetDeviceName(System.IntPtr library)
+        {
+            return Marshal.PtrToStringAnsi(NvFlexGetDeviceNameNative(library));
+        }
 
         /// <summary>
         /// Returns the current CUDA context
