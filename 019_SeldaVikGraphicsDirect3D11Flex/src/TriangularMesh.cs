@@ -104,18 +104,18 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         }
 
         /// <summary>
-        /// Returns the corner not matched by a positional check against the edge's ends, or -1 if
-        /// no check passes.
+        /// Returns the corner that is neither of the edge's ends, or -1 if
+        /// every corner is one of them.
         /// </summary>
         public int GetOppositeVertex(int v0, int v1)
         {
-			if (this.v0 != v0 && this.v1 != v1)
+			if (this.v2 != v0 && this.v2 != v1)
 				return this.v2;
 
-			if (this.v1 != v0 && this.v2 != v1)
+			if (this.v0 != v0 && this.v0 != v1)
 				return this.v0;
 
-			if (this.v2 != v0 && this.v0 != v1)
+			if (this.v1 != v0 && this.v1 != v1)
 				return this.v1;
 
             return -1;
