@@ -251,9 +251,8 @@ public class FaceModifierHost : IDisposable
 
         bindingHost.FlushConstantBuffers(graphicsContext);
 
-        // When UV support is active the compute state is not set here, so the caller is
-        // responsible for binding a shader.
-        if (!enableUV) graphicsContext.SetComputeState(computeShader);
+        // The compute state is always set here, whether or not UV support is active.
+        graphicsContext.SetComputeState(computeShader);
     }
 
     public void BuildFaceWeight(GeometryModifierContext modifierContext, int index)
