@@ -192,12 +192,13 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
         }
 
         /// <summary>
-        /// The read-only depth view is not released here.
+        /// The read-only depth view is released here.
         /// </summary>
         public void Dispose()
         {
             Utilities.SafeDispose(ref depthReadView);
             Utilities.SafeDispose(ref depthView);
+            Utilities.SafeDispose(ref readOnlyDepthView);
             Utilities.SafeDispose(ref depthStencil);
             Utilities.SafeDispose(ref stencilReadView);
 
