@@ -117,8 +117,7 @@ namespace SeldaVik.Graphics.Direct3D11
                     0, ResourceBindingStageFlags.Pixel);
 
 
-                    // For texture arrays the slice count is written instead of the clip value, so
-                    // alpha clip receives no value on that path.
+                    // For texture arrays the slice count is written as well as the clip value.
                     if (textureReadView.ArraySize > 1)
                     {
                         int size = textureReadView.ArraySize;
@@ -127,7 +126,7 @@ namespace SeldaVik.Graphics.Direct3D11
                         context.WriteConstantBuffer(sliceInfoBuffer, ref size);
                         context.ResourceBindings.AttachConstantBuffer(sliceInfoBuffer, 2, ResourceBindingStageFlags.Pixel);
                     }
-                    else if (enableAlphaClip)
+                    if (enableAlphaClip)
                     {
                         context.WriteConstantBuffer(clipValueBuffer, ref alphaClipValue);
                         context.ResourceBindings.AttachConstantBuffer(clipValueBuffer, 1, ResourceBindingStageFlags.Pixel);
