@@ -39,6 +39,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             entryPoint: "CS",
             shaderType: ShaderByteCodeType.ComputeShader)]
         [ShaderBoolMacro("PARTICLE_USE_SELECTION", ShaderBoolMacro.Mode.ZeroOne)]
+        [ShaderMacro("ENABLE_DAMP", "1")]
         [ShaderMacro("ENABLE_CLAMP", "1")]
         private ComputeShaderResource[] cs_DampClamp;
 
