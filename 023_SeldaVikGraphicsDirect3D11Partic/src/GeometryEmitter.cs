@@ -126,10 +126,10 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 attributes |= ParticleAttribute.Normals;       
             if (hasAttributeEmitterID)
                 attributes |= ParticleAttribute.EmitterID;                                   
-            // An OBJECTID stream with a Custom attribute still sets only the EmitterID flag, so
-            // the emitter-id output slot is what gets bound for writing.
+            // An OBJECTID stream with a Custom attribute sets the Custom flag, so the custom
+            // output slot is bound for writing.
             if (hasAttributeCustom && hasObjectIDView)
-                attributes |= ParticleAttribute.EmitterID;
+                attributes |= ParticleAttribute.Custom;
       
             bool FetchTexture = false;
             // The texture is sampled only for colour, and only when both texture coordinates and a
