@@ -123,7 +123,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
             if (hasAttributeInitialPosition)
                 attributes |= ParticleAttribute.InitialPosition;
             if (hasAttributeCustom && hasObjectIDView)
-                attributes |= ParticleAttribute.EmitterID;
+                attributes |= ParticleAttribute.Custom;
 
             bool FetchTexture = false;
             if(hasAttributeColor)
