@@ -98,8 +98,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles {
             var hasAttributeNormals = emitterContext.ResourceBinder.HasAttribute(ParticleAttribute.Normals);
             var hasAttributeEmitterID = emitterContext.ResourceBinder.HasAttribute(ParticleAttribute.EmitterID);
 
-            // Emission goes ahead if either positions or normals exist.
-            if (hasPositionView == false && hasNormalView == false)
+            // Emission goes ahead only if both positions and normals exist.
+            if (hasPositionView == false || hasNormalView == false)
                 return ParticleEmitterResult.DidNotRun();
 
             ParticleAttribute attributes = ParticleAttribute.Position | ParticleAttribute.Velocity;
