@@ -55,9 +55,9 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
 
         public ParticleEmitterResult Emit(Direct3D11GraphicsContext graphicsContext, ParticleEmitterContext emitterContext)
         {
-            // Only the position buffer is checked here; EmitLocationBuffer and EmitScaleBuffer are
-            // dereferenced or bound below without a null test.
-            if(this.EmitPositionBuffer == null || !this.Enabled)
+            // The position and location buffers are checked here; EmitScaleBuffer is bound below
+            // without a null test.
+            if(this.EmitPositionBuffer == null || this.EmitLocationBuffer == null || !this.Enabled)
                 return ParticleEmitterResult.DidNotRun();
 
             // Position and velocity are always written; the other attributes are added only when
