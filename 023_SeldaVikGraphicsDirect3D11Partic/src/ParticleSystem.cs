@@ -146,14 +146,17 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
                 });
             }
 
-            // The collision-data reset runs straight on graphicsContext instead of going through
-            // the command encoder.
+            // The collision-data reset is also queued through the command encoder, so it runs
+            // after the emitter commands.
             if (properties.Attributes.ContainsFlags(ParticleAttribute.CollisionData))
             {
-                graphicsContext.SetComputeState(initializers.ResetCollisionData());
-                var writeBound = resourceBinder.BindForWrite(graphicsContext, ParticleAttribute.CollisionData, 0);
-                behaviourContext.DispatchEmitted(graphicsContext);
-                writeBound.Dispose();
+                graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("Reset Collision Data", (c) =>
+                {
+                    c.SetComputeState(initializers.ResetCollisionData());
+                    var writeBound = resourceBinder.BindForWrite(c, ParticleAttribute.CollisionData, 0);
+                    behaviourContext.DispatchEmitted(c);
+                    writeBound.Dispose();
+                });
             }
 
             // PostEmitInitializer behaviours come after the resets, so they see particles that
