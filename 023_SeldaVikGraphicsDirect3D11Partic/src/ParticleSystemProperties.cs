@@ -59,7 +59,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             {
                 if (particleCount != value)
                 {
-                    if (particleCount < 1)
+                    if (value < 1)
                         throw new ArgumentOutOfRangeException("ParticleCount", "Particle Count must be at least 1");
                     particleCount = value;
                     RaisePropertyChanged();
