@@ -52,8 +52,8 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             if (this.InputTexture == null || this.DepthTexture == null|| !Enabled)
                 return ParticleEmitterResult.DidNotRun();
 
-            // Transposes the stored field in place, so each call flips Transform again; a value
-            // assigned once alternates between calls unless it is reassigned before every Emit.
+            // Transposes the stored field for upload; it is transposed back once the constant
+            // buffer has been written, so the stored value stays as assigned.
             bufferData.Transform = Matrix.Transpose(bufferData.Transform);
             // The resolution comes from InputTexture alone, so the other textures are expected to
             // match its size.
@@ -91,6 +91,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             var binder = emitterContext.ResourceBinder.BindForWrite(graphicsContext, attributes, 0);
 
             graphicsContext.WriteConstantBuffer(this.cbuffer, ref bufferData);
+            bufferData.Transform = Matrix.Transpose(bufferData.Transform);
             graphicsContext.WriteConstantBuffer(this.cameraBuffer, ref camData);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(this.cbuffer, 0, ResourceBindingStageFlags.Compute);
