@@ -32,6 +32,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShader[] cs;
 
+        [ShaderStringRange("STRAND_RESOLUTION", "4", "8", "12", "16", "32", "64")]
         [ShaderMacro("PARTICLE_USE_SELECTION", "1")]
         [ShaderDescriptor("/fx/particles/behaviours/force//SpringsSharedMemory.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShader[] cs_selection;
