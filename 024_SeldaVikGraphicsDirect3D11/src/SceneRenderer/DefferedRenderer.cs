@@ -207,6 +207,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         public void SetupLightsAndShadows(Camera camera, IReadOnlyList<Spread<Light>> lights, Spread<RenderLayerItem> opaqueLayers, RenderLayerContext layerContext)
         {
             /* divide lights into Shadow Casting and nonShadowCasting , Textured and Non textured */
+            for (int i = 0; i < shadowPass.Count; i++)
+            {
+                shadowPass[i].Dispose();
+            }
             shadowPass.Clear();
 
             lightmapviewprojection.Clear();
@@ -354,7 +358,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
                 // The light map uses the shadow pass's own view-projection, so the projected
                 // texture lines up with the shadow map.
-                if (li.IntensityMapSettings.Enabled)
+                if (li.IntensityMapSettings.Enabled && lightMaps.SliceCount > 0)
                 {
                     // IntensityTextureIndex must be within lightMaps' slice range.
                     var map = lightMaps[li.IntensityMapSettings.IntensityTextureIndex];
@@ -382,7 +386,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 var spotlight = li.GetSpotLightForInterop();
                 graphicsContext.WriteConstantBuffer(lightConstantBuffer, ref spotlight);
 
-                if (li.IntensityMapSettings.Enabled)
+                if (li.IntensityMapSettings.Enabled && lightMaps.SliceCount > 0)
                 {
                     var map = lightMaps[li.IntensityMapSettings.IntensityTextureIndex];
 
@@ -712,11 +716,6 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 };
                 graphicsDevice.CommandEncoder.PushCommand(ref cleanUpCommand);
 
-                for (int i = 0; i < shadowPass.Count; i++)
-                {
-                    shadowPass[i].Dispose();
-                }
-
 
             }
 
@@ -745,6 +744,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             environmentRenderCommand.Dispose();
             blitUnlitCommand.Dispose();
+
+            for (int i = 0; i < shadowPass.Count; i++)
+            {
+                shadowPass[i].Dispose();
+            }
+            shadowPass.Clear();
 
         }
 
