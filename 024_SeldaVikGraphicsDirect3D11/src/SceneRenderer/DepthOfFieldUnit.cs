@@ -83,7 +83,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             var graphicsContext = processorContext.GraphicsContext;
 
             // attach empty layout
-            graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
+            graphicsContext.AttachNullLayout(PrimitiveTopology.TriangleList);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
@@ -125,7 +125,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // written here from slots 1 and 2.
             graphicsContext.SetPipelineState(linDepthCocShaders.GetPipelineState(LinearDepthCOCShaders.LinearDepthCOCMode.DepthCocSOA));
 
-            // Three points with a null layout; the shader builds the full-screen coverage itself,
+            // Three vertices with a null layout; the shader builds the full-screen coverage itself,
             // so no vertex buffer is bound.
             graphicsContext.DrawPoints(3, 0);
 
