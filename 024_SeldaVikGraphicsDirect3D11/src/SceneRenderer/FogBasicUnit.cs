@@ -126,7 +126,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
         {
             var graphicsContext = processorContext.GraphicsContext;
 
-            graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
+            graphicsContext.AttachNullLayout(PrimitiveTopology.TriangleList);
             graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
             // OtherSettings is copied into the buffer every frame, so changes show up on the next
