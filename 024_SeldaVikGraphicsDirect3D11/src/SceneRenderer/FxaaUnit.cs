@@ -101,7 +101,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             var graphicsContext = processorContext.GraphicsContext;
 
             // attach empty layout
-            graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
+            graphicsContext.AttachNullLayout(PrimitiveTopology.TriangleList);
 
             graphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
 
