@@ -436,8 +436,11 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
              */
             sceneDepthLinear.Unlock();
             // In full-resolution mode depthTarget and sceneDepthLinear are the same target, so it
-            // is unlocked twice.
-            depthTarget.Unlock();
+            // is unlocked only once.
+            if (!EffectProperties.FullResolution)
+            {
+                depthTarget.Unlock();
+            }
             aoRaw0.Unlock();
             aoRaw1.Unlock();
             aoBlur0.Unlock();
