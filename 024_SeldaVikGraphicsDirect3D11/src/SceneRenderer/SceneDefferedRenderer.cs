@@ -168,8 +168,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 layerContext.OpacityMask = alphaMaskTarget.Resource.ReadView;
             }
             
-            // With ForceUnlit, lights and shading are skipped, so the shaded texture is not
-            // updated this frame.
+            // With ForceUnlit, lights and shading are skipped; the diffuse buffer stands in for
+            // the shaded result below.
             if( !renderOptions.ForceUnlit )
             {
                 graphicsDevice.CommandEncoder.PushGroupNameOnly("Attach Lights");
@@ -246,6 +246,12 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 
                 this.overlayFrameBuffer.RenderTargets[0] = renderer.ShadedTextureWriteView;
                 
+                // When unlit, the diffuse buffer is copied into the shaded texture, so the editor
+                // and overlay layers below draw on top of it.
+                if( renderOptions.ForceUnlit )
+                {
+                    graphicsContext.Copy( renderer.GBuffers.DiffuseRoughView , renderer.ShadedTextureWriteView );
+                }
                 finalOutput = renderer.ShadedTexture ;
                 alphaMaskView = renderer.ShadedTextureWriteView;
             }
