@@ -24,10 +24,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11.RenderScene
             this.graphicsDevice = graphicsDevice;
 
             // One pixel shader resource at slot 0 for the input texture; the sampler entry at slot
-            // 0 is declared with a count of zero.
+            // 0 is declared with a count of one.
             var tableBuilder = new ResourceBindingTableBuilder()
                 .AddShaderResourcesEntry(slot: 0, count: 1, ResourceBindingStageFlags.Pixel)
-                .AddSamplerEntry(slot: 0, count: 0, ResourceBindingStageFlags.Pixel);
+                .AddSamplerEntry(slot: 0, count: 1, ResourceBindingStageFlags.Pixel);
 
             resourceTable = tableBuilder.Build();
 
