@@ -70,6 +70,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             if (output.Value != null)
             {
                 contentLoader.Release(resource);
+                resource = null;
             }
             output.Value = null;
 
@@ -103,10 +104,19 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
 
                     resource = contentLoader.Load<TResource>(asset.Value);
-                    // Converts only when the loader returns a different instance. A same-instance
-                    // reload keeps the existing output.
-                    if (prevItem != resource)
+
+                    // Runs only when Load succeeded, so the reference from the previous frame is
+                    // given back once.
+                    if (prevItem != null)
                     {
+                        contentLoader.Release(prevItem);
+                    }
+
+                    // Converts when the loader returns a different instance or there is no output
+                    // yet. A same-instance reload keeps the existing output.
+                    if (prevItem != resource || output.Value == null)
+                    {
+                        output.Value = null;
                         output.Value = ConvertOutput(resource);
                     }
                 }
@@ -116,12 +126,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     systemNotification.AddNotification(this, error);
                 }
 
-                // Runs even when Load threw, so the reference from the previous frame is always
-                // given back.
-                if (prevItem != null)
-                {
-                    contentLoader.Release(prevItem);
-                }
             }
 
             OnEvaluate();
