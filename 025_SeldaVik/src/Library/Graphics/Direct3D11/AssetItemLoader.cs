@@ -87,12 +87,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
 
                     TResource newValue = contentLoader.Load<TResource>(asset.Value);
-                    // On failure the output keeps the previous value, even though that value is
+                    // On failure the output is cleared, since the previous value is
                     // still released below.
                     output.Value = newValue;
                 }
                 catch (Exception ex)
                 {
+                    output.Value = null;
                     error = new Notification(NotificationSeverity.Error, ex.Message);
                     systemNotification.AddNotification(this, error);
                 }
