@@ -38,6 +38,7 @@ namespace SeldaVik.Nodes.Automaton
         private bool playing = false;
         private float length;
         private INotification error;
+        private IRootNodeContainer container;
 
         public AudioAsset(TimelineManagerBase tl, ContentLoader contentLoader, ISystemNotification systemNotification)
         {
@@ -98,6 +99,7 @@ namespace SeldaVik.Nodes.Automaton
             output = container.CreateDataSource<AudioChannel>("Output", 0);
 
             container.Context.OnBeginFrame += Context_OnBeginFrame;
+            this.container = container;
         }
 
         /// <summary>
@@ -141,7 +143,9 @@ namespace SeldaVik.Nodes.Automaton
         {
             if (output.Value != null)
             {
+                Bass.BASS_StreamFree(output.Value.Handle);
                 output.Value = null;
+                playing = false;
             }
 
             if (error != null)
@@ -181,6 +185,9 @@ namespace SeldaVik.Nodes.Automaton
         }
         public void Dispose()
         {
+            timeline.Player.PlayStatusChanged -= Player_PlayStatusChanged;
+            if (container != null)
+                container.Context.OnBeginFrame -= Context_OnBeginFrame;
             if (output.Value != null)
                 Bass.BASS_StreamFree(output.Value.Handle);
             if (audioData != null)
@@ -195,7 +202,7 @@ namespace SeldaVik.Nodes.Automaton
         {
             if (!attachtl.Value)
             {
-                if (play.Value && !playing)
+                if (play.Value && !playing && output.Value != null)
                 {
                     Bass.BASS_ChannelPlay(output.Value.Handle, false);
                     playing = true;
