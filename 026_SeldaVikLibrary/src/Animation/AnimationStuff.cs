@@ -268,7 +268,7 @@ namespace SeldaVik.Library.Animation
                 current = initialValue;
                 first = false;
             }
-            else
+            else if (apply)
             {
                 // Each step moves by noise times width, with noise between -0.5 and 0.5, so one
                 // step is at most half the width either way.
@@ -304,7 +304,7 @@ namespace SeldaVik.Library.Animation
                 current = initialValue;
                 first = false;
             }
-            else
+            else if (apply)
             {
                 float noise1 = RandomUtil.NextFloat(random, -0.5f, 0.5f);
                 float noise2 = RandomUtil.NextFloat(random, -0.5f, 0.5f);
