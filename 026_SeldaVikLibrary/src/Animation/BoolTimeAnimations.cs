@@ -53,6 +53,11 @@ namespace SeldaVik.Library.Animation
                     isOpened = false;
                 }
             }
+            if (reset)
+            {
+                isOpened = false;
+                openTime = 0;
+            }
             lastTime = time;
             return isOpened;
         }
