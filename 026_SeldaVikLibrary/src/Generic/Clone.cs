@@ -11,7 +11,7 @@ namespace SeldaVik.Library.Generic
     /// </summary>
     [Stateful]
 	public class Clone<TItem> where TItem: struct{
-		private bool first;
+		private bool first = true;
 		private TItem lastItem;
 
 		[Metadata("flt.library.base.generics.clone", "Clone", "Generic",
