@@ -12,7 +12,7 @@ namespace SeldaVik.Library.Generic
     /// </summary>
     [Stateful]
 	public class Keep<TItem> where TItem: struct{
-		private bool first;
+		private bool first = true;
 		private TItem lastItem;
 
 		[Metadata("flt.library.base.generics.keep", "Keep", "Generic",
