@@ -90,7 +90,7 @@ namespace SeldaVik.Library.Maths
         [SelfDelegate("flt.library.base.arithmetic.self.power")]
         public static float Pow(float input, float power)
         {
-            return (float)System.Math.Pow(input, Math.Abs(power));
+            return (float)System.Math.Pow(input, power);
         }
 
         [Metadata("flt.library.base.arithmetic.round", CommandSymbol = "Power", Category = "Value", Author = "Seldavik")]
