@@ -44,7 +44,7 @@ namespace SeldaVik.Library.Maths
         [Operator, Slicewise(false)]
         public static BoundingBox Inflate(BoundingBox input, float amount)
         {
-            return new BoundingBox(input.Minimum * amount, input.Maximum * amount);
+            return new BoundingBox(input.Minimum - new Vector3(amount), input.Maximum + new Vector3(amount));
         }
 
         [Metadata("flt.library.maths.boundingbox.containspoint", Name = "Contains", Category = "BoundingBox", SubCategory = "Point", Author = "Seldavik")]
