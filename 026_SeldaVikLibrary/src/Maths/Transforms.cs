@@ -307,11 +307,11 @@ namespace SeldaVik.Library.Maths
             Vector3 center
             )
         {
-            // Builds T(center) * transformIn * T(-center), the reverse of RotateCenter's order, so
-            // the pivot runs outermost-first.
-            Matrix CenterMatrix = Matrix.Translation(center);
+            // Builds T(-center) * transformIn * T(center), the same order as RotateCenter, so
+            // transformIn pivots around center.
+            Matrix CenterMatrix = Matrix.Translation(-center);
             CenterMatrix *= transformIn;
-            CenterMatrix *= Matrix.Translation(-center);
+            CenterMatrix *= Matrix.Translation(center);
 
             return CenterMatrix;
         }
