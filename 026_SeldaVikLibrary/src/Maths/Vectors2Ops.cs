@@ -133,7 +133,8 @@ namespace SeldaVik.Library.Maths
         {
             // SharpDX TransformCoordinate applies the full matrix including translation and then
             // divides by the resulting w. This makes it suitable for points under a projection.
-            return Vector2.TransformCoordinate(new Vector2(x, y), transformIn);
+            Vector3 result = Vector3.TransformCoordinate(new Vector3(x, y, z), transformIn);
+            return new Vector2(result.X, result.Y);
         }
 
         /// <summary>
