@@ -8,7 +8,7 @@ using SeldaVik.Runtime;
 namespace SeldaVik.Library.Observables
 {
     [Stateful]
-    public class ObservableConcat<TItem> : IObserver<TItem>
+    public class ObservableConcat<TItem> : IObserver<TItem>, IDisposable
     {
         object syncRoot = new Object();
 
@@ -64,10 +64,25 @@ namespace SeldaVik.Library.Observables
                 return res;
             }
         }
+
+        public void Dispose()
+        {
+            if (observerDisposable != null)
+            {
+                observerDisposable.Dispose();
+                observerDisposable = null;
+            }
+            currentObservable = null;
+
+            lock (syncRoot)
+            {
+                lastItems.Clear();
+            }
+        }
     }
 
     [Stateful]
-    public class ObservableLast<TItem> : IObserver<TItem>
+    public class ObservableLast<TItem> : IObserver<TItem>, IDisposable
     {
         IObservable<TItem> currentObservable;
         IDisposable observerDisposable;
@@ -108,10 +123,20 @@ namespace SeldaVik.Library.Observables
 
             return lastItem;
         }
+
+        public void Dispose()
+        {
+            if (observerDisposable != null)
+            {
+                observerDisposable.Dispose();
+                observerDisposable = null;
+            }
+            currentObservable = null;
+        }
     }
 
     [Stateful]
-    public class ObservableQueue<TItem> : IObserver<TItem>
+    public class ObservableQueue<TItem> : IObserver<TItem>, IDisposable
     {
         object syncRoot = new Object();
         Queue<TItem> currentQueue = new Queue<TItem>();
@@ -176,6 +201,16 @@ namespace SeldaVik.Library.Observables
                 queueSize = 0;
                 return false;
             }
+        }
+
+        public void Dispose()
+        {
+            if (observerDisposable != null)
+            {
+                observerDisposable.Dispose();
+                observerDisposable = null;
+            }
+            currentObservable = null;
         }
     }
 }
