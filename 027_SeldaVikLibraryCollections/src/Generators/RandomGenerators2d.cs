@@ -59,9 +59,9 @@ namespace SeldaVik.Library.Collections.Generators
         public Spread<Vector2> GenerateDiscRectangle(Vector2 center, [Default(0.1f)] Vector2 size, float minimumDistance, Func<Vector2, float> modulation, int seed)
         {
             Random random = new Random(seed);
-            // The centre values are passed as RectangleF X/Y, which in SharpDX are the left/top
-            // corner of the rectangle.
-            var poisson = PoissonDiscGenerator.SampleRectangle(new SharpDX.RectangleF(center.X, center.Y, size.X, size.Y), minimumDistance, modulation, random);
+            // RectangleF X/Y in SharpDX are the left/top corner, so the centre is offset by half
+            // the size.
+            var poisson = PoissonDiscGenerator.SampleRectangle(new SharpDX.RectangleF(center.X - size.X * 0.5f, center.Y - size.Y * 0.5f, size.X, size.Y), minimumDistance, modulation, random);
             data.AssignFrom(poisson);
             return data;
         }
