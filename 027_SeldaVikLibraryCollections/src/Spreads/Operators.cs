@@ -90,6 +90,7 @@ namespace SeldaVik.Library.Collections.Spreads
             // beyond the new count are dropped one per insert, not all at once.
             if (reset || currentFrameCount != frameCount)
             {
+                if (reset) queue.Clear();
                 currentFrameCount = frameCount;
                 output.SliceCount = 0;
                 outputBucketSize.SliceCount = 0;
@@ -150,6 +151,11 @@ namespace SeldaVik.Library.Collections.Spreads
                 // and the playback search can take the first matching interval.
                 queueTime.Add((float)stopWatch.Elapsed.TotalSeconds);
                 queueData.Add(input);
+                while (queueTime.Count > elementCount && queueTime.Count > 0)
+                {
+                    queueTime.RemoveAt(0);
+                    queueData.RemoveAt(0);
+                }
                 return input;
             } else { 
                 // Before anything is recorded, playback returns default(TItem).
