@@ -356,7 +356,7 @@ namespace SeldaVik.Library.Collections.Spreads
         {
             for (int i = 0; i < input.SliceCount; i++)
             {
-                if (input[i].Equals(search))
+                if (object.Equals(input[i], search))
                 {
                     isFound = true;
                     return i;
