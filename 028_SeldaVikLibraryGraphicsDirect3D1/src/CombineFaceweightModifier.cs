@@ -23,6 +23,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         int source2;
         int targetChannel;
         float amount;
+        bool enabled;
 
         Spread<GeometryModifierDelegate> parentModifiers;
 
@@ -44,6 +45,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.source2 = source2;
             this.targetChannel = targetChannel;
             this.amount = amount;
+            this.enabled = enabled;
             this.parentModifiers = parentModifiers;
 
             return GeometryModifierDelegate;
@@ -54,6 +56,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // Fewer than two weight channels means there is nothing to combine, and the parent
             // modifiers are skipped as well, not only the blend.
             if (modifierContext.geometryData.indexWeightBuffers.SliceCount < 2) return;
+
+            if (!enabled)
+            {
+                parentModifiers.ApplyAll(modifierContext);
+                return;
+            }
 
             var geometryData = modifierContext.geometryData;
             var graphicsContext = modifierContext.GraphicsContext;
