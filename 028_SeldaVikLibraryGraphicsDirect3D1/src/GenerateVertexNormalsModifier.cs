@@ -55,10 +55,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext)
         {
-            // When disabled, returns before the generator runs, so parent modifiers stored on it
-            // do not run from here either.
+            // When disabled, the generator is skipped but the parent modifiers stored on it
+            // still run here, so upstream geometry changes pass through.
             if (!modifierInstance.Enabled)
+            {
+                modifierInstance.parentModifiers.ApplyAll(modifierContext);
                 return;
+            }
 
             modifierInstance.Apply(modifierContext);
         }
