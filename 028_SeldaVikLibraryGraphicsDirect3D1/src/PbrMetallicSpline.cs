@@ -191,8 +191,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				// above are still set.
 				if (positionBuffer != null)
 				{
-					// Culling is switched off once before the loop but restored after every slice,
-					// so only the first slice draws with culling disabled.
+					// Culling is switched off once before the loop and restored after the last slice,
+					// so every slice draws with culling disabled.
 					if (disableFaceCulling)
 					{
 						RasterizerState rslCW = graphicsDevice.RenderStates.Rasterizer.GetState(RasterizerStatePreset.CullNothingFrontCW);
@@ -279,7 +279,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						// example 4 splines of 32 vertices give 128 patches.
 						context.DrawPoints(splineCount * fect.VertexPerSpline, 0);
 
-						if (disableFaceCulling) // Restore from CW to CCW
+						if (disableFaceCulling && i == sliceCount - 1) // Restore from CW to CCW
 						{
 							context.RestoreState();
 						}
