@@ -56,11 +56,12 @@ namespace SeldaVik.Graphics.Direct3D11
       {
          DomainShader[] ds = options.IsCubic ? ds_cubic : ds_quadratic;
 
-         // Each domain shader array is indexed by two flags: color adds 2 and texturing adds 1. So
+         // The cubic domain shader array is indexed by two flags: color adds 2 and texturing adds 1. So
          // color plus textured picks slot 3, and neither picks slot 0. This assumes the injected
-         // arrays hold four permutations in that order.
-         int ds_selection = options.EnableColor ? 2 : 0;
-         if (options.IsTextured) ds_selection++;
+         // cubic array holds four permutations in that order. The quadratic array has one bool
+         // macro, so slot 1 is the color variant and slot 0 is the one without it.
+         int ds_selection = options.EnableColor ? (options.IsCubic ? 2 : 1) : 0;
+         if (options.IsCubic && options.IsTextured) ds_selection++;
          DomainShader selected_ds = ds[ds_selection];
 
          PixelShader selected_ps;
