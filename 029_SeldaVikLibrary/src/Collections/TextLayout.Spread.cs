@@ -72,7 +72,10 @@ namespace SeldaVik.Library.Collections
                 text = text != null ? text : "";
                 // maximumWidth and maximumHeight set the layout box that the alignment and
                 // wrapping work within.
-                return new TextLayout(factory, text, textFormat, maximumWidth, maximumHeight);                
+                var layout = new TextLayout(factory, text, textFormat, maximumWidth, maximumHeight);
+                layout.TextAlignment = textAlignment;
+                layout.ParagraphAlignment = paragraphAlignment;
+                return layout;
             }
             return null;
         }
