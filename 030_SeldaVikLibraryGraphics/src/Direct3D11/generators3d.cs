@@ -218,6 +218,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         ResolutionY = resolutionY,
       };
 
+      appender.Reset();
       var builder = new SphereQuadBuilder();
       builder.Construct(desc,  appender.AppendVertex, appender.AppendFace);
       return appender;
