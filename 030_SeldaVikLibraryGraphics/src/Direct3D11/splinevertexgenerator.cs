@@ -54,6 +54,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             int indexPrevious = 0;
 
             initial.Clear();
+            List<int> used = new List<int>();
 
             if(useMaxY)
             {
@@ -83,17 +84,17 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                if (preventIdenticalInitial)
                {
                   // finish when there are no vertices to use
-                  if(initial.Count == appender.TotalVertexCount)
+                  if(used.Count == initial.Count)
                      return new Spread<Vector3>();
 
                   int index = nrand.Next(0, initial.Count);
-                  while (initial.Contains(index))
+                  while (used.Contains(initial[index]))
                   {
                      index = nrand.Next(0, initial.Count);
                   }
-                  indexA = index;
+                  indexA = initial[index];
                   indexPrevious = indexA;
-                  initial.Add(index);
+                  used.Add(indexA);
                }
                else
                {
