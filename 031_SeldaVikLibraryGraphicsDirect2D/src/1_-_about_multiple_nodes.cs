@@ -463,14 +463,14 @@ namespace SeldaVik.Library.Graphics.Direct2D
                     transformValues.Add(transformationSum);
 
                 }
-                for (int i = 0; i < sliceCount; i++)
+                for (int i = 0; i < transformValues.Count; i++)
                 {
                     
                     var mode = revertOrder ? TransformMode.PreAbsolute : TransformMode.PostAbsolute;
                 
-                    // Each slice pushes transform[i] with the mode set by revertOrder. The input
-                    // is rendered once per slice between a matching push and pop.
-                    renderer.PushTransform(transform[i], mode);
+                    // Each entry pushes transformValues[i] with the mode set by revertOrder. The input
+                    // is rendered once per entry between a matching push and pop.
+                    renderer.PushTransform(transformValues[i], mode);
                     input.RenderAll(renderer);
                     renderer.PopTransform();
                     
