@@ -197,7 +197,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 Camera = camera,
                 clearColor = clearColor,
-                densityVolumes = null,
+                densityVolumes = densityVolumes,
                 editorLayers = editorLayers,
                 environmentMap = environmentMap,
                 irradianceMap = irradianceMap,
@@ -426,8 +426,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     }
                     else if (layout == CubeCrossLayout.CrossHorizontalReverse)
                     {
-                        // The reverse horizontal layout reads +X and -Z from the same square at
-                        // column 3, row 1.
+                        // The reverse horizontal layout reads +X from column 3 and -Z from
+                        // column 2, both in row 1.
                         graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, edgeSize * 3, edgeSize, sourceSize, t.ParentTexture, 0);
                         graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, edgeSize, edgeSize, sourceSize, t.ParentTexture, 1);
 
@@ -435,7 +435,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, edgeSize * 2, edgeSize * 2, sourceSize, t.ParentTexture, 3);
 
                         graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, 0, edgeSize, sourceSize, t.ParentTexture, 4);
-                        graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, edgeSize * 3, edgeSize, sourceSize, t.ParentTexture, 5);
+                        graphicsDevice.GraphicsContext.CopyTextureRegionToSlice(input.ParentTexture, edgeSize * 2, edgeSize, sourceSize, t.ParentTexture, 5);
                     }
                     else if (layout == CubeCrossLayout.CrossVertical)
                     {
