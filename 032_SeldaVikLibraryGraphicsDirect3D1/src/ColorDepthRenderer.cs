@@ -109,8 +109,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 });
             }
 
-            // These are captured by both queued delegates, so the prepare pass can hand the aspect
-            // it set to the end pass.
+            // These are captured by both queued delegates, so the prepare pass can hand the
+            // camera's original aspect to the end pass.
             bool restoreAspect = false;
             float aspect = 1;
             // Runs later, when the command encoder is executed, not during this call; width and
@@ -125,9 +125,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     if (autoAspect && camera.AutoAspectRatio)
                     {
                         // Example: 1280x720 gives an aspect of about 1.778.
+                        aspect = camera.AspectRatio;
                         camera.AspectRatio = width / (float)height;
                         restoreAspect = true;
-                        aspect = camera.AspectRatio;
                     }
 
                     layerContext.PushCamera(ctx, camera);
@@ -160,8 +160,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.graphicsDevice.CommandEncoder.EnqueueRenderCommandDelegate("End Pass", (ctx) =>
             {
                 ctx.PopFrameBuffer();
-                // Only a supplied camera is popped; the default camera pushed in the else branch
-                // is never popped here.
+                // Whichever camera was pushed in the prepare pass is popped here.
                 if (camera != null)
                 {
                     layerContext.PopCamera(ctx);
@@ -169,6 +168,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     {
                         camera.AspectRatio = aspect;
                     }
+                }
+                else
+                {
+                    layerContext.PopCamera(ctx);
                 }
             });
         }
