@@ -98,12 +98,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     frameBuffer = new FrameBufferView(renderView);
                 }
             }
-            // Depth views are dereferenced without a null check, so both depths are required once
-            // both scenes are present.
+            // A missing depth input binds an empty view in its slot.
             table.SetShaderResource(0, 0, input1.View.NativePointer);
             table.SetShaderResource(0, 1, input2.View.NativePointer);
-            table.SetShaderResource(0, 2, depth1.View.NativePointer);
-            table.SetShaderResource(0, 3, depth2.View.NativePointer);
+            table.SetShaderResource(0, 2, depth1 != null ? depth1.View.NativePointer : IntPtr.Zero);
+            table.SetShaderResource(0, 3, depth2 != null ? depth2.View.NativePointer : IntPtr.Zero);
 
             var command = new GraphicsCommand()
             {
