@@ -87,7 +87,7 @@ namespace SeldaVik.Core.Collections
 
         public bool IsDefault => true;
         public T[] Buffer => this.buffer;
-        public object SyncRoot => new object();
+        public object SyncRoot { get; } = new object();
         public bool IsSynchronized => false;
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace SeldaVik.Core.Collections
 
         public bool IsDefault => true;
         public T[] Buffer => this.buffer;
-        public object SyncRoot => new object();
+        public object SyncRoot { get; } = new object();
         public bool IsSynchronized => false;
 
         public T this[int i] => this.buffer[Utilities.InfiniteModIndexer(i, this.elementCount)];
