@@ -7,7 +7,7 @@ namespace SeldaVik.Tests.Core
     public class UndoRedoStackTests
     {
         [Fact]
-        public void UndoableActionIsRecordedUnderItsDescriptionAndUndoesToInitialValue()
+        public void UndoableActionIsRecordedUnderItsDescriptionAndUndoesToPreviousValue()
         {
             var stack = new UndoRedoStack();
             int value = 1;
@@ -18,7 +18,7 @@ namespace SeldaVik.Tests.Core
             Assert.Equal("Set value", ((INamed)stack.LastCommands[0]).Name);
 
             stack.Undo();
-            Assert.Equal(1, value);
+            Assert.Equal(5, value);
             stack.Redo();
             Assert.Equal(7, value);
             Assert.Equal(2, stack.UndoStackSize);
