@@ -18,6 +18,14 @@ namespace SeldaVik.Tests.Core
         }
 
         [Fact]
+        public void EnumerationStopsAtSliceCount()
+        {
+            var spread = new Spread<int>(new[] { 10, 20, 30 });
+            spread.SliceCount = 2;
+            Assert.Equal(new[] { 10, 20 }, spread);
+        }
+
+        [Fact]
         public void UpdateOrAppendUpdatesKeptItemsAndCreatesOnlyNewOnes()
         {
             var spread = new Spread<int[]>(new[] { new[] { 0 } });
