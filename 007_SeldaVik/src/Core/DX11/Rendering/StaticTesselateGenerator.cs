@@ -42,6 +42,11 @@ namespace SeldaVik.Core.DX11.Rendering
         }
         public void AssignGeometry(IDxGeometry geometry)
         {
+            if (this.geometry != geometry && this.inputlayout != null)
+            {
+                this.inputlayout.Dispose();
+                this.inputlayout = null;
+            }
             this.geometry = geometry;
         }
         public void Initialize(RenderContext context, DX11StructuredBuffer positionBuffer, DX11StructuredBuffer normalsBuffer, DX11StructuredBuffer indexBuffer)
@@ -50,8 +55,8 @@ namespace SeldaVik.Core.DX11.Rendering
 
             context.ClearPipelineStages();
             this.shader.SelectTechnique("Process");
-            // The input layout is built on first use only, so assigning different geometry later
-            // keeps the first layout.
+            // The input layout is built on first use and kept until AssignGeometry sets a
+            // different geometry.
             if (this.inputlayout == null)
             {
                 this.geometry.ValidateLayout(this.shader.GetPass(0).Description.Signature, ref this.inputlayout);
