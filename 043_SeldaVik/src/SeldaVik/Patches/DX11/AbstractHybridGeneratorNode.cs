@@ -157,6 +157,11 @@ namespace SeldaVik.Patches.DX11
 
         public void AssignGeometry(IDxGeometry geometry)
         {
+            if (this.geometry != geometry && layout != null)
+            {
+                layout.Dispose();
+                layout = null;
+            }
             this.geometry = geometry;
         }
 
@@ -171,7 +176,7 @@ namespace SeldaVik.Patches.DX11
             context.ClearPipelineStages();
             ShaderInstance.SelectTechnique("Process");
             functionBinder.Apply(ShaderInstance, geometry);
-            // Layout is validated once and cached for the first geometry's signature.
+            // Layout is validated once and cached until AssignGeometry sets a different geometry.
             if (layout == null)
             {
                 geometry.ValidateLayout(ShaderInstance.GetPass(0).Description.Signature, ref layout);
