@@ -124,6 +124,10 @@ namespace SeldaVik.Patches.DX11 {
         }
 
         public void AssignGeometry(IDxGeometry geometry) {
+            if (this.geometry != geometry && layout != null) {
+                layout.Dispose();
+                layout = null;
+            }
             this.geometry = geometry;
         }
         public void Initialize(RenderContext context, FeralTic.DX11.Resources.DX11StructuredBuffer positionBuffer, FeralTic.DX11.Resources.DX11StructuredBuffer normalsBuffer, FeralTic.DX11.Resources.DX11StructuredBuffer indexBuffer) {
