@@ -18,13 +18,16 @@ namespace SeldaVik.Core.DX11
 
         /// <summary>
         /// SetGenerator must be called first; the points are triangulated, the Voronoi diagram
-        /// built from that, then uploaded.
+        /// built from that, then uploaded. Fewer than three points give null.
         /// </summary>
         public Rendering.Cell2dGeometry Construct(RenderDevice device)
         {
 			InputGeometry geom = new InputGeometry();
 
 			List<Vector2> positions = this.generator.Generate();
+            if (positions.Count < 3) {
+                return null;
+            }
 
             for (int i = 0; i < positions.Count; i++) {
                 geom.AddPoint(positions[i].X, positions[i].Y);
