@@ -186,7 +186,13 @@ namespace SeldaVik.Core.DX11
 
         public void Dispose()
         {
+            this.handlers.ForEach(handler => handler.InvalidateRequest -= InvalidateRequest);
 
+            if (this.ShaderInstance != null)
+            {
+                this.ShaderInstance.Dispose();
+                this.ShaderInstance = null;
+            }
         }
 
         /// <summary>
