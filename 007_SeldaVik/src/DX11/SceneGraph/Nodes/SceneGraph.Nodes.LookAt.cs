@@ -22,7 +22,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             this.Position = new Vector3(0, 0, -2);
             this.Target = Vector3.Zero;
             this.Up = Vector3.UnitY;
-            this.AxisLock = Vector3.One;
+            this.AxisLock = Vector3.Zero;
         }
         public Vector3 Position { get => position; set => position = value; }
         public Vector3 Target { get => target; set => target = value; }
