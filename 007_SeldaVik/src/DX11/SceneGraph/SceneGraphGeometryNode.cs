@@ -222,12 +222,6 @@ namespace SeldaVik.DX11.SceneGraph
             // changed since the last update.
             if (geom == null || invalidate)
             {
-                if (geom != null)
-                {
-                    // The old geometry is released here, but Geometry keeps pointing at it until
-                    // the load task runs, so it should not be drawn in between.
-                    geom.Dispose();
-                }
                 // The new shape is made inside a load task that receives a device, so Geometry and
                 // InitialGeometry are only set when the resource loader runs that task, not on
                 // this call.
@@ -236,8 +230,14 @@ namespace SeldaVik.DX11.SceneGraph
                     // Geometry and InitialGeometry are given the same object, which makes it the
                     // unmodified base that each modifier pass starts from.
                     geom = device.Primitives.FromDescriptor(descriptor);
+                    var old = InitialGeometry;
                     Geometry = geom;
                     InitialGeometry = geom;
+                    if (old != null)
+                    {
+                        // The old geometry is disposed only once its replacement is in place.
+                        old.Dispose();
+                    }
                 });
             }
 
