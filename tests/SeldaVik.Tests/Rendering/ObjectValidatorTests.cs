@@ -38,6 +38,12 @@ namespace SeldaVik.Tests.Rendering
 
                 validator.Reset();
                 Assert.Equal(0, validator.Passed + validator.Failed);
+
+                // A rod along x, turned 45 degrees about y, runs diagonally through the view in
+                // front of the camera.
+                obj.Geometry = new DX11NullGeometry(device) { BoundingBox = new BoundingBox(new Vector3(-20, -0.5f, -0.5f), new Vector3(20, 0.5f, 0.5f)) };
+                obj.WorldTransform = Matrix.RotationY(MathUtil.PiOverFour) * Matrix.Translation(0, 0, 5);
+                Assert.True(validator.Validate(obj));
             }
         }
     }
