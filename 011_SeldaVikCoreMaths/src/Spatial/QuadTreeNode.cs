@@ -53,8 +53,7 @@ namespace SeldaVik.Core.Maths.Spatial
 			{
 				if (children[i].bounds.Contains(point))
 				{
-					children[i].AddPoint(point);
-					return true;
+					return children[i].AddPoint(point);
 				}
 			}
 
