@@ -229,7 +229,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
 
             // attach empty layout
-            graphicsContext.AttachNullLayout(PrimitiveTopology.PointList);
+            graphicsContext.AttachNullLayout(PrimitiveTopology.TriangleList);
 
             // Bound to both the pixel and compute stages because the depth, HBAO, blur and
             // composite passes all read it.
