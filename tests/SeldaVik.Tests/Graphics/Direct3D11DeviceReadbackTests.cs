@@ -1,5 +1,6 @@
 using System.Text;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Core.Graphics.Geometry;
 using SeldaVik.Graphics.Direct3D11;
 using SharpDX;
 using SharpDX.Direct3D;
@@ -63,6 +64,38 @@ namespace SeldaVik.Tests.Graphics
 
                 Assert.True(graphicsDevice.GraphicsContext.Queries.TryGetTimeRange(query, out System.TimeSpan elapsed));
                 Assert.InRange(elapsed.TotalMilliseconds, 15, 5000);
+            }
+        }
+
+        /// <summary>
+        /// Job 14: a refilled appender's tangents come from its own triangle only; the triangle left
+        /// in its storage from before Reset (u along +Y at vertex 0) adds nothing.
+        /// </summary>
+        [Fact]
+        public void TangentsOfARefilledAppenderComeFromItsOwnTriangles()
+        {
+            var graphicsDevice = CreateDevice();
+            var appender = new TriangleGeometryAppender(8, 4);
+            appender.AppendVertex(new Vector3(0, 0, 0), Vector3.UnitZ, new Vector2(0, 0));
+            appender.AppendVertex(new Vector3(1, 0, 0), Vector3.UnitZ, new Vector2(1, 0));
+            appender.AppendVertex(new Vector3(0, 1, 0), Vector3.UnitZ, new Vector2(0, 1));
+            appender.AppendVertex(new Vector3(0, 1, 0), Vector3.UnitZ, new Vector2(1, 0));
+            appender.AppendVertex(new Vector3(-1, 0, 0), Vector3.UnitZ, new Vector2(0, 1));
+            appender.AppendTriangle(new Int3(0, 1, 2));
+            appender.AppendTriangle(new Int3(0, 3, 4));
+
+            appender.Reset();
+            appender.AppendVertex(new Vector3(0, 0, 0), Vector3.UnitZ, new Vector2(0, 0));
+            appender.AppendVertex(new Vector3(1, 0, 0), Vector3.UnitZ, new Vector2(1, 0));
+            appender.AppendVertex(new Vector3(0, 1, 0), Vector3.UnitZ, new Vector2(0, 1));
+            appender.AppendTriangle(new Int3(0, 1, 2));
+
+            var geometry = graphicsDevice.GeometryFactory.FromTriangleAppender(appender, true, out var resources);
+            using (resources)
+            {
+                var tangents = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(geometry.VertexBuffers[3].Buffer);
+                Assert.Equal(1.0f, tangents[0].X, 4);
+                Assert.Equal(0.0f, tangents[0].Y, 4);
             }
         }
     }
