@@ -110,9 +110,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					graphicsContext.ResourceBindings.AttachTextureReadView(textureReadView, 0, ResourceBindingStageFlags.PixelShader);
 					graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointClamp), 0, ResourceBindingStageFlags.PixelShader);
 
-					// A texture array uploads its slice count to pixel-shader slot 2 and the
-					// alpha-clip value is then skipped, so clipping with an array depends on the
-					// shader alone.
+					// A texture array uploads its slice count to pixel-shader slot 2, and the
+					// alpha-clip value goes to slot 1 whenever alpha clip is on.
 					if (isTextureArray)
 					{
 						// Upload the number of slices of the texture array
@@ -120,7 +119,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						graphicsContext.WriteConstantBuffer(this.sliceInfoBuffer, ref sliceInfo);
 						graphicsContext.ResourceBindings.AttachConstantBuffer(sliceInfoBuffer, 2, ResourceBindingStageFlags.PixelShader);
 					}
-					else if (enableAlphaClip)
+					if (enableAlphaClip)
 					{
 						// Alphaclip Value "Cbuffer1"
 						graphicsContext.WriteConstantBuffer(this.clipValueBuffer, ref alphaClipValue);
