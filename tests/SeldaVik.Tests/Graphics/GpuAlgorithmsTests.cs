@@ -39,7 +39,7 @@ namespace SeldaVik.Tests.Graphics
                 cubes.Apply(device.GraphicsContext);
 
                 Assert.Equal(size, fluid.Velocity.Size);
-                Assert.Equal(Format.R16G16_Float, fluid.Velocity.Format);
+                Assert.Equal(Format.R16G16B16A16_Float, fluid.Velocity.Format);
                 Assert.Equal(size, fluid.Pressure.Size);
                 Assert.Equal(Format.R16_Float, fluid.Pressure.Format);
                 Assert.Equal(32 * 16 * 8 * 12, cubes.Geometry.VertexBuffers[0].Buffer.Description.SizeInBytes);
