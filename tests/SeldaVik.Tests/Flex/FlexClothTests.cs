@@ -45,5 +45,21 @@ namespace SeldaVik.Tests.Flex
                 }
             }
         }
+
+        /// <summary>
+        /// Two triangles sharing edge 1-2 give six stretch constraints and one bend constraint,
+        /// between the corners 0 and 3 opposite the shared edge.
+        /// </summary>
+        [Fact]
+        public void ClothMeshGivesOneBendBetweenTheCornersOppositeASharedEdge()
+        {
+            var vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 1) };
+            var mesh = new ClothMesh(vertices, new[] { new Int3(0, 1, 2), new Int3(2, 1, 3) });
+
+            var constraints = Enumerable.Range(0, mesh.constraints.Count).Select(i => mesh.constraints[i]).ToArray();
+            Assert.Equal(6, constraints.Count(c => c.Kind == ClothConstraintKind.Stretch));
+            var bend = Assert.Single(constraints, c => c.Kind == ClothConstraintKind.Bend);
+            Assert.Equal(new[] { 0, 3 }, new[] { bend.Index0, bend.Index1 }.OrderBy(i => i));
+        }
     }
 }
