@@ -115,6 +115,26 @@ namespace SeldaVik.Tests.Particles
         }
 
         /// <summary>
+        /// A multi-shape emitter with no location buffer (the node's default) emits nothing
+        /// instead of failing the step.
+        /// </summary>
+        [Fact]
+        public void MultiShapeEmitterWithoutLocationsEmitsNothing()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice(new ParticleShaderBuilder());
+            using (var system = new ParticleSystemNode(null, device))
+            using (var shapes = new MultiShapeEmitter(device))
+            {
+                var properties = new ParticleSystemProp().This(maxParticles: 1000);
+                var emitter = shapes.This(Matrix.Identity, emitCount: 300, maxElementCount: 1024);
+
+                var reader = Step(system, properties, new[] { emitter }, new IParticleBehaviour[0], new ParticleBehaviourWithSelection[0], new IParticleCollider[0]);
+
+                Assert.Equal(0u, reader.GetEmitData(device.GraphicsContext).EmitCount);
+            }
+        }
+
+        /// <summary>
         /// The count stops at the system's particle count while the write offset wraps round it;
         /// a new frame starts where the offset stands.
         /// </summary>
