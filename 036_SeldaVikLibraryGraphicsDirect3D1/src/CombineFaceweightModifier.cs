@@ -23,7 +23,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         private DynamicConstantBuffer cbamount;
 
-        int source1;int source2; int targetChannel;float amount;
+        int source1;int source2; int targetChannel;float amount;bool enabled;
         Spread<GeometryModifierDelegate> parentModifiers;
         public CombineFaceweightModifier(Direct3D11GraphicsDevice graphicsDevice)
         {
@@ -41,6 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             this.source2 = source2;
             this.targetChannel = targetChannel;
             this.amount = amount;
+            this.enabled = enabled;
             this.parentModifiers = parentModifiers;
             return this.GeometryModifierDelegate;
         }
@@ -50,6 +51,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // parent modifiers are both skipped.
             if (modifierContext.geometryData.IndexWeightChannelCount < 2)
                 return;
+            if (!enabled)
+            {
+                this.parentModifiers.ApplyAll(modifierContext);
+                return;
+            }
             var geo = modifierContext.geometryData;
 
             var graphicsContext = modifierContext.GraphicsContext;
