@@ -17,9 +17,9 @@ namespace SeldaVik.Library.Collections.Reductions
 
             for(int i= 0; i<input1.SliceCount;i++)
             {
-                // The comparison uses Equals on each element, so a null element in the first list
-                // throws for reference types, and floats compare exactly with no tolerance.
-                if(!input1[i].Equals(input2[i]))
+                // The comparison uses object.Equals on each element, so null elements match only
+                // null, and floats compare exactly with no tolerance.
+                if(!object.Equals(input1[i], input2[i]))
                     return false;
             }
 
