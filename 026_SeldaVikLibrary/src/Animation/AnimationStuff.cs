@@ -219,7 +219,7 @@ namespace SeldaVik.Library.Animation
             }
             else
             {
-                output = !previousValue.Equals(value);
+                output = !object.Equals(previousValue, value);
             }
             first = false;
             previousValue = value;
