@@ -345,12 +345,15 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         /// <summary>
         /// The Enabled flag is checked here as well as being stored on the generator. When it is
-        /// off, the generator and its parent chain are not run.
+        /// off, the generator is skipped but its parent chain still runs.
         /// </summary>
         public void Apply(GeometryModifierContext modifierContext)
         {
             if (!modifierInstance.Enabled)
+            {
+                modifierInstance.parentModifiers.ApplyAll(modifierContext);
                 return;
+            }
 
             modifierInstance.Apply(modifierContext);
         }
