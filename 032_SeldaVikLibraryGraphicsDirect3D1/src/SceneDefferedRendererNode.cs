@@ -90,14 +90,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             renderOptions.EnablePostProcessors = enablePostProcessors;
             renderOptions.AutoOrderPostProcessors = autoOrderPostProcessors;
 
-            // A fresh data object is built on every call, with a black clear color, no MSAA and no
-            // density volumes.
+            // A fresh data object is built on every call, with a black clear color and no MSAA.
             SceneRenderData sceneRenderData = new SceneRenderData();
             sceneRenderData.Camera = camera;
             sceneRenderData.clearColor = Color4.Black;
-            // Density volumes are always passed as null here, so the densityVolumes input does not
-            // reach the renderer.
-            sceneRenderData.densityVolumes = null;
+            sceneRenderData.densityVolumes = densityVolumes;
             sceneRenderData.editorLayers = editorLayers;
             sceneRenderData.environmentMap = environmentMap;
             sceneRenderData.irradianceMap = irradianceMap;
