@@ -104,10 +104,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         // allow automatic aspect. For example, 1920x1080 gives 1.777.
                         if(autoAspect && camera.AutoAspectRatio)
                         {
+                            aspect = camera.AspectRatio;
                             camera.AspectRatio = (float)width/(float)height;
 
                             restoreAspect = true;
-                            aspect = camera.AspectRatio;
                         }
 
                         layerContext.PushCamera(ctx,camera);
@@ -154,15 +154,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // The pass is ended before the camera is popped, the reverse of the order in
                     // which they were set up.
                     this.frameBuffer.EndPass(ctx);
-                    if (camera != null)
+                    // Whichever camera was pushed in prepare is popped here.
+                    layerContext.PopCamera(ctx);
+                    if (camera != null && restoreAspect)
                     {
-                        // Only a supplied camera is popped here. The default camera pushed in
-                        // prepare is not popped in this command.
-                        layerContext.PopCamera(ctx);
-                        if (restoreAspect)
-                        {
-                            camera.AspectRatio = aspect;
-                        }
+                        camera.AspectRatio = aspect;
                     }
                 }
             );
