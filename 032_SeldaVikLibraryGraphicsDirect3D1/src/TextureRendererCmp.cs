@@ -95,9 +95,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         // the camera allow it, for example 1280x720 gives 1.777.
                         if (autoAspect && camera.AutoAspectRatio)
                         {
+                            aspect = camera.AspectRatio;
                             camera.AspectRatio = width / (float)height;
                             restoreAspect = true;
-                            aspect = camera.AspectRatio;
                         }
 
                         layerContext.PushCamera(ctx, camera);
@@ -128,15 +128,11 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 // Unbinds compute write slot 0 so the texture can be read by later passes.
                 ctx.ResourceBindings.DetachWriteViewCompute(0);
-                if (camera != null)
+                // Whichever camera was pushed in the prepare step is popped here.
+                layerContext.PopCamera(ctx);
+                if (camera != null && restoreAspect)
                 {
-                    // Only a caller-supplied camera is popped here; the default camera pushed in
-                    // the prepare step is not popped in this delegate.
-                    layerContext.PopCamera(ctx);
-                    if (restoreAspect)
-                    {
-                        camera.AspectRatio = aspect;
-                    }
+                    camera.AspectRatio = aspect;
                 }
             });
         }
@@ -269,9 +265,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     {
                         if (autoAspect && camera.AutoAspectRatio)
                         {
+                            aspect = camera.AspectRatio;
                             camera.AspectRatio = width / (float)height;
                             restoreAspect = true;
-                            aspect = camera.AspectRatio;
                         }
 
                         layerContext.PushCamera(ctx, camera);
@@ -339,13 +335,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             ctx =>
             {
                 frameBuffer.EndPass(ctx);
-                if (camera != null)
+                layerContext.PopCamera(ctx);
+                if (camera != null && restoreAspect)
                 {
-                    layerContext.PopCamera(ctx);
-                    if (restoreAspect)
-                    {
-                        camera.AspectRatio = aspect;
-                    }
+                    camera.AspectRatio = aspect;
                 }
             });
         }
