@@ -21,12 +21,11 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
                 // height yields infinity or NaN.
                 if (autoAspect && camera.AutoAspectRatio)
                 {
+                    // The previous ratio is stored, so End writes it back.
+                    aspect = camera.AspectRatio;
                     camera.AspectRatio = (float)renderSize.Width / renderSize.Height;
 
                     restoreAspect = true;
-                    // The new ratio is stored, not the previous one, so End writes back this same
-                    // value.
-                    aspect = camera.AspectRatio;
                 }
 
                 layerContext.PushCamera(graphicsContext, camera);
