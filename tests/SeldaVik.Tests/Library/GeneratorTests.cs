@@ -55,6 +55,20 @@ namespace SeldaVik.Tests.Library
         }
 
         [Fact]
+        public void QuadSphereBuiltAgainKeepsItsVertexAndFaceCounts()
+        {
+            var node = new Generators3dQuads();
+            var first = node.Sphere(0.5f, 1, 1, 8, 4);
+            int vertices = first.TotalVertexCount, faces = first.TotalFaceCount;
+
+            var second = node.Sphere(0.5f, 1, 1, 8, 4);
+
+            Assert.Equal(9 * 5, vertices);
+            Assert.Equal(vertices, second.TotalVertexCount);
+            Assert.Equal(faces, second.TotalFaceCount);
+        }
+
+        [Fact]
         public void ExtrudedDiscIsAClosedRingAlongItsAxis()
         {
             var builder = new Generators3d().ExtrudedDisc(Matrix.Identity, 1, 0.25f, 1, 0, 0.5f, 8, true, Axis.Y);

@@ -78,6 +78,13 @@ namespace SeldaVik.Tests.Maths
         }
 
         [Fact]
+        public void PowerWithANegativeExponentGivesTheReciprocal()
+        {
+            Assert.Equal(0.5f, Arithmetic.Pow(2f, -1f));
+            Assert.Equal(0.25f, Arithmetic.Pow(4f, -1f));
+        }
+
+        [Fact]
         public void SegmentsPolarAndEulerKeepTheirGeometry()
         {
             var segment = Segments2d.Join(new Vector2(1, 1), new Vector2(1, 4));
