@@ -155,6 +155,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					camera.AspectRatio = aspectSave;
 				}
 			}
+			else
+			{
+				layerContext.PopCamera();
+			}
 
 			// The depth view is returned even when depth is disabled, in which case it still holds
 			// the contents of an earlier frame.
