@@ -146,8 +146,8 @@ namespace SeldaVik.UIKit
             {
                 BitmapOptions = BitmapOptions.Target | BitmapOptions.CannotDraw,
                 PixelFormat = new SharpDX.Direct2D1.PixelFormat(Format.B8G8R8A8_UNorm, SharpDX.Direct2D1.AlphaMode.Ignore),
-                DpiX = 96.0f * 2.0f,
-                DpiY = 96.0f * 2.0f
+                DpiX = 96.0f,
+                DpiY = 96.0f
             };
 
             swapchainBitmap = new Bitmap1(deviceContext, swapchainSurface, bitmapProps);
