@@ -85,6 +85,16 @@ namespace SeldaVik.Tests.Maths
         }
 
         [Fact]
+        public void CenterTurnsTheTransformAroundTheGivenPoint()
+        {
+            // A quarter turn about z around (1,0,0) takes (2,0,0) to (1,1,0).
+            Matrix m = Transforms.Center(Matrix.RotationZ(MathUtil.PiOverTwo), new Vector3(1, 0, 0));
+            Vector3 p = Vector3.TransformCoordinate(new Vector3(2, 0, 0), m);
+            Assert.Equal(1f, p.X, 4);
+            Assert.Equal(1f, p.Y, 4);
+        }
+
+        [Fact]
         public void SegmentsPolarAndEulerKeepTheirGeometry()
         {
             var segment = Segments2d.Join(new Vector2(1, 1), new Vector2(1, 4));
