@@ -7,10 +7,11 @@ export MONO_IOMAP=all
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 results=$(mktemp)
 status=0
-# Mono 6.8 sometimes crashes while it shuts down after the runner has written its results
-# (SIGSEGV in thread teardown): the results file, not the runner's exit code, says whether
-# the tests passed; a run that wrote no results fails.
-xvfb-run -a mono "$runner" tests/SeldaVik.Tests/bin/Release/net48/SeldaVik.Tests.dll \
+# Mono 6.8 sometimes crashes or hangs while it shuts down after the runner has written its
+# results (thread teardown): the results file, not the runner's exit code, says whether the
+# tests passed; a run that wrote no results fails. The whole run takes well under a minute,
+# so a runner still alive after five minutes is stopped.
+timeout -k 10 300 xvfb-run -a mono "$runner" tests/SeldaVik.Tests/bin/Release/net48/SeldaVik.Tests.dll \
   -noshadow -noappdomain -parallel none -xml "$results" || status=$?
 python3 - "$results" "$status" <<'PY' && status=0 || status=1
 import sys, xml.etree.ElementTree as ET
