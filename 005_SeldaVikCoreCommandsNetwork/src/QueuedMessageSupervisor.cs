@@ -94,22 +94,12 @@ namespace SeldaVik.Core.Commands.Network
 
             pushMessageAction(createCommand.ToOSCMessage());
 
-            var interpolationCommand = new TimelineDescriptorDTOs.SetKeyFrameInterpolation
-            {
-                PatchId = node.ParentPatch.Id,
-                NodeId = node.Id,
-                ParameterName = p.Name,
-                UniqueId = e.UniqueId,
-                Ease = (int)e.EaseMode,
-                Interpolation = (int)e.Interpolation
-            };
-
-            pushMessageAction(interpolationCommand.ToOSCMessage());
-
             // One dispatcher per keyframe holds the subscriptions to its time, value and
             // interpolation events. None is ever removed here, so a deleted keyframe keeps its
-            // dispatcher and subscriptions.
-            keyframesDispatchers.Add(new TimelineKeyFrameCommandDispatcher(node, p, e, pushMessageAction));
+            // dispatcher and subscriptions. It sends the new keyframe's interpolation first.
+            var dispatcher = new TimelineKeyFrameCommandDispatcher(node, p, e, pushMessageAction);
+            dispatcher.SendInterpolation();
+            keyframesDispatchers.Add(dispatcher);
         }
     }
 
@@ -133,6 +123,11 @@ namespace SeldaVik.Core.Commands.Network
         }
 
         private void K_InterpolationChanged(object sender, EventArgs e)
+        {
+            SendInterpolation();
+        }
+
+        public void SendInterpolation()
         {
             TimelineDescriptorDTOs.SetKeyFrameInterpolation c = new TimelineDescriptorDTOs.SetKeyFrameInterpolation
             {
