@@ -30,7 +30,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         [Operator(false)]
         public RawBufferReadView Apply(StructuredBufferCounterSource counterSource)
         {
-            if (readView != null)
+            if (counterSource != null)
             {
                 // The copy is queued as a render command and is not run at once. The returned view
                 // shows the count only after that command has executed.
