@@ -41,7 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
             // Only blurSize and UseTwoPass are passed on to the unit.
             unit.EffectProperties.blurSize = blurSize;
-            unit.EffectProperties.UseTwoPass = true;
+            unit.EffectProperties.UseTwoPass = useTwoPass;
 
             return Call;
         }
