@@ -96,8 +96,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				discAppender.discs.Clear();
 				// append discs
 				for (int i = 0; i < discAppenders.Count; i++)
-					for (int j = 0; j < discAppenders[i].SliceCount; j++)
-						discAppenders[i][j].Invoke(this.discAppender);
+					for (int j = 0; discAppenders[i] != null && j < discAppenders[i].SliceCount; j++)
+						discAppenders[i][j]?.Invoke(this.discAppender);
 			}
 
 			return RenderLayerItem.Command("Disc Renderer", Apply);
