@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.IO;
 using SharpDX;
@@ -81,7 +82,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     Vector3 p = pos[i];
 #pragma warning restore 0282
-                    vertexBuilder.AppendLine("v " + p.X.ToString() + " " + p.Y.ToString() + " " + p.Z.ToString());
+                    vertexBuilder.AppendLine("v " + p.X.ToString(CultureInfo.InvariantCulture) + " " + p.Y.ToString(CultureInfo.InvariantCulture) + " " + p.Z.ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -97,7 +98,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     Vector2 t = texBuffer[i];
 #pragma warning restore 0282
-                    texCoordBuilder.AppendLine("vt " + t.X.ToString() + " " + t.Y.ToString());
+                    texCoordBuilder.AppendLine("vt " + t.X.ToString(CultureInfo.InvariantCulture) + " " + t.Y.ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -120,7 +121,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 {
                     Vector3 n = calcNormals[i];
 #pragma warning restore 0282
-                    normalBuilder.AppendLine("vn " + n.X.ToString() + " " + n.Y.ToString() + " " + n.Z.ToString());
+                    normalBuilder.AppendLine("vn " + n.X.ToString(CultureInfo.InvariantCulture) + " " + n.Y.ToString(CultureInfo.InvariantCulture) + " " + n.Z.ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -162,7 +163,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     indexZstring = indexZstring + "/" + indexZstring;
                     written = true;
                 }
-                if (genNormals | exportNormals)
+                if (genNormals & exportNormals)
                 {
                     if (!written)
                     {
@@ -170,29 +171,21 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         indexYstring += "/";
                         indexZstring += "/";
                     }
-                    indexXstring = indexXstring + "/" + indexXstring;
-                    indexYstring = indexYstring + "/" + indexYstring;
-                    indexZstring = indexZstring + "/" + indexZstring;
+                    indexXstring = indexXstring + "/" + indexX.ToString();
+                    indexYstring = indexYstring + "/" + indexY.ToString();
+                    indexZstring = indexZstring + "/" + indexZ.ToString();
                 }
 
 
-                // The "f" line uses the raw indices, doubled to "v/vt" only when a TEXCOORD stream
-                // exists, whatever exportTexCoord says.
-                if (texCoordView != null)
-                {
-                    faceBuilder.AppendLine("f " + indexX.ToString() + "/" + indexX.ToString()
-                        + " " + indexY.ToString() + "/" + indexY.ToString() + " " + indexZ.ToString() + "/" + indexZ.ToString()); ;
-                }
-                else
-                {
-                    faceBuilder.AppendLine("f " + indexX.ToString()
-                        + " " + indexY.ToString() + " " + indexZ.ToString()); ;
-                }
+                // The "f" line uses the index strings built above, which reference texture
+                // coordinates and normals only when they are exported.
+                faceBuilder.AppendLine("f " + indexXstring
+                    + " " + indexYstring + " " + indexZstring); ;
             }
 
-            // The file is written as positions, then texture coordinates, then faces;
+            // The file is written as positions, then texture coordinates, then normals, then faces;
             // StringBuilders not listed here never reach the file.
-            File.WriteAllText(path, vertexBuilder.ToString() + texCoordBuilder.ToString() + faceBuilder.ToString());;
+            File.WriteAllText(path, vertexBuilder.ToString() + texCoordBuilder.ToString() + (exportNormals ? normalBuilder.ToString() : "") + faceBuilder.ToString());;
             return true;
         }
     }

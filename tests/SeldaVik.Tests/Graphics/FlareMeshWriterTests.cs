@@ -38,6 +38,28 @@ namespace SeldaVik.Tests.Graphics
             Assert.Equal(36, output[0].IndexBufferView.Value.IndicesView.IndexCount);
         }
 
+        [Fact]
+        public void ABoxExportedAsObjUnderACommaCultureKeepsPointDecimals()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seldavik-box-" + Guid.NewGuid().ToString("N") + ".obj");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(new SeldaVik.Library.Graphics.Direct3D11.ExportObj(device).ObjExporter(path, CreateBox(device)));
+                var lines = System.IO.File.ReadAllLines(path);
+                Assert.Equal("v -0.5 -0.5 -0.5", lines[0]);
+                Assert.Equal(8, Array.FindAll(lines, l => l.StartsWith("v ")).Length);
+                Assert.Equal(12, Array.FindAll(lines, l => l.StartsWith("f ")).Length);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                System.IO.File.Delete(path);
+            }
+        }
+
         /// <summary>
         /// The unit box's corners and triangles in buffers with raw views, which the writer reads back.
         /// </summary>
