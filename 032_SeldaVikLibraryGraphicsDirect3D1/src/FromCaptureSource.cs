@@ -15,7 +15,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 	/// handed out from Do on the caller's thread.
 	/// </summary>
 	[ServiceImporter]
-	public class FromCaptureSource
+	public class FromCaptureSource : IDisposable
 	{
 		private bool enabled;
 
@@ -63,6 +63,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (this.currentReader != null)
 				{
 					this.currentReader.FrameReceived -= OnFrameReceived;
+					this.currentReader.Dispose();
 					this.currentReader = null;
 					this.currentCaptureFrameSource = null;
 				}
