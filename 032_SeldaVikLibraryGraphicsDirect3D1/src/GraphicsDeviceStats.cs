@@ -118,7 +118,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 info.ViewCount++;
                 var resource = resourceView.Resource;
 
-                if (processedResources.Contains(resource.NativePointer)) { continue; }
+                if (processedResources.Contains(resource.NativePointer)) { resource.Dispose(); continue; }
 
                 // The view exposes only a generic resource, so its type is found through
                 // QueryInterface. Each interface obtained is disposed, releasing the extra
@@ -169,6 +169,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                 // Marks the resource so that further views onto it are not counted again.
                 processedResources.Add(resource.NativePointer);
+                resource.Dispose();
             }
 
             lastReport = info.ToString();
