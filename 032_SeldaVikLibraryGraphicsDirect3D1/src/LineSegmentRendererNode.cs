@@ -54,6 +54,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         void Draw(RenderLayerContext layerContext)
         {
+            if (!this.enabled)
+                return;
+
             // Source, extruder and state are passed in on every call instead of being stored in
             // the renderer, so a new set of inputs applies at the next draw.
             this.renderer.Draw(layerContext, this.source, this.extruder, this.renderState);
