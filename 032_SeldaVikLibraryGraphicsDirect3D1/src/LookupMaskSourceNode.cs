@@ -22,6 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             unit.MaskTexture = alphaMaskTexture;
             unit.LayoutTexture = lookupTexture;
             unit.UseMaskRed = useRedChannel;
+            unit.IsLayoutPacked = false;
             return unit;
         }
 
