@@ -172,9 +172,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // variant matches what is bound in slot 3.
                     geometryRenderOptions.NormalMappingEnabled = normalMapTexture[i] != null;
                     geometryRenderOptions.FlipNormals = flipNormals;
-                    // This is true whenever a tesselator is supplied, even if disabled, while the
-                    // hull and domain stages are added only when it is enabled.
-                    geometryRenderOptions.TesselationEnabled = tesselator != null;
+                    // This is true only when a tesselator is supplied and enabled, matching when
+                    // the hull and domain stages are added.
+                    geometryRenderOptions.TesselationEnabled = tesselator != null && tesselator.Enabled;
 
                     geometryRenderOptions.ShadingModel = SeldaVik.Core.Graphics.Lights.ShadingModel.PbrSpecular;
 
@@ -204,10 +204,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         3,
                         ResourceBindingStageFlags.Pixel);
 
-                    // The binding context is fetched before TexturingEnabled is set below, so it
-                    // is built from options without that flag.
-                    var geomvs = vertexFetch.GetBindingContext(geometryRenderOptions);
-
                     var texmapopt = new TextureMapOptions()
                     {
                         DiffuseEnabled = diffuseTexture[i] != null,
@@ -224,6 +220,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         texmapopt.NormalMapEnabled ||
                         texmapopt.RoughnessEnabled ||
                         texmapopt.SpecularMetalEnabled;
+
+                    // The binding context is fetched after TexturingEnabled is set, so it is
+                    // built from options with that flag.
+                    var geomvs = vertexFetch.GetBindingContext(geometryRenderOptions);
 
                     // The geometry-write phase takes the G-buffer shader set and every other phase
                     // the forward PBR set; both share the same vertex fetch.
