@@ -64,10 +64,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
           
             transparentUnit = new DrawTransparentObjectsUnit(this.graphicsDevice);
 
-            // Opaque layers draw with an equal read-only depth test against stencil reference 1,
-            // so they only pass where depth already matches the G-buffer pass.
+            // Opaque layers draw with the default depth test against stencil reference 1,
+            // so they fill the G-buffer depth as they are drawn.
             defaultState = this.graphicsDevice.RenderStates.Default.Clone();
-            defaultState.DepthStencil = this.graphicsDevice.RenderStates.DepthStencil.GetState(DepthStencilStatePreset.EqualReadOnly);
+            defaultState.DepthStencil = this.graphicsDevice.RenderStates.Default.DepthStencil;
             defaultState.DepthStencilReference = 1;
         }
 
@@ -113,8 +113,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             renderer.BeginGBufferPass(layerContext, camera);
 
 
-            // Push and pop enclose only the opaque layers so later passes run without the equal
-            // depth state.
+            // Push and pop enclose only the opaque layers so later passes run without this
+            // state.
             graphicsContext.PushState(defaultState);
             opaqueLayers.RenderAll(layerContext);
             graphicsContext.PopState();
