@@ -122,8 +122,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// Only bindingContext is released here; the two constant buffers created in the
-        /// constructor are not disposed.
+        /// Releases bindingContext and the two constant buffers created in the constructor.
         /// </summary>
         public void Dispose()
         {
@@ -131,6 +130,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 bindingContext.Dispose();
                 bindingContext = null;
+            }
+            if (colorBuffer != null)
+            {
+                colorBuffer.Dispose();
+                colorBuffer = null;
+            }
+            if (textureOffsetBuffer != null)
+            {
+                textureOffsetBuffer.Dispose();
+                textureOffsetBuffer = null;
             }
 
         }
