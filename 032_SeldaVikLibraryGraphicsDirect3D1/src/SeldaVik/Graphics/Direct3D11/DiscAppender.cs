@@ -44,13 +44,14 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// Pop returns the value that was pushed last, so currentPosition becomes that value and
-        /// not the parent offset. Each pop must pair with an earlier push, or the base zero entry
+        /// Pop discards the value that was pushed last, so currentPosition reverts to the
+        /// parent offset. Each pop must pair with an earlier push, or the base zero entry
         /// is removed and later Peek calls fail.
         /// </summary>
         public void PopPosition()
         {
-            currentPosition = positions.Pop();
+            positions.Pop();
+            currentPosition = positions.Peek();
         }
 
         /// <summary>
