@@ -183,9 +183,9 @@ namespace SeldaVik.Graphics.Direct3D11
         public PipelineState TextureConstant { get { return PipelineState.VS_GS_PS(vs_position, gs_position, ps_texture_constant_multiply); } }
 
         public PipelineState TextureArrayConstant_VertexID { get { return PipelineState.VS_GS_PS(vs_position_sliceVertexID, gs_position_slice, ps_texturearray_constant_multiply); } }
-        public PipelineState TextureArrayConstant_BufferID { get { return PipelineState.VS_GS_PS(vs_position_sliceIDBuffer, gs_position_slice, ps_texturearray_attribute_constant_multiply); } }
+        public PipelineState TextureArrayConstant_BufferID { get { return PipelineState.VS_GS_PS(vs_position_sliceIDBuffer, gs_position_slice, ps_texturearray_constant_multiply); } }
 
-        public PipelineState ConstantColorSizeBuffer { get { return PipelineState.VS_GS_PS(vs_position_size, gs_position, ps_constant); } }
+        public PipelineState ConstantColorSizeBuffer { get { return PipelineState.VS_GS_PS(vs_position_size, gs_position_size_only, ps_constant); } }
 
         public PipelineState TextureConstant_AlphaClip { get { return PipelineState.VS_GS_PS(vs_position, gs_position, ps_texture_constant_multiply_alphaclip); } }
 
