@@ -155,6 +155,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				bindingContext.Dispose();
 				bindingContext = null;
 			}
+			SeldaVik.Core.Utilities.SafeDispose(ref radiusBuffer);
+			SeldaVik.Core.Utilities.SafeDispose(ref colorBuffer);
+			SeldaVik.Core.Utilities.SafeDispose(ref clipValueBuffer);
+			SeldaVik.Core.Utilities.SafeDispose(ref sliceInfoBuffer);
 		}
 	}
 }
