@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Graphics.Direct3D11;
@@ -12,6 +13,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.States
 	public class RenderStateFunctions
 	{
 		Direct3D11GraphicsDevice graphicsDevice;
+		private readonly Dictionary<RasterizerStateDescription, RasterizerState> biasStates = new Dictionary<RasterizerStateDescription, RasterizerState>();
 
 		public RenderStateFunctions(Direct3D11GraphicsDevice graphicsDevice)
 		{
@@ -101,8 +103,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.States
 			state_desc.DepthBias = depthBias;
 			state_desc.SlopeScaledDepthBias = slopeScaleBias;
 			var device = (D3D11.Device)graphicsDevice;
-			// A new rasterizer state object is created on every call, even with unchanged inputs.
-			result.Rasterizer = new RasterizerState(device, state_desc);
+			// A rasterizer state object is created once per distinct description and reused.
+			RasterizerState biasState;
+			if (!biasStates.TryGetValue(state_desc, out biasState))
+			{
+				biasState = new RasterizerState(device, state_desc);
+				biasStates[state_desc] = biasState;
+			}
+			result.Rasterizer = biasState;
 			return result;
 		}
 	}
