@@ -47,7 +47,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 			// none exists.
 			if (enabled || readView == null)
 			{
-				Dispose();
+				DisposeViews();
 				var first = input[0];
 
 				using (var renderTarget = graphicsDevice.ResourceFactory.CreateRenderTargetArray(first.Size, input.Length, first.Format, doMips))
@@ -106,7 +106,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 			}
 			if (enabled || readView == null)
 			{
-				Dispose();
+				DisposeViews();
 				var first = input[0];
 
 				using (var renderTarget = graphicsDevice.ResourceFactory.CreateRenderTargetArray(first.Size, input.SliceCount, first.Format, doMips))
@@ -153,6 +153,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Texture
 		{
 
 			graphicsDevice.ShaderCollectionFactory.Release(blitShaders);
+			Utilities.SafeDisposeAll(slicesRenderViews);
+			Utilities.SafeDispose(ref renderView);
+			Utilities.SafeDispose(ref readView);
+		}
+
+		private void DisposeViews()
+		{
 			Utilities.SafeDisposeAll(slicesRenderViews);
 			Utilities.SafeDispose(ref renderView);
 			Utilities.SafeDispose(ref readView);
