@@ -4,7 +4,8 @@
 // each object or group (o, g) and material (usemtl) in the order they appear; a corner repeated
 // with the same v/vt/vn is one vertex. Each mesh gets a node under the root. Materials are named by
 // usemtl (index 0 "DefaultMaterial"; mtllib files are not read). A file without normals gets each
-// face's normal at its corners. Other formats, post-processing, bones and animations: none.
+// face's normal at its corners. Of the post-processing steps only MakeLeftHanded, FlipUVs and
+// FlipWindingOrder are applied. Other formats, other post-processing, bones and animations: none.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,6 +25,28 @@ namespace Assimp
             {
                 return new ObjReader().Read(reader);
             }
+        }
+
+        public Scene ImportFileFromStream(Stream stream, PostProcessSteps postProcessFlags, string formatHint)
+        {
+            var scene = ImportFileFromStream(stream, formatHint);
+            foreach (var mesh in scene.Meshes)
+            {
+                for (int i = 0; i < mesh.VertexCount && (postProcessFlags & PostProcessSteps.MakeLeftHanded) != 0; i++)
+                {
+                    mesh.Vertices[i].Z = -mesh.Vertices[i].Z;
+                    mesh.Normals[i].Z = -mesh.Normals[i].Z;
+                }
+                for (int i = 0; mesh.TextureCoords != null && i < mesh.TextureCoords.Length && (postProcessFlags & PostProcessSteps.FlipUVs) != 0; i++)
+                    mesh.TextureCoords[i].Y = 1.0f - mesh.TextureCoords[i].Y;
+                for (int i = 0; i + 2 < mesh.Indices.Length && (postProcessFlags & PostProcessSteps.FlipWindingOrder) != 0; i += 3)
+                {
+                    var second = mesh.Indices[i + 1];
+                    mesh.Indices[i + 1] = mesh.Indices[i + 2];
+                    mesh.Indices[i + 2] = second;
+                }
+            }
+            return scene;
         }
 
         private class ObjReader

@@ -59,9 +59,10 @@ namespace SeldaVik.Tests.Assets
                 var readback = graphicsDevice.GraphicsContext.ReadbackPipeline;
                 Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(2, 1, 0), new Vector3(0, 1, 0) },
                     readback.ReadBufferDebug<Vector3>(geometry.VertexBuffers[0].Buffer));
-                // The file has no normals: each corner takes its face's.
-                Assert.All(readback.ReadBufferDebug<Vector3>(geometry.VertexBuffers[1].Buffer), n => Assert.Equal(Vector3.UnitZ, n));
-                Assert.Equal(new uint[] { 0, 1, 2, 0, 2, 3 }, readback.ReadBufferDebug<uint>(geometry.IndexBufferView.Value.Buffer));
+                // The file has no normals: each corner takes its face's, which the left-handed
+                // conversion turns to -Z as it flips the winding order.
+                Assert.All(readback.ReadBufferDebug<Vector3>(geometry.VertexBuffers[1].Buffer), n => Assert.Equal(-Vector3.UnitZ, n));
+                Assert.Equal(new uint[] { 0, 2, 1, 0, 3, 2 }, readback.ReadBufferDebug<uint>(geometry.IndexBufferView.Value.Buffer));
                 Assert.True(geometry.HasAttribute("TEXCOORD"));
                 Assert.Equal(new BoundingBox(Vector3.Zero, new Vector3(2, 1, 0)), geometry.BoundingBox);
             }

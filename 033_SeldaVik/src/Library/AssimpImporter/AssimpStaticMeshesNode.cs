@@ -62,13 +62,12 @@ namespace SeldaVik.Library.AssimpImporter
                     {
                         var importer = new Assimp.AssimpImporter();
                         var postProcessSteps = PostProcessPreset.TargetRealTimeQuality;
-                        // These flags are never passed to the importer, so they have no effect on
-                        // the loaded scene.
+                        // These flags are passed to the importer and applied to the loaded scene.
                         postProcessSteps |= PostProcessPreset.ConvertToLeftHanded;
                         
                         string extension = currentFileSystem.GetFileEntry(path).ExtensionWithDot;
 
-                        Scene scene = importer.ImportFileFromStream(fileStream, extension);
+                        Scene scene = importer.ImportFileFromStream(fileStream, postProcessSteps, extension);
 
                         // One disposable per mesh, index-aligned with the output slices.
                         toDispose = new IDisposable[scene.MeshCount];
