@@ -74,7 +74,7 @@ namespace SeldaVik.Library.AssimpImporter
 
                             string extension = currentFileSystem.GetFileEntry(file).ExtensionWithDot;
 
-                            Scene scene = importer.ImportFileFromStream(fileStream, extension);
+                            Scene scene = importer.ImportFileFromStream(fileStream, postProcessSteps, extension);
 
                             for (int i = 0; i < scene.MeshCount; i++)
                             {
