@@ -45,8 +45,9 @@ namespace SeldaVik.Library.AssimpImporter
         private void File_ValueChanged(object sender, EventArgs e)
         {
             // The previous geometry is released before loading, so a failed load leaves the output
-            // holding a disposed object.
+            // empty.
             Utilities.SafeDispose(ref toDispose);
+            output.Value = null;
             IFileSystem currentFileSystem = fileSystemProvider.GetFileSystem(FileSystemType.Physical);
             UPath path = currentFileSystem.ConvertPathFromInternal(file.Value);
             if (currentFileSystem.FileExists(path))
@@ -74,8 +75,7 @@ namespace SeldaVik.Library.AssimpImporter
                 }
                 catch (Exception exe)
                 {
-                    // Load errors are only written to the console; the output keeps whatever value
-                    // it had.
+                    // Load errors are only written to the console; the output stays empty.
                     Console.WriteLine(exe.Message);
                 }
             }
