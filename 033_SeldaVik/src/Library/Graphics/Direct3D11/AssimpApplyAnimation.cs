@@ -18,16 +18,18 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private Spread<Matrix> result = new Spread<Matrix>();
         private Assimp.Scene currentScene;
         SceneAnimationController animationController;
+        private int currentAnimationIndex;
 
         [Metadata("flt.library.graphics.direct3d11.assimp.applyanimations", "ApplyAnimation", "Assimp", 
             SubCategory = "", Author = "daldetro")]
         [Operator(false)]
         public Spread<SharpDX.Matrix> GetGeometryTransforms(Assimp.Scene scene, int animationIndex, float time)
         {
-            // The controller and the slice count are built once per scene reference.
-            if (this.currentScene != scene)
+            // The controller and the slice count are built once per scene reference and animation index.
+            if (this.currentScene != scene || this.currentAnimationIndex != animationIndex)
             {
                 this.currentScene = scene;
+                this.currentAnimationIndex = animationIndex;
                 animationController = new SceneAnimationController(currentScene, animationIndex);
                 result.SliceCount = scene.MeshCount;
             }
