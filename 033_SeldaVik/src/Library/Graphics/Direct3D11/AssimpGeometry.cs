@@ -160,10 +160,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 // the backing array at index i.
                 disposables.SliceCount = this.currentScene.MeshCount;
 
-                if (this.currentScene.HasMaterials)
-                {
-                    material.SliceCount = this.currentScene.MeshCount;
-                }
+                material.SliceCount = this.currentScene.MeshCount;
 
                 for (int i=0;i< currentScene.MeshCount;i++)
                 {
