@@ -76,7 +76,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
                 // readback values
                 var posData = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(posView.ParentBuffer);
-                var norData = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(norView.ParentBuffer);
+                var norData = norView != null ? graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(norView.ParentBuffer) : null;
 
                 // The same index buffer is read twice: as triangles for the spring loop, and as a
                 // flat list for the dynamic triangles.
