@@ -15,8 +15,8 @@ using Buffer = SharpDX.Direct3D11.Buffer;
 namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 {
     /// <summary>
-    /// Chains consecutive particles in groups of four with three springs each (0-1, 1-2, 2-3) from
-    /// their current positions.
+    /// Chains consecutive particles in groups of springGridCount (four by default, giving springs 0-1,
+    /// 1-2, 2-3) from their current positions.
     /// </summary>
     [ServiceImporter]
     public class FlexGridSpringBuildAction : IDisposable
@@ -70,29 +70,23 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 List<float> coeffs = new List<float>();
 
 
-                // The loop runs count / springGridCount times but always steps indices by 4. For
+                // The loop runs count / springGridCount times and steps indices by springGridCount. For
                 // example, count 12 with springGridCount 4 gives 3 groups and 9 springs.
                 for (int s = 0; s < count / springGridCount; s++)
                 {
-                    Vector3 p0, p1, p2, p3;
+                    for (int j = 0; j < springGridCount - 1; j++)
+                    {
+                        int index0 = s * springGridCount + j;
 
-                    p0 = posData[s * 4];
-                    p1 = posData[s * 4 + 1];
+                        Vector3 p0, p1;
 
-                    p2 = posData[s * 4 + 2];
-                    p3 = posData[s * 4 + 3];
+                        p0 = posData[index0];
+                        p1 = posData[index0 + 1];
 
-                    springIds.Add(s * 4); springIds.Add(s * 4 + 1);
-                    restlen.Add(Vector3.Distance(p0, p1));
-                    coeffs.Add(stiffness);
-
-                    springIds.Add(s * 4 + 1); springIds.Add(s * 4 + 2);
-                    restlen.Add(Vector3.Distance(p1, p2));
-                    coeffs.Add(stiffness);
-
-                    springIds.Add(s * 4 + 2); springIds.Add(s * 4 + 3);
-                    restlen.Add(Vector3.Distance(p2, p3));
-                    coeffs.Add(stiffness);
+                        springIds.Add(index0); springIds.Add(index0 + 1);
+                        restlen.Add(Vector3.Distance(p0, p1));
+                        coeffs.Add(stiffness);
+                    }
                 }
 
 
