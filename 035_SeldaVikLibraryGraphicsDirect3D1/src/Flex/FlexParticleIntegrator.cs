@@ -143,7 +143,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 					phase |= FlexPhase.Fluid;
 				else if (interactionMode == ParticleInteractionMode.Cloth)
 				{
-					phase |= FlexPhase.Fluid;
 					phase |= FlexPhase.SelfCollide;
 				}
 
@@ -350,12 +349,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 		}
 
 		/// <summary>
-		/// Only the shader collections and interop are released here.
+		/// The shader collections, interop, collision objects and solver are released here.
 		/// </summary>
 		public void Dispose()
 		{
 			graphicsDevice.ShaderCollectionFactory.Release(integratorShaders);
 			Utilities.SafeDispose(ref interop);
+			Utilities.SafeDispose(ref collisionObjects);
+			Utilities.SafeDispose(ref solver);
 		}
 	}
 }
