@@ -87,21 +87,23 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 		}
 		
 		/// <summary>
-		/// Variant that also writes a smoothed-position buffer through write slot 1.
+		/// Variant that also writes a smoothed-position buffer through write slot 0.
 		/// </summary>
 		public void ExtractPosition(ParticleBehaviourContext behaviourContext, ReadWriteStructuredBuffer posMassTemp, ReadWriteStructuredBuffer smoothTemp)
 		{
 			var graphicsContext = graphicsDevice.GraphicsContext;
 			graphicsContext.SetComputeState(interopShaders.ExtractPosition());
 
-			behaviourContext.ResourceBinder.BindForWrite(graphicsContext, ParticleAttribute.Position, 1);
+			var binderResult = behaviourContext.ResourceBinder.BindForWrite(graphicsContext, ParticleAttribute.Position, 1);
 
-			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(smoothTemp.WriteView, 1, 0);
+			graphicsContext.ResourceBindings.AttachBufferWriteViewCompute(smoothTemp.WriteView, 0, 0);
 			graphicsContext.ResourceBindings.AttachBufferReadView(posMassTemp.ReadView, 0, ResourceBindingStageFlags.Compute);
 			
 			behaviourContext.DispatchAll(graphicsContext);
 			
-			graphicsContext.ResourceBindings.DetachComputeResourceWriteView(1);
+			binderResult.Dispose();
+			
+			graphicsContext.ResourceBindings.DetachComputeResourceWriteView(0);
 			graphicsContext.ResourceBindings.DetachResourceReadView(0, ResourceBindingStageFlags.Compute);
 		}
 	}
