@@ -275,10 +275,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                 texCoords = environmentD3d.texcoordView;
                 if (environmentD3d.RigidPositionBuffer != null && environmentD3d.RigidOrientationBuffer != null)
                 {
-                    // Note the crossing: rigidOrientation receives the position buffer's view and
-                    // rigidPosition receives the orientation buffer's view.
-                    rigidOrientation = environmentD3d.RigidPositionBuffer.d3dReadView;
-                    rigidPosition = environmentD3d.RigidOrientationBuffer.d3dReadView;
+                    // rigidOrientation receives the orientation buffer's view and rigidPosition
+                    // receives the position buffer's view.
+                    rigidOrientation = environmentD3d.RigidOrientationBuffer.d3dReadView;
+                    rigidPosition = environmentD3d.RigidPositionBuffer.d3dReadView;
 
                     // One transform per rigid body, built as rotation followed by translation from
                     // the mapped pose streams, read in matching order.
@@ -292,6 +292,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
                         geometryTransformData[i] = Matrix.RotationQuaternion(rotationStream.Read<Quaternion>())
                             * Matrix.Translation(positionStream.Read<Vector3>());
                     }
+
+                    environmentHost.rigidBodyHost.positionsBuffer.Unmap();
+                    environmentHost.rigidBodyHost.rotationsBuffer.Unmap();
 
                     geometryTransforms = geometryTransformData;
                     geometries = geometryData;
