@@ -200,6 +200,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
 
         public void Dispose()
         {
+            SeldaVik.Core.Utilities.SafeDispose(ref this.environmentD3d);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.collisionObjectsContainer);
+            SeldaVik.Core.Utilities.SafeDispose(ref this.solver);
         }
     }
 }
