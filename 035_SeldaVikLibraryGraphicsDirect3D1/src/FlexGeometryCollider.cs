@@ -59,7 +59,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             // never left empty.
             if (updateGeometry || first)
             {
-                if (geometry != null)
+                if (geometry != null && geometry.TryGetReadView("POSITION", out RawBufferReadView readview))
                 {
                     // Cleared only once geometry is present, so a null geometry on the first call
                     // is retried next time.
@@ -70,15 +70,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
                     // Positions are read back from the whole parent buffer of the POSITION view;
                     // only the first vertexCount entries are used.
-                    geometry.TryGetReadView("POSITION", out RawBufferReadView readview);
                     var positions = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Vector3>(readview.ParentBuffer);
                     BoundingBoxFromPoints(positions, 0, vertexCount, out BoundingBox bounds);
 
                     var indices = graphicsDevice.GraphicsContext.ReadbackPipeline.ReadBufferDebug<int>(geometry.IndexBufferView.Value.Buffer);
 
-                    // Bounds passed to the mesh are fixed at -10 to 10 on each axis, not the
-                    // computed bounding box.
-                    triMesh.Update(positions, indices, vertexCount, indicesCount, new Vector3(-10), new Vector3(10));
+                    // Bounds passed to the mesh are the computed bounding box.
+                    triMesh.Update(positions, indices, vertexCount, indicesCount, bounds.Minimum, bounds.Maximum);
 
                     var _bounds = triMesh.Bounds;
                 }
