@@ -43,8 +43,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                 co = new CollisionObject(triMeshShape, position, orientation);
             }
 
-            // As in the geometry node, a first pass always runs; here first is never cleared, so
-            // the geometry is rebuilt on every call.
+            // As in the geometry node, a first pass always runs; first is cleared once the
+            // geometry has been built.
             if (updateGeometry || first)
             {
                 if (geometryData != null)
@@ -101,6 +101,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                         // Counts are passed separately because the internal arrays can be longer
                         // than the data.
                         triMesh.Update(positions.InternalArray, indices.InternalArray, vertexCount, indicesCount, bounds.Minimum, bounds.Maximum);
+                        first = false;
                     }
                 }
             }
