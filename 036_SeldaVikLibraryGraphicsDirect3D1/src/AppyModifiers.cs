@@ -41,7 +41,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             Geometry sourceGeometry, Spread<GeometryModifierDelegate> modifiers, int maxVertexCount = 65536, int maxIndexCount = 65536, int vertexWeightChannelCount = 0, int faceWeightChannelCount = 0,
             bool enableTexCoord = false, bool enableTangents = false, bool enableObjectId = false, bool enabled = true, bool enableIfNull = true)
         {
-            if (sourceGeometry != null)
+            if (sourceGeometry != null && (geometry != null || enabled || enableIfNull))
             {
 
                 // A disabled node still runs once while no store exists and enableIfNull is set,

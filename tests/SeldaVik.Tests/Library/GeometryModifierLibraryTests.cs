@@ -77,5 +77,26 @@ namespace SeldaVik.Tests.Library
                 Assert.Equal(parentRuns, runs);
             }
         }
+
+        /// <summary>
+        /// A disabled apply node that may not build a store while it has none (enable if null
+        /// off) gives no geometry.
+        /// </summary>
+        [Fact]
+        public void DisabledApplyWithoutAStoreGivesNoGeometry()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>())
+            using (var source = new GpuGeometryDataStore(device, new GpuGeometryDescription { MaxVertexCount = 100, MaxIndexCount = 300 },
+                baseShaders, GpuGeometryPrimitiveKind.Triangle))
+            using (var apply = new AppyModifiers(device))
+            {
+                var result = apply.This(out var indices, out _, out _, out _, out _, out _, source.Geometry,
+                    new Spread<GeometryModifierDelegate>(), enabled: false, enableIfNull: false);
+
+                Assert.Null(result);
+                Assert.Null(indices);
+            }
+        }
     }
 }
