@@ -93,10 +93,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // Triangulation writes the index buffer that is read below.
                     geometry.Triangulate(graphicsDevice.GraphicsContext);
                 }
-                quadIndexBuffer = geometry.ReadIndexBufferView;
-                quadGenerationBuffer = geometry.ReadGenerationBufferView;
+                quadIndexBuffer = geometry?.ReadIndexBufferView;
+                quadGenerationBuffer = geometry?.ReadGenerationBufferView;
 
-                return this.geometry.Geometry;
+                return this.geometry?.Geometry;
             }
             else
             {
