@@ -88,8 +88,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             // The write must come before the bind so the shader sees this frame's factors, not
             // those left by a previous run.
             context.GraphicsContext.WriteConstantBuffer(constantBuffer, settings);
-            // Bound to slot 0 at the pixel stage only. The shader must read the factors there.
-            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
+            // Bound to slot 0 at the compute stage, where the host's compute shader reads the factors.
+            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Compute);
         }
 
 
