@@ -67,8 +67,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
         private void AttachExtraSettings(GeometryModifierContext context) {
             // The write must come before the bind so that this run's seed is used.
             context.GraphicsContext.WriteConstantBuffer(constantBuffer, seed);
-            // Bound to slot 0 at the pixel stage, which is where the shader must read the seed.
-            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Pixel);
+            // Bound to slot 0 at the compute stage, which is where the shader must read the seed.
+            context.GraphicsContext.ResourceBindings.AttachConstantBuffer(constantBuffer, 0, ResourceBindingStageFlags.Compute);
         }
 
 
