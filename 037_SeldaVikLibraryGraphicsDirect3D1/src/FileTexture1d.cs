@@ -57,8 +57,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (loadAsync)
 				{
 					currentTaskCancellationToken = new CancellationTokenSource();
-					// The lambda reads the field when it runs, not when the task is created.
-					currentTask = Task.Run(() => Load(path, currentTaskCancellationToken.Token));
+					var token = currentTaskCancellationToken.Token;
+					// The lambda uses the token taken when the task is created.
+					currentTask = Task.Run(() => Load(path, token));
 				}
 				else
 				{
