@@ -22,6 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		bool oldMips;
 		Task currentTask;
 		CancellationTokenSource currentTaskCancellationToken;
+		readonly object syncRoot = new object();
 
 		public FileTexture2d(Direct3D11GraphicsDevice graphicsDevice, FileSystemProvider fileSystemProvider)
 		{
@@ -41,6 +42,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			{
 				// The current view is freed before cancelling, so a stale texture is never
 				// returned while the new one loads.
+				lock (syncRoot)
+				{
 				Utilities.SafeDispose(ref current);
 				
 				if (currentTaskCancellationToken != null)
@@ -50,6 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					currentTaskCancellationToken = null;
 					currentTask = null;
 				}
+				}
 				
 				oldPath = path;
 				oldMips = generateMips;
@@ -57,9 +61,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (loadAsync)
 				{
 					currentTaskCancellationToken = new CancellationTokenSource();
-					// path and generateMips are captured by value; the token is read from the
-					// field when the task starts.
-					currentTask = Task.Run(() => Load(path, generateMips, currentTaskCancellationToken.Token));
+					// path, generateMips and the token are captured by value.
+					var token = currentTaskCancellationToken.Token;
+					currentTask = Task.Run(() => Load(path, generateMips, token));
 				}
 				else
 				{
@@ -92,6 +96,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					{
 						var tex = graphicsDevice.ResourceFactory.LoadTexture2dFromMemory((IntPtr)p, bytes.Length, generateMips);
 						
+						lock (syncRoot)
+						{
 						// Exit gracefully
 						if (cancellationToken.IsCancellationRequested)
 						{
@@ -100,6 +106,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						}
 						
 						current = tex;
+						}
 					}
 				}
 				catch {}
@@ -108,7 +115,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		public void Dispose()
 		{
+			lock (syncRoot)
+			{
+			if (currentTaskCancellationToken != null)
+				currentTaskCancellationToken.Cancel();
 			Utilities.SafeDispose(ref current);
+			}
 		}
 	}
 }
