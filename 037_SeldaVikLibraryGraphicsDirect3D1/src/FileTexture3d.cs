@@ -57,7 +57,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (loadAsync)
 				{
 					currentTaskCancellationToken = new CancellationTokenSource();
-					currentTask = Task.Run(() => Load(path, currentTaskCancellationToken.Token));
+					var token = currentTaskCancellationToken.Token;
+					currentTask = Task.Run(() => Load(path, token));
 				}
 				else
 				{
