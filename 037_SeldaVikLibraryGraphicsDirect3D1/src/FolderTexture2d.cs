@@ -66,7 +66,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				if (loadAsync)
 				{
 					currentTaskCancellationToken = new CancellationTokenSource();
-					currentTask = Task.Run(() => Load(path, generateMips, currentTaskCancellationToken.Token));
+					var token = currentTaskCancellationToken.Token;
+					currentTask = Task.Run(() => Load(path, generateMips, token));
 				}
 				else
 				{
@@ -108,6 +109,24 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		
 		public void Dispose()
 		{
+			if (currentTaskCancellationToken != null)
+			{
+				currentTaskCancellationToken.Cancel();
+				currentTaskCancellationToken.Dispose();
+				currentTaskCancellationToken = null;
+				currentTask = null;
+			}
+
+			lock (syncRoot)
+			{
+				for (int i = 0; i < disposeTextures.Count; i++)
+				{
+					disposeTextures[i].Dispose();
+				}
+				disposeTextures.Clear();
+				Utilities.SafeDisposeAll(currentTextures.Buffer);
+				currentTextures = new Spread<Texture2dReadView>();
+			}
 		}
 	}
 }
