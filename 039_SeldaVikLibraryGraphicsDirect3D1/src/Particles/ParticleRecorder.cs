@@ -22,6 +22,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
         WriteableStructuredBuffer structuredBuffer;
         List<StructuredBufferReadView> readViews = new List<StructuredBufferReadView>();
         int currentOffset;
+        int bufferElementCount;
 
         /// <summary>
         /// 12 bytes for each Vector3 position; byte offsets below are element offsets times this.
@@ -63,10 +64,14 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
                 // A reset drops the buffer, so a new one is made with the current
                 // maxBufferElementCount.
                 Utilities.SafeDispose(ref structuredBuffer);
+                Utilities.SafeDisposeAll(readViews);
+                readViews.Clear();
+                currentOffset = 0;
             }
             if (structuredBuffer == null)
             {
                 structuredBuffer = graphicsDevice.ResourceFactory.CreateWriteableStructuredBuffer<Vector3>(maxBufferElementCount);
+                bufferElementCount = maxBufferElementCount;
             }
 
             // When the particle system restarts, the recorded frames are dropped and writing
@@ -83,7 +88,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
                 var count = (int)particleSystem.CountHandler.GetEmitData(graphicsDevice.GraphicsContext).EmitCount;
                 // A frame that would not fit is skipped entirely, not cut short. With the 512000
                 // limit and 4000 particles per frame, 127 frames fit.
-                if (currentOffset + count < maxBufferElementCount)
+                if (currentOffset + count < bufferElementCount)
                 {
                     // The copy starts at the beginning of the position buffer, so it takes the
                     // first count particles.

@@ -135,6 +135,30 @@ namespace SeldaVik.Tests.Particles
         }
 
         /// <summary>
+        /// A reset drops the frames recorded before it with their buffer: the frame recorded on
+        /// the reset is the only one.
+        /// </summary>
+        [Fact]
+        public void RecorderResetDropsTheFramesRecordedBefore()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice(new ParticleShaderBuilder());
+            using (var system = new ParticleSystemNode(null, device))
+            using (var shape = new ShapeEmitter(device))
+            using (var recorder = new ParticleRecorder(device))
+            {
+                var properties = new ParticleSystemProp().This(maxParticles: 1000);
+                var emitter = shape.This(Matrix.Identity, rate: EmitterRate.PerFrame, emitCount: 300, maxElementCount: 1024);
+                var reader = Step(system, properties, new[] { emitter }, new IParticleBehaviour[0], new ParticleBehaviourWithSelection[0], new IParticleCollider[0]);
+                reader.FrameIndex = 1;
+
+                recorder.This(reader, out _, 0, false);
+                recorder.This(reader, out int recorded, 0, true);
+
+                Assert.Equal(1, recorded);
+            }
+        }
+
+        /// <summary>
         /// The count stops at the system's particle count while the write offset wraps round it;
         /// a new frame starts where the offset stands.
         /// </summary>
