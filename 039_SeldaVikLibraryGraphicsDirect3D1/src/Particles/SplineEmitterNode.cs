@@ -54,9 +54,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Particles
             emitter.Data.BaseColor = baseColor;
             emitter.Data.ControlPointPerSpline = ControlPointPerSpline;
             emitter.Data.EmitterID = emitterID;
-            // The field is named inverseRangeUV but holds the plain difference: minUv 0.2 and
-            // maxUv 0.6 give 0.4.
-            emitter.Data.inverseRangeUV = maxUv - minUv;
+            // The field inverseRangeUV holds the reciprocal of the difference: minUv 0.2 and
+            // maxUv 0.6 give 2.5.
+            emitter.Data.inverseRangeUV = 1.0f / (maxUv - minUv);
             emitter.Data.minUV = minUv;
             emitter.Data.ParticleEmitterCount = EmitCount;
             emitter.Data.RandomOffset = RandomOffset;
