@@ -267,6 +267,13 @@ namespace SeldaVik.Library.Timeline
                 }
             }
 
+            if (tempTrackSearch.Count == 0)
+            {
+                valid = false;
+                output.SliceCount = 0;
+                return;
+            }
+
             // The output length is the larger of the time count and the number of tracks of type
             // T. The tracks cycle by modulo. For example, 5 times and 2 tracks evaluate tracks
             // 0,1,0,1,0.
@@ -277,8 +284,7 @@ namespace SeldaVik.Library.Timeline
             for (int i = 0; i < size; i++)
             {
 
-                // If the group is missing or has no tracks of type T, the modulo divides by zero
-                // here.
+                // A missing group or one with no tracks of type T has already returned above.
                 var evaluator = GetTrackEvaluator<T>(tempTrackSearch[i % tempTrackSearch.Count]);
                 output[i] = evaluator.GetValue((float)time[i].TotalSeconds, playMode);
             }
