@@ -92,8 +92,8 @@ namespace SeldaVik.Library.Timeline
                 return null;
 
             // The sample count truncates. For example, a 2.5 s group at 60 fps gives 150 samples.
-            // A group shorter than one frame gives 0.
-            int sample = (int)(time * framesPerSecond);
+            // A group shorter than one frame still gives 1.
+            int sample = Math.Max(1, (int)(time * framesPerSecond));
 
             // The data is laid out track-major: track k occupies the range [k*sample,
             // (k+1)*sample).
