@@ -10,7 +10,7 @@ namespace SeldaVik.Library.Timeline
 {
     /// <summary>
     /// Bakes one keyframed track into an immutable 1D texture and rebuilds it only when the clip,
-    /// rate or mode changes or the watched track's keyframes change.
+    /// rate, mode or constants change or the watched track's keyframes change.
     /// </summary>
     [ServiceImporter]
     public class ClipToTextureNodes : IDisposable
@@ -50,6 +50,10 @@ namespace SeldaVik.Library.Timeline
         bool reset;
         Mode currentMode;
         ITrack currentTrack;
+        float currentConstantValue;
+        bool currentXConstant;
+        bool currentYConstant;
+        bool currentZConstant;
 
         private Texture1dReadView GetClipTexture<TSource, TDest>(
             [Clip]Guid clipId,
@@ -84,15 +88,17 @@ namespace SeldaVik.Library.Timeline
                 }
 
                 var track = clips.Timeline.FindTrackById(clipId);
-                // At least two keyframes are needed to span a time range; with fewer, no texture
-                // is built and null is returned.
-                if (track != null && track.RawKeyFrames.Count > 1)
+                if (track != null)
                 {
                     currentTrack = track;
                     currentTrack.KeyFrameAdded += OnChange;
                     currentTrack.KeyFrameRemoved += OnChange;
                     currentTrack.KeyFramesChanged += Change2;
-
+                }
+                // At least two keyframes are needed to span a time range; with fewer, no texture
+                // is built and null is returned.
+                if (track != null && track.RawKeyFrames.Count > 1)
+                {
                     var evaluator = GetTrackEvaluator<TSource>(track);
                     if (evaluator != null)
                     {
@@ -157,13 +163,15 @@ namespace SeldaVik.Library.Timeline
                 }
 
                 var track = clips.Timeline.FindTrackById(clipId);
-                if (track != null && track.RawKeyFrames.Count > 1)
+                if (track != null)
                 {
                     currentTrack = track;
                     currentTrack.KeyFrameAdded += OnChange;
                     currentTrack.KeyFrameRemoved += OnChange;
                     currentTrack.KeyFramesChanged += Change2;
-
+                }
+                if (track != null && track.RawKeyFrames.Count > 1)
+                {
                     var evaluator = GetTrackEvaluator<T>(track);
                     if (evaluator != null)
                     {
@@ -213,6 +221,16 @@ namespace SeldaVik.Library.Timeline
         [Metadata("flt.library.graphics.cliptotexturevaluetoVector3", "ClipToTexture", "ValueToVector3", SubCategory = "", Author = "jdoe")]
         public Texture1dReadView GetClipTextureValueToVector3([Clip]Guid clipId, float constantValue, bool isXConstant, bool isYConstant, bool isZConstant, Mode mode = Mode.ZeroToLast, float framesPerSecond = 60f)
         {
+            if (constantValue != currentConstantValue || isXConstant != currentXConstant
+                || isYConstant != currentYConstant || isZConstant != currentZConstant)
+            {
+                reset = true;
+                currentConstantValue = constantValue;
+                currentXConstant = isXConstant;
+                currentYConstant = isYConstant;
+                currentZConstant = isZConstant;
+            }
+
             // Parameters are copied into locals captured by the conversion lambda below.
             bool xCst = isXConstant;
             bool yCst = isYConstant;
