@@ -48,7 +48,7 @@ namespace SeldaVik.Library.Timeline
                     if (currentTrackEvaluator != null)
                     {
                         // Playback ends at the last keyframe's time, in track seconds.
-                        maxtracklength = currentTrack.RawKeyFrames.Last().Time;
+                        maxtracklength = currentTrack.RawKeyFrames.Any() ? currentTrack.RawKeyFrames.Last().Time : 0f;
                     }
                 }
             }

@@ -58,6 +58,19 @@ namespace SeldaVik.Tests.Library
         }
 
         [Fact]
+        public void DispatchTrackOnATrackWithNoKeysGivesTheValueAtZero()
+        {
+            var clips = new ClipManagerBase();
+            var group = clips.Timeline.AddGroup(Guid.NewGuid, () => "Group");
+            var track = clips.AddTrack(group, typeof(float), Guid.NewGuid, () => "Track");
+            var context = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+            bool valid;
+
+            Assert.Equal(0f, new DispatchTrack<float>(context, clips).Apply(out valid, track, true, false, 1));
+            Assert.True(valid);
+        }
+
+        [Fact]
         public void RulerOperatorsSeekThePlayerBetweenChapters()
         {
             var manager = new TimelineManagerBase(new SeldaVik.Runtime.Timeliner.Timeline());
