@@ -27,7 +27,7 @@ namespace SeldaVik.Nodes.Automaton
             if( !period.IsConnected ) return;
             // True on every Period-th evaluation, starting with the first one. For example, a
             // period of 3 fires on counts 0, 3 and 6.
-            output.Value = cnt%period.Value == 0;
+            output.Value = period.Value != 0 && cnt%period.Value == 0;
             cnt++;
         }
 
