@@ -13,6 +13,7 @@ namespace SeldaVik.Nodes.Automaton
 
         private bool open = false;
         private float opentime = 0;
+        private float lasttime = 0;
 
 		private GenericDataSinkPin<bool> input;
         private GenericDataSinkPin<float> time;
@@ -35,6 +36,10 @@ namespace SeldaVik.Nodes.Automaton
 
 		public void Evaluate()
 		{
+            float now = (float)container.Context.CurrentTime;
+            float delta = now - lasttime;
+            lasttime = now;
+
             // Reset runs before the input check, so a Reset and an Input in the same frame leave
             // the gate open.
             if (reset.Value)
@@ -69,9 +74,8 @@ namespace SeldaVik.Nodes.Automaton
                 return;
             }
 
-            // CurrentTime is added each frame, not a delta, so the timer grows by the running time
-            // per evaluation.
-            opentime += container.Context.CurrentTime;
+            // The time elapsed since the previous evaluation is added each frame.
+            opentime += delta;
             if (opentime > time.Value)
             {
                 open = false;

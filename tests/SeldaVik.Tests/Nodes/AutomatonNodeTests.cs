@@ -201,6 +201,27 @@ namespace SeldaVik.Tests.Nodes
         }
 
         [Fact]
+        public void GateStaysOpenForItsOpenTimeLateInTheRun()
+        {
+            var pulse = Make(typeof(PulseSource));
+            var gate = Make(typeof(GateNode));
+            var probe = Make(typeof(Probe<bool>), true);
+            Link(pulse, "Input", gate, "Input");
+            Link(gate, "Output", probe, "Input");
+
+            context.CurrentTime = 100;
+            PulseSource.Input = true; PulseSource.Reset = false;
+            patch.Evaluate();
+            PulseSource.Input = false;
+            context.CurrentTime = 100.5f;
+            patch.Evaluate();
+            Assert.True(Probe<bool>.Last);
+            context.CurrentTime = 101.5f;
+            patch.Evaluate();
+            Assert.False(Probe<bool>.Last);
+        }
+
+        [Fact]
         public void MidiControlFollowsItsControllerAndLearnsTheNextOne()
         {
             var devices = MidiIn.NumberOfDevices;
