@@ -57,7 +57,10 @@ namespace SeldaVik.Nodes.Automaton.Generic
 
 		public void Evaluate()
 		{
-			this.evaluateMethod(this.sink.Value);
+			T value = this.sink.Value;
+			if (value == null)
+				return;
+			this.evaluateMethod(value);
 		}
 	}
 }
