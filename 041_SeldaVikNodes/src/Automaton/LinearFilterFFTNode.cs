@@ -90,6 +90,12 @@ namespace SeldaVik.Nodes.Automaton
                         else
                         {
                    
+                            if (output.Value == input.Value)
+                            {
+                                output.Value = new FFTState();
+                                output.Value.Data = new float[size];
+                            }
+
                             for (int i = 0; i < size; i++)
                             {
                                 var filt = filters[i];

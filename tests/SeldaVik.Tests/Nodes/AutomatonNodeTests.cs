@@ -201,6 +201,29 @@ namespace SeldaVik.Tests.Nodes
         }
 
         [Fact]
+        public void LinearFilterFFTTurnedBackOnLeavesTheInputDataAlone()
+        {
+            var source = Make(typeof(FFTSource));
+            var filter = Make(typeof(LinearFilterFFTNode));
+            var probe = Make(typeof(Probe<FFTState>), true);
+            Link(source, "Output", filter, "Input");
+            Link(filter, "Output", probe, "Input");
+            var parameters = ((Node)filter).NodeContainer;
+
+            context.CurrentTime = 0;
+            FFTSource.State = new FFTState { Data = new[] { 0f, 0f } };
+            patch.Evaluate();
+            parameters.SetParameter("Enabled", "0");
+            FFTSource.State = new FFTState { Data = new[] { 2f, 4f } };
+            patch.Evaluate();
+            parameters.SetParameter("Enabled", "1");
+            context.CurrentTime = 0.5f;
+            patch.Evaluate();
+            Assert.Equal(new[] { 1f, 2f }, Probe<FFTState>.Last.Data);
+            Assert.Equal(new[] { 2f, 4f }, FFTSource.State.Data);
+        }
+
+        [Fact]
         public void GateStaysOpenForItsOpenTimeLateInTheRun()
         {
             var pulse = Make(typeof(PulseSource));
