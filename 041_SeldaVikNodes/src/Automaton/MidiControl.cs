@@ -50,7 +50,7 @@ namespace SeldaVik.Nodes.Automaton
 
         public void Dispose()
         {
-
+            ctx.OnTimeSet -= new EventHandler(ctx_OnTimeSet);
         }
 
         void ctx_OnTimeSet(object sender, EventArgs e)
