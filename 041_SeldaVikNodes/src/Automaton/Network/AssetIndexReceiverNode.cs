@@ -12,8 +12,8 @@ namespace SeldaVik.Nodes.Automaton.Network
         private INodeParameter<string> message;
         private IFlareContext ctx;
         /// <summary>
-        /// The receiver is static, so all instances share one listener on port 61002. Only the
-        /// first instance's handler is subscribed, and it reads that instance's message parameter.
+        /// The receiver is static, so all instances share one listener on port 61002. Each
+        /// instance's handler is subscribed, and it reads that instance's message parameter.
         /// </summary>
         private static UdpUniCastReceiver receiver = null;
         private GenericDataSourcePin<int> timecode;
@@ -23,9 +23,9 @@ namespace SeldaVik.Nodes.Automaton.Network
             if (receiver == null)
             {
                 receiver = new UdpUniCastReceiver(61002);
-                receiver.DataReceived += receiver_DataReceived;
                 receiver.Start();
             }
+            receiver.DataReceived += receiver_DataReceived;
         }
 
         public void AssignContainer(IAutomatonNodeContainer container)
@@ -63,6 +63,7 @@ namespace SeldaVik.Nodes.Automaton.Network
 
         public void Dispose()
         {
+            receiver.DataReceived -= receiver_DataReceived;
         }
     }
 }
