@@ -13,8 +13,8 @@ namespace SeldaVik.Nodes.Automaton.Network
         private INodeParameter<string> message;
         private IFlareContext ctx;
         /// <summary>
-        /// A static receiver shared by all instances listens on port 61001. Only the first
-        /// instance's handler is subscribed, so only its address filter applies.
+        /// A static receiver shared by all instances listens on port 61001. Every
+        /// instance subscribes its own handler, so each applies its own address filter.
         /// </summary>
         private static UdpUniCastReceiver receiver = null;
         private GenericDataSourcePin<float> timecode;
@@ -24,9 +24,9 @@ namespace SeldaVik.Nodes.Automaton.Network
             if (receiver == null)
             {
                 receiver = new UdpUniCastReceiver(61001);
-                receiver.DataReceived += receiver_DataReceived;
                 receiver.Start();
             }
+            receiver.DataReceived += receiver_DataReceived;
         }
 
         public void AssignContainer(IAutomatonNodeContainer container)
@@ -66,6 +66,7 @@ namespace SeldaVik.Nodes.Automaton.Network
 
         public void Dispose()
         {
+            receiver.DataReceived -= receiver_DataReceived;
         }
     }
 }
