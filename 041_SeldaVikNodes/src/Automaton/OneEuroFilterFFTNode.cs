@@ -44,22 +44,27 @@ namespace SeldaVik.Nodes.Automaton
             float currentTime = container.Context.CurrentTime;
 
             float timedelta = currentTime - lasttime;
-            // Reciprocal of the frame gap, used as the filter's sample rate; a zero gap gives
-            // infinity.
+            // A zero gap means no time has passed, so the previous output is kept.
+            if (timedelta == 0)
+                return;
+            // Reciprocal of the frame gap, used as the filter's sample rate.
             float count = 1.0f / timedelta;
 
             try
             {
-                // Filters are rebuilt on the first run or on Reset, one per band of the current
-                // input length.
-                if (filter == null || reset.Value)
+                // Filters are rebuilt on the first run, on Reset or when the input length changes,
+                // one per band of the current input length.
+                if (filter == null || reset.Value || filter.Length != input.Value.Data.Length)
                 {
 
-                    // The output array is sized only once, so a later wider input overruns it and
-                    // the catch swallows the frame.
+                    // The output array is resized whenever its length differs from the input.
                     if (output.Value == null)
                     {
                         output.Value = new FFTState();
+                        output.Value.Data = new float[input.Value.Data.Length];
+                    }
+                    else if (output.Value.Data == null || output.Value.Data.Length != input.Value.Data.Length)
+                    {
                         output.Value.Data = new float[input.Value.Data.Length];
                     }
 
