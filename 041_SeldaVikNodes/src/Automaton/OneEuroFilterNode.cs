@@ -41,7 +41,7 @@ namespace SeldaVik.Nodes.Automaton
             // is 0, so this is the absolute current time.
             float time = container.Context.CurrentTime - lasttime;
             // The frame rate is the inverse of the elapsed time. For example, 0.02 s gives 50. A
-            // zero delta gives infinity.
+            // zero delta gives infinity, so that frame is skipped below.
             float frame = 1.0f / (float)time;
             
             // The filter is rebuilt on the first call and whenever Reset is true. While Reset
@@ -49,9 +49,12 @@ namespace SeldaVik.Nodes.Automaton
             if( filter == null || reset.Value )
             {
                 filter = new OneEuroFilter( filterParams.Properties );
-                // This value is overwritten right after by the filtered result.
+                // This value is overwritten by the filtered result unless no time has elapsed.
                 output.Value = input.Value;
             }
+
+            if( time == 0 )
+                return;
 
             // The rate pin scales the frequency passed to the filter, with a default of 1.
             output.Value = (float)filter.Filter( input.Value, frame * rate.Value );

@@ -245,6 +245,19 @@ namespace SeldaVik.Tests.Nodes
         }
 
         [Fact]
+        public void OneEuroFilterHoldsItsOutputWhenNoTimePasses()
+        {
+            var filter = Make(typeof(OneEuroFilterNode));
+            var probe = Make(typeof(Probe<float>), true);
+            Link(filter, "Output", probe, "Input");
+
+            context.CurrentTime = 1;
+            patch.Evaluate();
+            patch.Evaluate();
+            Assert.Equal(0f, Probe<float>.Last);
+        }
+
+        [Fact]
         public void MidiControlFollowsItsControllerAndLearnsTheNextOne()
         {
             var devices = MidiIn.NumberOfDevices;
