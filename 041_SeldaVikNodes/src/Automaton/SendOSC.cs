@@ -71,7 +71,17 @@ namespace SeldaVik.Nodes.Automaton
 
         public void Dispose()
         {
-
+            adress.ValueChanged -= port_ValueChanged;
+            port.ValueChanged -= port_ValueChanged;
+            if (this.sender != null)
+            {
+                try
+                {
+                    this.sender.Stop();
+                }
+                catch { }
+                this.sender = null;
+            }
         }
     }
 
