@@ -308,6 +308,7 @@ namespace SeldaVik.Nodes.Automaton
 		INodeParameter<float> pscale;
 		
 		Random r=new Random();
+		int lastseed;
 		#region INodeInstance<IAutomatonNodeContainer> implementation
 		public void AssignContainer(IAutomatonNodeContainer container)
 		{
@@ -316,12 +317,18 @@ namespace SeldaVik.Nodes.Automaton
 			seed=container.CreateSink<int>("Seed");
 			pscale=container.CreateParameter<float>("Scale",1);
 			
-			// The seed is read once, when the container is assigned, so later changes to the Seed
-			// pin have no effect on the sequence.
+			// The seed is read when the container is assigned, and the generator is reseeded
+			// whenever the Seed pin changes.
 			r=new Random(seed.Value);
+			lastseed=seed.Value;
 		}
 		public void Evaluate()
 		{
+			if(seed.Value!=lastseed)
+			{
+				lastseed=seed.Value;
+				r=new Random(lastseed);
+			}
 			if(enabled.Value)
 			{
 				// NextDouble is in [0, 1), so the output lies in [0, Scale); while disabled the
