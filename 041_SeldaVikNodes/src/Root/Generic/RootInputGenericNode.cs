@@ -62,7 +62,7 @@ namespace SeldaVik.Nodes.Root.Generic
             // Only a node that received a sub-patch pin factory asks that factory to delete a pin.
             if (subPinFactory != null)
             { 
-                subPinFactory.DeletePin(output);
+                subPinFactory.DeletePin(input);
             }
         }
     }
