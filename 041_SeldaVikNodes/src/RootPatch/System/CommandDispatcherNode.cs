@@ -39,11 +39,6 @@ namespace SeldaVik.Nodes.RootPatch.System
             port = container.CreateParameter("Port", 12777);
             connected = container.CreateParameter("Connected", "");
             lastCommandCount = container.CreateParameter("Command Count", 0);
-
-            // The port is read only here, so changing it later has no effect until the node is
-            // rebuilt.
-            this.dispatcher = new ProjectCommandDispatcher(
-                this.project.MainGraph, this.timeline, port.Value);
         }
 
         /// <summary>
@@ -52,6 +47,15 @@ namespace SeldaVik.Nodes.RootPatch.System
         /// </summary>
         public void Evaluate()
         {
+            if (!enabled.Value)
+                return;
+            if (this.dispatcher == null)
+            {
+                // The port is read only when the node is first enabled, so changing it later has
+                // no effect until the node is rebuilt.
+                this.dispatcher = new ProjectCommandDispatcher(
+                    this.project.MainGraph, this.timeline, port.Value);
+            }
             lastCommandCount.Value = dispatcher.LastSendCount;
             dispatcher.Flush();
             // Concatenates client names with no separator, and gives an empty string when no
@@ -62,7 +66,7 @@ namespace SeldaVik.Nodes.RootPatch.System
 
         public void Dispose()
         {
-            dispatcher.Dispose();
+            dispatcher?.Dispose();
         }
     }
 }
