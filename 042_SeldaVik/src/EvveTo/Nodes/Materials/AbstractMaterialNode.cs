@@ -216,6 +216,7 @@ namespace EvveTo.Nodes.Materials
                     if (geometry == null && NeedGeometry) return;
                     if (NeedGeometry)
                     {
+                        if (geometry.Geometry == null) return;
                         if (layout == null)
                         {
                             // The layout is built once against pass 0's input signature of
@@ -233,7 +234,7 @@ namespace EvveTo.Nodes.Materials
                 if (geometry == null && NeedGeometry) return;
                 if (NeedGeometry)
                 {
-                    // Unlike the controller branch, this branch also skips drawing when the
+                    // As in the controller branch, this branch also skips drawing when the
                     // geometry object has no geometry yet.
                     if (geometry.Geometry == null) return;
                     if (layout == null)
