@@ -200,7 +200,26 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
-            
+            if (this.Container != null)
+            {
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            }
+            if (this.arrayTarget != null)
+            {
+                this.arrayTarget.Dispose();
+            }
+            if (this.volumeTarget != null)
+            {
+                this.volumeTarget.Dispose();
+            }
+            if (this.positionTarget != null)
+            {
+                this.positionTarget.Dispose();
+            }
+            if (this.shader != null)
+            {
+                this.shader.Dispose();
+            }
         }
 
         public IDxTexture3D DistanceVolume
