@@ -111,9 +111,9 @@ namespace EvveTo.Nodes.Materials
             if (faceColorizer != null)
             {
                 macros.Add(new ShaderMacro("FACE_MATERIAL", "1"));
-                // The colorizer is recompiled with the handler's current macros, which are read
-                // before SetMacros below replaces them.
-                faceColorizer.Recompile(shaderCode.Macros.ToArray());
+                // The colorizer is recompiled with the new macro set that SetMacros below
+                // passes to the handler.
+                faceColorizer.Recompile(macros.ToArray());
             }
 
             shaderCode.SetMacros(macros.ToArray());
