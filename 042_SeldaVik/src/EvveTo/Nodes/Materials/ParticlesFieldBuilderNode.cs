@@ -133,7 +133,7 @@ namespace EvveTo.Nodes.Materials
 
                 // One 4x4x4 group per block of cells, so the default 64 cube gives 16x16x16
                 // groups.
-                rc.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+                rc.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
 
                 // Frees the UAV binding so other nodes can sample the volume afterwards.
                 rc.CleanUpCS();
@@ -147,6 +147,15 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+            {
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            }
+            if (this.volumeTarget != null)
+            {
+                this.volumeTarget.Dispose();
+                this.volumeTarget = null;
+            }
             
         }
 
