@@ -175,6 +175,22 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+            {
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            }
+
+            if (this.volumeTarget != null)
+            {
+                this.volumeTarget.Dispose();
+                this.volumeTarget = null;
+            }
+
+            if (this.metaballsBuffer != null)
+            {
+                this.metaballsBuffer.Dispose();
+                this.metaballsBuffer = null;
+            }
             
         }
 
