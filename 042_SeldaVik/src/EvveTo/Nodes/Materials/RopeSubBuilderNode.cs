@@ -133,7 +133,7 @@ namespace EvveTo.Nodes.Materials
             if (this.updated) return;
             this.ropes.VertexCountPerRope = this.vps.Value;
 
-            if (this.instance != null)
+            if (this.instance != null && this.subshader != null)
             {                   
                 // One thread per control point over all ropes: 8 points by 3 ropes gives 24.
                 int count=this.ropes.ControlPointPerRope * this.ropes.RopeCount; 
