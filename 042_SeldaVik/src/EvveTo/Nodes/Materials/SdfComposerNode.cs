@@ -115,9 +115,8 @@ namespace EvveTo.Nodes.Materials
                 this.volumeTarget.Dispose();
             }
 
-            // Dispatch divides width and height by 16 and depth by 4 with integer division, so
-            // sizes that are not multiples of those leave an edge unwritten; 40 gives 2 groups
-            // covering 32 texels.
+            // Dispatch divides width and height by 16 and depth by 4 rounding up, so sizes that
+            // are not multiples of those are still covered; 40 gives 3 groups covering 48 texels.
             this.volumeTarget = new DX11RenderTexture3D(this.container.RenderDevice, resx.Value, resy.Value, resz.Value, SharpDX.DXGI.Format.R32G32B32A32_Float);
         }
 
@@ -154,11 +153,15 @@ namespace EvveTo.Nodes.Materials
                     this.shader.ApplyPass(context, 0);
 
                     // Thread groups of 16x16x4; at 64 cubed this dispatches 4x4x16 groups.
-                    context.Context.Dispatch(this.volumeTarget.Width / 16, this.volumeTarget.Height / 16, this.volumeTarget.Depth / 4);
+                    context.Context.Dispatch((this.volumeTarget.Width + 15) / 16, (this.volumeTarget.Height + 15) / 16, (this.volumeTarget.Depth + 3) / 4);
 
                     // Unbinds compute resources so the output volume can later be bound as a
                     // shader input.
                     context.CleanUpCS();
+                }
+                else if (this.composehandler.ChildCount == 1)
+                {
+                    this.composehandler.ForEach((s) => s.Update(parent, settings));
                 }
             }
 
@@ -169,7 +172,16 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.container != null)
+            {
+                this.container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            }
 
+            if (this.volumeTarget != null)
+            {
+                this.volumeTarget.Dispose();
+                this.volumeTarget = null;
+            }
         }
 
 
