@@ -148,6 +148,25 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+            {
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            }
+            if (this.volumeTarget != null)
+            {
+                this.volumeTarget.Dispose();
+                this.volumeTarget = null;
+            }
+            if (this.quadlayout != null)
+            {
+                this.quadlayout.Dispose();
+                this.quadlayout = null;
+            }
+            if (this.shader != null)
+            {
+                this.shader.Dispose();
+                this.shader = null;
+            }
         }
 
 
