@@ -131,6 +131,13 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            if (volumeTarget != null)
+            {
+                volumeTarget.Dispose();
+                volumeTarget = null;
+            }
             
         }
 
