@@ -12,7 +12,7 @@ namespace SeldaVik.Rendering.Splines
     /// Builds spline draw and dispatch arguments on the GPU from the number of items appended to a
     /// position buffer, so the CPU never reads that count back.
     /// </summary>
-    public class SplineOriginGenerator : ISplineGenerator
+    public class SplineOriginGenerator : ISplineGenerator, IDisposable
     {
         private RenderDevice device;
         private DX11NullGeometry geom;
@@ -133,6 +133,10 @@ namespace SeldaVik.Rendering.Splines
             SplineCount = splinecount;
             UseRadius = useradius;
             FirstFrame = true;
+        }
+        public void Dispose()
+        {
+            DisposeBuffers();
         }
         private void DisposeBuffers()
         {

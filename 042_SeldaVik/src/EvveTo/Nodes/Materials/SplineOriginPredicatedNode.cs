@@ -163,7 +163,7 @@ namespace EvveTo.Nodes.Materials
 
                 this.splines.VertexCountPerSpline = this.vps.Value;
 
-                if (this.instance != null)
+                if (this.instance != null && this.subshader != null)
                 {
                     // Builds the indirect dispatch arguments and the root count from the ID lookup
                     // buffer on the GPU, so the thread count follows the filtered roots without
@@ -272,7 +272,20 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
-            
+            if (this.Container != null)
+            {
+                this.Container.Context.OnBeginFrame -= new EventHandler(Context_OnBeginFrame);
+                this.Container.Sink.SubObjectConnected -= new SubObjectConnectionDelegate(Sink_SubObjectConnected);
+                this.Container.Sink.SubObjectDisconnected -= new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
+            }
+            if (this.subshader != null) this.subshader.Changed -= new EventHandler(subshader_Changed);
+            if (this.instance != null)
+            {
+                this.instance.Dispose();
+                this.instance = null;
+            }
+            IDisposable disposableSplines = (object)this.splines as IDisposable;
+            if (disposableSplines != null) disposableSplines.Dispose();
         }
     }
 }
