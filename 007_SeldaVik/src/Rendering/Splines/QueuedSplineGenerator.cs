@@ -109,6 +109,10 @@ namespace SeldaVik.Rendering.Splines
             queue.DataBuffer.WriteData(context, data);
             processor.Reset(context, queue);
         }
+        public void Dispose()
+        {
+            DisposeBuffers();
+        }
         void DisposeBuffers() 
         {
             if (queue != null) 

@@ -160,7 +160,21 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
-            
+            if (this.Container != null)
+            {
+                this.Container.Context.OnBeginFrame -= new EventHandler(Context_OnBeginFrame);
+                this.Container.Sink.SubObjectConnected -= new SubObjectConnectionDelegate(Sink_SubObjectConnected);
+                this.Container.Sink.SubObjectDisconnected -= new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
+            }
+            if (this.ctrlpts != null)
+            {
+                this.ctrlpts.ValueChanged -= new EventHandler(splinecount_ValueChanged);
+            }
+            if (this.splines != null)
+            {
+                this.splines.Dispose();
+                this.splines = null;
+            }
         }
     }
 }
