@@ -9,7 +9,7 @@ namespace SeldaVik.Rendering.Splines
     /// GPU-writeable spline buffers, with optional radius data and an optional copy of the previous
     /// frame's positions.
     /// </summary>
-    public class WriteableSplineGenerator : ISplineGenerator
+    public class WriteableSplineGenerator : ISplineGenerator, System.IDisposable
     {
         private RenderDevice device;
         private DX11NullGeometry geom;
@@ -85,6 +85,10 @@ namespace SeldaVik.Rendering.Splines
             UseRadius = useradius;
             UsePrevious = useprevious;
             FirstFrame = true;
+        }
+        public void Dispose()
+        {
+            DisposeBuffers();
         }
         private void DisposeBuffers()
         {

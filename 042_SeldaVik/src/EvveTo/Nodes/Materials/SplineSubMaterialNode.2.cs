@@ -102,7 +102,7 @@ namespace EvveTo.Nodes.Materials
 
                 splines.VertexCountPerSpline = vps.Value;
 
-                if (instance != null)
+                if (instance != null && subshader != null)
                 {
 
                     // Checked so an overflowing product of points and splines throws instead of
@@ -197,6 +197,17 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            if (instance != null)
+            {
+                instance.Dispose();
+                instance = null;
+            }
+            IDisposable disposableSplines = ((object)splines) as IDisposable;
+            if (disposableSplines != null)
+            {
+                disposableSplines.Dispose();
+            }
         }
 
         /// <summary>
