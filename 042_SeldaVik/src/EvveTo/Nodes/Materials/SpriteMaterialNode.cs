@@ -80,7 +80,7 @@ namespace EvveTo.Nodes.Materials
         {
             string techName = "";
 
-            // The shadow name is overwritten by the branch below, so the chosen technique depends
+            // The shadow technique takes precedence; otherwise the chosen technique depends
             // only on colour and compute inputs.
             if (settings.RenderHint == eRenderHint.Shadow)
                 techName = "RenderShadow";
@@ -90,7 +90,7 @@ namespace EvveTo.Nodes.Materials
 
             // Colour is used only for particles with colour enabled and no compute source, because
             // compute geometry takes precedence when drawing.
-            if (particles != null && particles.Particles.Properties.EnableColor && compute == null)
+            else if (particles != null && particles.Particles.Properties.EnableColor && compute == null)
                 techName = "RenderColor";
             else
                 techName = "RenderSimple";
