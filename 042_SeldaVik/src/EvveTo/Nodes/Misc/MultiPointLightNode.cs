@@ -184,6 +184,12 @@ namespace EvveTo.Nodes.Misc
             {
                 var node = (Nodes.Deffered.MultiPointLightNode)parent;
 
+                if (this.count.Value == 0)
+                {
+                    node.SetLightBuffer(null);
+                    return;
+                }
+
                 if (this.lights != null)
                 {
                     // The GPU buffer is rebuilt only when Count changes, and the CPU array is
