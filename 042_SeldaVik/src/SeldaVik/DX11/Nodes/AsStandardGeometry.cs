@@ -196,6 +196,7 @@ namespace SeldaVik.DX11.Nodes
                         if (weightsBuffer1 != null)
                         {
                             wUAV.Dispose();
+                            wUAV = null;
 
                             this.weightsBuffer1.Dispose();
                             this.weightsBuffer1 = null;
@@ -220,17 +221,16 @@ namespace SeldaVik.DX11.Nodes
                         sgeom.Vertices.PositionBuffer.ElementCount,
                         12, eVertexBufferWriteMode.StructuredBuffer);
 
-                    // Raw views address the buffer in 4-byte words, but ElementCount is the vertex
-                    // count divided by 4. For example, 1000 vertices give a view of 250 words,
-                    // while the buffer holds 1000 * 12 bytes. The same description is reused for
-                    // the weight buffer, which is 4 bytes per vertex.
+                    // Raw views address the buffer in 4-byte words, so ElementCount is three words
+                    // per vertex. The same description is reused for the weight buffer, with one
+                    // word per vertex.
                     UnorderedAccessViewDescription desc = new UnorderedAccessViewDescription()
                     {
                         Format = Format.R32_Typeless,
                         Dimension = UnorderedAccessViewDimension.Buffer,
                         Buffer = new UnorderedAccessViewDescription.BufferResource()
                         {
-                            ElementCount = sgeom.Vertices.PositionBuffer.ElementCount / 4,
+                            ElementCount = sgeom.Vertices.PositionBuffer.ElementCount * 3,
                             FirstElement = 0,
                             Flags = UnorderedAccessViewBufferFlags.Raw
                         }
@@ -256,6 +256,7 @@ namespace SeldaVik.DX11.Nodes
                         this.weightsBuffer1.SetInputElements(
                             new InputElement("TEXCOORD", 0, Format.R32_Float, 2));
 
+                        desc.Buffer.ElementCount = sgeom.Vertices.PositionBuffer.ElementCount;
                         wUAV = new UnorderedAccessView(container.RenderDevice.Device, weightsBuffer1.Buffer, desc);
                     }
                 }
@@ -344,6 +345,7 @@ namespace SeldaVik.DX11.Nodes
                     if (weightsBuffer1 != null)
                     {
                         wUAV.Dispose();
+                        wUAV = null;
                         this.weightsBuffer1.Dispose();
                         this.weightsBuffer1 = null;
                     }
