@@ -9,6 +9,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System;
+using System.Globalization;
 using System.Text;
 using System.Windows.Forms;
 
@@ -118,10 +119,10 @@ namespace SeldaVik.DX11.Nodes
 			        var vn = nrmStream.Read<Vector3>();
 
 			        // Positions and normals go into separate builders so all "v" lines come before
-			        // all "vn" lines, followed by the faces. Number formatting follows the current
+			        // all "vn" lines, followed by the faces. Numbers are formatted with the invariant
 			        // culture.
-			        p.AppendLine("v " + vt.X.ToString() + " " + vt.Y.ToString() + " " + vt.Z.ToString());
-			        n.AppendLine("vn " + vn.X.ToString() + " " + vn.Y.ToString() + " " + vn.Z.ToString());
+			        p.AppendLine("v " + vt.X.ToString(CultureInfo.InvariantCulture) + " " + vt.Y.ToString(CultureInfo.InvariantCulture) + " " + vt.Z.ToString(CultureInfo.InvariantCulture));
+			        n.AppendLine("vn " + vn.X.ToString(CultureInfo.InvariantCulture) + " " + vn.Y.ToString(CultureInfo.InvariantCulture) + " " + vn.Z.ToString(CultureInfo.InvariantCulture));
 		        }
 
 
@@ -152,12 +153,18 @@ namespace SeldaVik.DX11.Nodes
 
 
 		        // Path.Combine with a single argument returns that path unchanged.
-		        System.IO.File.WriteAllText(System.IO.Path.Combine(path.Value), p.ToString()+n.ToString()+tris.ToString());
-		        pos.Dispose();
-		        nrm.Dispose();
-		        idx.Dispose();
-		        vertexcount.Dispose();
-		        indexcount.Dispose();
+		        try
+		        {
+			        System.IO.File.WriteAllText(System.IO.Path.Combine(path.Value), p.ToString()+n.ToString()+tris.ToString());
+		        }
+		        finally
+		        {
+			        pos.Dispose();
+			        nrm.Dispose();
+			        idx.Dispose();
+			        vertexcount.Dispose();
+			        indexcount.Dispose();
+		        }
 
 				// The flag is cleared only after a successful write; if anything above throws, the
 				// flag stays set and the export is tried again on the next Modify.
