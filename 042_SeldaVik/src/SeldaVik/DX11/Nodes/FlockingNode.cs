@@ -126,6 +126,8 @@ namespace SeldaVik.DX11.Nodes
 
             // Unbinds the compute resources so the force buffer can be bound elsewhere afterwards.
             context.CleanUpCS();
+
+            densitytBuffer.UnLock();
         }
 
         private Func<bool> ja;
