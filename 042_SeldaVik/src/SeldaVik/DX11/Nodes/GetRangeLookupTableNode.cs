@@ -111,9 +111,9 @@ namespace SeldaVik.DX11.Nodes
             {
                 Dispose();
 
-                // A negative count produces the null structured buffer with a counter of 0,
-                // instead of trying to allocate a negative-length array.
-                if (this.count.Value < 0)
+                // A count of zero or less produces the null structured buffer with a counter of 0,
+                // instead of trying to allocate an empty or negative-length array.
+                if (this.count.Value <= 0)
                 {
                     indexBuffer = DX11StructuredBuffer.NullBuffer();
 
