@@ -75,8 +75,8 @@ namespace SeldaVik.DX11.Nodes
                 // the pass is applied.
                 this.builder.Apply();
 
-                // One 64-thread group per 64 emitted particles.
-                int groupSize = particles.EmittedCount / 64;
+                // One 64-thread group per 64 emitted particles, rounded up.
+                int groupSize = (particles.EmittedCount + 63) / 64;
                 instance.ApplyPass(this.container.RenderContext, 0);
                 this.container.RenderContext.Context.Dispatch(groupSize, 1, 1);
 
