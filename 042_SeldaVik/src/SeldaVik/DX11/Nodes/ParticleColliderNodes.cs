@@ -280,9 +280,9 @@ namespace SeldaVik.DX11.Nodes
                 builder.Apply();
                 
                 
-                // Integer division with no rounding up, so for example 130 particles give 2 groups
-                // (128 threads). Fewer than 64 particles dispatch no groups.
-                var threadgroups = particles.EmittedCount / 64;
+                // Integer division rounded up, so for example 130 particles give 3 groups
+                // (192 threads). Fewer than 64 particles still dispatch one group.
+                var threadgroups = (particles.EmittedCount + 63) / 64;
 
                 shader.ApplyPass(container.RenderContext, 0);
                 container.RenderContext.Context.Dispatch(threadgroups, 1, 1);
@@ -421,9 +421,9 @@ namespace SeldaVik.DX11.Nodes
 
                 subShaderHost.Apply();
 
-                // Truncating division, the same as the function collider. Any remainder below 64
-                // particles is not processed.
-                var threadgroups = particles.EmittedCount / 64;
+                // Division rounded up, the same as the function collider. Any remainder below 64
+                // particles gets its own group.
+                var threadgroups = (particles.EmittedCount + 63) / 64;
 
                 shader.ApplyPass(container.RenderContext, 0);
                 container.RenderContext.Context.Dispatch(threadgroups, 1, 1);
