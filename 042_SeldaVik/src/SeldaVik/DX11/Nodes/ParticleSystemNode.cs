@@ -71,8 +71,7 @@ namespace SeldaVik.DX11.Nodes
         }
 
         /// <summary>
-        /// Clears the once-per-frame guard; nothing shown sets updated to true, so the guard never
-        /// skips.
+        /// Clears the once-per-frame guard so the next Update of the new frame advances the system.
         /// </summary>
         private void Context_OnBeginFrame(object sender, EventArgs e)
         {
@@ -130,6 +129,16 @@ namespace SeldaVik.DX11.Nodes
 
         public void Dispose()
         {
+            if (this.container != null)
+            {
+                this.container.Context.OnBeginFrame -= this.Context_OnBeginFrame;
+            }
+
+            IDisposable disposable = (object)this.particles as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
         }
 
         public ParticleSystem Particles
@@ -182,6 +191,7 @@ namespace SeldaVik.DX11.Nodes
             }
             this.particles.Update(this.container.RenderContext, dt);
             this.prevtime = this.container.Context.CurrentTime;
+            this.updated = true;
         }
     }
 }
