@@ -73,7 +73,7 @@ namespace SeldaVik.DX11.Nodes
                 this.subShaderHost.Apply();
 
                 // One 64-thread group per 64 emitted particles.
-                int groupSize = particles.EmittedCount / 64;
+                int groupSize = (particles.EmittedCount + 63) / 64;
                 shader.ApplyPass(this.container.RenderContext, 0);
                 this.container.RenderContext.Context.Dispatch(groupSize, 1, 1);
 
