@@ -72,7 +72,7 @@ namespace SeldaVik.DX11.Nodes
             IDxTexture3D volume = this.Volume;
             // Sized for one 12-byte element per voxel, so every voxel can be appended in the worst
             // case, e.g. 64x64x64 gives 262144 elements.
-            DX11StructuredBuffer emit = this.device.ResourcePool.LockStructuredBuffer(12, volume.Width * volume.Height * volume.Depth, eDxBufferMode.Discard).Element;
+            DX11StructuredBuffer emit = this.device.ResourcePool.LockStructuredBuffer(12, volume.Width * volume.Height * volume.Depth, eDxBufferMode.Append).Element;
 
             //Get Null sdf points
             this.ShaderInstance.SelectTechnique("Threshold");
