@@ -40,6 +40,16 @@ namespace SeldaVik.DX11.Nodes
 
         public void Dispose()
         {
+            if (this.container != null)
+            {
+                this.container.Sink.SubObjectConnected -= Sink_SubObjectConnected;
+                this.container.Sink.SubObjectDisconnected -= Sink_SubObjectDisconnected;
+            }
+            if (this.meshGenerator != null)
+            {
+                this.meshGenerator.Dispose();
+                this.meshGenerator = null;
+            }
         }
 
         public void Update(SeldaVik.DX11.Interfaces.IRenderObject parent, SceneGraphSettings settings)
