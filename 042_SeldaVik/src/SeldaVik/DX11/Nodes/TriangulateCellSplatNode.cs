@@ -39,6 +39,11 @@ namespace SeldaVik.DX11.Nodes
 
         public void Dispose()
         {
+            if (this.meshGenerator != null)
+            {
+                this.meshGenerator.Dispose();
+                this.meshGenerator = null;
+            }
         }
 
         public void Update(SeldaVik.DX11.Interfaces.IRenderObject parent, SceneGraphSettings settings)
