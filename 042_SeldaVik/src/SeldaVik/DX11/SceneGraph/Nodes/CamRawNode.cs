@@ -21,6 +21,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
             near = Container.CreateParameter("Near", 0.1f);
             far = Container.CreateParameter("Far", 100.0f);
+            near.ValueChanged += world_ValueChanged;
+            far.ValueChanged += world_ValueChanged;
         }
 
         void world_ValueChanged(object sender, EventArgs e)
@@ -31,7 +33,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
         private bool rebuild = true;
         
         /// <summary>
-        /// Parsing runs only after a text change, not every frame.
+        /// Parsing runs only after a parameter change, not every frame.
         /// </summary>
         protected override void SetCamera()
         {
