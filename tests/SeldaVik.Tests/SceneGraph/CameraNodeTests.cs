@@ -32,5 +32,23 @@ namespace SeldaVik.Tests.SceneGraph
                 Assert.True(Vector3.Distance(new Vector3(1, 2, 3), camera.Position) < 1e-4f);
             }
         }
+
+        // The pitch/yaw camera (flt.dx11.sg.trcamera) sits at its View Position: the default,
+        // two units back along Z, sees the origin in front of it.
+        [Fact]
+        public void PitchYawCameraSitsAtItsPositionFacingTheOrigin()
+        {
+            using (var device = new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0))
+            {
+                var context = new RenderContext(device);
+                var node = new Node(new NodeCreationArgs("PitchYawPosition", 0, 0));
+                var container = new SceneGraphNodeContainer(null, device, context);
+                container.Initialize(node, null, typeof(CameraPitchYawNode));
+
+                var camera = ((ICameraObject)container.Instance).Camera;
+                Assert.True(Vector3.Distance(new Vector3(0, 0, -2), camera.Position) < 1e-4f);
+                Assert.True(Vector3.TransformCoordinate(Vector3.Zero, camera.View).Z > 0);
+            }
+        }
     }
 }

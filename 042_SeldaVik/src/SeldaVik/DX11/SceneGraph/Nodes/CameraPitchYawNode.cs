@@ -44,9 +44,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             /// </summary>
             [Ignore]
             public Matrix View { get {
-                    // Rotation is applied first and translation second, so this matrix is used as
-                    // the view exactly as computed, not inverted.
-                    return Matrix.RotationYawPitchRoll(Yaw, Pitch, Roll) * Matrix.Translation(ViewPosition);
+                    // Rotation is applied first and translation second, and this camera transform
+                    // is inverted to give the view.
+                    return Matrix.Invert(Matrix.RotationYawPitchRoll(Yaw, Pitch, Roll) * Matrix.Translation(ViewPosition));
             } }
         }
     }
