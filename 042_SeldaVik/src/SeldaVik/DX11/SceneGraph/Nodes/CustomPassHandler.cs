@@ -351,9 +351,9 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             if (geometry == null && particles == null && compute == null) return;
 
             RenderContext.ClearShaderStages();
-            if (geometry != null)
+            if (geometry != null && geometry.Geometry != null)
             {
-                // Unlike the plane node, geometry.Geometry is not checked for null here before
+                // As in the plane node, geometry.Geometry is checked for null here before
                 // use.
                 if (layout == null) geometry.Geometry.ValidateLayout(instance.GetPass(0).Description.Signature, ref layout);
                 geometry.Geometry.Bind(RenderContext, layout);
