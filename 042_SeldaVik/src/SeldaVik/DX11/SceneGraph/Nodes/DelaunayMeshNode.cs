@@ -58,13 +58,15 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
     private void LoadModel(RenderDevice device)
     {
-      // The old geometry is disposed before rebuilding; if construction fails, Geometry still
-      // refers to the disposed object.
+      // The old geometry is disposed before rebuilding; if construction fails, Geometry stays
+      // null.
       IDxGeometry geom = Geometry;
       if (geom != null)
       {
         geom.Dispose();
         geom = null;
+        Geometry = null;
+        InitialGeometry = null;
       }
       ListGeometryAppender appender = new ListGeometryAppender();
 
