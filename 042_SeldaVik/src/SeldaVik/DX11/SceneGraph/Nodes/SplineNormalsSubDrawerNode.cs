@@ -133,8 +133,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
                 {
                     res = 6;
                 }
-                string code = ShaderManager.Instance.GetShaderHostCode("forward.Splines.Spline");
-                subshader.Handler.hostpath = ShaderManager.Instance.ResolveHostPath("forward.Splines.Spline");
+                string code = ShaderManager.Instance.GetShaderHostCode("forward.splines.SplineNormals");
+                subshader.Handler.hostpath = ShaderManager.Instance.ResolveHostPath("forward.splines.SplineNormals");
                 ShaderMacro[] macros = new ShaderMacro[] {
                     new ShaderMacro("TUBE_RES",res.ToString()),
                     new ShaderMacro("FLAT_NORM",flatnorm.Value?"1":"0"),
