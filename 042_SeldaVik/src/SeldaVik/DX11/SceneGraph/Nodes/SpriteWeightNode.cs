@@ -209,7 +209,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
                 // A size buffer is used only when the geometry has weight buffers and a channel of
                 // 0 or more is picked; the default of -1 turns per-point size off.
-                if(compute.Geometry.Vertices.WeightBufferCount>0 && sizeChannel.Value >=0)
+                if(compute.Geometry.Vertices.WeightBufferCount>0 && sizeChannel.Value >=0 && sizeChannel.Value < compute.Geometry.Vertices.WeightBufferCount)
                 {
                     instance.SetBySemantic("USESIZE", true);
                     instance.SetBySemantic("SIZEBUFFER", compute.Geometry.Vertices.GetWeightBuffer(sizeChannel.Value).ShaderView);
