@@ -58,12 +58,14 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     private void LoadModel(RenderDevice device)
     {
       // The old geometry is disposed before the new one is built; if construction fails, Geometry
-      // still refers to the disposed object.
+      // is left empty.
       IDxGeometry geom = Geometry;
       if (geom != null)
       {
         geom.Dispose();
         geom = null;
+        Geometry = null;
+        InitialGeometry = null;
       }
       ListGeometryAppender appender = new ListGeometryAppender();
 
