@@ -125,6 +125,12 @@ namespace SeldaVik.Graph.Interface
 
                 instance.SelectTechnique(technique.Value);
 
+                passinfos.Clear();
+                for (int i = 0; i < instance.CurrentTechnique.Description.PassCount; i++)
+                {
+                    passinfos.Add(new TextureShaderPass(instance.CurrentTechnique.GetPassByIndex(i)));
+                }
+
                 shaderparams.Apply();
 
                 bool first = true;
@@ -170,7 +176,7 @@ namespace SeldaVik.Graph.Interface
                     // "INITIAL" is bound only when a real input exists, never the white fallback.
                     if (shaderparams.InputTexture.Value != null)
                     {
-                        shaderparams.BindTextureSemantic(instance, "INITIAL", src);
+                        shaderparams.BindTextureSemantic(instance, "INITIAL", shaderparams.InputTexture.Value);
                     }
 
 
@@ -333,8 +339,8 @@ namespace SeldaVik.Graph.Interface
 
             instance = new EffectInstance(device, effect);
             passinfos.Clear();
-            // Pass settings are read from the effect's current technique once per compile;
-            // Evaluate indexes this list by pass number.
+            // Pass settings are read from the effect's current technique on each compile, and
+            // again by Evaluate after it selects its technique; Evaluate indexes this list by pass number.
             for (int i = 0; i < instance.CurrentTechnique.Description.PassCount; i++)
             {
                 passinfos.Add(new TextureShaderPass(instance.CurrentTechnique.GetPassByIndex(i)));
@@ -373,7 +379,17 @@ namespace SeldaVik.Graph.Interface
 
         public void Dispose()
         {
-            
+            this.editor.OnSave -= editor_OnSave;
+            if (lastframe != null)
+            {
+                lastframe.UnLock();
+                lastframe = null;
+            }
+            if (instance != null)
+            {
+                instance.Dispose();
+                instance = null;
+            }
         }
     }
 }
