@@ -41,6 +41,10 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Particles.Behaviours
                     // on the next update.
                     this.Behaviour.Properties.Palette = this.palette.Palette;
                 }
+                else
+                {
+                    this.Behaviour.Properties.Palette = null;
+                }
 
                 return this.Behaviour.Properties.Enabled;
 
