@@ -38,7 +38,20 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
             elementcount = this.container.CreateParameter<int>("Element Count", 2);
             elementcount.ValueChanged += new EventHandler(pcount_ValueChanged);
             immut = this.container.CreateParameter<bool>("Immutable",false);
+            immut.ValueChanged += new EventHandler(immut_ValueChanged);
             SetBuffer();
+        }
+
+        private void immut_ValueChanged(object sender, EventArgs e)
+        {
+            if (buffer != null)
+            {
+                buffer.Dispose();
+                buffer = null;
+            }
+            if (immut.Value == false)
+                buffer = DX11StructuredBuffer.CreateDynamic<T>(container.RenderDevice, elementcount.Value);
+            invalidate = true;
         }
 
         void pcount_ValueChanged(object sender, EventArgs e)
@@ -118,8 +131,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
                     }
                     else
                     {
-                        // Relies on the dynamic buffer created in SetBuffer when Immutable is
-                        // false.
+                        // Relies on the dynamic buffer created in SetBuffer or on an Immutable
+                        // change when Immutable is false.
                         buffer.WriteData<T>(container.RenderContext, this.data); 
                     }
                     invalidate = false;
