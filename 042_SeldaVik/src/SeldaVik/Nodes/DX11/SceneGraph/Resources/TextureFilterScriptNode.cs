@@ -215,12 +215,11 @@ Additional field usage: [Size] [Stride]
                         initialVariables[i] = null;
                     }
                 }
-                // Plain INITIAL replaces INITIAL0 in slot 0, so a shader declaring only INITIAL0
-                // gets no slot 0 binding.
-                initialVariables[0] = instance.GetVariableBySemantic("INITIAL").AsShaderResource();
-                if (initialVariables[0] != null && initialVariables[0].IsValid == false)
+                // A valid plain INITIAL replaces INITIAL0 in slot 0; otherwise INITIAL0 is kept.
+                var plainInitial = instance.GetVariableBySemantic("INITIAL").AsShaderResource();
+                if (plainInitial != null && plainInitial.IsValid)
                 {
-                    initialVariables[0] = null;
+                    initialVariables[0] = plainInitial;
                 }
 
                 this.currentTimeVariable = instance.GetVariableBySemantic("TIME").AsScalar();
