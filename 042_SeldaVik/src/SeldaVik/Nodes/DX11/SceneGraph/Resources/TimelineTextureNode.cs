@@ -63,6 +63,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
             name.ValueChanged += new EventHandler(name_ValueChanged);
 
             this.rate = container.CreateParameter<float>("Rate", 60);
+            rate.ValueChanged += new EventHandler(currentTrack_KeyFramesChanged);
 
             this.rebuild = container.CreateParameter<bool>("Rebuild", false).
                 SetBoolBehaviour(SeldaVik.Runtime.BoolBehaviour.Bang);
@@ -81,7 +82,15 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Resources
 
         public void Dispose()
         {
+            if (currentTrack != null)
+                currentTrack.KeyFramesChanged -= new EventHandler(currentTrack_KeyFramesChanged);
+            currentTrack = null;
 
+            if (this.texture != null)
+            {
+                this.texture.Dispose();
+                this.texture = null;
+            }
         }
 
         #endregion
