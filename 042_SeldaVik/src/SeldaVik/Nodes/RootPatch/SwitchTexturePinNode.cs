@@ -68,11 +68,11 @@ namespace SeldaVik.Nodes.RootPatch
         }
 
         /// <summary>
-        /// The index pin is the only one reported lazy here.
+        /// Every pin except the index pin is reported lazy here.
         /// </summary>
         public bool IsLazy(IPinInstance pin)
         {
-            return pin == index;
+            return pin != index;
         }
 
         public bool NeedSync(IPinInstance pin)
