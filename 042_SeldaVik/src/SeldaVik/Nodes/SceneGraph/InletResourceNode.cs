@@ -62,9 +62,9 @@ namespace SeldaVik.Nodes.SceneGraph
             // when the node goes.
             this.rootfactory.DeletePin((IPinInstance)texturein);
 
-            //dispose resources..
+            //release the reference, the texture is owned by the parent patch..
             if (texture != null)
-                texture.Dispose();
+                texture = null;
         }
 
         #endregion
