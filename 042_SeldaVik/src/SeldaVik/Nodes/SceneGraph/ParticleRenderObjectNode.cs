@@ -419,6 +419,8 @@ namespace SeldaVik.Nodes.SceneGraph
             // store settings
             this.settings = settings;
 
+            if (instance == null) return;
+
             // Stages left by earlier nodes are cleared before this node binds its own resources
             // and geometry.
             this.RenderContext.ClearShaderStages();
