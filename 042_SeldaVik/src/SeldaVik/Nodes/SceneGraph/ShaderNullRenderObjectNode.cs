@@ -309,11 +309,12 @@ namespace SeldaVik.Nodes.SceneGraph
         }
 
         /// <summary>
-        /// Throws if no shader has compiled yet, since instance is still null.
+        /// Draws nothing if no shader has compiled yet, since instance is still null.
         /// </summary>
         protected override void OnRender(IRenderObject parent, SceneGraphSettings settings)
         {
             this.settings = settings;
+            if (instance == null) { return; }
             RenderContext.ClearShaderStages();
 
             // The technique is reselected each frame because the enum may have been rebuilt by a
