@@ -424,7 +424,7 @@ namespace SeldaVik.Nodes.SceneGraph
             // The annotation is re-read every frame because the user can switch technique at any
             // time.
             EffectScalarVariable usevar = instance.CurrentTechnique.GetAnnotationByName("instancecount").AsScalar();
-            if (usevar != null)
+            if (usevar != null && usevar.IsValid)
             {
                  useinstancing = true;
                  instancecount = usevar.GetInt();
