@@ -78,6 +78,7 @@ namespace SeldaVik.Patches.DX11 {
         /// null, and Initialize then returns without drawing.
         /// </summary>
         private void CompileShader() {
+            ResetLayout();
             if (ShaderInstance != null) {
                 ShaderInstance.Dispose();
                 ShaderInstance = null;
@@ -130,6 +131,12 @@ namespace SeldaVik.Patches.DX11 {
             }
             this.geometry = geometry;
         }
+        private void ResetLayout() {
+            if (layout != null) {
+                layout.Dispose();
+                layout = null;
+            }
+        }
         public void Initialize(RenderContext context, FeralTic.DX11.Resources.DX11StructuredBuffer positionBuffer, FeralTic.DX11.Resources.DX11StructuredBuffer normalsBuffer, FeralTic.DX11.Resources.DX11StructuredBuffer indexBuffer) {
             // Geometry must be assigned and the shader compiled, or no output is written.
             if ((geometry == null)||(ShaderInstance==null)) {
@@ -145,8 +152,8 @@ namespace SeldaVik.Patches.DX11 {
                     subpoint.Interface.Apply(ShaderInstance);
                 }
             
-            // The layout is validated once against pass 0 and then cached; it is not rebuilt when
-            // the shader recompiles.
+            // The layout is validated once against pass 0 and then cached; it is rebuilt after
+            // the shader recompiles or the geometry changes.
             if (layout==null) {
                 geometry.ValidateLayout(ShaderInstance.GetPass(0).Description.Signature, ref  layout);
             }
