@@ -99,7 +99,7 @@ namespace SeldaVik.Patches.DX11 {
 
         /// <summary>
         /// Rebuilds the effect whenever a displacer or point function changes. Compilation needs a
-        /// displacer; with none, ShaderInstance stays null and Modify does nothing.
+        /// displacer; with none, ShaderInstance stays null and Modify passes the geometry through unmodified.
         /// </summary>
         private void CompileShader() {
             if (ShaderInstance != null) {
@@ -156,10 +156,15 @@ namespace SeldaVik.Patches.DX11 {
         public void Modify(IComputeGeometryObject parent, IComputeModifierObject parentmodifier, SceneGraphSettings settings) {
             if (PreModify != null)
                 PreModify(this, parent);
-            // Without a compiled shader neither PostModify nor the downstream modifiers run, so
-            // the chain stops here.
-            if (ShaderInstance == null)
+            // Without a compiled shader the geometry goes through PostModify and on to the
+            // downstream modifiers, unmodified.
+            if (ShaderInstance == null) {
+                if (PostModify != null)
+                    PostModify(this, parent);
+
+                modifierhandler.Apply(parent, this, settings);
                 return;
+            }
             
             if (enabled.Value) {                
                 // Clears stages left from earlier passes before this pass binds its own.
