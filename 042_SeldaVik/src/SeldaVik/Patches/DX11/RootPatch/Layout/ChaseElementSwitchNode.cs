@@ -46,9 +46,9 @@ namespace SeldaVik.Patches.DX11.RootPatch.Layout
                     return this.RowUp;
                 case 3:
                     return this.RowCenter;
-                // Index 4 returns All again, the same as index 0.
+                // Index 4 returns RowDown.
                 case 4:
-                    return this.All;
+                    return this.RowDown;
                 default:
                     return this.RowDown;
             }
