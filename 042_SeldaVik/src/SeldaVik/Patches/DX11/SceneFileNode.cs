@@ -80,6 +80,8 @@ namespace SeldaVik.Patches.DX11
             try
             {
                 var text = File.ReadAllText(this.file.Value);
+                this.layout = null;
+                this.instancelayout = null;
                 this.scene = new DX11RenderScene();
                 this.scene.Initialize(Container.RenderDevice,Container.RenderContext, text);
             }
@@ -94,8 +96,8 @@ namespace SeldaVik.Patches.DX11
         
         DX11RenderScene scene = null;
         /// <summary>
-        /// Layouts are built once on first draw and reused, so they match the shader signature of
-        /// the first parent only.
+        /// Layouts are built on the first draw after a load and reused, so they match the shader
+        /// signature of the first parent only.
         /// </summary>
         InputLayout layout = null;
         InputLayout instancelayout = null;
@@ -112,13 +114,15 @@ namespace SeldaVik.Patches.DX11
                 this.controller.Apply(this.scene);
             }
 
+            bool applycolor = this.scene.ApplyColor;
+
             // Instanced materials and the stencil drawer take the instanced path; every other
             // parent draws the scene plainly.
             if (parent is Instanced10MaterialNode || parent is InstancedSubMaterialNode||parent is SeldaVik.DX11.SceneGraph.Nodes.StencilDrawerNode)
             {
                 if (parent is SeldaVik.DX11.SceneGraph.Nodes.StencilDrawerNode)
                 {
-                    // The stencil drawer turns off scene color, and nothing here turns it back on.
+                    // The stencil drawer turns off scene color for its own draw only.
                     this.scene.ApplyColor = false;
                 }
 
@@ -131,6 +135,7 @@ namespace SeldaVik.Patches.DX11
                 }
 
                 this.scene.RenderInstanced(parent, instancelayout);
+                this.scene.ApplyColor = applycolor;
             }
             else
             {
