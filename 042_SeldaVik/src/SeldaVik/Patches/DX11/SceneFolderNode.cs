@@ -33,6 +33,8 @@ namespace SeldaVik.Patches.DX11
 
         InputLayout layout;
         InputLayout instancelayout;
+        DX11RenderScene layoutscene;
+        DX11RenderScene instancelayoutscene;
 
         #region ISceneGraphNodeInstance implementation
 
@@ -133,10 +135,14 @@ namespace SeldaVik.Patches.DX11
                     scene.ApplyColor = false;
                 }
 
-                // Built once from the first object of the first scene, then reused for every scene
-                // and parent after that, including after a reload.
-                if(instancelayout == null)
+                // Built from the first object of the current scene, and rebuilt whenever a different
+                // scene is drawn, including after a reload.
+                if(instancelayout == null || instancelayoutscene != scene)
                 {
+                    if (instancelayout != null)
+                        instancelayout.Dispose();
+                    instancelayout = null;
+                    instancelayoutscene = scene;
                     scene.TransformBuffer.Geometry = scene.ObjectGroups[0].RenderObjects[0].Geometry;
                     scene.TransformBuffer.ValidateLayout(parent.ShaderInstance.GetPass(0).Description.Signature, ref instancelayout);
                 }
@@ -145,8 +151,12 @@ namespace SeldaVik.Patches.DX11
             }
             else
             {
-                if(layout == null)
+                if(layout == null || layoutscene != scene)
                 {
+                    if (layout != null)
+                        layout.Dispose();
+                    layout = null;
+                    layoutscene = scene;
                     scene.ObjectGroups[0].RenderObjects[0].Geometry.ValidateLayout(parent.ShaderInstance.GetPass(0).Description.Signature, ref layout);
                 }
 
