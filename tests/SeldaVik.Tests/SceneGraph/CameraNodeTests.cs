@@ -50,5 +50,34 @@ namespace SeldaVik.Tests.SceneGraph
                 Assert.True(Vector3.TransformCoordinate(Vector3.Zero, camera.View).Z > 0);
             }
         }
+
+        private sealed class FlatParent : IRenderableObject
+        {
+            public Matrix World;
+            public bool HasBoundingBox => true;
+            public BoundingBox BoundingBox => new BoundingBox(new Vector3(2, 0, 0), new Vector3(4, 4, 0));
+            public void DrawGeometry(Matrix world) { World = world; }
+            public FeralTic.DX11.IDxGeometry CurrentGeometry { get; set; }
+            public EffectInstance ShaderInstance => null;
+            public void Update(IRenderObject parent, SceneGraphSettings settings) { }
+            public void Render(IRenderObject parent, SceneGraphSettings settings) { }
+            public void AfterRender(IRenderObject parent, SceneGraphSettings settings) { }
+        }
+
+        // Job 23: the registry's unit transform (flt.dx11.sg.unittransform) draws a flat parent away
+        // from the origin centred in the unit box, its flat axis kept.
+        [Fact]
+        public void UnitTransformCentresAFlatParentInTheUnitBox()
+        {
+            using (var device = new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0))
+            {
+                var container = new SceneGraphNodeContainer(null, device, new RenderContext(device));
+                container.Initialize(new Node(new NodeCreationArgs("UnitTransform", 0, 0)), null, typeof(SeldaVik.Patches.DX11.UnitTransformNode));
+                var parent = new FlatParent();
+                ((IRenderableControllerObject)container.Instance).Render(parent, null);
+
+                Assert.True(Vector3.Distance(new Vector3(0.5f, 0.5f, 0), Vector3.TransformCoordinate(new Vector3(4, 4, 0), parent.World)) < 1e-4f);
+            }
+        }
     }
 }

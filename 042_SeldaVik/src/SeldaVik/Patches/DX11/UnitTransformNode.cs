@@ -35,16 +35,16 @@ namespace SeldaVik.Patches.DX11
             {
                 BoundingBox bx = parent.BoundingBox;
                 Vector3 size = bx.Maximum - bx.Minimum;
-                // This is half the size, not the box midpoint, so it only centers a box whose
-                // minimum is at the origin. Example: a box from 0 to 4 gives size 4 and offset 2.
-                Vector3 center = size * 0.5f;
+                // This is the box midpoint, so any box is centered on the origin.
+                // Example: a box from 0 to 4 gives size 4 and offset 2.
+                Vector3 center = (bx.Minimum + bx.Maximum) * 0.5f;
 
-                Matrix bbmat = Matrix.Scaling(size.X, size.Y, size.Z);
+                Matrix bbmat = Matrix.Scaling(size.X == 0 ? 1 : size.X, size.Y == 0 ? 1 : size.Y, size.Z == 0 ? 1 : size.Z);
                 bbmat.M41 = center.X;
                 bbmat.M42 = center.Y;
                 bbmat.M43 = center.Z;
 
-                // The inverse fails when a box dimension is zero, such as flat geometry.
+                // A zero box dimension, such as flat geometry, keeps unit scale on that axis.
                 parent.DrawGeometry(Matrix.Invert(bbmat) * this.transform.Transform);
             }
             else
