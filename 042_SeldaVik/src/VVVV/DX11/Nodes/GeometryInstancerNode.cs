@@ -97,7 +97,7 @@ Creates an instance drawer for a given geometry. Please note that connecting a b
                 geometryHandler.Interface.Update(parent, settings);
                 IDxGeometry initial = geometryHandler.Interface.Geometry;
                 //copy topollogie
-                PrimitiveTopology surf = initial.Topology;
+                PrimitiveTopology surf = initial != null ? initial.Topology : topo;
                 // Undefined means the input geometry's own topology is kept.
                 if (topo != PrimitiveTopology.Undefined)
                 {
@@ -106,6 +106,7 @@ Creates an instance drawer for a given geometry. Please note that connecting a b
                 if (initial is DX11Geometry)
                 {
                     geom = ((DX11Geometry)initial).GetInstancedCopy(count);
+                    geom.Topology = surf;
                 }
             }
         }
