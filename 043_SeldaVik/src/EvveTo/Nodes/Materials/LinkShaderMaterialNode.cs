@@ -220,15 +220,15 @@ namespace EvveTo.Nodes.Materials
             this.instance.ApplyPass(context, 0);
 
 
-            // Shadow passes still fall through to the pixel material or forward and deferred
-            // choice below.
+            // Shadow passes use the shadow technique only and skip the pixel material or forward
+            // and deferred choice below.
             if (settings.RenderHint == eRenderHint.Shadow || settings.RenderHint == eRenderHint.ShadowOutput)
             {
                 this.instance.SelectTechnique("RenderShadow");
                 this.instance.ApplyPass(context, 0);
 
             }
-            if (pixelMaterial != null)
+            else if (pixelMaterial != null)
             {
                 pixelMaterial.Bind(context);
             }
