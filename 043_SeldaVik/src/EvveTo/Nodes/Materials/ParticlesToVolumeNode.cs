@@ -165,6 +165,15 @@ namespace EvveTo.Nodes.Materials
 		#region Disposable
 		public void Dispose()
 		{
+			if (this.Container != null)
+			{
+				this.Container.Context.OnBeginFrame -= new EventHandler(Context_OnBeginFrame);
+			}
+			if (this.volumeTarget != null)
+			{
+				this.volumeTarget.Dispose();
+				this.volumeTarget = null;
+			}
 			
 		}
 		#endregion
@@ -378,6 +387,25 @@ namespace EvveTo.Nodes.Materials
 		#region Disposable
 		public void Dispose()
 		{
+			if (this.Container != null)
+			{
+				this.Container.Context.OnBeginFrame -= new EventHandler(Context_OnBeginFrame);
+			}
+			if (this.arrayTarget != null)
+			{
+				this.arrayTarget.Dispose();
+				this.arrayTarget = null;
+			}
+			if (this.volumeTarget != null)
+			{
+				this.volumeTarget.Dispose();
+				this.volumeTarget = null;
+			}
+			if (this.positionTarget != null)
+			{
+				this.positionTarget.Dispose();
+				this.positionTarget = null;
+			}
 			
 		}
 		#endregion
