@@ -137,6 +137,7 @@ namespace EvveTo.Nodes.Materials
             // The buffer is rewritten every call, even when the dispatch below is skipped.
             DataStream stream = metaballsBuffer.MapForWrite(settings.RenderContext);
             int n = 0;
+            int limit = Math.Min(maxmetaballs.Value, 512);
             foreach (var p in metaHandler.Children)
             {
                 var vx = p.Metaballs;
@@ -144,13 +145,12 @@ namespace EvveTo.Nodes.Materials
                 {
                     stream.Write(vx[i]);
                     n++;
-                    // Stops one short of the limit: with Max Metaballs at 512 at most 511 vectors
-                    // are written.
-                    if (n >= maxmetaballs.Value - 1)
+                    // Stops at the limit, which is capped by the 512-vector buffer size.
+                    if (n >= limit)
                         break;
                 }
                 // Repeats the check so the outer loop also stops once the inner one hit the limit.
-                if (n >= maxmetaballs.Value - 1)
+                if (n >= limit)
                     break;
             }
             copiedVectors = n;
@@ -178,9 +178,9 @@ namespace EvveTo.Nodes.Materials
                 else
                     vc.Standard.Apply(context);
 
-                // Integer division assumes 4x4x4 thread groups; a resolution of 66 gives 16 groups
-                // and leaves the last two cells on that axis unwritten.
-                context.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+                // Rounds up for 4x4x4 thread groups so every cell is covered; a resolution of 66
+                // gives 17 groups.
+                context.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
                 context.CleanUpCS();
             }
             updated = true;
@@ -191,6 +191,18 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            if (volumeTarget != null)
+            {
+                volumeTarget.Dispose();
+                volumeTarget = null;
+            }
+            if (metaballsBuffer != null)
+            {
+                metaballsBuffer.Dispose();
+                metaballsBuffer = null;
+            }
         }
 
         public IDxTexture3D DistanceVolume
