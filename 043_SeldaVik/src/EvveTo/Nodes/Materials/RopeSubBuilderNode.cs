@@ -76,7 +76,7 @@ namespace EvveTo.Nodes.Materials
                 // the buffers.
                 this.ropes.VertexCountPerRope = this.vps.Value;
 
-                if (this.instance != null)
+                if (this.instance != null && this.subshader != null)
                 {
                     // Total number of control point threads, e.g. 8 points × 3 ropes = 24.
                     int MaxIndex = this.ropes.ControlPointPerRope * this.ropes.RopeCount;
@@ -193,7 +193,33 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+            {
+                ((SeldaVik.API.INodeContainer)this.Container).Context.OnBeginFrame -= new EventHandler(Context_OnBeginFrame);
+                this.Container.Sink.SubObjectConnected -= new SubObjectConnectionDelegate(Sink_SubObjectConnected);
+                this.Container.Sink.SubObjectDisconnected -= new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
+            }
+            if (this.subshader != null)
+            {
+                this.subshader.Changed -= new EventHandler(this.subshader_Changed);
+            }
+            if (this.instance != null)
+            {
+                this.instance.Dispose();
+                this.instance = null;
+            }
+            DisposeObject(this.effect);
+            this.effect = null;
+            DisposeObject(this.ropes);
+        }
 
+        private static void DisposeObject(object obj)
+        {
+            IDisposable disposable = obj as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
         }
 
         #endregion
