@@ -130,10 +130,16 @@ namespace EvveTo.Nodes.Materials
                 shader.SetBySemantic("RWVOLUMETEXTURE", volumeTarget.UnorderedView);               
                 shader.ApplyPass(actx, 0);
 
-                // Group counts divide X and Y by 16 and Z by 4; sizes not multiples of these leave
-                // edge cells unwritten.
-                actx.Context.Dispatch(volumeTarget.Width / 16, volumeTarget.Height / 16, volumeTarget.Depth / 4);
+                // Group counts divide X and Y by 16 and Z by 4, rounded up so edge cells are covered.
+                actx.Context.Dispatch((volumeTarget.Width + 15) / 16, (volumeTarget.Height + 15) / 16, (volumeTarget.Depth + 3) / 4);
                 actx.CleanUpCS();
+            }
+            else if (!updated && composehandler.ChildCount == 1)
+            {
+                composehandler.ForEach((s) =>
+                {
+                    s.Update(parent, settings);
+                });
             }
              
             updated = true;
@@ -142,6 +148,17 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.container != null)
+                this.container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            if (volumeTarget != null)
+            {
+                volumeTarget.Dispose();
+                volumeTarget = null;
+            }
+            var disposableShader = shader as IDisposable;
+            if (disposableShader != null)
+                disposableShader.Dispose();
+            shader = null;
         }
 
         public IDxTexture3D DistanceVolume
