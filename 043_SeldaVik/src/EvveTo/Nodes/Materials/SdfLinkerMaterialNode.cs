@@ -124,6 +124,14 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            if (volumeTarget != null)
+                volumeTarget.Dispose();
+            if (quad != null)
+                quad.Dispose();
+            if (quadlayout != null)
+                quadlayout.Dispose();
         }
 
         public IDxTexture3D DistanceVolume
