@@ -122,6 +122,14 @@ namespace EvveTo.Nodes.Materials
 
         public void Dispose()
         {
+            if (this.Container != null)
+                this.Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+
+            if (volumeTarget != null)
+            {
+                volumeTarget.Dispose();
+                volumeTarget = null;
+            }
         }
 
         public IDxTexture3D DistanceVolume
