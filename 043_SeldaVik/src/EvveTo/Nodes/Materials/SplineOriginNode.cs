@@ -143,7 +143,10 @@ namespace EvveTo.Nodes.Materials
                     this.variableCache.InvControlPointPerSpline.Set(factor);
                     // Subshader parameters are applied after the buffers and before the pass is
                     // applied.
-                    this.subshader.Apply(this.instance);
+                    if (this.subshader != null)
+                    {
+                        this.subshader.Apply(this.instance);
+                    }
 
                     if (!splines.UseRadius)
                     {
@@ -271,7 +274,24 @@ namespace EvveTo.Nodes.Materials
             get { return this.splines; }
         }
         
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (Container != null)
+            {
+                ((SeldaVik.API.INodeContainer)Container).Context.OnBeginFrame -= Context_OnBeginFrame;
+            }
+            if (this.instance != null)
+            {
+                this.instance.Dispose();
+                this.instance = null;
+            }
+            object generator = this.splines;
+            IDisposable disposableSplines = generator as IDisposable;
+            if (disposableSplines != null)
+            {
+                disposableSplines.Dispose();
+            }
+        }
     }
    
 }
