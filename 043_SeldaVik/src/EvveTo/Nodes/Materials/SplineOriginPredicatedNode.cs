@@ -198,6 +198,11 @@ namespace EvveTo.Nodes.Materials
                     this.subshader.Changed -= subshader_Changed;
                 }
                 this.subshader = null;
+                if (this.instance != null)
+                {
+                    this.instance.Dispose();
+                    this.instance = null;
+                }
             }
         }
 
@@ -206,7 +211,32 @@ namespace EvveTo.Nodes.Materials
             get { return this.splines; }
         }
         
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (Container != null)
+            {
+                ((SeldaVik.API.INodeContainer)Container).Context.OnBeginFrame -= Context_OnBeginFrame;
+                Container.Sink.SubObjectConnected -= Sink_SubObjectConnected;
+                Container.Sink.SubObjectDisconnected -= Sink_SubObjectDisconnected;
+                splinecount.ValueChanged -= splinecount_ValueChanged;
+                ctrlpts.ValueChanged -= splinecount_ValueChanged;
+                useradius.ValueChanged -= useradius_ValueChanged;
+            }
+            if (this.subshader != null)
+            {
+                this.subshader.Changed -= subshader_Changed;
+            }
+            if (this.instance != null)
+            {
+                this.instance.Dispose();
+                this.instance = null;
+            }
+            var disposable = this.splines as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+        }
     }
    
 }
