@@ -103,7 +103,21 @@ namespace SeldaVik.DX11.Nodes
 
         public void Dispose()
         {
-
+            if (this.generator != null)
+            {
+                this.generator.RebuildRequested -= this.RebuildRequested;
+                this.generator = null;
+            }
+            if (this.cloner != null)
+            {
+                this.cloner.Dispose();
+                this.cloner = null;
+            }
+            if (this.geometry != null)
+            {
+                this.geometry.Dispose();
+                this.geometry = null;
+            }
         }
 
         public void Update(DX11.Interfaces.IRenderObject parent, SceneGraphSettings settings)
