@@ -168,6 +168,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             }
 
 
+            this.settingsBinder.ApplyGlobals(settings);
+
             // The colour must be set before each draw call, because the callback applies the pass
             // and commits the effect variables with each world matrix.
             this.instance.SetByName("color", this.basecolor.Value);
@@ -181,8 +183,6 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 this.ApplyWorldTransform(m);
             });
-
-            this.settingsBinder.ApplyGlobals(settings);
 
             this.DrawGeometry(settings, Matrix.Identity, 0);
         }
@@ -203,10 +203,14 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             if (sceneExplorerFactory != null)
             {
                 var retscene = this.sceneExplorerFactory.Create();
-                // A layout is only built here when none exists; if the scene changes while one is
-                // still held, the old layout is kept.
-                if (retscene != currentScene && retscene != null && layout == null)
+                // A layout is built here whenever the scene changes; any layout still held is
+                // released and replaced.
+                if (retscene != currentScene && retscene != null)
                 {
+                    if (layout != null)
+                    {
+                        this.layout.Dispose();
+                    }
                     this.layout = new InputLayout((Device)(base.RenderDevice as DxDevice), this.instance.GetPass(0).Description.Signature, retscene.InputLayout);
                 }
                 currentScene = retscene;
