@@ -199,6 +199,8 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
 
         public override void Dispose()
         {
+            cubeTarget?.Dispose();
+            cubeTarget = null;
             base.Dispose();
         }
     }
