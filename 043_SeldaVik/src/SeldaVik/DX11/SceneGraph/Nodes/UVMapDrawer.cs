@@ -326,7 +326,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
     [SceneGraphNode(Name = "TriangleUV", Category = "Materials", SubCategory = "Forward", SystemName = "flt.dx11.sg.fmat.triangleuvmap")]
     public class TriangleUVMapDrawerNode : SceneGraphRenderObjectNode, IDrawableObject
     {
-        IDxGeometry CurrentGeometry;
+        public IDxGeometry CurrentGeometry { get; set; }
         IGeometryObject geometry;
         IRenderableControllerObject controller;
         INodeParameter<Vector2> uvScale;
