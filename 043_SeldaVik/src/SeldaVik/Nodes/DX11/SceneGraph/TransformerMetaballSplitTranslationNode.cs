@@ -7,6 +7,7 @@ using SeldaVik.Runtime;
 using SeldaVik.Core.Graphics;
 using SharpDX;
 using System;
+using System.Linq;
 
 namespace SeldaVik.Nodes.DX11.SceneGraph
 {
@@ -56,13 +57,13 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
             {
                 // Without a connected transform input, identity keeps the product unchanged.
                 var pre = (ct.HasInterface) ? ct.Interface.Matrix : Matrix.Identity;
-                if (childTransform.HasInterface)
+                if (childTransform.HasInterface && childTransform.Interface.Metaballs.Any())
                 {
                     ApplyTranslate();
                     var cm = childTransform.Interface;
                     var tr = transform.Transform;
                     // Only the first metaball is used; xyz give its position and W gives its size.
-                    // The indexing assumes the source holds at least one metaball.
+                    // The check above makes sure the source holds at least one metaball.
                     Vector4 ta = cm.Metaballs[0];
                     // With scaling on, the ball is scaled uniformly by W before being moved, so a
                     // W of 2 doubles every axis around its centre.
@@ -79,8 +80,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
                 }
                 else
                 {
-                    // Without a metaball source, the incoming transform is ignored and only the
-                    // user transform is returned.
+                    // Without a metaball source or any metaball, the incoming transform is ignored
+                    // and only the user transform is returned.
                     ApplyTranslate();
                     return transform.Transform;
                 }
