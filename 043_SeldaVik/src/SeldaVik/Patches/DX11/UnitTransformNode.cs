@@ -38,13 +38,13 @@ namespace SeldaVik.Patches.DX11
                 if(b.Data.HasBoundingBox)
                 {
                     var bb = b.Data.BoundingBox;
-                    // For a box from (0,0,0) to (2,4,2), size is (2,4,2) and cn is (1,2,1): half
-                    // the size, which equals the box centre only when Minimum is zero.
+                    // For a box from (0,0,0) to (2,4,2), size is (2,4,2) and cn is (1,2,1): the
+                    // box centre, the midpoint of Minimum and Maximum.
                     var size = bb.Maximum - bb.Minimum;
-                    var cn = size * 0.5f;
+                    var cn = (bb.Minimum + bb.Maximum) * 0.5f;
                     // Scale by size with translation cn, then inverted, so the box maps to a
                     // unit-sized box before the user transform applies.
-                    var matrix = Matrix.Scaling(size.X,size.Y,size.Z);
+                    var matrix = Matrix.Scaling(size.X == 0 ? 1 : size.X, size.Y == 0 ? 1 : size.Y, size.Z == 0 ? 1 : size.Z);
                     matrix.M41 = cn.X;
                     matrix.M42 = cn.Y;
                     matrix.M43 = cn.Z;
