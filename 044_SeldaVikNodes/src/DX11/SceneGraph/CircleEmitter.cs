@@ -65,6 +65,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
             effect.SetBySemantic("TEMPERATURETEXTURE", temperature.ShaderView);
             effect.SetBySemantic("VELOCITYTEXTURE", velocity.ShaderView);
 
+            effect.SetByName("Position", this.p.Position);
             effect.SetByName("Radius", this.p.Radius);
             effect.SetByName("TemperatureImpulse", this.p.TempImpulse);
             effect.SetByName("DensityImpulse", this.p.DensImpulse);
