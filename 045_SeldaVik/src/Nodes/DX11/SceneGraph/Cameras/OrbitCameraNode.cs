@@ -216,7 +216,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Cameras
 
         public override void Dispose()
         {
-            Detach();
+            if (focusedControlEventDispatcher != null)
+                Detach();
         }
     }
 }
