@@ -27,11 +27,11 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Cameras
         private const float f2pi = 6.2831855f;
 
         /// <summary>
-        /// The field of view, also in turns, is kept inside [0.005, 0.995] so the projection never
+        /// The field of view, also in turns, is kept inside [0.005, 0.495] so the projection never
         /// collapses or wraps.
         /// </summary>
         private const float minFov = 5e-3f;
-        private const float maxFov = (1.0f - minFov);
+        private const float maxFov = (0.5f - minFov);
 
         private float pitch;
         private float yaw;
@@ -83,6 +83,8 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Cameras
         }
         private void Detach()
         {
+            if (focusedControlEventDispatcher == null)
+                return;
             focusedControlEventDispatcher.MouseDown -= OnMouseDown;
             focusedControlEventDispatcher.MouseMove -= OnMouseMove;
             focusedControlEventDispatcher.MouseUp -= OnMouseUp;
