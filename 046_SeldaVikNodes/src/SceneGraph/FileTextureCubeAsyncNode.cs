@@ -316,8 +316,8 @@ namespace SeldaVik.Nodes.SceneGraph
 
         public void Evaluate()
         {
-            // path is the combined full path, so while the root path is not empty a relative input
-            // never equals it and this runs every frame.
+            // path holds the input name of the last started load, so this runs only when the input
+            // changes.
             if (path != file.Value)
             {
                 file_ValueChanged(this, EventArgs.Empty);
@@ -333,13 +333,14 @@ namespace SeldaVik.Nodes.SceneGraph
 
             if (fileSystem.Exists(file.Value))
             {
-                path = Path.Combine(fileSystem.RootPath, file.Value);
+                path = file.Value;
+                string fullPath = Path.Combine(fileSystem.RootPath, file.Value);
                 IDxTexture2D oldTexture = currentTexture;
                 loadTask = Task.Run(() =>
                 {
                     try
                     {
-                        DX11TextureArray2D data = TextureLoader.LoadTextureArrayFromFile(device, path, mips.Value);
+                        DX11TextureArray2D data = TextureLoader.LoadTextureArrayFromFile(device, fullPath, mips.Value);
                         currentTexture = data;
                         this.container.Context.RegisterEndFrameAction(() =>
                         {
