@@ -87,15 +87,21 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
         /// </summary>
         private void LoadTask(string path)
         {
-            var data = TextureLoader.LoadFromFolder(device, path, mips.Value);
-            lock (syncRoot)
+            try
             {
-                disposeTextures.AddRange(currentTextures);
-                currentTextures = data;
+                var data = TextureLoader.LoadFromFolder(device, path, mips.Value);
+                lock (syncRoot)
+                {
+                    disposeTextures.AddRange(currentTextures);
+                    currentTextures = data;
+                }
             }
-            // Cleared only after the swap, so a path change seen meanwhile waits for this load to
-            // finish.
-            isScanning = false;
+            finally
+            {
+                // Cleared only after the swap, so a path change seen meanwhile waits for this load to
+                // finish.
+                isScanning = false;
+            }
         }
 
 
@@ -146,10 +152,10 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
                         idx = MathUtil.Clamp(idx, 0, currentTextures.Count - 1);
                         break;
                     case PlayMode.Repeat:
-                        idx = (int)ValueMap.MapWrap(idx, 0, currentTextures.Count - 1, 0, currentTextures.Count - 1);
+                        idx = ((idx % currentTextures.Count) + currentTextures.Count) % currentTextures.Count;
                         break;
                     case PlayMode.PingPong:
-                        idx = (int)ValueMap.MapMirror(idx, 0, currentTextures.Count - 1, 0, currentTextures.Count - 1);
+                        idx = currentTextures.Count == 1 ? 0 : (int)ValueMap.MapMirror(idx, 0, currentTextures.Count - 1, 0, currentTextures.Count - 1);
                         break;
                 }
 
@@ -160,6 +166,19 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
 
         public void Dispose()
         {
+            lock (syncRoot)
+            {
+                for (int i = 0; i < currentTextures.Count; i++)
+                {
+                    currentTextures[i].Dispose();
+                }
+                currentTextures.Clear();
+                for (int i = 0; i < disposeTextures.Count; i++)
+                {
+                    disposeTextures[i].Dispose();
+                }
+                disposeTextures.Clear();
+            }
         }
     }
 }
