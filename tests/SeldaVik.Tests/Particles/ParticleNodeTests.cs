@@ -69,6 +69,35 @@ namespace SeldaVik.Tests.Particles
             }
         }
 
+        // Two parents updating the registry's particle system in one frame step it once: its emitter
+        // runs once a frame.
+        [Fact]
+        public void ParticleSystemNodeStepsOnceAFrame()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var system = Create(device, context, flare, "flt.dx11.sg.particles.system");
+                var emitterNode = Create(device, context, flare, "flt.dx11.sg.particles.emit.random");
+                Set(system, "Enable Age", true);
+                Set(emitterNode, "Enabled", true);
+                Connect<IParticleEmitterObject>(emitterNode, system);
+                var emitter = (PositionEmitter)((SceneGraphPinFactory)emitterNode.PinFactory).BindInterface<IParticleEmitterObject>().Value;
+                var update = emitter.UpdateProperties;
+                int runs = 0;
+                emitter.UpdateProperties = () => { runs++; return update(); };
+
+                var node = (IParticleSystemObject)system.Instance;
+                var settings = new SceneGraphSettings(device) { RenderContext = context };
+                flare.BeginFrame();
+                node.Update(null, settings);
+                node.Update(null, settings);
+                Assert.Equal(1, runs);
+                ((IDisposable)system.Instance).Dispose();
+            }
+        }
+
         // A behaviour node's Enabled pin decides whether the system runs its behaviour this frame.
         [Fact]
         public void BehaviourNodeRunsOnlyWhileEnabled()

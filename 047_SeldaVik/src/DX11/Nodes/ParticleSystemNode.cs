@@ -176,6 +176,7 @@ namespace SeldaVik.DX11.Nodes
 
                 this.particles.Update(this.container.RenderContext, sdt, this.integrate.Value);
                 this.prevtime = this.container.Context.Time;
+                this.updated = true;
             }
         }
     }
