@@ -162,6 +162,7 @@ namespace SeldaVik.DX11.Nodes
 
                 this.particles.Update(this.container.RenderContext, sdt);
                 this.prevtime = (float)this.container.Context.Time.TotalSeconds;
+                this.updated = true;
             }
         }
     }
