@@ -24,6 +24,7 @@ namespace SeldaVik.DX11.Nodes
             this.Emitter = new SdfEmitter();
             this.Emitter.Initialize(device, EffectManager.Instance);
             this.Container.AddHandler<ISdfResource>(false);
+            this.Container.AddHandler<ITransformObject>(false);
             this.Container.AddHandler<IRenderableControllerObject>(false);
             this.Container.Sink.SubObjectConnected += new SubObjectConnectionDelegate(Sink_SubObjectConnected);
             this.Container.Sink.SubObjectDisconnected += new SubObjectConnectionDelegate(Sink_SubObjectDisconnected);
