@@ -42,6 +42,10 @@ namespace SeldaVik.Nodes.DX11
 
         private ParticleSelectorBuilderContext selectorContext;
 
+        private ParticleReaderContext selectedParticles;
+
+        private int selectedCount;
+
         public void AssignContainer(ISceneGraphNodeContainer container)
         {
             var device = container.RenderDevice;
@@ -90,10 +94,18 @@ namespace SeldaVik.Nodes.DX11
                 else
                 {
                     // Selection resources are built lazily on the first frame a selector is
-                    // connected, sized from the upstream particle count at that moment; a later
-                    // change in that count does not resize them.
-                    if (this.selection == null)
+                    // connected, sized from the upstream particle count at that moment; they are
+                    // rebuilt when that count or the upstream particle system changes.
+                    var upstream = this.particleHandler.Interface.Particles;
+                    if (this.selection == null || upstream != this.selectedParticles || upstream.ParticleCount != this.selectedCount)
                     {
+                        if (this.selection != null)
+                        {
+                            this.selection.Dispose();
+                            this.dispatcher.Dispose();
+                        }
+                        this.selectedParticles = upstream;
+                        this.selectedCount = upstream.ParticleCount;
                         this.selection = new ParticleSelection((FeralTic.DX11.RenderDevice)this.container.RenderDevice, this.particleHandler.Interface.Particles.ParticleCount);
                         this.dispatcher = new ParticleSelectionDispatcher((FeralTic.DX11.RenderDevice)this.container.RenderDevice, EffectManager.Instance);
                         this.newContext = new ParticleSelectionReaderContext(this.selection, this.dispatcher);
