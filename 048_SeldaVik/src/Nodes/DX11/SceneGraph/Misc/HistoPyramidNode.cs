@@ -114,7 +114,11 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Misc
 
         public void Dispose()
         {
-
+            if (histo != null)
+            {
+                histo.Dispose();
+                histo = null;
+            }
         }
     }
 }
