@@ -23,9 +23,10 @@ namespace SeldaVik.Core.Application
         {
             this.project = project;
             this.physicalFileSystem = physicalFileSystem;
-            // The file system is built only on path changes. Since the constructor already set the
-            // path, GetFileSystem returns null until the path is set again.
+            // The file system is built on path changes, and here as well when the path is already set.
             project.OnPathChanged += OnPathChanged;
+            if (!string.IsNullOrEmpty(project.ProjectPath))
+                OnPathChanged(this, EventArgs.Empty);
         }
 
         public string ResolvePath(string path)
