@@ -314,6 +314,15 @@ namespace SeldaVik.Core.Engine.Persister
                 }
             }
 
+            for (int i = 0; i < this.KeyFrames.Length; i++)
+            {
+                if (this.KeyFrames[i].HasParent)
+                {
+                    var parentKfIndex = this.KeyFrames[i].ParentIndex;
+                    keyFrames[i].Parent = keyFrames[parentKfIndex];
+                }
+            }
+
             riTrack.AddKeyFrames(keyFrames);
         }
     }
