@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using SeldaVik.Core;
 using SeldaVik.Core.Attributes;
 using SeldaVik.Core.Collections;
@@ -43,6 +44,14 @@ namespace SeldaVik.Tests.Runtime
             Assert.Equal(new[] { 7 }, spread);
             Assert.Equal(0, Convert(new SpreadToScalarConverterFactory(), typeof(Spread<int>), typeof(int), new Spread<int>()));
             Assert.Equal(TimeSpan.FromSeconds(90), Convert(new SecondsToTimeSpanConverterFactory(), typeof(int), typeof(TimeSpan), 90));
+        }
+
+        [Fact]
+        public void IntListFormatsToStringsWhenItIsNoArray()
+        {
+            var strings = Convert(new IntArrayToStringArrayFormatConverterFactory(), typeof(IReadOnlyList<int>),
+                typeof(IReadOnlyList<string>), new List<int> { 4, 2 });
+            Assert.Equal(new[] { "4", "2" }, strings);
         }
 
         [Fact]

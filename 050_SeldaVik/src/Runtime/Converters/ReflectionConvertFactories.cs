@@ -161,8 +161,8 @@ namespace SeldaVik.Runtime.Converters
     {
         public bool CanConvert(Type from, Type to)
         {
-            // The IReadOnlyList<int> case is accepted, but Convert always casts to int[], so that
-            // input works only when the list is really an int array.
+            // The IReadOnlyList<int> case is accepted; Convert copies a list that is not an int
+            // array into one before formatting.
             return from == typeof(IReadOnlyList<int>) && to == typeof(IReadOnlyList<string>)
                 || from == typeof(int[]) && to == typeof(IReadOnlyList<string>);
         }
@@ -183,7 +183,7 @@ namespace SeldaVik.Runtime.Converters
             {
                 // A null input gives a fresh empty array and leaves the cached buffer as it was.
                 if (from == null) return new string[0];
-                int[] arr = (int[])from;
+                int[] arr = from as int[] ?? ((IReadOnlyList<int>)from).ToArray();
 
                 if(arr.Length != current.Length)
                 {
