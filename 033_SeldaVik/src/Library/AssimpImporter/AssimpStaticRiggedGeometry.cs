@@ -57,15 +57,14 @@ namespace SeldaVik.Library.AssimpImporter
                     using (Stream fileStream = currentFileSystem.OpenFile(path, FileMode.Open, FileAccess.Read, FileShare.None))
                     {
                         var importer = new Assimp.AssimpImporter();
-                        // These flags are built but never passed to ImportFileFromStream, so the
-                        // import runs with its default processing.
+                        // These flags are passed to the importer and applied to the loaded scene.
                         var postProcessSteps = PostProcessPreset.TargetRealTimeQuality;
                         postProcessSteps |= PostProcessPreset.ConvertToLeftHanded;
                         // The extension is passed because Assimp picks a format from it when
                         // reading from a stream.
                         string extension = currentFileSystem.GetFileEntry(path).ExtensionWithDot;
 
-                        Scene scene = importer.ImportFileFromStream(fileStream, extension);
+                        Scene scene = importer.ImportFileFromStream(fileStream, postProcessSteps, extension);
 
                         output.Value = new RiggedGeometry(graphicsDevice, scene);
                         // Ownership is recorded only after construction succeeds; a throw in the
