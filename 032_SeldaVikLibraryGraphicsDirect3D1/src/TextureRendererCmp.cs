@@ -189,7 +189,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private ForwardFrameBuffer frameBuffer;
         /// <summary>
         /// Counts the frames accumulated so far. Its value sets each frame's blend weight, and it
-        /// only goes back to zero on reset.
+        /// only goes back to zero on reset or when the frame buffer is rebuilt.
         /// </summary>
         private int frameIndex;
         private Camera defaultCamera = new Camera();
@@ -247,6 +247,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             }
             if (frameBuffer == null)
             {
+                frameIndex = 0;
                 frameBuffer = new ForwardFrameBuffer(graphicsDevice, new Size2(width, height),
                     sampleCount,
                     allowDepthRead,
