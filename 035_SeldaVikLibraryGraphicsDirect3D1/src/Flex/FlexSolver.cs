@@ -356,6 +356,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11.Flex
         {
             Utilities.SafeDispose(ref solver);
             Utilities.SafeDispose(ref environmentD3d);
+            Utilities.SafeDispose(ref collisionObjectsContainer);
             Utilities.SafeDispose(ref layerContext);
         }
     }
