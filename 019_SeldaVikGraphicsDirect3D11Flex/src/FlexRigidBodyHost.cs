@@ -214,6 +214,8 @@ public class FlexRigidBodyHost
 
                 posPointer[index] = position;
                 rotPointer[index] = orientation;
+                positionsBuffer.Unmap();
+                rotationsBuffer.Unmap();
                 solver.SetRigidBodies(
                     null, null, null, null, null, null, null, rotationsBuffer, positionsBuffer, RigidCount, indices.Count);
             }
