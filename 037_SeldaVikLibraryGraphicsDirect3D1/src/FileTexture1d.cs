@@ -21,6 +21,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		string oldPath;
 		Task currentTask;
 		CancellationTokenSource currentTaskCancellationToken;
+		readonly object syncRoot = new object();
 
 		public FileTexture1d(Direct3D11GraphicsDevice graphicsDevice, FileSystemProvider fileSystemProvider)
 		{
@@ -40,6 +41,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			{
 				// The old view is released before any new load starts, so valid reads false until
 				// a new texture is stored.
+				lock (syncRoot)
+				{
 				Utilities.SafeDispose(ref current);
 				
 				if (currentTaskCancellationToken != null)
@@ -50,6 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					currentTaskCancellationToken.Dispose();
 					currentTaskCancellationToken = null;
 					currentTask = null;
+				}
 				}
 				
 				oldPath = path;
@@ -94,6 +98,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					{
 						var tex = graphicsDevice.ResourceFactory.LoadTexture1dFromMemory((IntPtr)p, bytes.Length);
 						
+						lock (syncRoot)
+						{
 						// Exit gracefully
 						if (cancellationToken.IsCancellationRequested)
 						{
@@ -102,6 +108,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						}
 						
 						current = tex;
+						}
 					}
 				}
 				catch {}
@@ -110,7 +117,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		public void Dispose()
 		{
+			lock (syncRoot)
+			{
+			if (currentTaskCancellationToken != null)
+				currentTaskCancellationToken.Cancel();
 			Utilities.SafeDispose(ref current);
+			}
 		}
 	}
 }
