@@ -21,6 +21,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 		string oldPath;
 		Task currentTask;
 		CancellationTokenSource currentTaskCancellationToken;
+		readonly object syncRoot = new object();
 
 		public FileTexture3d(Direct3D11GraphicsDevice graphicsDevice, FileSystemProvider fileSystemProvider)
 		{
@@ -40,6 +41,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			{
 				// Release the old view first so valid becomes false while the replacement is
 				// loading.
+				lock (syncRoot)
+				{
 				Utilities.SafeDispose(ref current);
 				
 				if (currentTaskCancellationToken != null)
@@ -50,6 +53,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					currentTaskCancellationToken.Dispose();
 					currentTaskCancellationToken = null;
 					currentTask = null;
+				}
 				}
 				
 				oldPath = path;
@@ -90,6 +94,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					{
 						var tex = graphicsDevice.ResourceFactory.LoadTexture3dFromMemory((IntPtr)p, bytes.Length);
 						
+						lock (syncRoot)
+						{
 						// Exit gracefully
 						if (cancellationToken.IsCancellationRequested)
 						{
@@ -98,6 +104,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						}
 						
 						current = tex;
+						}
 					}
 				}
 				catch {}
@@ -106,7 +113,12 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
 		public void Dispose()
 		{
+			lock (syncRoot)
+			{
+			if (currentTaskCancellationToken != null)
+				currentTaskCancellationToken.Cancel();
 			Utilities.SafeDispose(ref current);
+			}
 		}
 	}
 }
