@@ -108,7 +108,7 @@ namespace SeldaVik.Library.Timeline
                         // One texel per frame, truncated: last keyframe at 2.5 s, start 0, 60 fps
                         // gives (int)(2.5 * 60) = 150 texels, so the last keyframe itself is not
                         // sampled.
-                        var numTextures = (int)((track.RawKeyFrames[track.RawKeyFrames.Count - 1].Time - start) * currentFramesPerSecond);
+                        var numTextures = Math.Max(1, (int)((track.RawKeyFrames[track.RawKeyFrames.Count - 1].Time - start) * currentFramesPerSecond));
                         var textures = new TDest[numTextures];
                         for (int i = 0; i < numTextures; i++)
                         {
@@ -176,7 +176,7 @@ namespace SeldaVik.Library.Timeline
                     if (evaluator != null)
                     {
                         var start = mode == Mode.ZeroToLast ? 0 : track.RawKeyFrames[0].Time;
-                        var numTextures = (int)((track.RawKeyFrames[track.RawKeyFrames.Count - 1].Time - start) * currentFramesPerSecond);
+                        var numTextures = Math.Max(1, (int)((track.RawKeyFrames[track.RawKeyFrames.Count - 1].Time - start) * currentFramesPerSecond));
                         var textures = new T[numTextures];
                         for (int i = 0; i < numTextures; i++)
                         {
