@@ -84,17 +84,17 @@ namespace SeldaVik.Library.Timeline
 
                 if (track != null)
                 {
+                    // Subscribing before the keyframe and evaluator checks means a short track or
+                    // a type mismatch still triggers a rebuild when keys change.
+                    currentTrack = track;
+                    currentTrack.KeyFrameAdded += OnChange;
+                    currentTrack.KeyFrameRemoved += OnChange;
+                    currentTrack.KeyFramesChanged += Change2;
+
                     // At least two keyframes are needed to span a time range. With fewer,
                     // currentClip stays null after being disposed.
                     if (track.RawKeyFrames.Count > 1)
                     {
-                        // Subscribing before the evaluator check means a type mismatch still
-                        // triggers a rebuild when keys change.
-                        currentTrack = track;
-                        currentTrack.KeyFrameAdded += OnChange;
-                        currentTrack.KeyFrameRemoved += OnChange;
-                        currentTrack.KeyFramesChanged += Change2;
-
                         var evaluator = GetTrackEvaluator<T>(track);
 
                         if (evaluator != null)
