@@ -107,7 +107,7 @@ namespace SeldaVik.Library.Timeline
                             // The sample count truncates. For example, keys spanning 1 s to 3 s at
                             // 60 fps give 120 samples in FirstToLast mode and 180 in ZeroToLast
                             // mode.
-                            int sample = (int)((endTime-startTime)*currentFramesPerSecond);
+                            int sample = Math.Max(1, (int)((endTime-startTime)*currentFramesPerSecond));
 
                             var data = new T[sample];
                             for (int i = 0; i < sample; i++)
