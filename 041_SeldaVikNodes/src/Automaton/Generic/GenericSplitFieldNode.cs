@@ -29,7 +29,10 @@ namespace SeldaVik.Nodes.Automaton.Generic
                 Args.Add(arg_field);
                 assignExpressions.Add(Expression.Assign(arg_field, Expression.Field(input, fieldInfo)));
             }            
-            var lambda = Expression.Block(typeof(void), assignExpressions.ToArray());            
+            Expression lambda = Expression.Block(typeof(void), assignExpressions.ToArray());            
+            // A null input is not read, so the field outputs are left at their defaults.
+            if (!typeof(T).IsValueType)
+                lambda = Expression.IfThen(Expression.ReferenceNotEqual(input, Expression.Constant(null, typeof(T))), lambda);
             // A fresh name per call gives every node instance its own dynamic assembly; with Run
             // access it lives as long as the AppDomain.
             string name = Guid.NewGuid().ToString();
