@@ -149,6 +149,8 @@ namespace SeldaVik.Nodes.RootPatch
 
         public void Dispose()
         {
+            this.container.Context.OnBeginFrame -= new EventHandler(Context_OnBeginFrame);
+            this.container.Context.OnTimeSet -= new EventHandler(Context_OnTimeSet);
         }
     }
 }
