@@ -175,8 +175,8 @@ namespace EvveTo.Nodes.Materials
                 shader.SetBySemantic("RWAVERAGEPOSITIONTEXTURE", positionTarget.UnorderedView);
                 shader.ApplyPass(rc, 0);
                 // Thread groups cover 4x4x4 cells, for example 64/4 = 16 groups per axis. Sizes
-                // that are not multiples of 4 leave the remainder cells unprocessed.
-                rc.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+                // that are not multiples of 4 round up, so the remainder cells are processed too.
+                rc.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
                 // Unbinding the compute views here lets positionTarget be read as a shader view in
                 // the next pass.
                 rc.CleanUpCS();
@@ -189,7 +189,7 @@ namespace EvveTo.Nodes.Materials
                 shader.SetBySemantic("POTENTIAL", potential.Value);
 
                 shader.ApplyPass(rc, 0);
-                rc.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+                rc.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
                 rc.CleanUpCS();
 
             }
