@@ -160,9 +160,9 @@ namespace EvveTo.Nodes.Materials
 
                 shader.ApplyPass(rc, 0);
 
-                // Threads are grouped in 4x4x4 blocks, so resolutions should be multiples of 4 to
-                // cover every cell.
-                rc.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+                // Threads are grouped in 4x4x4 blocks; the group count rounds up so every cell is
+                // covered at any resolution.
+                rc.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
 
                 rc.CleanUpCS();
 
