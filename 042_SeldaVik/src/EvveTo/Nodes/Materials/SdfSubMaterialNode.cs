@@ -113,10 +113,9 @@ namespace EvveTo.Nodes.Materials
                     this.shader.SetBySemantic("INVVOLUMESIZE", size);
                     this.subShaderHost.Apply();
                     shader.ApplyPass(rc, 0);
-                    // Thread groups assume a 4x4x4 group size; integer division drops remainder
-                    // voxels, so a resolution of 66 dispatches 16 groups and covers only 64
-                    // voxels.
-                    rc.Context.Dispatch(volumeTarget.Width/4, volumeTarget.Height/4, volumeTarget.Depth/4);
+                    // Thread groups assume a 4x4x4 group size; the count rounds up, so a resolution
+                    // of 66 dispatches 17 groups and covers all 66 voxels.
+                    rc.Context.Dispatch((volumeTarget.Width+3)/4, (volumeTarget.Height+3)/4, (volumeTarget.Depth+3)/4);
                     // Compute bindings are cleared so the volume can be bound as a shader resource
                     // by later passes.
                     rc.CleanUpCS();
