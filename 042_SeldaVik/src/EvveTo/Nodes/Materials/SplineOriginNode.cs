@@ -121,7 +121,7 @@ namespace EvveTo.Nodes.Materials
 
                 splines.VertexCountPerSpline = vps.Value;
               
-                if (instance != null)
+                if (instance != null && subshader != null)
                 {
                     // The indirect arguments come from the root position buffer, so the thread
                     // count follows the actual number of roots without a CPU readback.
