@@ -302,12 +302,9 @@ namespace SeldaVik.Patches.DX11
             if (PreModify != null)
                 PreModify(this, parent);
 
-            // Without a compiled shader, PreModify fires but PostModify and child modifiers do
-            // not.
-            if (ShaderInstance == null)
-                return;
-
-            if (enabled.Value)
+            // Without a compiled shader the geometry goes through PostModify and on to the child
+            // modifiers unmodified, as when disabled.
+            if (ShaderInstance != null && enabled.Value)
             {
                 RenderContext.ClearShaderStages();
                 PrepareShader(parent);
