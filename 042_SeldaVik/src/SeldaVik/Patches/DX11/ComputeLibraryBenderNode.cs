@@ -30,7 +30,7 @@ namespace SeldaVik.Patches.DX11
 {
 	/// <summary>
 	/// Scene-graph node that bends geometry in place on the GPU. It runs only once a function
-	/// builder is connected; without one it compiles no shader and Modify returns early.
+	/// builder is connected; without one it compiles no shader and Modify passes the geometry on.
 	/// </summary>
 	[SceneGraphNode(Name = "Bender", Category = "Modifiers", SubCategory = "Compute", SystemName = "flt.dx11.sg.csmod.bender")]
 	public class ComputeLibraryBenderNode : ISceneGraphNodeInstance, IComputeModifierObject, IBinaryPersistableNodeInstance
@@ -122,8 +122,9 @@ namespace SeldaVik.Patches.DX11
 		}
 
 		/// <summary>
-		/// Skipped in design mode, so ShaderInstance stays null there and Modify does nothing. Any
-		/// earlier instance is disposed first, so a failed compile leaves no stale shader running.
+		/// Skipped in design mode, so ShaderInstance stays null there and Modify only passes the
+		/// geometry on. Any earlier instance is disposed first, so a failed compile leaves no stale
+		/// shader running.
 		/// </summary>
 		private void CompileShader()
 		{
@@ -168,7 +169,7 @@ namespace SeldaVik.Patches.DX11
 					srcfragment, mc.ToArray());
 
 				// Compile errors leave ShaderInstance null rather than throwing, which makes
-				// Modify a no-op until the next successful compile.
+				// Modify pass the geometry on unmodified until the next successful compile.
 				if (effect.IsCompiled)
 				{
 					ShaderInstance = new EffectInstance(RenderContext.Device, effect);
@@ -189,11 +190,9 @@ namespace SeldaVik.Patches.DX11
 		{
 			if (PreModify != null) PreModify(this, parent);
 
-			if (ShaderInstance == null) return;
-
-			// When disabled, child modifiers still run on the unmodified geometry. PostModify then
-			// fires after them, which is the reverse of the enabled order.
-			if (enabled.Value)
+			// When disabled or without a shader, child modifiers still run on the unmodified
+			// geometry. PostModify then fires after them, which is the reverse of the enabled order.
+			if (ShaderInstance != null && enabled.Value)
 			{
 				this.RenderContext.ClearShaderStages();
 
