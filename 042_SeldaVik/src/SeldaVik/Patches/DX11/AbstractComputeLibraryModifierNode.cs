@@ -181,8 +181,8 @@ namespace SeldaVik.Patches.DX11
 
 		protected void CompileShader()
 		{
-			// Design mode never compiles, leaving ShaderInstance null so Modify exits before
-			// touching the geometry.
+			// Design mode never compiles, leaving ShaderInstance null so Modify passes the
+			// geometry on untouched.
 			if (this.Container.Context.AppMode == AppMode.Server) return;
 
 			if (ShaderInstance != null)
@@ -192,7 +192,7 @@ namespace SeldaVik.Patches.DX11
 			}
 
 			// When DefaultDisplace is true, a shader is built even with no displacer connected.
-			// Otherwise nothing is compiled and Modify returns early.
+			// Otherwise nothing is compiled and Modify passes the geometry on untouched.
 			if (handlers.HasDisplacer || DefaultDisplace)
 			{
 				List<ShaderMacro> mc = new List<ShaderMacro>();
@@ -238,9 +238,7 @@ namespace SeldaVik.Patches.DX11
 		{
 			if (PreModify != null) PreModify(this, parent);
 
-			if (ShaderInstance == null) return;
-
-			if (enabled.Value)
+			if (ShaderInstance != null && enabled.Value)
 			{
 				this.RenderContext.ClearShaderStages();
 
