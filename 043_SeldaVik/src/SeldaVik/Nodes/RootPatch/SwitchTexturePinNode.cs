@@ -86,15 +86,15 @@ namespace SeldaVik.Nodes.RootPatch
         public void PreEvaluate()
         {
             // Must run before Evaluate so that NeedsUpdate reports only this pin. The Index pin is
-            // lazy, which leaves it readable here.
+            // not lazy, so it is already synced here.
             this.selectedpin = this.tinput.Pins[this.WrappedIndex()];
         }
 
         public bool IsLazy(object pin)
         {
-            // Index is treated as lazy so that it can be read during the prepass to choose the
+            // Every input except Index is lazy, so Index is read before PreEvaluate chooses the
             // selected input.
-            return pin == this.index;
+            return pin != this.index;
         }
 
         public bool NeedsUpdate(object pin)
