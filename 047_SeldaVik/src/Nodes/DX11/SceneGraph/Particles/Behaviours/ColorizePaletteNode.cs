@@ -26,12 +26,16 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Particles.Behaviours
             Container.Sink.SubObjectConnected += Sink_SubObjectConnected;
             Container.Sink.SubObjectDisconnected += Sink_SubObjectDisconnected;
             Container.RegisterProperties(Behaviour.Properties);
-            // Unlike the curve nodes, this stays enabled without an input. The last palette is
-            // kept after a disconnect, and DoApply itself skips a null palette.
+            // Unlike the curve nodes, this stays enabled without an input. The palette is
+            // cleared after a disconnect, and DoApply itself skips a null palette.
             Behaviour.UpdateProperties = () => {
                 if(palette != null)
                 {
                     Behaviour.Properties.Palette = palette.Palette;
+                }
+                else
+                {
+                    Behaviour.Properties.Palette = null;
                 }
                 return Behaviour.Properties.Enabled;
             };
