@@ -357,6 +357,7 @@ namespace SeldaVik.Nodes.SceneGraph
         protected override void OnRender(IRenderObject parent, SceneGraphSettings settings)
         {
             this.settings = settings;
+            if (instance == null) return;
 
             // Clears state left by previously rendered nodes before this node binds its own.
             RenderContext.ClearShaderStages();
