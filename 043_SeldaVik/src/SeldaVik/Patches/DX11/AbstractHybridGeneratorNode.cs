@@ -97,6 +97,11 @@ namespace SeldaVik.Patches.DX11
         /// </summary>
         private void CompileShader()
         {
+            if (layout != null)
+            {
+                layout.Dispose();
+                layout = null;
+            }
             if (ShaderInstance != null)
             {
                 ShaderInstance.Dispose();
@@ -176,7 +181,8 @@ namespace SeldaVik.Patches.DX11
             context.ClearPipelineStages();
             ShaderInstance.SelectTechnique("Process");
             functionBinder.Apply(ShaderInstance, geometry);
-            // Layout is validated once and cached until AssignGeometry sets a different geometry.
+            // Layout is validated once and cached until AssignGeometry sets a different geometry or
+            // the shader recompiles.
             if (layout == null)
             {
                 geometry.ValidateLayout(ShaderInstance.GetPass(0).Description.Signature, ref layout);
