@@ -238,10 +238,9 @@ namespace EvveTo.Nodes.Materials
                 instance.SelectTechnique("RenderShadow");
                 instance.ApplyPass(context, 0);
             }
-
-            // A connected pixel material binds in place of the forward and deferred passes. Shadow
-            // and selection passes are still applied before it.
-            if (pixelMaterial != null)
+            // A connected pixel material binds in place of the forward and deferred passes; shadow
+            // passes use the shadow technique only.
+            else if (pixelMaterial != null)
             {
                 pixelMaterial.Bind(context);
             }
