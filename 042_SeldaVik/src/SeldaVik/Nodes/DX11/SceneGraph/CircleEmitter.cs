@@ -76,6 +76,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph
             effect.SetBySemantic("TEMPERATURETEXTURE", temperature.ShaderView);
             effect.SetBySemantic("VELOCITYTEXTURE", velocity.ShaderView);
 
+            effect.SetByName("Position", p.Position);
             effect.SetByName("Radius", p.Radius);
             effect.SetByName("TemperatureImpulse", p.TempImpulse);
             effect.SetByName("DensityImpulse", p.DensImpulse);
