@@ -151,10 +151,9 @@ namespace EvveTo.Nodes.Materials
 				shader.SetBySemantic("METABALLSCOUNT", metaballcount);
 
 				shader.ApplyPass(context, 0);
-				// One group per 4x4x4 voxels; 64 cubed gives 16x16x16 groups. Integer division
-				// drops the remainder, so sizes not divisible by 4 leave their last voxels
-				// unwritten.
-				context.Context.Dispatch(this.volumeTarget.Width/4, this.volumeTarget.Height/4, this.volumeTarget.Depth/4);
+				// One group per 4x4x4 voxels; 64 cubed gives 16x16x16 groups. The counts round
+				// up, so sizes not divisible by 4 still have their last voxels written.
+				context.Context.Dispatch((this.volumeTarget.Width + 3) / 4, (this.volumeTarget.Height + 3) / 4, (this.volumeTarget.Depth + 3) / 4);
 				// Unbinds the compute stage so the volume's unordered view is released before
 				// others read it.
 				context.CleanUpCS();
@@ -363,7 +362,7 @@ namespace EvveTo.Nodes.Materials
 				this.shader.ApplyPass(context, 0);
 				// All three volumes share the resolution, so volumeTarget's size sets the group
 				// counts for both dispatches, at 4 voxels per group on each axis.
-				context.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+				context.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
 				context.CleanUpCS();
 
 				// Runs after the averaging pass, whose CleanUpCS unbinds positionTarget's
@@ -377,7 +376,7 @@ namespace EvveTo.Nodes.Materials
 				this.shader.SetBySemantic("POTENTIAL", this.potential.Value);
 				this.shader.ApplyPass(context, 0);
 
-				context.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+				context.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
 				context.CleanUpCS();
 
 			}
