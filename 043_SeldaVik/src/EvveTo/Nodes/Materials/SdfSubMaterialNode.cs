@@ -109,9 +109,9 @@ namespace EvveTo.Nodes.Materials
                 subShaderHost.Apply();
                 shader.ApplyPass(actx, 0);
 
-                // Assumes 4x4x4 thread groups; axes that are not multiples of 4 leave their last
-                // cells unwritten.
-                actx.Context.Dispatch(volumeTarget.Width / 4, volumeTarget.Height / 4, volumeTarget.Depth / 4);
+                // Assumes 4x4x4 thread groups, rounded up so axes that are not multiples of 4 have
+                // their last cells written.
+                actx.Context.Dispatch((volumeTarget.Width + 3) / 4, (volumeTarget.Height + 3) / 4, (volumeTarget.Depth + 3) / 4);
                 actx.CleanUpCS();
 
             }
