@@ -40,6 +40,7 @@ namespace SeldaVik.DX11.Nodes
             this.Emitter.Initialize(device, ShaderManager.Instance);
 
             this.Container.AddHandler<ISdfResource>(false);
+            this.Container.AddHandler<ITransformObject>(false);
             this.Container.AddHandler<IRenderableControllerObject>(false);
             this.Container.Sink.SubObjectConnected += this.Sink_SubObjectConnected;
             this.Container.Sink.SubObjectDisconnected += this.Sink_SubObjectDisconnected;
