@@ -98,9 +98,8 @@ namespace EvveTo.Nodes.Materials
             DataStream mapped = this.metaballsBuffer.MapForWrite(settings.RenderContext);
 
             int count = 0;
-            // The limit is one below the clamped maximum. With the default of 512, at most 511
-            // spheres are written.
-            int limit = Math.Min(maxmetaballs.Value, 512) - 1;
+            // The limit is the clamped maximum: at most 512 spheres, the buffer's capacity.
+            int limit = Math.Min(maxmetaballs.Value, 512);
             //assemble the chilren
             foreach (IMetaBallObject mobj in this.metaHandler.Children)
             {
