@@ -42,6 +42,7 @@ namespace SeldaVik.Tests.Runtime
         {
             var spread = (Spread<int>)Convert(new ScalarToSpreadConverterFactory(), typeof(int), typeof(Spread<int>), 7);
             Assert.Equal(new[] { 7 }, spread);
+            Assert.Equal(new[] { 7 }, Assert.IsType<List<int>>(Convert(new ScalarToReadOnlyListConverterFactory(), typeof(int), typeof(List<int>), 7)));
             Assert.Equal(0, Convert(new SpreadToScalarConverterFactory(), typeof(Spread<int>), typeof(int), new Spread<int>()));
             Assert.Equal(TimeSpan.FromSeconds(90), Convert(new SecondsToTimeSpanConverterFactory(), typeof(int), typeof(TimeSpan), 90));
         }

@@ -10,8 +10,8 @@ namespace SeldaVik.Runtime.Converters
     {
         public bool CanConvert(Type from, Type to)
         {
-            // Accepts IReadOnlyList<T>, List<T> or T[], but the converter always returns a T[],
-            // which fits the List<T> target only in declared type.
+            // Accepts IReadOnlyList<T>, List<T> or T[]; a List<T> target gets a List<T>,
+            // the others get a T[].
             return to == typeof(IReadOnlyList<>).MakeGenericType(from) || to == typeof(List<>).MakeGenericType(from) || to.IsArray && to.GetElementType() == from;
         }
 
@@ -33,9 +33,21 @@ namespace SeldaVik.Runtime.Converters
             public string WarnMessage => "Converting from scalar to read only list";
         }
 
+        private class ScalarToListConverter<T> : ITypeConverter
+        {
+            public object Convert(object from)
+            {
+                return new List<T> { (T)from };
+            }
+
+            public bool Warning => false;
+            public string WarnMessage => "Converting from scalar to list";
+        }
+
         public ITypeConverter CreateConverter(Type from, Type to)
         {
-            Type genericWrapperType = typeof(ScalarToArrayConverter<>).MakeGenericType(from);
+            Type wrapperType = to == typeof(List<>).MakeGenericType(from) ? typeof(ScalarToListConverter<>) : typeof(ScalarToArrayConverter<>);
+            Type genericWrapperType = wrapperType.MakeGenericType(from);
             ITypeConverter converter = Activator.CreateInstance(genericWrapperType) as ITypeConverter;
             return converter;
         }
