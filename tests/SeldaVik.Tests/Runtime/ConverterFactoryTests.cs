@@ -38,6 +38,13 @@ namespace SeldaVik.Tests.Runtime
         }
 
         [Fact]
+        public void AnEmptyFloatSpreadGivesNoColours()
+        {
+            var colours = (Spread<Color4>)Convert(new SpreadFloatToColor4ConverterFactory(), typeof(Spread<float>), typeof(Spread<Color4>), new Spread<float>());
+            Assert.Equal(0, colours.SliceCount);
+        }
+
+        [Fact]
         public void SpreadAndScalarConvertBothWays()
         {
             var spread = (Spread<int>)Convert(new ScalarToSpreadConverterFactory(), typeof(int), typeof(Spread<int>), 7);

@@ -49,6 +49,9 @@ namespace SeldaVik.Runtime.Converters.Spreads
     
                 // The last colour is read through the spread indexer rather than the buffer, so a
                 // partial group of floats does not index past the raw data.
+                if (count == 0)
+                    return outputSpread;
+
                 int lastIndex = count - 1;
     
                 outputSpread[lastIndex] = new Color4(
