@@ -21,7 +21,7 @@ namespace SeldaVik.Runtime.Converters
         public bool CanConvert(Type from, Type to)
         {
             // Only T to Nullable<T> with the same T; int to Nullable<long> is rejected.
-            return from.IsValueType && to.IsGenericType && to.GetGenericArguments()[0].IsValueType && to == typeof(Nullable<>).MakeGenericType(from) && to.GetGenericArguments()[0] == from;
+            return from.IsValueType && to.IsGenericType && to.GetGenericArguments()[0].IsValueType && to.GetGenericTypeDefinition() == typeof(Nullable<>) && to.GetGenericArguments()[0] == from;
         }
 
         public ITypeConverter CreateConverter(Type from, Type to)
