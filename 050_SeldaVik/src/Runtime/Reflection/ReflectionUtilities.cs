@@ -112,8 +112,21 @@ namespace SeldaVik.Runtime.Reflection
 
         private static object GetOrTryInstanciateDefault(object defaultValue, Type parameterType)
         {
-            // An exact type comparison: when the types differ, a constructor of parameterType
-            // taking the value is invoked. Activator throws if no such constructor exists.
+            if (defaultValue == null)
+            {
+                return null;
+            }
+            // Assignable values are returned as they are and primitive numeric values are converted;
+            // otherwise a constructor of parameterType taking the value is invoked.
+            // Activator throws if no such constructor exists.
+            if (parameterType.IsInstanceOfType(defaultValue))
+            {
+                return defaultValue;
+            }
+            if (parameterType.IsPrimitive && defaultValue is IConvertible)
+            {
+                return Convert.ChangeType(defaultValue, parameterType, System.Globalization.CultureInfo.InvariantCulture);
+            }
             if (parameterType != defaultValue.GetType())
             {
                 return Activator.CreateInstance(parameterType, defaultValue);
