@@ -222,6 +222,8 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                         // The switch input must be current before IsFlowControlEnabled is read.
                         ProcessParents(hashSwitch);
                     }
+
+                    ProcessPin(hashSwitch);
                 }
 
                 if (node.FlowControl.IsFlowControlEnabled)
