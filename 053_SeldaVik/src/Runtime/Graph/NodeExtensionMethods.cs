@@ -218,6 +218,17 @@ namespace SeldaVik.Runtime.Graph
         /// </summary>
         private static void RemoveParent(List<INode> result, INode node)
         {
+            RemoveParent(result, node, new HashSet<INode>());
+        }
+
+        private static void RemoveParent(List<INode> result, INode node, HashSet<INode> visited)
+        {
+            // The visited set stops cycles and shared ancestors from being walked twice.
+            if (!visited.Add(node))
+            {
+                return;
+            }
+
             result.Remove(node);
 
             foreach (var p in node.Pins)
@@ -226,7 +237,7 @@ namespace SeldaVik.Runtime.Graph
                 {
                     foreach (var node2 in p.ConnectedPins)
                     {
-                        RemoveParent(result, node2.ParentNode);
+                        RemoveParent(result, node2.ParentNode, visited);
                     }
                 }
             }
