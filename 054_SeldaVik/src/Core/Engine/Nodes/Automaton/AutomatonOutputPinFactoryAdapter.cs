@@ -69,13 +69,13 @@ namespace SeldaVik.Core.Engine.Nodes.Automaton
         }
 
         /// <summary>
-        /// Only drops the pin from the tracked outputs; the wrapped factory is never asked to
-        /// delete it. Pins not tracked are ignored.
+        /// Drops the pin from the tracked outputs, then asks the wrapped factory to delete it.
         /// </summary>
         public void DeletePin(IPinInstance pin)
         {
             if(outputs.Contains((IDataPinInstance)(object)pin))
                 outputs.Remove((IDataPinInstance)(object)pin);
+            ((SeldaVik.API.IPinFactory)factory).DeletePin(pin);
         }
     }
 }
