@@ -31,8 +31,8 @@ namespace SeldaVik.Core.Model.Graph
             this.parentPatch = parentPatch;
             this.title = title;
             this.position = position;
-            // Metadata is built from the system name and the patch type but never returned:
-            // Metadata below always gives null.
+            // Metadata is built from the system name and the patch type and is returned by
+            // Metadata below.
             this.metadata = new UnknownNodeMetadata(systemName, parentPatch.GetType());
         }
         #region INode Implementation
@@ -42,7 +42,7 @@ namespace SeldaVik.Core.Model.Graph
         /// </summary>
         public IPatch ParentPatch { get => parentPatch; }
 
-        public INodeMetadata Metadata { get => null; }
+        public INodeMetadata Metadata { get => metadata; }
 
         public IContent InnerContent { get; set; }
 
