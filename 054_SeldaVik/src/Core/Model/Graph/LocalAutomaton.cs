@@ -22,7 +22,8 @@ namespace SeldaVik.Core.Model.Graph
 
         public void SetUid(Guid uid)
         {
-            patch.SetUid(uid);
+            if (this.localautomaton != null)
+                this.localautomaton.SetUid(uid);
             this.AutomatonId = uid;
         }
 
