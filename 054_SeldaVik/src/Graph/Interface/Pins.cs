@@ -216,10 +216,9 @@ namespace SeldaVik.Graph.Interface
         /// </summary>
         public Action ResetUserData()
         {
-            var oldValue = defaultValueProvider.Value;
+            var oldValue = userValueProvider.Value;
             userValueProvider.Value = defaultValueProvider.Value;
-            // The lambda captures the default read at reset time, not the user value that the
-            // reset replaced.
+            // The lambda captures the user value that the reset replaced.
             return () => userValueProvider.Value = oldValue;
         }
 
