@@ -218,7 +218,7 @@ namespace SeldaVik.Graph.Model
                 foreach (var outlet in this.outletnodes)
                 {
                     // Find the outlet if it exists
-                    if (outlet.Node.Id == parentNode.Id && outlet.Instance.ParamName == parentParemeter.Name)
+                    if (outlet.Instance.NodeId == parentNode.Id && outlet.Instance.ParamName == parentParemeter.Name)
                     {
                         data = outlet;
                     }
@@ -231,9 +231,8 @@ namespace SeldaVik.Graph.Model
                     if(!patches.Contains(parentNode.ParentPatch)){
 						patches.Add((IInternalPatch)parentNode.ParentPatch);
 					}
-                    // The match is removed from outletnodes after reinjection, so later lookups by
-                    // parameter no longer see it.
-                    this.outletnodes.Remove(data);
+                    // The match stays in outletnodes after reinjection, so later lookups by
+                    // parameter still see it.
                 }
                 else
                 {
