@@ -45,6 +45,13 @@ namespace SeldaVik.Tests.Engine
         public void Evaluate() { }
     }
 
+    public class CollectorNode : IRootNodeInstance
+    {
+        public static IRootNodeContainer Container;
+        public void AssignContainer(IRootNodeContainer container) { Container = container; container.CreateDataSinkCollector<float>(new PropertyMetadata("Items")); }
+        public void Evaluate() { }
+    }
+
     public class AutoSource : IAutomatonNodeInstance
     {
         IDataSource<float> output;
@@ -151,6 +158,19 @@ namespace SeldaVik.Tests.Engine
             Assert.Equal(7, a.Value);
         }
     
+        [Fact]
+        public void BulkUpdateKeepsTheSinkCollectorCreatedDuringIt()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            var node = Add((IInternalPatch)graph.RootPatch, typeof(CollectorNode), "test.collector", false);
+            var c = CollectorNode.Container;
+            c.BeginBulkUpdate();
+            var items = c.CreateDataSinkCollector<float>(new PropertyMetadata("Items"));
+            c.EndBulkUpdate();
+            Assert.Contains(node.Pins, p => p.RawInstance == items);
+        }
+
         [Fact]
         public void SystemNameResolvesToItsNodeClassBuiltInAChildScope()
         {

@@ -249,6 +249,7 @@ namespace SeldaVik.Graph.Model
             p.Order = metadata.Order;
             inputs.Add(p);
             node.AddPin(p);
+            this.currentlist.Add(p);
             return pin;
         }
         public IEventSinkPin<T> CreateEventSink<T>(string name)
