@@ -113,6 +113,11 @@ namespace SeldaVik.Runtime.Graph
                         methodInputs.Add(poVar);
                     }
                 }
+                else
+                {
+                    // the first parameter receives the instance
+                    methodInputs.Add(Expression.Constant(serviceInstance, p.ParameterType));
+                }
                 firstParam = false;
             }
 
@@ -124,7 +129,7 @@ namespace SeldaVik.Runtime.Graph
             Expression call;
             // With no service instance the method is called statically, so an instance method
             // would fail when the expression is built.
-            if (serviceInstance != null)
+            if (serviceInstance != null && !IgnoreFirst)
             {
                 call = Expression.Call(Expression.Constant(serviceInstance), function, methodInputs.ToArray());
             }
