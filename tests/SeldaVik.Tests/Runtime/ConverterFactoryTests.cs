@@ -55,6 +55,14 @@ namespace SeldaVik.Tests.Runtime
         }
 
         [Fact]
+        public void ArrayPinValuesSaveEveryFloatAndLoadWithoutTheirOwnSerializer()
+        {
+            var converter = new SeldaVik.Runtime.Serialization.StringParameterConverter();
+            Assert.Equal("1;2.5", converter.Serialize(new[] { 1f, 2.5f }));
+            Assert.Equal(new[] { 4 }, converter.Deserialize(typeof(int[]), "4"));
+        }
+
+        [Fact]
         public void IntListFormatsToStringsWhenItIsNoArray()
         {
             var strings = Convert(new IntArrayToStringArrayFormatConverterFactory(), typeof(IReadOnlyList<int>),

@@ -140,7 +140,7 @@ namespace SeldaVik.Runtime.Serialization
         }
 
         /// <summary>
-        /// Spreads and arrays save only their first element. An empty one leaves Current undefined.
+        /// Spreads, and arrays without a registered serializer, save only their first element. An empty one leaves Current undefined.
         /// </summary>
         public string Serialize(object obj)
         {
@@ -154,7 +154,7 @@ namespace SeldaVik.Runtime.Serialization
                 return
                     Serialize(enumerator.Current);
             }
-            else if (type.IsArray)
+            else if (type.IsArray && !serializers.ContainsKey(type))
             {
                 var enumerator = ((System.Collections.IEnumerable)obj).
                     GetEnumerator();
@@ -191,6 +191,13 @@ namespace SeldaVik.Runtime.Serialization
                 // mirrors Serialize.
                 var subItem = this.Deserialize(elementType, data);
                 return method.Invoke(null, new object[] { subItem });
+            }
+            else if (type.IsArray && !serializers.ContainsKey(type))
+            {
+                Type elementType = type.GetElementType();
+                Array array = Array.CreateInstance(elementType, 1);
+                array.SetValue(this.Deserialize(elementType, data), 0);
+                return array;
             }
             else if (type.IsEnumeration())
             {
