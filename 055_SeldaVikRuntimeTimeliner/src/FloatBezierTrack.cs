@@ -41,7 +41,7 @@ namespace SeldaVik.Runtime.Timeliner
                 return keyframe;
             }
 
-            if (time < this.MinTime())
+            if (time <= this.MinTime())
             {
                 var firstKeyFrame = KeyFrames.First();
                 var keyframe = new FloatBezierKeyframe(time, value, new FloatBezierKnot(-1, 0), new FloatBezierKnot(1, 0));

@@ -108,6 +108,15 @@ namespace SeldaVik.Tests.Timeliner
         }
 
         [Fact]
+        public void KeyAddedAtTheFirstKeysTimeIsKept()
+        {
+            var track = new FloatBezierTrack(() => Guid.Empty, Guid.NewGuid, "Value", () => "Track");
+            track.AddKeyFrame(2, 0);
+            track.AddKeyFrame(2, 5);
+            Assert.Equal(2, track.KeyFrames.Count);
+        }
+
+        [Fact]
         public void StepTrackHoldsEachValueUntilTheNextKey()
         {
             var track = new StepTrack<string>(() => Guid.Empty, Guid.NewGuid, "Value", () => "Track");
