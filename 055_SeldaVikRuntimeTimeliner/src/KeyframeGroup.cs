@@ -45,7 +45,7 @@ namespace SeldaVik.Runtime.Timeliner
                 return;
             }
 
-            if ((kf.Time >= min) || (kf.Time <= max))
+            if ((this.keyframes.Count == 0) || (kf.Time >= min) || (kf.Time <= max))
             {
                 this.keyframes.Add(kf);
                 this.Invalidate();
