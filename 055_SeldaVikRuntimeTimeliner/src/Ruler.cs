@@ -14,7 +14,7 @@ namespace SeldaVik.Runtime.Timeliner
 
         public int CompareTo(Ruler other)
         {
-            return Time < other.Time ? 1 : 1;
+            return Time.CompareTo(other.Time);
         }
     }
 
