@@ -17,10 +17,11 @@ namespace SeldaVik.Runtime.Timeliner
             get { return showDetails; }
             set
             {
-                // ShowDetails raises no event. Only DetailsHeight raises DetailsLayoutChanged.
+                // ShowDetails and DetailsHeight both raise DetailsLayoutChanged.
                 if (showDetails != value)
                 {
                     showDetails = value;
+                    RaiseDetailsLayoutChanged();
                 }
             }
         }
