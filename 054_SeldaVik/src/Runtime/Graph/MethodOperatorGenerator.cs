@@ -50,11 +50,12 @@ namespace SeldaVik.Runtime.Graph
 
             foreach (var param in buildInfo.MethodCall.GetParameters())
             {
-                // When IgnoreFirst is set, the first parameter gets no pin and no argument, so the
-                // method signature must still accept the remaining arguments alone.
+                // When IgnoreFirst is set, the first parameter gets no pin and receives the service
+                // instance.
                 if (first && buildInfo.IgnoreFirst)
                 {
                     first = false;
+                    buildContext.functionCallArguments.Add(Expression.Constant(buildInfo.ServiceInstance, param.ParameterType));
                     continue;
                 }
                 first = false;
@@ -269,8 +270,8 @@ namespace SeldaVik.Runtime.Graph
                 buildContext.oAssign.Add(Expression.Call(Expression.Constant(disposeTask), "Dispose", new Type[0]));
             }
 
-            // Without a service instance the method is called as static.
-            var methodCallExpression = buildInfo.ServiceInstance != null ?
+            // Without a service instance, or with IgnoreFirst, the method is called as static.
+            var methodCallExpression = buildInfo.ServiceInstance != null && !buildInfo.IgnoreFirst ?
                 Expression.Call(Expression.Constant(buildInfo.ServiceInstance), buildInfo.MethodCall, buildContext.functionCallArguments.ToArray()) :
                 Expression.Call(buildInfo.MethodCall, buildContext.functionCallArguments.ToArray());
 
