@@ -1,15 +1,17 @@
 namespace SeldaVik.Core.Graphics
 {
+  public enum ShaderByteCodeType
+  {
     /// <summary>
-    /// Undefined is 0, so it is the default value of any unset field of this type.
+    /// Pipeline stages come first in pipeline order; Effect and Library are not single stages.
     /// </summary>
-    public enum ShaderByteCodeType
-    {
-        Undefined,
-        VertexShader,
-        GeometryShader,
-        PixelShader,
-        ComputeShader,
-        HullShader
-    }
+    VertexShader,
+    HullShader,
+    DomainShader,
+    GeometryShader,
+    PixelShader,
+    ComputeShader,
+    Effect,
+    Library
+  }
 }
