@@ -1,13 +1,14 @@
 using SharpDX;
+using System;
 using System.Collections.Generic;
 
 namespace SeldaVik.Core.DX11.Geometry
 {
+    /// <summary>
+    /// Vertices connected to a vertex.
+    /// </summary>
     public interface IVertexConnectionReader
     {
-        /// <summary>
-        /// Returns the vertices that share a triangle with vertexID.
-        /// </summary>
-        IEnumerable<int> GetVertices(int vertexID);
+        IEnumerable<Int32> GetVertices(Int32 vertexID);
     }
 }

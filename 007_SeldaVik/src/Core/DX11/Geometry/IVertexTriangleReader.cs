@@ -1,14 +1,14 @@
-using System.Collections.Generic;
 using SharpDX;
-using FeralTic.Types;
+using System;
+using System.Collections.Generic;
 
 namespace SeldaVik.Core.DX11.Geometry
 {
-   public interface IVertexTriangleReader
+    /// <summary>
+    /// Triangles that use a vertex.
+    /// </summary>
+    public interface IVertexTriangleReader
     {
-        /// <summary>
-        /// Returns every triangle that uses vertexID as one of its corners.
-        /// </summary>
-        IEnumerable<Int3> GetTriangles(int vertexID);
+        IEnumerable<Int3> GetTriangles(Int32 vertexID);
     }
 }
