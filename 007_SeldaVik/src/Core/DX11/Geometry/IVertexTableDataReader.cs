@@ -2,11 +2,12 @@ using SharpDX;
 
 namespace SeldaVik.Core.DX11.Geometry
 {
-    public interface IVertexTableDataReader
+    /// <summary>
+    /// The offset and count from Read index into ConnectionTable.
+    /// </summary>
+    public interface IVertexTableDataReader : IVertexTableReader
     {
-        /// <summary>
-        /// Packed triangles, addressed by the offsets and counts from an IVertexTableReader.
-        /// </summary>
         Int3[] ConnectionTable { get; }
+
     }
 }
