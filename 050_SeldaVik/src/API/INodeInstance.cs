@@ -1,10 +1,10 @@
 namespace SeldaVik.API
 {
     /// <summary>
-    /// The node receives its container through AssignContainer instead of its constructor.
+    /// Marks the object a node creates at run time; containers and patches hold nodes through it
+    /// before they know the container type.
     /// </summary>
-    public interface INodeInstance<TContainer> : INodeInstance where TContainer : INodeContainer
+    public interface INodeInstance
     {
-        void AssignContainer(TContainer container);
     }
 }
