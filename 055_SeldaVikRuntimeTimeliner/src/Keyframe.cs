@@ -1,72 +1,117 @@
+using System;
+
 namespace SeldaVik.Runtime.Timeliner
 {
-    using System;
-
-    /// <summary>
-    /// A keyframe with a single value that raises a change only when the value differs.
-    /// </summary>
-    public class Keyframe<TValue> : Keyframe
+    /*
+     * Implements Keyframe functionality.
+     * Keyframes can be stored in a Keyframable object.
+     */
+    public abstract class Keyframe
     {
-        private TValue currentValue;
-
-        public Keyframe(float time, TValue value)
-            : base(time)
+        /*
+         * Keyframe initialisation must be called by inheriting classes.
+         * 
+         * @param   time   The time associated with the keyframe.
+         */
+        public Keyframe(float time)
         {
-            // Goes through the setter, so a non-default value raises a change during construction.
-            this.Value = value;
+            uniqueId = Guid.NewGuid();
+            // Time is virtual, so a derived override runs here before the derived constructor
+            // body. The field starts at 0, so a time of 0 raises no TimeChanged.
+            Time = time;
+            Interpolation = KeyframeInterpolation.Linear;
+            EaseMode = KeyFrameEaseMode.In;
         }
 
-        public TValue Value
-        {
-            get
-            {
-                return this.currentValue;
-            }
+        //Duplicates the keyframe. 
+        public abstract Keyframe Clone();
+        public abstract Keyframe CloneAlias();//just a copy of the Property
+        //return the parent of the keyframe
+        public abstract Keyframe RawParent { get; }
 
+
+        public abstract object RawValue { get; set; }
+
+        protected float time;
+        public virtual float Time
+        {
+            get { return time; }
             set
             {
-                // object.Equals also handles null for reference types such as string.
-                if (!object.Equals(this.currentValue, value))
+                // Exact float comparison: only a real change raises TimeChanged, so assigning the
+                // same value is silent.
+                if (time != value)
                 {
-                    this.currentValue = value;
-                    this.RaiseValueChanged();
+                    time = value;
+                    RaiseTimeChanged();
                 }
             }
         }
 
-        public override object RawValue
+        protected void RaiseTimeChanged()
         {
-            get
-            {
-                return this.Value;
-            }
+            if (TimeChanged != null)
+                TimeChanged(this, new EventArgs());
+        }
 
+        public event EventHandler TimeChanged;
+
+        public event EventHandler ValueChanged;
+
+        protected void RaiseValueChanged()
+        {
+            if (ValueChanged != null)
+                ValueChanged(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Replaces the generated id with no event and no uniqueness check; keeping ids unique is
+        /// then up to the caller.
+        /// </summary>
+        public void SetUid(Guid uniqueId)
+        {
+            this.uniqueId = uniqueId;
+        }
+
+        public Guid UniqueId
+        {
+            get { return uniqueId; }
+        }
+
+        Guid uniqueId;
+
+        private KeyframeInterpolation interpolation;
+        public KeyframeInterpolation Interpolation
+        {
+            get { return interpolation; }
             set
             {
-                this.Value = (TValue)value;
+                if (interpolation != value)
+                {
+                    interpolation = value;
+                    if (InterpolationChanged != null)
+                        InterpolationChanged(this, new EventArgs());
+                }
             }
         }
 
-        public Keyframe<TValue> Parent { get; set; }
-
-        public override Keyframe Clone()
+        private KeyFrameEaseMode ease;
+        public KeyFrameEaseMode EaseMode
         {
-            return new Keyframe<TValue>(this.Time, this.Value) { Interpolation = this.Interpolation, EaseMode = this.EaseMode };
-        }
-
-        public override Keyframe CloneAlias()
-        {
-            // The alias starts at default(TValue) and points back here. AbsoluteValue adds
-            // Parent.Value, so a numeric alias first evaluates to the parent's value.
-            return new Keyframe<TValue>(this.Time, default(TValue)) { Interpolation = this.Interpolation, EaseMode = this.EaseMode, Parent = this };
-        }
-
-        public override Keyframe RawParent
-        {
-            get
+            get { return ease; }
+            set
             {
-                return this.Parent;
+                if (ease != value)
+                {
+                    ease = value;
+                    // Ease changes reuse InterpolationChanged, so one subscription covers both
+                    // interpolation and ease edits.
+                    if (InterpolationChanged != null)
+                        InterpolationChanged(this, new EventArgs());
+                }
             }
         }
+
+        public event EventHandler InterpolationChanged;
     }
 }
