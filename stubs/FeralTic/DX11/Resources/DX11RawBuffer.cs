@@ -82,7 +82,7 @@ namespace FeralTic.DX11.Resources
                 Usage = ResourceUsage.Staging,
                 CpuAccessFlags = CpuAccessFlags.Read
             };
-            return new DX11RawBuffer(new Buffer((SharpDX.Direct3D11.Device)source.Buffer.Device, description), source.Size);
+            return new DX11RawBuffer(new Buffer(source.Buffer.Device, description), source.Size);
         }
 
         /// <summary>The bytes from the start, discarded first; Unmap when written.</summary>

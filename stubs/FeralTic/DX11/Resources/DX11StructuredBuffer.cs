@@ -105,7 +105,7 @@ namespace FeralTic.DX11.Resources
         /// <summary>An empty buffer of the same size that the CPU can read, with no views: copy into it, then read it.</summary>
         public DX11StructuredBuffer AsStaging()
         {
-            var buffer = new Buffer((SharpDX.Direct3D11.Device)Buffer.Device, new BufferDescription
+            var buffer = new Buffer(Buffer.Device, new BufferDescription
             {
                 SizeInBytes = ElementCount * Stride,
                 Usage = ResourceUsage.Staging,

@@ -14,7 +14,7 @@ namespace FeralTic.DX11.Resources
         internal DX11Texture2D(Texture2D resource)
         {
             Resource = resource;
-            ShaderView = new ShaderResourceView((SharpDX.Direct3D11.Device)resource.Device, resource);
+            ShaderView = new ShaderResourceView(resource.Device, resource);
         }
 
         private DX11Texture2D(Texture2D resource, ShaderResourceView view)
