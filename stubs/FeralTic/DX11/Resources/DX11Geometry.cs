@@ -59,8 +59,7 @@ namespace FeralTic.DX11.Resources
 
         public override IDxGeometry ShallowCopy()
         {
-            var copy = (DX11Geometry)MemberwiseClone();
-            return copy;
+            return (DX11Geometry)MemberwiseClone();
         }
 
         public override void Dispose()

@@ -12,8 +12,7 @@ namespace FeralTic.DX11.Resources
     {
         public DispatchIndirectBuffer(DxDevice device)
         {
-            var initial = new[] { 1, 1, 1 };
-            using (var data = DataStream.Create(initial, true, false))
+            using (var data = DataStream.Create(new[] { 1, 1, 1 }, true, false))
             {
                 ArgumentBuffer = new Buffer(device.Device, data, new BufferDescription
                 {

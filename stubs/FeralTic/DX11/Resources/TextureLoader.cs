@@ -65,8 +65,7 @@ namespace FeralTic.DX11.Resources
         /// <summary>A DDS volume: its slices of the first mip.</summary>
         public static DX11Texture3D LoadTexture3D(RenderDevice device, string path)
         {
-            var texture = Decode(File.ReadAllBytes(path));
-            return new DX11Texture3D(device, texture);
+            return new DX11Texture3D(device, Decode(File.ReadAllBytes(path)));
         }
 
         /// <summary>The file must hold a cube: six faces a slice.</summary>
