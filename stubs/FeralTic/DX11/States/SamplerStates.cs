@@ -9,13 +9,13 @@ namespace FeralTic.DX11
     {
         public SamplerStates(Device device) : base("DX11SamplerStates")
         {
-            foreach (var filter in new[] { "Linear", "Point", "Anisotropic" })
+            foreach (var name in new[] { "Linear", "Point", "Anisotropic" })
             {
-                var f = filter == "Linear" ? Filter.MinMagMipLinear : filter == "Point" ? Filter.MinMagMipPoint : Filter.Anisotropic;
-                Add(filter + "Wrap", Make(device, f, TextureAddressMode.Wrap));
-                Add(filter + "Clamp", Make(device, f, TextureAddressMode.Clamp));
-                Add(filter + "Mirror", Make(device, f, TextureAddressMode.Mirror));
-                Add(filter + "BlackBorder", Make(device, f, TextureAddressMode.Border));
+                var filter = name == "Linear" ? Filter.MinMagMipLinear : name == "Point" ? Filter.MinMagMipPoint : Filter.Anisotropic;
+                Add(name + "Wrap", Make(device, filter, TextureAddressMode.Wrap));
+                Add(name + "Clamp", Make(device, filter, TextureAddressMode.Clamp));
+                Add(name + "Mirror", Make(device, filter, TextureAddressMode.Mirror));
+                Add(name + "BlackBorder", Make(device, filter, TextureAddressMode.Border));
             }
             Add("PointShadowSampler", Make(device, Filter.MinMagMipPoint, TextureAddressMode.Border, Comparison.Never, new RawColor4(1, 1, 1, 1)));
             Add("PointComparisonShadowSampler", Make(device, Filter.ComparisonMinMagMipPoint, TextureAddressMode.Border, Comparison.LessEqual, new RawColor4(1, 1, 1, 1)));
