@@ -310,7 +310,7 @@ namespace SharpDX.D3DCompiler
 
         static readonly Delegate[] methods =
         {
-            new QueryInterfaceFn((self, riid, result) => { Marshal.WriteIntPtr(result, IntPtr.Zero); return unchecked((int)0x80004002); }),
+            new QueryInterfaceFn((self, riid, result) => { Marshal.WriteIntPtr(result, IntPtr.Zero); return Result.NoInterface.Code; }),
             new CountFn(self => Count(self, 1)),
             new CountFn(self => Count(self, -1)),
             new PointerFn(self => self + 3 * IntPtr.Size),
