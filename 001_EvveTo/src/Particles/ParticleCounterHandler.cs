@@ -48,10 +48,9 @@ namespace EvveTo.Particles
 
         public void Dispose()
         {
-            var disposable = this.CountManager as IDisposable;
-            if (disposable != null)
+            if (this.CountManager != null)
             {
-                disposable.Dispose();
+                this.CountManager.Dispose();
             }
             this.CountManager = null;
             this.EmitResultHandler = null;
