@@ -32,7 +32,7 @@ namespace SeldaVik.DX11.SceneGraph
             {
                 // Created once, on the first call; later calls only replace the state pin it reads
                 // visibility from.
-                eventpin = new EventPin(this.Node, 5, 8, (IEventPinInstance)pin, false, true);
+                eventpin = new EventPin(this.Node, 5, 8, pin, false, true);
                 this.Node.AddPin(eventpin);
             }            
         }
