@@ -121,14 +121,14 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
             // directly.
             if (allowDepthRead)
             {
-                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureReadWrite((SharpDX.Direct3D11.Texture2D)this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, TypelessDepthFormat.d24s8);
+                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureReadWrite(this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, TypelessDepthFormat.d24s8);
                 // Reads the 24-bit depth part of the R24G8 layout; the 8 stencil bits are ignored
                 // by this view.
                 this.depthReadView = this.depthStencil.AcquireReadView(SharpDX.DXGI.Format.R24_UNorm_X8_Typeless);
             }
             else
             {
-                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureWriteOnly((SharpDX.Direct3D11.Texture2D)this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, DepthFormat.d24s8);
+                this.depthStencil = Direct3D11.DepthStencil2d.FromTextureWriteOnly(this.colorRenderTarget, graphicsDevice.ResourceFactory.ResourceTracker, DepthFormat.d24s8);
             }
 
             this.depthView = this.depthStencil.AcquireDepthView();
