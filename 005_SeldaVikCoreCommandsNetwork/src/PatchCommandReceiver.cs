@@ -35,8 +35,7 @@ namespace SeldaVik.Core.Commands.Network
 		void Attach(IPatch patch)
 		{
 			commandDispatcher.AttachCommandTarget(patch.Id, patch);
-			var pp = new PatchCommandTargetProcessor(patch, p => Attach(p), p => Detach((AbstractPatch)p));
-			commandTargetProcessors.Add(pp);
+			commandTargetProcessors.Add(new PatchCommandTargetProcessor(patch, p => Attach(p), p => Detach((AbstractPatch)p)));
 		}
 
 		void Detach(AbstractPatch patch)
