@@ -22,7 +22,6 @@ namespace SeldaVik.Core.Graphics.Geometry
 
         public void Construct(DiscZ descriptor, Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
         {
-            int resolution = descriptor.Resolution;
             float inner = descriptor.InnerRadius;
             float outer = descriptor.OuterRadius;
             float half = descriptor.Extrude * 0.5f;

@@ -15,9 +15,7 @@ namespace SeldaVik.Core.Graphics.Geometry
 
         public PrimitiveInfo GetPrimitiveInfo(Parallelogram descriptor)
         {
-            var corners = Corners(descriptor);
-            var box = BoundingBox.FromPoints(corners);
-            return new PrimitiveInfo(24, 36, box);
+            return new PrimitiveInfo(24, 36, BoundingBox.FromPoints(Corners(descriptor)));
         }
 
         public void Construct(Parallelogram descriptor, Action<Vector3, Vector3, Vector2> appendVertex, Action<Int3> appendTriangle)
