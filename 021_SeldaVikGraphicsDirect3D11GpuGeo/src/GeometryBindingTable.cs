@@ -110,11 +110,11 @@ namespace SeldaVik.Graphics.Direct3D11.GpuGeometry
             resourceTable.InitConstantBuffer(0, COMMON_SETTINGS_SLOT, 1, ResourceBindingStageFlags.Compute);
 
             // init table 0 - common
-            resourceTable.InitShaderView(0, COMMON_START_SLOT, 1, ResourceBindingStageFlags.Compute);
+            resourceTable.InitShaderView(COMMON_TABLE_INDEX, COMMON_START_SLOT, COMMON_SLOT_COUNT, ResourceBindingStageFlags.Compute);
             // init table 1 - face buffers
-            resourceTable.InitShaderView(1, INDEX_START_SLOT, 3, ResourceBindingStageFlags.Compute);
+            resourceTable.InitShaderView(FACE_TABLE_INDEX, INDEX_START_SLOT, INDEX_SLOT_COUNT, ResourceBindingStageFlags.Compute);
             // init table 2 - vertex
-            resourceTable.InitShaderView(2, VERTEX_START_SLOT, 9, ResourceBindingStageFlags.Compute);
+            resourceTable.InitShaderView(VERTEX_TABLE_INDEX, VERTEX_START_SLOT, VERTEX_SLOT_COUNT, ResourceBindingStageFlags.Compute);
 
             // write views
             resourceTable.InitWriteView(0, COMMON_START_SLOT, 1);
