@@ -35,8 +35,8 @@ using Zio.FileSystems;
 namespace SeldaVik.Tests.Assets
 {
     /// <summary>
-    /// Part 025: the asset nodes load the content library's items through the content loader
-    /// (jobs 30/31), audio plays over the BASS stand-in (job 12).
+    /// Part 025: the asset nodes load the content library's items through the content loader;
+    /// audio plays over the BASS stand-in.
     /// </summary>
     public class AssetNodeTests : IDisposable
     {
@@ -115,7 +115,7 @@ namespace SeldaVik.Tests.Assets
             return memory.ToArray();
         }
 
-        // Jobs 30/31: the 2D texture asset node picks an image of the library by id and outputs it
+        // The 2D texture asset node picks an image of the library by id and outputs it
         // as a texture of the image's size.
         [Fact]
         public void Texture2dAssetNodeLoadsTheLibraryImage()
@@ -167,7 +167,7 @@ namespace SeldaVik.Tests.Assets
             Assert.NotSame(first, loader.Load<string>(id));
         }
 
-        // Job 12: the audio asset makes a channel of its file, which it plays while Play is on
+        // The audio asset makes a channel of its file, which it plays while Play is on
         // (its position moves) and pauses when Play goes off (its position holds).
         [Fact]
         public void AudioAssetPlaysItsChannelWhilePlayIsOn()
@@ -188,7 +188,7 @@ namespace SeldaVik.Tests.Assets
             Assert.Equal(paused, Bass.BASS_ChannelGetPosition(channel.Handle));
         }
 
-        // Job 12: the registry's audio file node (flt.automaton.bassminim.audiofile), a root patch
+        // The registry's audio file node (flt.automaton.bassminim.audiofile), a root patch
         // node, plays the project's file with the timeline and hands the FFT nodes the spectrum,
         // peaking at the tone's bin.
         [Fact]

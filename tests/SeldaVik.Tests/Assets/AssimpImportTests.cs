@@ -22,7 +22,7 @@ using Zio.FileSystems;
 namespace SeldaVik.Tests.Assets
 {
     /// <summary>
-    /// Job 30: an OBJ file imported by the Assimp static geometry node (on the Assimp stand-in)
+    /// An OBJ file imported by the Assimp static geometry node (on the Assimp stand-in)
     /// into one geometry a mesh, its buffers holding the file's vertices and faces.
     /// </summary>
     public class AssimpImportTests

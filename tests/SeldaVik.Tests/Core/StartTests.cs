@@ -49,7 +49,7 @@ namespace SeldaVik.Tests.Core
             ProgramDataFolder.Use();
         }
 
-        // Job 1: the starter composes the container, loads the embedded root.flt, makes the
+        // The starter composes the container, loads the embedded root.flt, makes the
         // project's window borderless and maximised and runs the frame loop until it closes.
         [Fact]
         public void StarterPlaysTheEmbeddedProjectInItsWindowUntilItCloses()
@@ -103,7 +103,7 @@ namespace SeldaVik.Tests.Core
             Directory.Delete(folder, true);
         }
 
-        // Job 3: a registry node made by its system name through the program's lister, which
+        // A registry node made by its system name through the program's lister, which
         // knows no other name.
         [Fact]
         public void NodeListerMakesARegistryNodeByItsSystemName()
@@ -127,7 +127,7 @@ namespace SeldaVik.Tests.Core
             root.RootContainer.Dispose();
         }
 
-        // Job 18: a project's library function node gets its function from the program's function
+        // A project's library function node gets its function from the program's function
         // libraries through the lister, its inputs from its saved state and its parameters; the
         // displace modifier it feeds compiles with it and applies its parameters on its geometry.
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 namespace SeldaVik.Tests.Flex
 {
     /// <summary>
-    /// Job 29: the Flex solver operator on the Flex stand-in, which keeps what it is given and
+    /// The Flex solver operator on the Flex stand-in, which keeps what it is given and
     /// simulates nothing: particles handed in by an init action are in its position buffer after
     /// the rebuild frame and after a step.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Part 016 (2D texture compositing, job 26) and part 022 (layer renderer, job 19) on the
+    /// Part 016 (2D texture compositing) and part 022 (layer renderer) on the
     /// device stand-in.
     /// </summary>
     public class CompositingTests
@@ -34,7 +34,7 @@ namespace SeldaVik.Tests.Graphics
             => RenderTargetWithReadView.FromRenderTarget(device.ResourceFactory.CreateRenderTarget(new Size2(width, height), format, false, MsaaSampleCount.One), false);
 
         /// <summary>
-        /// Job 26: two layers blended by the mixer into its own target of the requested size, then
+        /// Two layers blended by the mixer into its own target of the requested size, then
         /// an effect unit applied to the result through the effect processor.
         /// </summary>
         [Fact]
@@ -124,7 +124,7 @@ namespace SeldaVik.Tests.Graphics
             => d.Defines.First(m => m.Name == "APPLY_LUMINANCE_ALPHA").Definition + d.Defines.First(m => m.Name == "MULTIPLY_LUMINANCE").Definition;
 
         /// <summary>
-        /// Job 19: the layer renderer's object-ID frame buffer is made for the target size (colour
+        /// The layer renderer's object-ID frame buffer is made for the target size (colour
         /// in the given format, object IDs as 32-bit uints, depth alike), and a solid-colour
         /// layer draws a box into it.
         /// </summary>

@@ -11,7 +11,7 @@ using Device = SharpDX.Direct3D11.Device;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Job 14: the graphics device made as DX11Module makes it (DXGI factory, device, shader
+    /// The graphics device made as DX11Module makes it (DXGI factory, device, shader
     /// builder, default configuration); a buffer made with initial data is read back through the
     /// device's own staging copy, and a query through its context.
     /// </summary>
@@ -51,7 +51,7 @@ namespace SeldaVik.Tests.Graphics
             }
         }
 
-        /// <summary>Job 35: a time range, as GlobalTimestamp takes one each frame, reads back.</summary>
+        /// <summary>A time range, as GlobalTimestamp takes one each frame, reads back.</summary>
         [Fact]
         public void TimeRangeReadsBackTheTimeBetweenItsBeginAndEnd()
         {
@@ -68,7 +68,7 @@ namespace SeldaVik.Tests.Graphics
         }
 
         /// <summary>
-        /// Job 14: a refilled appender's tangents come from its own triangle only; the triangle left
+        /// A refilled appender's tangents come from its own triangle only; the triangle left
         /// in its storage from before Reset (u along +Y at vertex 0) adds nothing.
         /// </summary>
         [Fact]

@@ -27,7 +27,7 @@ using Device = SharpDX.Direct3D11.Device;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Jobs 16 and 17 in parts 018 and 020: user effects (fx_5_0) and shader libraries compiled by
+    /// Parts 018 and 020: user effects (fx_5_0) and shader libraries compiled by
     /// the D3DCompiler stand-in, loaded through the effect wrapper (flt.dx11 stand-in) and turned
     /// into node pins by the program's own factories, on the device as DX11Module makes it.
     /// </summary>

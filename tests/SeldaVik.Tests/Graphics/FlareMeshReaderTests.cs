@@ -8,7 +8,7 @@ using MeshData = SeldaVik.Graphics.Direct3D11.FlareMeshReader.MeshData;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Job 14: meshes loaded from a mesh file come back with the preset of their streams, and each
+    /// Meshes loaded from a mesh file come back with the preset of their streams, and each
     /// geometry answers for the normals and texcoords it was given (and only those).
     /// </summary>
     public class FlareMeshReaderTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Job 32: a box exported as a mesh file with each compressor carries that compressor's marker
+    /// A box exported as a mesh file with each compressor carries that compressor's marker
     /// and reads back through FlareMeshReader with the box's vertex and index counts.
     /// </summary>
     public class FlareMeshWriterTests

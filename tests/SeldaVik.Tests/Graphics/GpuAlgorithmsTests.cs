@@ -13,13 +13,13 @@ using BaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Parts 015 (volumes and fluids, job 28) and 021 (compute geometry, jobs 20 and 21) on the
+    /// Parts 015 (volumes and fluids) and 021 (compute geometry) on the
     /// device stand-in.
     /// </summary>
     public class GpuAlgorithmsTests
     {
         /// <summary>
-        /// Job 28: a 3d fluid solver sized and stepped, its density meshed by marching cubes: the
+        /// A 3d fluid solver sized and stepped, its density meshed by marching cubes: the
         /// grids take the solver's size, and the cubes' buffers room for one float3 a cell.
         /// </summary>
         [Fact]
@@ -53,7 +53,7 @@ namespace SeldaVik.Tests.Graphics
                 baseShaders, GpuGeometryPrimitiveKind.Triangle);
         }
 
-        /// <summary>Job 20: the compute geometry's buffers are sized from its element counts.</summary>
+        /// <summary>The compute geometry's buffers are sized from its element counts.</summary>
         [Fact]
         public void GpuGeometryBuffersAreSizedFromTheirElementCounts()
         {
@@ -70,7 +70,7 @@ namespace SeldaVik.Tests.Graphics
         }
 
         /// <summary>
-        /// Job 21: a transform modifier runs through the modifier context; after the pass the store
+        /// A transform modifier runs through the modifier context; after the pass the store
         /// swaps, so the geometry drawn is the one the pass wrote.
         /// </summary>
         [Fact]

@@ -8,7 +8,7 @@ using Device = SharpDX.Direct3D11.Device;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Job 14: the state presets the device builds (RenderStatePresets), reached by preset name.
+    /// The state presets the device builds (RenderStatePresets), reached by preset name.
     /// </summary>
     public class RenderStatePresetsTests
     {

@@ -20,7 +20,7 @@ namespace SeldaVik.Tests.Graphics
 {
     public class RenderWindowTests
     {
-        // Job 15: the window node made by its system name, found as the starter finds it, presented
+        // The window node made by its system name, found as the starter finds it, presented
         // by the presenter the player calls at the end of each frame.
         [Fact]
         public void WindowNodeOpensTheStartersWindowAndIsPresentedEachFrame()

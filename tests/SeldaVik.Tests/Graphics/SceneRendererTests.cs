@@ -14,8 +14,7 @@ namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
     /// Part 024 on the device stand-in (shader bytecode named by path and entry point, as in
-    /// Direct3D11DeviceReadbackTests): scene rendering (job 19), lights (job 24) and post units
-    /// (job 25).
+    /// Direct3D11DeviceReadbackTests): scene rendering, lights and post units.
     /// </summary>
     public class SceneRendererTests
     {
@@ -40,7 +39,7 @@ namespace SeldaVik.Tests.Graphics
             };
         }
 
-        /// <summary>Job 19: the deferred path's buffers are made for the requested render size.</summary>
+        /// <summary>The deferred path's buffers are made for the requested render size.</summary>
         [Fact]
         public void DeferredSceneTargetsAreMadeForTheRenderSize()
         {
@@ -76,7 +75,7 @@ namespace SeldaVik.Tests.Graphics
         }
 
         /// <summary>
-        /// Job 24: disabled lights are skipped and point lights wholly outside the camera frustum
+        /// Disabled lights are skipped and point lights wholly outside the camera frustum
         /// are culled; directional lights always stay.
         /// </summary>
         [Fact]
@@ -105,7 +104,7 @@ namespace SeldaVik.Tests.Graphics
         }
 
         /// <summary>
-        /// Job 25: post units applied to the scene colour get outputs of its size; tonemapping picks
+        /// Post units applied to the scene colour get outputs of its size; tonemapping picks
         /// an 8-bit output and the antialiasing after it keeps the format it is given.
         /// </summary>
         [Fact]

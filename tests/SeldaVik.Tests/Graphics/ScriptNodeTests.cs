@@ -17,7 +17,7 @@ using Xunit;
 namespace SeldaVik.Tests.Graphics
 {
     /// <summary>
-    /// Job 17 in part 034: a user HLSL script node takes its compiled effect and renders it each
+    /// Part 034: a user HLSL script node takes its compiled effect and renders it each
     /// time the graph evaluates it.
     /// </summary>
     public class ScriptNodeTests

@@ -7,7 +7,7 @@ namespace SeldaVik.Tests.Input
 {
     public class GamePadTests
     {
-        /// <summary>Job 11: the GamePad node's controller reads the first pad.</summary>
+        /// <summary>The GamePad node's controller reads the first pad.</summary>
         [Fact]
         public void ControllerDropsThumbsInsideTheDeadZoneAndTriggersUnderTheThreshold()
         {

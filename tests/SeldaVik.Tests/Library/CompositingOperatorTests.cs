@@ -10,14 +10,14 @@ using static SeldaVik.Graphics.Direct3D11.Compositing.ThresholdShaders;
 namespace SeldaVik.Tests.Library
 {
     /// <summary>
-    /// Part 032's compositing operators (job 26) over 016's effects, on the device stand-in.
+    /// Part 032's compositing operators over 016's effects, on the device stand-in.
     /// </summary>
     public class CompositingOperatorTests
     {
         static Texture2dReadView CreateInput(Direct3D11GraphicsDevice device, int width, int height)
             => RenderTargetWithReadView.FromRenderTarget(device.ResourceFactory.CreateRenderTarget(new Size2(width, height), Format.R8G8B8A8_UNorm, false, MsaaSampleCount.One), false).ReadView;
 
-        /// <summary>Job 26: the threshold operator renders its input into its own view of the input's size.</summary>
+        /// <summary>The threshold operator renders its input into its own view of the input's size.</summary>
         [Fact]
         public void ThresholdRendersIntoItsOwnViewOfTheInputSize()
         {

@@ -19,12 +19,12 @@ using BaseShaders = SeldaVik.Graphics.Direct3D11.GpuGeometry.Shaders.BaseShaders
 namespace SeldaVik.Tests.Library
 {
     /// <summary>
-    /// Parts 028 (shader function operators, job 18) and 036 (geometry modifiers, job 21).
+    /// Parts 028 (shader function operators) and 036 (geometry modifiers).
     /// </summary>
     public class GeometryModifierLibraryTests
     {
         /// <summary>
-        /// Job 18: the noise displace function's shader part, read from the program's data folder and
+        /// The noise displace function's shader part, read from the program's data folder and
         /// assembled into a compute host, declares the constants its Attach writes (register b2, in
         /// the layout of the operator's constant struct).
         /// </summary>
@@ -53,7 +53,7 @@ namespace SeldaVik.Tests.Library
         }
 
         /// <summary>
-        /// Job 21: the face weight blend runs its pass and then its parent modifiers over a geometry
+        /// The face weight blend runs its pass and then its parent modifiers over a geometry
         /// with two face weight channels; with fewer there is nothing to blend, and it skips both.
         /// </summary>
         [Theory]

@@ -54,7 +54,7 @@ namespace SeldaVik.Tests.Nodes
             return (INodeParameter<T>)((Node)node).NodeContainer.Parameters.Single(p => p.Name == name);
         }
 
-        // Jobs 23/26/32: a folder of scene layouts (flt.root.scenelayout) feeds the transform layout
+        // A folder of scene layouts (flt.root.scenelayout) feeds the transform layout
         // (flt.root.trlayout), which hands on this cluster client's transform of the scene picked by
         // Index; in the player (Embedded) the layout applies whatever the Master toggle says.
         [Fact]

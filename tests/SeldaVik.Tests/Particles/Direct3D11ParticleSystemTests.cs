@@ -13,7 +13,7 @@ using Zio.FileSystems;
 namespace SeldaVik.Tests.Particles
 {
     /// <summary>
-    /// Parts 023 and 039 (the newer stack's particle system and its operators, job 27) on the
+    /// Parts 023 and 039 (the newer stack's particle system and its operators) on the
     /// device stand-in.
     /// </summary>
     public class Direct3D11ParticleSystemTests
@@ -81,7 +81,7 @@ namespace SeldaVik.Tests.Particles
         }
 
         /// <summary>
-        /// Job 27: the particle system node with a shape emitter, a constant force and a plane
+        /// The particle system node with a shape emitter, a constant force and a plane
         /// collider: N particles emitted, buffers sized from the system's count, and the emitter,
         /// behaviour, collider and integrator shaders compiled from their paths.
         /// </summary>

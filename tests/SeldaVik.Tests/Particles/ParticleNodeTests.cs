@@ -31,7 +31,7 @@ namespace SeldaVik.Tests.Particles
             sink.Sink.Connect(((SceneGraphPinFactory)source.PinFactory).BindInterface<T>());
         }
 
-        // Job 27: the registry's particle system (flt.dx11.sg.particles.system) with a box emitter and
+        // The registry's particle system (flt.dx11.sg.particles.system) with a box emitter and
         // gravity connected to it: its buffers are made with its count and it emits the emitter's count.
         [Fact]
         public void ParticleSystemNodeEmitsTheConnectedEmittersCountIntoBuffersOfItsParticleCount()

@@ -20,7 +20,7 @@ namespace SeldaVik.Tests.SceneGraph
             public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
         }
 
-        // Job 11: the 2D camera of part 045 follows the output windows it is given on its state
+        // The 2D camera of part 045 follows the output windows it is given on its state
         // pin: the wheel over the window last pressed zooms, its reset key undoes the zoom.
         [Fact]
         public void Camera2dZoomsOnTheWheelOfTheFocusedWindowAndResetsOnItsKey()

@@ -12,7 +12,7 @@ namespace SeldaVik.Tests.SceneGraph
 {
     public class CameraNodeTests
     {
-        // Job 23: the registry's look-to camera (flt.dx11.sg.looktocamera) in a scene-graph container:
+        // The registry's look-to camera (flt.dx11.sg.looktocamera) in a scene-graph container:
         // its parameters set the view and projection the camera object hands to renderers.
         [Fact]
         public void LookToCameraParametersGiveItsViewAndProjection()
@@ -64,7 +64,7 @@ namespace SeldaVik.Tests.SceneGraph
             public void AfterRender(IRenderObject parent, SceneGraphSettings settings) { }
         }
 
-        // Job 23: the registry's unit transform (flt.dx11.sg.unittransform) draws a flat parent away
+        // The registry's unit transform (flt.dx11.sg.unittransform) draws a flat parent away
         // from the origin centred in the unit box, its flat axis kept.
         [Fact]
         public void UnitTransformCentresAFlatParentInTheUnitBox()

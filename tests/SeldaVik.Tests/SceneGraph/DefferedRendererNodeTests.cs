@@ -36,7 +36,7 @@ namespace SeldaVik.Tests.SceneGraph
             public object GetInstance(Guid id, Type t, Type s) => Scope.Resolve(t);
         }
 
-        // Jobs 19 and 35: the registry's deferred renderer (flt.dx11.sg.deffered) made in a scene-graph
+        // The registry's deferred renderer (flt.dx11.sg.deffered) made in a scene-graph
         // container as the scene-graph patch makes it, with Profile on: its root pin hands out the
         // albedo target at the set size and the GPU times of its render and post passes reach the
         // player's profiler.

@@ -12,7 +12,7 @@ namespace SeldaVik.Tests.SceneGraph
 {
     public class EffectSourceNodeTests
     {
-        // Issue 19: registry nodes that compile their effect when made find its source in the
+        // Registry nodes that compile their effect when made find its source in the
         // program's data folder (a missing one throws FileNotFoundException here).
         [Theory]
         [InlineData("flt.dx11.sg.fmat.sprites")]

@@ -28,7 +28,7 @@ namespace SeldaVik.Tests.SceneGraph
             ProgramDataFolder.Use();
         }
 
-        // Job 20: the registry's Quad (flt.dx11.sg.stdgeom.Quad) builds its mesh for the size on its
+        // The registry's Quad (flt.dx11.sg.stdgeom.Quad) builds its mesh for the size on its
         // pin, and builds it again when the pin changes.
         [Fact]
         public void QuadNodeBuildsItsMeshForItsSizePinAndRebuildsItWhenThePinChanges()
@@ -68,7 +68,7 @@ namespace SeldaVik.Tests.SceneGraph
             }
         }
 
-        // Job 27: the registry's palette behaviour (flt.dx11.sg.particles.fx.colorizepalette) takes the
+        // The registry's palette behaviour (flt.dx11.sg.particles.fx.colorizepalette) takes the
         // palette of the registry's four-colour palette node (flt.dx11.sg.res.palette4) linked to it.
         [Fact]
         public void ColorizePaletteBehaviourTakesThePaletteOfTheLinkedPaletteNode()

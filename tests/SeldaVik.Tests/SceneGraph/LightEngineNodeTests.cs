@@ -14,7 +14,7 @@ namespace SeldaVik.Tests.SceneGraph
 {
     public class LightEngineNodeTests
     {
-        // Job 24: the registry's light engine (flt.dx11.sg.post.lightproc) with a point light node
+        // The registry's light engine (flt.dx11.sg.post.lightproc) with a point light node
         // (flt.dx11.sg.res.pointlight) connected lights the deferred image in the post-processor chain;
         // with no light connected it stays out of the chain.
         [Fact]

@@ -20,7 +20,7 @@ namespace SeldaVik.Tests.SceneGraph
             ProgramDataFolder.Use();
         }
 
-        // Job 25: the registry's fog node (flt.dx11.sg.post.fog) in a scene-graph container, applied by the post-processor chain to a rendered image with depth:
+        // The registry's fog node (flt.dx11.sg.post.fog) in a scene-graph container, applied by the post-processor chain to a rendered image with depth:
         // its properties are the node's pins and it hands on a new image of the input's size and format.
         [Fact]
         public void FogNodeFromTheRegistryProcessesTheRenderedImage()

@@ -13,7 +13,7 @@ namespace SeldaVik.Tests.SceneGraph
 {
     public class SubShaderNodeTests
     {
-        // Job 21: a subshader node of the compute modifiers (flt.dx11.sg.subshader.gravity) in a
+        // A subshader node of the compute modifiers (flt.dx11.sg.subshader.gravity) in a
         // scene-graph container: its property bag becomes its pins, it hands the modifier host its
         // function from the data folder, and applying it sets the pin values on the host's effect.
         [Fact]

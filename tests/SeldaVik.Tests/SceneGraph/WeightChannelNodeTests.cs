@@ -27,7 +27,7 @@ namespace SeldaVik.Tests.SceneGraph
             ProgramDataFolder.Use();
         }
 
-        // Job 21: the registry's face-weight modifier (flt.dx11.sg.csmod.faceweight) run on a compute
+        // The registry's face-weight modifier (flt.dx11.sg.csmod.faceweight) run on a compute
         // geometry makes the face weight channels up to its channel pin and binds that channel for write.
         [Fact]
         public void FaceWeightModifierMakesItsChannelOnTheGeometryAndBindsItForWrite()
@@ -55,7 +55,7 @@ namespace SeldaVik.Tests.SceneGraph
             }
         }
 
-        // Job 22: the registry's WireChannel material (flt.dx11.sg.fmat.wirechannel) linked to a compute
+        // The registry's WireChannel material (flt.dx11.sg.fmat.wirechannel) linked to a compute
         // geometry binds, on its draw, the geometry's positions and the vertex weight channel its
         // Alpha Channel pin names into its effect.
         [Fact]

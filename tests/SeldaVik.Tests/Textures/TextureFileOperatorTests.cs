@@ -13,7 +13,7 @@ using Device = SharpDX.Direct3D11.Device;
 namespace SeldaVik.Tests.Textures
 {
     /// <summary>
-    /// Job 31 in part 037: a texture written to a file by WriteTextureToFile and read back by
+    /// Part 037: a texture written to a file by WriteTextureToFile and read back by
     /// FileTexture2D holds the same texels.
     /// </summary>
     public class TextureFileOperatorTests
