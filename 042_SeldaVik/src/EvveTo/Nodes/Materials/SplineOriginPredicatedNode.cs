@@ -284,7 +284,7 @@ namespace EvveTo.Nodes.Materials
                 this.instance.Dispose();
                 this.instance = null;
             }
-            IDisposable disposableSplines = (object)this.splines as IDisposable;
+            IDisposable disposableSplines = this.splines as IDisposable;
             if (disposableSplines != null) disposableSplines.Dispose();
         }
     }

@@ -134,7 +134,7 @@ namespace SeldaVik.DX11.Nodes
                 this.container.Context.OnBeginFrame -= this.Context_OnBeginFrame;
             }
 
-            IDisposable disposable = (object)this.particles as IDisposable;
+            IDisposable disposable = this.particles as IDisposable;
             if (disposable != null)
             {
                 disposable.Dispose();

@@ -62,7 +62,7 @@ namespace EvveTo.Nodes.Materials
                 // A new generator is built on every frame that has particles connected, using the
                 // current strand count, resolution and vertices per spline; without particles the
                 // last generator is kept.
-                IDisposable previous = (object)splines as IDisposable;
+                IDisposable previous = splines as IDisposable;
                 if (previous != null) { previous.Dispose(); }
                 splines = new ParticleSplineGenerator(Container.RenderDevice, particles.Particles,strandcount.Value,strandres.Value,vps.Value);
             }

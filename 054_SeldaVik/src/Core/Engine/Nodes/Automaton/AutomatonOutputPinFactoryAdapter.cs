@@ -75,7 +75,7 @@ namespace SeldaVik.Core.Engine.Nodes.Automaton
         {
             if(outputs.Contains((IDataPinInstance)(object)pin))
                 outputs.Remove((IDataPinInstance)(object)pin);
-            ((SeldaVik.API.IPinFactory)factory).DeletePin(pin);
+            factory.DeletePin(pin);
         }
     }
 }
