@@ -137,8 +137,7 @@ namespace SeldaVik.Runtime.Timeliner
             {
                 return existing;
             }
-            var patchId = node.ParentPatch.Id;
-            var group = GetGroup(patchId, null);
+            var group = GetGroup(node.ParentPatch.Id, null);
             var name = new DefaultTrackNameFactory().GetName(node);
             ITrackEvaluator evaluator;
             if (preferBezier)

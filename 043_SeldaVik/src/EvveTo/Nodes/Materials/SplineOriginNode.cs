@@ -285,8 +285,7 @@ namespace EvveTo.Nodes.Materials
                 this.instance.Dispose();
                 this.instance = null;
             }
-            object generator = this.splines;
-            IDisposable disposableSplines = generator as IDisposable;
+            IDisposable disposableSplines = this.splines as IDisposable;
             if (disposableSplines != null)
             {
                 disposableSplines.Dispose();
