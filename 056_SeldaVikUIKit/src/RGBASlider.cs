@@ -61,7 +61,7 @@ namespace SeldaVik.UIKit
         public override void Draw(IFlareUIRenderer renderer)
         {
             var colors = new[] { new Color4(1, 0, 0, 1), new Color4(0, 1, 0, 1), new Color4(0, 0, 1, 1), new Color4(1, 1, 1, 1) };
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < channels.Length; i++)
             {
                 var bar = new RectangleF(X, Y + i * BarHeight, Width, BarHeight);
                 renderer.FillRectangle(bar);

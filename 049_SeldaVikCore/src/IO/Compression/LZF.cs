@@ -138,7 +138,7 @@ namespace SeldaVik.Core.IO.Compression
             {
                 int ctrl = input[iidx++];
 
-                if (ctrl < (1 << 5))
+                if (ctrl < MAX_LIT)
                 {
                     ctrl++;
                     if (oidx + ctrl > outputLength || iidx + ctrl > inputLength)

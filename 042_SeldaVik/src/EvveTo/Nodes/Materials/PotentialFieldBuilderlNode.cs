@@ -99,7 +99,7 @@ namespace EvveTo.Nodes.Materials
 
             int count = 0;
             // The limit is the clamped maximum: at most 512 spheres, the buffer's capacity.
-            int limit = Math.Min(maxmetaballs.Value, 512);
+            int limit = Math.Min(maxmetaballs.Value, this.metaballsBuffer.ElementCount);
             //assemble the chilren
             foreach (IMetaBallObject mobj in this.metaHandler.Children)
             {

@@ -137,7 +137,7 @@ namespace EvveTo.Nodes.Materials
             // The buffer is rewritten every call, even when the dispatch below is skipped.
             DataStream stream = metaballsBuffer.MapForWrite(settings.RenderContext);
             int n = 0;
-            int limit = Math.Min(maxmetaballs.Value, 512);
+            int limit = Math.Min(maxmetaballs.Value, metaballsBuffer.ElementCount);
             foreach (var p in metaHandler.Children)
             {
                 var vx = p.Metaballs;

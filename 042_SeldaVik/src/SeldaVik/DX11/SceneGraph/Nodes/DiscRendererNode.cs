@@ -90,7 +90,7 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             var children = discData.Children;
             for (var i = 0; i < discData.ChildCount; i++)
             {
-                if (children[i].Enabled && list.Count < 1024)
+                if (children[i].Enabled && list.Count < this.discBuffer.ElementCount)
                 {
                     list.Add(children[i].DiscData);
                 }
