@@ -87,20 +87,20 @@ namespace SeldaVik.Patches.DX11 {
 
                 var macros = new List<ShaderMacro>();
                 string code = GetHostCode();
-                string cdbkle = "";
+                string includeCode = "";
 
                 if (subdisplacer.Interface != null) {
-                    cdbkle += subdisplacer.Interface.IncludeCode;
+                    includeCode += subdisplacer.Interface.IncludeCode;
                     macros.Add(new ShaderMacro("USE_DISPLACER", 1));
                 }
 
                 if (subpoint.Interface != null) {
-                    cdbkle += subpoint.Interface.IncludeCode;
-                    cdbkle += subpoint.Interface.HiddenCbufferCode;
+                    includeCode += subpoint.Interface.IncludeCode;
+                    includeCode += subpoint.Interface.HiddenCbufferCode;
                 }
 
                 code = code.Replace("#include <subshaders.fxh>",
-                    cdbkle
+                    includeCode
                     );
 
                 if (subdisplacer.Interface != null) {

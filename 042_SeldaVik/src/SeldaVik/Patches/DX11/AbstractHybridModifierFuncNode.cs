@@ -109,22 +109,22 @@ namespace SeldaVik.Patches.DX11 {
             if (subdisplacer.Interface != null) {
                 var macros = new List<ShaderMacro>();
                 string code = GetHostCode();
-                string cdbkle = "";
+                string includeCode = "";
 
                 if (subdisplacer.Interface != null) {
-                    cdbkle += subdisplacer.Interface.IncludeCode;
+                    includeCode += subdisplacer.Interface.IncludeCode;
                     macros.Add(new ShaderMacro("USE_DISPLACER", 1));
                 }
 
                 if (subpoint.Interface != null) {
-                    cdbkle += subpoint.Interface.IncludeCode;
-                    cdbkle += subpoint.Interface.HiddenCbufferCode;                    
+                    includeCode += subpoint.Interface.IncludeCode;
+                    includeCode += subpoint.Interface.HiddenCbufferCode;                    
                 }
 
                 // Sub-function code is pasted over the include placeholder in the host source,
                 // with the displacer code first and then the point code and its constant buffer.
                 code = code.Replace("#include <subshaders.fxh>",
-                    cdbkle
+                    includeCode
                     );
 
                 if (subdisplacer.Interface!=null) {
