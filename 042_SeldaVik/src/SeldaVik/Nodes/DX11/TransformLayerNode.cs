@@ -41,15 +41,15 @@ namespace SeldaVik.Nodes.DX11
         /// </summary>
         private void OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Add(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Add(sourcePin.Value);
         }
         private void OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
+            var sourcePin = (other as RenderObjectSourcePin);
             // List.Remove drops only the first match. A child connected twice is rendered twice
             // until both links are removed.
-            children.Remove(respprc.Value);
+            children.Remove(sourcePin.Value);
         }
 
         public void Dispose()
@@ -117,13 +117,13 @@ namespace SeldaVik.Nodes.DX11
 
         private void OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Add(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Add(sourcePin.Value);
         }
         private void OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Remove(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Remove(sourcePin.Value);
         }
 
         public void Dispose()
@@ -227,13 +227,13 @@ namespace SeldaVik.Nodes.DX11
 
         private void OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Add(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Add(sourcePin.Value);
         }
         private void OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Remove(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Remove(sourcePin.Value);
         }
 
         public void Dispose()
@@ -379,13 +379,13 @@ namespace SeldaVik.Nodes.DX11
 
         private void OnConnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Add(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Add(sourcePin.Value);
         }
         private void OnDisconnect(SeldaVik.Runtime.Graph.IDataPinInstance other)
         {
-            var respprc = (other as RenderObjectSourcePin);
-            children.Remove(respprc.Value);
+            var sourcePin = (other as RenderObjectSourcePin);
+            children.Remove(sourcePin.Value);
         }
 
         public void Dispose()
