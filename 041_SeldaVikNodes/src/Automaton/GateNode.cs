@@ -36,7 +36,7 @@ namespace SeldaVik.Nodes.Automaton
 
 		public void Evaluate()
 		{
-            float now = (float)container.Context.CurrentTime;
+            float now = container.Context.CurrentTime;
             float delta = now - lasttime;
             lasttime = now;
 
