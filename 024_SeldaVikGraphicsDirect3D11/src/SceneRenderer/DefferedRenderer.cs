@@ -244,7 +244,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                             if (li[j].LightType == LightType.Directional)
                             {
                                 Camera cam;
-                                if (li[j].ShadowMapSettings.FitMode == ShadowFitMode.Camera || li[j].ShadowMapSettings.FitMode == ShadowFitMode.Camera)
+                                if (li[j].ShadowMapSettings.FitMode == ShadowFitMode.Camera)
                                 {
                                     // In the camera-fit modes the orthographic shadow volume is
                                     // fitted to the view camera's view-projection. The other modes
@@ -293,7 +293,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 if (li.LightType == LightType.Directional)
                 {
                     Camera cam;
-                    if (li.ShadowMapSettings.FitMode == ShadowFitMode.Camera || li.ShadowMapSettings.FitMode == ShadowFitMode.Camera)
+                    if (li.ShadowMapSettings.FitMode == ShadowFitMode.Camera)
                     {
                         cam = ShadowMapUtilities.CreateOrthographicShadowCamera(li.Direction, layerContext.Camera.ViewMatrix * layerContext.Camera.ProjectionMatrix, li.ShadowMapSettings.InflateBounds);
                     }
@@ -422,7 +422,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
                 graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 1, ResourceBindingStageFlags.Pixel);
             }
 
-            else if (li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening || li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening)
+            else if (li.ShadowMapSettings.Filter == ShadowFilter.ContactHardening)
             {
                 graphicsContext.ResourceBindings.AttachSampler(graphicsDevice.RenderStates.Sampler.GetState(SamplerStatePreset.PointShadowSampler), 0, ResourceBindingStageFlags.Pixel);
             }
