@@ -41,7 +41,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             {
                 readIndexView = indexBuffer.AcquireReadView();
                 // Without preferCounter the index view is append-only.
-                writeIndexView = indexBuffer.AcquireWriteView(preferCounter ? StructuredBufferWriteViewOption.Append : StructuredBufferWriteViewOption.Append);
+                writeIndexView = indexBuffer.AcquireWriteView(preferCounter ? StructuredBufferWriteViewOption.Counter : StructuredBufferWriteViewOption.Append);
             } 
 
             rawCounterBuffer = graphicsdevice.ResourceFactory.CreateWriteableRawBuffer(ArgumentBufferSize, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView), null);
