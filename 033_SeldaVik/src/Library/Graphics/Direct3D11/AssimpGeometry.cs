@@ -361,8 +361,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             {
                 fixed(Vector3D* p=&assimpMesh.Vertices[0])
                 {
-                    // Vector3D and Vector3 are both three floats, so the vertex array is read in
-                    // place.
+                    // BoundingBoxFromPoints reads Vector3s, so the vertices are copied into an array of them.
                     BoundsBuilders.BoundingBoxFromPoints (assimpMesh.Vertices.Select(v => new Vector3(v.X, v.Y, v.Z)).ToArray(), 0, assimpMesh.VertexCount, out bounds);
                 }
             }
