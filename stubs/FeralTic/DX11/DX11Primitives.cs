@@ -82,7 +82,6 @@ namespace FeralTic.DX11
             return Build(FindBuilder(descriptor), descriptor, false);
         }
 
-        /// <summary>A mesh of the builder's vertices and triangles; reverseWinding turns every triangle around.</summary>
         /// <summary>
         /// The mesh of any descriptor, built by the builder beside it (as Quad and Cylinder).
         /// </summary>
@@ -119,6 +118,7 @@ namespace FeralTic.DX11
             return null;
         }
 
+        /// <summary>A mesh of the builder's vertices and triangles; reverseWinding turns every triangle around.</summary>
         public DX11IndexedGeometry FromBuilder<TBuilder, TDescriptor>(TDescriptor descriptor, bool reverseWinding) where TBuilder : new()
         {
             return Build(new TBuilder(), descriptor, reverseWinding);
