@@ -4,7 +4,6 @@ using SeldaVik.DX11;
 using SeldaVik.DX11.SceneGraph;
 using SeldaVik.Runtime.Graph;
 using System;
-using SeldaVik.Runtime.Graph;
 
 namespace SeldaVik.API.DX11
 {
