@@ -1,5 +1,3 @@
-using SeldaVik.DX11;
-using SeldaVik.API;
 using FeralTic.DX11;
 using FeralTic.DX11.Resources;
 using SeldaVik.API;
