@@ -128,8 +128,8 @@ namespace SeldaVik.Graph.Model
             System.CodeDom.Compiler.CompilerParameters compilerParameters = new System.CodeDom.Compiler.CompilerParameters();
             compilerParameters.GenerateExecutable = false;
             compilerParameters.GenerateInMemory = true;
-            List<string> list = new List<string>();
-            List<string> list2 = new List<string>();
+            List<string> fullNames = new List<string>();
+            List<string> locations = new List<string>();
             // Every assembly loaded in the current domain is referenced, so scripts can use any
             // type the host has loaded at compile time.
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -144,17 +144,17 @@ namespace SeldaVik.Graph.Model
                     {
                         // Deduplicates by full name, so an assembly loaded twice is referenced
                         // only once.
-                        bool flag2 = !list.Contains(assembly.FullName);
+                        bool flag2 = !fullNames.Contains(assembly.FullName);
                         if (flag2)
                         {
-                            list.Add(assembly.FullName);
-                            list2.Add(assembly.Location);
+                            fullNames.Add(assembly.FullName);
+                            locations.Add(assembly.Location);
                         }
                     }
                 }
                 catch { }
             }
-            compilerParameters.ReferencedAssemblies.AddRange(list2.ToArray());
+            compilerParameters.ReferencedAssemblies.AddRange(locations.ToArray());
             CompilerResults compilerResults = csharpCodeProvider.CompileAssemblyFromSource(compilerParameters, new string[] { this.Code });
             // Set on every compile, including failed ones, before the editor receives the results.
             LastCompileResult = !compilerResults.Errors.HasErrors;

@@ -43,10 +43,10 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
             {
                 try
                 {
-                    var strings2 = strings[i].Split(";".ToCharArray());
-                    float x = float.Parse(strings2[0]);
-                    float y = float.Parse(strings2[1]);
-                    float z = float.Parse(strings2[2]);
+                    var coordinates = strings[i].Split(";".ToCharArray());
+                    float x = float.Parse(coordinates[0]);
+                    float y = float.Parse(coordinates[1]);
+                    float z = float.Parse(coordinates[2]);
 
                     points.Add(new Vector3(x, y, z));
                 }
