@@ -139,13 +139,11 @@ namespace SeldaVik.Graph.Model
                 try
                 {
                     string fileName = Path.GetFileName(assembly.Location);
-                    bool flag = fileName.Contains("Microsoft.VisualStudio");
-                    if (!flag)
+                    if (!fileName.Contains("Microsoft.VisualStudio"))
                     {
                         // Deduplicates by full name, so an assembly loaded twice is referenced
                         // only once.
-                        bool flag2 = !fullNames.Contains(assembly.FullName);
-                        if (flag2)
+                        if (!fullNames.Contains(assembly.FullName))
                         {
                             fullNames.Add(assembly.FullName);
                             locations.Add(assembly.Location);
@@ -162,13 +160,11 @@ namespace SeldaVik.Graph.Model
             {
                 this.Editor.ApplyCompileResults(compilerResults);
             }
-            bool flag3 = !compilerResults.Errors.HasErrors;
-            if (flag3)
+            if (!compilerResults.Errors.HasErrors)
             {
                 // Raised before the new instance is created, so handlers still see the previous
                 // CompiledInstance.
-                bool flag4 = this.OnCodeChanged != null;
-                if (flag4)
+                if (this.OnCodeChanged != null)
                 {
                     this.OnCodeChanged(this, new System.EventArgs());
                 }
@@ -178,8 +174,7 @@ namespace SeldaVik.Graph.Model
                 // needs a public parameterless constructor.
                 foreach (Type type in compiledAssembly.GetExportedTypes())
                 {
-                    bool flag5 = typeof(TInstance).IsAssignableFrom(type);
-                    if (flag5)
+                    if (typeof(TInstance).IsAssignableFrom(type))
                     {
                         // The previous instance is disposed before it is replaced.
                         Utilities.DisposeIfNeeded(this.compiledInstance);
