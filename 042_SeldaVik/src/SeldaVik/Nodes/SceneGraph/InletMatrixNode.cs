@@ -46,7 +46,7 @@ namespace SeldaVik.Nodes.SceneGraph
                 // something is wired in.
                 if (((IPinInstance)trin).IsConnected)
                 {
-                    return (Matrix)trin.Value;
+                    return trin.Value;
                 }
 
                 return Matrix.Identity;

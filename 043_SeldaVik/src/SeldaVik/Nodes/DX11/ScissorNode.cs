@@ -30,10 +30,10 @@ namespace SeldaVik.Nodes.DX11
         {
             enabled = container.CreateParameter("Enabled", true);
             apply = container.CreateParameter("Apply", false);
-            minx = container.CreateParameter("Min X", (float)0.0f);
-            maxx = container.CreateParameter("Max X", (float)1.0f);
-            miny = container.CreateParameter("Min Y", (float)0.0f);
-            maxy = container.CreateParameter("Max Y", (float)1.0f);
+            minx = container.CreateParameter("Min X", 0.0f);
+            maxx = container.CreateParameter("Max X", 1.0f);
+            miny = container.CreateParameter("Min Y", 0.0f);
+            maxy = container.CreateParameter("Max Y", 1.0f);
             childrenpin = container.PinFactory.CreateRenderObjectSink();
             parentpin = container.PinFactory.CreateRenderObjectSource();
             parentpin.Value = this;

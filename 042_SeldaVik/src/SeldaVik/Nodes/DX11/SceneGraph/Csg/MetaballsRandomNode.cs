@@ -39,7 +39,7 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Csg
             position = container.CreateParameter("Position", Vector3.Zero);
             positiondev = container.CreateParameter("Position Dev", new Vector3(0.1f));
 
-            radseed = container.CreateParameter("Radius Seed", (int)0);
+            radseed = container.CreateParameter("Radius Seed", 0);
             radius = container.CreateParameter("Radius", 0.1f);
             radiusdev = container.CreateParameter("Radius Dev", 0.01f);
         }
