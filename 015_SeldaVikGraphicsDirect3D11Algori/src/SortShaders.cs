@@ -231,7 +231,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             data data = new data();
             
             uint NUM_ELEMENTS = (uint)512;
-            uint MATRIX_WIDTH = (uint)NUM_ELEMENTS;
+            uint MATRIX_WIDTH = NUM_ELEMENTS;
             // Example: 8192 elements give a 512 x 16 matrix, one 512-wide sort group per row.
             uint MATRIX_HEIGHT = (uint)elementCount / NUM_ELEMENTS;
 

@@ -204,7 +204,7 @@ namespace SeldaVik.Runtime.Timeliner
         {
             // Matching is by reference, so an equal but different keyframe object is not removed
             // and nothing is raised.
-            var kf = (TKeyFrame)this.keyframes.Where(k => k == keyframe).FirstOrDefault();
+            var kf = this.keyframes.Where(k => k == keyframe).FirstOrDefault();
             if (kf != null)
             {
                 this.keyframes.Remove(kf);

@@ -112,7 +112,7 @@ namespace SeldaVik.Library.Collections.Reductions
             {
                 // Summation is unchecked by default, so a total beyond int.MaxValue wraps around
                 // to a negative value instead of throwing.
-                result += (int)array[i];
+                result += array[i];
             }
 
             return result;

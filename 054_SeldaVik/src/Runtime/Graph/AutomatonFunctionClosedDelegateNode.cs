@@ -72,7 +72,7 @@ namespace SeldaVik.Runtime.Graph
                         funcType)
                     );
             var aslambda = Expression.Lambda(value);
-            var aslambdaCompiled = (Delegate)aslambda.Compile();
+            var aslambdaCompiled = aslambda.Compile();
             // The assignment of the delegate to the pin's RawValue is compiled and run once, while
             // the pins are set up.
             aslambdaCompiled.DynamicInvoke();

@@ -91,7 +91,7 @@ namespace SeldaVik.Runtime.Graph
                         funcType)
                     );
             var aslambda = Expression.Lambda(value);
-            var aslambdaCompiled = (Delegate)aslambda.Compile();
+            var aslambdaCompiled = aslambda.Compile();
             // Runs once to store the partially applied delegate in the output pin's RawValue.
             aslambdaCompiled.DynamicInvoke();
         }
