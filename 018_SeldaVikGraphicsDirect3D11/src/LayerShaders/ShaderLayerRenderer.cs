@@ -162,8 +162,8 @@ namespace SeldaVik.Graphics.Direct3D11.LayerShaders
                 // Spread length is the larger of transform and geometry counts; shorter spreads
                 // are read with wrap-around indexing, e.g. 3 transforms and 1 geometry draw that
                 // geometry three times.
-                int num = SpreadUtilities.SpreadMax(renderer.transform.Value.SliceCount, renderer.geometry.Value.SliceCount);
-                for (int index = 0; index < num; ++index)
+                int sliceCount = SpreadUtilities.SpreadMax(renderer.transform.Value.SliceCount, renderer.geometry.Value.SliceCount);
+                for (int index = 0; index < sliceCount; ++index)
                 {
                     Geometry geometry = renderer.geometry.Value[index];
 
