@@ -118,16 +118,16 @@ namespace SeldaVik.Core.D3DCompiler
 
         public static CompilationResult CompileFromSource(this ShaderDescriptor descriptor, Include includeHandler = null)
         {
-            var path = descriptor.Path;
+            var source = System.IO.File.ReadAllText(descriptor.Path);
 
             var flags = ShaderFlags.PackMatrixRowMajor;
 
             if (descriptor.ShaderType == ShaderByteCodeType.Library || descriptor.ShaderType == ShaderByteCodeType.Effect)
             {
-                return ShaderBytecode.Compile(path, descriptor.ShaderType.GetProfile(), flags, EffectFlags.None, descriptor.Defines, includeHandler);
+                return ShaderBytecode.Compile(source, descriptor.ShaderType.GetProfile(), flags, EffectFlags.None, descriptor.Defines, includeHandler);
             }
 
-            return ShaderBytecode.Compile(path, descriptor.EntryPoint, descriptor.ShaderType.GetProfile(), flags, EffectFlags.None, descriptor.Defines, includeHandler);
+            return ShaderBytecode.Compile(source, descriptor.EntryPoint, descriptor.ShaderType.GetProfile(), flags, EffectFlags.None, descriptor.Defines, includeHandler);
         }
     }
 }

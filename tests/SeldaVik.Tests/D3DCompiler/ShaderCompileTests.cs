@@ -122,5 +122,16 @@ namespace SeldaVik.Tests.D3DCompiler
             Assert.Null(new VFSCachedShaderBuilder(logger, cache, CreateBuilder(), serialize, deserialize).GetByteCode(uncached));
             Assert.Contains("Failed to compile shader", logger.Messages);
         }
+
+        [Fact]
+        public void CompileFromSourceCompilesTheFileThePathNames()
+        {
+            var path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(path, "cbuffer cbTint { float4 tint; };\nfloat4 PS() : SV_Target { return tint; }\n");
+            var result = new ShaderDescriptor(path, ShaderByteCodeType.PixelShader, "PS").CompileFromSource();
+            System.IO.File.Delete(path);
+
+            Assert.Equal("cbTint", Assert.Single(ShaderReflectionBuilder.ReflectShaderBytecode(result.Bytecode.Data).ConstantsBuffers).Name);
+        }
     }
 }
