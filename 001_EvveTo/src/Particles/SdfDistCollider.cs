@@ -80,10 +80,10 @@ namespace EvveTo.Particles
             this.variableCache.Restitution.Set(this.Properties.Restitution);
             this.variableCache.SdfTransform.SetMatrix(props.SdfTransform);
 
-            // The "ProcessDistOnly" pass is applied first, then ShaderInstance.ApplyPass is
-            // applied, so both run before dispatch in that order.
-            this.variableCache.Pass.Apply(context.Context);
+            // ShaderInstance.ApplyPass is applied first, then the "ProcessDistOnly" pass, so the
+            // dist-only pass is the one bound at dispatch.
             this.ShaderInstance.ApplyPass(context);
+            this.variableCache.Pass.Apply(context.Context);
             
             colliderContext.DispatchAll(context);
             context.CleanUpCS();
