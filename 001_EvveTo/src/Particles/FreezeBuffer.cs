@@ -8,7 +8,7 @@ using SharpDX.Direct3D11;
 namespace EvveTo.Particles
 {
     /// <summary>
-    /// Writes a fixed per-particle random offset into velocity after integration; the offsets are
+    /// Writes a fixed per-particle random offset into position after integration; the offsets are
     /// generated on the CPU once and kept in an immutable buffer until a property changes.
     /// </summary>
     public class FreezeBuffer : AbstractParticleBehaviour<FreezeBuffer.FreezeProperties>
@@ -175,7 +175,7 @@ namespace EvveTo.Particles
             }
 
             particles.ApplyCountBuffer(particleBindCache, shader);
-            particles.BindForWrite(particleBindCache, ParticleAttribute.Velocity, false);
+            particles.BindForWrite(particleBindCache, ParticleAttribute.Position, false);
 
             // The selector variant of the effect has its own variable handles, so the cache must
             // match the pass being applied.
