@@ -47,7 +47,6 @@ namespace SeldaVik.Core.DX11.Rendering
             //Update Shader
             if (builder != null)
             {
-                if (shader != null) shader.Dispose();
                 
                 //Load Shader Code;
                 var host = ShaderManager.Instance.GetShaderHostCode("geometry.compute.ParametricGrid");
@@ -61,6 +60,7 @@ namespace SeldaVik.Core.DX11.Rendering
 
                 if (effect.IsCompiled)
                 {
+                    if (shader != null) shader.Dispose();
                     shader = new EffectInstance(device, effect);
                 }
             }
