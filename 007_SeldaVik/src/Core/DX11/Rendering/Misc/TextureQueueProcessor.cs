@@ -37,7 +37,7 @@ namespace SeldaVik.Core.DX11.Rendering.Misc {
             shader.SetBySemantic("DATABUFFER", queue.DataBuffer.ShaderView);
             shader.SetBySemantic("RWDATATEXTURE", queue.DataTextureWrite.UnorderedView);
             shader.SetBySemantic("DATACOUNT", queue.QueueCount);
-            shader.SetBySemantic("WRITECOLUMN", queue.DataBuffer.ShaderView);
+            shader.SetBySemantic("WRITECOLUMN", queue.Offset);
             shader.ApplyPass(context, 0);
             // One thread per history row, 64 per group.
             int dx = (queue.QueueCount + 63) / 64;
