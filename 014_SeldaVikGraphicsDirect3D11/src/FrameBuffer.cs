@@ -92,18 +92,18 @@ namespace SeldaVik.Graphics.Direct3D11
                 }
             }
 
-            // Passes the depth write view even when it is null, which gives a colour-only frame
-            // buffer.
-            defaultFrameBuffer = FrameBufferView.FromDepthAndRenderViews(
+            // With no depth write view this is a colour-only frame buffer.
+            defaultFrameBuffer = depthStencilWriteView != null ? FrameBufferView.FromDepthAndRenderViews(
                 depthStencilWriteView,
-                renderTargets.Select(r => r.RenderView).ToArray());
+                renderTargets.Select(r => r.RenderView).ToArray()) : FrameBufferView.FromRenderViews(renderTargets.Select(r => r.RenderView).ToArray());
 
-            // Binds no colour targets, for depth-only passes.
-            depthOnlyFrameBuffer = FrameBufferView.FromDepthAndRenderViews(depthStencilWriteView, new Texture2dRenderView[0]);
+            // Binds no colour targets, for depth-only passes; with no depth it binds nothing and
+            // only sets the viewport.
+            depthOnlyFrameBuffer = depthStencilWriteView != null ? FrameBufferView.FromDepthAndRenderViews(depthStencilWriteView, new Texture2dRenderView[0]) : new FrameBufferView(description.RenderSize);
 
             // Pairs the read-only depth view with the colour targets so depth can be tested and
-            // sampled by shaders in the same pass.
-            readOnlyDepthFrameBuffer = FrameBufferView.FromDepthAndRenderViews(readOnlyDepthView, renderTargets.Select(r => r.RenderView).ToArray());
+            // sampled by shaders in the same pass; with no depth it holds the colour targets only.
+            readOnlyDepthFrameBuffer = readOnlyDepthView != null ? FrameBufferView.FromDepthAndRenderViews(readOnlyDepthView, renderTargets.Select(r => r.RenderView).ToArray()) : FrameBufferView.FromRenderViews(renderTargets.Select(r => r.RenderView).ToArray());
         }
 
         public void ClearDepth(Direct3D11GraphicsContext graphicsContext, float depthValue, byte stencilValue)
