@@ -45,9 +45,8 @@ namespace SeldaVik.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// The returned value is only filled in if the encoder runs the task inside PushCommand.
-        /// With an encoder that queues commands, default(T) is returned and the later assignment is
-        /// not seen by the caller.
+        /// The encoder is flushed after the push, so a queued or threaded encoder has run the task
+        /// (and everything queued before it) before the value is returned.
         /// </summary>
         public static T EnqueueReadbackTask<T>(this IGraphicsCommandEncoder encoder, string name,
             Func<Direct3D11.Direct3D11GraphicsContext, T> func)
@@ -65,6 +64,7 @@ namespace SeldaVik.Graphics.Direct3D11
                 }
             };
             encoder.PushCommand(ref gc);
+            (encoder as IGraphicsCommandProcessor)?.Flush();
             return retVal;
         }
 

@@ -67,6 +67,15 @@ namespace SeldaVik.Tests.Graphics
             }
         }
 
+        /// <summary>A readback task pushed to the queued encoder returns what the task read.</summary>
+        [Fact]
+        public void ReadbackTaskOnTheQueuedEncoderReturnsTheReadValue()
+        {
+            var graphicsDevice = CreateDevice();
+            graphicsDevice.RecordMode = CommandRecordMode.Queued;
+            Assert.Equal(7, graphicsDevice.CommandEncoder.EnqueueReadbackTask("Read", ctx => 7));
+        }
+
         /// <summary>
         /// A refilled appender's tangents come from its own triangle only; the triangle left
         /// in its storage from before Reset (u along +Y at vertex 0) adds nothing.
