@@ -96,8 +96,7 @@ namespace SeldaVik.Graphics.Direct3D11
             }
             else
             {
-                // Shared collections are not injected here, so the constructor delegate must
-                // return a collection that is already loaded, such as one from a Create method.
+                // Shared collections are built and injected once, on the first request.
                 return GetCollectionOrCreateAndRegister(collectionContructor);
             }
         }
@@ -130,6 +129,7 @@ namespace SeldaVik.Graphics.Direct3D11
             if (!sharedCollections.ContainsKey(typeof(T)))
             {
                 var createdCollection = collectionContructor();
+                graphicsDevice.InjectShaders(createdCollection);
                 sharedCollections.Add(typeof(T), createdCollection);
             }
             return (T)sharedCollections[typeof(T)];

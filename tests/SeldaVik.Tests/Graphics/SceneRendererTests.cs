@@ -125,6 +125,19 @@ namespace SeldaVik.Tests.Graphics
         }
 
         /// <summary>
+        /// A shared collection the scene's shader factory builds from a plain constructor has its
+        /// shaders loaded.
+        /// </summary>
+        [Fact]
+        public void SharedCollectionFromAConstructorHasItsShadersLoaded()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var factory = new ShaderCollectionFactory(device, ShaderCollectionFactoryStorage.Shared);
+            var shaders = factory.CreateShaderCollection(() => new LinearDepthCOCShaders(device));
+            Assert.NotNull(shaders.GetPipelineState(LinearDepthCOCShaders.LinearDepthCOCMode.DepthOnly).pixelShader);
+        }
+
+        /// <summary>
         /// Smart ordering runs units only (one a kind); context commands run only in the
         /// registered order.
         /// </summary>
