@@ -39,6 +39,7 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
         private ComputeShaderResource[] cs_initial;
 
         [ShaderMacro("PARTICLE_USE_SELECTION", "1")]
+        [ShaderStringRange("STRAND_RESOLUTION", "4", "8", "12", "16", "32", "64")]
         [ShaderDescriptor("/fx/particles/behaviours/force//Springs.fx", "CS", ShaderByteCodeType.ComputeShader)]
         private ComputeShaderResource[] cs_selection;
 

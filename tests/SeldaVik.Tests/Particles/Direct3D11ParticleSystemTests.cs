@@ -215,6 +215,26 @@ namespace SeldaVik.Tests.Particles
         }
 
         /// <summary>
+        /// Springs on a selection run at the strand resolution asked for, not only the first one.
+        /// </summary>
+        [Fact]
+        public void SpringsOnASelectionRunAtAnyStrandResolution()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            using (var system = new ParticleSystemNode(null, device))
+            using (var sphere = new WithinSphere(device))
+            using (var springs = new StrandSpringForceBehaviour(device))
+            {
+                var properties = new ParticleSystemProp().This(maxParticles: 256);
+                sphere.Enabled = true;
+                var behaviour = springs.This(true, Vector3.One, resolution: SpringShaders.Resolutions.Eight);
+                var selection = new ParticleBehaviourWithSelection { Selection = sphere, Behaviours = new[] { behaviour } };
+
+                Assert.NotNull(Step(system, properties, new IParticleEmitter[0], new IParticleBehaviour[0], new[] { selection }, new IParticleCollider[0]));
+            }
+        }
+
+        /// <summary>
         /// Every shader the particle collections name compiles from the program's data folder, in
         /// every macro variant its field asks for.
         /// </summary>
