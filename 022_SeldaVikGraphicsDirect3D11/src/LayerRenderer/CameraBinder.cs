@@ -49,10 +49,12 @@ namespace SeldaVik.Graphics.Direct3D11.LayerRenderer
 
         public void End(Direct3D11GraphicsContext graphicsContext, RenderLayerContext layerContext, Camera camera)
         {
-            // restoreAspect is never reset, so once set it stays set for later calls.
+            // restoreAspect is reset once used, so a later pass that did not change the ratio
+            // leaves it alone.
             if (camera != null && restoreAspect)
             {
                 camera.AspectRatio = aspect;
+                restoreAspect = false;
             }
 
             layerContext.PopCamera(graphicsContext);

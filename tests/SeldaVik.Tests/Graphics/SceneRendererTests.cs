@@ -75,6 +75,28 @@ namespace SeldaVik.Tests.Graphics
         }
 
         /// <summary>
+        /// A pass that left the camera's ratio alone does not write back one saved by an earlier
+        /// auto-aspect pass.
+        /// </summary>
+        [Fact]
+        public void CameraBinderKeepsARatioItDidNotChange()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var layerContext = new RenderLayerContext(device, device.GraphicsContext);
+            var binder = new CameraBinder();
+            var camera = new Camera { AspectRatio = 1f, AutoAspectRatio = true };
+            binder.Begin(device.GraphicsContext, layerContext, camera, new Size2(320, 200), true);
+            binder.End(device.GraphicsContext, layerContext, camera);
+
+            camera.AutoAspectRatio = false;
+            camera.AspectRatio = 2f;
+            binder.Begin(device.GraphicsContext, layerContext, camera, new Size2(320, 200), false);
+            binder.End(device.GraphicsContext, layerContext, camera);
+
+            Assert.Equal(2f, camera.AspectRatio);
+        }
+
+        /// <summary>
         /// Disabled lights are skipped and point lights wholly outside the camera frustum
         /// are culled; directional lights always stay.
         /// </summary>
