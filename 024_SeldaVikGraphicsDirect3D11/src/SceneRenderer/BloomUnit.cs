@@ -181,8 +181,8 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             // blurred mips.
             context.ResourceBindings.AttachTextureReadView( input, 0, ResourceBindingStageFlags.Pixel );
 
-            // GaussianSeparable matches neither branch, so it writes no output here.
-            if( this.EffectProperties.BlurMode == BloomMode.Simple )
+            // GaussianSeparable takes the same mips and composite as Simple.
+            if( this.EffectProperties.BlurMode != BloomMode.Tent )
             {
                 context.BuildMipChain( mipTexture.Resource.ReadView );
 
