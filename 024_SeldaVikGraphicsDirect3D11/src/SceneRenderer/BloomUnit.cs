@@ -157,9 +157,9 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
 
             context.PushState( stencilStates.GlowPassEnabled );
 
-            // With BrightPassMode None no pipeline state is set here, so this draws with whatever
-            // state was bound before.
-            context.DrawPoints( 3 );
+            // With BrightPassMode None no pipeline state is set here, so nothing is drawn.
+            if( EffectProperties.BrightPassMode != BrightPassMode.None )
+                context.DrawPoints( 3 );
 
             context.PopState();
 
