@@ -39,12 +39,12 @@ public sealed class FogShaders : IDisposable
     PixelShaderResource[] pixelShaders;
 
     [ShaderDescriptor(baseEffectPath + "/Fog_Volume.fx", "PS", ShaderByteCodeType.PixelShader)]
-    [ShaderMacro("ENABLE_SUN", "0")]
+    [ShaderMacro("ENABLE_SUN", "1")]
     [ShaderEnumMacroRange("NB_STEPS", typeof(StepCount))]
     PixelShaderResource[] pixelShaders_Volume_Sun;
 
     [ShaderDescriptor(baseEffectPath + "/Fog_Volume.fx", "PS", ShaderByteCodeType.PixelShader)]
-    [ShaderMacro("ENABLE_SUN", "1")]
+    [ShaderMacro("ENABLE_SUN", "0")]
     [ShaderEnumMacroRange("NB_STEPS", typeof(StepCount))]
     PixelShaderResource[] pixelShaders_Volume_NoSun;
 

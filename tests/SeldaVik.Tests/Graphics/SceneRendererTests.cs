@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using SeldaVik.Core.Collections;
 using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Lights;
@@ -144,6 +146,29 @@ namespace SeldaVik.Tests.Graphics
 
             Assert.Equal(Format.R8G8B8A8_UNorm, context.CurrentTexture.Format);
             Assert.Equal(new Size2(64, 32), context.CurrentTexture.Size);
+        }
+
+        /// <summary>Byte code that names the macros it was compiled with.</summary>
+        sealed class DefinesByteCodeBuilder : IShaderByteCodeBuilder
+        {
+            public ShaderByteCode GetByteCode(ShaderDescriptor d)
+                => new ShaderByteCode(d.ShaderType, System.Text.Encoding.UTF8.GetBytes(d.Path + "|" + d.EntryPoint + "|" + string.Join(";", d.Defines.Select(m => m.Name + "=" + m.Definition))));
+
+            public string ResolveShaderPath(ShaderDescriptor d) => d.Path;
+        }
+
+        /// <summary>The volume fog's sun flag picks the variant compiled with ENABLE_SUN 1.</summary>
+        [Fact]
+        public void VolumeFogWithSunPicksTheSunVariant()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice(new DefinesByteCodeBuilder());
+            var shaders = device.ShaderCollectionFactory.CreateShaderCollection(() => new FogShaders(device));
+
+            var pixelShader = shaders.GetPipelineState_Volume(true, FogShaders.StepCount._2).pixelShader;
+            var shader = (SharpDX.Direct3D11.PixelShader)pixelShader.GetType().GetProperty("Shader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pixelShader);
+
+            Assert.Contains("ENABLE_SUN=1", System.Text.Encoding.UTF8.GetString(shader.Bytecode));
+            device.ShaderCollectionFactory.Release(shaders);
         }
 
         /// <summary>
