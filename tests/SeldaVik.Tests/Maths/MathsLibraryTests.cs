@@ -5,6 +5,7 @@ using SeldaVik.Core.Maths;
 using SeldaVik.Core.Maths.Filters;
 using SeldaVik.Library.Animation;
 using SeldaVik.Library.Maths;
+using SeldaVik.Library.Maths.Spatial;
 using SeldaVik.Runtime.Attributes;
 using SharpDX;
 using Xunit;
@@ -23,6 +24,18 @@ namespace SeldaVik.Tests.Maths
 
             Assert.Equal(1f, Trigonometry.Sin(90), 5);
             Assert.Equal(2f, Arithmetic.SliceIndex(-1, 3));
+        }
+
+        [Fact]
+        public void OctTreeConnectFindsPointsNearAPositionOffTheZeroPlane()
+        {
+            var tree = NTrees.FromPoints(new[] { new Vector3(0, 0, 1), new Vector3(1, 1, -1) }, 1);
+            MethodInfo connect = Array.Find(typeof(NTrees).GetMethods(), m =>
+                m.GetCustomAttribute<MetadataAttribute>()?.SystemName == "flt.automaton.generators.octtree.connectpoints");
+
+            var segments = (System.Collections.Generic.List<Segment3>)connect.Invoke(null, new object[] { tree, new[] { new Vector3(0, 0, 0.9f) }, 0.5f });
+
+            Assert.Equal(new Vector3(0, 0, 1), Assert.Single(segments).To);
         }
 
         [Fact]

@@ -189,7 +189,7 @@ namespace SeldaVik.Library.Maths.Spatial
         /// </summary>
         [Metadata("flt.automaton.generators.octtree.connectpoints", "Connect", "OctTree")]
         [Operator(false)]
-        public static List<Segment3> ConnectOctTree(OctTreeNode input, IReadOnlyList<Vector2> positions, float radius = 0.05f)
+        public static List<Segment3> ConnectOctTree(OctTreeNode input, IReadOnlyList<Vector3> positions, float radius = 0.05f)
         {
             List<Segment3> result = new List<Segment3>(128);
 
@@ -200,10 +200,10 @@ namespace SeldaVik.Library.Maths.Spatial
 
             float rsq = radius * radius;
 
-            foreach (Vector2 p in positions)
+            foreach (Vector3 p in positions)
             {
-                // Positions are 2D and are cast to 3D before the sphere and distance checks.
-                Vector3 position = (Vector3)p;
+                // Positions are 3D, as the tree's points, for the sphere and distance checks.
+                Vector3 position = p;
                 BoundingSphere bsp = new BoundingSphere(position, radius);
 
                 Action<Vector3> distanceCheck = new Action<Vector3>(v =>
