@@ -93,17 +93,22 @@ namespace SeldaVik.Graphics.Direct3D11
             }
 
             // With no depth write view this is a colour-only frame buffer.
-            defaultFrameBuffer = depthStencilWriteView != null ? FrameBufferView.FromDepthAndRenderViews(
-                depthStencilWriteView,
-                renderTargets.Select(r => r.RenderView).ToArray()) : FrameBufferView.FromRenderViews(renderTargets.Select(r => r.RenderView).ToArray());
+            var renderViews = renderTargets.Select(r => r.RenderView).ToArray();
+            defaultFrameBuffer = depthStencilWriteView != null
+                ? FrameBufferView.FromDepthAndRenderViews(depthStencilWriteView, renderViews)
+                : FrameBufferView.FromRenderViews(renderViews);
 
             // Binds no colour targets, for depth-only passes; with no depth it binds nothing and
             // only sets the viewport.
-            depthOnlyFrameBuffer = depthStencilWriteView != null ? FrameBufferView.FromDepthAndRenderViews(depthStencilWriteView, new Texture2dRenderView[0]) : new FrameBufferView(description.RenderSize);
+            depthOnlyFrameBuffer = depthStencilWriteView != null
+                ? FrameBufferView.FromDepthAndRenderViews(depthStencilWriteView, new Texture2dRenderView[0])
+                : new FrameBufferView(description.RenderSize);
 
             // Pairs the read-only depth view with the colour targets so depth can be tested and
             // sampled by shaders in the same pass; with no depth it holds the colour targets only.
-            readOnlyDepthFrameBuffer = readOnlyDepthView != null ? FrameBufferView.FromDepthAndRenderViews(readOnlyDepthView, renderTargets.Select(r => r.RenderView).ToArray()) : FrameBufferView.FromRenderViews(renderTargets.Select(r => r.RenderView).ToArray());
+            readOnlyDepthFrameBuffer = readOnlyDepthView != null
+                ? FrameBufferView.FromDepthAndRenderViews(readOnlyDepthView, renderViews)
+                : FrameBufferView.FromRenderViews(renderViews);
         }
 
         public void ClearDepth(Direct3D11GraphicsContext graphicsContext, float depthValue, byte stencilValue)
