@@ -141,8 +141,24 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			graphicsContext.ResourceBindings.DetachResourceReadView(80, ResourceBindingStageFlags.Pixel);
 			graphicsContext.ResourceBindings.DetachResourceReadView(81, ResourceBindingStageFlags.Pixel);
 
-			// When any post-processor is registered, the transparent layers are not drawn; editor
-			// layers are drawn over the post-processed result instead.
+			// Null-prefixed passes keep the opaque colour and depth, so transparent layers
+			// blend over them.
+			if (transparentLayers is not null && transparentLayers.Count > 0)
+			{
+				frameBuffer.BeginPass(graphicsContext, null, null);
+				layerContext.RenderPhase = RenderPhaseType.ForwardTransparent;
+
+				// Depth is read-only for transparent layers, so they never occlude one another
+				// or later editor layers.
+				graphicsContext.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.DepthOnlyRead));
+				transparentLayers.RenderAll(layerContext);
+				graphicsContext.PopState();
+				
+				frameBuffer.EndPass(graphicsContext);
+			}
+
+			// When any post-processor is registered, editor layers are drawn over the post-processed
+			// result.
 			this.postProcessorRegister.BeginCollect(postProcessors);
 			var commands = postProcessorRegister.Commands;
 			if (commands.Count > 0)
@@ -171,22 +187,6 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 			}
 			else
             {
-				// Null-prefixed passes keep the opaque colour and depth, so transparent layers
-				// blend over them.
-				if (transparentLayers is not null && transparentLayers.Count > 0)
-				{
-					frameBuffer.BeginPass(graphicsContext, null, null);
-					layerContext.RenderPhase = RenderPhaseType.ForwardTransparent;
-
-					// Depth is read-only for transparent layers, so they never occlude one another
-					// or later editor layers.
-					graphicsContext.PushState(graphicsDevice.RenderStates.Combined.GetState(RenderStatePreset.DepthOnlyRead));
-					transparentLayers.RenderAll(layerContext);
-					graphicsContext.PopState();
-					
-					frameBuffer.EndPass(graphicsContext);
-				}
-
 				if (editorLayers is not null && editorLayers.Count > 0)
 				{
 					frameBuffer.BeginPass(graphicsContext, null, null);
