@@ -206,17 +206,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     // One point per spline vertex, for example 10 splines with 32 vertices each
                     // gives 320 patches.
                     ctx.DrawPoints(splineCount * fect.VertexPerSpline, 0);
-
-                    // Runs inside the loop, so with culling disabled only the first slice is drawn
-                    // with the culling-free state set above.
-                    if(disableFaceCulling)
-                        ctx.RestoreState();
-
-                    // Domain slots 0 to 3 cover the position, radius and colour views. Pixel slots
-                    // are cleared as well, so later layers do not inherit these bindings.
-                    ctx.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Domain);
-                    ctx.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
                 }
+
+                // Restores the rasterizer state changed above before later layers draw.
+                if(disableFaceCulling)
+                    ctx.RestoreState();
+
+                // Domain slots 0 to 3 cover the position, radius and colour views. Pixel slots
+                // are cleared as well, so later layers do not inherit these bindings.
+                ctx.ResourceBindings.DetachResourceReadViews(0, 4, ResourceBindingStageFlags.Domain);
+                ctx.ResourceBindings.DetachResourceReadViews(0, 5, ResourceBindingStageFlags.Pixel);
             }
         }
 
