@@ -170,16 +170,16 @@ namespace SeldaVik.DX11.SceneGraph.Nodes
          }
 
         /// <summary>
-        /// The state is read on disconnect and cleared on connect.
+        /// The state is read on connect and cleared on disconnect.
         /// </summary>
         void StatePin_StateDisconnected(IEventPinInstance source)
         {
-            eventState = container.StatePin.GetState<ICameraObject>();
+            eventState = null;
         }
 
         void StatePin_StateConnected(IEventPinInstance source)
         {
-            eventState = null;
+            eventState = container.StatePin.GetState<ICameraObject>();
         }
 
 	    public void Dispose()
