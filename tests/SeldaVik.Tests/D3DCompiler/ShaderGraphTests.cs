@@ -1,11 +1,16 @@
 using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using SeldaVik.Core.D3DCompiler;
 using SeldaVik.Core.DX11.ShaderGraph;
 using SeldaVik.Core.DX11.ShaderGraph.Layouts;
 using SeldaVik.Core.Graphics;
+using SeldaVik.Nodes.RootPatch;
+using SeldaVik.Tests.Graphics;
 using SharpDX;
 using SharpDX.D3DCompiler;
+using SharpDX.Direct3D11;
 using Xunit;
 using Zio;
 using Zio.FileSystems;
@@ -72,6 +77,45 @@ namespace SeldaVik.Tests.D3DCompiler
 
             var error = Assert.Throws<InvalidOperationException>(() => graph.BuildGraph());
             Assert.Contains("parameter 3", error.Message);
+        }
+    
+
+        private class FunctionLibrary : IFunctionLibrarySource
+        {
+            public ShaderBytecode Module { get; set; }
+            public event EventHandler LibraryChanged { add { } remove { } }
+        }
+
+        // The effect library node makes one effect for each function of the connected library:
+        // four effects over a template of three functions.
+        [Fact]
+        public void EffectLibraryMakesAnEffectForEachFunctionOfTheConnectedLibrary()
+        {
+            var files = new MemoryFileSystem();
+            files.CreateDirectory("/fx/mixmachine");
+            files.WriteAllText("/fx/mixmachine/EffectLinkGraph.fx",
+                "Texture2D inputTexture : register(t0);\n" +
+                "SamplerState linearSampler : register(s0);\n" +
+                "cbuffer cbSettings : register(b0) { float strength; float amount; };\n" +
+                "export float GetEffectStrength() { return strength; }\n" +
+                "export float4 FetchTexture(float4 p) { return inputTexture.Load(int3(p.xy, 0)); }\n" +
+                "export float4 ApplyAmount(float4 effect, float4 original) { return lerp(original, effect, amount); }\n");
+            files.WriteAllText("/effects.fxl",
+                "export float4 Invert(float4 c) { return 1 - c; }\n" +
+                "export float4 Gain(float4 c, float s) { return c * s; }\n" +
+                "export float4 Red(float4 c) { return float4(c.r, 0, 0, c.a); }\n" +
+                "export float4 Gray(float4 c) { return dot(c.rgb, 0.333).xxxx; }\n");
+            var builder = new ShaderBuilder(new ShaderDataStore(files), new ShaderIncludeHandler(files));
+            var library = new FunctionLibrary { Module = new ShaderBytecode(builder.GetByteCode(new ShaderDescriptor("/effects.fxl", ShaderByteCodeType.Library, null)).Data) };
+
+            using (var device = new FeralTic.DX11.RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new FeralTic.DX11.RenderContext(device))
+            {
+                var node = new EffectLibraryNode(Direct3D11DeviceReadbackTests.CreateDevice(), device, context, builder);
+                typeof(EffectLibraryNode).GetMethod("LibrarySourcePin_OnConnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(node, new object[] { library });
+
+                Assert.Equal(4, ((IList)typeof(EffectLibraryNode).GetField("pixelShaders", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(node)).Count);
+            }
         }
     }
 }

@@ -89,14 +89,15 @@ namespace SeldaVik.Nodes.RootPatch
             if (this.librarySource.Module != null)
             {
                 using (var modBase = LibraryModuleWithReflection.FromByteCode(this.libraryModuleBase))
+                using (var library = LibraryModuleWithReflection.FromByteCode(this.librarySource.Module))
                 {
                     // Old shaders are disposed before clearing because the list is their only
                     // owner here.
                     for (int i = 0; i < this.pixelShaders.Count; i++) this.pixelShaders[i]?.Dispose();
                     this.pixelShaders.Clear();
-                    // The loop runs over the template's function count, while each index is used
-                    // on the connected library; a failed lookup or compile just skips that slot.
-                    for (int i = 0; i < modBase.ReflectionData.Functions.Length; i++)
+                    // One effect for each function of the connected library; a failed compile just
+                    // skips that slot.
+                    for (int i = 0; i < library.ReflectionData.Functions.Length; i++)
                     {
                         // Failed effects are left out instead of added as null, so indices shift
                         // and the list never holds a null shader.
