@@ -108,13 +108,15 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 			{
 				this.currentPass = this.variableCache.Blend3WayStatic;
 			}
+
+			// The chosen pass is applied here and dispatched once per face.
+			this.currentPass.Apply(this.RenderContext);
+			this.RenderContext.Context.DispatchIndirect(geometry.Geometry.IndexDispatcher.ArgumentBuffer, 0);
 		}
 
 		protected override bool AutoDispatch
 		{
-			// No automatic dispatch; PerVertex is false, so any dispatch is left to the base
-			// class's per-face path.
-			get { return false; }
+			get { return true; }
 		}
 
 		protected override string ShaderName
