@@ -55,6 +55,32 @@ namespace SeldaVik.Tests.SceneGraph
             }
         }
 
+        // The vertex weight blend with Use Map on dispatches the map blend (Blend3WayBuffer)
+        // through its fetcher, which applies pass 0 of the effect's current technique.
+        [Fact]
+        public void VertexWeightBlendWithUseMapDispatchesTheMapBlend()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var flare = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var geometry = Create(device, context, flare, "flt.dx11.sg.csg.system");
+                var blend = Create(device, context, flare, "flt.dx11.sg.csmod.blendvertexweight");
+                Set(blend, "Use Map", true);
+                Set(blend, "Enabled", true);
+                var settings = new SceneGraphSettings(device) { RenderContext = context };
+                var parent = (IComputeGeometryObject)geometry.Instance;
+                parent.Update(null, settings);
+                parent.Geometry.Vertices.GetWeightBuffer(2);
+
+                ((IComputeModifierObject)blend.Instance).Modify(parent, null, settings);
+
+                var shader = (EffectInstance)typeof(AbstractComputeSimpleNode)
+                    .GetProperty("ShaderInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(blend.Instance);
+                Assert.Equal("Blend3WayBuffer", shader.CurrentTechnique.Description.Name);
+            }
+        }
+
         // The registry's WireChannel material (flt.dx11.sg.fmat.wirechannel) linked to a compute
         // geometry binds, on its draw, the geometry's positions and the vertex weight channel its
         // Alpha Channel pin names into its effect.

@@ -231,9 +231,10 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Modifiers.CS
 				this.currentPass = this.variableCache.Blend3WayStatic;
 			}
 
-			// The pass must be applied before the fetcher binds geometry and dispatches, or the
-			// dispatch would run with the previous state.
+			// The fetcher applies pass 0 of the current technique when it dispatches, so the chosen
+			// pass's technique is selected too.
 			this.currentPass.Apply(this.RenderContext);
+			this.ShaderInstance.SelectTechnique(this.useMap.Value ? "Blend3WayBuffer" : "Blend3WayStatic");
 			fetchBinder.Bind(geometry.Geometry);
 			fetcher.Dispatch(this.RenderContext, this.ShaderInstance, geometry.Geometry);
 		}
