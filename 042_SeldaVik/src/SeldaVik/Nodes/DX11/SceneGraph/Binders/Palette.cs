@@ -108,9 +108,6 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Binders
 
                 parent.DrawGeometry(settings, mx);
 
-                // The pass is applied before the buffers are bound; the shader resource variables
-                // are set afterwards, after the pass has been applied.
-                dparent.Data.ApplyPass(this.container.RenderContext, 0);
                 var positionsemantic = dparent.Data.GetVariableBySemantic("POSITIONBUFFER").AsShaderResource();
                 // Effects that do not declare this semantic are allowed; the buffer is simply not
                 // bound.
@@ -124,6 +121,9 @@ namespace SeldaVik.Nodes.DX11.SceneGraph.Binders
                 {
                     normalssemantic.SetResource(this.handler.Interface.Geometry.Vertices.NormalsBuffer.ShaderView);
                 }
+
+                // The pass is applied once the buffers are set, so it commits them.
+                dparent.Data.ApplyPass(this.container.RenderContext, 0);
 
                 // Patch mode uses three control points per patch, matching the triangle index
                 // layout, for tessellation shaders.
