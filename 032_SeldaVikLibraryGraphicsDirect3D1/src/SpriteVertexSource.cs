@@ -139,12 +139,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     radiusBuffer, 2,
                         ResourceBindingStageFlags.Vertex);
             }
-            // The custom id buffer also uses vertex slot 1, so when both are supplied it replaces
-            // the color buffer bound just above.
             if (customId != null)
             {
                 graphicsContext.ResourceBindings.AttachBufferReadView(
-                    customId, 1,
+                    customId, 3,
                         ResourceBindingStageFlags.Vertex);
             }
 
