@@ -27,6 +27,7 @@ namespace SeldaVik.Nodes.RootPatch
             // The event source name must match the "control" sink on the slider node, where
             // IControlContainer values arrive.
             control = container.PinFactory.CreateEventSource<IControlContainer>("control");
+            control.SetState(this);
         }
 
         /// <summary>

@@ -226,6 +226,21 @@ namespace SeldaVik.Tests.Engine
         }
 
         [Fact]
+        public void MainOutputHandsItselfToTheSliderLinkedToItsControlPin()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            var patch = (IInternalPatch)graph.RootPatch;
+            var output = Add(patch, typeof(SeldaVik.Nodes.RootPatch.MainOutputNode), "test.mainoutput", true);
+            var slider = Add(patch, typeof(SeldaVik.Nodes.RootPatch.SliderOutputNode), "test.slider", true);
+            var control = slider.Pins.Single(p => p.Name == "control");
+            SeldaVik.Nodes.RootPatch.IControlContainer received = null;
+            ((IEventSinkPin<SeldaVik.Nodes.RootPatch.IControlContainer>)control.RawInstance).OnConnect += state => received = state;
+            patch.AddLink(null, output.Pins.Single(p => p.Name == "control"), control);
+            Assert.Same(output.NodeInstance, received);
+        }
+
+        [Fact]
         public void AutomatonPatchEvaluatesLinkedAutomatonNodes()
         {
             var logger = new SeldaVik.Core.Application.CompositeLogger();
