@@ -169,12 +169,15 @@ namespace SeldaVik.Runtime.Timeliner
         }
 
         /// <summary>
-        /// Copies noInterpolation without raising ValueChanged. Parent is not copied.
+        /// Copies noInterpolation without raising ValueChanged, and the interpolation and ease
+        /// mode. Parent is not copied.
         /// </summary>
         public override Keyframe Clone()
         {
             var k = new FloatBezierKeyframe(Time, Value, leftHandle.Clone(), rightHandle.Clone());
             k.noInterpolation = noInterpolation;
+            k.Interpolation = Interpolation;
+            k.EaseMode = EaseMode;
             return k;
         }
 

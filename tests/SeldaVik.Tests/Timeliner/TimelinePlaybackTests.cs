@@ -117,6 +117,19 @@ namespace SeldaVik.Tests.Timeliner
         }
 
         [Fact]
+        public void BezierKeyCloneKeepsItsInterpolationAndEaseMode()
+        {
+            var key = new FloatBezierKeyframe(1, 2, new FloatBezierKnot(-1, 0), new FloatBezierKnot(1, 0))
+            {
+                Interpolation = KeyframeInterpolation.Cubic,
+                EaseMode = KeyFrameEaseMode.Out
+            };
+            var clone = key.Clone();
+            Assert.Equal(KeyframeInterpolation.Cubic, clone.Interpolation);
+            Assert.Equal(KeyFrameEaseMode.Out, clone.EaseMode);
+        }
+
+        [Fact]
         public void StepTrackHoldsEachValueUntilTheNextKey()
         {
             var track = new StepTrack<string>(() => Guid.Empty, Guid.NewGuid, "Value", () => "Track");
