@@ -40,7 +40,7 @@ namespace SeldaVik.App.Bootstrapper
                 {
                     var nodeAss = (IMethodAssigner)node;
 
-                    var info = methodCallData[args.Metadata.SystemName];
+                    var info = typeRegistry.GetInfo(args.Metadata.SystemName);
 
                     var method = info.methodType.GetMethod(info.methodInfo);
                     nodeAss.SetMethod(method);
