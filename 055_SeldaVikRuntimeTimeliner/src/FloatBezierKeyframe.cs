@@ -189,6 +189,8 @@ namespace SeldaVik.Runtime.Timeliner
         {
             var k = new FloatBezierKeyframe(Time, 0, leftHandle.Clone(), rightHandle.Clone());
             k.noInterpolation = noInterpolation;
+            k.Interpolation = Interpolation;
+            k.EaseMode = EaseMode;
             k.Parent = this;
             return k;
         }

@@ -117,16 +117,18 @@ namespace SeldaVik.Tests.Timeliner
         }
 
         [Fact]
-        public void BezierKeyCloneKeepsItsInterpolationAndEaseMode()
+        public void BezierKeyCloneAndAliasKeepItsInterpolationAndEaseMode()
         {
             var key = new FloatBezierKeyframe(1, 2, new FloatBezierKnot(-1, 0), new FloatBezierKnot(1, 0))
             {
                 Interpolation = KeyframeInterpolation.Cubic,
                 EaseMode = KeyFrameEaseMode.Out
             };
-            var clone = key.Clone();
-            Assert.Equal(KeyframeInterpolation.Cubic, clone.Interpolation);
-            Assert.Equal(KeyFrameEaseMode.Out, clone.EaseMode);
+            foreach (var clone in new[] { key.Clone(), key.CloneAlias() })
+            {
+                Assert.Equal(KeyframeInterpolation.Cubic, clone.Interpolation);
+                Assert.Equal(KeyFrameEaseMode.Out, clone.EaseMode);
+            }
         }
 
         [Fact]
