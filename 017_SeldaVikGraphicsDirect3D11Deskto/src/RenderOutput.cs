@@ -210,9 +210,13 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
 
 
     /// <summary>
-    /// shaders may still be null here if no default pipeline was ever needed.
+    /// shaders may still be null here if no default pipeline was ever needed; then there is
+    /// nothing to release.
     /// </summary>
-    public void Dispose() =>
-      graphicsDevice.ShaderCollectionFactory.Release(shaders);
+    public void Dispose()
+    {
+      if (shaders is not null)
+        graphicsDevice.ShaderCollectionFactory.Release(shaders);
+    }
   }
 }

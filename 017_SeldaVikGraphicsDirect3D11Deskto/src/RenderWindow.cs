@@ -200,12 +200,13 @@ namespace SeldaVik.Graphics.Direct3D11.Desktop
 
     /// <summary>
     /// A new RenderOutput is required because the frame buffer and render view change on resize;
-    /// the old one's shaders are not released.
+    /// the old one is disposed, which releases its shaders.
     /// </summary>
     public void Resize()
     {
       this.swapChain.Resize();
 
+      renderOutput.Dispose();
       renderOutput = new RenderOutput
       (
         graphicsDevice,

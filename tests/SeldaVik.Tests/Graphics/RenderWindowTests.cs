@@ -1,7 +1,9 @@
 using System.Windows.Forms;
 using Autofac;
 using SeldaVik.API.Graph;
+using SeldaVik.Core;
 using SeldaVik.Core.Application;
+using SeldaVik.Core.Graphics;
 using SeldaVik.Core.Graphics.Presentation;
 using SeldaVik.Core.Input;
 using SeldaVik.Core.Model.Graph;
@@ -57,6 +59,31 @@ namespace SeldaVik.Tests.Graphics
                 Assert.Equal(3, presented);
                 form.Dispose();
             }
+            device.Dispose();
+        }
+
+        /// <summary>
+        /// A resize after a texture was drawn without a pipeline state releases the shaders of the
+        /// output it replaces, so the live shader count stays as it was.
+        /// </summary>
+        [Fact]
+        public void ResizeReleasesTheReplacedOutputsShaders()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            Direct2DRenderContext d2d;
+            using (var dxgi = new SharpDX.Direct3D11.Device1(device.NativeDevicePointer).QueryInterface<SharpDX.DXGI.Device>())
+                d2d = new Direct2DRenderContext(dxgi);
+            var window = new RenderWindowFactory(device, d2d, null).CreateRenderWidow(new DelegateNamed(() => "Window"), new RenderWindowCreationOptions());
+            var target = RenderTargetWithReadView.FromRenderTarget(device.ResourceFactory.CreateRenderTarget(new SharpDX.Size2(4, 4), SharpDX.DXGI.Format.R8G8B8A8_UNorm, false, MsaaSampleCount.One), false);
+            var options = new OutputDrawOptions();
+
+            window.Output.DrawTexture(device.GraphicsContext, target.ReadView, null, ref options);
+            var shaders = device.ResourceFactory.ResourceTracker.Shaders.Count;
+            window.Resize();
+            window.Output.DrawTexture(device.GraphicsContext, target.ReadView, null, ref options);
+
+            Assert.Equal(shaders, device.ResourceFactory.ResourceTracker.Shaders.Count);
+            window.Dispose();
             device.Dispose();
         }
     }
