@@ -38,6 +38,7 @@ namespace SeldaVik.Graphics.Direct3D11.Flex
         {
             if (this.libraryPointer != IntPtr.Zero)
             {
+                FlexImports.NvFlexShutdown(this.libraryPointer);
                 this.libraryPointer = IntPtr.Zero;
             }
         }

@@ -119,6 +119,7 @@ static void give_back(Kept* k, Buffer* b)
 
 /* Library */
 void* NvFlexInit(int32_t version, void* errorCallback, void* desc) { return calloc(1, sizeof(Library)); }
+void NvFlexShutdown(void* library) { free(library); }
 
 /* Solver */
 void* NvFlexCreateSolver(void* library, SolverDesc* desc)
