@@ -322,7 +322,7 @@ namespace SeldaVik.Graphics.Direct3D11
                     Vector3[] tangents, binormals;
                     // Tangent generation needs the normals and texcoords from above; GetMetadata
                     // ensures both are present whenever HasTangent is set.
-                    if ((exportOptions.tangents == AttributeGeneration.UseExistingOrIgnore || exportOptions.tangents == AttributeGeneration.GenerateIfMissing) && tangentView != null)
+                    if ((exportOptions.tangents == AttributeGeneration.UseExistingOrIgnore || exportOptions.tangents == AttributeGeneration.GenerateIfMissing) && tangentView != null && binormalView != null)
                     {
                         tangents = graphicsDevice.CommandEncoder.EnqueueReadbackTask("Read Tangents", (ctx) =>
                         {
