@@ -54,6 +54,24 @@ namespace SeldaVik.Tests.SceneGraph
             }
         }
 
+        // The registry's Quad releases its mesh when the node is disposed.
+        [Fact]
+        public void QuadNodeReleasesItsMeshWhenDisposed()
+        {
+            using (var device = new RenderDevice(DeviceCreationFlags.None, 0))
+            using (var context = new RenderContext(device))
+            {
+                var quad = Create(device, context, new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded), "flt.dx11.sg.stdgeom.Quad");
+                var node = (IGeometryObject)quad.Instance;
+                node.Update(null, new SceneGraphSettings(device) { RenderContext = context });
+                var mesh = (DX11IndexedGeometry)node.Geometry;
+
+                ((System.IDisposable)quad.Instance).Dispose();
+
+                Assert.True(mesh.VertexBuffer.Buffer.IsDisposed);
+            }
+        }
+
         // The registry's palette (flt.dx11.sg.res.palette) holds its colours as they are made, before any
         // is changed.
         [Fact]

@@ -143,6 +143,21 @@ namespace SeldaVik.DX11.SceneGraph
         /// </summary>
         public void Dispose()
         {
+            if (IsModifiable)
+            {
+                Container.Sink.SubObjectConnected -= Sink_SubObjectConnected;
+                Container.Sink.SubObjectDisconnected -= Sink_SubObjectDisconnected;
+            }
+            // InitialGeometry is the node's own shape, while Geometry may hold a modifier's output,
+            // so Geometry is released only by a node that keeps no InitialGeometry.
+            if (InitialGeometry != null)
+            {
+                InitialGeometry.Dispose();
+            }
+            else if (Geometry != null)
+            {
+                Geometry.Dispose();
+            }
         }
 
         /// <summary>
