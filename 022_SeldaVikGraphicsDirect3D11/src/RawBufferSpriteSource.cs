@@ -105,6 +105,10 @@ namespace SeldaVik.Graphics.Direct3D11
             // A null layout with a point list gives one vertex per particle, which the geometry
             // shader expands into a sprite.
             context.AttachNullLayout(SharpDX.Direct3D.PrimitiveTopology.PointList);
+            // The vertex shader fetches each particle from the raw buffer at the offsets in cbuffer.
+            context.ResourceBindings.AttachBufferReadView(Buffer, 0, ResourceBindingStageFlags.Vertex);
+            context.WriteConstantBuffer(cbuffer, ref OffsetBuffer);
+            context.ResourceBindings.AttachConstantBuffer(cbuffer, 0, ResourceBindingStageFlags.Vertex);
             var gs = shaderSelector.GetGeometryShader(ref options);
             var ps = shaderSelector.GetPixelShader(ref options);
 

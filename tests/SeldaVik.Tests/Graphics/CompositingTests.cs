@@ -151,5 +151,33 @@ namespace SeldaVik.Tests.Graphics
                 boxResources.Dispose();
             }
         }
+
+        /// <summary>
+        /// Attaching the raw-buffer sprite source uploads its offsets and stride into the constant
+        /// buffer the vertex shader reads them from.
+        /// </summary>
+        [Fact]
+        public void RawBufferSpriteSourceUploadsItsOffsetsOnAttach()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            using (var layerContext = new RenderLayerContext(device, device.GraphicsContext))
+            using (var buffer = device.ResourceFactory.CreateWriteableRawBuffer(28 * 4, new RawBufferBinding(RawBufferReadFlags.ShaderView, RawBufferWriteMode.UnorderedView), null))
+            using (var view = buffer.AcquireReadView())
+            using (var source = new RawBufferSpriteSource(device))
+            {
+                source.Buffer = view;
+                source.Options.ParticleCount = 4;
+                source.Options.EnableColor = true;
+                source.OffsetBuffer.colorStartOffset = 12;
+                source.OffsetBuffer.particleStride = 28;
+
+                source.Attach(layerContext, SpriteSinkFlags.None);
+
+                var cbuffer = (DynamicConstantBuffer)typeof(RawBufferSpriteSource).GetField("cbuffer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(source);
+                var offsets = device.GraphicsContext.ReadbackPipeline.ReadBufferDebug<RawBufferSpriteSource.cbSizes>(cbuffer)[0];
+                Assert.Equal(12u, offsets.colorStartOffset);
+                Assert.Equal(28u, offsets.particleStride);
+            }
+        }
     }
 }
