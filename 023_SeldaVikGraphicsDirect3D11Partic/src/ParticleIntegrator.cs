@@ -136,12 +136,13 @@ namespace SeldaVik.Graphics.Direct3D11.Particles
             // Velocity and Force are bound for write on the behaviour context before the
             // apply-forces dispatch.
             var writeOutput = behaviourContext.ResourceBinder.BindForWrite(graphicsContext, ParticleAttribute.Velocity | ParticleAttribute.Force, 0);
-            var readOutput = colliderContext.ResourceBinder.BindForRead(graphicsContext, readRequirements, 0);
 
             var hasMass = colliderContext.ResourceBinder.HasAttribute(ParticleAttribute.Mass);
 
             if (hasMass)
                 readRequirements |= ParticleAttribute.Mass;
+
+            var readOutput = colliderContext.ResourceBinder.BindForRead(graphicsContext, readRequirements, 0);
 
             graphicsContext.SetComputeState(integratorShaders.ApplyForces(hasMass));
             behaviourContext.DispatchAll(graphicsContext);
