@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SeldaVik.API;
 using SeldaVik.API.Graph;
@@ -253,6 +254,59 @@ namespace SeldaVik.Tests.Engine
             patch.AddLink(null, source.Pins.Single(p => p.Name == "Output"), sink.Pins.Single(p => p.Name == "Input"));
             patch.Evaluate();
             Assert.Equal(3.5f, AutoSink.Last);
+        }
+
+        /// <summary>A pin that counts the times it is synced.</summary>
+        sealed class SyncedPin : IPin, IPinInstance, ISynchronizable
+        {
+            public int Syncs;
+            public bool AlwaysSync => true;
+            public void Sync() => Syncs++;
+            public IPinInstance RawInstance => this;
+            public string Name { get => "Input"; set { } }
+            public PinDirection Direction => PinDirection.Sink;
+            public PinType PinType => PinType.Data;
+            public bool IsConnected => false;
+            public IReadOnlyList<IPin> ConnectedPins => new IPin[0];
+            public int Order { get; set; }
+            public PropertyMetadata Metadata => null;
+            public SharpDX.Vector2 Position => default(SharpDX.Vector2);
+            public INode ParentNode => null;
+            public bool IsVisible { get; set; }
+            public bool AllowConnect(IPin other, bool replace) => false;
+            public void Connect(IPin otherpin) { }
+            public void Disconnect(IPin otherpin) { }
+            public event EventHandler OrderChanged { add { } remove { } }
+        }
+
+        /// <summary>A node holding only the given pins.</summary>
+        sealed class PinsNode : INode
+        {
+            public IReadOnlyList<IPin> Pins { get; set; }
+            public IPatch ParentPatch => null;
+            public INodeMetadata Metadata => null;
+            public IContent InnerContent { get; set; }
+            public INodeInstance NodeInstance { get; } = new ParamNode();
+            public Guid Id => Guid.Empty;
+            public string Name => "Pins";
+            public string Title => "Pins";
+            public float PositionX => 0;
+            public float PositionY => 0;
+            public event EventHandler Renamed { add { } remove { } }
+            public event EventHandler ContentChanged { add { } remove { } }
+        }
+
+        [Fact]
+        public void CachedEvaluatorSyncsTheInputPinsBeforeEachNodeInTheSortedList()
+        {
+            var pin = new SyncedPin();
+            int synced = -1;
+            var evaluator = new SeldaVik.Core.Engine.Patch.Evaluation.CachedPatchEvaluator { UseSortedList = true };
+            evaluator.AttachNode(new PinsNode { Pins = new IPin[] { pin } }, () => synced = pin.Syncs, true);
+
+            evaluator.Evaluate();
+
+            Assert.Equal(1, synced);
         }
     }
 }

@@ -162,7 +162,7 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
             for (int i = 0; i<noduplicates.Count;i++)
             {
                 var cache = noduplicates[i];
-                topologicalSorted[i] = cache.EvaluateAction;
+                topologicalSorted[i] = cache.Process;
             }
 
             List<Expression> expressions = new List<Expression>();
