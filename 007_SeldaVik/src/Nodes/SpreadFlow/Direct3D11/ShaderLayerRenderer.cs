@@ -96,11 +96,19 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11
         }
 
         /// <summary>
-        /// SpreadMax is fixed at 1, so the draw loop below makes one draw call per render.
+        /// SpreadMax is the largest slice count of the transforms and the effect's inputs, so the
+        /// draw loop below makes one draw call per slice; an empty spread draws nothing.
         /// </summary>
         public void Evaluate()
         {
-            SpreadMax = 1;
+            SpreadMax = transform.Value.SliceCount;
+            if (effectActions != null)
+            {
+                for (int i = 0; i < effectActions.SliceActions.Count; i++)
+                {
+                    SpreadMax = SpreadUtilities.SpreadMax(SpreadMax, effectActions.SliceActions[i]().SliceCount);
+                }
+            }
         }
 
         void TechniqueValueChanged()
