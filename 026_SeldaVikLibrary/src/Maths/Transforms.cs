@@ -399,16 +399,16 @@ namespace SeldaVik.Library.Maths
             float left = -1,
             float top = 1,
             float right = 1,
-            float bottom = 1,
+            float bottom = -1,
             float relativeToDistance = 1,
-            float nearPlane = -10,
+            float nearPlane = 0.01f,
             float farPlane = 10
          )
         {
             var mat1 = Matrix.PerspectiveOffCenterLH(left, right, bottom, top, nearPlane, farPlane);
-            // Horizontal and vertical scale are multiplied by relativeToDistance / nearPlane; with
-            // the defaults that is 1 / -10, so the image is shrunk tenfold and mirrored. A zero
-            // near plane divides by zero.
+            // Horizontal and vertical scale are multiplied by relativeToDistance / nearPlane, so
+            // left, right, top and bottom lie at relativeToDistance rather than on the near plane.
+            // A zero near plane divides by zero.
             var scaleFactor = relativeToDistance / nearPlane;
             mat1.M11 *= scaleFactor;
             mat1.M22 *= scaleFactor;

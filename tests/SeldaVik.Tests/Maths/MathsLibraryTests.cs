@@ -108,6 +108,16 @@ namespace SeldaVik.Tests.Maths
         }
 
         [Fact]
+        public void PerspectiveOffCenterWithItsDefaultsProjectsAPointInFrontOfIt()
+        {
+            // The window spans -1..1 at distance 1, so (0.5,0.5,5) lands at (0.1,0.1) inside the depth range.
+            Vector3 p = Vector3.TransformCoordinate(new Vector3(0.5f, 0.5f, 5), Transforms.PerpectiveOffCenter());
+            Assert.Equal(0.1f, p.X, 4);
+            Assert.Equal(0.1f, p.Y, 4);
+            Assert.InRange(p.Z, 0f, 1f);
+        }
+
+        [Fact]
         public void SegmentsPolarAndEulerKeepTheirGeometry()
         {
             var segment = Segments2d.Join(new Vector2(1, 1), new Vector2(1, 4));
