@@ -65,9 +65,13 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 
         public void Apply(GeometryModifierContext modifierContext)
         {
-            // When disabled, returns before the parent modifiers run, so they are skipped too.
+            // When disabled, the weight write is skipped but the parent modifiers still run, so
+            // upstream geometry changes pass through.
             if (!modifierInstance.Enabled)
+            {
+                modifierInstance.parentModifiers.ApplyAll(modifierContext);
                 return;
+            }
 
             // The weight is written before the parents run, so they see the updated weights.
             modifierInstance.Host.BuildFaceWeight(modifierContext, index);
