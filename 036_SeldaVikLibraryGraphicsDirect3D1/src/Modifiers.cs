@@ -180,13 +180,16 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         }
 
         /// <summary>
-        /// Writes the face weight at the stored index, then runs the parents. When disabled,
-        /// neither happens.
+        /// Writes the face weight at the stored index, then runs the parents. When disabled, only
+        /// the parents run.
         /// </summary>
         public void Apply(GeometryModifierContext modifierContext)
         {
             if (!modifierInstance.Enabled)
+            {
+                modifierInstance.parentModifiers.ApplyAll(modifierContext);
                 return;
+            }
 
             modifierInstance.Host.BuildFaceWeight(modifierContext, index);
 

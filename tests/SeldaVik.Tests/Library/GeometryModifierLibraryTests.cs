@@ -79,6 +79,29 @@ namespace SeldaVik.Tests.Library
         }
 
         /// <summary>
+        /// A disabled face weight writer skips its own write but still runs its parent modifiers.
+        /// </summary>
+        [Fact]
+        public void DisabledFaceWeightWriterStillRunsItsParents()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            int runs = 0;
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>())
+            using (var store = new GpuGeometryDataStore(device,
+                new GpuGeometryDescription { MaxVertexCount = 100, MaxIndexCount = 300, FaceWeightChannelCount = 1 },
+                baseShaders, GpuGeometryPrimitiveKind.Triangle))
+            using (var context = new GeometryModifierContext(device, store, device.GraphicsContext))
+            using (var write = new WriteFaceWeightModifier(device, null, null))
+            {
+                var parents = new Spread<GeometryModifierDelegate>(new GeometryModifierDelegate[] { c => runs++ }, 1);
+
+                write.This("", false, 0, parents)(context);
+
+                Assert.Equal(1, runs);
+            }
+        }
+
+        /// <summary>
         /// A disabled apply node that may not build a store while it has none (enable if null
         /// off) gives no geometry.
         /// </summary>
