@@ -73,7 +73,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11 {
             modifierInstance.Title = title;
             modifierInstance.Enabled = enabled;
             modifierInstance.parentModifiers = parentModifiers;
-            modifierInstance.Settings.FixedDisplacementStrength = strength;
+            generationSettings.FixedDisplacementStrength = strength;
+            modifierInstance.Settings = generationSettings;
             // Only stored here. The values are uploaded when Apply runs the hook, so the last call
             // to This before rendering wins.
             settings.X = ExtrudeFactor;

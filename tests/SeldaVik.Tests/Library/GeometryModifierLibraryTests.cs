@@ -102,6 +102,32 @@ namespace SeldaVik.Tests.Library
         }
 
         /// <summary>
+        /// The extrude-bevel operator hands its generation settings, with its strength, to the
+        /// modifier context when it runs.
+        /// </summary>
+        [Fact]
+        public void ExtrudeBevelRunsWithItsGenerationSettings()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            using (var baseShaders = device.ShaderCollectionFactory.CreateShaderCollection<BaseShaders>())
+            using (var store = new GpuGeometryDataStore(device, new GpuGeometryDescription { MaxVertexCount = 100, MaxIndexCount = 300 },
+                baseShaders, GpuGeometryPrimitiveKind.Quad))
+            using (var context = new GeometryModifierContext(device, store, device.GraphicsContext))
+            using (var extrude = new ExtrudeBevelQuadModifier(device, null, null))
+            {
+                var generation = GeometryModifierContext.ModifierSettings.Default;
+                generation.FixedGeneration = 1;
+
+                extrude.This("", true, new Vector3(2), 1f, 1f, generation, new Spread<GeometryModifierDelegate>())(context);
+
+                var settings = (GeometryModifierContext.ModifierSettings)typeof(GeometryModifierContext)
+                    .GetField("settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context);
+                Assert.Equal(1, settings.FixedGeneration);
+                Assert.Equal(new Vector3(2), settings.FixedDisplacementStrength);
+            }
+        }
+
+        /// <summary>
         /// A disabled apply node that may not build a store while it has none (enable if null
         /// off) gives no geometry.
         /// </summary>
