@@ -186,7 +186,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 					}
 					else
 					{
-						graphicsContext.SetPipelineState(spriteShaders.VertexColor_TextureSpriteColor);
+						graphicsContext.SetPipelineState(spriteShaders.VertexColor);
 						return;
 					}
 
