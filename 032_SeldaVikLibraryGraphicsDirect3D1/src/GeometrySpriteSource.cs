@@ -135,7 +135,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 						}
 						else
 						{
-							graphicsContext.SetPipelineState(spriteShaders.VertexColor_TextureSpriteColor);
+							graphicsContext.SetPipelineState(spriteShaders.VertexColor_TextureSpriteColor_TextureColor);
 							return;
 						}
 					}
