@@ -69,16 +69,16 @@ namespace SeldaVik.Library.Timeline
             var track = clips.Timeline.FindTrackById(clipId);
             if (track != null)
             {
+               currentTrack = track;
+
+               currentTrack.KeyFrameAdded += OnChange;
+               currentTrack.KeyFrameRemoved += OnChange;
+               currentTrack.KeyFramesChanged += Change2;
+
                // A track needs at least two keyframes to define a time span. With one or zero
-               // keyframes the node returns null and does not subscribe to the track.
+               // keyframes the node returns null until a keyframe edit resets it.
                if (track.RawKeyFrames.Count > 1)
                {
-                  currentTrack = track;
-
-                  currentTrack.KeyFrameAdded += OnChange;
-                  currentTrack.KeyFrameRemoved += OnChange;
-                  currentTrack.KeyFramesChanged += Change2;
-
                   var evaluator = GetTrackEvaluator<T>(track);
                   if (evaluator != null)
                   {
