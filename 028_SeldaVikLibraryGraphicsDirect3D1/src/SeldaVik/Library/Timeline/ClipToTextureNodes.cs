@@ -91,7 +91,7 @@ namespace SeldaVik.Library.Timeline
                      // The count is truncated, so the last key itself is usually not sampled. For
                      // example, a 2.5 second span at 60 fps gives 150 texels covering times 0 to
                      // 149/60.
-                     int texel_count = (int)(dt * currentFramesPerSecond);
+                     int texel_count = Math.Max(1, (int)(dt * currentFramesPerSecond));
 
                      var values = new T[texel_count];
 
