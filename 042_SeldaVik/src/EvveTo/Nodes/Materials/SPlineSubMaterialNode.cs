@@ -46,7 +46,7 @@ namespace EvveTo.Nodes.Materials
 
         protected override bool CanRender
         {
-            get { return splines != null && ShaderInstance != null; }
+            get { return splines != null && subshader != null && ShaderInstance != null; }
         }
 
         protected override bool StaticShader
