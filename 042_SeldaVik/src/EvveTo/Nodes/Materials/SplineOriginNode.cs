@@ -177,13 +177,14 @@ namespace EvveTo.Nodes.Materials
         }
 
         /// <summary>
-        /// Persists the compiled bytecode so player mode can load it without compiling.
+        /// Persists the compiled bytecode so player mode can load it without compiling; null
+        /// while no effect has been compiled or loaded.
         /// </summary>
         public byte[] PersistObject
         {
             get
             {
-                return (byte[])effect.ByteCode;
+                return (byte[])effect?.ByteCode;
             }
         }
         public void LoadObject(byte[] data)
