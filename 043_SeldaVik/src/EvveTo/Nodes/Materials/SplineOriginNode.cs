@@ -180,14 +180,14 @@ namespace EvveTo.Nodes.Materials
         FeralTic.DX11.DX11Effect effect;
 
         /// <summary>
-        /// Serialises the compiled effect byte code; needs an effect to have been compiled or
+        /// Serialises the compiled effect byte code; null while no effect has been compiled or
         /// loaded.
         /// </summary>
         public byte[] BinaryData
         {
             get
             {
-                return this.effect.ByteCode;
+                return this.effect?.ByteCode;
             }
         }
 
