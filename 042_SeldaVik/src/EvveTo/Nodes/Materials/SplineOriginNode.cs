@@ -266,7 +266,18 @@ namespace EvveTo.Nodes.Materials
         #endregion
 
         public void Dispose()
-        {            
+        {
+            Container.Context.OnBeginFrame -= Context_OnBeginFrame;
+            if (instance != null)
+            {
+                instance.Dispose();
+                instance = null;
+            }
+            if (effect != null)
+            {
+                effect.Dispose();
+            }
+            splines.Dispose();
         }
     }
 }
