@@ -285,6 +285,10 @@ namespace EvveTo.Nodes.Materials
                 this.instance.Dispose();
                 this.instance = null;
             }
+            if (this.effect != null)
+            {
+                this.effect.Dispose();
+            }
             IDisposable disposableSplines = this.splines as IDisposable;
             if (disposableSplines != null)
             {
