@@ -194,7 +194,7 @@ namespace EvveTo.Nodes.Materials
 
         /// <summary>
         /// Outside player mode the host code is recompiled with the script. In player mode the
-        /// effect loaded by LoadObject is reused.
+        /// effect loaded by LoadObject is reused, and without one no instance is made.
         /// </summary>
         private void CompileShader()
         {
@@ -204,7 +204,7 @@ namespace EvveTo.Nodes.Materials
                 effect = DX11Effect.CompileFromString(code, subshader.Handler);
             }
 
-            if (effect.IsCompiled)
+            if (effect != null && effect.IsCompiled)
             {
                 // The previous instance is disposed before replacement, so each recompile leaves
                 // only one live instance.
