@@ -214,7 +214,7 @@ namespace EvveTo.Nodes.Materials
                 var code = SeldaVik.DX11.EffectManager.Instance.GetHostCode("splines.SplineCSOrigin");
                 this.effect = FeralTic.DX11.DX11Effect.CompileFromString(code, this.subshader.Handler);
             }
-            if (this.effect.IsCompiled)
+            if (this.effect != null && this.effect.IsCompiled)
             {
                 if (this.instance != null)
                 {
