@@ -43,7 +43,6 @@ namespace SeldaVik.Nodes.RootPatch.System
 
         public void AssignContainer(IRootNodeContainer container)
         {
-            // Enabled is created but never read, so the node connects whatever this value is.
             enabled = container.CreateParameter("Enabled", false);
             host = container.CreateParameter("Host", "127.0.0.1");
             port = container.CreateParameter("Port", 12777);
@@ -57,29 +56,33 @@ namespace SeldaVik.Nodes.RootPatch.System
                   new TimelineCommandFactory(this.timeline));
 
             this.commandProcessor = new OSCCommandProcessor(commandDictionary);
-
-            this.receiver = new PatchCommandReceiver(
-                project.MainGraph, timeline, commandProcessor, new RuntimeCommandDispatcher());
-
-            // Connects once using the host and port present at assign time, and later edits to
-            // these parameters do not reconnect.
-            try
-            {
-                this.receiver.Connect(host.Value, port.Value);
-                // Connected stays false when Connect throws, because the exception is swallowed
-                // and nothing else reports it.
-                this.connected.Value = true;
-            }
-            catch (Exception)
-            { }
         }
 
         /// <summary>
-        /// Applies queued commands on the evaluation thread, which runs even if the earlier connect
-        /// failed.
+        /// Applies queued commands on the evaluation thread while the node is enabled, which runs
+        /// even if the earlier connect failed.
         /// </summary>
         public void Evaluate()
         {
+            if (!enabled.Value)
+                return;
+            if (this.receiver == null)
+            {
+                this.receiver = new PatchCommandReceiver(
+                    project.MainGraph, timeline, commandProcessor, new RuntimeCommandDispatcher());
+
+                // Connects once using the host and port present when the node is first enabled,
+                // and later edits to these parameters do not reconnect.
+                try
+                {
+                    this.receiver.Connect(host.Value, port.Value);
+                    // Connected stays false when Connect throws, because the exception is swallowed
+                    // and nothing else reports it.
+                    this.connected.Value = true;
+                }
+                catch (Exception)
+                { }
+            }
             receiver.Flush();
         }
 
