@@ -165,5 +165,48 @@ namespace SeldaVik.Tests.Network
                 p.Until(() => p.B.RootPatch.FindNode(node.Id) != null);
             }
         }
+
+        class ReceiverProvider : INodeInstanceProvider
+        {
+            public readonly object Node;
+            public ReceiverProvider(IGlobalNodeLister lister, Project project) => Node = new SeldaVik.Nodes.RootPatch.System.CommandReceiverNode(lister, project, project.Timeline);
+            public object GetInstance(Guid id, Type t) => Node;
+            public object GetInstance(Guid id, Type t, Type s) => Node;
+        }
+
+        // The command receiver node (flt.root.commandReceiver) made with Enabled off, as it is
+        // by default, neither connects nor takes the peer's graph; once enabled, it does both.
+        [Fact]
+        public void CommandReceiverNodeConnectsOnlyOnceEnabled()
+        {
+            using (var p = new Peers())
+            {
+                var early = p.Add("test.GainNode", 5);
+                var context = new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded);
+                var project = new Project(new SeldaVik.Runtime.ControlLayout.GlobalControlLayout(), context, new MainGraphFactory(context, p.Lister), new TimelineManagerBase(new Timeline()), new ClipManagerBase());
+                var provider = new ReceiverProvider(p.Lister, project);
+                var meta = new NodeMetadata(new RootPatchNodeAttribute { Name = "CommandReceiver", SystemName = "flt.root.commandReceiver" },
+                    typeof(RootPatch), new AssemblyTypeNodeBuilder(provider, provider.Node.GetType()));
+                var receiver = (Node)((IInternalPatch)project.MainGraph.RootPatch).CreateNode(null, new NodeCreationArgs("flt.root.commandReceiver", 0, 0), new NodeInstanceCreationArguments(meta));
+                receiver.FindParameter("Port").SetValueAsString(p.Port.ToString());
+                var evaluate = (Action)((IRootNodeInstance)receiver.NodeInstance).Evaluate;
+                try
+                {
+                    for (int i = 0; i < 10; i++) { p.Dispatcher.Flush(); evaluate(); Thread.Sleep(10); }
+                    Assert.Equal("0", receiver.FindParameter("Connected").Persist);
+                    Assert.Null(project.MainGraph.RootPatch.FindNode(early.Id));
+
+                    receiver.FindParameter("Enabled").SetValueAsString("1");
+                    CommandNetworkTests.Until(() => project.MainGraph.RootPatch.FindNode(early.Id) != null, () => { p.Dispatcher.Flush(); evaluate(); });
+                    Assert.Equal("1", receiver.FindParameter("Connected").Persist);
+                }
+                finally
+                {
+                    var patchReceiver = provider.Node.GetType().GetField("receiver", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider.Node);
+                    if (patchReceiver != null)
+                        ((TcpClientReceiver)typeof(PatchCommandReceiver).GetField("tcpReceiver", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(patchReceiver))?.Stop();
+                }
+            }
+        }
     }
 }
