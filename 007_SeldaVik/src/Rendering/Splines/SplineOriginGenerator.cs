@@ -137,6 +137,10 @@ namespace SeldaVik.Rendering.Splines
         public void Dispose()
         {
             DisposeBuffers();
+            shader.Dispose();
+            drawer.Dispose();
+            indirectDispatchBuffer.Dispose();
+            countbuffer.Dispose();
         }
         private void DisposeBuffers()
         {
