@@ -124,10 +124,12 @@ namespace SeldaVik.Tests.Rendering
             using (var context = new RenderContext(device))
             {
                 var origin = Create(device, context, typeof(SplineOriginNode));
-                var positions = ((ISplineGeometryObject)origin.Instance).Splines.PositionBuffer;
-                Assert.False(positions.Buffer.IsDisposed);
+                var splines = (SplineOriginGenerator)((ISplineGeometryObject)origin.Instance).Splines;
+                Assert.False(splines.PositionBuffer.Buffer.IsDisposed);
                 ((IDisposable)origin.Instance).Dispose();
-                Assert.True(positions.Buffer.IsDisposed);
+                Assert.True(splines.PositionBuffer.Buffer.IsDisposed);
+                Assert.True(splines.CountBuffer.Buffer.IsDisposed);
+                Assert.True(splines.IndirectDispatchBuffer.ArgumentBuffer.IsDisposed);
             }
         }
 
