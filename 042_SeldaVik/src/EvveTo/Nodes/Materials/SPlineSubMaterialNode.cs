@@ -266,8 +266,8 @@ namespace EvveTo.Nodes.Materials
         public byte[] PersistObject
         {
             // Returns the compiled bytecode so playback-only mode can load it without the shader
-            // compiler.
-            get { return (byte[])effect.ByteCode; }
+            // compiler; null while no effect has been compiled or loaded.
+            get { return (byte[])effect?.ByteCode; }
         }
 
         public void LoadObject(byte[] data)
