@@ -133,8 +133,9 @@ namespace SeldaVik.Tests.Rendering
             }
         }
 
-        // The registry's SplineSub material (flt.dx11.sg.dmat.splinesub) draws its splines with
-        // its sub-shader, and once the sub-shader is unlinked it draws nothing, without failing.
+        // The registry's SplineSub material (flt.dx11.sg.dmat.splinesub) has no bytecode to
+        // persist before it has an effect; it draws its splines with its sub-shader, and once the
+        // sub-shader is unlinked it draws nothing, without failing.
         [Fact]
         public void SplineSubMaterialDrawsNothingOnceItsSubShaderIsUnlinked()
         {
@@ -142,6 +143,7 @@ namespace SeldaVik.Tests.Rendering
             using (var context = new RenderContext(device))
             {
                 var material = SeldaVik.Tests.SceneGraph.SceneGraphNodes.Create(device, context, new FlareApplicationContext(new CompositeLogger(), AppMode.Embedded), "flt.dx11.sg.dmat.splinesub");
+                Assert.Null(((IBinaryPersistableNodeInstance)material.Instance).PersistObject);
                 var code = "float4 VS(float4 p : POSITION) : SV_Position { return p; }\n"
                     + "float4 PS(float4 p : SV_Position) : SV_Target { return p; }\n"
                     + string.Concat(new[] { "RenderShadow", "RenderForward", "RenderMRT" }.Select(t =>
