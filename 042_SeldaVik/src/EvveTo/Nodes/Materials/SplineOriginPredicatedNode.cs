@@ -225,8 +225,8 @@ namespace EvveTo.Nodes.Materials
         {
             get
             {				
-                // Throws if no effect has been compiled or loaded yet.
-                return this.effect.ByteCode;
+                // Null while no effect has been compiled or loaded yet.
+                return this.effect?.ByteCode;
             }
         }
 
@@ -250,7 +250,7 @@ namespace EvveTo.Nodes.Materials
 
             // A failed compile keeps the previous instance, because it is disposed only after
             // success.
-            if (this.effect.IsCompiled)
+            if (this.effect != null && this.effect.IsCompiled)
             {
                 if (this.instance != null)
                 {
@@ -284,6 +284,7 @@ namespace EvveTo.Nodes.Materials
                 this.instance.Dispose();
                 this.instance = null;
             }
+            if (this.effect != null) this.effect.Dispose();
             IDisposable disposableSplines = this.splines as IDisposable;
             if (disposableSplines != null) disposableSplines.Dispose();
         }
