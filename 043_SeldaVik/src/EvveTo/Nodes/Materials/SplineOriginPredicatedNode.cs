@@ -131,7 +131,7 @@ namespace EvveTo.Nodes.Materials
         {
             get
             {
-                return this.effect.ByteCode;
+                return this.effect?.ByteCode;
             }
         }
 
@@ -155,7 +155,7 @@ namespace EvveTo.Nodes.Materials
                 this.effect = FeralTic.DX11.DX11Effect.CompileFromString(code, this.subshader.Handler);
             }
             
-            if (this.effect.IsCompiled)
+            if (this.effect != null && this.effect.IsCompiled)
             {
                 if (this.instance != null)
                 {
@@ -230,6 +230,10 @@ namespace EvveTo.Nodes.Materials
             {
                 this.instance.Dispose();
                 this.instance = null;
+            }
+            if (this.effect != null)
+            {
+                this.effect.Dispose();
             }
             var disposable = this.splines as IDisposable;
             if (disposable != null)
