@@ -203,6 +203,10 @@ namespace EvveTo.Nodes.Materials
                 instance.Dispose();
                 instance = null;
             }
+            if (effect != null)
+            {
+                effect.Dispose();
+            }
             IDisposable disposableSplines = ((object)splines) as IDisposable;
             if (disposableSplines != null)
             {
@@ -217,7 +221,7 @@ namespace EvveTo.Nodes.Materials
         {
             get
             {
-                return (byte[])effect.ByteCode;
+                return (byte[])effect?.ByteCode;
             }
         }
         public void LoadObject(byte[] data)
@@ -237,7 +241,7 @@ namespace EvveTo.Nodes.Materials
                 effect = DX11Effect.CompileFromString(basecode, subshader.Handler);
             }
 
-            if (effect.IsCompiled)
+            if (effect != null && effect.IsCompiled)
             {
                 // Disposing the old instance first keeps a single live instance per recompile.
                 if (instance != null)
