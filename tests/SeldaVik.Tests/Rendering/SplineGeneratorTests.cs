@@ -102,7 +102,7 @@ namespace SeldaVik.Tests.Rendering
             return new SubObjectSourcePin<T> { Value = value };
         }
 
-        // The registry's SplineOrigin (flt.dx11.sg.spl.csorig) in the player, linked to a
+        // SplineOrigin (flt.dx11.sg.spl.csorig) in the player, linked to a
         // sub-shader with no saved bytecode, makes no effect and has none to persist.
         [Fact]
         public void SplineOriginWithoutBytecodeMakesAndPersistsNoEffect()
@@ -116,7 +116,7 @@ namespace SeldaVik.Tests.Rendering
             }
         }
 
-        // Disposing the registry's SplineOrigin (flt.dx11.sg.spl.csorig) releases its spline buffers.
+        // Disposing SplineOrigin (flt.dx11.sg.spl.csorig) releases its spline buffers.
         [Fact]
         public void SplineOriginReleasesItsSplineBuffersOnDispose()
         {
