@@ -162,8 +162,9 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             //clear
             graphicsContext.ClearWriteView(countWriteBuffer, 0);
 
-            // The scatter draw uses whatever pipeline state is still bound after the count render,
-            // plus the finest offset volume in vertex slot 1.
+            // The scatter draw uses the index writing pipeline, plus the finest offset volume in
+            // vertex slot 1.
+            graphicsContext.SetPipelineState(shaders.WriteIndices());
             graphicsContext.ResourceBindings.AttachTextureReadView(OffsetTexturesMipReadViews[0], 1, ResourceBindingStageFlags.Vertex);
             graphicsContext.ResourceBindings.AttachBufferWriteViewToOutputMerger(countWriteBuffer, 0, 0);
             graphicsContext.ResourceBindings.AttachBufferWriteViewToOutputMerger(offsetWriteBuffer, 1, 0);
