@@ -129,6 +129,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
 
             // Upward pass: each mip level is reduced from the level above it. level halves each
             // step and finishes at the smallest mip size.
+            graphicsContext.SetComputeState(shaders.Count());
             for (int i = 1; i < CountTexturesMipReadViews.Length; i++)
             {
                 level /= 2;
@@ -144,6 +145,7 @@ namespace SeldaVik.Graphics.Direct3D11.Algorithms
             // Downward pass, from the coarsest level to the finest. Each offset level reads the
             // counts at its own level and the offsets one level coarser, so the coarsest offset
             // mip is never written here.
+            graphicsContext.SetComputeState(shaders.Offsets());
             for (int i = 1; i < CountTexturesMipReadViews.Length; i++)
             {
                 level *= 2;
