@@ -136,9 +136,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             renderer.ApplyShading(graphicsContext, environmentMap, irradianceMap);
 
             #region RenderTransparentLayers
-            // Collection starts from the incoming post processors; transparent objects are then
-            // added as one more command, so they go through the post chain.
-            postProcessorRegister.BeginCollect(postProcessors);
+            // Collection starts from the incoming post processors (none while they are disabled);
+            // transparent objects are then added as one more command, so they go through the post chain.
+            postProcessorRegister.BeginCollect(enablePostProcessors ? postProcessors : Array.Empty<ScenePostProcessorDelegate>());
 
             if (transparentLayers != null && transparentLayers.SliceCount > 0)
             {
@@ -154,9 +154,9 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             #endregion
 
 
-            // The single & evaluates both sides; the result is the same as && because Count has no
-            // side effects.
-            if (commands.Count > 0 &  enablePostProcessors)
+            // With post processors disabled only the transparent objects can be registered, so
+            // they are still drawn.
+            if (commands.Count > 0)
             {
                 postProcessorContext.SetSceneResult(
                     camera, 
