@@ -194,7 +194,7 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             layerContext.DepthReadView = GBuffers.DepthReadView;
             
   
-            postProcessorRegister.BeginCollect( renderData.postProcessors );
+            postProcessorRegister.BeginCollect( renderData.renderOptions.EnablePostProcessors ? renderData.postProcessors : Array.Empty<ScenePostProcessorDelegate>() );
 
             if( renderData.transparentLayers.HasValidElement() )
             {
@@ -204,10 +204,10 @@ namespace SeldaVik.Graphics.Direct3D11.SceneRenderer
             }
 
        
-            // Post-processing runs only when at least one command is registered and the options
-            // enable it. A registered transparent unit alone is therefore dropped when
-            // post-processors are disabled.
-            if( postProcessorRegister.Commands.Count > 0  && renderData.renderOptions.EnablePostProcessors )
+            // Post-processing runs only when at least one command is registered. With
+            // post-processors disabled none is collected, so a registered transparent unit runs
+            // alone.
+            if( postProcessorRegister.Commands.Count > 0 )
             {
                 // When unlit, the diffuse buffer stands in for the shaded result.
                 if( !renderOptions.ForceUnlit )

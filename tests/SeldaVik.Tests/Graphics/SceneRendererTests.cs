@@ -57,6 +57,23 @@ namespace SeldaVik.Tests.Graphics
             renderer.Dispose();
         }
 
+        /// <summary>The deferred path draws transparent layers with post processors disabled too.</summary>
+        [Fact]
+        public void DeferredSceneDrawsTransparentLayersWithPostProcessorsDisabled()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            var data = CreateSceneData(RenderPath.Deferred);
+            bool drawn = false;
+            data.transparentLayers = new Spread<RenderLayerItem>(new[] { RenderLayerItem.Group("glass", c => drawn = true) });
+
+            var renderer = new SceneRendererClass(device);
+            renderer.PrepareScene(data);
+            renderer.RenderScene(data);
+
+            Assert.True(drawn);
+            renderer.Dispose();
+        }
+
         /// <summary>
         /// Any path but Deferred renders forward: one frame buffer of the render size, with no
         /// emissive target.
