@@ -28,6 +28,10 @@ namespace SeldaVik.Library.Graphics.Direct3D11
         private Core.Collections.Spread<Color4> color;
         private Core.Collections.Spread<float> size;
 
+        // The pins' one-slice defaults, taken for a null or empty colour or size list.
+        private readonly Core.Collections.Spread<Color4> defaultColor = new Core.Collections.Spread<Color4>(new[] { new Color4(1f) });
+        private readonly Core.Collections.Spread<float> defaultSize = new Core.Collections.Spread<float>(new[] { 1f });
+
         private DynamicStructuredBuffer positionBuffer;
         private DynamicStructuredBuffer sizeBuffer;
         private DynamicStructuredBuffer colorBuffer;
@@ -62,8 +66,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
             [Default(1f)] Core.Collections.Spread<float> size)
         {
             this.position = position;
-            this.color = color;
-            this.size = size;
+            this.color = color != null && color.SliceCount > 0 ? color : defaultColor;
+            this.size = size != null && size.SliceCount > 0 ? size : defaultSize;
             return this;
         }
 
@@ -102,8 +106,8 @@ namespace SeldaVik.Library.Graphics.Direct3D11
                     positionBuffer = graphicsDevice.ResourceFactory.CreateDynamicStructuredBuffer<Vector3>(position.SliceCount);
                     positionBufferView = positionBuffer.AcquireReadView();
                 }
-                // Colour and size are assumed non-null here; their lists may be shorter than the
-                // position list and are sized independently.
+                // Colour and size hold at least one slice here (This takes the defaults for null or
+                // empty lists); they may be shorter than the position list and are sized independently.
                 if (colorBuffer != null && colorBuffer.ElementCount != color.SliceCount)
                 {
                     colorBufferView.Dispose();

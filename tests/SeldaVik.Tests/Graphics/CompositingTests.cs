@@ -179,5 +179,24 @@ namespace SeldaVik.Tests.Graphics
                 Assert.Equal(28u, offsets.particleStride);
             }
         }
+
+        /// <summary>
+        /// The spread sprite source takes an empty colour list and no size list as the pins'
+        /// one-slice defaults: a count of 1 each beside the positions.
+        /// </summary>
+        [Fact]
+        public void SpreadSpriteSourceTakesAnEmptyColourListAsTheDefault()
+        {
+            var device = Direct3D11DeviceReadbackTests.CreateDevice();
+            using (var layerContext = new RenderLayerContext(device, device.GraphicsContext))
+            using (var source = new SeldaVik.Library.Graphics.Direct3D11.SpreadSpriteSource(device))
+            {
+                source.This(new SeldaVik.Core.Collections.Spread<Vector3>(new Vector3[3]), new SeldaVik.Core.Collections.Spread<Color4>(), null);
+                source.Attach(layerContext, SpriteSinkFlags.None);
+
+                var cbuffer = (DynamicConstantBuffer)typeof(SeldaVik.Library.Graphics.Direct3D11.SpreadSpriteSource).GetField("bufferCountBuffer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(source);
+                Assert.Equal(new Int4(3, 1, 1, 0), device.GraphicsContext.ReadbackPipeline.ReadBufferDebug<Int4>(cbuffer)[0]);
+            }
+        }
     }
 }
