@@ -53,6 +53,13 @@ namespace SeldaVik.Tests.Engine
         public void Evaluate() { }
     }
 
+    public class EventParamNode : IRootNodeInstance
+    {
+        public static IRootNodeContainer Container;
+        public void AssignContainer(IRootNodeContainer container) { Container = container; container.CreateEventSource<float>("Events"); container.CreateDataSink<float>("Input", 1f); }
+        public void Evaluate() { }
+    }
+
     public class AutoSource : IAutomatonNodeInstance
     {
         IDataSource<float> output;
@@ -170,6 +177,18 @@ namespace SeldaVik.Tests.Engine
             var items = c.CreateDataSinkCollector<float>(new PropertyMetadata("Items"));
             c.EndBulkUpdate();
             Assert.Contains(node.Pins, p => p.RawInstance == items);
+        }
+
+        [Fact]
+        public void BulkUpdateKeepsTheEventPinsAndPrunesDataPins()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            var node = Add((IInternalPatch)graph.RootPatch, typeof(EventParamNode), "test.eventparam", false);
+            var c = EventParamNode.Container;
+            c.BeginBulkUpdate();
+            c.EndBulkUpdate();
+            Assert.Equal(new[] { "Events" }, node.Pins.Select(p => p.Name).ToArray());
         }
 
         [Fact]

@@ -283,7 +283,7 @@ namespace SeldaVik.Graph.Model
         private bool bulkupdate = false;
         /// <summary>
         /// Bulk update: Begin clears the set of kept pins, Create calls made before End reuse
-        /// matching pins, and End deletes every pin that was not requested again.
+        /// matching pins, and End deletes every data pin that was not requested again.
         /// </summary>
         public void BeginBulkUpdate()
         {
@@ -296,13 +296,13 @@ namespace SeldaVik.Graph.Model
             // The pins are copied first because DeletePin removes items from inputs and outputs,
             // which would break enumeration of those lists.
             var pinstodelete = new List<DataPin>();
-            // The foreach casts every entry to DataPin, so both lists must hold only DataPin
-            // instances at this point.
-            foreach (DataPin pin in inputs)
+            // Only data pins are pruned: the event Create methods reuse no pin, so event pins are
+            // never recorded in currentlist.
+            foreach (var pin in inputs.OfType<DataPin>())
             {
                 pinstodelete.Add(pin);
             }
-            foreach (DataPin pin in outputs)
+            foreach (var pin in outputs.OfType<DataPin>())
             {
                 pinstodelete.Add(pin);
             }
