@@ -121,6 +121,7 @@ namespace SeldaVik.Nodes.RootPatch
 
                 if (tex != null)
                 {
+                    this.newDevice.GraphicsContext.PopFrameBuffer();
                     ctx.ClearRenderTargetsAndDepthStencil();
                 }
 
