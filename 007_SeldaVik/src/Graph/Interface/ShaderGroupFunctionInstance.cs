@@ -45,13 +45,26 @@ namespace SeldaVik.Graph.Interface
         protected override void Initialized()
         {
             function = Container.CreateEnumParameter("Function");
-            // The enum lists every function name in the library, but pins are built from the first
-            // function only, so choosing another function does not rebuild pins.
+            // The enum lists every function name in the library; pins are built from the first
+            // function and rebuilt from the chosen one whenever the choice changes.
             function.SetEnum(new SeldaVik.Core.DynamicEnum("function",
                 Library.Functions.Select(f => f.Description.Name).ToArray()));
 
             function.ValueChanged += (object sender, EventArgs args) =>
                 {
+                    // Pins of the same name and type are kept, so their links stay.
+                    inputs.Clear();
+                    outputs.Clear();
+                    output = null;
+                    ((ShaderNodeContainer)Container).CleanController();
+                    Container.PinFactory.BeginBulkUpdate();
+                    Utils.ConstructPins(Container,
+                        this.Library.Functions[function.Value],
+                        ipc => inputs.Add(ipc),
+                        (idx, osd) => outputs.Add(osd),
+                        (rsd) => output = rsd);
+                    Container.PinFactory.EndBulkUpdate();
+
                     // Changing the function invalidates the whole shader patch so the call is
                     // regenerated.
                     Container.ShaderPatch.Invalidate();
