@@ -184,6 +184,8 @@ namespace SeldaVik.Core.Engine.Patch.Evaluation
                 expressions.Add(evaluate_mc);
             }
 
+            // .NET Framework refuses a block of no expressions, as a patch with no nodes gives.
+            if (expressions.Count == 0) expressions.Add(Expression.Empty());
             var block = Expression.Block(expressions.ToArray());
 
              // Compiling is costly, which is why the result is cached until Resort clears it.
