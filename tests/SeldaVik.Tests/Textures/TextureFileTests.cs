@@ -100,7 +100,8 @@ namespace SeldaVik.Tests.Textures
         [Theory]
         [InlineData(PlayMode.Loop, 7, 3)]
         [InlineData(PlayMode.Repeat, 5, 1)]
-        [InlineData(PlayMode.PingPong, 5, 3)]
+        [InlineData(PlayMode.PingPong, 5, 1)]
+        [InlineData(PlayMode.PingPong, 4, 2)]
         public void FolderTextureFeedsTheWriterThatSavesTheImagePickedByPlayMode(PlayMode mode, int index, int expected)
         {
             var colors = new[] { Color.FromArgb(255, 255, 0, 0), Color.FromArgb(255, 0, 255, 0), Color.FromArgb(255, 0, 0, 255), Color.FromArgb(255, 9, 9, 9) };
@@ -108,7 +109,8 @@ namespace SeldaVik.Tests.Textures
                 SaveImage(i + ".png", colors[i]);
             var output = Path.Combine(folder, "out.bmp");
             var reader = FolderToWriter("png", output);
-            // Loop clamps the index, Repeat wraps it and PingPong runs it back: 5 of 4 files is 3.
+            // Loop clamps the index, Repeat wraps it and PingPong runs it back from the last file:
+            // 5 of 4 files is 1 both ways, and PingPong's 4 is 2.
             Parameter<PlayMode>(reader, "Play Mode").Value = mode;
             Parameter<int>(reader, "Frame Index").Value = index;
             graph.Evaluate();
@@ -120,6 +122,28 @@ namespace SeldaVik.Tests.Textures
             var picked = int.Parse(Path.GetFileNameWithoutExtension(Directory.GetFiles(folder, "*.png")[expected]));
             using (var saved = new Bitmap(output))
                 Assert.Equal(colors[picked].ToArgb(), saved.GetPixel(1, 1).ToArgb());
+        }
+
+        [Theory]
+        [InlineData(PlayMode.PingPong, new[] { 0, 1, 2, 1, 0, 1, 2 })]
+        public void FolderTextureStepsThroughThreeFilesByPlayMode(PlayMode mode, int[] expected)
+        {
+            // File i is i + 1 pixels wide, so the output's width names the file picked.
+            for (int i = 0; i < 3; i++)
+                using (var image = new Bitmap(i + 1, 1))
+                    image.Save(Path.Combine(folder, i + ".png"));
+            var reader = Add(typeof(FolderTextureNode));
+            Parameter<string>(reader, "Path").Value = folder;
+            Parameter<string>(reader, "Extension").Value = "png";
+            Parameter<PlayMode>(reader, "Play Mode").Value = mode;
+            var files = Directory.GetFiles(folder, "*.png");
+            var output = (SeldaVik.Core.IDataSource<IDxTexture2D>)reader.Pins.Single(p => p.Name == "Output").RawInstance;
+            for (int index = 0; index < expected.Length; index++)
+            {
+                Parameter<int>(reader, "Frame Index").Value = index;
+                graph.Evaluate();
+                Assert.Equal(int.Parse(Path.GetFileNameWithoutExtension(files[expected[index]])) + 1, output.Value.Width);
+            }
         }
 
         [Fact]

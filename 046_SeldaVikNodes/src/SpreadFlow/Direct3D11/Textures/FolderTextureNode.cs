@@ -137,7 +137,7 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
                             idx = (int)ValueMap.MapWrap(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
                             break;
                         case PlayMode.PingPong:
-                            idx = (int)ValueMap.MapMirror(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
+                            idx = currentFolderContent.SliceCount == 1 ? 0 : (int)Math.Round(ValueMap.MapMirror(idx, 0, currentFolderContent.SliceCount - 1, 0, currentFolderContent.SliceCount - 1));
                             break;
                     }
 
