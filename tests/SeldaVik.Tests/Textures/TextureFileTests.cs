@@ -125,6 +125,7 @@ namespace SeldaVik.Tests.Textures
         }
 
         [Theory]
+        [InlineData(PlayMode.Repeat, new[] { 0, 1, 2, 0, 1, 2, 0 })]
         [InlineData(PlayMode.PingPong, new[] { 0, 1, 2, 1, 0, 1, 2 })]
         public void FolderTextureStepsThroughThreeFilesByPlayMode(PlayMode mode, int[] expected)
         {

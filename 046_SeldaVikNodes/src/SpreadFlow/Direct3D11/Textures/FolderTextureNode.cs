@@ -133,8 +133,8 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
                             idx = MathUtil.Clamp(idx, 0, currentFolderContent.SliceCount - 1);
                             break;
                         case PlayMode.Repeat:
-                            // Here the range runs 0 to SliceCount, not SliceCount - 1.
-                            idx = (int)ValueMap.MapWrap(idx, 0, currentFolderContent.SliceCount, 0, currentFolderContent.SliceCount);
+                            // Repeat wraps, so with 5 files an index of 7 selects file 2.
+                            idx = ((idx % currentFolderContent.SliceCount) + currentFolderContent.SliceCount) % currentFolderContent.SliceCount;
                             break;
                         case PlayMode.PingPong:
                             idx = currentFolderContent.SliceCount == 1 ? 0 : (int)Math.Round(ValueMap.MapMirror(idx, 0, currentFolderContent.SliceCount - 1, 0, currentFolderContent.SliceCount - 1));
