@@ -148,6 +148,19 @@ namespace SeldaVik.Tests.Textures
         }
 
         [Fact]
+        public void FolderTextureReleasesItsOutputWhenDeleted()
+        {
+            SaveImage("a.png", Color.Red);
+            var reader = Add(typeof(FolderTextureNode));
+            Parameter<string>(reader, "Path").Value = folder;
+            Parameter<string>(reader, "Extension").Value = "png";
+            graph.Evaluate();
+            var texture = ((SeldaVik.Core.IDataSource<IDxTexture2D>)reader.Pins.Single(p => p.Name == "Output").RawInstance).Value;
+            patch.RemoveNode(null, reader);
+            Assert.True(texture.Resource.IsDisposed);
+        }
+
+        [Fact]
         public void EmbeddedPlayerLoadsAFileTextureFromItsResourcesAtOnce()
         {
             // The graph's context runs in AppMode.Embedded, as the exported player does.

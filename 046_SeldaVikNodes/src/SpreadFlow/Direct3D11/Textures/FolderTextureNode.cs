@@ -173,6 +173,8 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
 
         public void Dispose()
         {
+            if (texture.Value != null)
+                texture.Value.Dispose();
         }
     }
 }
