@@ -33,6 +33,7 @@ namespace SeldaVik.Tests.Textures
                 builder.Register(c => new RenderDevice(SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport, 0)).As<RenderDevice>().As<DxDevice>().SingleInstance();
                 builder.RegisterType<RenderContext>().SingleInstance();
                 builder.RegisterType<FolderTextureNode>();
+                builder.RegisterType<ImageFolderTextureAsyncNode>();
                 builder.RegisterType<WriterTextureNode>();
                 builder.RegisterType<FileTextureAsyncNode>();
                 builder.RegisterInstance(new EmbeddedFileSystem(typeof(TextureFileTests).Assembly, "SeldaVik.Tests.app")).As<IFileSystem>();
@@ -145,6 +146,27 @@ namespace SeldaVik.Tests.Textures
                 graph.Evaluate();
                 Assert.Equal(int.Parse(Path.GetFileNameWithoutExtension(files[expected[index]])) + 1, output.Value.Width);
             }
+        }
+
+        [Fact]
+        public void AsyncFolderTexturePingPongRunsBackFromTheLastImage()
+        {
+            // Image i is i + 1 pixels wide and 2 high (black, shown until they load, is 1 by 1);
+            // the node loads them in name order.
+            for (int i = 0; i < 4; i++)
+                using (var image = new Bitmap(i + 1, 2))
+                    image.Save(Path.Combine(folder, i + ".png"));
+            var node = Add(typeof(ImageFolderTextureAsyncNode));
+            ((SeldaVik.Core.IDataSink<string>)node.Pins.Single(p => p.Name == "Path").RawInstance).SetDefault(folder);
+            ((SeldaVik.Core.IDataSink<PlayMode>)node.Pins.Single(p => p.Name == "Play Mode").RawInstance).SetDefault(PlayMode.PingPong);
+            ((SeldaVik.Core.IDataSink<int>)node.Pins.Single(p => p.Name == "Image Index").RawInstance).SetDefault(4);
+            var output = (SeldaVik.Core.IDataSource<IDxTexture2D>)node.Pins.Single(p => p.Name == "Output").RawInstance;
+            for (int frame = 0; frame < 100 && output.Value?.Height != 2; frame++)
+            {
+                graph.Evaluate();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Equal(3, output.Value.Width);
         }
 
         [Fact]

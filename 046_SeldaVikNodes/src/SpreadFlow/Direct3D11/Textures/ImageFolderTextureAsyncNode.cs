@@ -155,7 +155,7 @@ namespace SeldaVik.Nodes.SpreadFlow.Direct3D11.Textures
                         idx = ((idx % currentTextures.Count) + currentTextures.Count) % currentTextures.Count;
                         break;
                     case PlayMode.PingPong:
-                        idx = currentTextures.Count == 1 ? 0 : (int)ValueMap.MapMirror(idx, 0, currentTextures.Count - 1, 0, currentTextures.Count - 1);
+                        idx = currentTextures.Count == 1 ? 0 : (int)Math.Round(ValueMap.MapMirror(idx, 0, currentTextures.Count - 1, 0, currentTextures.Count - 1));
                         break;
                 }
 
