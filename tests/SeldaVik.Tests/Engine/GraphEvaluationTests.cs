@@ -60,6 +60,13 @@ namespace SeldaVik.Tests.Engine
         public void Evaluate() { }
     }
 
+    public class SameNameNode : IRootNodeInstance
+    {
+        public static IRootNodeContainer Container;
+        public void AssignContainer(IRootNodeContainer container) { Container = container; container.CreateDataSink<float>("Value", 1f); container.CreateDataSource<float>("Value"); }
+        public void Evaluate() { }
+    }
+
     public class AutoSource : IAutomatonNodeInstance
     {
         IDataSource<float> output;
@@ -189,6 +196,21 @@ namespace SeldaVik.Tests.Engine
             c.BeginBulkUpdate();
             c.EndBulkUpdate();
             Assert.Equal(new[] { "Events" }, node.Pins.Select(p => p.Name).ToArray());
+        }
+
+        [Fact]
+        public void BulkUpdateKeepsAnInputAndAnOutputOfTheSameName()
+        {
+            var logger = new SeldaVik.Core.Application.CompositeLogger();
+            var graph = new MainGraphFactory(new FlareApplicationContext(logger, AppMode.Embedded), new GlobalNodeLister(logger, new INodeLister[0])).Create();
+            var node = Add((IInternalPatch)graph.RootPatch, typeof(SameNameNode), "test.samename", false);
+            var pins = node.Pins.ToArray();
+            var c = SameNameNode.Container;
+            c.BeginBulkUpdate();
+            c.CreateDataSink<float>("Value", 1f);
+            c.CreateDataSource<float>("Value");
+            c.EndBulkUpdate();
+            Assert.Equal(pins, node.Pins.ToArray());
         }
 
         [Fact]

@@ -317,18 +317,18 @@ namespace SeldaVik.Graph.Model
 
         List<IPin> currentlist = new List<IPin>();
 
-        private IPin FindPin(string name)
+        private IPin FindPin(string name, PinDirection direction)
         {
             foreach (var pin in inputs)
             {
-                if (pin.Name == name)
+                if (pin.Name == name && pin.Direction == direction)
                 {
                     return pin;
                 }
             }
             foreach (var pin in outputs)
             {
-                if (pin.Name == name)
+                if (pin.Name == name && pin.Direction == direction)
                 {
                     return pin;
                 }
@@ -338,14 +338,15 @@ namespace SeldaVik.Graph.Model
 
         /// <summary>
         /// Outside a bulk update this always returns default, so every Create call builds a new
-        /// pin. If a pin has a matching name but a different type or direction, it is deleted and
-        /// the caller creates it again.
+        /// pin. Only pins of the given direction are matched, as an input may share its name with
+        /// an output. If a pin has a matching name but a different type, it is deleted and the
+        /// caller creates it again.
         /// </summary>
         private T UpdatePin<T>(string name, PinDirection direction) where T : IPinInstance
         {
             if (bulkupdate)
             {
-                var pin = FindPin(name);
+                var pin = FindPin(name, direction);
                 if (pin == null)
                 {
                     return default(T);
