@@ -50,7 +50,7 @@ namespace SeldaVik.Library.Graphics.Direct3D11
 				{
 					data.WriteRange(input.Data);
 					data.Position = 0;
-					var format = input.ChannelCount == 2 ? Format.R32G32_Float : Format.R32G32_Float;
+					var format = input.ChannelCount == 2 ? Format.R32G32_Float : Format.R32_Float;
 					using (var tex = ImmutableTexture1d.SingleArray((SharpDX.Direct3D11.Device)graphicsDevice, graphicsDevice.ResourceFactory.ResourceTracker, input.Size, format, data))
 					{
 						// The view is kept while the texture it was made from is disposed at the

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using SeldaVik.Core.IO;
+using SeldaVik.Core.Multimedia.Audio;
 using SeldaVik.Graphics.Direct3D11;
 using SeldaVik.Library.Graphics.Direct3D11;
 using SeldaVik.Tests.Graphics;
@@ -14,7 +15,7 @@ namespace SeldaVik.Tests.Textures
 {
     /// <summary>
     /// Part 037: a texture written to a file by WriteTextureToFile and read back by
-    /// FileTexture2D holds the same texels.
+    /// FileTexture2D holds the same texels; FFTTexture1D's texture has the spectrum's channels.
     /// </summary>
     public class TextureFileOperatorTests
     {
@@ -58,6 +59,16 @@ namespace SeldaVik.Tests.Textures
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void SingleChannelSpectrumMakesAOneChannelTexture()
+        {
+            using (var fft = new FFTTexture1D(Direct3D11DeviceReadbackTests.CreateDevice()))
+            {
+                var view = fft.Create(new FFTSpectrum { Data = new[] { 1f, 2f, 3f, 4f }, Size = 4, ChannelCount = 1 });
+                Assert.Equal(Format.R32_Float, view.Format);
             }
         }
     }
