@@ -82,5 +82,22 @@ namespace SeldaVik.Tests.Shaders
             Assert.Equal(new[] { "value", "factor" }, node.Pins.OfType<DataPin>().Where(p => p.Direction == PinDirection.Sink).Select(p => p.Name));
             Assert.Equal(new[] { "Output" }, node.Pins.OfType<DataPin>().Where(p => p.Direction == PinDirection.Source).Select(p => p.Name));
         }
+
+        [Fact]
+        public void AGroupFunctionNodeKeepsTheSinkAndTheSourceOfAnInoutParameter()
+        {
+            var logger = new CompositeLogger();
+            var patch = new ShaderPatch();
+            patch.Initialize(new FlareApplicationContext(logger, AppMode.Embedded));
+            var library = new FlgLibrary();
+            library.Initialize("export float4 Tint(float4 color) { return color * 0.5; }\n"
+                + "export void Scale(inout float value, float factor) { value *= factor; }", "group");
+            var node = Add(patch, "Group", typeof(ShaderGroupFunctionInstance), () => new ShaderGroupFunctionInstance { Library = library });
+
+            ((IEnumParameter)node.NodeContainer.Parameters.Single(p => p.Name == "Function")).Value = 1;
+
+            Assert.Equal(new[] { "value", "factor" }, node.Pins.OfType<DataPin>().Where(p => p.Direction == PinDirection.Sink).Select(p => p.Name));
+            Assert.Equal(new[] { "value" }, node.Pins.OfType<DataPin>().Where(p => p.Direction == PinDirection.Source).Select(p => p.Name));
+        }
     }
 }

@@ -107,7 +107,9 @@ namespace SeldaVik.Graph.Model
         {
             if (bulkupdate)
             {
-                var pin = FindPin(name);
+                // An input and an output may share a name, so only pins of this direction match.
+                var pin = inputs.Concat(outputs)
+                    .FirstOrDefault(p => p.Name == name && p.Direction == direction);
                 if (pin == null)
                 {
                     return default(T);
