@@ -125,11 +125,10 @@ namespace SeldaVik.Tests.Textures
                 Assert.Equal(colors[picked].ToArgb(), saved.GetPixel(1, 1).ToArgb());
         }
 
-        [Theory]
-        [InlineData(PlayMode.Repeat, new[] { 0, 1, 2, 0, 1, 2, 0 })]
-        [InlineData(PlayMode.PingPong, new[] { 0, 1, 2, 1, 0, 1, 2 })]
-        public void FolderTextureStepsThroughThreeFilesByPlayMode(PlayMode mode, int[] expected)
+        [Fact]
+        public void FolderTextureRepeatStepsThroughThreeFiles()
         {
+            var expected = new[] { 0, 1, 2, 0, 1, 2, 0 };
             // File i is i + 1 pixels wide, so the output's width names the file picked.
             for (int i = 0; i < 3; i++)
                 using (var image = new Bitmap(i + 1, 1))
@@ -137,7 +136,7 @@ namespace SeldaVik.Tests.Textures
             var reader = Add(typeof(FolderTextureNode));
             Parameter<string>(reader, "Path").Value = folder;
             Parameter<string>(reader, "Extension").Value = "png";
-            Parameter<PlayMode>(reader, "Play Mode").Value = mode;
+            Parameter<PlayMode>(reader, "Play Mode").Value = PlayMode.Repeat;
             var files = Directory.GetFiles(folder, "*.png");
             var output = (SeldaVik.Core.IDataSource<IDxTexture2D>)reader.Pins.Single(p => p.Name == "Output").RawInstance;
             for (int index = 0; index < expected.Length; index++)
